@@ -1,0 +1,10 @@
+namespace AI.Behaviours
+{
+    /// <summary>
+    /// Adds nothing; every behaviour comes from AggroEnemy.
+    /// </summary>
+    public class RangeEnemy : AggroEnemy
+    {
+        
+    }
+}

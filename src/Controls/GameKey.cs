@@ -1,0 +1,76 @@
+namespace Controls
+{
+    /// <summary>
+    /// Values are implicit, so inserting a member shifts every later one and changes any stored key
+    /// index.
+    /// </summary>
+    public enum GameKey
+    {
+        None,
+        MovementForward,
+        MovementBackward,
+        MovementLeft,
+        MovementRight,
+        Flashlight,
+        Heal,
+        Kick,
+        Crouch,
+        Jump,
+        Use,
+        PrevWeapon,
+        NextWeapon,
+        PrevPencilMode,
+        NextPencilMode,
+        FirePrimary,
+        FireSecondary,
+        QuickSave,
+        QuickLoad,
+        Continue,
+        Pistol,
+        Shotgun,
+        MachineGun,
+        RailGun,
+        Grenades,
+        RocketLauncher,
+        Pencil,
+        Vandalism,
+        RealityHacker,
+        Bombs,
+        Back,
+        HideUI,
+        PrevUsedWeapon,
+        Targets,
+        Up,
+        Down,
+        Ok,
+        PrevTab,
+        NextTab,
+        Pause,
+        Options,
+        PrevValue,
+        NextValue,
+        UseSystem,
+        ZoomIn,
+        ZoomOut,
+        LoreMap,
+        FireGrenade,
+        StunGrenade,
+        Scissors,
+        Map,
+        NextTip,
+        WeaponWheel,
+        Erase,
+        FlyMode,
+        Left,
+        Right,
+        Nuke,
+        LeftTrigger,
+        RightTrigger,
+        Emote,
+        ThirdPerson,
+        /// <summary>
+        /// New keys go after SwapShoulder so that existing members keep their numbers.
+        /// </summary>
+        SwapShoulder
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "EditorAssets", menuName = "DALDELOR/EditorAssets")]
+public class EditorAssets : ScriptableObject
+{
+
+}

@@ -1,0 +1,14 @@
+using Database;
+using Settings;
+using UnityEngine;
+
+namespace Gameplay
+{
+    /// <summary>
+    /// Declares no members, so attaching it adds no behaviour.
+    /// </summary>
+    public class SampleTest : MonoBehaviour
+    {
+        
+    }
+}

@@ -1,0 +1,13 @@
+using Extensions;
+using Settings;
+using UnityEngine;
+
+namespace Gameplay.UI
+{
+    /// <summary>
+    /// Declares no members of its own.
+    /// </summary>
+    public class LevelTargetHintsContainer : MonoBehaviour
+    {
+    }
+}

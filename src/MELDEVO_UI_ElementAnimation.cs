@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class MELDEVO_UI_ElementAnimation : MonoBehaviour
+{
+    void Start()
+    {
+            
+    }
+}

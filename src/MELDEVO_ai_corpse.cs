@@ -1,0 +1,12 @@
+using DALDELOR.AI;
+using DALDELOR.AI.AgentProps;
+using DALDELOR.Scripts.ToolsEngine;
+using PPGC;
+using UnityEngine;
+
+/// <summary>
+/// Empty MonoBehaviour with no behaviour of its own.
+/// </summary>
+public class MELDEVO_ai_corpse : MonoBehaviour
+{
+}

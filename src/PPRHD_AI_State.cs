@@ -1,0 +1,37 @@
+public enum PPRHD_AI_State {
+    /// <summary>
+    /// None is -1, so default(PPRHD_AI_State) is Idle (0), not None. List order is not numeric
+    /// order; for example, Stun is 21 while Taunt is 3.
+    /// </summary>
+    None = -1,
+    Idle = 0,
+    WalkToPos = 50,
+    Patrol = 1,
+    Pain = 2,
+    Stun = 21,
+    Taunt = 3,
+    StareAt = 40,
+    WanderAround = 5,
+    RandomDirMove = 106,
+    Flee = 110,
+    Hide = 130,
+    Fall = 6,
+    Animation = 60,
+    Chase = 7,
+    JumpToPositionState = 80,
+    DashMove = 90,
+    TeleportAround = 120,
+    Attack1 = 8,
+    Attack2 = 101,
+    JumpAttack = 200,
+    TpAfterBeingLookedAt = 1000,
+    AggroStareState = 1010,
+    Charge = 1020,
+    Rest = 1030,
+    Ram = 1040,
+    DeathWave = 1050,
+    DamageAvoid = 1060,
+    StrafeAndAttack = 10601,
+    FinalBlow = 1070,
+    PlayerDead = 1080,
+}

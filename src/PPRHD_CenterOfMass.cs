@@ -1,0 +1,12 @@
+using UnityEngine;
+ 
+public class PPRHD_CenterOfMass : MonoBehaviour {
+    void Start()
+    {
+        
+    }
+ 
+    void Update() {
+
+    }
+}

@@ -1,0 +1,7 @@
+public interface PPRHD_Entity
+{
+    /// <summary>
+    /// The tag is settable, so any holder of the interface can change it.
+    /// </summary>
+    public string PPRHD_EntityTag { get; set; }
+}

@@ -1,0 +1,9 @@
+public enum PPRHD_MeatFaceState
+{
+   /// <summary>
+   /// The members step by 10, and empty (0) is the default.
+   /// </summary>
+   empty = 0,
+   alive = 10,
+   dead = 20
+}

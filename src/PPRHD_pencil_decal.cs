@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class PPRHD_pencil_decal : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Saves
+{
+    /// <summary>
+    /// Empty marker component; its presence on an object is all it carries.
+    /// </summary>
+    public class AutoSaveTrigger : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class press_plate_logic : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class prop_death_cause_corpse_spawner : MonoBehaviour
+{
+    
+}

@@ -1,0 +1,12 @@
+namespace UI
+{
+    public enum FeedbackColor
+    {
+        /// <summary>
+        /// White is zero, so default(FeedbackColor) is White.
+        /// </summary>
+        White,
+        Green,
+        Red,
+    }
+}
