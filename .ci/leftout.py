@@ -13,7 +13,7 @@ def read():
 def write(removed):
     text = read()
     head = text.split("  <!-- LEFT-OUT -->")[0]
-    lines = ["  <!-- LEFT-OUT -->", "  <ItemGroup>"]
+    lines = ["  <!-- LEFT-OUT -->", "  <ItemGroup Condition=\"'$(AllFiles)' != 'true'\">"]
     for f in sorted(removed):
         reason = removed[f].replace("--", "- -").replace("&", "and").replace("<", "(").replace(">", ")")
         lines.append(f'    <Compile Remove="{f}" /> <!-- {reason} -->')
