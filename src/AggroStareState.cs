@@ -12,25 +12,25 @@ using UnityEngine;
 public class AggroStareState : TriggerableAIState 
 {
     public float aggroDistance = 15f;
-    public MELDEVO_AI_State nextStateAfterAggroed;
-    public MELDEVO_AI_State nextStateReturnToPiece;
+    public PPRHD_AI_State nextStateAfterAggroed;
+    public PPRHD_AI_State nextStateReturnToPiece;
 
     private float _aggroAmount;
     private bool _aggroedOnce;
 
     public string aggroSoundLoop;
     private FMOD.Studio.EventInstance _aggroSoundLoopInstance;
-    private MELDEVO_LookAtTrigger _lookAtTrigger;
+    private PPRHD_LookAtTrigger _lookAtTrigger;
     private SimpleShaker _shaker;
     private bool _isAggroing;
 
-    public override MELDEVO_AI_State Type => MELDEVO_AI_State.AggroStareState;
+    public override PPRHD_AI_State Type => PPRHD_AI_State.AggroStareState;
     protected override bool IsCooldownScaledByTempo => false;
 
     public override void OnAgentStart()
     {
         base.OnAgentStart();
-        _lookAtTrigger = Agent.GetComponent<MELDEVO_LookAtTrigger>();
+        _lookAtTrigger = Agent.GetComponent<PPRHD_LookAtTrigger>();
         _shaker = Agent.GraphicsTransform.GetComponent<SimpleShaker>();
         // Created once per agent and reused on every entry.
         _aggroSoundLoopInstance = GameSounds.Instance.CreateInstanceAndAttachToObject(aggroSoundLoop, Agent.transform);
@@ -122,11 +122,11 @@ public class AggroStareState : TriggerableAIState
         if (_aggroedOnce)
             return false;
 
-        if (Agent.CurrentStateType == MELDEVO_AI_State.AggroStareState ||
-            Agent.CurrentStateType == MELDEVO_AI_State.Fall ||
-            Agent.CurrentStateType == MELDEVO_AI_State.Pain ||
-            Agent.CurrentStateType == MELDEVO_AI_State.Hide ||
-            Agent.CurrentStateType == MELDEVO_AI_State.Stun)
+        if (Agent.CurrentStateType == PPRHD_AI_State.AggroStareState ||
+            Agent.CurrentStateType == PPRHD_AI_State.Fall ||
+            Agent.CurrentStateType == PPRHD_AI_State.Pain ||
+            Agent.CurrentStateType == PPRHD_AI_State.Hide ||
+            Agent.CurrentStateType == PPRHD_AI_State.Stun)
             return false;
 
         if (Vector3.Distance(Agent.transform.position, Player.transform.position) < aggroDistance)

@@ -73,7 +73,7 @@ public class AttackExplodeState : MeleeAttackState
             ? 0 
             : damageToPlayer * Agent.Modifiers.DamageOverrideRatio;
         
-        Singleton<MELDEVO_Game>.Instance.SpawnExplosion(true, Agent.transform.position + Vector3.up, Agent.gameObject,
-            MELDEVO_Explosion.MELDEVO_ExplosionScale.small, adjustedPlayerDamage, finalDamageToEnemies, 35, false, 1,false, 1, false);
+        Singleton<PPRHD_Game>.Instance.SpawnExplosion(true, Agent.transform.position + Vector3.up, Agent.gameObject,
+            PPRHD_Explosion.MELDEVO_ExplosionScale.small, adjustedPlayerDamage, finalDamageToEnemies, 35, false, 1,false, 1, false);
     }
 }

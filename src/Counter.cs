@@ -6,7 +6,7 @@ using UnityEngine.Events;
 /// <summary>
 /// Counts up or down to countTo and fires OnCountReached once until Reset.
 /// </summary>
-public class Counter : PPRHD_ScriptingEntity_base
+public class Counter : MELDEVO_ScriptingEntity_base
 {
     public int countTo = 3;
     private int count = 0;

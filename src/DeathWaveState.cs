@@ -8,7 +8,7 @@ using UnityTimer;
 
 public class DeathWaveState : TriggerableAIState
 {
-    public MELDEVO_AI_State nextState;
+    public PPRHD_AI_State nextState;
     public string AnimationName = "Attack";
     public float maxRadius = 50f;
     public float speed = 15f;
@@ -16,11 +16,11 @@ public class DeathWaveState : TriggerableAIState
     public string WarnSound;
     private Timer _jumpWarnTimer;
 
-    public override MELDEVO_AI_State Type => MELDEVO_AI_State.DeathWave;
+    public override PPRHD_AI_State Type => PPRHD_AI_State.DeathWave;
     
     public override void OnEnter(params object[] args)
     {
-        MELDEVO_Music.Instance.PlaySound(WarnSound, Agent.transform.position);
+        PPRHD_Music.Instance.PlaySound(WarnSound, Agent.transform.position);
         Agent.Stop();
         _jumpWarnTimer?.Cancel();
         // OnUpdate leaves for nextState on the first update, and nothing cancels this timer on
@@ -31,7 +31,7 @@ public class DeathWaveState : TriggerableAIState
             // Mad agents play the animation but spawn no wave.
             if (Agent is AggroEnemy { IsMad: true })
                 return;
-            Singleton<MELDEVO_Game>.Instance.SpawnDeathWave(
+            Singleton<PPRHD_Game>.Instance.SpawnDeathWave(
                 Agent.transform.position + Vector3.up * 0.5f, 
                 maxRadius, 
                 speed, 

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Zenject;
 
-public class Debug_Level_Selector : MeldevoImguiBaseWindow
+public class Debug_Level_Selector : PprhdImguiBaseWindow
 {
     [Inject] private IGameGlobal _gameGlobal;
     

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityTimer;
 
-public class Delay : PPRHD_ScriptingEntity_base
+public class Delay : MELDEVO_ScriptingEntity_base
 {
     public float time = 1;
     public UnityEvent OnDelayed;

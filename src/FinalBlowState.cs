@@ -6,9 +6,9 @@ public class FinalBlowState : AIState
     public ManualTimer _staggetTimer;
     public float StaggerTime = 10f;
     public float HealIfFailedPercent = 0.1f;
-    private MELDEVO_Data_DamageModifier _ogModifiers;
+    private PPRHD_Data_DamageModifier _ogModifiers;
 
-    public override MELDEVO_AI_State Type => MELDEVO_AI_State.FinalBlow;
+    public override PPRHD_AI_State Type => PPRHD_AI_State.FinalBlow;
 
     public override void OnAgentStart()
     {
@@ -35,7 +35,7 @@ public class FinalBlowState : AIState
         // When the stagger window runs out, the agent returns to Idle.
         if (_staggetTimer.IsFinished.Value)
         {
-            RunState(MELDEVO_AI_State.Idle);
+            RunState(PPRHD_AI_State.Idle);
         }
     }
 

@@ -16,7 +16,7 @@ public class FleeState : TriggerableAIState
     public float safeDistance = 10;
     public float fleeDistance = 10;
     public float timeToRecalculatePath = 0.5f;
-    public MELDEVO_AI_State nextState;
+    public PPRHD_AI_State nextState;
     public float minDuration = 1f;
     [EventRef] public string OnFleeSound;
 
@@ -25,7 +25,7 @@ public class FleeState : TriggerableAIState
     private ManualTimer _fleeRecalculatePathTimer;
 
     protected override bool IsCooldownScaledByTempo => false;
-    public override MELDEVO_AI_State Type => MELDEVO_AI_State.Flee;
+    public override PPRHD_AI_State Type => PPRHD_AI_State.Flee;
 
     public override void Construct(AI.Agents.AIAgent agent)
     {
@@ -114,7 +114,7 @@ public class FleeState : TriggerableAIState
         if (fleeFromPlayer && Vector3.Distance(Agent.transform.position, Player.transform.position) <= safeDistance)
             _fleeFromPosition = Player.transform.position;
 
-        if (Agent.CurrentStateType == MELDEVO_AI_State.Flee) return false;
+        if (Agent.CurrentStateType == PPRHD_AI_State.Flee) return false;
         // A zero vector means no threat has been recorded, so a threat at the world origin is
         // ignored.
         if (_fleeFromPosition == default) return false;

@@ -103,7 +103,7 @@ public class GameSounds : IGameSounds
         if (!realEventName.IsNullOrEmpty())
         {
             if (playerIsCenter)
-                position = Singleton<MELDEVO_player_locomotion_rb>.Instance.PlayerCamera.transform.position;
+                position = Singleton<PPRHD_player_locomotion_rb>.Instance.PlayerCamera.transform.position;
 
             RuntimeManager.PlayOneShot(realEventName, position);
         }
@@ -264,15 +264,15 @@ public class GameSounds : IGameSounds
             {
                 // These checks run in order and a later match overwrites an earlier one, so a name
                 // in several lists ends as the last list's type, with Wet winning.
-                if (MELDEVO_VFX_tools.Data.HitConveyorbeltMaterials.Any(m => m.name == materialName))
+                if (PPRHD_VFX_tools.Data.HitConveyorbeltMaterials.Any(m => m.name == materialName))
                     footstepType = FootstepMaterial.FootstepType.Conveyorbelt;
-                if (MELDEVO_VFX_tools.Data.HitGravelMaterials.Any(m => m.name == materialName))
+                if (PPRHD_VFX_tools.Data.HitGravelMaterials.Any(m => m.name == materialName))
                     footstepType = FootstepMaterial.FootstepType.Gravel;
-                if (MELDEVO_VFX_tools.Data.HitMetalHollowMaterials.Any(m => m.name == materialName))
+                if (PPRHD_VFX_tools.Data.HitMetalHollowMaterials.Any(m => m.name == materialName))
                     footstepType = FootstepMaterial.FootstepType.MetalHollow;
-                if (MELDEVO_VFX_tools.Data.HitMetalSolidMaterials.Any(m => m.name == materialName))
+                if (PPRHD_VFX_tools.Data.HitMetalSolidMaterials.Any(m => m.name == materialName))
                     footstepType = FootstepMaterial.FootstepType.MetalSolid;
-                if (MELDEVO_VFX_tools.Data.HitWetMaterials.Any(m => m.name == materialName))
+                if (PPRHD_VFX_tools.Data.HitWetMaterials.Any(m => m.name == materialName))
                     footstepType = FootstepMaterial.FootstepType.Wet;
             }
             

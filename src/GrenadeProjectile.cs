@@ -71,7 +71,7 @@ public class GrenadeProjectile : MonoBehaviour
 			Collider[] array = Physics.OverlapSphere(base.transform.position, AOE_Radius, destroyOnHitMask);
 			for (int i = 0; i < array.Length; i++)
 			{
-				if (array[i].TryGetComponentInParent<PPRHD_StatusEffectManager>(out var component))
+				if (array[i].TryGetComponentInParent<MELDEVO_StatusEffectManager>(out var component))
 				{
 					component.AddStatusEffect(StatisEffectToApplyOnCollision);
 				}

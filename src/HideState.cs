@@ -5,7 +5,7 @@ using UnityEngine;
 
 public class HideState : TriggerableAIState
 {
-    public MELDEVO_AI_State nextState;
+    public PPRHD_AI_State nextState;
     public float healthPercentToTrigger = 10;
     public int triggerTimesAmount = 1;
 
@@ -13,7 +13,7 @@ public class HideState : TriggerableAIState
     private ManualTimer _waitTimer;
     public float minutesToWait = 0.5f;
 
-    public override MELDEVO_AI_State Type => MELDEVO_AI_State.Hide;
+    public override PPRHD_AI_State Type => PPRHD_AI_State.Hide;
 
     protected override bool IsCooldownScaledByTempo => false;
 
@@ -23,17 +23,17 @@ public class HideState : TriggerableAIState
         // The only way into this state. The agent hides at or below the threshold, with a 50%
         // chance per hit, at most triggerTimesAmount times, and never while falling, in pain or
         // stunned.
-        Agent.Health.OnDamaged.AddListener(delegate(MELDEVO_Damage damage)
+        Agent.Health.OnDamaged.AddListener(delegate(PPRHD_Damage damage)
         {
             if (Agent.Health.HealthPercent <= healthPercentToTrigger && 
                 RandomUtil.GetChance(50) &&
-                Agent.CurrentStateType != MELDEVO_AI_State.Fall &&
-                Agent.CurrentStateType != MELDEVO_AI_State.Pain &&
-                Agent.CurrentStateType != MELDEVO_AI_State.Stun &&
+                Agent.CurrentStateType != PPRHD_AI_State.Fall &&
+                Agent.CurrentStateType != PPRHD_AI_State.Pain &&
+                Agent.CurrentStateType != PPRHD_AI_State.Stun &&
                 _timesTriggered < triggerTimesAmount)
             {
                 _timesTriggered++;
-                RunState(MELDEVO_AI_State.Hide);
+                RunState(PPRHD_AI_State.Hide);
             }
         });
         // Minutes are converted to seconds: 0.5 gives 30 s.

@@ -17,9 +17,9 @@ public interface ILevelInfo
     /// <summary>
     /// It exposes a mutable List, so callers can change triggers without going through AddTrigger.
     /// </summary>
-    public List<PPRHD_Trigger> allLevelTriggers { get; }
+    public List<MELDEVO_Trigger> allLevelTriggers { get; }
 
-    void AddTrigger(PPRHD_Trigger trigger);
+    void AddTrigger(MELDEVO_Trigger trigger);
 
     void RegisterSecret();
 }

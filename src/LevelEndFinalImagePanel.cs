@@ -63,7 +63,7 @@ public class LevelEndFinalImagePanel : MonoBehaviour
             {
                 GameSounds.Instance.PlayOneShot("event:/SFX/UI/LetterAppear");
             }
-            else if (MELDEVO_info_player_start.Instance && !MELDEVO_info_player_start.Instance.thisLevelIsFinal)
+            else if (PPRHD_info_player_start.Instance && !PPRHD_info_player_start.Instance.thisLevelIsFinal)
             {
                 GameSounds.Instance.PlayOneShot("event:/SFX/UI/LetterAppear");
             }

@@ -51,7 +51,7 @@ public class MELDEVO_AI_Sensor : MonoBehaviour
     [HideInInspector]
     public Vector3 LastDetectedPlayerPosition = new Vector3();
 
-    private MELDEVO_player_locomotion_rb _player;
+    private PPRHD_player_locomotion_rb _player;
     public Relay OnPlayerDetected = new Relay();
     public bool IsAmbush;
     public bool IsAlmostIngnorePlayer;
@@ -67,7 +67,7 @@ public class MELDEVO_AI_Sensor : MonoBehaviour
         // Overrides any inspector value, so occlusion always uses these three layers.
         obstaclesLayer = LayerMask.GetMask("Default", "MELDEVO_Doors", "MELDEVO_Explosives");
         scanInterval = 1.0f / scanFrequency;
-        _player = Singleton<MELDEVO_player_locomotion_rb>.Instance;
+        _player = Singleton<PPRHD_player_locomotion_rb>.Instance;
         if (IsAmbush)
         {
             angle = 360;
@@ -92,7 +92,7 @@ public class MELDEVO_AI_Sensor : MonoBehaviour
 
         // Parsed as (sphere && not crouching) || seen. Crouching only avoids the close sphere, not
         // the cone.
-        if (Physics.CheckSphere(transform.position + Vector3.up, CloseDetectionRange, layers)&&_player.currentMoveState!=MELDEVO_player_locomotion_rb.playerMovementState.crouch || IsPlayerInSight())
+        if (Physics.CheckSphere(transform.position + Vector3.up, CloseDetectionRange, layers)&&_player.currentMoveState!=PPRHD_player_locomotion_rb.playerMovementState.crouch || IsPlayerInSight())
         {
             // Leaves Update here, so LastDetectedPlayerPosition is not refreshed on these frames.
             if (IgnoreEverything)
@@ -102,7 +102,7 @@ public class MELDEVO_AI_Sensor : MonoBehaviour
 
         if (IsPlayerDetected)
         {
-            LastDetectedPlayerPosition = Singleton<MELDEVO_player_locomotion_rb>.Instance.Position;
+            LastDetectedPlayerPosition = Singleton<PPRHD_player_locomotion_rb>.Instance.Position;
         }
     }
 
@@ -187,7 +187,7 @@ public class MELDEVO_AI_Sensor : MonoBehaviour
 
     public bool CanHitObjectCastParabola(Vector3 startPos,Vector3 targetPosition, float launchAngle, LayerMask layerMask)
     {
-        return MELDEVO_static_tools.CheckTrajectoryForCollisions(startPos, targetPosition, launchAngle, 0.1f, layerMask);
+        return PPRHD_static_tools.CheckTrajectoryForCollisions(startPos, targetPosition, launchAngle, 0.1f, layerMask);
     }
 
 
@@ -287,7 +287,7 @@ public class MELDEVO_AI_Sensor : MonoBehaviour
         {
             return false;
         }
-        else if (DetectedObjects.Any(x => x.GetComponentInParent<MELDEVO_player_locomotion_rb>()))
+        else if (DetectedObjects.Any(x => x.GetComponentInParent<PPRHD_player_locomotion_rb>()))
         {
             return true;
         }
@@ -304,13 +304,13 @@ public class MELDEVO_AI_Sensor : MonoBehaviour
             return false;
         }
 
-        var health = transform.GetComponentInParent<MELDEVO_Health_Base>();
+        var health = transform.GetComponentInParent<PPRHD_Health_Base>();
 
         // Side effect: entries without a health parent are pruned until the next scan, which also
         // changes IsPlayerInSight.
-        DetectedObjects.RemoveAll(x => !x.GetComponentInParent<MELDEVO_Health_Base>());
+        DetectedObjects.RemoveAll(x => !x.GetComponentInParent<PPRHD_Health_Base>());
         
-        if (DetectedObjects.Any(x => x.GetComponentInParent<MELDEVO_Health_Base>().transform == health.transform))
+        if (DetectedObjects.Any(x => x.GetComponentInParent<PPRHD_Health_Base>().transform == health.transform))
         {
             return true;
         }
@@ -320,14 +320,14 @@ public class MELDEVO_AI_Sensor : MonoBehaviour
         }
     }
 
-    public List<MELDEVO_Health_Base> AllDetectedHealthObjects()
+    public List<PPRHD_Health_Base> AllDetectedHealthObjects()
     {
-        var list = new List<MELDEVO_Health_Base>();
+        var list = new List<PPRHD_Health_Base>();
         for (int i = 0; i < DetectedObjects.Count; i++)
         {
-            if (DetectedObjects[i].GetComponentInParent<MELDEVO_Health_Base>())
+            if (DetectedObjects[i].GetComponentInParent<PPRHD_Health_Base>())
             {
-                list.Add(DetectedObjects[i].GetComponentInParent<MELDEVO_Health_Base>());
+                list.Add(DetectedObjects[i].GetComponentInParent<PPRHD_Health_Base>());
             }
         }
 
@@ -416,7 +416,7 @@ public class MELDEVO_AI_Sensor : MonoBehaviour
         var detect = TryDetectPlayer();
         if (detect)
         {
-            LastDetectedPlayerPosition = Singleton<MELDEVO_player_locomotion_rb>.Instance.Position;
+            LastDetectedPlayerPosition = Singleton<PPRHD_player_locomotion_rb>.Instance.Position;
         }
     }
 
@@ -428,20 +428,20 @@ public class MELDEVO_AI_Sensor : MonoBehaviour
             return false;
         }
 
-        if (Singleton<MELDEVO_player_locomotion_rb>.Instance == null || _agent == null)
+        if (Singleton<PPRHD_player_locomotion_rb>.Instance == null || _agent == null)
         {
             return false;
         }
 
-        if (Singleton<MELDEVO_player_locomotion_rb>.Instance.Health != null &&
-            Singleton<MELDEVO_player_locomotion_rb>.Instance.Health.IsDead)
+        if (Singleton<PPRHD_player_locomotion_rb>.Instance.Health != null &&
+            Singleton<PPRHD_player_locomotion_rb>.Instance.Health.IsDead)
         {
             return false;
         }
 
-        if (_agent.EnemyType != MELDEVO_EnemyType.Facehugger && CanTauntOnDetect())
+        if (_agent.EnemyType != PPRHD_EnemyType.Facehugger && CanTauntOnDetect())
         {
-            _agent.RunState(MELDEVO_AI_State.Taunt);
+            _agent.RunState(PPRHD_AI_State.Taunt);
         }
         IsPlayerDetected = true;
         OnPlayerDetected?.Dispatch();
@@ -470,10 +470,10 @@ public class MELDEVO_AI_Sensor : MonoBehaviour
 
         switch (_agent.CurrentStateType)
         {
-            case MELDEVO_AI_State.Pain:
-            case MELDEVO_AI_State.Fall:
-            case MELDEVO_AI_State.Stun:
-            case MELDEVO_AI_State.FinalBlow:
+            case PPRHD_AI_State.Pain:
+            case PPRHD_AI_State.Fall:
+            case PPRHD_AI_State.Stun:
+            case PPRHD_AI_State.FinalBlow:
                 return false;
         }
 

@@ -9,11 +9,11 @@ public class MELDEVO_Ability_AnimatorMethodsReplicator : MonoBehaviour
     /// </summary>
     public void FreezeTime(float time)
     {
-        Singleton<MELDEVO_player_feedback>.Instance.freeze_frame(time);
+        Singleton<PPRHD_player_feedback>.Instance.freeze_frame(time);
     }
     public void SlowDownTime(float time)
     {
         // The second argument is fixed so events pass only the duration.
-        Singleton<MELDEVO_player_feedback>.Instance.slowdown_time(time,0.5f);
+        Singleton<PPRHD_player_feedback>.Instance.slowdown_time(time,0.5f);
     }
 }

@@ -55,14 +55,14 @@ public class MELDEVO_Action
 
     //SpawnPointSpawnEnemy
     [Header("SpawnPointSpawnEnemy")]
-    public MELDEVO_EnemyType EnemyToSpawn = MELDEVO_EnemyType.Empty;
+    public PPRHD_EnemyType EnemyToSpawn = PPRHD_EnemyType.Empty;
 
     public int EnemyAmountToSpawn = 1;
 
     //SpawnState
     [Header("SpawnState")]
     public bool StandStillForever;
-    public MELDEVO_AI_Spawner.MELDEVO_AI_SpawnState SpawnState;
+    public PPRHD_AI_Spawner.MELDEVO_AI_SpawnState SpawnState;
 
     //Patrol
     [Header("Patrol")]
@@ -102,7 +102,7 @@ public class MELDEVO_Action
 				GameMusic.Instance.Stop();
                 break;
             case MELDEVO_Action_Type.ShowSubs:
-                DALDELOR.Scripts.ToolsEngine.Singleton<MELDEVO_player_feedback>.Instance
+                DALDELOR.Scripts.ToolsEngine.Singleton<PPRHD_player_feedback>.Instance
                     .DrawMessageGameplay(subs_to_show, false, true);
                 break;
         }
@@ -115,7 +115,7 @@ public class MELDEVO_Action
     {
         // Scans every MonoBehaviour in the scene on each call. FindObjectsOfType skips inactive
         // objects.
-        var list = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().OfType<MELDEVO_Entity>().ToList();
+        var list = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().OfType<PPRHD_Entity>().ToList();
         list.RemoveAll(x => x.MELDEVO_EntityTag != Target);
 
         var returnList = new List<GameObject>();
@@ -141,16 +141,16 @@ public class MELDEVO_Action
         // ChasePlayerWhenSpawned overrides any ChaseTarget set in the inspector.
         if (ChasePlayerWhenSpawned)
         {
-            chaseTarget = Singleton<MELDEVO_player_locomotion_rb>.Instance.gameObject.transform;
+            chaseTarget = Singleton<PPRHD_player_locomotion_rb>.Instance.gameObject.transform;
         }
 
         foreach (var gameObject in entityGameObjects)
         {
             // Tagged objects without a spawner are skipped. The wander radius passed is always 0
             // here.
-            if (gameObject.GetComponent<MELDEVO_AI_Spawner>())
+            if (gameObject.GetComponent<PPRHD_AI_Spawner>())
             {
-                gameObject.GetComponent<MELDEVO_AI_Spawner>().SpawnEnemies(
+                gameObject.GetComponent<PPRHD_AI_Spawner>().SpawnEnemies(
                     EnemyToSpawn,
                     EnemyAmountToSpawn,
                     StandStillForever,

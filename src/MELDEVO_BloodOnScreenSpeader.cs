@@ -24,7 +24,7 @@ public class MELDEVO_BloodOnScreenSpeader : MonoBehaviour
             for (int i = 0; i < count; i++)
             {
                 // One call per collision event: 3 drops hitting the player draw blood 3 times.
-                Singleton<MELDEVO_player_feedback>.Instance.DrawBloodOnScreen(1);
+                Singleton<PPRHD_player_feedback>.Instance.DrawBloodOnScreen(1);
             }
         
       

@@ -2,11 +2,11 @@ using DG.Tweening;
 using UnityEngine;
 using Zenject;
 
-public class MELDEVO_BloodPuddle : MonoBehaviour, MELDEVO_GoreObject
+public class MELDEVO_BloodPuddle : MonoBehaviour, PPRHD_GoreObject
 {
-	[field: SerializeField] public MELDEVO_GoreType GoreObjectType { get; set; }
+	[field: SerializeField] public PPRHD_GoreType GoreObjectType { get; set; }
 	[Inject]
-	private MELDEVO_GoreManager goreManager;
+	private PPRHD_GoreManager goreManager;
 	public bool IsDestroying { get; set; }
 	
 	public Vector3 MaxScale;
@@ -32,6 +32,6 @@ public class MELDEVO_BloodPuddle : MonoBehaviour, MELDEVO_GoreObject
 	/// </summary>
 	public void OnDestroy()
 	{
-		MELDEVO_GoreManager.TryRemoveGoreObjectIfContainsInAnyGoreCounter(this);
+		PPRHD_GoreManager.TryRemoveGoreObjectIfContainsInAnyGoreCounter(this);
 	}
 }

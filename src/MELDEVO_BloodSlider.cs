@@ -22,8 +22,8 @@ public class MELDEVO_BloodSlider : MonoBehaviour
             
         // The otherworlder sprite shows only when a player locomotion instance has that character
         // type; otherwise, including no player, the blood sprite shows.
-        bool isOtherworlder = Singleton<MELDEVO_player_locomotion_rb>.Instance != null && 
-                             Singleton<MELDEVO_player_locomotion_rb>.Instance.CharacterType == CharacterType.Otherworlder;
+        bool isOtherworlder = Singleton<PPRHD_player_locomotion_rb>.Instance != null && 
+                             Singleton<PPRHD_player_locomotion_rb>.Instance.CharacterType == CharacterType.Otherworlder;
             
         iconImage.sprite = isOtherworlder ? otherworlderSprite : bloodSprite;
     }

@@ -16,7 +16,7 @@ public class MELDEVO_DamageTypeOutcomes : SerializedScriptableObject
 [System.Serializable]
 public class MELDEVO_DamageTypeOutcome
 {
-	public List<MELDEVO_damage_type> DamageType = new List<MELDEVO_damage_type>();
+	public List<PPRHD_damage_type> DamageType = new List<PPRHD_damage_type>();
 	public List<MELDEVO_BodyPartOutcomes> BodyPartOutcomesList;
 }
 

@@ -2,9 +2,9 @@ using System.Collections;
 using DG.Tweening;
 using UnityEngine;
 
-public class MELDEVO_Droplet: MonoBehaviour, MELDEVO_GoreObject
+public class MELDEVO_Droplet: MonoBehaviour, PPRHD_GoreObject
 {
-	[field: SerializeField] public MELDEVO_GoreType GoreObjectType { get; set; }
+	[field: SerializeField] public PPRHD_GoreType GoreObjectType { get; set; }
 	public bool IsDestroying { get; set; }
 	
 	private Vector3 startPos;
@@ -52,8 +52,8 @@ public class MELDEVO_Droplet: MonoBehaviour, MELDEVO_GoreObject
 				});
 				s.Append(transform.DOMove(endPos, speed).SetEase(Ease.InCirc).OnComplete(delegate
 				{
-					Pool.Instance.Spawn(MELDEVO_VFX_tools.Data.ParticlesBloodSmallDrop, endPos, Quaternion.identity);
-					MELDEVO_VFX_tools.PrintBloodDecal(castResult.point, castResult.normal, 0.5f, false);
+					Pool.Instance.Spawn(PPRHD_VFX_tools.Data.ParticlesBloodSmallDrop, endPos, Quaternion.identity);
+					PPRHD_VFX_tools.PrintBloodDecal(castResult.point, castResult.normal, 0.5f, false);
 					
 					transform.forward = castResult.normal;
 					transform.RotateAround(transform.position, Vector3.up, UnityEngine.Random.Range(0, 180));
@@ -88,12 +88,12 @@ public class MELDEVO_Droplet: MonoBehaviour, MELDEVO_GoreObject
 				WallFalling.AppendInterval(3);
 				WallFalling.Append(transform.DOMove(_endPos, speed).SetSpeedBased().SetEase(Ease.InCirc).OnComplete(delegate
 				{
-					Pool.Instance.Spawn(MELDEVO_VFX_tools.Data.ParticlesBloodSmallDrop, endPos, Quaternion.identity);
+					Pool.Instance.Spawn(PPRHD_VFX_tools.Data.ParticlesBloodSmallDrop, endPos, Quaternion.identity);
 					
 					transform.forward = castResult.normal;
 					transform.RotateAround(transform.position, Vector3.up, UnityEngine.Random.Range(0, 180));
 					
-					MELDEVO_VFX_tools.PrintBloodDecal(castResult.point, castResult.normal, 0.5f, false);
+					PPRHD_VFX_tools.PrintBloodDecal(castResult.point, castResult.normal, 0.5f, false);
 				}));
 				
 				WallFalling.Insert(3, transform.DORotate(_r, WallFalling.Duration()));
@@ -122,9 +122,9 @@ public class MELDEVO_Droplet: MonoBehaviour, MELDEVO_GoreObject
 				{
 					transform.DOMove(endPos, 0.5f).SetEase(Ease.InCirc).SetLink(gameObject).OnComplete(delegate
 					{
-						Pool.Instance.Spawn(MELDEVO_VFX_tools.Data.ParticlesBloodSmallDrop, endPos, Quaternion.identity);
+						Pool.Instance.Spawn(PPRHD_VFX_tools.Data.ParticlesBloodSmallDrop, endPos, Quaternion.identity);
 						
-						MELDEVO_VFX_tools.PrintBloodDecal(castResult.point, castResult.normal, 0.5f, false);
+						PPRHD_VFX_tools.PrintBloodDecal(castResult.point, castResult.normal, 0.5f, false);
 						
 						transform.forward = castResult.normal;
 						transform.RotateAround(transform.position, Vector3.up, UnityEngine.Random.Range(0, 180));
@@ -174,6 +174,6 @@ public class MELDEVO_Droplet: MonoBehaviour, MELDEVO_GoreObject
 
 	public void OnDestroy()
 	{
-		MELDEVO_GoreManager.TryRemoveGoreObjectIfContainsInAnyGoreCounter(this);
+		PPRHD_GoreManager.TryRemoveGoreObjectIfContainsInAnyGoreCounter(this);
 	}
 }

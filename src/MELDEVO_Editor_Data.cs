@@ -7,7 +7,7 @@ using UnityEngine;
 [CreateAssetMenu(fileName = "MELDEVO_Editor_Data", menuName = "DALDELOR/MELDEVO_Editor_Data", order = 1)]
 public class MELDEVO_Editor_Data : ScriptableObject
 {
-    public MELDEVO_BalanceObjectsData BalanceObjectsData;
+    public PPRHD_BalanceObjectsData BalanceObjectsData;
     public List<MELDEVO_Tools_SpawnableObject> SpawnableObjects;
     public GameObject RulerCube;
     public Material PickedSwapperToolMaterial;

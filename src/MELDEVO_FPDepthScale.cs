@@ -30,7 +30,7 @@ public class MELDEVO_FPDepthScale : MonoBehaviour
 
     private void LateUpdate()
     {
-        var camera = Singleton<MELDEVO_player_camera>.Instance;
+        var camera = Singleton<PPRHD_player_camera>.Instance;
         var cameraTransform = camera != null && camera.Camera != null ? camera.Camera.transform : null;
         if (cameraTransform == null)
         {

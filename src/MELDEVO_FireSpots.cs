@@ -633,7 +633,7 @@ public class MELDEVO_FireSpots : MonoBehaviour
 		if (_count > 0)
 		{
 			_touched.Clear();
-			MELDEVO_raycasting_tools raycasting = MELDEVO_raycasting_tools.Instance;
+			PPRHD_raycasting_tools raycasting = PPRHD_raycasting_tools.Instance;
 			// A mask of 0 turns off the line-of-sight check.
 			int geometry = raycasting != null ? raycasting.CheckOnlyStaticGeometry.value : 0;
 			float reach = igniteRadius * scale;
@@ -715,7 +715,7 @@ public class MELDEVO_FireSpots : MonoBehaviour
 		Spot nearest = null;
 		if (_count > 0)
 		{
-			MELDEVO_player_locomotion_rb player = MELDEVO_player_locomotion_rb.Instance;
+			PPRHD_player_locomotion_rb player = PPRHD_player_locomotion_rb.Instance;
 			Vector3 listener = player ? player.transform.position : transform.position;
 			float best = float.MaxValue;
 			for (int i = 0; i < _count; i++)

@@ -137,8 +137,8 @@ public class MELDEVO_MovingPlatform : MonoBehaviour, ISavable
         if (other.gameObject.layer == LayerMask.NameToLayer("MELDEVO_Player"))
         {
             // Parenting makes the player follow every transform change of the platform.
-            Singleton<MELDEVO_player_locomotion_rb>.Instance.transform.SetParent(transform);
-            Singleton<MELDEVO_player_locomotion_rb>.Instance.IsOnMovingPlatform = true;
+            Singleton<PPRHD_player_locomotion_rb>.Instance.transform.SetParent(transform);
+            Singleton<PPRHD_player_locomotion_rb>.Instance.IsOnMovingPlatform = true;
         }
     }
 
@@ -146,8 +146,8 @@ public class MELDEVO_MovingPlatform : MonoBehaviour, ISavable
     {
         if (other.gameObject.layer == LayerMask.NameToLayer("MELDEVO_Player"))
         {
-            Singleton<MELDEVO_player_locomotion_rb>.Instance.transform.SetParent(null);
-            Singleton<MELDEVO_player_locomotion_rb>.Instance.IsOnMovingPlatform = false;
+            Singleton<PPRHD_player_locomotion_rb>.Instance.transform.SetParent(null);
+            Singleton<PPRHD_player_locomotion_rb>.Instance.IsOnMovingPlatform = false;
         }
     }
 

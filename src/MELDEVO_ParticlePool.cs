@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Returns its object to the pool when the particle system stops.
 /// </summary>
-public class MELDEVO_ParticlePool : BaseBehaviour, IPoolableMELDEVO
+public class MELDEVO_ParticlePool : BaseBehaviour, IPoolablePPRHD
 {
     [SerializeField] private ParticleSystem _mainParticleSystem;
     public bool DespawnOnDisable;

@@ -4,7 +4,7 @@ using UnityEngine;
 public class MELDEVO_RageGas : MonoBehaviour
 {
 	// Config — inspector
-	public MELDEVO_RageCloud CloudPrefab;
+	public PPRHD_RageCloud CloudPrefab;
     
 	// Cache
 	private const float CHECK_INTERVAL = 0.15f;
@@ -63,7 +63,7 @@ public class MELDEVO_RageGas : MonoBehaviour
 					// Облако над головой
 					if (CloudPrefab)
 					{
-						MELDEVO_RageCloud.Spawn(CloudPrefab, enemy);
+						PPRHD_RageCloud.Spawn(CloudPrefab, enemy);
 					}
 				}
 			}

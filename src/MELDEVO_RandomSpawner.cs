@@ -23,7 +23,7 @@ public class MELDEVO_RandomSpawner : MELDEVO_ScriptingEntity_base, ISavable
     [Inject]
     private ILevelProgress _levelProgress;
     [Header("Basic")]
-    public MELDEVO_SpawnableObjects ObjectToSpawn;
+    public PPRHD_SpawnableObjects ObjectToSpawn;
     public bool SpawnOnStart = true;
     public bool SpawnOnEnable = false;
     public bool autoRespawnIfObjectDied = false;
@@ -83,7 +83,7 @@ public class MELDEVO_RandomSpawner : MELDEVO_ScriptingEntity_base, ISavable
         // schedules a respawn through SpawnObj with tryLoad false.
         void CheckAutoRespawn()
         {
-            if (_spawnedObject != null && _spawnedObject.TryGetComponent<MELDEVO_Health_Base>(out var h))
+            if (_spawnedObject != null && _spawnedObject.TryGetComponent<PPRHD_Health_Base>(out var h))
             {
                 h.OnDied.AddOnce((_) =>
                 {
@@ -130,10 +130,10 @@ public class MELDEVO_RandomSpawner : MELDEVO_ScriptingEntity_base, ISavable
 
         pos += offset;
 
-        GameObject go = Singleton<MELDEVO_Game>.Instance.SpawnRandomObj(ObjectToSpawn, pos);
+        GameObject go = Singleton<PPRHD_Game>.Instance.SpawnRandomObj(ObjectToSpawn, pos);
         if (SpawnVFX)
         {
-            MELDEVO_VFX_tools.SpawnParticles(MELDEVO_VFX_tools.Data.Spawn, pos, Vector3.up);
+            PPRHD_VFX_tools.SpawnParticles(PPRHD_VFX_tools.Data.Spawn, pos, Vector3.up);
         }
         _spawnedObject = go;
         

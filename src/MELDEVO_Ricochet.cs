@@ -29,7 +29,7 @@ public static class MELDEVO_Ricochet
         {
             return true;
         }
-        MELDEVO_player_locomotion_rb player = Singleton<MELDEVO_player_locomotion_rb>.Instance;
+        PPRHD_player_locomotion_rb player = Singleton<PPRHD_player_locomotion_rb>.Instance;
         // Player tag, or any child of the player singleton. Without an instance only the tag check
         // applies.
         return collider.CompareTag("MELDEVO_PlayerTag") || (player && collider.transform.IsChildOf(player.transform));

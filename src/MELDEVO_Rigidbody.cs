@@ -51,7 +51,7 @@ public class MELDEVO_Rigidbody : MonoBehaviour, ISavable
     #region Lock or unlock check
 
     public BoxCollider stuckCollider;
-    public MELDEVO_Grabbable _Grabbable;
+    public PPRHD_Grabbable _Grabbable;
 
     private bool _kickedOnce = false;
 
@@ -62,13 +62,13 @@ public class MELDEVO_Rigidbody : MonoBehaviour, ISavable
         _rb = GetComponent<Rigidbody>();
         OnKicked.AddListener(OnBeingKicked);
         OnPickedUp.AddListener(OnBeingPickedUp);
-        if (GetComponent<MELDEVO_Grabbable>())
+        if (GetComponent<PPRHD_Grabbable>())
         {
-            _Grabbable = GetComponent<MELDEVO_Grabbable>();
+            _Grabbable = GetComponent<PPRHD_Grabbable>();
         }
 
         // AI bodies never deal collision damage.
-        if (TryGetComponent(out MELDEVO_AI_Health aiHealth))
+        if (TryGetComponent(out PPRHD_AI_Health aiHealth))
         {
             CanDamageOnCollision = false;
         }
@@ -196,7 +196,7 @@ public class MELDEVO_Rigidbody : MonoBehaviour, ISavable
 
     private Vector3 GetSpawnLoadOffset()
     {
-        if (TryGetComponent<MELDEVO_LootDropper_Corpse>(out _) || TryGetComponent<MELDEVO_Grabbable>(out _))
+        if (TryGetComponent<PPRHD_LootDropper_Corpse>(out _) || TryGetComponent<PPRHD_Grabbable>(out _))
             return new Vector3(0, 0.5f);
 
         return Vector3.zero;
@@ -369,12 +369,12 @@ public class MELDEVO_Rigidbody : MonoBehaviour, ISavable
 
         if (CanDamageOnCollision)
         {
-            if (other.rigidbody && other.rigidbody.GetComponent<MELDEVO_Health_Base>())
+            if (other.rigidbody && other.rigidbody.GetComponent<PPRHD_Health_Base>())
             {
-                var h = other.rigidbody.GetComponent<MELDEVO_Health_Base>();
+                var h = other.rigidbody.GetComponent<PPRHD_Health_Base>();
 
                 // The player never takes damage from props.
-                if (h is MELDEVO_Player_Health)
+                if (h is PPRHD_Player_Health)
                 {
                     return;
                 }
@@ -387,12 +387,12 @@ public class MELDEVO_Rigidbody : MonoBehaviour, ISavable
                 {
                     negative = Mathf.Clamp(negative, damageOnCollision.x, damageOnCollision.y);
                     // Any ongoing grab is released before the damage is dealt.
-                    if (DALDELOR.Scripts.ToolsEngine.Singleton<MELDEVO_GrabIt>.Instance.IsGrabbing)
+                    if (DALDELOR.Scripts.ToolsEngine.Singleton<PPRHD_GrabIt>.Instance.IsGrabbing)
                     {
-                        DALDELOR.Scripts.ToolsEngine.Singleton<MELDEVO_GrabIt>.Instance.Reset(true);
+                        DALDELOR.Scripts.ToolsEngine.Singleton<PPRHD_GrabIt>.Instance.Reset(true);
                     }
 
-                    h.Damage(new MELDEVO_Damage(
+                    h.Damage(new PPRHD_Damage(
                         negative, 
                         other.contacts[0].point,
                         other.contacts[0].normal * -1f, 
@@ -400,7 +400,7 @@ public class MELDEVO_Rigidbody : MonoBehaviour, ISavable
                         null, 
                         h.MyColliders[0],
                         false,
-                        MELDEVO_damage_type.HighImpactForce
+                        PPRHD_damage_type.HighImpactForce
                         ));
                 }
             }

@@ -5,11 +5,11 @@ using GarleRix.Scripting;
 using UnityEngine;
 using Zenject;
 
-public class MELDEVO_ScriptingEntity_base : BaseBehaviour, MELDEVO_Entity
+public class MELDEVO_ScriptingEntity_base : BaseBehaviour, PPRHD_Entity
 {
     [field: SerializeField] public string MELDEVO_EntityTag { get; set; }
 
-    [Inject] protected MELDEVO_player_locomotion_rb Player { get; private set; }
+    [Inject] protected PPRHD_player_locomotion_rb Player { get; private set; }
 
     protected float selectionSphereOffset = 0;
 

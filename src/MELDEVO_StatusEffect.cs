@@ -86,7 +86,7 @@ public class MELDEVO_StatusEffect
     }
 
     //объект (NPC/игрок/проп) погиб — снимаем эффект
-    public virtual void OnCarrierDied(MELDEVO_Damage damage)
+    public virtual void OnCarrierDied(PPRHD_Damage damage)
     {
         StopStatusEffect();
     }

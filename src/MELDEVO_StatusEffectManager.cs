@@ -24,8 +24,8 @@ public class MELDEVO_StatusEffectManager : MonoBehaviour
     //the fire tag the hud/overlay/fireDot key off (MELDEVO_StatusEffectPreset_Fire)
     public const string FireTag = "fire";
 
-    MELDEVO_Health_Base myHealth;
-    MELDEVO_player_locomotion_rb myPlayerLocomotionRb;
+    PPRHD_Health_Base myHealth;
+    PPRHD_player_locomotion_rb myPlayerLocomotionRb;
     AIAgent myAIAgent;
     Armor myArmor;
     //явный центр тела для пропа/чужого транcформа (в идеале ставить ObjectCenter)
@@ -52,7 +52,7 @@ public class MELDEVO_StatusEffectManager : MonoBehaviour
     /// Fire is blocked while the block timer counts down, or while SuppressFire is set and the
     /// player is not standing in hazard fire.
     /// </summary>
-    bool IsFireBlocked => _fireBlockTime > 0f || (SuppressFire && !MELDEVO_HazardSurface.IsPlayerInFire);
+    bool IsFireBlocked => _fireBlockTime > 0f || (SuppressFire && !PPRHD_HazardSurface.IsPlayerInFire);
 
     public void BlockFire(float duration)
     {
@@ -75,7 +75,7 @@ public class MELDEVO_StatusEffectManager : MonoBehaviour
     public List<Collider> CarrierColliders => myHealth != null ? myHealth.MyColliders : _collidersFallback;
 
     //игрок (взрыв/трупы/ветка дампера за отсутствием триггера)
-    public MELDEVO_player_locomotion_rb PlayerLocomotion => myPlayerLocomotionRb;
+    public PPRHD_player_locomotion_rb PlayerLocomotion => myPlayerLocomotionRb;
 
     /// <summary>
     /// Order is the override, then a child ObjectCenter, then a new child placed at the merged
@@ -109,7 +109,7 @@ public class MELDEVO_StatusEffectManager : MonoBehaviour
     /// </summary>
     void Start()
     {
-        myHealth = GetComponent<MELDEVO_Health_Base>();
+        myHealth = GetComponent<PPRHD_Health_Base>();
         TryGetComponent(out myPlayerLocomotionRb);
         TryGetComponent(out myAIAgent);
         TryGetComponent(out myArmor);
@@ -122,7 +122,7 @@ public class MELDEVO_StatusEffectManager : MonoBehaviour
 
         //gib-смерть врага/трупа — игрок может потерять горение
         if (myPlayerLocomotionRb != null)
-            MELDEVO_Entity_Health.OnGibbed += HandleGibbed;
+            PPRHD_Entity_Health.OnGibbed += HandleGibbed;
     }
 
     private void OnDestroy()
@@ -132,7 +132,7 @@ public class MELDEVO_StatusEffectManager : MonoBehaviour
 
         // Unsubscribing a handler that was never added is harmless for a C# event, so this needs
         // no player check.
-        MELDEVO_Entity_Health.OnGibbed -= HandleGibbed;
+        PPRHD_Entity_Health.OnGibbed -= HandleGibbed;
 
         //без осиротевших эффектов (VFX-дети, сфера тления на полу в огне) при смерти без shotorbody-пути
         for (int i = 0; i < statusEffectList.Count; i++)
@@ -146,7 +146,7 @@ public class MELDEVO_StatusEffectManager : MonoBehaviour
     public bool TryExtinguishFire()
     {
         // While the player stands in hazard fire, extinguishing always fails, even if burning.
-        if (MELDEVO_HazardSurface.IsPlayerInFire || !IsStatusEffectRunning(FireTag)) return false;
+        if (PPRHD_HazardSurface.IsPlayerInFire || !IsStatusEffectRunning(FireTag)) return false;
 
         RemoveStatusEffect(FireTag, extinguish: true);
         return true;
@@ -154,18 +154,18 @@ public class MELDEVO_StatusEffectManager : MonoBehaviour
 
 
     //gib врага/трупа оружием Eraser гасит огонь на игроке
-    void HandleGibbed(MELDEVO_Entity_Health gibbed, MELDEVO_Damage damage)
+    void HandleGibbed(PPRHD_Entity_Health gibbed, PPRHD_Damage damage)
     {
         // Only AI or corpse gibs caused by Eraser damage count.
-        if (gibbed is not MELDEVO_AI_Health && gibbed is not MELDEVO_Corpse) return;
-        if (damage == null || damage.DamageType != MELDEVO_damage_type.Eraser) return;
+        if (gibbed is not PPRHD_AI_Health && gibbed is not PPRHD_Corpse) return;
+        if (damage == null || damage.DamageType != PPRHD_damage_type.Eraser) return;
 
         if (TryExtinguishFire())
-            Singleton<MELDEVO_player_feedback>.Instance.DrawBloodOnScreen(GibExtinguishBloodSplats);
+            Singleton<PPRHD_player_feedback>.Instance.DrawBloodOnScreen(GibExtinguishBloodSplats);
     }
 
     //смерть носителя: список очищается, затем каждый эффект сам решает (OnCarrierDied)
-    void HandleCarrierDied(MELDEVO_Damage damage)
+    void HandleCarrierDied(PPRHD_Damage damage)
     {
         // This runs once per manager. The flag never resets, so later died events do nothing.
         if (_carrierDeathHandled) return;
@@ -176,13 +176,13 @@ public class MELDEVO_StatusEffectManager : MonoBehaviour
         MELDEVO_StatusEffect[] snapshot = statusEffectList.ToArray();
         statusEffectList.Clear();
 
-        bool isPlayer = myHealth is MELDEVO_Player_Health;
+        bool isPlayer = myHealth is PPRHD_Player_Health;
         foreach (MELDEVO_StatusEffect effect in snapshot)
         {
             if (effect == null) continue;
             effect.OnCarrierDied(damage);
             if (isPlayer)
-                Singleton<MELDEVO_UI_StatusEffectOverlay>.Instance.EnableGameObject(effect.myOverlayStyle, false);
+                Singleton<PPRHD_UI_StatusEffectOverlay>.Instance.EnableGameObject(effect.myOverlayStyle, false);
         }
     }
 
@@ -221,9 +221,9 @@ public class MELDEVO_StatusEffectManager : MonoBehaviour
 
                 //иммунитет к типу урона: огнезащита не поджигается,
                 //броня, поглощающая тип урона, не даёт наложить эффект этого типа
-                MELDEVO_damage_type damageType = ((StatusEffect_DOT)effect).DamageType;
+                PPRHD_damage_type damageType = ((StatusEffect_DOT)effect).DamageType;
                 if (myHealth != null && myHealth.DamageModifiers
-                    && damageType == MELDEVO_damage_type.Fire && myHealth.DamageModifiers.FireProtection)
+                    && damageType == PPRHD_damage_type.Fire && myHealth.DamageModifiers.FireProtection)
                     return;
                 if (myArmor != null && myArmor.NullifiesDamageType(damageType))
                     return;
@@ -248,7 +248,7 @@ public class MELDEVO_StatusEffectManager : MonoBehaviour
 
         effect.TimeToExist = effectPreset.TimeToExist;
         // On the player the lifetime is scaled, so 10 s with multiplier 0.5 gives 5 s.
-        if (myHealth is MELDEVO_Player_Health)
+        if (myHealth is PPRHD_Player_Health)
             effect.TimeToExist *= effectPreset.PlayerTimeToExistMp;
 
         effect.CanOnlyBeOne = effectPreset.CanOnlyBeOne;
@@ -269,8 +269,8 @@ public class MELDEVO_StatusEffectManager : MonoBehaviour
 
         statusEffectList.Add(effect);
 
-        if (myHealth is MELDEVO_Player_Health)
-            Singleton<MELDEVO_UI_StatusEffectOverlay>.Instance.EnableGameObject(effectPreset.OverlayStyle, true);
+        if (myHealth is PPRHD_Player_Health)
+            Singleton<PPRHD_UI_StatusEffectOverlay>.Instance.EnableGameObject(effectPreset.OverlayStyle, true);
     }
 
     //повторный огонь на горящем = перезапуск лайфтайма (а не игнор: CanOnlyBeOne не замораживает)
@@ -299,8 +299,8 @@ public class MELDEVO_StatusEffectManager : MonoBehaviour
             effect.StopStatusEffect();
             statusEffectList.Remove(effect);
 
-            if (myHealth is MELDEVO_Player_Health)
-                Singleton<MELDEVO_UI_StatusEffectOverlay>.Instance.EnableGameObject(effect.myOverlayStyle, false, extinguish);
+            if (myHealth is PPRHD_Player_Health)
+                Singleton<PPRHD_UI_StatusEffectOverlay>.Instance.EnableGameObject(effect.myOverlayStyle, false, extinguish);
 
         }
     }

@@ -15,8 +15,8 @@ public static class MELDEVO_StatusEffectSpread
         if (preset == null || radius <= 0f) return;
 
         // Without the raycasting singleton the mask is 0, which turns off the wall check below.
-        LayerMask transparentMask = Singleton<MELDEVO_raycasting_tools>.Instance != null
-            ? Singleton<MELDEVO_raycasting_tools>.Instance.CheckOnlyStaticGeometry : default;
+        LayerMask transparentMask = Singleton<PPRHD_raycasting_tools>.Instance != null
+            ? Singleton<PPRHD_raycasting_tools>.Instance.CheckOnlyStaticGeometry : default;
 
         // Trigger colliders are ignored, so only solid colliders can receive the spread.
         Collider[] hits = Physics.OverlapSphere(origin, radius, targetMask, QueryTriggerInteraction.Ignore);
@@ -53,7 +53,7 @@ public static class MELDEVO_StatusEffectSpread
         // the particle scale is about 3.45, and with no colliders the scale is 2.
         float bodySize = carrierColliders != null && carrierColliders.Count > 0
             ? carrierColliders[0].bounds.size.magnitude : 1f;
-        MELDEVO_VFX_tools.SpawnParticles(MELDEVO_VFX_tools.Data.StatusEffectFireEnd, center, Vector3.up, 1f + bodySize);
+        PPRHD_VFX_tools.SpawnParticles(PPRHD_VFX_tools.Data.StatusEffectFireEnd, center, Vector3.up, 1f + bodySize);
         // The death burst never sets the player alight.
         SpreadInRadius(center, radius, preset, preset.SpreadTargetMask, source, skipPlayer: true);
     }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using DALDELOR.Scripts;
 
 /// <summary>
 /// Keeps projectiles stuck on moving characters: each clip holds a body local position that gets
@@ -14,7 +15,7 @@ public class MELDEVO_StuckClips : MonoBehaviour
     /// </summary>
     private struct Entry
     {
-        public MELDEVO_Decal Clip;
+        public PPRHD_Decal Clip;
         public int Version;
         public Transform Target;
         public Vector3 LocalPosition;
@@ -137,7 +138,7 @@ public class MELDEVO_StuckClips : MonoBehaviour
     /// </summary>
     public static void Stick(GameObject clip, Transform body)
     {
-        if (!clip || !body || !clip.TryGetComponent(out MELDEVO_Decal decal))
+        if (!clip || !body || !clip.TryGetComponent(out PPRHD_Decal decal))
         {
             return;
         }
@@ -153,7 +154,7 @@ public class MELDEVO_StuckClips : MonoBehaviour
     /// </summary>
     public static void StickLocal(GameObject clip, Transform body, Vector3 localPosition, Quaternion localRotation)
     {
-        if (!clip || !body || !clip.TryGetComponent(out MELDEVO_Decal decal))
+        if (!clip || !body || !clip.TryGetComponent(out PPRHD_Decal decal))
         {
             return;
         }
@@ -210,13 +211,13 @@ public class MELDEVO_StuckClips : MonoBehaviour
         return sticker;
     }
 
-    private void Add(MELDEVO_Decal clip, Transform target)
+    private void Add(PPRHD_Decal clip, Transform target)
     {
         Transform projectile = clip.transform;
         Add(clip, target, target.InverseTransformPoint(projectile.position), Quaternion.Inverse(target.rotation) * projectile.rotation);
     }
 
-    private void Add(MELDEVO_Decal clip, Transform target, Vector3 localPosition, Quaternion localRotation)
+    private void Add(PPRHD_Decal clip, Transform target, Vector3 localPosition, Quaternion localRotation)
     {
         _entries.Add(new Entry
         {

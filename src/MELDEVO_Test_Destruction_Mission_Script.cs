@@ -6,7 +6,7 @@ using UnityEngine.AI;
 
 public class MELDEVO_Test_Destruction_Mission_Script : TalriRia_base
 {
-    public MELDEVO_Wave Zombie1;
+    public PPRHD_Wave Zombie1;
 
     private FlowScriptController _scriptController;
 
@@ -27,7 +27,7 @@ public class MELDEVO_Test_Destruction_Mission_Script : TalriRia_base
             {
                 // O spawns one chasing Zombie at each spawn point of Zombie1. Each point needs a
                 // MELDEVO_AI_Spawner.
-                var list = LS_SpawnerAI_SpawnEnemiesAndAttackPlayer(spawnPoint.transform.GetComponent<MELDEVO_AI_Spawner>(), MELDEVO_EnemyType.Zombie, 1);
+                var list = LS_SpawnerAI_SpawnEnemiesAndAttackPlayer(spawnPoint.transform.GetComponent<PPRHD_AI_Spawner>(), PPRHD_EnemyType.Zombie, 1);
             }
         }
 
@@ -36,7 +36,7 @@ public class MELDEVO_Test_Destruction_Mission_Script : TalriRia_base
             foreach (var spawnPoint in Zombie1.SpawnPoints)
             {
                 // P does the same with one Shooter per point.
-                var list = LS_SpawnerAI_SpawnEnemiesAndAttackPlayer(spawnPoint.transform.GetComponent<MELDEVO_AI_Spawner>(), MELDEVO_EnemyType.Shooter, 1);
+                var list = LS_SpawnerAI_SpawnEnemiesAndAttackPlayer(spawnPoint.transform.GetComponent<PPRHD_AI_Spawner>(), PPRHD_EnemyType.Shooter, 1);
             }
         }
         

@@ -10,6 +10,7 @@ using Scenes;
 using UnityEngine;
 using Zenject;
 using Options;
+using DALDELOR.Scripts.Weapons;
 
 public partial class MELDEVO_ThirdPersonView : BaseBehaviour
 {
@@ -28,10 +29,10 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
     private const float AimDistance = 1000f;
     private const float MinAimDistance = 0.05f;
 
-    private MELDEVO_ThirdPersonConfig _config;
-    private MELDEVO_player_camera _playerCamera;
-    private MELDEVO_player_locomotion_rb _player;
-    private MELDEVO_ThirdPersonModel _model;
+    private PPRHD_ThirdPersonConfig _config;
+    private PPRHD_player_camera _playerCamera;
+    private PPRHD_player_locomotion_rb _player;
+    private PPRHD_ThirdPersonModel _model;
     private int _modelLayer;
     private int _aimMask;
     private float _blend;
@@ -53,26 +54,26 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
 
     // The pencil's draw/hit presentation lives in the pencil ability and its
     // scripted action clips; the visible weapon changes are watched here.
-    private MELDEVO_ability_Pencil_Erase _pencilErase;
-    private readonly List<MELDEVO_ability_pencil_base> _pencilAbilities = new List<MELDEVO_ability_pencil_base>();
+    private PPRHD_ability_Pencil_Erase _pencilErase;
+    private readonly List<PPRHD_ability_pencil_base> _pencilAbilities = new List<PPRHD_ability_pencil_base>();
     private readonly List<int> _abilityDraws = new List<int>();
     private readonly List<int> _abilityHits = new List<int>();
-    private MELDEVO_WPN_Pencil _pencil;
+    private PPRHD_WPN_Pencil _pencil;
     private bool _pencilFound;
     private int _pencilDraws;
     private int _pencilHits;
-    private MELDEVO_weapon_type _shownWeapon = MELDEVO_weapon_type.None;
+    private PPRHD_weapon_type _shownWeapon = PPRHD_weapon_type.None;
     private bool _shownAkimbo;
     private bool _shadowOnly;
 
     // Radius of the sweep that keeps the pushed flashlight out of walls.
     private const float FlashlightProbeRadius = 0.1f;
-    private MELDEVO_ability_flashlight _flashlight;
+    private PPRHD_ability_flashlight _flashlight;
     private Light[] _flashlightLights;
 
     // Heal shows the model's syringe only while the heal ability is actually
     // running and showing it.
-    private MELDEVO_heal_ability _heal;
+    private PPRHD_heal_ability _heal;
 
     // Copies of the equipped gun's muzzle effects, parented to the model's
     // muzzle points.
@@ -84,7 +85,7 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
     }
 
     private readonly MuzzleCopy[] _muzzleCopies = new MuzzleCopy[2];
-    private MELDEVO_WPN_Shootable _muzzleGun;
+    private PPRHD_WPN_Shootable _muzzleGun;
     private readonly ChargeGun[] _chargeGuns = new ChargeGun[] { new ChargeGun(), new ChargeGun() };
     private readonly List<Renderer> _rendererBuffer = new List<Renderer>();
     private readonly List<Material> _materialBuffer = new List<Material>();
@@ -121,14 +122,14 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
     /// How many turns this weapon's spin should animate when switched to. Zero
     /// when the same weapon is already showing, or when its pose has no aim
     /// pose or aim hand.
-    public int EquipSpinTurns(MELDEVO_weapon_type weapon, bool akimbo)
+    public int EquipSpinTurns(PPRHD_weapon_type weapon, bool akimbo)
     {
         if (_config == null)
             return 0;
         if (_modelShown && _shownWeapon == weapon && _shownAkimbo == akimbo)
             return 0;
         var pose = _config.GetPoseSet(_config.GetPose(weapon));
-        if (pose == null || !pose.HasAimPose || pose.AimHand == MELDEVO_ThirdPersonModel.Hand.None)
+        if (pose == null || !pose.HasAimPose || pose.AimHand == PPRHD_ThirdPersonModel.Hand.None)
             return 0;
         return _config.EquipSpinTurns;
     }
@@ -136,8 +137,8 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
     protected override void Construct()
     {
         base.Construct();
-        _config = MELDEVO_ThirdPersonConfig.Instance;
-        _playerCamera = GetComponent<MELDEVO_player_camera>();
+        _config = PPRHD_ThirdPersonConfig.Instance;
+        _playerCamera = GetComponent<PPRHD_player_camera>();
 
         _modelLayer = LayerMask.NameToLayer("MELDEVO_Player");
 
@@ -147,7 +148,7 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
 
     private void Start()
     {
-        _player = Singleton<MELDEVO_player_locomotion_rb>.Instance;
+        _player = Singleton<PPRHD_player_locomotion_rb>.Instance;
         if (_player != null)
         {
             // Aim rays hit both aimable layers and ground, so the body can aim at floors as well.
@@ -161,13 +162,13 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
             _subscribed = true;
         }
 
-        MELDEVO_Player_Health.OnPlayerGetsHit.AddListener(OnPlayerHit);
+        PPRHD_Player_Health.OnPlayerGetsHit.AddListener(OnPlayerHit);
 
         // The sink itself rejects anything the model is not showing.
-        MELDEVO_WPN_Shootable.MuzzlePlayed += OnMuzzlePlayed;
+        PPRHD_WPN_Shootable.MuzzlePlayed += OnMuzzlePlayed;
         // This is one static hook shared by all guns. OnDestroy clears it only while it still
         // points at this instance.
-        MELDEVO_WPN_Shootable.ThirdPersonShellPoint = GetShellPoint;
+        PPRHD_WPN_Shootable.ThirdPersonShellPoint = GetShellPoint;
     }
 
     protected override void OnDestroy()
@@ -177,10 +178,10 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
             _playerCamera.Recoil.Fired -= OnFired;
         if (_player != null)
             _player.Jumped -= OnJumped;
-        MELDEVO_Player_Health.OnPlayerGetsHit.RemoveListener(OnPlayerHit);
-        MELDEVO_WPN_Shootable.MuzzlePlayed -= OnMuzzlePlayed;
-        if (MELDEVO_WPN_Shootable.ThirdPersonShellPoint?.Target == this)
-            MELDEVO_WPN_Shootable.ThirdPersonShellPoint = null;
+        PPRHD_Player_Health.OnPlayerGetsHit.RemoveListener(OnPlayerHit);
+        PPRHD_WPN_Shootable.MuzzlePlayed -= OnMuzzlePlayed;
+        if (PPRHD_WPN_Shootable.ThirdPersonShellPoint?.Target == this)
+            PPRHD_WPN_Shootable.ThirdPersonShellPoint = null;
         if (_model != null)
             Destroy(_model.gameObject);
 
@@ -205,7 +206,7 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
         }
 
         // Holding fire counts as shooting for the model's aim pose.
-        var weapons = Singleton<MELDEVO_player_weapon_manager>.Instance;
+        var weapons = Singleton<PPRHD_player_weapon_manager>.Instance;
         if (weapons != null && weapons.FireHeld && _input.GameplayEnabled)
         {
             _lastActionTime = Time.time;
@@ -375,7 +376,7 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
     {
         if (_flashlight == null)
         {
-            _flashlight = _abilities?.Get<MELDEVO_ability_flashlight>();
+            _flashlight = _abilities?.Get<PPRHD_ability_flashlight>();
             _flashlightLights = null;
             if (_flashlight == null)
                 return;
@@ -476,7 +477,7 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
 
         if (_model == null)
         {
-            _model = MELDEVO_ThirdPersonModel.Create("MELDEVO_ThirdPersonModel", _config);
+            _model = PPRHD_ThirdPersonModel.Create("MELDEVO_ThirdPersonModel", _config);
             _model.SetFloorMask((int)_player.whatIsGround);
         }
 
@@ -524,13 +525,13 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
         // Running Draw, Eraze or Hit actions keep the pencil pose until they finish, even after
         // the counters stop changing.
         var pencilPose = pencilDrew || pencilErased || abilityErasing || pencilClause
-            || _model.IsActionPlaying(MELDEVO_ThirdPersonAction.Draw)
-            || _model.IsActionPlaying(MELDEVO_ThirdPersonAction.Eraze)
-            || _model.IsActionPlaying(MELDEVO_ThirdPersonAction.Hit);
+            || _model.IsActionPlaying(PPRHD_ThirdPersonAction.Draw)
+            || _model.IsActionPlaying(PPRHD_ThirdPersonAction.Eraze)
+            || _model.IsActionPlaying(PPRHD_ThirdPersonAction.Hit);
 
         var pose = pencilPose
-            ? MELDEVO_weapon_type.Pencil
-            : weapon != null ? weapon.myWeaponType : MELDEVO_weapon_type.None;
+            ? PPRHD_weapon_type.Pencil
+            : weapon != null ? weapon.myWeaponType : PPRHD_weapon_type.None;
         _shownWeapon = pose;
         _model.SetPose(_config.GetPose(pose));
         _model.SetWeapon(pose);
@@ -548,10 +549,10 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
         }
 
         if (pencilDrew)
-            _model.PlayAction(MELDEVO_ThirdPersonAction.Draw);
+            _model.PlayAction(PPRHD_ThirdPersonAction.Draw);
 
         if (pencilErased)
-            _model.PlayAction(MELDEVO_ThirdPersonAction.Hit);
+            _model.PlayAction(PPRHD_ThirdPersonAction.Hit);
 
         // Held, not replayed: the erase action lasts as long as the ability runs.
         if (abilityErasing)
@@ -560,7 +561,7 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
             _lastShotTime = Time.time;
         }
 
-        _model.HoldAction(MELDEVO_ThirdPersonAction.Eraze, abilityErasing);
+        _model.HoldAction(PPRHD_ThirdPersonAction.Eraze, abilityErasing);
 
         // The weapon's spin turns, none while the pencil pose is shown.
         var spin = weapon != null && !pencilPose ? weapon.SpinTurns : 0f;
@@ -600,10 +601,10 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
         _model.SetShadowOnly(shadowOnly);
         _shadowOnly = shadowOnly;
         // The pencil pose hides the railgun glow even while a railgun is equipped.
-        UpdateChargeGlow(pencilPose ? null : weapon as MELDEVO_WPN_Railgun);
+        UpdateChargeGlow(pencilPose ? null : weapon as PPRHD_WPN_Railgun);
     }
 
-    private void UpdateChargeGlow(MELDEVO_WPN_Railgun railgun)
+    private void UpdateChargeGlow(PPRHD_WPN_Railgun railgun)
     {
         // The glow is applied only while the model shows a railgun and the gun has a body material
         // to match.
@@ -615,7 +616,7 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
             GlowGun(railgun, true);
     }
 
-    private void FindChargeParts(ChargeGun parts, Transform gun, MELDEVO_WPN_Railgun railgun)
+    private void FindChargeParts(ChargeGun parts, Transform gun, PPRHD_WPN_Railgun railgun)
     {
         parts.Gun = gun;
         parts.Bodies.Clear();
@@ -656,7 +657,7 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
         _materialBuffer.Clear();
     }
 
-    private Renderer GetMeter(Transform point, MELDEVO_WPN_Railgun railgun)
+    private Renderer GetMeter(Transform point, PPRHD_WPN_Railgun railgun)
     {
         // An existing meter is reused, so repeated searches never stack a second meter under a
         // point.
@@ -740,17 +741,17 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
         {
             foreach (var ability in abilities)
             {
-                if (ability is not MELDEVO_ability_pencil_base pencilAbility)
+                if (ability is not PPRHD_ability_pencil_base pencilAbility)
                     continue;
                 _pencilAbilities.Add(pencilAbility);
                 _abilityDraws.Add(pencilAbility.DrawCount);
                 _abilityHits.Add(pencilAbility.HitCount);
-                if (pencilAbility is MELDEVO_ability_Pencil_Erase erase)
+                if (pencilAbility is PPRHD_ability_Pencil_Erase erase)
                     _pencilErase = erase;
             }
         }
 
-        _pencil = _weapons.Get(MELDEVO_weapon_type.Pencil) as MELDEVO_WPN_Pencil;
+        _pencil = _weapons.Get(PPRHD_weapon_type.Pencil) as PPRHD_WPN_Pencil;
 
         _pencilDraws = _pencil != null ? _pencil.DrawCount : 0;
         _pencilHits = _pencil != null ? _pencil.HitCount : 0;
@@ -782,7 +783,7 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
         _pencilFound = false;
         // With no weapon shown, the muzzle and shell sinks reject every gun, and EquipSpinTurns no
         // longer treats the weapon as already showing.
-        _shownWeapon = MELDEVO_weapon_type.None;
+        _shownWeapon = PPRHD_weapon_type.None;
 
         if (!_modelShown)
             return;
@@ -804,7 +805,7 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
     {
         if (_heal == null)
         {
-            _heal = _abilities?.Get<MELDEVO_heal_ability>();
+            _heal = _abilities?.Get<PPRHD_heal_ability>();
             if (_heal == null)
                 return false;
         }
@@ -860,16 +861,16 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
         {
             // AltShot is used only when the model has that action. Otherwise alternate fire plays
             // the normal shot.
-            var action = weapon.ShootsAlt && _model.HasAction(MELDEVO_ThirdPersonAction.AltShot)
-                ? MELDEVO_ThirdPersonAction.AltShot
-                : MELDEVO_ThirdPersonAction.Shot;
+            var action = weapon.ShootsAlt && _model.HasAction(PPRHD_ThirdPersonAction.AltShot)
+                ? PPRHD_ThirdPersonAction.AltShot
+                : PPRHD_ThirdPersonAction.Shot;
             _model.PlayAction(action, alternates, doubleBarrel, PlayerBuffs.FireRateMultiplier);
         }
     }
 
     /// Plays a copy of the equipped gun's muzzle effect on the model, but only
     /// for the weapon the model is actually showing.
-    private void OnMuzzlePlayed(MELDEVO_WPN_Shootable gun, bool left, bool withFlash)
+    private void OnMuzzlePlayed(PPRHD_WPN_Shootable gun, bool left, bool withFlash)
     {
         // Effects play only for the equipped gun that matches the shown weapon, while the model is
         // fully visible.
@@ -913,7 +914,7 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
             copy.Flash.Play();
     }
 
-    private bool GetShellPoint(MELDEVO_WPN_Shootable gun, bool left, out Transform point, out Vector3 viewer)
+    private bool GetShellPoint(PPRHD_WPN_Shootable gun, bool left, out Transform point, out Vector3 viewer)
     {
         point = null;
         viewer = default;
@@ -929,7 +930,7 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
 
     /// Copies the gun's muzzle particle part and flash under an inactive root
     /// on the model's layer; null when the gun has neither.
-    private MuzzleCopy CopyMuzzle(MELDEVO_WPN_Shootable gun)
+    private MuzzleCopy CopyMuzzle(PPRHD_WPN_Shootable gun)
     {
         if (gun.firepointMuzzle == null && gun.muzzleFlash == null)
             return null;

@@ -42,7 +42,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
 
     [Inject] private LoreMap _loreMap;
 
-    [Inject] private MELDEVO_UI _ui;
+    [Inject] private PPRHD_UI _ui;
 
     [Inject] private DialogPopup _dialogPopup;
 
@@ -201,7 +201,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
     {
         // Only the player's locomotion root counts. Tracking that root object stops several child
         // colliders from firing enter more than once.
-        if (!IsPrewarming && other.TryGetComponentInParent(out MELDEVO_player_locomotion_rb playerController, false))
+        if (!IsPrewarming && other.TryGetComponentInParent(out PPRHD_player_locomotion_rb playerController, false))
         {
             if (playerController != null && !GameObjectsInTheTrigger.Contains(playerController.gameObject))
                 TriggerEnterObject(playerController.gameObject);
@@ -231,7 +231,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
         #region Lore
         if (LoreNodeId != "")
         {
-           MELDEVO_Game.Instance.UnlockLore(LoreNodeId, true, true);
+           PPRHD_Game.Instance.UnlockLore(LoreNodeId, true, true);
         }
         #endregion
 
@@ -243,9 +243,9 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
         if (PsychoSprites.Count > 0)
         {
             if (PsychoFastSwitch)
-                MELDEVO_UI.Instance.StartPsychoMode(-1, PsychoSprites, null, true);
+                PPRHD_UI.Instance.StartPsychoMode(-1, PsychoSprites, null, true);
             else
-                MELDEVO_UI.Instance.StartPsychoMode(-1, PsychoSprites);
+                PPRHD_UI.Instance.StartPsychoMode(-1, PsychoSprites);
         }
         #endregion
 
@@ -270,7 +270,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
         {
             state.CinematicPlayed = true;
             if (gameOptions.ShowCinematics)
-                MELDEVO_Game.Instance.PlayCinematic(PlayCinematic, EndLevelOnCinematicEnd);
+                PPRHD_Game.Instance.PlayCinematic(PlayCinematic, EndLevelOnCinematicEnd);
             else
             {
                 if (EndLevelOnCinematicEnd)
@@ -282,7 +282,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
         if (PlayAudioTape && !state.CinematicPlayed)
         {
             state.CinematicPlayed = true;
-            MELDEVO_Game.Instance.PlayAudioTape(PlayAudioTape);
+            PPRHD_Game.Instance.PlayAudioTape(PlayAudioTape);
         }
 
         // The plain secret marker is swapped for a done marker, and the secret is counted once.
@@ -294,7 +294,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
             state.SecretTriggeredOnce = true;
 
             _ui.MessengerSecretFound.DrawMessageStory("secret_found");
-            MELDEVO_Game.Instance.CountSecret(true, SecretTag);
+            PPRHD_Game.Instance.CountSecret(true, SecretTag);
         }
 
         if (PlayerInTriggerShowText != "")
@@ -312,49 +312,49 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
             if(ShowTextOnlyWhenInTrigger)
                 _ui.ShowStoryTriggerBoxText(PlayerInTriggerShowText);
             else
-                MELDEVO_player_feedback.Instance.DrawMessageStory(PlayerInTriggerShowText);
+                PPRHD_player_feedback.Instance.DrawMessageStory(PlayerInTriggerShowText);
         }
 
         if (IsStragneZoneEnter)
         {
-            MELDEVO_player_locomotion_rb.Instance.IsInStrangeZone = true;
+            PPRHD_player_locomotion_rb.Instance.IsInStrangeZone = true;
 
             if (_abilities.Get(AbilityType.Flashlight).TryStopAbility())
-                MELDEVO_Music.Instance.PlaySound("event:/SFX/Level/Electricity/ElectricSpark");
+                PPRHD_Music.Instance.PlaySound("event:/SFX/Level/Electricity/ElectricSpark");
 
             // The default message is used only when no trigger text is configured.
             if(PlayerInTriggerShowText == "")
-                MELDEVO_player_feedback.Instance.DrawMessageStory("You broke your flashlight...");
+                PPRHD_player_feedback.Instance.DrawMessageStory("You broke your flashlight...");
         }
 
         if (IsStragneZoneExit)
         {
-            MELDEVO_player_locomotion_rb.Instance.IsInStrangeZone = false;
+            PPRHD_player_locomotion_rb.Instance.IsInStrangeZone = false;
 
             if (PlayerInTriggerShowText == "")
-                MELDEVO_player_feedback.Instance.DrawMessageStory("You found a spare flashlight");
+                PPRHD_player_feedback.Instance.DrawMessageStory("You found a spare flashlight");
         }
 
         if (FlashlightFlickeringZoneEnter)
         {
-            ((MELDEVO_ability_flashlight)MELDEVO_player_ability_manager.Instance.Get(AbilityType.Flashlight)).CanFlicker(true);
+            ((PPRHD_ability_flashlight)PPRHD_player_ability_manager.Instance.Get(AbilityType.Flashlight)).CanFlicker(true);
         }
 
         if (FlashlightFlickeringZoneExit)
         {
-            ((MELDEVO_ability_flashlight)MELDEVO_player_ability_manager.Instance.Get(AbilityType.Flashlight)).CanFlicker(false);
+            ((PPRHD_ability_flashlight)PPRHD_player_ability_manager.Instance.Get(AbilityType.Flashlight)).CanFlicker(false);
         }
 
         if (ForceFlashlightFlicker)
         {
-            ((MELDEVO_ability_flashlight)MELDEVO_player_ability_manager.Instance.Get(AbilityType.Flashlight)).Flickering(true);
+            ((PPRHD_ability_flashlight)PPRHD_player_ability_manager.Instance.Get(AbilityType.Flashlight)).Flickering(true);
         }
 
         if (ForceJumpIfSliding)
         {
-            if (MELDEVO_player_locomotion_rb.Instance.IsSlidingForAFewSec)
+            if (PPRHD_player_locomotion_rb.Instance.IsSlidingForAFewSec)
             {
-                MELDEVO_player_locomotion_rb.Instance.ManualJump(1.5f, 0);
+                PPRHD_player_locomotion_rb.Instance.ManualJump(1.5f, 0);
 
                 GameSounds.Instance.PlayOneShot("event:/SFX/Player/CriticalHit", transform.position);
                 GameSounds.Instance.PlayOneShot("event:/SFX/Player/Jump", transform.position);
@@ -364,7 +364,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
 
         if (ForceStopSliding)
         {
-            MELDEVO_player_locomotion_rb.Instance.EnableDisableSlide(false);
+            PPRHD_player_locomotion_rb.Instance.EnableDisableSlide(false);
         }
 
         // Nothing happens while the track is 0. A nonzero region parameter only updates that
@@ -407,15 +407,15 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
         {
             _levelInfo.NextLevel = NextLevel;
         }
-        MELDEVO_Game.Instance.Victory();
+        PPRHD_Game.Instance.Victory();
     }
 
     private void OnTriggerExit(Collider other)
     {
         // The player is matched by the same root object that was stored on enter.
-        if (other.GetComponentInParent<MELDEVO_player_locomotion_rb>() && GameObjectsInTheTrigger.Contains(other.GetComponentInParent<MELDEVO_player_locomotion_rb>().gameObject))
+        if (other.GetComponentInParent<PPRHD_player_locomotion_rb>() && GameObjectsInTheTrigger.Contains(other.GetComponentInParent<PPRHD_player_locomotion_rb>().gameObject))
         {
-            TriggerExitObject(other.GetComponentInParent<MELDEVO_player_locomotion_rb>().gameObject);
+            TriggerExitObject(other.GetComponentInParent<PPRHD_player_locomotion_rb>().gameObject);
         }
     }
 
@@ -482,7 +482,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
         if (IsSecret && Vector3.Distance(player.Transform.position, transform.position) <= 15 && !state.Explored)
         {
             state.Explored = true;
-            if (MELDEVO_Game.Instance.IsSecretCounted(SecretTag))
+            if (PPRHD_Game.Instance.IsSecretCounted(SecretTag))
                 mapManager.AddMapMarker(gameObject, transform.GetObjectCenter(), MapManager.MarkerType.SecretDone);
             else
                 mapManager.AddMapMarker(gameObject, transform.GetObjectCenter(), MapManager.MarkerType.Secret);

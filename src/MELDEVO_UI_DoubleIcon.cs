@@ -30,7 +30,7 @@ public class MELDEVO_UI_DoubleIcon : BaseMeshEffect
         Double
     }
 
-    private MELDEVO_weapon_type _weapon;
+    private PPRHD_weapon_type _weapon;
     private MELDEVO_UI_DoubleIconLayout.Look _look;
     private Mode _mode;
 
@@ -55,7 +55,7 @@ public class MELDEVO_UI_DoubleIcon : BaseMeshEffect
     /// <summary>
     /// Ставит вид иконке. Иконка без эффекта получает его только при неодиночном виде.
     /// </summary>
-    public static void Apply(Image icon, MELDEVO_weapon_type weapon, Mode mode, bool animate = false)
+    public static void Apply(Image icon, PPRHD_weapon_type weapon, Mode mode, bool animate = false)
     {
         if (icon == null)
             return;
@@ -80,7 +80,7 @@ public class MELDEVO_UI_DoubleIcon : BaseMeshEffect
     /// Новый вид: раскладка перечитывается только при смене оружия;
     /// переход - слайд, затемнение фона, толчок по размеру.
     /// </summary>
-    public void Set(MELDEVO_weapon_type weapon, Mode mode, bool animate = false)
+    public void Set(PPRHD_weapon_type weapon, Mode mode, bool animate = false)
     {
         // A null _look forces the first load, even when weapon equals the field's default value.
         bool lookChanged = _look == null || weapon != _weapon;

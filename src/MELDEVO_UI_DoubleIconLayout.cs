@@ -78,18 +78,18 @@ public class MELDEVO_UI_DoubleIconLayout : MonoBehaviour
     [SerializeField]
     private float _punchElasticity = 0.5f;
 
-    private static readonly Dictionary<MELDEVO_weapon_type, Look> _looks = new Dictionary<MELDEVO_weapon_type, Look>();
+    private static readonly Dictionary<PPRHD_weapon_type, Look> _looks = new Dictionary<PPRHD_weapon_type, Look>();
 
     /// <summary>
     /// Вид для оружия, собирается один раз и кешируется.
     /// </summary>
-    public static Look Get(MELDEVO_weapon_type weapon)
+    public static Look Get(PPRHD_weapon_type weapon)
     {
         if (_looks.TryGetValue(weapon, out Look look))
             return look;
 
         // Pistol45 never loads a prefab and always uses the default look.
-        var layout = weapon == MELDEVO_weapon_type.Pistol45
+        var layout = weapon == PPRHD_weapon_type.Pistol45
             ? null
             : Resources.Load<MELDEVO_UI_DoubleIconLayout>(ResourcesFolder + weapon);
 

@@ -61,7 +61,7 @@ public class MELDEVO_UI_GhostFlightBar : MonoBehaviour
 
     private void LateUpdate()
     {
-        var player = DALDELOR.Scripts.ToolsEngine.Singleton<MELDEVO_player_locomotion_rb>.Instance;
+        var player = DALDELOR.Scripts.ToolsEngine.Singleton<PPRHD_player_locomotion_rb>.Instance;
         // Without a player instance, the bar stays hidden.
         bool show = player != null && player.IsGhostFlight;
 

@@ -4,7 +4,7 @@ using FMOD.Studio;
 using UnityTimer;
 using DALDELOR.Scripts.ToolsEngine;
 
-public class MELDEVO_WPN_Melee : MELDEVO_WPN_Base
+public class MELDEVO_WPN_Melee : PPRHD_WPN_Base
 {
     public float damageAmount = 1.0f;
     public Collider meleeCollider;
@@ -20,7 +20,7 @@ public class MELDEVO_WPN_Melee : MELDEVO_WPN_Base
         // The collider only deals damage during the swing window.
         meleeCollider.enabled = false;
         OnFireEnded.AddListener(disableMeleeCollider);
-        MELDEVO_wpn_melee_collider collider = meleeCollider.GetComponent<MELDEVO_wpn_melee_collider>();
+        PPRHD_wpn_melee_collider collider = meleeCollider.GetComponent<PPRHD_wpn_melee_collider>();
         // Copied once here. Later changes to these fields do not reach the collider.
         collider.damageAmount = damageAmount;
         collider.forceAmount = forceAmount;

@@ -8,8 +8,9 @@ using DALDELOR.Scripts.ToolsEngine;
 using Progress;
 using UnityEngine;
 using Zenject;
+using DALDELOR.Scripts.Weapons;
 
-public class MELDEVO_WPN_RocketLauncher : MELDEVO_WPN_Shootable
+public class MELDEVO_WPN_RocketLauncher : PPRHD_WPN_Shootable
 {
  [Inject] private IGameProfile _flameProfile;
 
@@ -107,7 +108,7 @@ public class MELDEVO_WPN_RocketLauncher : MELDEVO_WPN_Shootable
 
  private struct FlameTarget
  {
-  public MELDEVO_Health_Base Health;
+  public PPRHD_Health_Base Health;
   public MELDEVO_StatusEffectManager Effects;
  }
 
@@ -117,9 +118,9 @@ public class MELDEVO_WPN_RocketLauncher : MELDEVO_WPN_Shootable
  private readonly List<FlameBlob> _blobs = new List<FlameBlob>(64);
  private readonly Stack<FlameBlob> _freeBlobs = new Stack<FlameBlob>(64);
  private readonly Dictionary<Collider, FlameTarget> _targets = new Dictionary<Collider, FlameTarget>(64);
- private readonly Dictionary<MELDEVO_Health_Base, PendingBurn> _burns = new Dictionary<MELDEVO_Health_Base, PendingBurn>(16);
+ private readonly Dictionary<PPRHD_Health_Base, PendingBurn> _burns = new Dictionary<PPRHD_Health_Base, PendingBurn>(16);
  private readonly Stack<PendingBurn> _freeBurns = new Stack<PendingBurn>(16);
- private readonly List<MELDEVO_Health_Base> _finishedBurns = new List<MELDEVO_Health_Base>(16);
+ private readonly List<PPRHD_Health_Base> _finishedBurns = new List<PPRHD_Health_Base>(16);
  private readonly RaycastHit[] _hits = new RaycastHit[16];
  private bool _flameHeld;
  private bool _altFireHeld;
@@ -137,9 +138,9 @@ public class MELDEVO_WPN_RocketLauncher : MELDEVO_WPN_Shootable
  /// input the stale held flag stops the stream a frame later.
  /// </summary>
  private bool FlameHeld => _flameHeld && Time.frameCount - _flameInputFrame <= 1;
- private bool HasFlameFuel => infiniteAmmo || Singleton<MELDEVO_player_inventory>.Instance.GetResourceAmount(myAmmoType) > 0f;
+ private bool HasFlameFuel => infiniteAmmo || Singleton<PPRHD_player_inventory>.Instance.GetResourceAmount(myAmmoType) > 0f;
  private bool IsFlameReady => Input.CameraEnabled && canBeFired && IsEquiped
-                              && Singleton<MELDEVO_player_weapon_manager>.Instance.EquippedWeapon == this;
+                              && Singleton<PPRHD_player_weapon_manager>.Instance.EquippedWeapon == this;
 
  protected override void Start()
  {
@@ -208,9 +209,9 @@ public class MELDEVO_WPN_RocketLauncher : MELDEVO_WPN_Shootable
  protected override void FireAction2() { }
 
  //отражение огня игнорируется
- public override void OnReflected(MELDEVO_Damage damage, Vector3 direction, MELDEVO_Health_Base health)
+ public override void OnReflected(PPRHD_Damage damage, Vector3 direction, PPRHD_Health_Base health)
  {
-  if (damage.DamageType == MELDEVO_damage_type.Fire) return;
+  if (damage.DamageType == PPRHD_damage_type.Fire) return;
   base.OnReflected(damage, direction, health);
  }
 
@@ -250,7 +251,7 @@ public class MELDEVO_WPN_RocketLauncher : MELDEVO_WPN_Shootable
   _flameEmitDebt = 1f;
   _nextFlameShakeTime = 0f;
   _nextFlameAlarmTime = 0f;
-  Singleton<MELDEVO_ComboMeter>.Instance.OnWeaponUsed(myWeaponType);
+  Singleton<PPRHD_ComboMeter>.Instance.OnWeaponUsed(myWeaponType);
   if (!string.IsNullOrEmpty(flameStartSound)) GameSounds.Instance.PlayOneShot(flameStartSound, default, false);
   if (!string.IsNullOrEmpty(flameLoopSound))
   {
@@ -270,8 +271,8 @@ public class MELDEVO_WPN_RocketLauncher : MELDEVO_WPN_Shootable
  {
   _flameEmptyShown = true;
   GameSounds.Instance.PlayOneShot(EmptySound, default, false);
-  Singleton<MELDEVO_player_feedback>.Instance.DrawMessageGameplay("no_ammo", false, true);
-  Singleton<MELDEVO_player_weapon_manager>.Instance.TryToFindAndEquipWeaponWithAmmo();
+  Singleton<PPRHD_player_feedback>.Instance.DrawMessageGameplay("no_ammo", false, true);
+  Singleton<PPRHD_player_weapon_manager>.Instance.TryToFindAndEquipWeaponWithAmmo();
  }
 
  private void ClearFlame()
@@ -346,7 +347,7 @@ public class MELDEVO_WPN_RocketLauncher : MELDEVO_WPN_Shootable
  private bool SpendFuel(int guns)
  {
   if (infiniteAmmo) return true;
-  MELDEVO_player_inventory inventory = Singleton<MELDEVO_player_inventory>.Instance;
+  PPRHD_player_inventory inventory = Singleton<PPRHD_player_inventory>.Instance;
   float fullBefore = inventory.GetResourceAmount(myAmmoType);
   // Only an already empty supply refuses a blob, so the last blob may cost less than its full
   // price.
@@ -365,7 +366,7 @@ public class MELDEVO_WPN_RocketLauncher : MELDEVO_WPN_Shootable
   }
   // The warning shows only on the step whose whole part drops from above 2 to exactly 2.
   if (Mathf.FloorToInt(fullBefore) > 2 && Mathf.FloorToInt(inventory.GetResourceAmount(myAmmoType)) == 2)
-   Singleton<MELDEVO_player_feedback>.Instance.DrawMessageGameplay("low_ammo", false, true);
+   Singleton<PPRHD_player_feedback>.Instance.DrawMessageGameplay("low_ammo", false, true);
   return true;
  }
 
@@ -509,7 +510,7 @@ public class MELDEVO_WPN_RocketLauncher : MELDEVO_WPN_Shootable
 
   PendingBurn burn = AddBurn(target.Health, collider, point, direction);
   //дым от врага показывает, что огонь по нему попадает
-  if (target.Health is MELDEVO_AI_Health) HitSmoke(burn, collider, point, direction);
+  if (target.Health is PPRHD_AI_Health) HitSmoke(burn, collider, point, direction);
  }
 
  //дым от одной цели идёт не чаще flameHitSmokeRate клубов в секунду
@@ -539,13 +540,13 @@ public class MELDEVO_WPN_RocketLauncher : MELDEVO_WPN_Shootable
   if (_targets.TryGetValue(collider, out FlameTarget target)) return target;
   // Cleared whole at the limit to bound its size. Lookups that found nothing are cached too.
   if (_targets.Count >= MaxCachedTargets) _targets.Clear();
-  target.Health = collider.GetComponentInParent<MELDEVO_Health_Base>();
+  target.Health = collider.GetComponentInParent<PPRHD_Health_Base>();
   target.Effects = collider.GetComponentInParent<MELDEVO_StatusEffectManager>();
   _targets[collider] = target;
   return target;
  }
 
- private PendingBurn AddBurn(MELDEVO_Health_Base health, Collider collider, Vector3 point, Vector3 direction)
+ private PendingBurn AddBurn(PPRHD_Health_Base health, Collider collider, Vector3 point, Vector3 direction)
  {
   if (!_burns.TryGetValue(health, out PendingBurn burn))
   {
@@ -569,9 +570,9 @@ public class MELDEVO_WPN_RocketLauncher : MELDEVO_WPN_Shootable
   if (_burns.Count == 0) return;
   float time = Time.time;
   _finishedBurns.Clear();
-  foreach (KeyValuePair<MELDEVO_Health_Base, PendingBurn> pair in _burns)
+  foreach (KeyValuePair<PPRHD_Health_Base, PendingBurn> pair in _burns)
   {
-   MELDEVO_Health_Base health = pair.Key;
+   PPRHD_Health_Base health = pair.Key;
    PendingBurn burn = pair.Value;
    if (!health || health.IsDead)
    {
@@ -591,39 +592,39 @@ public class MELDEVO_WPN_RocketLauncher : MELDEVO_WPN_Shootable
    DealFlameDamage(health, burn, amount);
   }
   // Removal is deferred because the dictionary cannot change while it is enumerated.
-  foreach (MELDEVO_Health_Base health in _finishedBurns)
+  foreach (PPRHD_Health_Base health in _finishedBurns)
   {
    _freeBurns.Push(_burns[health]);
    _burns.Remove(health);
   }
  }
 
- private void DealFlameDamage(MELDEVO_Health_Base health, PendingBurn burn, float amount)
+ private void DealFlameDamage(PPRHD_Health_Base health, PendingBurn burn, float amount)
  {
   if (_flameProfile != null && _flameProfile.CurrentCharacter == CharacterType.Hp1) amount *= 4f;
-  if (MELDEVO_Game.OverworlderHealDamageActive) amount *= MELDEVO_Game.OverworlderDamageMp;
+  if (PPRHD_Game.OverworlderHealDamageActive) amount *= PPRHD_Game.OverworlderDamageMp;
   amount *= PlayerBuffs.DamageMultiplier;
   if (!health.Immortal)
   {
    // Tested with the final amount so the shake marks the tick that kills. Immortal bodies get
    // neither shake nor hitmarker.
    if (health.HealthAmount - amount <= 0f)
-    Singleton<MELDEVO_player_feedback>.Instance.ShakeSmall(health.transform.position);
-   Singleton<MELDEVO_player_feedback>.Instance.show_hitmarker();
+    Singleton<PPRHD_player_feedback>.Instance.ShakeSmall(health.transform.position);
+   Singleton<PPRHD_player_feedback>.Instance.show_hitmarker();
   }
-  MELDEVO_Damage damage = new MELDEVO_Damage
+  PPRHD_Damage damage = new PPRHD_Damage
   {
    DamageAmount = amount,
    HitPosition = burn.Point,
    HitDirection = burn.Direction,
    HitForce = 0f,
-   Attacker = Singleton<MELDEVO_player_locomotion_rb>.Instance.gameObject,
-   DamageType = MELDEVO_damage_type.Fire,
+   Attacker = Singleton<PPRHD_player_locomotion_rb>.Instance.gameObject,
+   DamageType = PPRHD_damage_type.Fire,
    HitCollider = burn.Collider,
    UsedWeapon = this
   };
   health.Damage(damage);
   if (!string.IsNullOrEmpty(flameHitSound)) GameSounds.Instance.PlayOneShot(flameHitSound, burn.Point, false);
-  if (health is MELDEVO_AI_Health) OnPlayerHitAI?.Dispatch();
+  if (health is PPRHD_AI_Health) OnPlayerHitAI?.Dispatch();
  }
 }

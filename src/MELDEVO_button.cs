@@ -18,7 +18,7 @@ using Zenject;
 /// Usable button. It checks the lock and key cards, runs on_used_unity_event, updates lights, map
 /// marker and lore, and saves its State.
 /// </summary>
-public class MELDEVO_button : MELDEVO_ScriptingEntity_base, MELDEVO_Usable, Saves.ISavable
+public class MELDEVO_button : MELDEVO_ScriptingEntity_base, PPRHD_Usable, Saves.ISavable
 {
     
     [Inject] private IMapManager mapManager;
@@ -94,7 +94,7 @@ public class MELDEVO_button : MELDEVO_ScriptingEntity_base, MELDEVO_Usable, Save
         }
         set => UseButtonText = value;
     }
-    public MELDEVO_UsableType UsableType => MELDEVO_UsableType.Use;
+    public PPRHD_UsableType UsableType => PPRHD_UsableType.Use;
     public Relay OnUsePressed { get; set; }
 
     /// <summary>
@@ -150,11 +150,11 @@ public class MELDEVO_button : MELDEVO_ScriptingEntity_base, MELDEVO_Usable, Save
 
                     case MELDEVO_button.ButtonAccessType.BlueKey:
                         // Key cards are checked, not consumed. Any amount above zero is enough.
-                        if (DALDELOR.Scripts.ToolsEngine.Singleton<MELDEVO_player_inventory>.Instance.GetResourceAmount(MELDEVO_ResourceType.key_blue) > 0)
+                        if (DALDELOR.Scripts.ToolsEngine.Singleton<PPRHD_player_inventory>.Instance.GetResourceAmount(PPRHD_ResourceType.key_blue) > 0)
                             ButtonAction();
                         else
                         {
-                            DALDELOR.Scripts.ToolsEngine.Singleton<MELDEVO_player_feedback>.Instance
+                            DALDELOR.Scripts.ToolsEngine.Singleton<PPRHD_player_feedback>.Instance
                                 .DrawMessageGameplay("need_a_keycard_blue");
                             // An empty event path means no denial sound.
                             if (SoundAccesDenied != "")
@@ -166,11 +166,11 @@ public class MELDEVO_button : MELDEVO_ScriptingEntity_base, MELDEVO_Usable, Save
                         break;
 
                     case MELDEVO_button.ButtonAccessType.RedKey:
-                        if (DALDELOR.Scripts.ToolsEngine.Singleton<MELDEVO_player_inventory>.Instance.GetResourceAmount(MELDEVO_ResourceType.key_red) > 0)
+                        if (DALDELOR.Scripts.ToolsEngine.Singleton<PPRHD_player_inventory>.Instance.GetResourceAmount(PPRHD_ResourceType.key_red) > 0)
                             ButtonAction();
                         else
                         {
-                            DALDELOR.Scripts.ToolsEngine.Singleton<MELDEVO_player_feedback>.Instance
+                            DALDELOR.Scripts.ToolsEngine.Singleton<PPRHD_player_feedback>.Instance
                                 .DrawMessageGameplay("need_a_keycard_red");
                             if (SoundAccesDenied != "")
                             {
@@ -180,11 +180,11 @@ public class MELDEVO_button : MELDEVO_ScriptingEntity_base, MELDEVO_Usable, Save
 
                         break;
                     case ButtonAccessType.YellowKey:
-                        if (DALDELOR.Scripts.ToolsEngine.Singleton<MELDEVO_player_inventory>.Instance.GetResourceAmount(MELDEVO_ResourceType.key_yellow) > 0)
+                        if (DALDELOR.Scripts.ToolsEngine.Singleton<PPRHD_player_inventory>.Instance.GetResourceAmount(PPRHD_ResourceType.key_yellow) > 0)
                             ButtonAction();
                         else
                         {
-                            DALDELOR.Scripts.ToolsEngine.Singleton<MELDEVO_player_feedback>.Instance
+                            DALDELOR.Scripts.ToolsEngine.Singleton<PPRHD_player_feedback>.Instance
                                 .DrawMessageGameplay("need_a_keycard_yellow");
                             if (SoundAccesDenied != "")
                             {
@@ -217,7 +217,7 @@ public class MELDEVO_button : MELDEVO_ScriptingEntity_base, MELDEVO_Usable, Save
 
         if (LoreNodeId != "")
         {
-            Singleton<MELDEVO_Game>.Instance.UnlockLore(LoreNodeId, true, true);
+            Singleton<PPRHD_Game>.Instance.UnlockLore(LoreNodeId, true, true);
         }
         
         // Captured by the update callback so the delayed sound plays only once.
@@ -254,11 +254,11 @@ public class MELDEVO_button : MELDEVO_ScriptingEntity_base, MELDEVO_Usable, Save
         
 
         // This and the feedback below run immediately, even when the result is delayed.
-        if (ShakeOnUse) { Singleton<MELDEVO_player_feedback>.Instance.ShakeSmall(); }
+        if (ShakeOnUse) { Singleton<PPRHD_player_feedback>.Instance.ShakeSmall(); }
         
         if (UsedTextSucces != "")
         {
-            Singleton<MELDEVO_player_feedback>.Instance.DrawMessageStory(UsedTextSucces);
+            Singleton<PPRHD_player_feedback>.Instance.DrawMessageStory(UsedTextSucces);
         }
         
         ButtonSpecificDefaultStuff();
@@ -267,13 +267,13 @@ public class MELDEVO_button : MELDEVO_ScriptingEntity_base, MELDEVO_Usable, Save
         
         
         //Finish game
-        if (EndLevel) { Singleton<MELDEVO_Game>.Instance.Victory(); }
+        if (EndLevel) { Singleton<PPRHD_Game>.Instance.Victory(); }
         
         //GiveHealth
         if (healAmountOnUse > 0)
         {
             // Victory and healing also run at once, not after ResultDelay.
-            Singleton<MELDEVO_player_locomotion_rb>.Instance.Health.Heal(healAmountOnUse);
+            Singleton<PPRHD_player_locomotion_rb>.Instance.Health.Heal(healAmountOnUse);
         }
     }
 
@@ -427,7 +427,7 @@ public class MELDEVO_button : MELDEVO_ScriptingEntity_base, MELDEVO_Usable, Save
         {
             if (UsedTextLocked != "")
             {
-                Singleton<MELDEVO_player_feedback>.Instance.DrawMessageStory(UsedTextLocked);
+                Singleton<PPRHD_player_feedback>.Instance.DrawMessageStory(UsedTextLocked);
             }
         }
     }

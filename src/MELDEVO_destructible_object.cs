@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class MELDEVO_destructible_object : MELDEVO_level_object_base
+public class MELDEVO_destructible_object : PPRHD_level_object_base
 {
     public List<MELDEVO_Action> MELDEVO_action_on_destroy = new List<MELDEVO_Action>();
     

@@ -47,7 +47,7 @@ public class MapManager : BaseBehaviour, IMapManager, IBindable
     public Material mapDisplayMaterial;
     private Material _mapDisplayMaterialInstance;
 
-    public MELDEVO_player_locomotion_rb player;
+    public PPRHD_player_locomotion_rb player;
     
     public TextMeshProUGUI levelName;
     
@@ -205,7 +205,7 @@ public class MapManager : BaseBehaviour, IMapManager, IBindable
     {
         if (player == null)
         {
-            player = Singleton<MELDEVO_player_locomotion_rb>.Instance;
+            player = Singleton<PPRHD_player_locomotion_rb>.Instance;
         }
 
         if (mapCamera == null)
@@ -903,7 +903,7 @@ public class MapManager : BaseBehaviour, IMapManager, IBindable
         }
 
         if (_navFloors == null)
-            Singleton<MELDEVO_Game>.Instance.UnlockLore("lore_node_map");
+            Singleton<PPRHD_Game>.Instance.UnlockLore("lore_node_map");
     }
 
     public void CloseMap()
@@ -1135,16 +1135,16 @@ public class MapManager : BaseBehaviour, IMapManager, IBindable
     private static bool HasKeyForMarker(MarkerType type)
     {
         // With no inventory there is no key, so no pulse.
-        if (Singleton<MELDEVO_player_inventory>.Instance == null) return false;
+        if (Singleton<PPRHD_player_inventory>.Instance == null) return false;
         
         switch (type)
         {
             case MarkerType.BlueKeyCardDoor:
-                return Singleton<MELDEVO_player_inventory>.Instance.GetResourceAmount(MELDEVO_ResourceType.key_blue) > 0;
+                return Singleton<PPRHD_player_inventory>.Instance.GetResourceAmount(PPRHD_ResourceType.key_blue) > 0;
             case MarkerType.YellowKeyCardDoor:
-                return Singleton<MELDEVO_player_inventory>.Instance.GetResourceAmount(MELDEVO_ResourceType.key_yellow) > 0;
+                return Singleton<PPRHD_player_inventory>.Instance.GetResourceAmount(PPRHD_ResourceType.key_yellow) > 0;
             case MarkerType.RedKeyCardDoor:
-                return Singleton<MELDEVO_player_inventory>.Instance.GetResourceAmount(MELDEVO_ResourceType.key_red) > 0;
+                return Singleton<PPRHD_player_inventory>.Instance.GetResourceAmount(PPRHD_ResourceType.key_red) > 0;
             default:
                 return false;
         }

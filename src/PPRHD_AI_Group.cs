@@ -14,7 +14,7 @@ using UnityEngine.Events;
 using UnityEngine.Serialization;
 using Random = UnityEngine.Random;
 
-public class PPRHD_AI_Group : PPRHD_ScriptingEntity_base, ITargetsGroup
+public class PPRHD_AI_Group : MELDEVO_ScriptingEntity_base, ITargetsGroup
 {
     public bool ifOneDetectedNotifyAll = true;
     public bool UseVFX = true;

@@ -883,8 +883,8 @@ public class PPRHD_AI_Health : PPRHD_Entity_Health
             return;
         }
 
-        TryGetComponent(out PPRHD_StatusEffectManager manager);
-        PPRHD_StatusEffectSpread.FireDeathBurstAndSpread(CenterTransform.position, MyColliders,
+        TryGetComponent(out MELDEVO_StatusEffectManager manager);
+        MELDEVO_StatusEffectSpread.FireDeathBurstAndSpread(CenterTransform.position, MyColliders,
             _fireDeathSpreadRadius, _fireDeathSpreadPreset, manager);
         _fireDeathSpreadPreset = null;
     }

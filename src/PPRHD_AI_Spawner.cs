@@ -19,7 +19,7 @@ using DALDELOR.Scripts;
 //-------------------------------------------
 // Спаунер врагов
 //-------------------------------------------
-public class PPRHD_AI_Spawner : PPRHD_ScriptingEntity_base, ISavable
+public class PPRHD_AI_Spawner : MELDEVO_ScriptingEntity_base, ISavable
 {
     public enum PPRHD_AI_SpawnState
     {

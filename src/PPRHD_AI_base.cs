@@ -45,7 +45,7 @@ public class PPRHD_AI_base : MonoBehaviour {
 
     public Animator _animator;
 
-    public PPRHD_AI_Sensor _sensor;
+    public MELDEVO_AI_Sensor _sensor;
 
     public NavMeshAgent _navMeshAgent;
     private AI.PathFinding.NavMeshWrapper navMeshWrapper;
@@ -110,7 +110,7 @@ public class PPRHD_AI_base : MonoBehaviour {
 
         player = DALDELOR.Scripts.ToolsEngine.Singleton<PPRHD_player_locomotion_rb>.Instance;
 
-        _sensor = GetComponent<PPRHD_AI_Sensor>();
+        _sensor = GetComponent<MELDEVO_AI_Sensor>();
 
         startPosition = transform.position;
         // Getting hit while airborne forces Fall. The guard stops repeated hits from restarting

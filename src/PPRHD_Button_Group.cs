@@ -14,7 +14,7 @@ using Zenject;
 /// </summary>
 public class PPRHD_Button_Group : BaseBehaviour, ITargetsGroup
 {
-    public List<PPRHD_button> Buttons;
+    public List<MELDEVO_button> Buttons;
     public string CustomMessage = "";
 
     [SLevelScript("On All Buttons Pressed", Category = "Buttons")]
@@ -31,7 +31,7 @@ public class PPRHD_Button_Group : BaseBehaviour, ITargetsGroup
     {
         // The inspector list is replaced by the children found at Start, so only child buttons
         // count toward the total.
-        Buttons = GetComponentsInChildren<PPRHD_button>().ToList();
+        Buttons = GetComponentsInChildren<MELDEVO_button>().ToList();
         Buttons.Select(b => b.gameObject).AddTo(_buttons);
         
         foreach (var button in Buttons)
@@ -97,6 +97,6 @@ public class PPRHD_Button_Group : BaseBehaviour, ITargetsGroup
     /// </summary>
     public void AddAllChildrenToTheList()
     {
-        Buttons = GetComponentsInChildren<PPRHD_button>().ToList();
+        Buttons = GetComponentsInChildren<MELDEVO_button>().ToList();
     }
 }

@@ -213,7 +213,7 @@ public class PPRHD_Cheats_ImguiMenu : PprhdImguiBaseWindow
     private void DrawModelCheats(int x)
     {
         // Read once so all "> " markers in this pass reflect the same selection.
-        var currentType = PPRHD_ThirdPersonView.CheatModel;
+        var currentType = MELDEVO_ThirdPersonView.CheatModel;
         float y = 0f;
 
         if (GUI.Button(new Rect(x, y, 160, 20), ThirdPersonCheatLabel))
@@ -285,7 +285,7 @@ public class PPRHD_Cheats_ImguiMenu : PprhdImguiBaseWindow
 
     private void SetCheatModel(CharacterType type)
     {
-        PPRHD_ThirdPersonView.CheatModel = type;
+        MELDEVO_ThirdPersonView.CheatModel = type;
 
         PPRHD_player_feedback.Instance?.DrawMessageGameplay(
             $"TP MODEL {(type == CharacterType.None ? "AUTO" : type.ToString())}",
@@ -321,7 +321,7 @@ public class PPRHD_Cheats_ImguiMenu : PprhdImguiBaseWindow
     private void ToggleGhost()
     {
         bool enabled = !PPRHD_player_locomotion_rb.CheatGhost;
-        PPRHD_ThirdPersonView.CheatModel = enabled ? CharacterType.Ghost : CharacterType.None;
+        MELDEVO_ThirdPersonView.CheatModel = enabled ? CharacterType.Ghost : CharacterType.None;
         PPRHD_player_feedback.Instance?.DrawMessageGameplay($"BE GHOST {(enabled ? "ON" : "OFF")}", false, true, false);
     }
 

@@ -77,9 +77,9 @@ public class PPRHD_Corpse : PPRHD_Destructible, PPRHD_GoreObject, ISavableAddon
 
     void Awake()
     {
-        if (!TryGetComponent<PPRHD_StatusEffectManager>(out _))
+        if (!TryGetComponent<MELDEVO_StatusEffectManager>(out _))
         {
-            gameObject.AddComponent<PPRHD_StatusEffectManager>();
+            gameObject.AddComponent<MELDEVO_StatusEffectManager>();
         }
 
         // Кэш рендереров тела для обжига.
@@ -396,7 +396,7 @@ public class PPRHD_Corpse : PPRHD_Destructible, PPRHD_GoreObject, ISavableAddon
             HealthAmount = HealthAmountMax;
             Burn();
             SpawnBurnSmoke();
-            if (TryGetComponent<PPRHD_StatusEffectManager>(out var statusManager))
+            if (TryGetComponent<MELDEVO_StatusEffectManager>(out var statusManager))
             {
                 statusManager.RemoveStatusEffect("fire");
             }

@@ -250,7 +250,7 @@ public class PPRHD_CorpsePin : MonoBehaviour
 			localScale.x = 0f - localScale.x;
 			gameObject.transform.localScale = localScale;
 		}
-		PPRHD_StuckClips.StickLocal(gameObject, base.transform, _pinLocal, quaternion);
+		MELDEVO_StuckClips.StickLocal(gameObject, base.transform, _pinLocal, quaternion);
 	}
 
 	private void OnDisable()

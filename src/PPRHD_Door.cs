@@ -32,7 +32,7 @@ using UnityEngine.Serialization;
 using Zenject;
 using Random = UnityEngine.Random;
 
-public class PPRHD_Door : PPRHD_ScriptingEntity_base, PPRHD_Usable, ISavable
+public class PPRHD_Door : MELDEVO_ScriptingEntity_base, PPRHD_Usable, ISavable
 {
 
     public enum PPRHD_Door_MotionType

@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// Sends each door command to every door in Doors.
 /// </summary>
-public class PPRHD_Door_Group : PPRHD_ScriptingEntity_base
+public class PPRHD_Door_Group : MELDEVO_ScriptingEntity_base
 {
     public List<PPRHD_Door> Doors;
     

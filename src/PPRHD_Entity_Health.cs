@@ -45,7 +45,7 @@ public class PPRHD_Entity_Health : PPRHD_Health_Base
   public float DeathWaveOnDeathSpeed = 15f;
   public List<PPRHD_damage_type> DoNotSpawnDeathWaveOnTheseDamageType = new List<PPRHD_damage_type>();
 
-  public PPRHD_DamageTypeOutcomes DamageTypeOutcomesList;
+  public MELDEVO_DamageTypeOutcomes DamageTypeOutcomesList;
   [Header("DeathEffects")]
   public float DecalAndParticlesScale = 1f;
 
@@ -327,7 +327,7 @@ public class PPRHD_Entity_Health : PPRHD_Health_Base
     if (this is PPRHD_AI_Health aih && aih.pinnableCorpse && PPRHD_CorpsePin.CanPin(c))
     {
       lastDamage.SpawnedCorpse = c.gameObject; // to show to player that he gibbed it
-      PPRHD_StuckClips.Transfer(transform, c.transform);
+      MELDEVO_StuckClips.Transfer(transform, c.transform);
       PPRHD_CorpsePin.TryPin(c, lastDamage, transform);
     }
   }

@@ -406,7 +406,7 @@ public class PPRHD_Explosion : MonoBehaviour, IPoolablePPRHD
 
                     // Here the status manager must sit on the same object as the health. In the
                     // no-health branch it is searched for in parents.
-                    if (health.TryGetComponent<PPRHD_StatusEffectManager>(out var statusEffectManager) && StatusEffectToApply != null)
+                    if (health.TryGetComponent<MELDEVO_StatusEffectManager>(out var statusEffectManager) && StatusEffectToApply != null)
                     {
                         if (!(NoStatusEffectToPlayer && health is PPRHD_Player_Health))
                         {
@@ -425,7 +425,7 @@ public class PPRHD_Explosion : MonoBehaviour, IPoolablePPRHD
                 {
                     if (StatusEffectToApply != null)
                     {
-                        if (collider.TryGetComponentInParent<PPRHD_StatusEffectManager>(out var statusEffectManager))
+                        if (collider.TryGetComponentInParent<MELDEVO_StatusEffectManager>(out var statusEffectManager))
                         {
                             statusEffectManager.AddStatusEffect(StatusEffectToApply);    
                         }
@@ -509,7 +509,7 @@ public class PPRHD_Explosion : MonoBehaviour, IPoolablePPRHD
 
     private void NotifyNearbyEnemies(Vector3 position)
     {
-        PPRHD_AI_Sensor.NotifyNearbySensors(position, 20, Vector3.zero);
+        MELDEVO_AI_Sensor.NotifyNearbySensors(position, 20, Vector3.zero);
     }
 
     private void OnDestroy()

@@ -25,7 +25,7 @@ public class PPRHD_Gibs : BaseBehaviour, PPRHD_GoreObject, IPoolablePPRHD
 
     private readonly List<Vector3> _initialLocalScales = new List<Vector3>();
     private readonly List<Collider> _cachedColliders = new List<Collider>();
-    private readonly List<PPRHD_ParticlePool> _attachedParticlePools = new List<PPRHD_ParticlePool>();
+    private readonly List<MELDEVO_ParticlePool> _attachedParticlePools = new List<MELDEVO_ParticlePool>();
     private readonly List<Vector3> _initialLocalPositions = new List<Vector3>();
     private readonly List<Quaternion> _initialLocalRotations = new List<Quaternion>();
     private UnityTimer.Timer collisionTimer;
@@ -115,7 +115,7 @@ public class PPRHD_Gibs : BaseBehaviour, PPRHD_GoreObject, IPoolablePPRHD
                 if (gib == null)
                     continue;
                 
-                var alreadyHasTrail = gib.GetComponentInChildren<PPRHD_ParticlePool>(true);
+                var alreadyHasTrail = gib.GetComponentInChildren<MELDEVO_ParticlePool>(true);
                 if (alreadyHasTrail != null)
                     continue;
 
@@ -134,7 +134,7 @@ public class PPRHD_Gibs : BaseBehaviour, PPRHD_GoreObject, IPoolablePPRHD
 
                 trail.transform.localScale *= objectSize;
 
-                var trailPool = trail.GetComponent<PPRHD_ParticlePool>();
+                var trailPool = trail.GetComponent<MELDEVO_ParticlePool>();
                 if (trailPool != null)
                     _attachedParticlePools.Add(trailPool);
             }

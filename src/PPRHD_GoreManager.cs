@@ -5,6 +5,7 @@ using Extensions;
 using DALDELOR.Scripts.ToolsEngine;
 using UnityEngine;
 using Zenject;
+using DALDELOR.Scripts;
 
 /// <summary>
 /// Keeps one counter per gore type and caps how many objects of each type stay in the scene. Every
@@ -516,7 +517,7 @@ public class PPRHD_GoreManager : Singleton<PPRHD_GoreManager>
     /// Returns null and spawns nothing when the ground around the position is not flat enough.
     /// Otherwise the puddle is counted against the puddle cap.
     /// </summary>
-    public PPRHD_BloodPuddle SpawnPuddle(Vector3 position, float sccaleMp = 1f)
+    public MELDEVO_BloodPuddle SpawnPuddle(Vector3 position, float sccaleMp = 1f)
     {
         GameObject prefab = RandomUtil.NextItem(PPRHD_VFX_tools.Data.BloodPuddles);
         float radius = GetPuddleRadius(prefab) * PuddleMaxScaleMp * PuddleEdgeRadiusMp;
@@ -529,7 +530,7 @@ public class PPRHD_GoreManager : Singleton<PPRHD_GoreManager>
         GameObject go = Instantiate(prefab, position, Quaternion.identity);
         go.transform.RotateAround(position, go.transform.up, Random.Range(0f, 180f));
 
-        PPRHD_BloodPuddle puddle = go.GetComponent<PPRHD_BloodPuddle>();
+        MELDEVO_BloodPuddle puddle = go.GetComponent<MELDEVO_BloodPuddle>();
         CountGoreObject(puddle);
         CleanUp(puddle);
 
@@ -608,14 +609,14 @@ public class PPRHD_GoreManager : Singleton<PPRHD_GoreManager>
     /// <summary>
     /// Blood tears are not added to any counter, so no cap trims them here.
     /// </summary>
-    public PPRHD_BloodTear SpawnBloodTear(Vector3 position, Vector3 forwardDir, float scaleMp = 1f)
+    public MELDEVO_BloodTear SpawnBloodTear(Vector3 position, Vector3 forwardDir, float scaleMp = 1f)
     {
         var bloodTearPrefab = RandomUtil.NextItem(PPRHD_VFX_tools.Data.BloodTears);
         var go = Instantiate(bloodTearPrefab, position, Quaternion.identity);
 
         go.transform.forward = forwardDir;
 
-        return go.GetComponent<PPRHD_BloodTear>();
+        return go.GetComponent<MELDEVO_BloodTear>();
     }
 }
 

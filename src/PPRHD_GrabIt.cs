@@ -211,9 +211,9 @@ public class PPRHD_GrabIt : Singleton<PPRHD_GrabIt>
                                 holdingTimedExplosive._beingHold = true;
                             }
 
-                            if (rb.GetComponent<PPRHD_Rigidbody>())
+                            if (rb.GetComponent<MELDEVO_Rigidbody>())
                             {
-                                rb.GetComponent<PPRHD_Rigidbody>().OnPickedUp?.Dispatch();
+                                rb.GetComponent<MELDEVO_Rigidbody>().OnPickedUp?.Dispatch();
                             }
                         }
                     }

@@ -3,9 +3,9 @@ using UnityEngine;
 
 public class PPRHD_Grabbable : MonoBehaviour
 {
-    public PPRHD_Rigidbody PprhdRB => _pprhdRigidbody;
+    public MELDEVO_Rigidbody PprhdRB => _pprhdRigidbody;
 
-    private PPRHD_Rigidbody _pprhdRigidbody;
+    private MELDEVO_Rigidbody _pprhdRigidbody;
     
     public bool meGrabbed;
     public bool alwaysRotateToPlayer;
@@ -20,9 +20,9 @@ public class PPRHD_Grabbable : MonoBehaviour
     {
         _startPosition = transform.position;
         ogLayer = gameObject.layer;
-        if (GetComponent<PPRHD_Rigidbody>())
+        if (GetComponent<MELDEVO_Rigidbody>())
         {
-            _pprhdRigidbody = GetComponent<PPRHD_Rigidbody>();   
+            _pprhdRigidbody = GetComponent<MELDEVO_Rigidbody>();   
         }
         _rigidbody = GetComponent<Rigidbody>();
     }

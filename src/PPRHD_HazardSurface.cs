@@ -17,7 +17,7 @@ public class PPRHD_HazardSurface : MonoBehaviour
     public bool doNothingIfOnFire;
 
     private PPRHD_Entity_Health _entityHealth;
-    private PPRHD_StatusEffectManager _statusEffectManager;
+    private MELDEVO_StatusEffectManager _statusEffectManager;
     private Collider myCollider;
     private const float EffectDelay = 1f;
     private float _lastDelayTickTime = -1f;
@@ -32,7 +32,7 @@ public class PPRHD_HazardSurface : MonoBehaviour
     /// </summary>
     private static readonly HashSet<PPRHD_HazardSurface> _firesWithPlayer = new();
 
-    public static bool IsPlayerInFire => _firesWithPlayer.Count > 0 || PPRHD_FireSpots.IsPlayerInFire;
+    public static bool IsPlayerInFire => _firesWithPlayer.Count > 0 || MELDEVO_FireSpots.IsPlayerInFire;
 
     private void Start()
     {
@@ -80,7 +80,7 @@ public class PPRHD_HazardSurface : MonoBehaviour
 
     private bool IsAcid()
     {
-        return EffectPreset && EffectPreset.OverlayStyle == PPRHD_StatusEffect.OverlayStyle.Toxic;
+        return EffectPreset && EffectPreset.OverlayStyle == MELDEVO_StatusEffect.OverlayStyle.Toxic;
     }
 
     private bool IsFire()
@@ -195,16 +195,16 @@ public class PPRHD_HazardSurface : MonoBehaviour
                 return;
             }
 
-            if (other.GetComponentInParent<PPRHD_StatusEffectManager>() && enabled)
+            if (other.GetComponentInParent<MELDEVO_StatusEffectManager>() && enabled)
             {
-                other.GetComponentInParent<PPRHD_StatusEffectManager>().AddStatusEffect(EffectPreset);
+                other.GetComponentInParent<MELDEVO_StatusEffectManager>().AddStatusEffect(EffectPreset);
             }
 
             _delayTimer.Restart();
         }
         else
         {
-            var statusEffectManager = other.GetComponentInParent<PPRHD_StatusEffectManager>();
+            var statusEffectManager = other.GetComponentInParent<MELDEVO_StatusEffectManager>();
             if (!statusEffectManager || !enabled) return;
 
             // Managers on the player object are skipped here, so player colliders without the tag

@@ -64,7 +64,7 @@ public class PPRHD_ItemPickup : BaseBehaviour, ISavable, IPoolablePPRHD
     /// instead. buff_random replaces it with the rolled buff's message.
     /// </summary>
     public string PickupMessage = "null";
-    public List<PPRHD_Action> OnPickup_PPRHD_actions = new List<PPRHD_Action>();
+    public List<MELDEVO_Action> OnPickup_PPRHD_actions = new List<MELDEVO_Action>();
 
     public bool spawnedOnMyOwn;
 

@@ -2,7 +2,7 @@ using Localization;
 using DALDELOR.Scripts.ToolsEngine;
 using UnityEngine;
 
-public class PPRHD_Letter : PPRHD_button
+public class PPRHD_Letter : MELDEVO_button
 {  
     [Multiline]
     public string FastText;

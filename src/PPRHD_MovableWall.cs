@@ -14,7 +14,7 @@ using UnityEngine.AI;
 using UnityEngine.Events;
 
 [RequireComponent(typeof(ToBeSaved))]
-public class PPRHD_MovableWall : PPRHD_ScriptingEntity_base, PPRHD_Usable, ISavable
+public class PPRHD_MovableWall : MELDEVO_ScriptingEntity_base, PPRHD_Usable, ISavable
 {
     // Props
     public Vector3 MovingDirection = new Vector3(0, -1, 0);

@@ -343,7 +343,7 @@ public class PPRHD_PRJ_base : MonoBehaviour, Gameplay.ICollisionsReceiver
     protected virtual void OnCollided(Collider other, Vector3 point, Vector3 normal)
     {
         // a ricochet bounce keeps skipping the armor it just left until the shot clears it
-        if (_ricochetBounces > 0 && PPRHD_Ricochet.IsSkipped(other, _ricochetSource))
+        if (_ricochetBounces > 0 && MELDEVO_Ricochet.IsSkipped(other, _ricochetSource))
             return;
         // Player-only destructibles are ignored and the shot keeps flying.
         if (other.TryGetComponent<PPRHD_Destructible>(out var destructible) &&
@@ -394,7 +394,7 @@ public class PPRHD_PRJ_base : MonoBehaviour, Gameplay.ICollisionsReceiver
             ricochetArmor = damage.RicochetArmor;
         }
         else if (StatusEffectToApplyOnCollision != null &&
-                 other.TryGetComponentInParent(out PPRHD_StatusEffectManager statusEffectManager, false))
+                 other.TryGetComponentInParent(out MELDEVO_StatusEffectManager statusEffectManager, false))
         {
             statusEffectManager.AddStatusEffect(StatusEffectToApplyOnCollision);
         }
@@ -453,7 +453,7 @@ public class PPRHD_PRJ_base : MonoBehaviour, Gameplay.ICollisionsReceiver
 
             // Only the player's own shots alert sensors within 20 units.
             if (owner == Player.gameObject)
-                PPRHD_AI_Sensor.NotifyNearbySensors(point, 20f, normal);
+                MELDEVO_AI_Sensor.NotifyNearbySensors(point, 20f, normal);
         }
     }
 
@@ -515,7 +515,7 @@ public class PPRHD_PRJ_base : MonoBehaviour, Gameplay.ICollisionsReceiver
         damage.UsedProjectile = this;
 
         if (StatusEffectToApplyOnCollision &&
-            pprhdHealthBase.TryGetComponentInParent(out PPRHD_StatusEffectManager statusEffectManager, false))
+            pprhdHealthBase.TryGetComponentInParent(out MELDEVO_StatusEffectManager statusEffectManager, false))
         {
             statusEffectManager.AddStatusEffect(StatusEffectToApplyOnCollision);
         }
@@ -707,7 +707,7 @@ public class PPRHD_PRJ_base : MonoBehaviour, Gameplay.ICollisionsReceiver
         var center = point + normal * 0.1f;
         if (player.parryBlastSphere &&
             Instantiate(player.parryBlastSphere, center, Quaternion.identity)
-                .TryGetComponent<PPRHD_ParryBlastSphere>(out var visual))
+                .TryGetComponent<MELDEVO_ParryBlastSphere>(out var visual))
             visual.Play(radius, parryBlastColor);
 
         var count = Physics.OverlapSphereNonAlloc(center, radius, ParryBlastHits, ParryBlastLayers,

@@ -1,7 +1,7 @@
 using Zenject;
 using UnityEngine;
 
-public class PPRHD_PencilSharper : PPRHD_button, PPRHD_Usable
+public class PPRHD_PencilSharper : MELDEVO_button, PPRHD_Usable
 {
     [Inject] private IWeapons _weapons;
     [Inject] private IAbilities _abilities;

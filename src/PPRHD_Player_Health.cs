@@ -42,7 +42,7 @@ public class PPRHD_Player_Health : PPRHD_Health_Base
   [Tooltip("placeholder sphere that shows the blast radius")]
   public GameObject parryBlastSphere;
 
-  public PPRHD_StatusEffectManager StatusEffectManager;
+  public MELDEVO_StatusEffectManager StatusEffectManager;
 
   private ManualTimer reflectProjectilesTimer;
 
@@ -69,7 +69,7 @@ public class PPRHD_Player_Health : PPRHD_Health_Base
     // Started by name, so renaming the coroutine method stops it silently.
     StartCoroutine("invicibility_frames_update");
 
-    StatusEffectManager = GetComponent<PPRHD_StatusEffectManager>();
+    StatusEffectManager = GetComponent<MELDEVO_StatusEffectManager>();
 
     if (_gameProfile.CurrentCharacter == Characters.CharacterType.Jeb)
     {
@@ -195,7 +195,7 @@ public class PPRHD_Player_Health : PPRHD_Health_Base
     PlayerBuffs.Current?.Clear();
 
     if (ToolsEngine.Singleton<PPRHD_UI_StatusEffectOverlay>.Instance != null)
-      ToolsEngine.Singleton<PPRHD_UI_StatusEffectOverlay>.Instance.EnableGameObject(PPRHD_StatusEffect.OverlayStyle.Death);
+      ToolsEngine.Singleton<PPRHD_UI_StatusEffectOverlay>.Instance.EnableGameObject(MELDEVO_StatusEffect.OverlayStyle.Death);
     ToolsEngine.Singleton<PPRHD_player_weapon_manager>.Instance.HideWeaponAndLockWeaponUse();
 
     if (DALDELOR.Scripts.ToolsEngine.Singleton<PPRHD_player_ability_manager>.Instance != null)

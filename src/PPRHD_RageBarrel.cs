@@ -7,7 +7,7 @@ using FMODUnity;
 [RequireComponent(typeof(PPRHD_Destructibe_Explosive))]
 public class PPRHD_RageBarrel : MonoBehaviour
 {
-    public PPRHD_RageGas GasPrefab;
+    public MELDEVO_RageGas GasPrefab;
 
     [EventRef]
     public string GasSound;

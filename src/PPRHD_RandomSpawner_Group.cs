@@ -6,14 +6,14 @@ using UnityEngine;
 public class PPRHD_RandomSpawner_Group : MonoBehaviour
 {
     public bool SpawnOnStart = true;
-    public List<PPRHD_RandomSpawner> Spawners = new List<PPRHD_RandomSpawner>();
+    public List<MELDEVO_RandomSpawner> Spawners = new List<MELDEVO_RandomSpawner>();
 
     /// <summary>
     /// SpawnOnStart is pushed to the assigned spawners; nulls are only logged.
     /// </summary>
     private void Awake()
     {
-        foreach (PPRHD_RandomSpawner spawner in Spawners)
+        foreach (MELDEVO_RandomSpawner spawner in Spawners)
         {
             if (spawner == null)
             {
@@ -25,13 +25,13 @@ public class PPRHD_RandomSpawner_Group : MonoBehaviour
         }
         // From here the list always holds the child spawners, whatever was assigned in the
         // inspector.
-        Spawners = GetComponentsInChildren<PPRHD_RandomSpawner>().ToList();
+        Spawners = GetComponentsInChildren<MELDEVO_RandomSpawner>().ToList();
     }
 
     [SLevelScript(Category = "Spawners")]
     public void SpawnAllSpawners()
     {
-        foreach (PPRHD_RandomSpawner spawner in Spawners)
+        foreach (MELDEVO_RandomSpawner spawner in Spawners)
         {
             spawner.CustomSpawn();
         }
@@ -40,7 +40,7 @@ public class PPRHD_RandomSpawner_Group : MonoBehaviour
     [SLevelScript("Refill All Spawners", Category = "Spawners")]
     public void RefilAllSpawners()
     {
-        foreach (PPRHD_RandomSpawner spawner in Spawners)
+        foreach (MELDEVO_RandomSpawner spawner in Spawners)
         {
             spawner.Refil();
         }
@@ -48,7 +48,7 @@ public class PPRHD_RandomSpawner_Group : MonoBehaviour
 
     public void AddAllChildrenToTheList()
     {
-        Spawners = GetComponentsInChildren<PPRHD_RandomSpawner>().ToList();
+        Spawners = GetComponentsInChildren<MELDEVO_RandomSpawner>().ToList();
     }
 
 }

@@ -74,7 +74,7 @@ public class PPRHD_SocketReciever : BaseBehaviour, Saves.ISavable
         }
 
         // Calls LockUnlock(true) on the tip's button, if it has one.
-        if (ButtonTip && ButtonTip.TryGetComponent(out PPRHD_button buttonTip))
+        if (ButtonTip && ButtonTip.TryGetComponent(out MELDEVO_button buttonTip))
         {
             buttonTip.LockUnlock(true);
         }

@@ -52,13 +52,13 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
 
     [Header("Main")] 
     public CanvasGroup GameplayUI;
-    public PPRHD_UI_MessageText Messenger;
-    public PPRHD_UI_MessageText_Story MessengerSecretFound;
-    public PPRHD_UI_MessageText_Story MessengerStory;
+    public MELDEVO_UI_MessageText Messenger;
+    public MELDEVO_UI_MessageText_Story MessengerSecretFound;
+    public MELDEVO_UI_MessageText_Story MessengerStory;
     public ScrollingLog PickupLog;
     public TextMeshProUGUI StoryTriggerText;
     public RectTransform BloodContainer;
-    public PPRHD_UI_Flash Flash;
+    public MELDEVO_UI_Flash Flash;
     public CanvasGroup Flash_Pulse_LowHealth;
     [FormerlySerializedAs("PencilMode")] public GameObject PencilModeContainer;
     public Image PencilModeCurrentModeImage;
@@ -260,14 +260,14 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
     }
     public void FlashCrosshair()
     {
-        Singleton<PPRHD_UI_Crosshair>.Instance.ColorCrosshair(Color.black);
+        Singleton<MELDEVO_UI_Crosshair>.Instance.ColorCrosshair(Color.black);
         // Random.Range with ints excludes the upper bound, so the tilt is one of -3 to 2.
-        Singleton<PPRHD_UI_Crosshair>.Instance.RotateCrosshair(UnityEngine.Random.Range(-3, 3));
+        Singleton<MELDEVO_UI_Crosshair>.Instance.RotateCrosshair(UnityEngine.Random.Range(-3, 3));
 
         Timer.Register(0.1f, () =>
         {
-            Singleton<PPRHD_UI_Crosshair>.Instance.ColorCrosshair(Color.white);
-            Singleton<PPRHD_UI_Crosshair>.Instance.RotateCrosshair(true);
+            Singleton<MELDEVO_UI_Crosshair>.Instance.ColorCrosshair(Color.white);
+            Singleton<MELDEVO_UI_Crosshair>.Instance.RotateCrosshair(true);
         });
     }
 
@@ -296,7 +296,7 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
                 // not a one-shot button already pressed. Otherwise the button stays visible with
                 // the label set last.
                 if (usable.UsableText != "" &&
-                    (usable is not PPRHD_button { UseOnce: true, Used: true }))
+                    (usable is not MELDEVO_button { UseOnce: true, Used: true }))
                 {
                     UseButtonText.SetText(LocalizationService.Localized(usable.UsableText));
                     UseButtonKey.Key = GameKey.Use;

@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Zenject;
 
-public class PPRHD_UI_Button : PPRHD_UI_ClickSfx, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler
+public class PPRHD_UI_Button : MELDEVO_UI_ClickSfx, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler
 {
     [Inject]
     private IGameGlobal _gameGlobal;

@@ -66,8 +66,8 @@ public class PPRHD_UI_StatusEffectOverlay : Singleton<PPRHD_UI_StatusEffectOverl
                 GameObject = go,
                 Image = image,
                 BaseAlpha = image.color.a,
-                Grows = go.name == PPRHD_StatusEffect.OverlayStyle.Toxic.ToString(),
-                IsDeath = go.name == PPRHD_StatusEffect.OverlayStyle.Death.ToString(),
+                Grows = go.name == MELDEVO_StatusEffect.OverlayStyle.Toxic.ToString(),
+                IsDeath = go.name == MELDEVO_StatusEffect.OverlayStyle.Death.ToString(),
                 Enabled = go.activeSelf,
                 Visibility = go.activeSelf ? 1f : 0f
             });
@@ -80,7 +80,7 @@ public class PPRHD_UI_StatusEffectOverlay : Singleton<PPRHD_UI_StatusEffectOverl
         }
     }
 
-    public void EnableGameObject(PPRHD_StatusEffect.OverlayStyle nameEnum, bool enable, bool extinguished = false)
+    public void EnableGameObject(MELDEVO_StatusEffect.OverlayStyle nameEnum, bool enable, bool extinguished = false)
     {
         string name = nameEnum.ToString();
         foreach (OverlayState state in _states)

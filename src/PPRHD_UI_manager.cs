@@ -31,15 +31,15 @@ public class PPRHD_UI_manager : MonoBehaviour
     }
     public void FlashCrosshair()
     {
-        Singleton<PPRHD_UI_Crosshair>.Instance.ColorCrosshair(Color.black);
+        Singleton<MELDEVO_UI_Crosshair>.Instance.ColorCrosshair(Color.black);
         // The int overload of Random.Range excludes the upper bound, so the tilt is one of -3 to
         // 2.
-        Singleton<PPRHD_UI_Crosshair>.Instance.RotateCrosshair(Random.Range(-3,3));
+        Singleton<MELDEVO_UI_Crosshair>.Instance.RotateCrosshair(Random.Range(-3,3));
         // After 0.1 seconds the crosshair returns to white and RotateCrosshair(true) is called.
         UnityTimer.Timer.Register(.1f, () =>
         {
-            Singleton<PPRHD_UI_Crosshair>.Instance.ColorCrosshair(Color.white);
-            Singleton<PPRHD_UI_Crosshair>.Instance.RotateCrosshair(true);
+            Singleton<MELDEVO_UI_Crosshair>.Instance.ColorCrosshair(Color.white);
+            Singleton<MELDEVO_UI_Crosshair>.Instance.RotateCrosshair(true);
         });
 
     }

@@ -80,7 +80,7 @@ public class PPRHD_VisualEffectsData : ScriptableObject
 
 
     [Header("AI")]
-    public PPRHD_AI_ShotTelegraph ShotTelegraph;
+    public MELDEVO_AI_ShotTelegraph ShotTelegraph;
     [Header("Shiny")]
 
     public GameObject Sparks;

@@ -18,6 +18,7 @@ using Localization;
 using Player;
 using UnityEngine.InputSystem.Interactions;
 using UnityEngine.UI;
+using DALDELOR.Scripts.Weapons;
 using Random = UnityEngine.Random;
 
 public class PPRHD_WPN_Base : BaseBehaviour, IConfig
@@ -926,7 +927,7 @@ public class PPRHD_WPN_Base : BaseBehaviour, IConfig
     {
         foreach (var particles in root.GetComponentsInChildren<ParticleSystem>(true))
             Unmirror(particles.transform);
-        foreach (var flash in root.GetComponentsInChildren<PPRHD_MuzzleFlash>(true))
+        foreach (var flash in root.GetComponentsInChildren<MELDEVO_MuzzleFlash>(true))
             Unmirror(flash.transform);
     }
 
@@ -1015,7 +1016,7 @@ public class PPRHD_WPN_Base : BaseBehaviour, IConfig
         public PPRHD_FPWeaponModel Model;
         public Transform FirePoint;
         public ParticleSystem Muzzle;
-        public PPRHD_MuzzleFlash Flash;
+        public MELDEVO_MuzzleFlash Flash;
         public Transform ShellPoint;
         public bool Fired;
         public UnityTimer.Timer FireRateTimer;

@@ -17,6 +17,7 @@ using DALDELOR.Scripts.Factions;
 using DALDELOR.Scripts.ToolsEngine;
 using UnityEngine.Serialization;
 using UnityEngine.Events;
+using DALDELOR.Scripts.Weapons;
 
 public class PPRHD_WPN_Shootable : PPRHD_WPN_Base
 {
@@ -71,7 +72,7 @@ public class PPRHD_WPN_Shootable : PPRHD_WPN_Base
     [FormerlySerializedAs("muzzle")]
     public ParticleSystem firepointMuzzle;
     [Tooltip("одномоментная glow вспышка у дула в момент выстрела")]
-    public PPRHD_MuzzleFlash muzzleFlash;
+    public MELDEVO_MuzzleFlash muzzleFlash;
 
     public Transform ShellEjectionPoint;
     public GameObject Shell;
@@ -465,7 +466,7 @@ public class PPRHD_WPN_Shootable : PPRHD_WPN_Base
 
     protected void NotifyNearbyEnemies(Vector3 position, Vector3 normal = default)
     {
-        PPRHD_AI_Sensor.NotifyNearbySensors(position, _aiAlarmingSoundRadius, normal);
+        MELDEVO_AI_Sensor.NotifyNearbySensors(position, _aiAlarmingSoundRadius, normal);
     }
 
     protected virtual void FireAShot()
@@ -544,7 +545,7 @@ public class PPRHD_WPN_Shootable : PPRHD_WPN_Base
         raycastHit.collider.TryGetComponentInParent(out healthScriptOfEnemy);
 
         // Applies to anything with a status manager, whether or not it has health.
-        if (StatusEffectOnHit != null && raycastHit.collider.TryGetComponentInParent(out PPRHD_StatusEffectManager statusEffectManager))
+        if (StatusEffectOnHit != null && raycastHit.collider.TryGetComponentInParent(out MELDEVO_StatusEffectManager statusEffectManager))
         {
             statusEffectManager.AddStatusEffect(StatusEffectOnHit);
         }
@@ -636,7 +637,7 @@ public class PPRHD_WPN_Shootable : PPRHD_WPN_Base
         if (_ricochetBounces >= MaxRicochetBounces) return;
         RaycastHit scan;
         var direction = armor.GetRicochetDirection(CameraTransform.position);
-        if (!PPRHD_Ricochet.Raycast(origin, ref direction, whatToCollideAimHelp, whatToCollide, armor.transform, out scan))
+        if (!MELDEVO_Ricochet.Raycast(origin, ref direction, whatToCollideAimHelp, whatToCollide, armor.transform, out scan))
         {
             // On a miss the made-up hit has no collider. HitscanDamage then returns at once, and
             // SpawnDecalAndMuzzle only draws a tracer 1000 units from the bounce point.
@@ -803,9 +804,9 @@ public class PPRHD_WPN_Shootable : PPRHD_WPN_Base
         else return;
 
         var pinDir = damage.PinDirection;
-        PPRHD_StuckClips.TrySnapToBody(vessel, raycastHit.point, pinDir, out var snapped, out var bodyNormal);
+        MELDEVO_StuckClips.TrySnapToBody(vessel, raycastHit.point, pinDir, out var snapped, out var bodyNormal);
         // sniper look: the face turns toward the shot, not the flicked-off hit normal
         var pointing = Vector3.Slerp(bodyNormal, -pinDir, customHitDecalShotAlign);
-        PPRHD_StuckClips.Stick(PPRHD_VFX_tools.PrintDecal(customHitDecal, snapped, pointing), vessel);
+        MELDEVO_StuckClips.Stick(PPRHD_VFX_tools.PrintDecal(customHitDecal, snapped, pointing), vessel);
     }
 }

@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityTimer;
 
-public class PPRHD_explosionGroup : PPRHD_ScriptingEntity_base
+public class PPRHD_explosionGroup : MELDEVO_ScriptingEntity_base
 {
     public List<Transform> ExplosionTransforms;
     [Header("Main")] public PPRHD_Explosion.PPRHD_ExplosionScale ExplosionScale;

@@ -233,7 +233,7 @@ public class PPRHD_heal_ability : PPRHD_ability_base
 		{
 			// immortal only while the ability runs, StopAbility takes it back
 			PPRHD_player_locomotion_rb.Instance.Health.UpdateImmortal(true);
-			PPRHD_AI_Sensor.NotifyNearbySensors(PPRHD_player_locomotion_rb.Instance.transform.position, 20.0f);
+			MELDEVO_AI_Sensor.NotifyNearbySensors(PPRHD_player_locomotion_rb.Instance.transform.position, 20.0f);
 			PPRHD_player_feedback.Instance.slowmo_ramp_to_normal(_overworlderActivationSlowmoScale, _overworlderActivationSlowmoRestoreTime);
 			PPRHD_UI.Instance.StartPsychoMode(-1.0f, _psychoStartSprites, _psychoEndSprites, false, false, false, true, () =>
 			{

@@ -63,7 +63,7 @@ public class PPRHD_info_player_start : MonoBehaviour, ILevelInfo
     [FormerlySerializedAs("req_setup")] public GameObject req_setup2;
 
     private HeightFogGlobal _heightFogGlobal;
-    private List<PPRHD_Trigger> _allLevelTriggers = new List<PPRHD_Trigger>();
+    private List<MELDEVO_Trigger> _allLevelTriggers = new List<MELDEVO_Trigger>();
 
     string ILevelInfo.NextLevel
     {
@@ -77,13 +77,13 @@ public class PPRHD_info_player_start : MonoBehaviour, ILevelInfo
     
     public int SecretsMax => secretsMax;
 
-    public List<PPRHD_Trigger> allLevelTriggers => _allLevelTriggers;
+    public List<MELDEVO_Trigger> allLevelTriggers => _allLevelTriggers;
 
     /// <summary>
     /// Contains is a linear scan, so registering many triggers costs O(n) per call; a duplicate is
     /// ignored.
     /// </summary>
-    public void AddTrigger(PPRHD_Trigger trigger)
+    public void AddTrigger(MELDEVO_Trigger trigger)
     {
         if (!allLevelTriggers.Contains(trigger))
         {

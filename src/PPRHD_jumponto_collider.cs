@@ -94,7 +94,7 @@ public class PPRHD_jumponto_collider : MonoBehaviour
             return;
         }
 
-        PPRHD_AI_Sensor.NotifyNearbySensors(player.transform.position, 10,
+        MELDEVO_AI_Sensor.NotifyNearbySensors(player.transform.position, 10,
             default);
 
         cooldown = true;

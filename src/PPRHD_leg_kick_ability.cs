@@ -153,7 +153,7 @@ public class PPRHD_leg_kick_ability : PPRHD_ability_base
         // Set on every kick because the skin, and with it the material, can change between kicks.
         _kickPuff.GetComponent<ParticleSystemRenderer>().sharedMaterial = _kickPuffMaterial;
         _kickPuff.transform.position = _legSprite.bounds.center;
-        var depthScale = _legSprite.GetComponentInParent<PPRHD_FPDepthScale>();
+        var depthScale = _legSprite.GetComponentInParent<MELDEVO_FPDepthScale>();
         // This only takes effect because the system uses Hierarchy scaling.
         _kickPuff.transform.localScale = Vector3.one * (depthScale != null ? depthScale.DepthScale : 1f);
         _kickPuff.Emit(_kickPuffCount);

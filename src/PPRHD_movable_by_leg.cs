@@ -28,7 +28,7 @@ public class PPRHD_movable_by_leg : MonoBehaviour
     [SerializeField]
     private bool     can_be_hit_only_in_behind = false;
 
-    public List<PPRHD_Action> action_on_move_end = new List<PPRHD_Action>();
+    public List<MELDEVO_Action> action_on_move_end = new List<MELDEVO_Action>();
 
     Vector3          new_position;
     Mesh             gizmo_mesh;
@@ -107,7 +107,7 @@ public class PPRHD_movable_by_leg : MonoBehaviour
 			
 			        deal_damage = false;
 
-			        foreach (PPRHD_Action action in action_on_move_end)
+			        foreach (MELDEVO_Action action in action_on_move_end)
 			        {
 			        }
 		        });

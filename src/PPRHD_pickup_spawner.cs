@@ -15,7 +15,7 @@ using Zenject;
 /// spawnedPickups. It saves the IDs of those left over, so loading restores them instead of
 /// spawning new ones.
 /// </summary>
-public class PPRHD_pickup_spawner : PPRHD_ScriptingEntity_base, Saves.ISavable
+public class PPRHD_pickup_spawner : MELDEVO_ScriptingEntity_base, Saves.ISavable
 {
     [Inject]
     private Saves.ILevelProgress _levelProgress;

@@ -86,7 +86,7 @@ public class PPRHD_player_camera : Singleton<PPRHD_player_camera>, IPlayerCamera
     public int CameraCollisionMask { get; private set; }
     public float cameraCollisionRadius = 0.15f;
     
-    public PPRHD_ThirdPersonView ThirdPerson => _thirdPerson;
+    public MELDEVO_ThirdPersonView ThirdPerson => _thirdPerson;
 
     [Header("CameraMagnetism")] 
     public bool enableMagnetism = true;
@@ -112,7 +112,7 @@ public class PPRHD_player_camera : Singleton<PPRHD_player_camera>, IPlayerCamera
     private static readonly System.Comparison<Vector2> ByXThenY = (a, b) =>
         a.x != b.x ? a.x.CompareTo(b.x) : a.y.CompareTo(b.y);
     PlayerDeathCam _deathCam;
-    PPRHD_ThirdPersonView _thirdPerson;
+    MELDEVO_ThirdPersonView _thirdPerson;
     PPRHD_FPViewmodelTurn _viewmodelTurn;
     
     public Transform Transform => transform;
@@ -401,7 +401,7 @@ public class PPRHD_player_camera : Singleton<PPRHD_player_camera>, IPlayerCamera
         // this value.
         _fpsBaseFov = FPSCamera.fieldOfView;
         Recoil = Camera.gameObject.AddComponent<RecoilController>().Inject(DiContainer);
-        _thirdPerson = gameObject.AddComponent<PPRHD_ThirdPersonView>().Inject(DiContainer);
+        _thirdPerson = gameObject.AddComponent<MELDEVO_ThirdPersonView>().Inject(DiContainer);
         screenshotMaker.SetCamera(Camera);
     }
 

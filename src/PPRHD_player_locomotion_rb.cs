@@ -43,7 +43,7 @@ public class PPRHD_player_locomotion_rb : Singleton<PPRHD_player_locomotion_rb>,
     public Transform Orientation;
     [HideInInspector] public Rigidbody rb;
 
-    public PPRHD_StatusEffectManager StatusEffectManager;
+    public MELDEVO_StatusEffectManager StatusEffectManager;
     
     [SerializeField] private Collider _collider;
 
@@ -353,7 +353,7 @@ public class PPRHD_player_locomotion_rb : Singleton<PPRHD_player_locomotion_rb>,
 
     private float FlyForceMp => _ghostFlight ? GhostFlightSpeedMultiplier : 1f;
 
-    public static bool CheatGhost => PPRHD_ThirdPersonView.CheatModel == Characters.CharacterType.Ghost;
+    public static bool CheatGhost => MELDEVO_ThirdPersonView.CheatModel == Characters.CharacterType.Ghost;
 
     private bool IsGhost => CheatGhost || _gameProfile.CurrentCharacter == Characters.CharacterType.Ghost;
 

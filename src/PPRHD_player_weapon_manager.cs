@@ -161,9 +161,9 @@ public class PPRHD_player_weapon_manager : Singleton<PPRHD_player_weapon_manager
 
 		if (EquippedWeapon != null) {
 			if (EquippedWeapon.hasCrossHair) {
-				if (Singleton<PPRHD_UI_Crosshair>.Instance != null) {
-					Singleton<PPRHD_UI_Crosshair>.Instance.ShowCrossHair(true);
-					Singleton<PPRHD_UI_Crosshair>.Instance.UpdateCrossHairSize(
+				if (Singleton<MELDEVO_UI_Crosshair>.Instance != null) {
+					Singleton<MELDEVO_UI_Crosshair>.Instance.ShowCrossHair(true);
+					Singleton<MELDEVO_UI_Crosshair>.Instance.UpdateCrossHairSize(
 						EquippedWeapon.crossHairDistance);
 
 					bool Avail = Singleton<PPRHD_player_inventory>.Instance.GetResourceAmount(EquippedWeapon.myAmmoType) > 0f ||
@@ -181,12 +181,12 @@ public class PPRHD_player_weapon_manager : Singleton<PPRHD_player_weapon_manager
 						Avail = true;
 					}
 
-					Singleton<PPRHD_UI_Crosshair>.Instance.UpdateCrossHaisColor(Avail);
+					Singleton<MELDEVO_UI_Crosshair>.Instance.UpdateCrossHaisColor(Avail);
 				}
 			}
 			else {
-				if (Singleton<PPRHD_UI_Crosshair>.Instance != null) {
-					Singleton<PPRHD_UI_Crosshair>.Instance.ShowCrossHair(false);
+				if (Singleton<MELDEVO_UI_Crosshair>.Instance != null) {
+					Singleton<MELDEVO_UI_Crosshair>.Instance.ShowCrossHair(false);
 				}
 			}
 
@@ -222,8 +222,8 @@ public class PPRHD_player_weapon_manager : Singleton<PPRHD_player_weapon_manager
 			}
 		}
 		else {
-			if (Singleton<PPRHD_UI_Crosshair>.Instance != null) {
-				Singleton<PPRHD_UI_Crosshair>.Instance.ShowCrossHair(false);
+			if (Singleton<MELDEVO_UI_Crosshair>.Instance != null) {
+				Singleton<MELDEVO_UI_Crosshair>.Instance.ShowCrossHair(false);
 			}
 
 			if (Singleton<PPRHD_UI_WeaponInfo>.Instance != null) {

@@ -89,7 +89,7 @@ public class PPRHD_wpn_melee_collider : MonoBehaviour
                         tempDamage = new PPRHD_Damage(x.slideOppositeDamage);
                         tempDamage.IgnoreInvFrames = true;
                         player.Health.Damage(tempDamage);
-                        PPRHD_AI_Sensor.NotifyNearbySensors(player.transform.position, 10, Vector3.zero);
+                        MELDEVO_AI_Sensor.NotifyNearbySensors(player.transform.position, 10, Vector3.zero);
                     }
                 }
 
@@ -166,7 +166,7 @@ public class PPRHD_wpn_melee_collider : MonoBehaviour
                                 (player.Orientation.forward * -1 + Vector3.up).normalized * x.slideOppositeForce,
                                 ForceMode.Impulse, x.slideOppositeForceTime
                             );
-                            PPRHD_AI_Sensor.NotifyNearbySensors(player.transform.position, 10);
+                            MELDEVO_AI_Sensor.NotifyNearbySensors(player.transform.position, 10);
                             _sounds.PlayOneShot(Sfx.PLAYER_JUMP_IMPACT);
                         }
                         return;

@@ -12,6 +12,7 @@ using DG.Tweening;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using Extensions;
+using DALDELOR.Scripts.Weapons;
 
 /// <summary>
 /// Leg-kick hitbox. Each swing can hit enemies, destructibles and loose rigidbodies, launches light
@@ -90,19 +91,19 @@ public class PPRHD_wpn_melee_collider_leg_kick : PPRHD_wpn_melee_collider
 
         // Projectiles flagged to die when kicked are destroyed, and the rest of the kick handling
         // still runs on them.
-        if (other.GetComponent<PPRHD_PRJ_AI_base>() && other.GetComponent<PPRHD_PRJ_AI_base>().dieOnBeingKicked)
+        if (other.GetComponent<MELDEVO_PRJ_AI_base>() && other.GetComponent<MELDEVO_PRJ_AI_base>().dieOnBeingKicked)
         {
-            other.GetComponent<PPRHD_PRJ_AI_base>().PrjAIDie();
+            other.GetComponent<MELDEVO_PRJ_AI_base>().PrjAIDie();
         }
 
         // child kick (like chains)
-        if (other.GetComponentInParent<PPRHD_RbKickParams>())
+        if (other.GetComponentInParent<MELDEVO_RbKickParams>())
         {
-            PPRHD_RbKickParams PPRHD_RbKickParams = other.GetComponentInParent<PPRHD_RbKickParams>();
+            MELDEVO_RbKickParams MELDEVO_RbKickParams = other.GetComponentInParent<MELDEVO_RbKickParams>();
 
-            if (PPRHD_RbKickParams.PlayerIsStaticWhenKickThisObject)
+            if (MELDEVO_RbKickParams.PlayerIsStaticWhenKickThisObject)
             {
-                Rigidbody rb = PPRHD_RbKickParams.GetComponent<Rigidbody>();
+                Rigidbody rb = MELDEVO_RbKickParams.GetComponent<Rigidbody>();
 
                 CanJumpOnHit = false;
                 CanTimeSlowDown = false;
@@ -112,16 +113,16 @@ public class PPRHD_wpn_melee_collider_leg_kick : PPRHD_wpn_melee_collider
 
                 // A cancelled kick still counts as a hit for the player's reactions but applies no
                 // force.
-                if (!PPRHD_RbKickParams.CancelKick)
+                if (!MELDEVO_RbKickParams.CancelKick)
                     KickRB(rb, other, out realsquid);
             }
         }
 
         // Objects marked as kick targets get their kick events whether or not anything else
         // happens to them.
-        if (other.GetComponentInParent<PPRHD_Rigidbody>())
+        if (other.GetComponentInParent<MELDEVO_Rigidbody>())
         {
-            PPRHD_Rigidbody prb = other.GetComponentInParent<PPRHD_Rigidbody>();
+            MELDEVO_Rigidbody prb = other.GetComponentInParent<MELDEVO_Rigidbody>();
             if (prb.useAsTargetForKickableObjects)
             {
                 prb.OnKicked?.Dispatch();
@@ -190,7 +191,7 @@ public class PPRHD_wpn_melee_collider_leg_kick : PPRHD_wpn_melee_collider
 
             if (PPRHD_AI_Health != null)
             {
-                PPRHD_AI_Sensor.NotifyNearbySensors(player.transform.position, 20, Vector3.up);
+                MELDEVO_AI_Sensor.NotifyNearbySensors(player.transform.position, 20, Vector3.up);
 
                 // Bonus damage is 5 per upgrade level; for example, level 3 deals 15.
                 if (Characters.Stats.StatExtensions.Level(Characters.Stats.StatType.Player_Kick_Damage_Upgrade) > 0)
@@ -434,7 +435,7 @@ public class PPRHD_wpn_melee_collider_leg_kick : PPRHD_wpn_melee_collider
                 player.Stop();
                 player.AddForceToPlayerNoControl((player.Orientation.forward * -1 + Vector3.up * 1).normalized * forcePower, ForceMode.Impulse, kickOppositeForceParams.y);
 
-                PPRHD_AI_Sensor.NotifyNearbySensors(player.transform.position, 10);
+                MELDEVO_AI_Sensor.NotifyNearbySensors(player.transform.position, 10);
 
                 _sounds.PlayOneShot(Sfx.SFX_Enemies_EnemyLegKickImpact);
             }
@@ -453,13 +454,13 @@ public class PPRHD_wpn_melee_collider_leg_kick : PPRHD_wpn_melee_collider
     {
         nearWall = false;
 
-        PPRHD_RbKickParams PPRHD_RbKickParams = rb.GetComponent<PPRHD_RbKickParams>();
+        MELDEVO_RbKickParams MELDEVO_RbKickParams = rb.GetComponent<MELDEVO_RbKickParams>();
 
         bool noRotateForce = false;
 
-        if (PPRHD_RbKickParams)
+        if (MELDEVO_RbKickParams)
         {
-            noRotateForce = PPRHD_RbKickParams.noRotateForce;
+            noRotateForce = MELDEVO_RbKickParams.noRotateForce;
         }
 
         // Raised above the physics default so the strong kick torque is not clipped.
@@ -506,7 +507,7 @@ public class PPRHD_wpn_melee_collider_leg_kick : PPRHD_wpn_melee_collider
             direction = _propagatedKickDir.Value;
         }
 
-        PPRHD_AI_Sensor.NotifyNearbySensors(player.transform.position, 10);
+        MELDEVO_AI_Sensor.NotifyNearbySensors(player.transform.position, 10);
 
         bool foundEndPoint = PathKick(rb, collider, layerMaskFirst, PPRHD_Health_Base_Comp, PPRHD_CollisionChecker, noRotateForce, direction, layerMaskWithGeo, out nearWall);
 
@@ -1323,7 +1324,7 @@ public class PPRHD_wpn_melee_collider_leg_kick : PPRHD_wpn_melee_collider
     {
         Debug.Log($"[PROPKICK aoe] kicked={kickedHealth?.name} hp={kickedHealth?.HealthAmount} point={point}");
 
-        PPRHD_AI_Sensor.NotifyNearbySensors(point, 10);
+        MELDEVO_AI_Sensor.NotifyNearbySensors(point, 10);
 
         PPRHD_Damage Dmg(PPRHD_Health_Base health)
         {

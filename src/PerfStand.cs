@@ -25,12 +25,12 @@ public class PerfStand : MonoBehaviour
 	/// The chances sum to 100, so one roll in [0,100) picks exactly one entry. For example, roll 62
 	/// minus 45 leaves 17, which is below 25, so ShotgunPellet.
 	/// </summary>
-	private static readonly (int chance, MELDEVO_damage_type type)[] DamageMix = new[]
+	private static readonly (int chance, PPRHD_damage_type type)[] DamageMix = new[]
 	{
-		(45, MELDEVO_damage_type.BulletGeneric),
-		(25, MELDEVO_damage_type.ShotgunPellet),
-		(15, MELDEVO_damage_type.Explosion),
-		(15, MELDEVO_damage_type.PlayerMelee)
+		(45, PPRHD_damage_type.BulletGeneric),
+		(25, PPRHD_damage_type.ShotgunPellet),
+		(15, PPRHD_damage_type.Explosion),
+		(15, PPRHD_damage_type.PlayerMelee)
 	};
 
 	public static PerfStand Instance { get; private set; }
@@ -48,18 +48,18 @@ public class PerfStand : MonoBehaviour
 	public float SpawnToKillDelay = 0.6f;
 	public float KillInterval = 0.12f;
 
-	public List<MELDEVO_EnemyType> EnemyTypes = new()
+	public List<PPRHD_EnemyType> EnemyTypes = new()
 	{
-		MELDEVO_EnemyType.Zombie,
-		MELDEVO_EnemyType.SlowZombie,
-		MELDEVO_EnemyType.RedZombie,
-		MELDEVO_EnemyType.ZombieShooter,
-		MELDEVO_EnemyType.Shooter,
-		MELDEVO_EnemyType.Shotgunner,
-		MELDEVO_EnemyType.Chaingunner,
-		MELDEVO_EnemyType.CannibalRocket,
-		MELDEVO_EnemyType.Berserker,
-		MELDEVO_EnemyType.Brute
+		PPRHD_EnemyType.Zombie,
+		PPRHD_EnemyType.SlowZombie,
+		PPRHD_EnemyType.RedZombie,
+		PPRHD_EnemyType.ZombieShooter,
+		PPRHD_EnemyType.Shooter,
+		PPRHD_EnemyType.Shotgunner,
+		PPRHD_EnemyType.Chaingunner,
+		PPRHD_EnemyType.CannibalRocket,
+		PPRHD_EnemyType.Berserker,
+		PPRHD_EnemyType.Brute
 	};
 
 	[Header("Window")] public KeyCode WindowKey = KeyCode.F8;
@@ -101,8 +101,8 @@ public class PerfStand : MonoBehaviour
 
 	public void SaveView(int slot)
 	{
-		MELDEVO_player_locomotion_rb player = Singleton<MELDEVO_player_locomotion_rb>.Instance;
-		MELDEVO_player_camera playerCamera = Singleton<MELDEVO_player_camera>.Instance;
+		PPRHD_player_locomotion_rb player = Singleton<PPRHD_player_locomotion_rb>.Instance;
+		PPRHD_player_camera playerCamera = Singleton<PPRHD_player_camera>.Instance;
 
 		if (!player || !playerCamera)
 		{
@@ -124,8 +124,8 @@ public class PerfStand : MonoBehaviour
 
 	public bool GoToView(int slot)
 	{
-		MELDEVO_player_locomotion_rb player = Singleton<MELDEVO_player_locomotion_rb>.Instance;
-		MELDEVO_player_camera playerCamera = Singleton<MELDEVO_player_camera>.Instance;
+		PPRHD_player_locomotion_rb player = Singleton<PPRHD_player_locomotion_rb>.Instance;
+		PPRHD_player_camera playerCamera = Singleton<PPRHD_player_camera>.Instance;
 		// An unsaved key splits into one empty part, which fails the six-value check below.
 		string[] parts = PlayerPrefs.GetString(ViewKey(slot), string.Empty).Split(';');
 
@@ -189,7 +189,7 @@ public class PerfStand : MonoBehaviour
 		}
 
 		// measuring should not end the run
-		MELDEVO_Player_Health health = Singleton<MELDEVO_player_locomotion_rb>.Instance.Health;
+		PPRHD_Player_Health health = Singleton<PPRHD_player_locomotion_rb>.Instance.Health;
 		// The previous flag is kept so it is restored rather than forced off.
 		bool wasImmortal = health.Immortal;
 		health.Immortal = true;
@@ -234,10 +234,10 @@ public class PerfStand : MonoBehaviour
 	}
 
 	private static bool IsLevelReady() =>
-		Singleton<MELDEVO_player_locomotion_rb>.Instance &&
-		Singleton<MELDEVO_player_camera>.Instance &&
-		Singleton<MELDEVO_Game>.Instance &&
-		Singleton<MELDEVO_Game>.Instance.CountTime;
+		Singleton<PPRHD_player_locomotion_rb>.Instance &&
+		Singleton<PPRHD_player_camera>.Instance &&
+		Singleton<PPRHD_Game>.Instance &&
+		Singleton<PPRHD_Game>.Instance.CountTime;
 
 	private void FinishMeasurement(string status)
 	{
@@ -273,8 +273,8 @@ public class PerfStand : MonoBehaviour
 	/// </summary>
 	private IEnumerator PostFightRoutine()
 	{
-		MELDEVO_EnemyManager enemyManager = FindAnyObjectByType<MELDEVO_EnemyManager>();
-		MELDEVO_player_locomotion_rb player = Singleton<MELDEVO_player_locomotion_rb>.Instance;
+		PPRHD_EnemyManager enemyManager = FindAnyObjectByType<PPRHD_EnemyManager>();
+		PPRHD_player_locomotion_rb player = Singleton<PPRHD_player_locomotion_rb>.Instance;
 
 		if (!enemyManager || !player || EnemyTypes.Count == 0)
 		{
@@ -289,7 +289,7 @@ public class PerfStand : MonoBehaviour
 
 		// The centre is fixed at the start, so player moves later do not shift the spawn ring.
 		Vector3 center = player.transform.position;
-		MELDEVO_Player_Health playerHealth = player.Health;
+		PPRHD_Player_Health playerHealth = player.Health;
 		bool wasImmortal = playerHealth.Immortal;
 		playerHealth.Immortal = true;
 
@@ -315,7 +315,7 @@ public class PerfStand : MonoBehaviour
 					continue;
 				}
 
-				MELDEVO_EnemyType type = EnemyTypes[random.Next(EnemyTypes.Count)];
+				PPRHD_EnemyType type = EnemyTypes[random.Next(EnemyTypes.Count)];
 				Quaternion rotation = Quaternion.Euler(0f, random.Next(360), 0f);
 				IAgent agent = TrySpawn(enemyManager, type, point, rotation);
 
@@ -362,7 +362,7 @@ public class PerfStand : MonoBehaviour
 		// enemy is left behind.
 		foreach (IAgent agent in spawned)
 		{
-			MELDEVO_AI_Health health = agent?.Health;
+			PPRHD_AI_Health health = agent?.Health;
 			if (health && !health.IsDead)
 			{
 				agent.SilentKill();
@@ -406,7 +406,7 @@ public class PerfStand : MonoBehaviour
 		return false;
 	}
 
-	private static IAgent TrySpawn(MELDEVO_EnemyManager enemyManager, MELDEVO_EnemyType type, Vector3 point,
+	private static IAgent TrySpawn(PPRHD_EnemyManager enemyManager, PPRHD_EnemyType type, Vector3 point,
 		Quaternion rotation)
 	{
 		// A spawn exception is logged and becomes null, so one failing type does not end the wave.
@@ -432,9 +432,9 @@ public class PerfStand : MonoBehaviour
 	/// Returns Gore if the hit killed, Removed if SilentKill was needed, and None if there is no
 	/// live health.
 	/// </summary>
-	private static KillResult Kill(IAgent agent, Random random, MELDEVO_player_locomotion_rb player)
+	private static KillResult Kill(IAgent agent, Random random, PPRHD_player_locomotion_rb player)
 	{
-		MELDEVO_AI_Health health = agent?.Health;
+		PPRHD_AI_Health health = agent?.Health;
 		if (!health || health.IsDead)
 		{
 			return KillResult.None;
@@ -442,13 +442,13 @@ public class PerfStand : MonoBehaviour
 
 		health.FinalBlow = false;
 
-		MELDEVO_player_weapon_manager weaponManager = Singleton<MELDEVO_player_weapon_manager>.Instance;
+		PPRHD_player_weapon_manager weaponManager = Singleton<PPRHD_player_weapon_manager>.Instance;
 		Vector3 origin = agent.CenterPosition;
 		Vector3 direction = (origin - player.transform.position).normalized;
 
 		// 9999 damage with IgnoreArmor is meant to kill in one hit. The hit point sits one unit
 		// from the agent centre toward the player.
-		MELDEVO_Damage damage = new(9999f, origin, direction, 15f, player.gameObject, null, false,
+		PPRHD_Damage damage = new(9999f, origin, direction, 15f, player.gameObject, null, false,
 				PickDamageType(random, health))
 			{ PositionOfGettingDamage = origin - direction, IgnoreArmor = true, UsedWeapon = weaponManager ? weaponManager.EquippedWeapon : null };
 
@@ -471,14 +471,14 @@ public class PerfStand : MonoBehaviour
 		return KillResult.Removed;
 	}
 
-	private static MELDEVO_damage_type PickDamageType(Random random, MELDEVO_AI_Health health)
+	private static PPRHD_damage_type PickDamageType(Random random, PPRHD_AI_Health health)
 	{
 		int roll = random.Next(100);
 		// This default is only kept if no entry matches. Because the chances sum to 100, the loop
 		// always breaks first.
-		MELDEVO_damage_type type = DamageMix[^1].type;
+		PPRHD_damage_type type = DamageMix[^1].type;
 
-		foreach ((int chance, MELDEVO_damage_type candidate) in DamageMix)
+		foreach ((int chance, PPRHD_damage_type candidate) in DamageMix)
 		{
 			if (roll < chance)
 			{
@@ -496,7 +496,7 @@ public class PerfStand : MonoBehaviour
 			return type;
 		}
 
-		foreach ((_, MELDEVO_damage_type candidate) in DamageMix)
+		foreach ((_, PPRHD_damage_type candidate) in DamageMix)
 		{
 			if (!health.GetPotentialDamageHandleResult(candidate).IsIgnored())
 			{
@@ -516,8 +516,8 @@ public class PerfStand : MonoBehaviour
 	private void Update()
 	{
 		// The toggle only works while the game is in DEBUG_MODE.
-		if (Input.GetKeyDown(WindowKey) && Singleton<MELDEVO_Game>.Instance &&
-		    Singleton<MELDEVO_Game>.Instance.DEBUG_MODE)
+		if (Input.GetKeyDown(WindowKey) && Singleton<PPRHD_Game>.Instance &&
+		    Singleton<PPRHD_Game>.Instance.DEBUG_MODE)
 		{
 			SetWindowShown(!_windowShown);
 		}
@@ -535,9 +535,9 @@ public class PerfStand : MonoBehaviour
 			ImguiManager.Instance.SetCursor(shown);
 		}
 
-		if (Singleton<MELDEVO_player_weapon_manager>.Instance)
+		if (Singleton<PPRHD_player_weapon_manager>.Instance)
 		{
-			Singleton<MELDEVO_player_weapon_manager>.Instance.SwitchWeaponState(!shown);
+			Singleton<PPRHD_player_weapon_manager>.Instance.SwitchWeaponState(!shown);
 		}
 	}
 

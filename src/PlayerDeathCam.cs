@@ -152,7 +152,7 @@ public class PlayerDeathCam : MonoBehaviour {
             return;
         }
 
-        var ui = Singleton<PPRHD_UI_DeathImage>.Instance;
+        var ui = Singleton<MELDEVO_UI_DeathImage>.Instance;
         if (ui != null) {
             ui.PickSprite();
         }
@@ -170,7 +170,7 @@ public class PlayerDeathCam : MonoBehaviour {
         // Reasserted every frame while the freeze lasts.
         _gameStateMachine.ChangeTimeScale(0f, false);
 
-        var ui = Singleton<PPRHD_UI_DeathImage>.Instance;
+        var ui = Singleton<MELDEVO_UI_DeathImage>.Instance;
         if (ui == null) {
             return;
         }
@@ -184,7 +184,7 @@ public class PlayerDeathCam : MonoBehaviour {
     private void Release() {
         _inImpact = false;
 
-        var ui = Singleton<PPRHD_UI_DeathImage>.Instance;
+        var ui = Singleton<MELDEVO_UI_DeathImage>.Instance;
         if (ui != null) {
             ui.Hide();
         }

@@ -2,7 +2,7 @@ using UnityEngine;
 /// <summary>
 /// Adds no members of its own; all behaviour comes from PPRHD_Trigger.
 /// </summary>
-public class PropForceTrigger : PPRHD_Trigger
+public class PropForceTrigger : MELDEVO_Trigger
 {
     
 }

@@ -6,6 +6,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using DALDELOR.Scripts.Weapons;
 
 /// <summary>
 /// Ranged attack state. Each fire can show a telegraph and hold the attack animation, then sends
@@ -54,7 +55,7 @@ public class RangeAttackState : AI.States.AttackState {
 
     private List<Transform> _firepointLocators = new();
     private List<ParticleSystem> _muzzleObjects = new();
-    private readonly List<PPRHD_AI_ShotTelegraph> _telegraphs = new();
+    private readonly List<MELDEVO_AI_ShotTelegraph> _telegraphs = new();
 
     // Parameters used to "hold" the shot, pausing when the apex of the attack animation is reached
     private static readonly List<AnimatorClipInfo> ClipInfoBuffer = new();
@@ -123,14 +124,14 @@ public class RangeAttackState : AI.States.AttackState {
         if (!shotTelegraph)
             return;
 
-        PPRHD_AI_ShotTelegraph prefab = PPRHD_VFX_tools.Data.ShotTelegraph;
+        MELDEVO_AI_ShotTelegraph prefab = PPRHD_VFX_tools.Data.ShotTelegraph;
         if (prefab == null)
             return;
 
         // Reuse existing pooled objects from other enemies rather than creating a new one
         foreach (Transform firepointLocator in _firepointLocators) {
             if (firepointLocator)
-                _telegraphs.Add(PPRHD_AI_ShotTelegraph.GetOrCreate(prefab, firepointLocator));
+                _telegraphs.Add(MELDEVO_AI_ShotTelegraph.GetOrCreate(prefab, firepointLocator));
         }
     }
 
@@ -178,7 +179,7 @@ public class RangeAttackState : AI.States.AttackState {
             yield break;
         }
 
-        foreach (PPRHD_AI_ShotTelegraph telegraph in _telegraphs) {
+        foreach (MELDEVO_AI_ShotTelegraph telegraph in _telegraphs) {
             if (telegraph)
                 telegraph.Play(shotTelegraphColor, shotTelegraphSize, holdTime, duration);
         }
@@ -295,7 +296,7 @@ public class RangeAttackState : AI.States.AttackState {
             _heldShotCoroutine = null;
         }
 
-        foreach (PPRHD_AI_ShotTelegraph telegraph in _telegraphs) {
+        foreach (MELDEVO_AI_ShotTelegraph telegraph in _telegraphs) {
             if (telegraph)
                 telegraph.Stop();
         }
@@ -596,7 +597,7 @@ public class RangeAttackState : AI.States.AttackState {
     private void FireProjectileDirect(Vector3 firePointPosition, Vector3 spreadDirection) {
         GameObject projectileObject =
             Instantiate(projectile.gameObject, firePointPosition, Quaternion.identity, null);
-        PPRHD_PRJ_AI_base aiProjectile = projectileObject.GetComponent<PPRHD_PRJ_AI_base>();
+        MELDEVO_PRJ_AI_base aiProjectile = projectileObject.GetComponent<MELDEVO_PRJ_AI_base>();
         // Registered with the agent so that ProjectileLimit can count it.
         Agent._projectiles.Add(aiProjectile);
 
@@ -635,7 +636,7 @@ public class RangeAttackState : AI.States.AttackState {
 
         GameObject projectileObject =
             Instantiate(projectile.gameObject, firePointPosition, Quaternion.identity, null);
-        PPRHD_PRJ_AI_base aiProjectile = projectileObject.GetComponent<PPRHD_PRJ_AI_base>();
+        MELDEVO_PRJ_AI_base aiProjectile = projectileObject.GetComponent<MELDEVO_PRJ_AI_base>();
         if (UseOppositeForce)
         {
             aiProjectile.OppositeForce = OppositeForce;

@@ -3,6 +3,7 @@ using Plugins.Extensions;
 using UnityEngine;
 using Assets.Scripts.Utils;
 using FMODUnity;
+using DALDELOR.Scripts.Weapons;
 
 /// <summary>
 /// Fires lobbed rigidbody projectiles from this object when it is hurt, and a burst of them when it
@@ -56,7 +57,7 @@ public class SpawnProjectileOnHit : BaseBehaviour
         var spread = new Vector3(randomX, 0, randomZ);
 
         var projObj = Instantiate(projectile, firePointPosition, Quaternion.identity);
-        var projComp = projObj.GetComponent<PPRHD_PRJ_AI_base>();
+        var projComp = projObj.GetComponent<MELDEVO_PRJ_AI_base>();
 
         // A projectile without a rigidbody is still instantiated, but it is left where it spawned.
         if (projComp.IsUsingRigidbody)

@@ -13,9 +13,9 @@ using UnityTimer;
 /// </summary>
 public class StatusEffect_DOT : MELDEVO_StatusEffect
 {
-    public MELDEVO_Health_Base HealthBase;
+    public PPRHD_Health_Base HealthBase;
     public float Damage = 1;
-    public MELDEVO_damage_type DamageType = MELDEVO_damage_type.Fire;
+    public PPRHD_damage_type DamageType = PPRHD_damage_type.Fire;
     public bool DamageOnlyOnExpire;
 
     private const int ExpireWarningSounds = 2;
@@ -30,13 +30,13 @@ public class StatusEffect_DOT : MELDEVO_StatusEffect
     private Transform _thirdPersonAnchor;
     private bool _firstPersonFireHidden;
     private List<Renderer> _hiddenFireRenderers;
-    private MELDEVO_PlayerFireLight _playerFireLight;
+    private PPRHD_PlayerFireLight _playerFireLight;
     private ManualTimer _spreadTimer;               // ticking spread while a carrier is on fire
 
     #endregion
 
 
-    public StatusEffect_DOT(MELDEVO_Health_Base healthBase)
+    public StatusEffect_DOT(PPRHD_Health_Base healthBase)
     {
         HealthBase = healthBase;
     }
@@ -51,29 +51,29 @@ public class StatusEffect_DOT : MELDEVO_StatusEffect
         EffectAppliedOnPeriod();
         if (myOverlayStyle == OverlayStyle.Fire)
         {
-            MELDEVO_VFX_tools.SpawnParticles(MELDEVO_VFX_tools.Data.StatusEffectFireEnd, myManager.CarrierCenter.position, Vector3.up);
+            PPRHD_VFX_tools.SpawnParticles(PPRHD_VFX_tools.Data.StatusEffectFireEnd, myManager.CarrierCenter.position, Vector3.up);
             GameSounds.Instance.PlayOneShot(FireDamageSound, myManager.CarrierCenter.position);
 
-            GameObject fireEffect = HealthBase is MELDEVO_Player_Health
-                ? MELDEVO_VFX_tools.Data.FireStatusEffect_Player
-                : MELDEVO_VFX_tools.Data.FireStatusEffect;
+            GameObject fireEffect = HealthBase is PPRHD_Player_Health
+                ? PPRHD_VFX_tools.Data.FireStatusEffect_Player
+                : PPRHD_VFX_tools.Data.FireStatusEffect;
 
             fireEffectParticles = Pool.Instance.Spawn(fireEffect, Vector3.zero, Quaternion.identity, true);
             Transform parent = myManager.PlayerLocomotion ? myManager.PlayerLocomotion.Orientation : null;
             // On the player, flames hang off the locomotion orientation, pushed forward in its
             // local space so they sit in view. Other carriers, or a player without locomotion, get
             // flames at CarrierCenter.
-            if (HealthBase is MELDEVO_Player_Health && parent)
+            if (HealthBase is PPRHD_Player_Health && parent)
             {
-                Vector3 localOffset = parent.InverseTransformPoint(myManager.CarrierCenter.position) + Vector3.forward * MELDEVO_VFX_tools.Data.FireStatusEffect_PlayerForwardOffset;
+                Vector3 localOffset = parent.InverseTransformPoint(myManager.CarrierCenter.position) + Vector3.forward * PPRHD_VFX_tools.Data.FireStatusEffect_PlayerForwardOffset;
                 fireEffectParticles.transform.parent = parent;
                 fireEffectParticles.transform.localPosition = localOffset;
-                GameObject lightPrefab = MELDEVO_VFX_tools.Data.FireStatusEffect_PlayerLight;
+                GameObject lightPrefab = PPRHD_VFX_tools.Data.FireStatusEffect_PlayerLight;
                 if (lightPrefab)
                 {
                     // Each fire adds one source to the shared light, and StopStatusEffect removes
                     // it again.
-                    _playerFireLight = MELDEVO_PlayerFireLight.GetOrCreate(lightPrefab, parent, localOffset);
+                    _playerFireLight = PPRHD_PlayerFireLight.GetOrCreate(lightPrefab, parent, localOffset);
                     _playerFireLight.AddSource();
                 }
             }
@@ -89,7 +89,7 @@ public class StatusEffect_DOT : MELDEVO_StatusEffect
             _fireLoopInstance.start();
 
             // Cached so UpdateStatusEffect can re-sync the third-person copy every frame.
-            _isPlayerFire = HealthBase is MELDEVO_Player_Health;
+            _isPlayerFire = HealthBase is PPRHD_Player_Health;
             if (_isPlayerFire)
                 SyncThirdPersonFire();
         }
@@ -114,7 +114,7 @@ public class StatusEffect_DOT : MELDEVO_StatusEffect
     /// </summary>
     private void SyncThirdPersonFire()
     {
-        var cameraSystem = Singleton<MELDEVO_player_camera>.Instance;
+        var cameraSystem = Singleton<PPRHD_player_camera>.Instance;
         var thirdPerson = cameraSystem ? cameraSystem.ThirdPerson : null;
         var anchor = thirdPerson ? thirdPerson.ShownBodyMiddle : null;
 
@@ -123,13 +123,13 @@ public class StatusEffect_DOT : MELDEVO_StatusEffect
 
         if (anchor && !_thirdPersonFire)
         {
-            _thirdPersonFire = Pool.Instance.Spawn(MELDEVO_VFX_tools.Data.FireStatusEffect, anchor);
+            _thirdPersonFire = Pool.Instance.Spawn(PPRHD_VFX_tools.Data.FireStatusEffect, anchor);
             _thirdPersonAnchor = anchor;
             Transform fire = _thirdPersonFire.transform;
             fire.SetLocalPositionAndRotation(Vector3.zero, Quaternion.identity);
             ScaleToCarrier(fire);
             // The third-person scale is applied per axis on top of the carrier scale.
-            fire.localScale = Vector3.Scale(fire.localScale, MELDEVO_VFX_tools.Data.FireStatusEffect_ThirdPersonScale);
+            fire.localScale = Vector3.Scale(fire.localScale, PPRHD_VFX_tools.Data.FireStatusEffect_ThirdPersonScale);
         }
 
         SetFirstPersonFireHidden(anchor != null);
@@ -171,7 +171,7 @@ public class StatusEffect_DOT : MELDEVO_StatusEffect
     {
         Transform fireTransform = fire.transform;
         Vector3 startScale = fireTransform.localScale;
-        float duration = Mathf.Max(0.01f, MELDEVO_VFX_tools.Data.FireStatusEffect_ThirdPersonShrinkTime);
+        float duration = Mathf.Max(0.01f, PPRHD_VFX_tools.Data.FireStatusEffect_ThirdPersonShrinkTime);
         Timer.Register(duration, Done, progress => {
             if (!fire || fireTransform.parent != anchor) return;
             float t = Mathf.Clamp01(progress / duration);
@@ -228,7 +228,7 @@ public class StatusEffect_DOT : MELDEVO_StatusEffect
             _fireLoopInstance.release();
         }
         // Counts as timed out only when IsExtinguished is set on a player carrier.
-        bool timedOut = IsExtinguished && HealthBase is MELDEVO_Player_Health;
+        bool timedOut = IsExtinguished && HealthBase is PPRHD_Player_Health;
         if (_playerFireLight)
         {
             _playerFireLight.RemoveSource(timedOut);
@@ -251,7 +251,7 @@ public class StatusEffect_DOT : MELDEVO_StatusEffect
             }
             else
             {
-                MELDEVO_VFX_tools.SpawnParticles(MELDEVO_VFX_tools.Data.StatusEffectFireEnd, myManager.CarrierCenter.position, Vector3.up);
+                PPRHD_VFX_tools.SpawnParticles(PPRHD_VFX_tools.Data.StatusEffectFireEnd, myManager.CarrierCenter.position, Vector3.up);
                 GameSounds.Instance.PlayOneShot(FireDamageSound, myManager.CarrierCenter.position);
             }
 
@@ -286,11 +286,11 @@ public class StatusEffect_DOT : MELDEVO_StatusEffect
         main.maxParticles = follows
             ? ThirdPersonSteamMaxParticles
             : source_main.maxParticles;
-        main.startSize = follows ? Scaled(source_main.startSize, MELDEVO_VFX_tools.Data.FireExtinguish_ThirdPersonParticleSize) : source_main.startSize;
+        main.startSize = follows ? Scaled(source_main.startSize, PPRHD_VFX_tools.Data.FireExtinguish_ThirdPersonParticleSize) : source_main.startSize;
 
         ParticleSystem.EmissionModule emission = root.emission;
         emission.rateOverDistance = follows
-            ? new ParticleSystem.MinMaxCurve(MELDEVO_VFX_tools.Data.FireExtinguish_ThirdPersonPerMeter)
+            ? new ParticleSystem.MinMaxCurve(PPRHD_VFX_tools.Data.FireExtinguish_ThirdPersonPerMeter)
             : source.emission.rateOverDistance;
 
         ParticleSystem.InheritVelocityModule inheritance = root.inheritVelocity;
@@ -300,7 +300,7 @@ public class StatusEffect_DOT : MELDEVO_StatusEffect
             ? ParticleSystemInheritVelocityMode.Current
             : source_inheritance.mode;
         inheritance.curve = follows
-            ? new ParticleSystem.MinMaxCurve(MELDEVO_VFX_tools.Data.FireExtinguish_ThirdPersonInheritVelocity)
+            ? new ParticleSystem.MinMaxCurve(PPRHD_VFX_tools.Data.FireExtinguish_ThirdPersonInheritVelocity)
             : source_inheritance.curve;
     }
 
@@ -329,8 +329,8 @@ public class StatusEffect_DOT : MELDEVO_StatusEffect
     /// </summary>
     private void PlayPlayerExtinguish()
     {
-        GameObject steam = MELDEVO_VFX_tools.Data.FireExtinguish_Player;
-        MELDEVO_player_camera cameraSystem = Singleton<MELDEVO_player_camera>.Instance;
+        GameObject steam = PPRHD_VFX_tools.Data.FireExtinguish_Player;
+        PPRHD_player_camera cameraSystem = Singleton<PPRHD_player_camera>.Instance;
         Camera fpCamera = cameraSystem ? cameraSystem.FPSCamera : null;
         MELDEVO_ThirdPersonView thirdPerson = cameraSystem ? cameraSystem.ThirdPerson : null;
         Transform anchor = thirdPerson ? thirdPerson.ShownBodyMiddle : null;
@@ -341,11 +341,11 @@ public class StatusEffect_DOT : MELDEVO_StatusEffect
             Camera currentCamera = cameraSystem.Camera;
             if (currentCamera)
                 awayFromBody = (currentCamera.transform.position - anchor.position).normalized *
-                               MELDEVO_VFX_tools.Data.FireExtinguish_ThirdPersonTowardCamera;
+                               PPRHD_VFX_tools.Data.FireExtinguish_ThirdPersonTowardCamera;
 
             GameObject steamEffect = Pool.Instance.Spawn(steam, myManager.transform, false);
             steamEffect.transform.SetPositionAndRotation(anchor.position + awayFromBody, anchor.rotation);
-            steamEffect.transform.localScale *= MELDEVO_VFX_tools.Data.FireExtinguish_ThirdPersonScale;
+            steamEffect.transform.localScale *= PPRHD_VFX_tools.Data.FireExtinguish_ThirdPersonScale;
             // The layer is set in both branches because a pooled instance may keep the layer from
             // an earlier spawn.
             steamEffect.layer = 0;
@@ -358,7 +358,7 @@ public class StatusEffect_DOT : MELDEVO_StatusEffect
             GameObject steamEffect = Pool.Instance.Spawn(steam, fpCamera.transform, false);
             steamEffect.layer = steam.layer;
             SetSteamFollowsPlayer(steamEffect, steam, false);
-            steamEffect.transform.localPosition = MELDEVO_VFX_tools.Data.FireExtinguish_PlayerOffset;
+            steamEffect.transform.localPosition = PPRHD_VFX_tools.Data.FireExtinguish_PlayerOffset;
             steamEffect.transform.localRotation = Quaternion.identity;
             steamEffect.SetActive(true);
         }
@@ -402,22 +402,22 @@ public class StatusEffect_DOT : MELDEVO_StatusEffect
 
             // A lethal tick on the player sends Damage minus remaining health, with no damage
             // type, combo or shake: 0.3 health and Damage 1 gives 0.7.
-            if (HealthBase is MELDEVO_Player_Health && HealthBase.HealthAmount - Damage <= 0)
+            if (HealthBase is PPRHD_Player_Health && HealthBase.HealthAmount - Damage <= 0)
             {
-                HealthBase.Damage(new MELDEVO_Damage(Damage - HealthBase.HealthAmount));
+                HealthBase.Damage(new PPRHD_Damage(Damage - HealthBase.HealthAmount));
             }
             else
             {
                 // Every other tick on an AI carrier feeds the FireDot combo, whatever the overlay
                 // style.
-                if (HealthBase is MELDEVO_AI_Health)
-                    Singleton<MELDEVO_Game>.Instance.UpdateComboMeter(MELDEVO_Combos.FireDot, false, 1, MELDEVO_weapon_type.None);
+                if (HealthBase is PPRHD_AI_Health)
+                    Singleton<PPRHD_Game>.Instance.UpdateComboMeter(PPRHD_Combos.FireDot, false, 1, PPRHD_weapon_type.None);
 
-                MELDEVO_Damage dotDamage = new MELDEVO_Damage(Damage);
+                PPRHD_Damage dotDamage = new PPRHD_Damage(Damage);
                 dotDamage.DamageType = DamageType;
                 // A small shake when this tick takes health to zero or below.
                 if (HealthBase.HealthAmount - Damage <= 0)
-                    Singleton<MELDEVO_player_feedback>.Instance.ShakeSmall(HealthBase.CenterTransform.position);
+                    Singleton<PPRHD_player_feedback>.Instance.ShakeSmall(HealthBase.CenterTransform.position);
 
                 HealthBase.Damage(dotDamage);
             }
@@ -426,7 +426,7 @@ public class StatusEffect_DOT : MELDEVO_StatusEffect
 
     #endregion
 
-    public override void OnCarrierDied(MELDEVO_Damage damage)
+    public override void OnCarrierDied(PPRHD_Damage damage)
     {
         // Spread runs before base.OnCarrierDied. The radius is scaled by the first collider's
         // extents, clamped 1–3: radius 2 with extents 4 gives 6. AI carriers queue the spread;
@@ -437,7 +437,7 @@ public class StatusEffect_DOT : MELDEVO_StatusEffect
             if (HealthBase.MyColliders != null && HealthBase.MyColliders.Count > 0)
                 radius *= Mathf.Clamp(HealthBase.MyColliders[0].bounds.extents.magnitude, 1f, 3f);
 
-            if (HealthBase is MELDEVO_AI_Health enemy)
+            if (HealthBase is PPRHD_AI_Health enemy)
                 enemy.QueueFireDeathSpread(SourcePreset, radius);
             else if (HealthBase.WasOverdamaged)
                 MELDEVO_StatusEffectSpread.FireDeathBurstAndSpread(

@@ -10,7 +10,7 @@ public class StatusEffect_SpeedMp : MELDEVO_StatusEffect
     public override void StartStatusEffect()
     {
         base.StartStatusEffect();
-        Singleton<MELDEVO_player_locomotion_rb>.Instance.statusSpeedEffectMp = SpeedMp;
+        Singleton<PPRHD_player_locomotion_rb>.Instance.statusSpeedEffectMp = SpeedMp;
 
     }
 
@@ -18,6 +18,6 @@ public class StatusEffect_SpeedMp : MELDEVO_StatusEffect
     {
         base.StopStatusEffect();
 
-        Singleton<MELDEVO_player_locomotion_rb>.Instance.statusSpeedEffectMp = 1f;
+        Singleton<PPRHD_player_locomotion_rb>.Instance.statusSpeedEffectMp = 1f;
     }
 }

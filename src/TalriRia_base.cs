@@ -16,7 +16,7 @@ using Random = UnityEngine.Random;
 /// </summary>
 public class TalriRia_base : MonoBehaviour
 {
-    protected MELDEVO_player_locomotion_rb player => Singleton<MELDEVO_player_locomotion_rb>.Instance;
+    protected PPRHD_player_locomotion_rb player => Singleton<PPRHD_player_locomotion_rb>.Instance;
 
     protected virtual void Start() { OnLevelStart(); }
     protected virtual void Update() { }
@@ -45,11 +45,11 @@ public class TalriRia_base : MonoBehaviour
     #region Spawners AI
 
     protected List<IAgent> LS_SpawnerAI_SpawnEnemies(
-        MELDEVO_AI_Spawner spawner,
-        MELDEVO_EnemyType enemyType,
+        PPRHD_AI_Spawner spawner,
+        PPRHD_EnemyType enemyType,
         int amount,
         bool standStillForever,
-        MELDEVO_AI_Spawner.MELDEVO_AI_SpawnState spawnState,
+        PPRHD_AI_Spawner.MELDEVO_AI_SpawnState spawnState,
         float wanderAroundRadius,
         List<Transform> patrolPoints,
         float patrolWaitAtPointTime,
@@ -71,8 +71,8 @@ public class TalriRia_base : MonoBehaviour
     /// returned by this call has died.
     /// </summary>
     protected List<IAgent> LS_SpawnerAI_SpawnEnemiesAndAttackPlayer(
-        MELDEVO_AI_Spawner spawner,
-        MELDEVO_EnemyType enemyType,
+        PPRHD_AI_Spawner spawner,
+        PPRHD_EnemyType enemyType,
         int amount,
         Action allSpawnedEnemiesAreDead = null)
     {
@@ -82,7 +82,7 @@ public class TalriRia_base : MonoBehaviour
             enemyType,
             amount,
             false,
-            MELDEVO_AI_Spawner.MELDEVO_AI_SpawnState.Chase,
+            PPRHD_AI_Spawner.MELDEVO_AI_SpawnState.Chase,
             0,
             null,
             0,
@@ -97,7 +97,7 @@ public class TalriRia_base : MonoBehaviour
     /// <summary>
     /// countTo = -1, check all in list
     /// </summary>
-    public void LS_CountDeaths(List<MELDEVO_Health_Base> LS_HealthBasesToCountDeaths, int CountTo, Action OnCount)
+    public void LS_CountDeaths(List<PPRHD_Health_Base> LS_HealthBasesToCountDeaths, int CountTo, Action OnCount)
     {
         // A fresh counter for each call. It is kept alive only by the OnDied closures below.
         var counter = new MELDEVO_Counter();
@@ -114,7 +114,7 @@ public class TalriRia_base : MonoBehaviour
         {
             // Listeners are never removed, so every OnDied dispatch counts, including repeats from
             // the same health.
-            h.OnDied.AddListener((MELDEVO_Damage damage) => { counter.Count(); });
+            h.OnDied.AddListener((PPRHD_Damage damage) => { counter.Count(); });
         }
     }
 
@@ -131,7 +131,7 @@ public class TalriRia_base : MonoBehaviour
     protected List<T> LS_FindEntityMELDEVOObjects<T>(string TargetTag)
     {
         //filter
-        var list = FindObjectsOfType<MonoBehaviour>().OfType<MELDEVO_Entity>().ToList();
+        var list = FindObjectsOfType<MonoBehaviour>().OfType<PPRHD_Entity>().ToList();
         // Tags must match exactly, case-sensitive ordinal comparison.
         list.RemoveAll(x => x.MELDEVO_EntityTag != TargetTag);
 
@@ -150,7 +150,7 @@ public class TalriRia_base : MonoBehaviour
     #endregion
     #region Doors
 
-    public void LS_DoorOpen(MELDEVO_Door door, Action OnFinished = null)
+    public void LS_DoorOpen(PPRHD_Door door, Action OnFinished = null)
     {
         // The listener is added after the open starts and stays subscribed, so it also runs on
         // later opens.
@@ -162,7 +162,7 @@ public class TalriRia_base : MonoBehaviour
         }
     }
 
-    public void LS_DoorClose(MELDEVO_Door door, bool lockIt, Action OnFinished = null)
+    public void LS_DoorClose(PPRHD_Door door, bool lockIt, Action OnFinished = null)
     {
         door.DoorOpen(false, true);
         // Locking only clears Usable. The close itself happens either way.
@@ -176,7 +176,7 @@ public class TalriRia_base : MonoBehaviour
 
     #endregion
 
-    #region MELDEVO_Game
+    #region PPRHD_Game
 
     public void LS_TriggerVictory()
     {
@@ -184,7 +184,7 @@ public class TalriRia_base : MonoBehaviour
         UnityTimer.Timer.Register(1f,
             () =>
             {
-                ToolsEngine.Singleton<MELDEVO_UI>.Instance.ShowScreen_YouWin();
+                ToolsEngine.Singleton<PPRHD_UI>.Instance.ShowScreen_YouWin();
             });
     }
 
@@ -194,7 +194,7 @@ public class TalriRia_base : MonoBehaviour
 
     public void LS_PrintUIMessage(string text, bool shake = false, float time = 0)
     {
-        ToolsEngine.Singleton<MELDEVO_player_feedback>.Instance.DrawMessageStory(text, shake, time);
+        ToolsEngine.Singleton<PPRHD_player_feedback>.Instance.DrawMessageStory(text, shake, time);
     }
 
     #endregion
@@ -203,7 +203,7 @@ public class TalriRia_base : MonoBehaviour
 
     public void LS_Shake()
     {
-        ToolsEngine.Singleton<MELDEVO_player_feedback>.Instance.ShakeMid(1);
+        ToolsEngine.Singleton<PPRHD_player_feedback>.Instance.ShakeMid(1);
     }
 
     #endregion
@@ -269,13 +269,13 @@ public class TalriRia_base : MonoBehaviour
         sequenceCompleteEvent?.Dispatch();
     }
 
-    public MELDEVO_ActionSequencer LS_DoActionsWithDelay(int numberOfActions, float minDelay, float maxDelay, Relay<int> actionEvent = null,
+    public PPRHD_ActionSequencer LS_DoActionsWithDelay(int numberOfActions, float minDelay, float maxDelay, Relay<int> actionEvent = null,
             Relay sequenceCompleteEvent = null)
     {
         //Create sequence
         GameObject newObject = new GameObject();
         // A new GameObject hosts the sequencer so it runs on its own. Nothing here destroys it.
-        var newSequence = newObject.AddComponent<MELDEVO_ActionSequencer>();
+        var newSequence = newObject.AddComponent<PPRHD_ActionSequencer>();
 
         //do actions
         newSequence.DoActionsWithDelay(numberOfActions, minDelay, maxDelay, actionEvent, sequenceCompleteEvent);

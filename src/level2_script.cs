@@ -33,7 +33,7 @@ public class level2_script : TalriRia_base
     public TextMeshPro NoPowerSign;
     public Light NoPowerLight;
     
-    public PPRHD_Trigger PlayerGotPistolAndOut;
+    public MELDEVO_Trigger PlayerGotPistolAndOut;
     
     public PPRHD_Door afterDoor;
 

@@ -21,10 +21,10 @@ public class prop_UI_interaction_syncer : MonoBehaviour
     public PPRHD_Health_Base Health;
     public PPRHD_DrawableObjectBase WhitePaperObject;
     public PPRHD_movable_by_leg MovableByLeg;
-    public PPRHD_button UsableButton;
+    public MELDEVO_button UsableButton;
     public PPRHD_Meat Meat;
     public PPRHD_Door Door;
-    public PPRHD_ai_corpse Corpse;
+    public MELDEVO_ai_corpse Corpse;
 
     void Awake()
     {

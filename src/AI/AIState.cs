@@ -145,7 +145,7 @@ namespace AI
         protected GameObject GameObject => Agent.GameObject;
         protected Rigidbody Rigidbody => Agent.Rigidbody;
         protected PPRHD_AI_Health Health => Agent.Health;
-        protected PPRHD_AI_Sensor Sensor => Agent.Sensor;
+        protected MELDEVO_AI_Sensor Sensor => Agent.Sensor;
         protected Animator Animator => Agent.Animator;
         protected IPathController PathController => Agent.PathController;
         

@@ -26,15 +26,15 @@ namespace EncounterManager
         private const float SPAWNS_PER_SECOND = 60f;
 
         [Inject] private IGameGlobal _gameGlobal;
-        [Inject] private MELDEVO_EnemyManager _enemyManager;
-        [Inject] private MELDEVO_player_locomotion_rb _playerLocomotionRb;
+        [Inject] private PPRHD_EnemyManager _enemyManager;
+        [Inject] private PPRHD_player_locomotion_rb _playerLocomotionRb;
 
         public static Action EncounterViewerOpenCallback { get; set; }
         public Relay OnEncounterEndedEvent { get; } = new Relay();
         public Relay<Wave> OnWaveCompletedEvent { get; } = new Relay<Wave>();
         public List<Wave> waves;
         // State
-        [HideInInspector] public List<MELDEVO_AI_Health> CurrentWaveSpawnedEnemiesHealths = new List<MELDEVO_AI_Health>();
+        [HideInInspector] public List<PPRHD_AI_Health> CurrentWaveSpawnedEnemiesHealths = new List<PPRHD_AI_Health>();
         [SerializeField] private int _currentWaveIndex = 0; // Index of the waves currently ticking
         [SerializeField] private bool _isEncounterRunning = false;
 
@@ -107,7 +107,7 @@ namespace EncounterManager
 
             if (_musicToStart != Music.None)
             {
-                MELDEVO_Music.Instance.Play(_musicToStart);
+                PPRHD_Music.Instance.Play(_musicToStart);
             }
         }
 
@@ -197,12 +197,12 @@ namespace EncounterManager
 
                 if (_stopMusicIfEncounterEnded)
                 {
-                    MELDEVO_Music.Instance.Stop();
+                    PPRHD_Music.Instance.Stop();
                 }
 
                 if (endComboOnEncounterEnded)
                 {
-                    MELDEVO_ComboMeter.Instance.ManualStopCombo();
+                    PPRHD_ComboMeter.Instance.ManualStopCombo();
                 }
                 
                 if (_saveOnEncounterEnded && !_playerLocomotionRb.Health.IsDead)
@@ -260,7 +260,7 @@ namespace EncounterManager
             wave.AllEnemiesSpawned = false;
 
             // Placeholder / Empty wave - no spawning needed.
-            if (wave.Type == MELDEVO_EnemyType.Empty)
+            if (wave.Type == PPRHD_EnemyType.Empty)
             {
                 // Empty waves return before the start events below, and complete after Amount
                 // seconds.
@@ -270,7 +270,7 @@ namespace EncounterManager
 
             // A new list, not a cleared one, so holders of the old reference keep the previous
             // wave's healths.
-            CurrentWaveSpawnedEnemiesHealths = new List<MELDEVO_AI_Health>();
+            CurrentWaveSpawnedEnemiesHealths = new List<PPRHD_AI_Health>();
 
             if (wave.EachEnemySpawnDelay > 0f)
             {
@@ -294,7 +294,7 @@ namespace EncounterManager
 
                 if (wave.Index == _waveNumberToMusicDrop)
                 {
-                    MELDEVO_Music.Instance.UpdateRegionParam(GameMusic.Region.SLOW1);
+                    PPRHD_Music.Instance.UpdateRegionParam(GameMusic.Region.SLOW1);
                 }
             }
         }
@@ -460,7 +460,7 @@ namespace EncounterManager
             // SpawnGroup must be set here.
             float stationaryRadius = _enemyManager.GetStationaryRadius(wave.Type);
             
-            MELDEVO_AI_Spawner spawner = stationaryRadius > 0f
+            PPRHD_AI_Spawner spawner = stationaryRadius > 0f
                 ? wave.SpawnGroup.GetFreeSpawner(stationaryRadius)
                 : wave.SpawnGroup.RandomSpawner;
             
@@ -471,14 +471,14 @@ namespace EncounterManager
                 return;
             }
 
-            MELDEVO_AI_Spawner.MELDEVO_AI_SpawnState spawnState = MELDEVO_AI_Spawner.MELDEVO_AI_SpawnState.Chase;
+            PPRHD_AI_Spawner.MELDEVO_AI_SpawnState spawnState = PPRHD_AI_Spawner.MELDEVO_AI_SpawnState.Chase;
             // SpawnPool enemies start idle; every other type starts chasing the player.
-            if (wave.Type == MELDEVO_EnemyType.SpawnPool)
+            if (wave.Type == PPRHD_EnemyType.SpawnPool)
             {
-                spawnState = MELDEVO_AI_Spawner.MELDEVO_AI_SpawnState.Idle;
+                spawnState = PPRHD_AI_Spawner.MELDEVO_AI_SpawnState.Idle;
             }
 
-            Transform target = MELDEVO_player_locomotion_rb.Instance.transform;
+            Transform target = PPRHD_player_locomotion_rb.Instance.transform;
             List<IAgent> spawned = spawner.SpawnEnemies(wave.Type, 1, false,
                 spawnState, 0f, null, 0f,
                 target, false, false);
@@ -487,7 +487,7 @@ namespace EncounterManager
             {
                 if (_useVFX)
                 {
-                    MELDEVO_VFX_tools.SpawnEnemySpawnVfx(spawned[0]);
+                    PPRHD_VFX_tools.SpawnEnemySpawnVfx(spawned[0]);
                 }
 
                 wave.SpawnedEnemies.AddRange(spawned);

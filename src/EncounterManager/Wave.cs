@@ -24,7 +24,7 @@ namespace EncounterManager
         public string Tag;
         public bool LinkToPrev = false;
         public int Amount;
-        [EnemyTypePicker(40)] public MELDEVO_EnemyType Type;
+        [EnemyTypePicker(40)] public PPRHD_EnemyType Type;
         public float DelayToSpawn;
         public float EachEnemySpawnDelay;
 
@@ -37,7 +37,7 @@ namespace EncounterManager
         [Range(0, 100)] public float PercentageDied = 100;
 
         // Links
-        public MELDEVO_AI_Group SpawnGroup;
+        public PPRHD_AI_Group SpawnGroup;
 
         // State
         private WaveState _state;
@@ -110,7 +110,7 @@ namespace EncounterManager
                 }
 
                 // Empty wave
-                if (Type == MELDEVO_EnemyType.Empty)
+                if (Type == PPRHD_EnemyType.Empty)
                 {
                     // Amount is read as seconds for Empty waves, so Amount 3 completes after more
                     // than 3 s.
@@ -138,7 +138,7 @@ namespace EncounterManager
         /// </summary>
         public void OnUpdate(float deltaTime) => _stateTime += deltaTime;
 
-        public List<MELDEVO_AI_Health> GetSpawnedEnemiesHealths()
+        public List<PPRHD_AI_Health> GetSpawnedEnemiesHealths()
         {
             return SpawnedEnemies
                 .Select(go => go.Health)

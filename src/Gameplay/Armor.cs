@@ -18,14 +18,14 @@ namespace Gameplay
 		[SerializeField] int _absorbPercent = 100;
 		[SerializeField] float _maxAmount = 100f;
 		public bool IsEnemy;
-		[SerializeField] MELDEVO_Data_DamageModifier _damageModifiers;
-		[SerializeField] MELDEVO_AI_State _stateAfterArmorGone = MELDEVO_AI_State.Fall;
+		[SerializeField] PPRHD_Data_DamageModifier _damageModifiers;
+		[SerializeField] PPRHD_AI_State _stateAfterArmorGone = PPRHD_AI_State.Fall;
 		[SerializeField] float _fallForce = 25f;
 		[SerializeField] bool _makeKickable;
 		[SerializeField] bool _makeTrowable;
 		[SerializeField] bool _makeJumpable;
 		[SerializeField] float _dealDamageAfterArmorGone;
-		[SerializeField] MELDEVO_Entity_Health.MELDEVO_hit_material _armorHitMaterial = MELDEVO_Entity_Health.MELDEVO_hit_material.Metal;
+		[SerializeField] PPRHD_Entity_Health.MELDEVO_hit_material _armorHitMaterial = PPRHD_Entity_Health.MELDEVO_hit_material.Metal;
 		[SerializeField] bool spawnBloodOnArmorDestroy = true;
 		[SerializeField] bool spawnMetalOnArmorDestroy = true;
 		[Tooltip("player bullets and pellets this armor stops bounce off and hit mobs and props around")]
@@ -35,7 +35,7 @@ namespace Gameplay
 		[Tooltip("ricochets never go inside this cone toward the shooter")]
 		[SerializeField, Range(0, 180)] float _ricochetBackCone = 60;
 		bool ShowRicochet => IsEnemy && _ricochetShots;
-		MELDEVO_Entity_Health.MELDEVO_hit_material _ogHitMaterial;
+		PPRHD_Entity_Health.MELDEVO_hit_material _ogHitMaterial;
 
 		readonly UniRx.ReactiveProperty<float> _amount = new UniRx.ReactiveProperty<float>();
 		public IReadOnlyReactiveProperty<float> Amount => _amount;
@@ -45,33 +45,33 @@ namespace Gameplay
 		public Relay OnArmorDestroyed { get; } = new();
 		public List<GameObject> ArmorObjectsToHide;
 
-		MELDEVO_Health_Base _health;
-		MELDEVO_Entity_Health _entityHealth;
-		MELDEVO_AI_Health _aiHealth;
-		MELDEVO_Damage _lastDamage;
+		PPRHD_Health_Base _health;
+		PPRHD_Entity_Health _entityHealth;
+		PPRHD_AI_Health _aiHealth;
+		PPRHD_Damage _lastDamage;
 
 		protected override void Construct()
 		{
 			_amount.Value = _startAmount;
-			_health = GetComponent<MELDEVO_Health_Base>();
+			_health = GetComponent<PPRHD_Health_Base>();
 			if (IsEnemy)
 			{
 				// Enemy armor requires the health to be a MELDEVO_Entity_Health, or this cast
 				// throws. The entity's hit material is swapped for the armor's, and the original
 				// is kept to be restored on break.
-				_entityHealth = (MELDEVO_Entity_Health)_health;
+				_entityHealth = (PPRHD_Entity_Health)_health;
 				_ogHitMaterial = _entityHealth.MyHitMaterial;
 				_entityHealth.MyHitMaterial = _armorHitMaterial;
-				if (_entityHealth is MELDEVO_AI_Health)
+				if (_entityHealth is PPRHD_AI_Health)
 				{
-					_aiHealth = (MELDEVO_AI_Health)_entityHealth;
+					_aiHealth = (PPRHD_AI_Health)_entityHealth;
 				}
 			}
 
 			_isArmorOn.Value = true;
 		}
 
-		public bool TryHandle(MELDEVO_Damage damage)
+		public bool TryHandle(PPRHD_Damage damage)
 		{
 			// This is stored before the early returns because Decrease uses its HitPosition for
 			// the fall push.
@@ -94,10 +94,10 @@ namespace Gameplay
 			{
 				// The type is switched to Explosion only while the modifiers run and is then
 				// restored, so later handlers see the real type.
-				MELDEVO_damage_type originalType = damage.DamageType;
+				PPRHD_damage_type originalType = damage.DamageType;
 				if (damage.HitsArmorAsExplosion)
 				{
-					damage.DamageType = MELDEVO_damage_type.Explosion;
+					damage.DamageType = PPRHD_damage_type.Explosion;
 				}
 				_damageModifiers.TryHandle(damage);
 				damage.DamageType = originalType;
@@ -120,7 +120,7 @@ namespace Gameplay
 				if (!damage.NoFeedback)
 				{
 					GameSounds.Instance.PlayOneShot(Sfx.Player_PickupArmor, transform.position);
-					MELDEVO_player_feedback.Instance.TOOLS_FlashScreenArmor();
+					PPRHD_player_feedback.Instance.TOOLS_FlashScreenArmor();
 				}
 			}
 
@@ -134,7 +134,7 @@ namespace Gameplay
 				{
 					GameSounds.Instance.PlayOneShot(Sfx.Player_PickupArmor, transform.position);
 
-					MELDEVO_VFX_tools.SpawnParticles(MELDEVO_VFX_tools.Data.ShieldBlock, damage.HitPosition + damage.HitDirection * 0.1f);
+					PPRHD_VFX_tools.SpawnParticles(PPRHD_VFX_tools.Data.ShieldBlock, damage.HitPosition + damage.HitDirection * 0.1f);
 
 					if (Ricochets(damage))
 					{
@@ -147,7 +147,7 @@ namespace Gameplay
 		}
 
 		// Wipes the armor and finishes off every weak point still alive.
-		void Strip(MELDEVO_Damage damage)
+		void Strip(PPRHD_Damage damage)
 		{
 			Decrease(_amount.Value);
 			damage.NoDoubleDamage = true;
@@ -156,19 +156,19 @@ namespace Gameplay
 			{
 				if (!weakPoint.IsDead)
 				{
-					weakPoint.Damage(new MELDEVO_Damage(Mathf.Max(weakPoint.HealthAmount, 1f), weakPoint.CenterTransform.position, damage.HitDirection, 0f, damage.Attacker, null, false, damage.DamageType));
+					weakPoint.Damage(new PPRHD_Damage(Mathf.Max(weakPoint.HealthAmount, 1f), weakPoint.CenterTransform.position, damage.HitDirection, 0f, damage.Attacker, null, false, damage.DamageType));
 				}
 			}
 		}
 
-		bool Ricochets(MELDEVO_Damage damage)
+		bool Ricochets(PPRHD_Damage damage)
 		{
 			// _amount has already been decreased for this hit, so the shot that breaks the armor
 			// never ricochets.
 			bool passes = _ricochetShots
 				&& _amount.Value > 0f
 				&& !damage.HitsArmorAsExplosion
-				&& damage.DamageType is MELDEVO_damage_type.BulletGeneric or MELDEVO_damage_type.ShotgunPellet;
+				&& damage.DamageType is PPRHD_damage_type.BulletGeneric or PPRHD_damage_type.ShotgunPellet;
 			return passes && damage.AttackerIsPlayer;
 		}
 
@@ -196,7 +196,7 @@ namespace Gameplay
 		/// only when the absorb percent is 0, since the hit is then zeroed without wearing the
 		/// armor.
 		/// </summary>
-		public bool NullifiesDamageType(MELDEVO_damage_type damageType)
+		public bool NullifiesDamageType(PPRHD_damage_type damageType)
 		{
 			if (_amount.Value <= 0f || !_isArmorOn.Value)
 			{
@@ -250,33 +250,33 @@ namespace Gameplay
 					_aiHealth.Agent.RunState(_stateAfterArmorGone);
 				}
 
-				if (_aiHealth && _stateAfterArmorGone == MELDEVO_AI_State.Fall)
+				if (_aiHealth && _stateAfterArmorGone == PPRHD_AI_State.Fall)
 				{
-					_aiHealth.rb.AddForce((MELDEVO_static_tools.GetDirectionAtoB(_lastDamage.HitPosition, _entityHealth.transform.position) + Vector3.up)
+					_aiHealth.rb.AddForce((PPRHD_static_tools.GetDirectionAtoB(_lastDamage.HitPosition, _entityHealth.transform.position) + Vector3.up)
 						.normalized * _fallForce, ForceMode.Impulse);
 				}
 
-				MELDEVO_player_feedback.Instance.freeze_frame_than_slowmo(0.2f, 1, 0.5f, true);
+				PPRHD_player_feedback.Instance.freeze_frame_than_slowmo(0.2f, 1, 0.5f, true);
 				Vector3 criticalHitVfxPos = IsEnemy ? _entityHealth.CenterTransform.position : transform.position;
 				if (_aiHealth)
 				{
 					criticalHitVfxPos = _aiHealth.Agent.CenterPosition;
 				}
-				MELDEVO_VFX_tools.SpawnParticles(MELDEVO_VFX_tools.Data.CriticalHitVfx, criticalHitVfxPos);
-				MELDEVO_VFX_tools.SpawnParticles(MELDEVO_VFX_tools.Data.ShieldBroken, criticalHitVfxPos);
+				PPRHD_VFX_tools.SpawnParticles(PPRHD_VFX_tools.Data.CriticalHitVfx, criticalHitVfxPos);
+				PPRHD_VFX_tools.SpawnParticles(PPRHD_VFX_tools.Data.ShieldBroken, criticalHitVfxPos);
 
 				foreach (GameObject item in ArmorObjectsToHide)
 				{
 					item.SetActive(false);
 					if (spawnBloodOnArmorDestroy)
 					{
-						MELDEVO_VFX_tools.SpawnParticles(MELDEVO_VFX_tools.Data.ParticlesBloodHit, item.transform.position, scale: 3f);
+						PPRHD_VFX_tools.SpawnParticles(PPRHD_VFX_tools.Data.ParticlesBloodHit, item.transform.position, scale: 3f);
 					}
 
 					if (spawnMetalOnArmorDestroy)
 					{
-						MELDEVO_VFX_tools.SpawnParticles(MELDEVO_VFX_tools.Data.ParticlesMetalDestroyed, item.transform.position);
-						MELDEVO_VFX_tools.SpawnParticles(MELDEVO_VFX_tools.Data.ParticlesMetalHit, item.transform.position, Vector3.up);
+						PPRHD_VFX_tools.SpawnParticles(PPRHD_VFX_tools.Data.ParticlesMetalDestroyed, item.transform.position);
+						PPRHD_VFX_tools.SpawnParticles(PPRHD_VFX_tools.Data.ParticlesMetalHit, item.transform.position, Vector3.up);
 					}
 				}
 
@@ -302,7 +302,7 @@ namespace Gameplay
 					}
 					if (_dealDamageAfterArmorGone > 0)
 					{
-						_aiHealth.Damage(new MELDEVO_Damage(_dealDamageAfterArmorGone));
+						_aiHealth.Damage(new PPRHD_Damage(_dealDamageAfterArmorGone));
 					}
 				}
 
@@ -332,7 +332,7 @@ namespace Gameplay
 			return _maxAmount;
 		}
 
-		public void Pickup(MELDEVO_ItemPickupType pickupType, float amount)
+		public void Pickup(PPRHD_ItemPickupType pickupType, float amount)
 		{
 			GameSounds.Instance.PlayOneShot("event:/SFX/Player/PickupArmor");
 			Increase(amount);
@@ -354,7 +354,7 @@ namespace Gameplay
 
 			if (IsEnemy)
 			{
-				_aiHealth.Agent.RunState(MELDEVO_AI_State.Taunt);
+				_aiHealth.Agent.RunState(PPRHD_AI_State.Taunt);
 			}
 
 			foreach (GameObject item in ArmorObjectsToHide)

@@ -224,7 +224,7 @@ namespace Gameplay
 				return agent.Health;
 			if (_object.TryGetComponent(out ITargetsGroup group))
 				return (Component)group;
-			if (_object.TryGetComponent(out PPRHD_button button))
+			if (_object.TryGetComponent(out MELDEVO_button button))
 				return button;
 			if (_object.TryGetComponent(out PPRHD_Door door))
 				return door;
@@ -234,7 +234,7 @@ namespace Gameplay
 				return pickupSpawner;
 			if (_object.TryGetComponent(out PPRHD_AI_Spawner aiSpawner))
 				return aiSpawner;
-			if (_object.TryGetComponent(out PPRHD_Trigger trigger))
+			if (_object.TryGetComponent(out MELDEVO_Trigger trigger))
 				return trigger;
 			if (_object.TryGetComponent(out PPRHD_Grabbable grabbable))
 				return grabbable;
@@ -252,7 +252,7 @@ namespace Gameplay
 			{
 				case ITargetsGroup _:
 					return Type.Group;
-				case PPRHD_button _: 
+				case MELDEVO_button _: 
 					return Type.Button;
 				case PPRHD_AI_Health _: 
 					return Type.Enemy;
@@ -264,7 +264,7 @@ namespace Gameplay
 					return Type.PickupSpawner;
 				case PPRHD_AI_Spawner _: 
 					return Type.EnemySpawner;
-				case PPRHD_Trigger _: 
+				case MELDEVO_Trigger _: 
 					return Type.Trigger;
 				case PPRHD_Grabbable _: 
 					return Type.Grabbable;
@@ -337,12 +337,12 @@ namespace Gameplay
 			// set it back to true.
 			switch (TargetType)
 			{
-				case Type.Button when Target is PPRHD_button {Used: true, UseOnce: true}:
+				case Type.Button when Target is MELDEVO_button {Used: true, UseOnce: true}:
 				case Type.Door when Target is PPRHD_Door {IsOpened: true}:
 				case Type.PickupSpawner when Target is PPRHD_pickup_spawner {SpawnedOnce: true, spawnedPickups: {Count: 0}}:
 				case Type.EnemySpawner when Target is PPRHD_AI_Spawner {AllDead: true}:
 				case Type.Enemy when Target is PPRHD_AI_Health {IsDead: true}:
-				case Type.Trigger when Target is PPRHD_Trigger {TriggerOnce: true, IsTriggeredOnce: true}:
+				case Type.Trigger when Target is MELDEVO_Trigger {TriggerOnce: true, IsTriggeredOnce: true}:
 				// A sub-target whose object is gone counts as done. A top-level Empty target stays
 				// available.
 				case Type.Empty when IsSubTarget:

@@ -20,7 +20,7 @@ namespace Gameplay
 		static float _accumulator;
 		static float _threshold = -1f; // current fill target; <= 0 means not rolled yet this run
 
-		public static void OnEnemyKilled(MELDEVO_LootDropper_base dropper, MELDEVO_EnemyType enemyType, Vector3 position)
+		public static void OnEnemyKilled(PPRHD_LootDropper_base dropper, PPRHD_EnemyType enemyType, Vector3 position)
 		{
 			ISurvivalMode run = SurvivalMode.Instance;
 			if (run == null || !run.IsEnabled) return;
@@ -56,9 +56,9 @@ namespace Gameplay
 			_threshold = RollThreshold(drop);
 			_cooldownEnd = Time.time + drop.Cooldown / rate;
 
-			System.Collections.Generic.List<MELDEVO_ItemPickup> spawned = dropper.SpawnLoot(MELDEVO_ItemPickupType.buff_random, 100, 1f, 1f, position);
+			System.Collections.Generic.List<PPRHD_ItemPickup> spawned = dropper.SpawnLoot(PPRHD_ItemPickupType.buff_random, 100, 1f, 1f, position);
 			if (spawned == null) return;
-			foreach (MELDEVO_ItemPickup pickup in spawned)
+			foreach (PPRHD_ItemPickup pickup in spawned)
 			{
 				if (drop.Lifetime > 0f) pickup.timeToDestroy = drop.Lifetime;
 				if (drop.Marker) run.MarkPickup(pickup.gameObject, float.PositiveInfinity, LevelStateTarget.Type.Other);

@@ -10,7 +10,7 @@ namespace Gameplay
     /// </summary>
     public class PlayerBuffPickupLook : MonoBehaviour
     {
-        [SerializeField] private MELDEVO_ItemPickup _pickup;
+        [SerializeField] private PPRHD_ItemPickup _pickup;
         [Tooltip("Рендеры, которым ставится цвет бафа через property block.")]
         [SerializeField] private Renderer[] _renderers = new Renderer[0];
         [Tooltip("Цветовые свойства шейдеров, ставятся те, что есть у материала.")]
@@ -27,7 +27,7 @@ namespace Gameplay
         private void Awake()
         {
             if (_pickup == null)
-                _pickup = GetComponent<MELDEVO_ItemPickup>();
+                _pickup = GetComponent<PPRHD_ItemPickup>();
 
             _block = new MaterialPropertyBlock();
             // Disabled by default, so Update runs only for a random pickup that has at least two
@@ -37,7 +37,7 @@ namespace Gameplay
             if (_pickup == null)
                 return;
 
-            if (_pickup.MeldevoPickupType == MELDEVO_ItemPickupType.buff_random)
+            if (_pickup.MeldevoPickupType == PPRHD_ItemPickupType.buff_random)
             {
                 var config = PlayerBuffsConfig.Instance;
                 if (config != null)

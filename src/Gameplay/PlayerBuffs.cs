@@ -15,27 +15,27 @@ namespace Gameplay
     {
         public const int Count = 5;
 
-        public static PlayerBuffType ToBuff(this MELDEVO_ItemPickupType pickup)
+        public static PlayerBuffType ToBuff(this PPRHD_ItemPickupType pickup)
         {
             switch (pickup)
             {
-                case MELDEVO_ItemPickupType.buff_damage:         return PlayerBuffType.Damage;
-                case MELDEVO_ItemPickupType.buff_fire_rate:      return PlayerBuffType.FireRate;
-                case MELDEVO_ItemPickupType.buff_akimbo:         return PlayerBuffType.Akimbo;
-                case MELDEVO_ItemPickupType.buff_invulnerability:return PlayerBuffType.Invulnerability;
+                case PPRHD_ItemPickupType.buff_damage:         return PlayerBuffType.Damage;
+                case PPRHD_ItemPickupType.buff_fire_rate:      return PlayerBuffType.FireRate;
+                case PPRHD_ItemPickupType.buff_akimbo:         return PlayerBuffType.Akimbo;
+                case PPRHD_ItemPickupType.buff_invulnerability:return PlayerBuffType.Invulnerability;
                 default:                                       return PlayerBuffType.None;
             }
         }
 
-        public static MELDEVO_ItemPickupType ToPickup(this PlayerBuffType buff)
+        public static PPRHD_ItemPickupType ToPickup(this PlayerBuffType buff)
         {
             switch (buff)
             {
-                case PlayerBuffType.Damage:         return MELDEVO_ItemPickupType.buff_damage;
-                case PlayerBuffType.FireRate:       return MELDEVO_ItemPickupType.buff_fire_rate;
-                case PlayerBuffType.Akimbo:         return MELDEVO_ItemPickupType.buff_akimbo;
-                case PlayerBuffType.Invulnerability:return MELDEVO_ItemPickupType.buff_invulnerability;
-                default:                            return MELDEVO_ItemPickupType.None;
+                case PlayerBuffType.Damage:         return PPRHD_ItemPickupType.buff_damage;
+                case PlayerBuffType.FireRate:       return PPRHD_ItemPickupType.buff_fire_rate;
+                case PlayerBuffType.Akimbo:         return PPRHD_ItemPickupType.buff_akimbo;
+                case PlayerBuffType.Invulnerability:return PPRHD_ItemPickupType.buff_invulnerability;
+                default:                            return PPRHD_ItemPickupType.None;
             }
         }
     }
@@ -138,12 +138,12 @@ namespace Gameplay
             var config = PlayerBuffsConfig.Instance;
             // config is non-null here because For already found a buff in it.
             GameSounds.Instance.PlayOneShot(config.PickupSound);
-            MELDEVO_player_feedback.Instance.flash_screen(buff.Color, 1f, config.PickupFlashAlpha);
+            PPRHD_player_feedback.Instance.flash_screen(buff.Color, 1f, config.PickupFlashAlpha);
 
             // неуязвимость блокирует огонь на всё время бафа
             if (type == PlayerBuffType.Invulnerability)
             {
-                var locomotion = MELDEVO_player_locomotion_rb.Instance;
+                var locomotion = PPRHD_player_locomotion_rb.Instance;
                 if (locomotion != null && locomotion.StatusEffectManager != null)
                     locomotion.StatusEffectManager.BlockFire(buff.Duration);
             }
@@ -218,8 +218,8 @@ namespace Gameplay
 
                 case PlayerBuffType.Akimbo:
                     AkimboAll = IsActive(type);
-                    if (refreshGuns && MELDEVO_player_weapon_manager.Instance != null)
-                        MELDEVO_player_weapon_manager.Instance.RefreshDoubleBarrelInHands();
+                    if (refreshGuns && PPRHD_player_weapon_manager.Instance != null)
+                        PPRHD_player_weapon_manager.Instance.RefreshDoubleBarrelInHands();
                     break;
 
                 case PlayerBuffType.Invulnerability:
@@ -234,10 +234,10 @@ namespace Gameplay
         /// <summary>
         /// Удар, который съел баф неуязвимости: звук в точке попадания (или в center, если её нет).
         /// </summary>
-        public void OnHitBlocked(MELDEVO_Damage damage, Vector3 center)
+        public void OnHitBlocked(PPRHD_Damage damage, Vector3 center)
         {
             // Fire damage and hits marked NoFeedback never play the blocked sound.
-            if (damage.DamageType == MELDEVO_damage_type.Fire || damage.NoFeedback)
+            if (damage.DamageType == PPRHD_damage_type.Fire || damage.NoFeedback)
                 return;
 
             // At most one sound every 0.1 s. Hits at 0.00, 0.05 and 0.12 play at 0.00 and 0.12.

@@ -31,7 +31,7 @@ namespace Gameplay
             if (Instance != null)
                 return;
 
-            var ui = MELDEVO_UI.Instance;
+            var ui = PPRHD_UI.Instance;
             // Without gameplay UI nothing is created. The next PlayerBuffs.Start tries again.
             if (ui == null || ui.GameplayUI == null)
                 return;
@@ -54,7 +54,7 @@ namespace Gameplay
             instance.name = _prefab.name;
 
             // сразу за оверлеем статус-эффектов, если он в том же контейнере
-            var overlay = MELDEVO_UI_StatusEffectOverlay.Instance;
+            var overlay = PPRHD_UI_StatusEffectOverlay.Instance;
             if (overlay != null && overlay.transform.parent == parent)
                 instance.transform.SetSiblingIndex(overlay.transform.GetSiblingIndex() + 1);
         }

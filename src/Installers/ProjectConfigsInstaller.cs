@@ -21,7 +21,7 @@ namespace Installers
 	public class ProjectConfigsInstaller : BaseScriptableInstaller
 	{
 		[SerializeField] LevelsConfig _levelsConfig;
-		[SerializeField] MELDEVO_GameData _gameData;
+		[SerializeField] PPRHD_GameData _gameData;
 
 		[SerializeField] List<StatConfig> _statConfigs;
 		[SerializeField] List<ResourceConfig> _resourceConfigs;
@@ -29,9 +29,9 @@ namespace Installers
 		[SerializeField] List<ShopItemConfig> _shopItemConfigs;
 		[SerializeField] List<Difficulty> _difficultyConfigs;
 
-		[SerializeField] List<MELDEVO_WPN_Base> _weapons;
-		[SerializeField] List<MELDEVO_ability_base> _abilities;
-		[SerializeField] List<MELDEVO_Pencil_Drawing> _pencilModes;
+		[SerializeField] List<PPRHD_WPN_Base> _weapons;
+		[SerializeField] List<PPRHD_ability_base> _abilities;
+		[SerializeField] List<PPRHD_Pencil_Drawing> _pencilModes;
 
 		[SerializeField] ToBeSavedContainer _toBeSavedContainer;
 		[SerializeField] LocalizationContainer _localizationContainer;
@@ -46,7 +46,7 @@ namespace Installers
 
 		[SerializeField] SurvivalModeConfig _survivalModeConfig;
 
-		[SerializeField] MELDEVO_VisualEffectsData _visualEffectsData;
+		[SerializeField] PPRHD_VisualEffectsData _visualEffectsData;
 
 		[Space]
 		[SerializeField]

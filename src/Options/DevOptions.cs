@@ -75,7 +75,7 @@ namespace Options
                 return;
             
             // The hotkey does nothing unless the game instance exists and is in debug mode.
-            if (! MELDEVO_Game.Instance || ! MELDEVO_Game.Instance.DEBUG_MODE)
+            if (! PPRHD_Game.Instance || ! PPRHD_Game.Instance.DEBUG_MODE)
                 return;
 
             Debug.Log("DevOptions.OnUpdate", this);

@@ -259,9 +259,9 @@ namespace Options
             }
 
             // Apply Brightness
-            if (Singleton<MELDEVO_VolumeController>.Instance != null)
+            if (Singleton<PPRHD_VolumeController>.Instance != null)
             {
-                var volumeController = Singleton<MELDEVO_VolumeController>.Instance;
+                var volumeController = Singleton<PPRHD_VolumeController>.Instance;
                 
                 // Brightness is skipped without error when the controller, its volume, the profile
                 // or the LiftGammaGain override is missing. The stored value is applied on a later

@@ -10,7 +10,7 @@ namespace Proto
         public bool ResetAllCharacterProgress;
         [Tooltip("Сохраняться ли в моменте покупки стата и тд, или только в в моменты, когда сохранение вызывается напрямую")]
         public bool SaveEveryValueChange;
-        public MELDEVO_ResourceType UpgradeStatResource = MELDEVO_ResourceType.coins;
+        public PPRHD_ResourceType UpgradeStatResource = PPRHD_ResourceType.coins;
 
         private static ProtoConfig _instance;
 

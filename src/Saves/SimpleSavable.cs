@@ -63,8 +63,8 @@ namespace Saves
 
         private Vector3 GetSpawnLoadOffset()
         {
-            if (TryGetComponent<MELDEVO_LootDropper_Corpse>(out var lootDropper)
-                || TryGetComponent<MELDEVO_Grabbable>(out var grabbable))
+            if (TryGetComponent<PPRHD_LootDropper_Corpse>(out var lootDropper)
+                || TryGetComponent<PPRHD_Grabbable>(out var grabbable))
             {
                 return new Vector3(0, 0.5f, 0);
             }

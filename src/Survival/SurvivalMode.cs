@@ -50,8 +50,8 @@ namespace Survival {
         [Inject] private SurvivalModeResultPopup _resultPopup;
         [Inject(Optional = true)] private ILevelTargetsPanel _targetsPanel;
         [Inject(Optional = true)] private IMapManager _mapManager;
-        [Inject(Optional = true)] private MELDEVO_EnemyManager _enemyManager;
-        [Inject] private MELDEVO_GameData _gameData;
+        [Inject(Optional = true)] private PPRHD_EnemyManager _enemyManager;
+        [Inject] private PPRHD_GameData _gameData;
 
         [SerializeField] private List<Transform> _playerSpawnPoints = new List<Transform>();
         [SerializeField] private bool _selectSelfOnStart;
@@ -72,13 +72,13 @@ namespace Survival {
         [SerializeField] private ReactiveProperty<int> _waveIndex = new ReactiveProperty<int>(0);
         [SerializeField] private ReactiveProperty<float> _waveTime = new ReactiveProperty<float>();
         [SerializeField] private GameObject _sharpers;
-        [SerializeField] private MELDEVO_RandomSpawner_Group _barrelSpawners;
+        [SerializeField] private PPRHD_RandomSpawner_Group _barrelSpawners;
 
         [Space]
         [SerializeField] private List<Music> _musicTracks = new List<Music>();
 
         private readonly CompositeDisposable _disposables = new CompositeDisposable();
-        private readonly HashSet<MELDEVO_AI_Spawner> _registeredSpawners = new HashSet<MELDEVO_AI_Spawner>();
+        private readonly HashSet<PPRHD_AI_Spawner> _registeredSpawners = new HashSet<PPRHD_AI_Spawner>();
         private readonly Dictionary<IAgent, SquadRuntime> _enemyToSquad = new Dictionary<IAgent, SquadRuntime>();
         private readonly List<SquadRuntime> _runtimeSquads = new List<SquadRuntime>();
 
@@ -214,7 +214,7 @@ namespace Survival {
 
         // Registers every spawner in the scene once and listens to its enemies.
         private void RegisterSpawners() {
-            foreach (var spawner in FindObjectsByType<MELDEVO_AI_Spawner>(FindObjectsInactive.Exclude)) {
+            foreach (var spawner in FindObjectsByType<PPRHD_AI_Spawner>(FindObjectsInactive.Exclude)) {
                 // BuildMap runs this again; the set keeps a spawner from getting a second pair of
                 // listeners.
                 if (!_registeredSpawners.Add(spawner)) continue;
@@ -245,13 +245,13 @@ namespace Survival {
         // Places the player at the generated map's start, without the teleport sound and particles.
         private void MovePlayerToMapStart() {
             var start = _mapBuilder.PlayerStart;
-            var locomotion = Singleton<MELDEVO_player_locomotion_rb>.Instance;
+            var locomotion = Singleton<PPRHD_player_locomotion_rb>.Instance;
             if (!start || !locomotion) return;
             locomotion.Stop();
             locomotion.rb.position = start.position;
             locomotion.transform.position = start.position;
             locomotion.PlayerCamera.transform.forward = start.forward;
-            Singleton<MELDEVO_player_camera>.Instance.Forward = start.forward;
+            Singleton<PPRHD_player_camera>.Instance.Forward = start.forward;
         }
 
         private async void Start() {
@@ -312,8 +312,8 @@ namespace Survival {
                 .Subscribe(p => OnExperienceChanged(p.Current))
                 .AddTo(_disposables);
 
-            if (Singleton<MELDEVO_ComboMeter>.Instance != null) {
-                Singleton<MELDEVO_ComboMeter>.Instance.ComboSessionScore.Pairwise()
+            if (Singleton<PPRHD_ComboMeter>.Instance != null) {
+                Singleton<PPRHD_ComboMeter>.Instance.ComboSessionScore.Pairwise()
                     .Where(p => p.Current > p.Previous)
                     .Subscribe(p => AddScore(p.Current - p.Previous)).AddTo(_disposables);
             }
@@ -358,7 +358,7 @@ namespace Survival {
             ClearWaveMarkers();
 
             // The coins are read into the stats before the transfer empties them.
-            var coins = Character?.Inventory.Get(MELDEVO_ResourceType.gold_coins, true);
+            var coins = Character?.Inventory.Get(PPRHD_ResourceType.gold_coins, true);
             stats.Coins.Value = coins != null ? coins.AmountInt : 0;
 
             Result = new SurvivalModeResult {
@@ -379,24 +379,24 @@ namespace Survival {
 
             // On death the run's weapons are removed here; on victory they are removed
             // once the victory screen shows.
-            if (!victory && Singleton<MELDEVO_player_weapon_manager>.Instance != null) {
-                Singleton<MELDEVO_player_weapon_manager>.Instance.RemoveAllRuntimeWeapons();
+            if (!victory && Singleton<PPRHD_player_weapon_manager>.Instance != null) {
+                Singleton<PPRHD_player_weapon_manager>.Instance.RemoveAllRuntimeWeapons();
             }
 
             RunState(SurvivalModeState.Result);
         }
 
         private void GiveSurvivalStartingWeapons() {
-            var weapons = Singleton<MELDEVO_player_weapon_manager>.Instance;
+            var weapons = Singleton<PPRHD_player_weapon_manager>.Instance;
             if (weapons == null) return;
 
             // Runtime weapons from a previous run are cleared before the start loadout is given.
             weapons.RemoveAllRuntimeWeapons();
-            GiveWeaponWithFullAmmo(weapons, MELDEVO_weapon_type.Pistol);
+            GiveWeaponWithFullAmmo(weapons, PPRHD_weapon_type.Pistol);
 
             if (Characters.Stats.StatExtensions.Level(Characters.Stats.StatType.Survival_Pencil_Unlock) > 0) {
-                GiveWeaponWithFullAmmo(weapons, MELDEVO_weapon_type.Pencil);
-                var abilities = Singleton<MELDEVO_player_ability_manager>.Instance;
+                GiveWeaponWithFullAmmo(weapons, PPRHD_weapon_type.Pencil);
+                var abilities = Singleton<PPRHD_player_ability_manager>.Instance;
                 if (abilities != null) {
                     abilities.Unlock(AbilityType.Pencil_Use);
                     abilities.Unlock(AbilityType.Pencil_Erase);
@@ -404,29 +404,29 @@ namespace Survival {
                 }
             }
 
-            var abilityManager = Singleton<MELDEVO_player_ability_manager>.Instance;
+            var abilityManager = Singleton<PPRHD_player_ability_manager>.Instance;
 
             if (Characters.Stats.StatExtensions.Level(Characters.Stats.StatType.Survival_Shotgun_Unlock) > 0) {
-                GiveWeaponWithFullAmmo(weapons, MELDEVO_weapon_type.Shotgun);
+                GiveWeaponWithFullAmmo(weapons, PPRHD_weapon_type.Shotgun);
             }
             if (Characters.Stats.StatExtensions.Level(Characters.Stats.StatType.Survival_Machinegun_Unlock) > 0) {
-                GiveWeaponWithFullAmmo(weapons, MELDEVO_weapon_type.MachineGun);
+                GiveWeaponWithFullAmmo(weapons, PPRHD_weapon_type.MachineGun);
             }
             if (Characters.Stats.StatExtensions.Level(Characters.Stats.StatType.Survival_Railgun_Unlock) > 0) {
-                GiveWeaponWithFullAmmo(weapons, MELDEVO_weapon_type.RailGun);
+                GiveWeaponWithFullAmmo(weapons, PPRHD_weapon_type.RailGun);
             }
             if (Characters.Stats.StatExtensions.Level(Characters.Stats.StatType.Survival_Rocket_Unlock) > 0) {
-                GiveWeaponWithFullAmmo(weapons, MELDEVO_weapon_type.RocketLauncher);
+                GiveWeaponWithFullAmmo(weapons, PPRHD_weapon_type.RocketLauncher);
             }
             if (Characters.Stats.StatExtensions.Level(Characters.Stats.StatType.Survival_Nuke_Unlock) > 0) {
-                GiveWeaponWithFullAmmo(weapons, MELDEVO_weapon_type.Nuke);
+                GiveWeaponWithFullAmmo(weapons, PPRHD_weapon_type.Nuke);
             }
 
             if (Characters.Stats.StatExtensions.Level(Characters.Stats.StatType.Survival_SlowMotion) > 0) {
                 abilityManager.Unlock(AbilityType.Heal);
             }
 
-            weapons.Equip(MELDEVO_weapon_type.Pistol, false);
+            weapons.Equip(PPRHD_weapon_type.Pistol, false);
         }
 
         private void ActivateSurvivalUpgradeObjects() {
@@ -452,13 +452,13 @@ namespace Survival {
                 if (!group) continue;
                 if (group.Upgrade == SurvivalPieceUpgrade.Sharpers) {
                     group.gameObject.SetActive(sharpers);
-                } else if (barrels && group.TryGetComponent<MELDEVO_RandomSpawner_Group>(out var spawners)) {
+                } else if (barrels && group.TryGetComponent<PPRHD_RandomSpawner_Group>(out var spawners)) {
                     spawners.SpawnAllSpawners();
                 }
             }
         }
 
-        private static void GiveWeaponWithFullAmmo(MELDEVO_player_weapon_manager weapons, MELDEVO_weapon_type type) {
+        private static void GiveWeaponWithFullAmmo(PPRHD_player_weapon_manager weapons, PPRHD_weapon_type type) {
             var existing = weapons.PickUp(type);
             if (existing != null && existing.Ammo != null) {
                 existing.Ammo.Add(existing.Ammo.MaxAmount);
@@ -490,11 +490,11 @@ namespace Survival {
         private void TransferGoldCoinsToUpgradesVault() {
             var vaultCharacter = _gameProfile?.SurvivalUpgrades?.Character;
             if (vaultCharacter == null || Character == null) return;
-            var coins = Character.Inventory.Get(MELDEVO_ResourceType.gold_coins, true);
+            var coins = Character.Inventory.Get(PPRHD_ResourceType.gold_coins, true);
             if (coins == null || coins.AmountInt <= 0) return;
             // The coins are credited to the vault before they are taken from the run, then the
             // profile is saved.
-            vaultCharacter.Inventory.Get(MELDEVO_ResourceType.gold_coins, true).Add(coins.AmountInt);
+            vaultCharacter.Inventory.Get(PPRHD_ResourceType.gold_coins, true).Add(coins.AmountInt);
             coins.Remove(coins.AmountInt);
             _gameProfile.Save();
         }
@@ -518,7 +518,7 @@ namespace Survival {
         public void MarkPickup(GameObject target, float duration, LevelStateTarget.Type icon) {
             if (target == null || _targetsPanel == null) return;
             _targetsPanel.ShowTemporaryMarker(target, duration, icon);
-            if (target.TryGetComponent<MELDEVO_ItemPickup>(out var pickup)) {
+            if (target.TryGetComponent<PPRHD_ItemPickup>(out var pickup)) {
                 // The variable is declared first so the lambda can remove itself after the first
                 // pickup.
                 Action onPickedUp = null;
@@ -552,7 +552,7 @@ namespace Survival {
                 _waveAliveEnemies.AddIfNotContains(enemy);
             }
             if (_config.SpawnVFX) {
-                MELDEVO_VFX_tools.SpawnEnemySpawnVfx(enemy);
+                PPRHD_VFX_tools.SpawnEnemySpawnVfx(enemy);
             }
         }
 
@@ -965,17 +965,17 @@ namespace Survival {
             catch (OperationCanceledException) {
                 return;
             }
-            var weapons = Singleton<MELDEVO_player_weapon_manager>.Instance;
+            var weapons = Singleton<PPRHD_player_weapon_manager>.Instance;
             if (weapons != null) {
                 weapons.HideWeaponAndLockWeaponUse(false);
                 weapons.RemoveAllRuntimeWeapons();
             }
-            if (Singleton<MELDEVO_player_locomotion_rb>.Instance != null) {
-                Singleton<MELDEVO_player_locomotion_rb>.Instance.Stop();
+            if (Singleton<PPRHD_player_locomotion_rb>.Instance != null) {
+                Singleton<PPRHD_player_locomotion_rb>.Instance.Stop();
             }
             _input?.DisableInput();
-            Singleton<MELDEVO_UI>.Instance.HideHealthPulse();
-            Singleton<MELDEVO_UI>.Instance.ShowScreen_YouDead();
+            Singleton<PPRHD_UI>.Instance.HideHealthPulse();
+            Singleton<PPRHD_UI>.Instance.ShowScreen_YouDead();
         }
 
         // Cheat: finish the CURRENT wave (all spawns + all alive enemies).
@@ -1186,7 +1186,7 @@ namespace Survival {
             return true;
         }
 
-        private void SpawnFromSquad(SquadRuntime squad, MELDEVO_EnemyType type, int amount) {
+        private void SpawnFromSquad(SquadRuntime squad, PPRHD_EnemyType type, int amount) {
             if (amount <= 0) return;
             var spawner = GetNextSpawner();
             if (spawner == null) return;
@@ -1221,7 +1221,7 @@ namespace Survival {
         }
 
         private struct PendingRespawn {
-            public MELDEVO_EnemyType Type;
+            public PPRHD_EnemyType Type;
             public float Time;
         }
 
@@ -1388,7 +1388,7 @@ namespace Survival {
             if(spawnPoints.Length == 0) return;
             var spawnPoint = spawnPoints.GetRandomItem();
 
-            var playerLocomotion = Singleton<MELDEVO_player_locomotion_rb>.Instance;
+            var playerLocomotion = Singleton<PPRHD_player_locomotion_rb>.Instance;
             var oldPos = playerLocomotion.transform.position;
             var newPos = spawnPoint.position;
 
@@ -1396,12 +1396,12 @@ namespace Survival {
             playerLocomotion.rb.position = newPos;
             playerLocomotion.transform.position = newPos;
             playerLocomotion.PlayerCamera.transform.forward = spawnPoint.forward;
-            Singleton<MELDEVO_player_camera>.Instance.Forward = spawnPoint.forward;
+            Singleton<PPRHD_player_camera>.Instance.Forward = spawnPoint.forward;
             
             GameSounds.Instance.PlayOneShot("event:/SFX/Level/Teleporter/Teleport", oldPos);
             GameSounds.Instance.PlayOneShot("event:/SFX/Level/Teleporter/Teleport", newPos);
-            MELDEVO_VFX_tools.SpawnParticles(MELDEVO_VFX_tools.Data.SpawnLong, oldPos);
-            MELDEVO_VFX_tools.SpawnParticles(MELDEVO_VFX_tools.Data.SpawnLong, newPos - Vector3.up);
+            PPRHD_VFX_tools.SpawnParticles(PPRHD_VFX_tools.Data.SpawnLong, oldPos);
+            PPRHD_VFX_tools.SpawnParticles(PPRHD_VFX_tools.Data.SpawnLong, newPos - Vector3.up);
         }
 
         public void Dispose() {

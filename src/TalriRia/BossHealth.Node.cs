@@ -11,7 +11,7 @@ namespace TalriRia {
 
         protected override void Define(SPortBuilder b) {
             _init = b.ExecIn("Init");
-            _healths = b.In("Healths", typeof(List<MELDEVO_Health_Base>), default(SValue));
+            _healths = b.In("Healths", typeof(List<PPRHD_Health_Base>), default(SValue));
             b.Tooltip("Healths of the boss enemies for example from Spawn Enemies");
             _name = b.In("Boss Name", SValue.Str(""));
             _out = b.ExecOut("Out", "");
@@ -21,12 +21,12 @@ namespace TalriRia {
             _hp50 = b.ExecOut("HP 50");
             _hp25 = b.ExecOut("HP 25");
             _hpOut = b.Out<float>("HP");
-            b.Out<MELDEVO_AI_Health>("Boss");
+            b.Out<PPRHD_AI_Health>("Boss");
         }
 
         [System.NonSerialized] bool _inited, _dead, _fired75, _fired50, _fired25;
         [System.NonSerialized] string _bossName;
-        [System.NonSerialized] List<MELDEVO_Health_Base> _bosses;
+        [System.NonSerialized] List<PPRHD_Health_Base> _bosses;
 
         public override void Begin(SRuntime rt) {
             _rt = rt;
@@ -34,7 +34,7 @@ namespace TalriRia {
             _dead = false;
             _fired75 = _fired50 = _fired25 = false;
             _bossName = "";
-            _bosses = new List<MELDEVO_Health_Base>();
+            _bosses = new List<PPRHD_Health_Base>();
         }
 
         public override void Execute(SRuntime rt, int port) {
@@ -45,7 +45,7 @@ namespace TalriRia {
             _dead = false;
             _bossName = rt.In(this, _name).AsString;
             // a missing list becomes empty, so Evaluate and the bar never get null
-            _bosses = rt.In(this, _healths).ToList<MELDEVO_Health_Base>() ?? new List<MELDEVO_Health_Base>();
+            _bosses = rt.In(this, _healths).ToList<PPRHD_Health_Base>() ?? new List<PPRHD_Health_Base>();
             _inited = true;
 
             Show();
@@ -53,7 +53,7 @@ namespace TalriRia {
         }
 
         void Show() {
-            BossHealth bar = MELDEVO_UI.Instance != null ? MELDEVO_UI.Instance.bossHealth : null;
+            BossHealth bar = PPRHD_UI.Instance != null ? PPRHD_UI.Instance.bossHealth : null;
             if (bar == null) return;
             // the delegates are cached so RemoveListener matches the instance that was added, and
             // removing first keeps a second Init or a restore from adding it twice
@@ -100,7 +100,7 @@ namespace TalriRia {
         /// avoids dividing by zero; value 30 of max 120 gives 25
         /// </summary>
         static float Percent() {
-            BossHealth bar = MELDEVO_UI.Instance != null ? MELDEVO_UI.Instance.bossHealth : null;
+            BossHealth bar = PPRHD_UI.Instance != null ? PPRHD_UI.Instance.bossHealth : null;
             if (bar == null || !bar.IsInited || bar.bar == null || bar.bar.maxValue <= 0f) return 0f;
             return bar.bar.value / bar.bar.maxValue * 100f;
         }
@@ -110,11 +110,11 @@ namespace TalriRia {
                 return SValue.Float(Percent());
             // any port other than HP is Boss, which is only the first entry and is null when that
             // entry is not a MELDEVO_AI_Health
-            return SValue.Obj(_bosses != null && _bosses.Count > 0 ? _bosses[0] as MELDEVO_AI_Health : null);
+            return SValue.Obj(_bosses != null && _bosses.Count > 0 ? _bosses[0] as PPRHD_AI_Health : null);
         }
 
         public override void Unbind(SRuntime rt) {
-            BossHealth bar = MELDEVO_UI.Instance != null ? MELDEVO_UI.Instance.bossHealth : null;
+            BossHealth bar = PPRHD_UI.Instance != null ? PPRHD_UI.Instance.bossHealth : null;
             if (bar != null) {
                 if (_onDied != null) bar.bossDied.RemoveListener(_onDied);
                 if (_onDamaged != null) bar.bossDamaged.RemoveListener(_onDamaged);
@@ -142,7 +142,7 @@ namespace TalriRia {
             _fired50 = r.Bool();
             _fired25 = r.Bool();
             _bossName = r.String();
-            _bosses = r.Objects<MELDEVO_Health_Base>();
+            _bosses = r.Objects<PPRHD_Health_Base>();
         }
 
         public override void OnRestored(SRuntime rt) {

@@ -14,7 +14,7 @@ namespace TalriRia {
 
         public override SNodeKind Kind => SNodeKind.Event;
 
-        [System.NonSerialized] MELDEVO_ability_base _ability;
+        [System.NonSerialized] PPRHD_ability_base _ability;
         [System.NonSerialized] System.Action _onStarted, _onEnded;
         [System.NonSerialized] SRuntime _rt;
 
@@ -24,7 +24,7 @@ namespace TalriRia {
         /// </summary>
         public override void Bind(SRuntime rt) {
             _rt = rt;
-            MELDEVO_player_ability_manager manager = MELDEVO_player_ability_manager.Instance;
+            PPRHD_player_ability_manager manager = PPRHD_player_ability_manager.Instance;
             _ability = manager != null ? manager.Get(AbilityType.Flashlight) : null;
             if (_ability == null) {
                 rt.WarnOnce(this, "The player has no flashlight ability yet");

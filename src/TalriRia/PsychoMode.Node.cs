@@ -49,7 +49,7 @@ namespace TalriRia {
         }
 
         public override void Execute(SRuntime rt, int port) {
-            MELDEVO_UI ui = MELDEVO_UI.Instance;
+            PPRHD_UI ui = PPRHD_UI.Instance;
             // with no UI only Out fires and nothing waits, so Done never follows
             if (ui == null) {
                 rt.Fire(this, _out);
@@ -87,7 +87,7 @@ namespace TalriRia {
 
         [System.NonSerialized] System.Action _ended;
 
-        void Wait(MELDEVO_UI ui) {
+        void Wait(PPRHD_UI ui) {
             _ended ??= OnEnded;
             _waiting = true;
             ui.OnPsycoModeEndedRelay.AddOnce(_ended);
@@ -102,7 +102,7 @@ namespace TalriRia {
         }
 
         public override void Unbind(SRuntime rt) {
-            if (_ended != null && MELDEVO_UI.Instance != null) MELDEVO_UI.Instance.OnPsycoModeEndedRelay.RemoveListener(_ended);
+            if (_ended != null && PPRHD_UI.Instance != null) PPRHD_UI.Instance.OnPsycoModeEndedRelay.RemoveListener(_ended);
             _rt = null;
         }
 

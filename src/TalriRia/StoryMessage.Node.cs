@@ -23,8 +23,8 @@ namespace TalriRia {
             // zero or negative seconds falls back to 1 so Done still follows a visible message
             if (seconds <= 0f) seconds = 1f;
 
-            if (MELDEVO_player_feedback.Instance != null)
-                MELDEVO_player_feedback.Instance.DrawMessageStory(rt.In(this, _text).AsString, rt.In(this, _shake).AsBool, seconds);
+            if (PPRHD_player_feedback.Instance != null)
+                PPRHD_player_feedback.Instance.DrawMessageStory(rt.In(this, _text).AsString, rt.In(this, _shake).AsBool, seconds);
 
             // the timer starts even with no feedback instance, so Done fires anyway
             rt.StartTimer(this, seconds, 0);

@@ -25,7 +25,7 @@ namespace TalriRia {
         }
 
         public override void Execute(SRuntime rt, int port) {
-            MELDEVO_player_feedback feedback = MELDEVO_player_feedback.Instance;
+            PPRHD_player_feedback feedback = PPRHD_player_feedback.Instance;
             // Stop ends the shake and cancels the pending timer, so Done does not fire after it
             if (port == _stopIn) {
                 if (feedback != null) feedback.ContShakeStop();
@@ -39,7 +39,7 @@ namespace TalriRia {
             if (feedback != null) feedback.ContShakeStart(rt.In(this, _power).AsFloat, seconds);
 
             string sound = rt.In(this, _sound).AsString;
-            MELDEVO_player_locomotion_rb player = MELDEVO_player_locomotion_rb.Instance;
+            PPRHD_player_locomotion_rb player = PPRHD_player_locomotion_rb.Instance;
             // the sound plays at the player position and is skipped with an empty path or no
             // player
             if (!string.IsNullOrEmpty(sound) && GameSounds.Instance != null && player != null)

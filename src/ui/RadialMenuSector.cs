@@ -111,7 +111,7 @@ namespace UI
             }
             else
             {
-                PPRHD_UI_DoubleIcon.Apply(_image, PPRHD_weapon_type.None, PPRHD_UI_DoubleIcon.Mode.Single, false);
+                MELDEVO_UI_DoubleIcon.Apply(_image, PPRHD_weapon_type.None, MELDEVO_UI_DoubleIcon.Mode.Single, false);
             }
 
             PositionSector(index, totalCount);
@@ -228,10 +228,10 @@ namespace UI
             // picked, it is the equipped weapon, and it supports the mode. The current state is
             // passed inverted in that case.
             bool show = _isPicked && Weapon == _weapons.EquippedWeapon && supports;
-            PPRHD_UI_DoubleIcon.Mode mode = PPRHD_UI_DoubleIcon.ModeOf(Weapon.DoubleBarrelOn.Value != show,
+            MELDEVO_UI_DoubleIcon.Mode mode = MELDEVO_UI_DoubleIcon.ModeOf(Weapon.DoubleBarrelOn.Value != show,
                                                                        supports);
 
-            PPRHD_UI_DoubleIcon.Apply(_image, Weapon.myWeaponType, mode, animate);
+            MELDEVO_UI_DoubleIcon.Apply(_image, Weapon.myWeaponType, mode, animate);
             
             if (_toggleMark != null)
             {

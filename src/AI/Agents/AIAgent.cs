@@ -55,7 +55,7 @@ namespace AI.Agents
         [Header("Boss")]
         public bool IsMeLastBoss;
         public PPRHD_AI_Health Health { get; private set; }
-        public PPRHD_AI_Sensor Sensor { get; private set; }
+        public MELDEVO_AI_Sensor Sensor { get; private set; }
         public PPRHD_TokenBankUser TokenBankUser { get; private set; }
         public Animator Animator { get; private set; }
         public AI.PathFinding.IPathController PathController { get; private set; }
@@ -198,7 +198,7 @@ namespace AI.Agents
             }
 
             Player = Singleton<PPRHD_player_locomotion_rb>.Instance;
-            Sensor = GetComponent<PPRHD_AI_Sensor>();
+            Sensor = GetComponent<MELDEVO_AI_Sensor>();
             TokenBankUser = GetComponent<PPRHD_TokenBankUser>();
 
             // Both start at the scene placement. OnStart or Load may later replace SpawnPosition.

@@ -11,7 +11,7 @@ namespace AI.Agents
     {
         string SaveId { get; }
         PPRHD_AI_Health Health { get; }
-        PPRHD_AI_Sensor Sensor { get; }
+        MELDEVO_AI_Sensor Sensor { get; }
         PPRHD_BossStages BossStages { get; }
         Animator Animator { get; }
         Gameplay.Armor Armor { get; }

@@ -29,7 +29,7 @@ namespace AI.States
         public int attackRepeatingAmount = 1;
         [Tooltip("WORKS ONLY WHEN STAND STILL ON AGRRO!")]
         public float timeAfterSeriesFinished = 3;
-        public MELDEVO_AI_State nextState = MELDEVO_AI_State.Chase;
+        public PPRHD_AI_State nextState = PPRHD_AI_State.Chase;
         public bool stopOnAttack = true;
         public float minimalStoppingDistance = 2f;
         public List<string> attackAnimationsList = new List<string>();
@@ -41,7 +41,7 @@ namespace AI.States
 
         [Header("Jumpscares")]
         public bool playJumpscareOnHit;
-        public MELDEVO_player_camera.JumpScareType JumpScareType;
+        public PPRHD_player_camera.JumpScareType JumpScareType;
         public string attackWarnSound;
         public string attackActionSound;
 
@@ -66,7 +66,7 @@ namespace AI.States
 
         public bool IsAttackingAlready => _isAttackingAlready;
 
-        public override MELDEVO_AI_State Type => MELDEVO_AI_State.Attack1;
+        public override PPRHD_AI_State Type => PPRHD_AI_State.Attack1;
         protected AggroEnemy Agent => base.Agent as AggroEnemy;
         protected bool IsAttackHeld { get; private set; }
 
@@ -81,7 +81,7 @@ namespace AI.States
             // points pain at nextState.
             if (Agent.Aggro.StandStillOnAggro)
             {
-                Agent.GetState<PainState>().NextState = MELDEVO_AI_State.Attack1;
+                Agent.GetState<PainState>().NextState = PPRHD_AI_State.Attack1;
             }
             Agent.OnFall.AddOnce(() =>
             {
@@ -122,7 +122,7 @@ namespace AI.States
         {
             if (Agent.TargetTransform == null)
             {
-                Agent.RunState(MELDEVO_AI_State.Idle);
+                Agent.RunState(PPRHD_AI_State.Idle);
                 return;
             }
             var targetPositionForAttack = Agent.TargetAimPosition;
@@ -131,11 +131,11 @@ namespace AI.States
             {
                 if (Agent.everyAxisRotation)
                 {
-                    Agent.LookDirection = MELDEVO_static_tools.GetDirectionAtoB(Position, targetPositionForAttack);
+                    Agent.LookDirection = PPRHD_static_tools.GetDirectionAtoB(Position, targetPositionForAttack);
                 }
                 else
                 {
-                    Agent.LookDirection = MELDEVO_static_tools.GetDirectionAtoB(Position, targetPositionForAttack).WithY(0);
+                    Agent.LookDirection = PPRHD_static_tools.GetDirectionAtoB(Position, targetPositionForAttack).WithY(0);
                 }
 
                 var targetRotation = Quaternion.LookRotation(Agent.LookDirection, Vector3.up);
@@ -211,7 +211,7 @@ namespace AI.States
             // TauntChance 0.25 taunts about one series in four, unless the modifiers skip taunts.
             if (!Agent.Modifiers.IsTauntSkipped && RandomUtil.GetChance(TauntChance))
             {
-                RunState(MELDEVO_AI_State.Taunt);
+                RunState(PPRHD_AI_State.Taunt);
             }
             else
             {
@@ -310,14 +310,14 @@ namespace AI.States
             if (attackActionSound != "")
                 GameSounds.Instance.PlayOneShot(attackActionSound, Agent.transform.position);
             else
-                GameSounds.Instance.PlayOneShot(Agent.SoundPack.TryGetSound(MELDEVO_Data_EnemySoundPack.SoundType.Attack), Agent.transform.position);
+                GameSounds.Instance.PlayOneShot(Agent.SoundPack.TryGetSound(PPRHD_Data_EnemySoundPack.SoundType.Attack), Agent.transform.position);
 
             // The death wave starts 0.5 units above the agent, its damage is scaled by
             // DamageOverrideRatio, and mad agents never spawn it.
             if(spawnDeathWaveOnAttack)
             if(!Agent.IsMad)
             {
-                Singleton<MELDEVO_Game>.Instance.SpawnDeathWave(Agent.transform.position + Vector3.up * 0.5f, maxRadius, speed, damage * Agent.Modifiers.DamageOverrideRatio);
+                Singleton<PPRHD_Game>.Instance.SpawnDeathWave(Agent.transform.position + Vector3.up * 0.5f, maxRadius, speed, damage * Agent.Modifiers.DamageOverrideRatio);
             }
         }
         /// <summary>
@@ -326,7 +326,7 @@ namespace AI.States
         /// </summary>
         protected bool AttackActionCancelCheck()
         {
-            if (Agent.CurrentStateType == MELDEVO_AI_State.Attack1)
+            if (Agent.CurrentStateType == PPRHD_AI_State.Attack1)
             {
                 return false;
             }

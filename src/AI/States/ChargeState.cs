@@ -17,7 +17,7 @@ namespace AI.States
         public float Duration = 3;
         public string chargeStartSound;
 
-        public override MELDEVO_AI_State Type => MELDEVO_AI_State.Charge;
+        public override PPRHD_AI_State Type => PPRHD_AI_State.Charge;
         protected AggroEnemy Agent => base.Agent as AggroEnemy;
 
         public override void OnEnter(params object[] args)
@@ -28,7 +28,7 @@ namespace AI.States
                 // target at all, it charges anyway.
                 if (!Sensor.CanHitObjectCastDirect(Agent.TargetTransform, 0, 0))
                 {
-                    RunState(MELDEVO_AI_State.Chase);
+                    RunState(PPRHD_AI_State.Chase);
                     return;
                 }
             }
@@ -44,7 +44,7 @@ namespace AI.States
         {
             if(StateTime > Duration)
             {
-                RunState(MELDEVO_AI_State.Ram);
+                RunState(PPRHD_AI_State.Ram);
                 return;
             }
 
@@ -57,7 +57,7 @@ namespace AI.States
         {
             // Fires only after the current chase has lasted longer than Delay. For example, with
             // Delay 4 a chase must run past 4 s.
-            return Agent.CurrentStateType == MELDEVO_AI_State.Chase && Agent.CurrentState.Value.StateTime > Delay;
+            return Agent.CurrentStateType == PPRHD_AI_State.Chase && Agent.CurrentState.Value.StateTime > Delay;
         }
     }
 }

@@ -52,9 +52,9 @@ namespace AI.States
 
         public bool IsTargetUnreachable { get; private set; }
 
-        public MELDEVO_AI_State NextStateIfChaseFinished = MELDEVO_AI_State.None;
+        public PPRHD_AI_State NextStateIfChaseFinished = PPRHD_AI_State.None;
 
-        public MELDEVO_AI_State AutoSwitchStateHack = MELDEVO_AI_State.None;
+        public PPRHD_AI_State AutoSwitchStateHack = PPRHD_AI_State.None;
 
         public float speedBoostMp = 2;
 
@@ -76,7 +76,7 @@ namespace AI.States
 
         private float _movingSpeed;
 
-        public override MELDEVO_AI_State Type => MELDEVO_AI_State.Chase;
+        public override PPRHD_AI_State Type => PPRHD_AI_State.Chase;
 
         protected Transform TargetTransform => Agent.TargetTransform;
         private AggroEnemy Agent => base.Agent as AggroEnemy;
@@ -109,7 +109,7 @@ namespace AI.States
 
             if (TargetTransform == null)
             {
-                RunState(MELDEVO_AI_State.Idle);
+                RunState(PPRHD_AI_State.Idle);
                 return;
             }
 
@@ -134,10 +134,10 @@ namespace AI.States
             }
             if (chaseSoundEventInstance.isValid())
                 chaseSoundEventInstance.start();
-            GameSounds.Instance.PlayOneShot(Agent.SoundPack.TryGetSound(MELDEVO_Data_EnemySoundPack.SoundType.ChasePlayer), Agent.transform.position);
+            GameSounds.Instance.PlayOneShot(Agent.SoundPack.TryGetSound(PPRHD_Data_EnemySoundPack.SoundType.ChasePlayer), Agent.transform.position);
 
             // Right after setup, the state hands over to AutoSwitchStateHack if one is set.
-            if (AutoSwitchStateHack != MELDEVO_AI_State.None)
+            if (AutoSwitchStateHack != PPRHD_AI_State.None)
             {
                 RunState(AutoSwitchStateHack);
             }
@@ -152,7 +152,7 @@ namespace AI.States
                 if (_chaseSoundTimer.IsFinished.Value)
                 {
                     _chaseSoundTimer.Restart();
-                    GameSounds.Instance.PlayOneShot(Agent.SoundPack.TryGetSound(MELDEVO_Data_EnemySoundPack.SoundType.ChasePlayer), Agent.transform.position);
+                    GameSounds.Instance.PlayOneShot(Agent.SoundPack.TryGetSound(PPRHD_Data_EnemySoundPack.SoundType.ChasePlayer), Agent.transform.position);
                 }
             }
 
@@ -169,7 +169,7 @@ namespace AI.States
             if (TargetTransform == null)
             {
                 // Fallback if targetTransform is still null
-                RunState(MELDEVO_AI_State.Idle);
+                RunState(PPRHD_AI_State.Idle);
                 return;
             }
 
@@ -181,7 +181,7 @@ namespace AI.States
             {
                 Agent.Stop();
                 Agent.RunState(NextStateIfChaseFinished);
-                GameSounds.Instance.PlayOneShot(Agent.SoundPack.TryGetSound(MELDEVO_Data_EnemySoundPack.SoundType.ChasePlayer), Agent.transform.position);
+                GameSounds.Instance.PlayOneShot(Agent.SoundPack.TryGetSound(PPRHD_Data_EnemySoundPack.SoundType.ChasePlayer), Agent.transform.position);
 
                 return;
             }
@@ -220,7 +220,7 @@ namespace AI.States
             {
                 if (RandomUtil.GetChance(RandomSoundChance))
                 {
-                    GameSounds.Instance.PlayOneShot(Agent.SoundPack.TryGetSound(MELDEVO_Data_EnemySoundPack.SoundType.ChasePlayer), Agent.transform.position);
+                    GameSounds.Instance.PlayOneShot(Agent.SoundPack.TryGetSound(PPRHD_Data_EnemySoundPack.SoundType.ChasePlayer), Agent.transform.position);
                 }
                 ChangeMovingPosition();
             }

@@ -31,23 +31,23 @@ namespace AI.States
         public bool TryReturnToPreviousState = false;
         public bool TryAvoidPredictedDamage = false;
         public bool AvoidOnNextTriggerCheck { get; set; }
-        public AI.States.MELDEVO_AI_State NextState = AI.States.MELDEVO_AI_State.Chase;
+        public PPRHD_AI_State NextState = PPRHD_AI_State.Chase;
         public string nextStateTag = "";
-        public List<AI.States.MELDEVO_AI_State> AvailableAtStates = new List<AI.States.MELDEVO_AI_State>()
+        public List<PPRHD_AI_State> AvailableAtStates = new List<PPRHD_AI_State>()
         {
-            AI.States.MELDEVO_AI_State.Chase,
+            PPRHD_AI_State.Chase,
         };
-        public List<AI.States.MELDEVO_AI_State> NotAvailableAtStates = new List<AI.States.MELDEVO_AI_State>()
+        public List<PPRHD_AI_State> NotAvailableAtStates = new List<PPRHD_AI_State>()
         {
-            AI.States.MELDEVO_AI_State.Fall,
-            AI.States.MELDEVO_AI_State.DashMove,
+            PPRHD_AI_State.Fall,
+            PPRHD_AI_State.DashMove,
         };
 
         [Inject] private IWeapons _weapons;
         [Inject] private IPlayerCamera _playerCamera;
         [Inject] private Controls.IInput _input;
 
-        public override AI.States.MELDEVO_AI_State Type => AI.States.MELDEVO_AI_State.DamageAvoid;
+        public override PPRHD_AI_State Type => PPRHD_AI_State.DamageAvoid;
 
         private Collider[] _agentColliders;
         private Tween _tween;
@@ -79,9 +79,9 @@ namespace AI.States
 
             // Only explosives map to a damage type. Anything else leaves the value null and is
             // ignored.
-            var somethingDamageType = something.GetComponent<MELDEVO_Destructibe_Explosive>()
-                ? MELDEVO_damage_type.ExplosionDetonation
-                : (MELDEVO_damage_type?)null;
+            var somethingDamageType = something.GetComponent<PPRHD_Destructibe_Explosive>()
+                ? PPRHD_damage_type.ExplosionDetonation
+                : (PPRHD_damage_type?)null;
             if (!somethingDamageType.HasValue)
                 return;
 
@@ -154,7 +154,7 @@ namespace AI.States
             PathController.Enabled = false;
 
             GameSounds.Instance.PlayOneShot(
-                Agent.SoundPack.TryGetSound(MELDEVO_Data_EnemySoundPack.SoundType.Jump),
+                Agent.SoundPack.TryGetSound(PPRHD_Data_EnemySoundPack.SoundType.Jump),
                 Agent.transform.position);
 
             Animator.SetTrigger("Dash");
@@ -182,7 +182,7 @@ namespace AI.States
                     var nextState = NextState;
 
                     GameSounds.Instance.PlayOneShot(
-                        Agent.SoundPack.TryGetSound(MELDEVO_Data_EnemySoundPack.SoundType.Land),
+                        Agent.SoundPack.TryGetSound(PPRHD_Data_EnemySoundPack.SoundType.Land),
                         Agent.transform.position);
 
                     // The previous state takes priority, then the tagged next state, then the

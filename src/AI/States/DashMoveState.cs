@@ -13,9 +13,9 @@ namespace AI.States
     [Serializable]
     public class DashMoveState : TriggerableAIState
     {
-        public AI.States.MELDEVO_AI_State nextState = AI.States.MELDEVO_AI_State.Chase;
+        public PPRHD_AI_State nextState = PPRHD_AI_State.Chase;
         public float dashDistance = 10f;
-        public override AI.States.MELDEVO_AI_State Type => AI.States.MELDEVO_AI_State.DashMove;
+        public override PPRHD_AI_State Type => PPRHD_AI_State.DashMove;
         public AggroEnemy Agent => base.Agent as AggroEnemy;
 
         public override void OnEnter(params object[] args)
@@ -59,8 +59,8 @@ namespace AI.States
         public override bool IsTriggered()
         {
             // Never triggered during these attack states, so a dash cannot cut them short.
-            if (Agent.CurrentStateType == AI.States.MELDEVO_AI_State.JumpAttack ||
-                Agent.CurrentStateType == AI.States.MELDEVO_AI_State.Attack2)
+            if (Agent.CurrentStateType == PPRHD_AI_State.JumpAttack ||
+                Agent.CurrentStateType == PPRHD_AI_State.Attack2)
                 return false;
             
             if (Agent.Sensor.IgnoreEverything)

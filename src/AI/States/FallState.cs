@@ -21,8 +21,8 @@ namespace AI.States
         public float StuckMoveThreshold = 0.3f;
         public float StuckSnapRadius = 5f;
         public int StuckSnapSamples = 8;
-        public AI.States.MELDEVO_AI_State NextState;
-        public override AI.States.MELDEVO_AI_State Type => AI.States.MELDEVO_AI_State.Fall;
+        public PPRHD_AI_State NextState;
+        public override PPRHD_AI_State Type => PPRHD_AI_State.Fall;
         public bool IsFallByExplosion => true;
         public override bool CanBeRestarted => true;
 
@@ -55,7 +55,7 @@ namespace AI.States
         {
             base.OnAgentStart();
 
-            var sound = Agent.SoundPack.TryGetSound(MELDEVO_Data_EnemySoundPack.SoundType.Stunned);
+            var sound = Agent.SoundPack.TryGetSound(PPRHD_Data_EnemySoundPack.SoundType.Stunned);
             // When the sound pack has no stunned sound, no instance is created, and the isValid
             // checks below skip it.
             if (sound != String.Empty)

@@ -10,10 +10,10 @@ namespace AI.States
     [Serializable]
     public class IdleState : AIState
     {
-        public AI.States.MELDEVO_AI_State nextState = AI.States.MELDEVO_AI_State.Chase;
+        public PPRHD_AI_State nextState = PPRHD_AI_State.Chase;
         public bool IsTryingToDetectPlayer = true;
         public bool autoSwitchToNext;
-        public override AI.States.MELDEVO_AI_State Type => AI.States.MELDEVO_AI_State.Idle;
+        public override PPRHD_AI_State Type => PPRHD_AI_State.Idle;
 
         public override void OnUpdate(float deltaTime)
         {

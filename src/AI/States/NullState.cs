@@ -9,7 +9,7 @@ namespace AI.States
     [Serializable]
     public class NullState : AIState
     {
-        public override AI.States.MELDEVO_AI_State Type => AI.States.MELDEVO_AI_State.None;
+        public override PPRHD_AI_State Type => PPRHD_AI_State.None;
 
         public override void OnEnter(params object[] args)
         {

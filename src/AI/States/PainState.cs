@@ -12,10 +12,10 @@ namespace AI.States
     [Serializable]
     public class PainState : AIState
     {
-        public AI.States.MELDEVO_AI_State NextState;
+        public PPRHD_AI_State NextState;
         private float timer = 0f;
         private AIAgent.AirStuckDetector _airStuck;
-        public override AI.States.MELDEVO_AI_State Type => AI.States.MELDEVO_AI_State.Pain;
+        public override PPRHD_AI_State Type => PPRHD_AI_State.Pain;
         public override bool CanBeRestarted => true;
         private float PainTime => Health.PainTime * Agent.Modifiers.PainTimeMp;
 
@@ -74,8 +74,8 @@ namespace AI.States
                 timer = 0f;
 
                 // if agent dont have target to chase them instantly after pain
-                if (((AggroEnemy)Agent).TargetTransform == null && NextState == AI.States.MELDEVO_AI_State.Chase)
-                    RunState(AI.States.MELDEVO_AI_State.Idle);
+                if (((AggroEnemy)Agent).TargetTransform == null && NextState == PPRHD_AI_State.Chase)
+                    RunState(PPRHD_AI_State.Idle);
 
                 RunState(NextState);
             }

@@ -38,7 +38,7 @@ namespace AI.States
                 Agent.TargetTransform = Health.LastAttacker.transform;
                 // When the attacker is another AI, the sensor's obstacle mask is replaced with
                 // Default and MELDEVO_Dynamic for the rest of its life.
-                if (Agent.TargetTransform.GetComponentInChildren<MELDEVO_AI_Health>())
+                if (Agent.TargetTransform.GetComponentInChildren<PPRHD_AI_Health>())
                 {
                     Sensor.obstaclesLayer = LayerMask.GetMask("Default", "MELDEVO_Dynamic");
                 }

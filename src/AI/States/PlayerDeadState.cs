@@ -19,7 +19,7 @@ namespace AI.States
         private bool _tauntTried;
         private float _tauntDelay;
 
-        public override AI.States.MELDEVO_AI_State Type => AI.States.MELDEVO_AI_State.PlayerDead;
+        public override PPRHD_AI_State Type => PPRHD_AI_State.PlayerDead;
 
         public override void OnEnter(params object[] args)
         {
@@ -50,7 +50,7 @@ namespace AI.States
             // player.
             if (Agent.GetState<TauntState>() != null && RandomUtil.GetChance(TAUNT_CHANCE))
             {
-                RunState(AI.States.MELDEVO_AI_State.Taunt);
+                RunState(PPRHD_AI_State.Taunt);
             }
         }
     }

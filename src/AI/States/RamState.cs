@@ -30,11 +30,11 @@ namespace AI.States
         private float _timeScaleOnStart;
         private IDisposable _collisionDisposable;
         private bool _targetDamaged;
-        private Action<MELDEVO_Damage> _onDamagedHandler;
+        private Action<PPRHD_Damage> _onDamagedHandler;
         
         private const float MOB_HIT_GAP = 0.5f;
 
-        public override AI.States.MELDEVO_AI_State Type => AI.States.MELDEVO_AI_State.Ram;
+        public override PPRHD_AI_State Type => PPRHD_AI_State.Ram;
 
         private AIAgent TargetMob => (Agent as AggroEnemy)?.TargetOverride;
 
@@ -56,14 +56,14 @@ namespace AI.States
             Health.OnDamaged.AddListener(_onDamagedHandler);
         }
 
-        private void OnDamagedDuringRam(MELDEVO_Damage damage)
+        private void OnDamagedDuringRam(PPRHD_Damage damage)
         {
             // Only explosions and lasers break the charge into Pain. Other damage is ignored.
-            var interruptDamage = damage.DamageType is MELDEVO_damage_type.Explosion
-                or MELDEVO_damage_type.Lazer
-                or MELDEVO_damage_type.ExplosionDetonation;
+            var interruptDamage = damage.DamageType is PPRHD_damage_type.Explosion
+                or PPRHD_damage_type.Lazer
+                or PPRHD_damage_type.ExplosionDetonation;
             if (interruptDamage)
-                RunState(AI.States.MELDEVO_AI_State.Pain);
+                RunState(PPRHD_AI_State.Pain);
         }
 
         private void OnCollision(Transform collision)
@@ -72,19 +72,19 @@ namespace AI.States
             if (_targetDamaged)
                 return;
 
-            var playerHealth = collision.GetComponentInParent<MELDEVO_Player_Health>();
+            var playerHealth = collision.GetComponentInParent<PPRHD_Player_Health>();
             // A mad aggro enemy passes through the player without damaging it.
             if (playerHealth != null && Agent is AggroEnemy { IsMad: true })
                 return;
 
             if (playerHealth != null)
             {
-                playerHealth.Damage(new MELDEVO_Damage(Damage * Agent.Modifiers.DamageOverrideRatio));
+                playerHealth.Damage(new PPRHD_Damage(Damage * Agent.Modifiers.DamageOverrideRatio));
                 _targetDamaged = true;
                 // The push adds one unit up to the unit direction and normalizes again. For a
                 // level hit, it is 45 degrees upward.
-                MELDEVO_player_locomotion_rb.Instance.AddForceToPlayerNoControl(
-                    (MELDEVO_static_tools.GetDirectionAtoB(Agent.transform.position, Player.transform.position).normalized + Vector3.up).normalized
+                PPRHD_player_locomotion_rb.Instance.AddForceToPlayerNoControl(
+                    (PPRHD_static_tools.GetDirectionAtoB(Agent.transform.position, Player.transform.position).normalized + Vector3.up).normalized
                     * HitForce, ForceMode.Impulse);
                 return;
             }
@@ -101,8 +101,8 @@ namespace AI.States
         private void HitMob(AIAgent mob)
         {
             _targetDamaged = true;
-            var direction = (MELDEVO_static_tools.GetDirectionAtoB(Transform.position, mob.Position).normalized + Vector3.up).normalized;
-            mob.Health.Damage(new MELDEVO_Damage(Damage * Agent.Modifiers.DamageOverrideRatio, Agent.CenterPosition, direction, HitForce,
+            var direction = (PPRHD_static_tools.GetDirectionAtoB(Transform.position, mob.Position).normalized + Vector3.up).normalized;
+            mob.Health.Damage(new PPRHD_Damage(Damage * Agent.Modifiers.DamageOverrideRatio, Agent.CenterPosition, direction, HitForce,
                 Agent.gameObject));
         }
 
@@ -152,7 +152,7 @@ namespace AI.States
                         GameSounds.Instance.PlayOneShot(chargeEndSound, Agent.transform.position);
                     }
 
-                    RunState(AI.States.MELDEVO_AI_State.Rest);
+                    RunState(PPRHD_AI_State.Rest);
                 }
 
             }
@@ -163,14 +163,14 @@ namespace AI.States
             {
                 if (!Agent.Sensor.CanHitPointCastDirect(nextPointPosition))
                 {
-                    MELDEVO_player_feedback.Instance.ShakeMid(Agent.transform.position);
+                    PPRHD_player_feedback.Instance.ShakeMid(Agent.transform.position);
                     if (!chargeEndSound.IsNullOrEmpty())
                     {
                         GameSounds.Instance.PlayOneShot(chargeEndSound, Agent.transform.position);
                     }
                 }
 
-                RunState(AI.States.MELDEVO_AI_State.Rest);
+                RunState(PPRHD_AI_State.Rest);
             }
             else
             {

@@ -8,9 +8,9 @@ namespace AI.States
     /// </summary>
     public class RestState : AIState
     {
-        public AI.States.MELDEVO_AI_State nextState = AI.States.MELDEVO_AI_State.Chase;
+        public PPRHD_AI_State nextState = PPRHD_AI_State.Chase;
         public float Duration = 3f;
-        public override AI.States.MELDEVO_AI_State Type => AI.States.MELDEVO_AI_State.Rest;
+        public override PPRHD_AI_State Type => PPRHD_AI_State.Rest;
 
         public override void OnEnter(params object[] args)
         {

@@ -157,7 +157,7 @@ namespace DALDELOR.Scripts
                 {
                     Vector3 localOffset = new Vector3(Random.Range(-offsetRange, offsetRange), Random.Range(-offsetRange, offsetRange), 0f);
                     Vector3 position = decalCenter + transform.TransformDirection(localOffset);
-                    PPRHD_BloodTear tear = Singleton<PPRHD_GoreManager>.Instance.SpawnBloodTear(position, transform.forward * -1f, 1f);
+                    MELDEVO_BloodTear tear = Singleton<PPRHD_GoreManager>.Instance.SpawnBloodTear(position, transform.forward * -1f, 1f);
                     if (tear)
                     {
                         Quaternion rotation = tear.transform.rotation;

@@ -49,7 +49,7 @@ namespace Gameplay.UI
         /// Must be called before OnLateUpdate. iconType, when given, replaces the target's own type
         /// for the icon lookup.
         /// </summary>
-        public LevelTargetMarker Setup(LevelStateTarget target, MELDEVO_player_camera playerCamera, LevelStateTarget.Type? iconType = null)
+        public LevelTargetMarker Setup(LevelStateTarget target, PPRHD_player_camera playerCamera, LevelStateTarget.Type? iconType = null)
         {
             _containerRectTransform ??= transform.parent.GetComponent<RectTransform>();
             _rectTransform ??= GetComponent<RectTransform>();

@@ -19,7 +19,7 @@ namespace Gameplay.UI
     public class LevelTargetsPanel : BaseBehaviour, ILevelTargetsPanel, Installers.Base.IBindable
     {
         [Inject] private LevelStates _levelStates;
-        [Inject] private MELDEVO_player_camera _playerCamera;
+        [Inject] private PPRHD_player_camera _playerCamera;
         [Inject] private IMapManager _mapManager;
         [Inject] private IPlayer _player;
 
@@ -200,7 +200,7 @@ namespace Gameplay.UI
 
         public void ShowTargets()
         {
-            MELDEVO_Music.Instance.PlaySound("event:/SFX/UI/MarkerAppear");
+            PPRHD_Music.Instance.PlaySound("event:/SFX/UI/MarkerAppear");
             // Running fades are killed so their OnComplete cannot deactivate the container after
             // it is shown.
             _markersCanvas.DOKill();

@@ -12,7 +12,7 @@ namespace Gameplay.UI
     /// </summary>
     public class PlayerKeyIndicator : MonoBehaviour
     {
-        [SerializeField] private MELDEVO_ResourceType _keyType = MELDEVO_ResourceType.key_red;
+        [SerializeField] private PPRHD_ResourceType _keyType = PPRHD_ResourceType.key_red;
 
         [SerializeField] private UnityEngine.UI.Image _icon;
 
@@ -69,15 +69,15 @@ namespace Gameplay.UI
             }
         }
 
-        private static MapManager.MarkerType GetMarkerTypeForKey(MELDEVO_ResourceType keyType)
+        private static MapManager.MarkerType GetMarkerTypeForKey(PPRHD_ResourceType keyType)
         {
             switch (keyType)
             {
-                case MELDEVO_ResourceType.key_blue:
+                case PPRHD_ResourceType.key_blue:
                     return MapManager.MarkerType.BlueKeyCardDoor;
-                case MELDEVO_ResourceType.key_red:
+                case PPRHD_ResourceType.key_red:
                     return MapManager.MarkerType.RedKeyCardDoor;
-                case MELDEVO_ResourceType.key_yellow:
+                case PPRHD_ResourceType.key_yellow:
                     return MapManager.MarkerType.YellowKeyCardDoor;
                 // Any other resource type maps to None.
                 default:

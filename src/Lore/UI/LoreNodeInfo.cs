@@ -33,7 +33,7 @@ public class LoreNodeInfo : NodeInfo
     private IGameUI _gameUI;
 
     [InjectOptional]
-    private MELDEVO_UI_PauseGameWindow _pauseGameWindow;
+    private PPRHD_UI_PauseGameWindow _pauseGameWindow;
 
     [SerializeField]
     private TMP_Text _title;

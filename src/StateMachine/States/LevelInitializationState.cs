@@ -75,7 +75,7 @@ namespace StateMachine.States
 						: default);
 				}
 
-				foreach (PPRHD_Trigger trigger in Object.FindObjectsOfType<PPRHD_Trigger>().ToList())
+				foreach (MELDEVO_Trigger trigger in Object.FindObjectsOfType<MELDEVO_Trigger>().ToList())
 				{
 					_levelInfo.AddTrigger(trigger);
 				}

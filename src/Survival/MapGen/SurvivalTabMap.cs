@@ -19,9 +19,9 @@ namespace Survival.MapGen
         const float MaxIconScale = 2f;
 
         readonly IMapManager _map;
-        readonly MELDEVO_EnemyManager _enemies;
+        readonly PPRHD_EnemyManager _enemies;
 
-        public SurvivalTabMap(IMapManager map, MELDEVO_EnemyManager enemies, SurvivalMapBuilder builder)
+        public SurvivalTabMap(IMapManager map, PPRHD_EnemyManager enemies, SurvivalMapBuilder builder)
         {
             _map = map;
             _enemies = enemies;

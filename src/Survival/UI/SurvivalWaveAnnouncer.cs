@@ -243,7 +243,7 @@ namespace Survival.UI
                 GameSounds.Instance.PlayOneShot(s.Sound);
             }
 
-            MELDEVO_player_feedback feedback = Singleton<MELDEVO_player_feedback>.Instance;
+            PPRHD_player_feedback feedback = Singleton<PPRHD_player_feedback>.Instance;
             if (feedback == null)
             {
                 return;

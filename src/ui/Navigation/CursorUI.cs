@@ -448,7 +448,7 @@ namespace UI.Navigation
                     break;
                 case Slider sliderValueType:
                 {
-                    var hasCustomization = sliderValueType.gameObject.TryGetComponent(out MELDEVO_SliderCustomization component);
+                    var hasCustomization = sliderValueType.gameObject.TryGetComponent(out PPRHD_SliderCustomization component);
                     var isCustom = hasCustomization && component.CustomValueStep;
                     var isPresise = hasCustomization && component.Presise;
 

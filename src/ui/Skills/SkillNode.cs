@@ -114,8 +114,8 @@ namespace UI.Skills
             _isSurvival = _skillTree.SurvivalSkillsRoot != null && transform.IsChildOf(_skillTree.SurvivalSkillsRoot);
 
             InitializeStat();
-            PPRHD_UI_DoubleIcon.Apply(_icon, _statType.AkimboWeapon(),
-                _statType.IsAkimbo() ? PPRHD_UI_DoubleIcon.Mode.Double : PPRHD_UI_DoubleIcon.Mode.Single, false);
+            MELDEVO_UI_DoubleIcon.Apply(_icon, _statType.AkimboWeapon(),
+                _statType.IsAkimbo() ? MELDEVO_UI_DoubleIcon.Mode.Double : MELDEVO_UI_DoubleIcon.Mode.Single, false);
         }
 
         private void InitializeStat()

@@ -22,7 +22,7 @@ namespace UI.Tabs
         public TabsController<TTabType> _myController;
         
         private Button _button;
-        private PPRHD_UI_ClickSfx _clickSfx;
+        private MELDEVO_UI_ClickSfx _clickSfx;
 
         private IReadOnlyReactiveProperty<TTabType> _currentTab;
         private Action<TTabType> _onTabSelected;

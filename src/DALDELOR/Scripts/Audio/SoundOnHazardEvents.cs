@@ -8,13 +8,13 @@ namespace DALDELOR.Scripts.Audio
         [FMODUnity.EventRef,SerializeField]
         private string hazardDamageSound = "";
 
-        private MELDEVO_HazardSurface hazardSurface;
+        private PPRHD_HazardSurface hazardSurface;
 
         void Start()
         {
             // Searches this object and its parents; the field stays null when no hazard surface
             // exists.
-            hazardSurface = GetComponentInParent<MELDEVO_HazardSurface>();
+            hazardSurface = GetComponentInParent<PPRHD_HazardSurface>();
         }
 
         private void PlayHazardDamageSound()

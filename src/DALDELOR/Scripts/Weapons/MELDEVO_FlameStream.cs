@@ -25,7 +25,7 @@ namespace DALDELOR.Scripts.Weapons
         private const int DragCurveKeys = 6;
 
         [Tooltip("свет от струи")]
-        public MELDEVO_PlayerFireLight flameLight;
+        public PPRHD_PlayerFireLight flameLight;
 
         private bool _lightOn;
 

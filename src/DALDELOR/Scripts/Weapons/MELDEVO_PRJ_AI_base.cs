@@ -4,7 +4,7 @@ using UnityTimer;
 
 namespace DALDELOR.Scripts.Weapons
 {
-    public class MELDEVO_PRJ_AI_base : MELDEVO_PRJ_base
+    public class MELDEVO_PRJ_AI_base : PPRHD_PRJ_base
     {
         [Header("AI PRJ")]
 
@@ -34,7 +34,7 @@ namespace DALDELOR.Scripts.Weapons
                 _autoDestroyTimer = Timer.Register(timeToAutoDestroy, () =>
                 {
 
-                    MELDEVO_VFX_tools.SpawnParticles(customVfxOnDeath != null ? customVfxOnDeath : MELDEVO_VFX_tools.Data.SmokePuff, transform.position,Vector3.up,customVFXScale).transform.localScale *= customVFXScale;
+                    PPRHD_VFX_tools.SpawnParticles(customVfxOnDeath != null ? customVfxOnDeath : PPRHD_VFX_tools.Data.SmokePuff, transform.position,Vector3.up,customVFXScale).transform.localScale *= customVFXScale;
                     GameSounds.Instance.PlayOneShot(onAutoDestroyedSound, transform.position);
                     ProjectileDie();
                     
@@ -47,8 +47,8 @@ namespace DALDELOR.Scripts.Weapons
 
                         if (Physics.CheckSphere(transform.position, AOERadius,LayerMask.GetMask("MELDEVO_Player")))
                         {
-                            MELDEVO_Damage damage = new MELDEVO_Damage(damageAmount, transform.position,
-                                MELDEVO_static_tools.DirectionTo(this, Player), 0f, this.owner, Player.Health.MyColliders[0]);
+                            PPRHD_Damage damage = new PPRHD_Damage(damageAmount, transform.position,
+                                PPRHD_static_tools.DirectionTo(this, Player), 0f, this.owner, Player.Health.MyColliders[0]);
                             Player.Health.Damage(damage);
                         }
                     }
@@ -57,22 +57,22 @@ namespace DALDELOR.Scripts.Weapons
             }
         }
 
-        protected override void OnHitHealth(MELDEVO_Health_Base meldevoHealthBase,MELDEVO_Damage damage)
+        protected override void OnHitHealth(PPRHD_Health_Base meldevoHealthBase,PPRHD_Damage damage)
         {
             // With dealDamgaeOnHit off, the base handling is skipped entirely.
             if (!dealDamgaeOnHit) return;
             // The player gets no hit knockback. Pushback comes only from OppositeForce below.
-            if (hitObject == MELDEVO_player_locomotion_rb.Instance.gameObject)
+            if (hitObject == PPRHD_player_locomotion_rb.Instance.gameObject)
                 damage.HitForce = 0f;
             
             base.OnHitHealth(meldevoHealthBase,damage);
             
             // The push applies only when the player is really grounded and neither sliding nor
             // dashing.
-            if(meldevoHealthBase == MELDEVO_player_locomotion_rb.Instance.Health && OppositeForce > 0f)
-                if (!MELDEVO_player_locomotion_rb.Instance.IsSliding && !MELDEVO_player_locomotion_rb.Instance.IsDashing && MELDEVO_player_locomotion_rb.Instance.IsRealGrounded)
-                    MELDEVO_player_locomotion_rb.Instance.AddForceToPlayerNoControl(
-                        MELDEVO_player_locomotion_rb.Instance.OppositeForceDirection(transform.position) * OppositeForce, 
+            if(meldevoHealthBase == PPRHD_player_locomotion_rb.Instance.Health && OppositeForce > 0f)
+                if (!PPRHD_player_locomotion_rb.Instance.IsSliding && !PPRHD_player_locomotion_rb.Instance.IsDashing && PPRHD_player_locomotion_rb.Instance.IsRealGrounded)
+                    PPRHD_player_locomotion_rb.Instance.AddForceToPlayerNoControl(
+                        PPRHD_player_locomotion_rb.Instance.OppositeForceDirection(transform.position) * OppositeForce, 
                         ForceMode.Impulse, OppositeForceTime);
         }
         protected override void OnCollided(Collider other, Vector3 point, Vector3 normal)
@@ -87,7 +87,7 @@ namespace DALDELOR.Scripts.Weapons
         /// </summary>
         public void PrjAIDie()
         {
-            MELDEVO_VFX_tools.SpawnParticles(customVfxOnDeath != null ? customVfxOnDeath : MELDEVO_VFX_tools.Data.SmokePuff, transform.position,Vector3.up,customVFXScale).transform.localScale *= customVFXScale;
+            PPRHD_VFX_tools.SpawnParticles(customVfxOnDeath != null ? customVfxOnDeath : PPRHD_VFX_tools.Data.SmokePuff, transform.position,Vector3.up,customVFXScale).transform.localScale *= customVFXScale;
             GameSounds.Instance.PlayOneShot(onAutoDestroyedSound, transform.position);
             ProjectileDie();
         }

@@ -7,7 +7,7 @@ using Zenject;
 
 namespace DALDELOR.Scripts.Weapons
 {
-    public class MELDEVO_PRJ_Player_base : MELDEVO_PRJ_base
+    public class MELDEVO_PRJ_Player_base : PPRHD_PRJ_base
     {
 
         [Inject] private IGameProfile _gameProfile;
@@ -15,7 +15,7 @@ namespace DALDELOR.Scripts.Weapons
         protected override void Start()
         {
             base.Start();
-            if (MELDEVO_player_locomotion_rb.Instance.currentPlayerSpeed > MELDEVO_player_locomotion_rb.Instance.WalkSpeed)
+            if (PPRHD_player_locomotion_rb.Instance.currentPlayerSpeed > PPRHD_player_locomotion_rb.Instance.WalkSpeed)
             {
                 // The radius grows by 30% once, at spawn, only if the player moves faster than
                 // walk speed.
@@ -23,7 +23,7 @@ namespace DALDELOR.Scripts.Weapons
             }
         }
 
-        protected override void OnHitHealth(MELDEVO_Health_Base meldevoHealthBase, MELDEVO_Damage damage)
+        protected override void OnHitHealth(PPRHD_Health_Base meldevoHealthBase, PPRHD_Damage damage)
         {
             // The factors multiply. For example, Hp1 ×4 with a 1.5 buff gives ×6 of the base
             // damage.
@@ -32,8 +32,8 @@ namespace DALDELOR.Scripts.Weapons
                 damage.DamageAmount *= 4f;
             }
 
-            if (MELDEVO_Game.OverworlderHealDamageActive)
-                damage.DamageAmount *= MELDEVO_Game.OverworlderDamageMp;
+            if (PPRHD_Game.OverworlderHealDamageActive)
+                damage.DamageAmount *= PPRHD_Game.OverworlderDamageMp;
 
             damage.DamageAmount *= PlayerBuffs.DamageMultiplier;
 
@@ -41,8 +41,8 @@ namespace DALDELOR.Scripts.Weapons
             if (!meldevoHealthBase.Immortal)
             {
                 if (meldevoHealthBase.HealthAmount - damageAmount <= 0f)
-                    MELDEVO_player_feedback.Instance.ShakeSmall(meldevoHealthBase.transform.position);
-                MELDEVO_player_feedback.Instance.show_hitmarker();
+                    PPRHD_player_feedback.Instance.ShakeSmall(meldevoHealthBase.transform.position);
+                PPRHD_player_feedback.Instance.show_hitmarker();
             }
 
 
@@ -59,12 +59,12 @@ namespace DALDELOR.Scripts.Weapons
                 explosionDamage *= 4f;
             }
 
-            if (MELDEVO_Game.OverworlderHealDamageActive)
-                explosionDamage *= MELDEVO_Game.OverworlderDamageMp;
+            if (PPRHD_Game.OverworlderHealDamageActive)
+                explosionDamage *= PPRHD_Game.OverworlderDamageMp;
 
             explosionDamage *= PlayerBuffs.DamageMultiplier;
 
-            var explosionObj = MELDEVO_Game.Instance.SpawnExplosion(false, point, owner, ExplosionScale,
+            var explosionObj = PPRHD_Game.Instance.SpawnExplosion(false, point, owner, ExplosionScale,
                 ExplosionDamageToPlayer, explosionDamage, 50f, false, 1f, monoShakeForExplosion, shakeMp);
 
             explosionObj.DamageType = ExplosionDamageType;

@@ -170,11 +170,11 @@ namespace GarleRix.Scripting.Generated
             SBindings.Method("PPRHD_PickUpSpawner_Group.SimpleSpawn", typeof(global::PPRHD_PickUpSpawner_Group), "SimpleSpawn", "Spawn Pickups", "Pickups", null, 0, SBindings.NoParams, null, (t, a) => { ((global::PPRHD_PickUpSpawner_Group)t).SimpleSpawn(); return default; });
 
             // ---- component: PPRHD_RandomSpawner ----
-            SBindings.Method("PPRHD_RandomSpawner.CustomSpawn", typeof(global::PPRHD_RandomSpawner), "CustomSpawn", "Custom Spawn", "Spawners", null, 0, SBindings.NoParams, null, (t, a) => { ((global::PPRHD_RandomSpawner)t).CustomSpawn(); return default; });
+            SBindings.Method("PPRHD_RandomSpawner.CustomSpawn", typeof(global::MELDEVO_RandomSpawner), "CustomSpawn", "Custom Spawn", "Spawners", null, 0, SBindings.NoParams, null, (t, a) => { ((global::MELDEVO_RandomSpawner)t).CustomSpawn(); return default; });
             // SpawnObj returns a GameObject, so typeof(GameObject) fills the return-type slot. The
             // invoker wraps the result with SValue.Obj instead of returning default. tryLoad
             // defaults to false.
-            SBindings.Method("PPRHD_RandomSpawner.SpawnObj", typeof(global::PPRHD_RandomSpawner), "SpawnObj", "Spawn Object", "Spawners", null, 0, new SParam[]{ SBindings.P("tryLoad", typeof(bool), SValue.Bool(false)) }, typeof(GameObject), (t, a) => SValue.Obj(((global::PPRHD_RandomSpawner)t).SpawnObj(a[0].AsBool)));
+            SBindings.Method("PPRHD_RandomSpawner.SpawnObj", typeof(global::MELDEVO_RandomSpawner), "SpawnObj", "Spawn Object", "Spawners", null, 0, new SParam[]{ SBindings.P("tryLoad", typeof(bool), SValue.Bool(false)) }, typeof(GameObject), (t, a) => SValue.Obj(((global::MELDEVO_RandomSpawner)t).SpawnObj(a[0].AsBool)));
 
             // ---- component: PPRHD_RandomSpawner_Group ----
             SBindings.Method("PPRHD_RandomSpawner_Group.RefilAllSpawners", typeof(global::PPRHD_RandomSpawner_Group), "RefilAllSpawners", "Refill All Spawners", "Spawners", null, 0, SBindings.NoParams, null, (t, a) => { ((global::PPRHD_RandomSpawner_Group)t).RefilAllSpawners(); return default; });
@@ -235,14 +235,14 @@ namespace GarleRix.Scripting.Generated
             SBindings.Event("PPRHD_SocketReciever.OnSocketReceived_", typeof(global::PPRHD_SocketReciever), "OnSocketReceived_", "On Socket Received", "Power", null, 0, SBindings.NoParams, (t, s) => { var c = (global::PPRHD_SocketReciever)t; UnityAction h = () => s.Raise(); c.OnSocketReceived_.AddListener(h); return () => c.OnSocketReceived_.RemoveListener(h); });
 
             // ---- component: PPRHD_Trigger ----
-            SBindings.Event("PPRHD_Trigger.OnPPRHDTriggerEnter", typeof(global::PPRHD_Trigger), "OnPPRHDTriggerEnter", "On Trigger Enter", "Triggers", null, 0, SBindings.NoParams, (t, s) => { var c = (global::PPRHD_Trigger)t; UnityAction h = () => s.Raise(); c.OnPPRHDTriggerEnter.AddListener(h); return () => c.OnPPRHDTriggerEnter.RemoveListener(h); });
-            SBindings.Event("PPRHD_Trigger.OnPPRHDTriggerExit", typeof(global::PPRHD_Trigger), "OnPPRHDTriggerExit", "On Trigger Exit", "Triggers", null, 0, SBindings.NoParams, (t, s) => { var c = (global::PPRHD_Trigger)t; UnityAction h = () => s.Raise(); c.OnPPRHDTriggerExit.AddListener(h); return () => c.OnPPRHDTriggerExit.RemoveListener(h); });
+            SBindings.Event("PPRHD_Trigger.OnPPRHDTriggerEnter", typeof(global::MELDEVO_Trigger), "OnPPRHDTriggerEnter", "On Trigger Enter", "Triggers", null, 0, SBindings.NoParams, (t, s) => { var c = (global::MELDEVO_Trigger)t; UnityAction h = () => s.Raise(); c.OnPPRHDTriggerEnter.AddListener(h); return () => c.OnPPRHDTriggerEnter.RemoveListener(h); });
+            SBindings.Event("PPRHD_Trigger.OnPPRHDTriggerExit", typeof(global::MELDEVO_Trigger), "OnPPRHDTriggerExit", "On Trigger Exit", "Triggers", null, 0, SBindings.NoParams, (t, s) => { var c = (global::MELDEVO_Trigger)t; UnityAction h = () => s.Raise(); c.OnPPRHDTriggerExit.AddListener(h); return () => c.OnPPRHDTriggerExit.RemoveListener(h); });
 
             // ---- component: PPRHD_button ----
-            SBindings.Method("PPRHD_button.LockUnlock", typeof(global::PPRHD_button), "LockUnlock", "Lock", "Buttons", null, 0, new SParam[]{ SBindings.P("lockOrNot", typeof(bool)) }, null, (t, a) => { ((global::PPRHD_button)t).LockUnlock(a[0].AsBool); return default; });
+            SBindings.Method("PPRHD_button.LockUnlock", typeof(global::MELDEVO_button), "LockUnlock", "Lock", "Buttons", null, 0, new SParam[]{ SBindings.P("lockOrNot", typeof(bool)) }, null, (t, a) => { ((global::MELDEVO_button)t).LockUnlock(a[0].AsBool); return default; });
             // The id keeps the member name on_used_unity_event; only the display name reads "On
             // Used".
-            SBindings.Event("PPRHD_button.on_used_unity_event", typeof(global::PPRHD_button), "on_used_unity_event", "On Used", "Buttons", null, 0, SBindings.NoParams, (t, s) => { var c = (global::PPRHD_button)t; UnityAction h = () => s.Raise(); c.on_used_unity_event.AddListener(h); return () => c.on_used_unity_event.RemoveListener(h); });
+            SBindings.Event("PPRHD_button.on_used_unity_event", typeof(global::MELDEVO_button), "on_used_unity_event", "On Used", "Buttons", null, 0, SBindings.NoParams, (t, s) => { var c = (global::MELDEVO_button)t; UnityAction h = () => s.Raise(); c.on_used_unity_event.AddListener(h); return () => c.on_used_unity_event.RemoveListener(h); });
 
             // ---- component: PPRHD_explosionGroup ----
             SBindings.Event("PPRHD_explosionGroup.AllDetonatedAtOnce", typeof(global::PPRHD_explosionGroup), "AllDetonatedAtOnce", "On All Detonated At Once", "Explosions", null, 0, SBindings.NoParams, (t, s) => { var c = (global::PPRHD_explosionGroup)t; UnityAction h = () => s.Raise(); c.AllDetonatedAtOnce.AddListener(h); return () => c.AllDetonatedAtOnce.RemoveListener(h); });

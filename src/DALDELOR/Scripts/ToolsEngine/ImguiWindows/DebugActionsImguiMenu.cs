@@ -6,7 +6,7 @@ using Zenject;
 
 namespace DALDELOR.Scripts.ToolsEngine.ImguiWindows
 {
-    public class DebugActionsImguiMenu : MeldevoImguiBaseWindow
+    public class DebugActionsImguiMenu : PprhdImguiBaseWindow
     {
         [SerializeField] private List<DebugAction> debugActions = new();
 

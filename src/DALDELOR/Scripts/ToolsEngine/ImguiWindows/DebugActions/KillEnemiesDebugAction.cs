@@ -52,10 +52,10 @@ namespace DALDELOR.Scripts.ToolsEngine.ImguiWindows.DebugActions
             
                 // Health is searched up the parent chain. An enemy with several colliders takes
                 // the hit once per collider.
-                var entity = collider.gameObject.GetComponentInParent<MELDEVO_AI_Health>();
+                var entity = collider.gameObject.GetComponentInParent<PPRHD_AI_Health>();
                 if(entity==null)continue;
                 // 9999 damage with zero vectors; anything with more health survives.
-                MELDEVO_Damage damage = new MELDEVO_Damage(9999, Vector3.zero, Vector3.zero, 0, null, null);
+                PPRHD_Damage damage = new PPRHD_Damage(9999, Vector3.zero, Vector3.zero, 0, null, null);
                 entity.Damage(damage);
             }
         }
