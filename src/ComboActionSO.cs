@@ -1,4 +1,3 @@
-using DALDELOR.Scripts.ScoreSystem;
 using UnityEngine;
 
 /// <summary>

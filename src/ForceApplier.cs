@@ -1,6 +1,5 @@
 using DALDELOR.Scripts.ToolsEngine;
 using UnityEngine;
-using VHS;
 
 /// <summary>
 /// Pushes its own Rigidbody in local space. Only the Impulse and Force modes apply anything; other

@@ -5,7 +5,6 @@ using FMODUnity;
 using StateMachine;
 using UniRx;
 using UnityEngine;
-using Utils;
 using Zenject;
 using STOP_MODE = FMOD.Studio.STOP_MODE;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using AI.Agents;
 using AI.Behaviours;
-using Core.Managers;
 using DALDELOR.Scripts.ToolsEngine;
 using UnityEngine;
 using UnityEngine.AI;

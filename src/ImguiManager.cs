@@ -1,8 +1,6 @@
 using DG.Tweening;
-using DALDELOR.Scripts.Options;
 using DALDELOR.Scripts.ToolsEngine;
 using Sirenix.OdinInspector;
-using UI.SettingsScreen;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;

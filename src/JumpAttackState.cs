@@ -6,7 +6,6 @@ using Cysharp.Threading.Tasks;
 using Cysharp.Threading.Tasks.Triggers;
 using DG.Tweening;
 using Extensions;
-using GameSounds;
 using JetBrains.Annotations;
 using DALDELOR.Scripts.ToolsEngine;
 using UnityEngine;

@@ -4,7 +4,6 @@ using AI.Agents;
 using AI.Behaviours;
 using AI.States;
 using DG.Tweening;
-using GameSounds;
 using Player;
 using UnityEngine;
 using UnityEngine.AI;

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using DALDELOR.Scripts.UI.Hud.HUD_Items;
 using UnityEngine.Rendering;
 
 /// <summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using AI;
 using AI.Agents;
 using AI.Behaviours;
-using DALDELOR.Scripts.ObjectScripts.Player_Stuff;
 using DALDELOR.Scripts.ToolsEngine;
 using Sigtrap.Relays;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DALDELOR.Scripts.ObjectScripts.Player_Stuff;
 using DALDELOR.Scripts.ToolsEngine;
 
 public class MELDEVO_Ability_AnimatorMethodsReplicator : MonoBehaviour

@@ -1,4 +1,3 @@
-using DALDELOR.Scripts.BaseClassess;
 using DALDELOR.Scripts.ToolsEngine;
 using UnityEngine;
 

@@ -3,7 +3,6 @@ using System;
 using UnityEngine;
 using Zenject;
 using Sigtrap.Relays;
-using AI.Tasks;
 using Cysharp.Threading.Tasks;
 using Extensions;
 using DALDELOR.Scripts.ToolsEngine;

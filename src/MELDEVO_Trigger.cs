@@ -13,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UI.Dialogs;
-using UI.Saves;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Video;

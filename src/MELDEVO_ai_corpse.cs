@@ -1,7 +1,4 @@
-using DALDELOR.AI;
-using DALDELOR.AI.AgentProps;
 using DALDELOR.Scripts.ToolsEngine;
-using PPGC;
 using UnityEngine;
 
 /// <summary>

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using _Core.Scripts.Extensions;
 using AI.Agents;
 using Extensions;
 using Gameplay;
-using DALDELOR.Scripts.Dialog;
 using DALDELOR.Scripts.ToolsEngine;
 using GarleRix.Scripting;
 using UniRx;

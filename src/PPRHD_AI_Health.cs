@@ -4,7 +4,6 @@ using System.Linq;
 using Assets.Scripts.Utils;
 using Extensions;
 using FMODUnity;
-using DALDELOR.Scripts.Animation;
 using UnityEngine;
 using DALDELOR.Scripts.ToolsEngine;
 using AI.Agents;

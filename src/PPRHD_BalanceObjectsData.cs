@@ -1,6 +1,5 @@
 using AI;
 using Configs;
-using Items.Pickup.Configs;
 using Sirenix.OdinInspector;
 using UnityEngine;
 /// <summary>

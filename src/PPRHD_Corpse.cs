@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using DALDELOR.Scripts.Scriptables;
 using DALDELOR.Scripts.ToolsEngine;
-using Assets.Scripts.Managers;
 using Assets.Scripts.Utils;
 using Zenject;
 using Saves;

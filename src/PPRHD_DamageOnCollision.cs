@@ -1,4 +1,3 @@
-using Core.Managers;
 using Extensions;
 using DALDELOR.Scripts.ToolsEngine;
 using UnityEngine;

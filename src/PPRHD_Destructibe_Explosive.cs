@@ -1,5 +1,4 @@
 using Extensions;
-using ListExtensions;
 using DALDELOR.Scripts.ToolsEngine;
 using UnityEngine;
 using UnityTimer;

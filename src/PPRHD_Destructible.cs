@@ -1,14 +1,11 @@
 using System;
 using CameraShake;
 using FMODUnity;
-using DALDELOR.DataTypes;
-using DALDELOR.Utils;
 using Saves;
 using GarleRix.Scripting;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.AI;
-using DALDELOR.Scripts.Player;
 using DALDELOR.Scripts.ToolsEngine;
 
 [RequireComponent(typeof(ToBeSaved))]

@@ -1,4 +1,3 @@
-using Assets.Scripts.Factories;
 using Assets.Scripts.Utils;
 using Extensions;
 using Febucci.UI.Core.Parsing;

@@ -1,5 +1,4 @@
 using System.Collections;
-using Assets.Scripts.Utils;
 using Extensions;
 using UnityEngine;
 using Zenject;

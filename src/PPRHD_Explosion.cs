@@ -5,8 +5,6 @@ using Characters.Stats;
 using Extensions;
 using FMODUnity;
 using DALDELOR.Scripts;
-using Scripts.Health;
-using Scripts.Health.StatusEffects;
 using UnityEngine;
 
 /// <summary>

@@ -1,26 +1,21 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using PPRHD.Scripts.UI;
 
 using Sigtrap.Relays;
 
-using DALDELOR.Scripts.PublicEnums;
 using DALDELOR.Scripts.ToolsEngine;
-using DALDELOR.Scripts.Survival;
-using DALDELOR.Scripts.UI;
-using DALDELOR.Scripts.Gameplay;
-using DALDELOR.Scripts.Video;
-using DALDELOR.Scripts.Proto;
+using UI;
+using Video;
+using Proto;
 
 using Zenject;
 using UniRx;
 
 using Lore.UI;
-using DALDELOR.Scripts.Characters;
 
 using IReadOnlyReactiveProperty=UniRx.IReadOnlyReactiveProperty<bool>;
-using DALDELOR.Scripts.StateMachine;
+using StateMachine;
 using UnityTimer;
 using DG.Tweening;
 

@@ -1,7 +1,6 @@
-using DALDELOR.Scripts.Characters;
-using DALDELOR.Scripts.Controls;
-using DALDELOR.Scripts.Gameplay;
-using DALDELOR.Scripts.Proto;
+using Controls;
+using Gameplay;
+using Proto;
 using UnityEngine;
 using Zenject;
 

@@ -5,7 +5,6 @@ using Controls;
 using Zenject;
 using Characters.Stats;
 using DALDELOR.Scripts.ToolsEngine;
-using PlayerWeapons.PlayerWeaponManager;
 
 /// <summary>
 /// Picks up the grabbable rigidbody under the aim, pulls it each physics step toward a point in

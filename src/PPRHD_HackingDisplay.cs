@@ -1,7 +1,6 @@
 using Assets.Scripts.Utils;
 using FMODUnity;
 using DALDELOR.Scripts;
-using DALDELOR.Scripts.Data;
 using DALDELOR.Scripts.ToolsEngine;
 using GarleRix.Scripting;
 using Saves;

@@ -7,7 +7,6 @@ using Extensions;
 using Gameplay;
 using Progress;
 using Saves;
-using Saves.Integrations;
 using Sigtrap.Relays;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,4 +1,3 @@
-using DALDELOR.Scripts.General;
 using DALDELOR.Scripts.ToolsEngine;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using DALDELOR.Scripts.General;
 using DALDELOR.Scripts.ToolsEngine;
 using Assets.Scripts.Utils;
 using UnityEngine;

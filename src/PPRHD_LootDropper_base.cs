@@ -1,4 +1,3 @@
-using DALDELOR.Scripts.General;
 using DALDELOR.Scripts.ToolsEngine;
 using System.Collections.Generic;
 using Assets.Scripts.Utils;

@@ -9,7 +9,6 @@ using Localization;
 using GarleRix.Scripting;
 using Sigtrap.Relays;
 using Saves;
-using Save;
 using UnityEngine.AI;
 using UnityEngine.Events;
 

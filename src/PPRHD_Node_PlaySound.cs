@@ -7,7 +7,6 @@ using ParadoxNotion.Services;
 using NodeCanvas.Framework;
 using UnityEngine.Video;
 
-using DALDELOR.Scripts.WeltebexSpline;
 using DALDELOR.Scripts.ToolsEngine;
 using UnityEngine.AI;
 

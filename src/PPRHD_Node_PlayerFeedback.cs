@@ -7,11 +7,9 @@ using ParadoxNotion.Services;
 using NodeCanvas.Framework;
 using UnityEngine.Video;
 
-using DALDELOR.Scripts.WeltebexSpline;
 using DALDELOR.Scripts.ToolsEngine;
 using UnityEngine.AI;
 using UnityEngine.Serialization;
-using AIR.Scripts;
 
 /// <summary>
 /// Shows a story message or plays the secret cue. The "" output fires at once; "Done" fires when

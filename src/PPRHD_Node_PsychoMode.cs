@@ -8,9 +8,7 @@ using ParadoxNotion.Services;
 using NodeCanvas.Framework;
 using UnityEngine.Video;
 
-using DALDELOR.Scripts.WeltebexSpline;
 using DALDELOR.Scripts.ToolsEngine;
-using DALDELOR.TechDemo;
 using UnityEngine.AI;
 using NodeCanvas.Framework.Internal;
 using UnityEngine.UI;

@@ -12,7 +12,6 @@ using FlowCanvas.Nodes;
 using ParadoxNotion.Services;
 using NodeCanvas.Framework;
 using DALDELOR.Scripts;
-using DALDELOR.Scripts.ObjectPool;
 using UnityTimer;
 
 /// <summary>

@@ -6,7 +6,6 @@ using FlowCanvas;
 using FlowCanvas.Nodes;
 using ParadoxNotion.Services;
 using NodeCanvas.Framework;
-using DALDELOR.Scripts.WeltebexSpline;
 
 public class PPRHD_Node_Trigger : FlowControlNode
 {

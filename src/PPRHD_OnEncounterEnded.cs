@@ -2,7 +2,7 @@ using ParadoxNotion.Design;
 using FlowCanvas;
 using FlowCanvas.Nodes;
 using NodeCanvas.Framework;
-using DALDELOR.Scripts.EncounterManager;
+using EncounterManager;
 using DALDELOR.Scripts.ToolsEngine;
 
 

@@ -9,7 +9,6 @@ using UnityEngine.Serialization;
 using Assets.Scripts.Utils;
 using Extensions;
 using UnityEngine;
-using Corpses;
 using UnityTimer;
 using DALDELOR.Scripts.ToolsEngine;
 

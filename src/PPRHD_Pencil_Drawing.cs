@@ -1,4 +1,3 @@
-using Assets.Scripts.Utils;
 using Configs;
 using Localization;
 using System.Collections.Generic;

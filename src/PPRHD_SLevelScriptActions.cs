@@ -3,7 +3,6 @@ using FMODUnity;
 using Gameplay;
 using Localization;
 using DALDELOR.Scripts;
-using DALDELOR.Scripts.InternalPlayerObjects;
 using GarleRix.Scripting;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Sigtrap.Relays;
 using DALDELOR.Scripts.ToolsEngine;
-using DALDELOR.Scripts.SaveSystem;
 using GarleRix.Scripting;
 using UnityEngine.Events;
 

@@ -1,4 +1,3 @@
-using Assets.Scripts.StateMachine.StatesArgs;
 using Controls;
 using Localization;
 using UI.Base;

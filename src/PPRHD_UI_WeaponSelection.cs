@@ -1,5 +1,4 @@
 using Extensions;
-using GamePlay.Weapons;
 using Inventory;
 using System.Collections.Generic;
 using UniRx;

@@ -1,4 +1,3 @@
-using GamePlay.Weapons;
 using Inventory;
 using TMPro;
 using UnityEngine;

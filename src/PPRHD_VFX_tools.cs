@@ -3,7 +3,6 @@ using Zenject;
 
 using Assets.Scripts.Utils;
 using DALDELOR.Scripts.ToolsEngine;
-using DALDELOR.Scripts.Events;
 
 internal class PPRHD_VFX_tools : MonoBehaviour
 {

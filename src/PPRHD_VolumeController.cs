@@ -1,4 +1,3 @@
-using Assets.Scripts.Utils;
 using Extensions;
 using System.Collections.Generic;
 using Options;

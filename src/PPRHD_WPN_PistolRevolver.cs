@@ -1,8 +1,7 @@
 using CameraShake;
 using DALDELOR;
-using DALDELOR.Extensions;
 using DALDELOR.Scripts;
-using DALDELOR.Scripts.Characters.Stats;
+using Characters.Stats;
 
 using UnityEngine;
 using UnityTimer;

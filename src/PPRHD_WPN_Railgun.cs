@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DALDELOR;
-using DALDELOR.Extensions;
 using DALDELOR.Scripts;
 using UnityEngine;
 using UnityTimer;

@@ -1,8 +1,6 @@
 using FMODUnity;
 using System;
 using AI.Agents;
-using BRABELIA;
-using BRABELIA.Status_effects;
 using Assets.Scripts.Utils;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
@@ -13,7 +11,6 @@ using UnityEngine;
 using UnityTimer;
 using Characters;
 using Gameplay;
-using DALDELOR.Scripts.Factions;
 using DALDELOR.Scripts.ToolsEngine;
 using UnityEngine.Serialization;
 using UnityEngine.Events;

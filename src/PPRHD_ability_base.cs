@@ -1,4 +1,3 @@
-using Assets.Scripts.Utils;
 using Characters;
 using Characters.Stats;
 using Configs;
@@ -7,8 +6,6 @@ using DG.Tweening;
 using Extensions;
 using FMODUnity;
 using Localization;
-using Phantom;
-using Quests;
 using Sigtrap.Relays;
 using UniRx;
 using UnityEngine;

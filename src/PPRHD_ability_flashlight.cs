@@ -5,7 +5,6 @@ using Characters.Stats;
 using DG.Tweening;
 using Extensions;
 using FMODUnity;
-using Phantom;
 using Sigtrap.Relays;
 using UniRx;
 using UnityEngine;

@@ -3,7 +3,6 @@ using Characters.Stats;
 using DG.Tweening;
 using FMODUnity;
 using DALDELOR.Scripts.ToolsEngine;
-using Phantom;
 using UniRx;
 using UnityEngine;
 using Zenject;

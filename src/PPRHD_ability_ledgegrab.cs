@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Phantom;
 using UniRx;
 using UnityEngine;
 using Zenject;

@@ -1,4 +1,3 @@
-using Phantom;
 using UniRx;
 using UnityEngine;
 using Zenject;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Utils;
 using GarleRix.Scripting;
 using Sigtrap.Relays;
 using UnityEngine;

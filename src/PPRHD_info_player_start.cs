@@ -20,8 +20,6 @@ using UnityStandardAssets.ImageEffects;
 using Cysharp.Threading.Tasks;
 using Localization;
 using DALDELOR.Scripts.ToolsEngine;
-using DALDELOR.Scripts.GameScene;
-using DALDELOR.Scripts.Levels;
 using UI.Dialogs;
 using Zenject;
 

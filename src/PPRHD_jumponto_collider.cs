@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Gameplay;
 using UnityEngine;
-using DALDELOR.Scripts.General;
 using DALDELOR.Scripts.ToolsEngine;
 
 using UnityTimer;
@@ -12,7 +11,6 @@ using Assets.Scripts.Utils;
 using Utils.UniqueId;
 using System.Linq;
 using Progress;
-using Utility;
 
 public class PPRHD_jumponto_collider : MonoBehaviour
 {

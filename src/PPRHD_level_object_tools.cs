@@ -1,10 +1,8 @@
 using Assets.Scripts.ThirdParty.NaughtyAttributes.Core;
 using DALDELOR.Scripts.ToolsEngine;
-using DALDELOR.Scripts.General;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Utility;
 using Sirenix.OdinInspector;
 
 #if UNITY_EDITOR

@@ -6,7 +6,6 @@ using Extensions;
 using DALDELOR.Scripts.ToolsEngine;
 using Player;
 using Sirenix.OdinInspector;
-using Stats;
 using StateMachine;
 using UniRx;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using DALDELOR.Scripts.Props.Shootable;
 using UnityEngine;
 
 public class PPRHD_weapon_animation_sync_shotgun : PPRHD_weapon_animation_sync

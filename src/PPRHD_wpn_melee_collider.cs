@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using AI.Agents;
-using DALDELOR.AreaControl;
 using DALDELOR.Scripts;
-using DALDELOR.Scripts.Enemies.Dummy;
 using Sigtrap.Relays;
 using UnityEngine;
 using Zenject;

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.AI;
 using Assets.Scripts.Utils;
 using Extensions;
-using GameSounds;
 using UnityEngine.Serialization;
 
 /// <summary>

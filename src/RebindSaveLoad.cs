@@ -1,4 +1,3 @@
-using DALDELOR.Scripts.SaveSystem;
 using DALDELOR.Scripts.ToolsEngine;
 using UnityEngine;
 using UnityEngine.InputSystem;

@@ -1,5 +1,4 @@
 using DALDELOR.Scripts.ToolsEngine;
-using Plugins.Extensions;
 using UnityEngine;
 using Assets.Scripts.Utils;
 using FMODUnity;

@@ -2,7 +2,6 @@ using Collider = UnityEngine.Collider;
 using UnityEngine;
 
 using DALDELOR.Scripts.ToolsEngine;
-using DALDELOR.Scripts.SaveSystem;
 using DG.Tweening;
 
 /// <summary>

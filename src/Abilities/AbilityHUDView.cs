@@ -1,6 +1,5 @@
 using System;
 using Controls;
-using Controls.Input;
 using Controls.UI;
 using DG.Tweening;
 using Extensions;

@@ -4,9 +4,7 @@ using Localization;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Characters;
-using Inventory.Observers;
 using JetBrains.Annotations;
-using With;
 using Characters.Stats;
 
 namespace Configs

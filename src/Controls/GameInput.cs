@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UI;
 using UI.Base;
-using UI.Options;
-using Effects;
 using Proto;
 using Options;
 using Options.UI;

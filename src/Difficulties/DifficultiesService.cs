@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Configs;
 using JetBrains.Annotations;
-using LegacyModding;
 using Progress;
 using Survival;
 using UniRx;

@@ -1,4 +1,3 @@
-using Logic.DamageSystem.DamageHandlers;
 
 namespace Gameplay
 {

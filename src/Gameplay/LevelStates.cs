@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Cysharp.Threading.Tasks;
 using Extensions;
-using Gameplay.Player;
 using Options;
 using Saves;
 using UniRx;

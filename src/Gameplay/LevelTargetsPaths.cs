@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Extensions;
-using Gameplay.Player;
 using Options;
 using UniRx;
 using UnityEngine;

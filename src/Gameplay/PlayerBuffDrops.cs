@@ -1,4 +1,3 @@
-using Enemies;
 using Survival;
 using UnityEngine;
 

@@ -1,7 +1,4 @@
-using DALDELOR.Data;
 using DALDELOR.Scripts.ToolsEngine;
-using State;
-using Logic.DamageSystem;
 using FMODUnity;
 using UnityEngine;
 

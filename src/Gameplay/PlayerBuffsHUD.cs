@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DALDELOR.Scripts.ToolsEngine;
-using Logic.DamageSystem;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

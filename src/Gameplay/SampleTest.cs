@@ -1,5 +1,3 @@
-using Database;
-using Settings;
 using UnityEngine;
 
 namespace Gameplay

@@ -1,4 +1,3 @@
-using DALDELOR.Scripts.GameServices;
 using UnityEngine;
 using Zenject;
 

@@ -3,7 +3,6 @@ using Gameplay;
 using Installers.Base;
 using Inventory;
 using Items;
-using LevelEditor.Internal;
 using StateMachine;
 using StateMachine.States;
 using UnityEngine;

@@ -1,6 +1,4 @@
 using Installers.Base;
-using LevelEditor.Internal;
-using DALDELOR.Scripts.GameServices;
 using StateMachine;
 using StateMachine.States;
 using UnityEngine;

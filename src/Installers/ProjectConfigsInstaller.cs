@@ -7,7 +7,6 @@ using Inventory;
 using Installers.Base;
 using Localization;
 using Options;
-using DALDELOR.Scripts.UI.GameKey;
 using Progress;
 using Proto;
 using Saves;

@@ -1,4 +1,3 @@
-using DALDELOR.Scripts.UI.GameKey;
 using StateMachine;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -7,7 +7,6 @@ using Controls.UI;
 using UniRx;
 using UnityEngine;
 using TMPro;
-using Controls.Presenters;
 using Debug = UnityEngine.Debug;
 using Options;
 using Zenject;

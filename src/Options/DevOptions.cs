@@ -3,8 +3,6 @@ using Extensions;
 using Gameplay;
 using Options.UI;
 using DALDELOR.Scripts.ToolsEngine;
-using DALDELOR.Scripts.ToolsEngine.Extensions;
-using DALDELOR.Scripts.ToolsEngine.Utilities;
 using Progress;
 using UnityEngine;
 using Zenject;

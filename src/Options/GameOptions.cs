@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Characters;
 using Cysharp.Threading.Tasks;
-using Gameplay.Events;
 using Localization;
 using DALDELOR.Scripts.ToolsEngine;
 using Storage;

@@ -1,5 +1,4 @@
 using Progress;
-using ToolsEngine.Collections;
 using static Saves.SavesHelperEditor;
 using System.Collections.Generic;
 using UnityEngine;

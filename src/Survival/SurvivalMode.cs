@@ -13,7 +13,6 @@ using Difficulties;
 using Installers.Base;
 using Progress;
 using Saves;
-using Sounds.Data;
 using StateMachine;
 using StateMachine.States;
 using Survival.MapGen;

@@ -3,7 +3,6 @@ using System.Linq;
 using DG.Tweening;
 using Extensions;
 using UI.Base;
-using UI.Screens;
 using UniRx;
 using UnityEngine;
 using Zenject;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using AI.Agents;
 using AI.States;
 using Player;
-using PPR.Animation;
 using UnityEngine;
 using UnityEngine.Serialization;
 

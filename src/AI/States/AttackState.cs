@@ -5,9 +5,6 @@ using AI.Agents;
 using AI.Behaviours;
 using Assets.Scripts.Utils;
 using Extensions;
-using DALDELOR.Data.AI;
-using DALDELOR.Scripts.Environment;
-using DALDELOR.Scripts.Serialization;
 using DALDELOR.Scripts.ToolsEngine;
 using UnityEngine;
 

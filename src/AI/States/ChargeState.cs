@@ -2,7 +2,6 @@ using System;
 using AI.Agents;
 using AI.Behaviours;
 using Extensions;
-using DALDELOR.Scripts.Serialization;
 using DALDELOR.Scripts.ToolsEngine;
 using UnityEngine;
 

@@ -1,14 +1,10 @@
 using System;
 using AI.Agents;
 using AI.Behaviours;
-using AI.Enums;
 using FMODUnity;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using DALDELOR.Scripts.Serialization;
 using DALDELOR.Scripts.ToolsEngine;
-using Utils;
-using Data;
 using Extensions;
 
 namespace AI.States

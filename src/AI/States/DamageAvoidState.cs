@@ -8,7 +8,6 @@ namespace AI.States
     using Gameplay;
     using Player;
     using UnityEngine;
-    using Utils;
     using UniRx;
     using Zenject;
     using Random = UnityEngine.Random;

@@ -4,7 +4,6 @@ namespace AI.States
     using AI.Behaviours;
     using DG.Tweening;
     using UnityEngine;
-    using Utils;
 
     /// <summary>
     /// Lunges over 0.25 s to the nav mesh point nearest the target once the target is within

@@ -2,17 +2,11 @@ using Extensions;
 using System;
 using AI.Agents;
 using AI.Behaviours;
-using Data.AI;
 using FMOD.Studio;
 using FMODUnity;
 using DALDELOR.Scripts;
-using DALDELOR.Scripts.Environment;
-using DALDELOR.Scripts.InteractableCore;
-using DALDELOR.Scripts.ItemEngine.Items;
-using DALDELOR.Scripts.SoundEngine;
 using UnityEngine;
 using UnityEngine.Serialization;
-using DALDELOR.Scripts.Serialization;
 using DALDELOR.Scripts.ToolsEngine;
 
 namespace AI.States

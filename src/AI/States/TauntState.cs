@@ -1,7 +1,6 @@
 using System;
 using AI.Agents;
 using AI.Behaviours;
-using DefaultNamespace;
 using UnityEngine;
 using UnityEngine.Serialization;
 

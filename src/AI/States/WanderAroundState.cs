@@ -1,7 +1,6 @@
 using System;
 using AI.Agents;
 using AI.States;
-using DefaultNamespace;
 using Extensions;
 using UnityEngine;
 using UnityEngine.AI;

@@ -4,7 +4,6 @@ using Controls;
 using Features;
 using DG.Tweening;
 using Extensions;
-using Sound;
 using UI;
 using UnityEngine;
 using UnityEngine.UI;

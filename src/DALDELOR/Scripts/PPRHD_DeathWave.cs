@@ -1,6 +1,6 @@
 using UnityEngine;
 using DALDELOR.Scripts.ToolsEngine;
-using DALDELOR.Scripts.Configs;
+using Configs;
 
 namespace DALDELOR.Scripts
 {

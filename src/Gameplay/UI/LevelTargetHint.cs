@@ -3,7 +3,6 @@ using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using Extensions;
 using Localization;
-using Settings;
 using TMPro;
 using UniRx;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Extensions;
-using Settings;
 using UnityEngine;
 
 namespace Gameplay.UI

@@ -5,7 +5,6 @@ using TMPro;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using ZenExtensions;
 
 namespace Gameplay.UI
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using Extensions;
-using Gameplay.Progress;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

@@ -15,7 +15,6 @@ using Steamworks;
 using StateMachine;
 using StateMachine.States;
 using Storage;
-using Storage.UI;
 using UI;
 using UI.Base;
 using UI.Dialogs;

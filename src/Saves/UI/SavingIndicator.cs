@@ -6,7 +6,6 @@ using UnityEngine;
 using DG.Tweening;
 using UnityEngine.UIElements;
 using Localization;
-using MELDEVO;
 
 namespace Saves.UI
 {

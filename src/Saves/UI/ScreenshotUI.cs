@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
 using Localization;
-using MELDEVO;
 
 namespace Saves.UI
 {

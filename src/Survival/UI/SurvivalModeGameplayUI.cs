@@ -1,12 +1,10 @@
 using System;
 using DG.Tweening;
-using Global;
 using Inventory;
 using Items;
 using UI.Base;
 using Progress;
 using TMPro;
-using Trigger.Settings;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Zenject;

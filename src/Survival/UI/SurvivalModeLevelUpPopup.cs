@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Global;
 using Items;
 using Configs;
 using UI.Base;

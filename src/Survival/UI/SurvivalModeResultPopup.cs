@@ -1,4 +1,3 @@
-using Global;
 using Progress;
 using UI.Base;
 using UnityEngine;

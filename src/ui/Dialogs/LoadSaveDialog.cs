@@ -3,7 +3,6 @@ using Saves.UI;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using UI.Controls;
 
 
 namespace UI.Dialogs

@@ -9,7 +9,6 @@ using Progress;
 using TMPro;
 using UI.Base;
 using UI.Navigation;
-using UI.Settings;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using System;
-using DALDELOR.Scripts.Combat.Damage;
 using UnityEngine;
 
 namespace DALDELOR.Scripts.Audio

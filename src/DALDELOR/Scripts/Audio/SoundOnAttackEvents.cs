@@ -1,6 +1,3 @@
-using DALDELOR.Scripts.Combat.Attack;
-using DALDELOR.Scripts.Combat.Damage;
-using DALDELOR.Scripts.Combat.Weapons;
 using UnityEngine;
 
 namespace DALDELOR.Scripts.Audio

@@ -1,4 +1,3 @@
-using DALDELOR.Scripts.Combat.Damage;
 using UnityEngine;
 
 namespace DALDELOR.Scripts.Audio

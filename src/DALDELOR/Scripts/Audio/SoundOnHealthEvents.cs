@@ -1,5 +1,3 @@
-using DALDELOR.Scripts.Combat.Attack;
-using DALDELOR.Scripts.Combat.Damage;
 using UnityEngine;
 
 namespace DALDELOR.Scripts.Audio

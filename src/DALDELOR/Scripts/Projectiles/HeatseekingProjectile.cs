@@ -1,5 +1,3 @@
-using DALDELOR.Scripts.Player;
-using MELDEVO_Enemy;
 using UnityEngine;
 
 namespace DALDELOR.Scripts.Projectiles

@@ -1,4 +1,4 @@
-using DALDELOR.Scripts.ToolsEngine.Installers.Base;
+using Installers.Base;
 using UnityEngine.Pool;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DALDELOR.Scripts.Player;
 using DALDELOR.Scripts.ToolsEngine.ImguiWindows.DebugActions;
 using UnityEngine;
 using Zenject;

@@ -1,4 +1,3 @@
-using DALDELOR.Scripts.ThrowSystem;
 using UnityEngine;
 
 namespace DALDELOR.Scripts.ToolsEngine.ImguiWindows.DebugActions

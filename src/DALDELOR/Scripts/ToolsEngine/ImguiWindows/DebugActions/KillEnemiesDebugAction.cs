@@ -1,5 +1,3 @@
-using DALDELOR.Scripts.ThrowSystem;
-using DALDELOR.Scripts.Player;
 using UnityEngine;
 
 namespace DALDELOR.Scripts.ToolsEngine.ImguiWindows.DebugActions
