@@ -74,6 +74,6 @@ public class AttackExplodeState : MeleeAttackState
             : damageToPlayer * Agent.Modifiers.DamageOverrideRatio;
         
         Singleton<PPRHD_Game>.Instance.SpawnExplosion(true, Agent.transform.position + Vector3.up, Agent.gameObject,
-            PPRHD_Explosion.MELDEVO_ExplosionScale.small, adjustedPlayerDamage, finalDamageToEnemies, 35, false, 1,false, 1, false);
+            PPRHD_Explosion.PPRHD_ExplosionScale.small, adjustedPlayerDamage, finalDamageToEnemies, 35, false, 1,false, 1, false);
     }
 }

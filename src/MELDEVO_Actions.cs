@@ -62,7 +62,7 @@ public class MELDEVO_Action
     //SpawnState
     [Header("SpawnState")]
     public bool StandStillForever;
-    public PPRHD_AI_Spawner.MELDEVO_AI_SpawnState SpawnState;
+    public PPRHD_AI_Spawner.PPRHD_AI_SpawnState SpawnState;
 
     //Patrol
     [Header("Patrol")]

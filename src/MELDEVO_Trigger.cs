@@ -3,7 +3,6 @@ using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using Extensions;
 using FMODUnity;
-using GameMusic;
 using Lore.UI;
 using DALDELOR.Scripts.ToolsEngine;
 using Saves;
@@ -103,7 +102,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
     [Header("Music")]
     [EventRef] public string Sound = "";
     public Music MusicTrackToStart = 0;
-    public Region MusicParamToPass = 0;
+    public GameMusic.Region MusicParamToPass = 0;
     public bool StopTheMusic = false;
     public bool ForceStopTheMusic = false;
     public bool PsychoFastSwitch = false;
@@ -371,19 +370,19 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
         if (MusicTrackToStart != 0)
         {
             if (MusicParamToPass != 0)
-                GameMusic.GameMusic.Instance.UpdateRegionParam(MusicParamToPass);
+                GameMusic.Instance.UpdateRegionParam(MusicParamToPass);
             else
-                GameMusic.GameMusic.Instance.Play(MusicTrackToStart);
+                GameMusic.Instance.Play(MusicTrackToStart);
         }
 
         if (StopTheMusic)
         {
-            GameMusic.GameMusic.Instance.Stop();
+            GameMusic.Instance.Stop();
         }
 
         if (ForceStopTheMusic)
         {
-            GameMusic.GameMusic.Instance.ForceStop();
+            GameMusic.Instance.ForceStop();
         }
 
         if (Sound != "")
@@ -395,7 +394,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
         // flag was already set above.
         if (TriggerSave && !state.SecretTriggeredOnce)
         {
-            Player.Health.MELDEVO_invincibility_frames = 1f;
+            Player.Health.PPRHD_invincibility_frames = 1f;
             _gameGlobal.AutoSave(SaveTag);
         }
     }

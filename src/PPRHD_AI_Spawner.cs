@@ -15,6 +15,7 @@ using Proto;
 using Saves;
 using GarleRix.Scripting;
 using DALDELOR.Scripts;
+using ToolsEngine = DALDELOR.Scripts.ToolsEngine;
 
 //-------------------------------------------
 // Спаунер врагов

@@ -2,6 +2,7 @@ using Extensions;
 using DALDELOR.Scripts.ToolsEngine;
 using UnityEngine;
 using UnityTimer;
+using ToolsEngine = DALDELOR.Scripts.ToolsEngine;
 
 public class PPRHD_Destructibe_Explosive : PPRHD_Destructible
 {

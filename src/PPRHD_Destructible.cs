@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.AI;
 using DALDELOR.Scripts.ToolsEngine;
+using ToolsEngine = DALDELOR.Scripts.ToolsEngine;
 
 [RequireComponent(typeof(ToBeSaved))]
 public class PPRHD_Destructible : PPRHD_Entity_Health, PPRHD_Entity
@@ -28,7 +29,7 @@ public class PPRHD_Destructible : PPRHD_Entity_Health, PPRHD_Entity
     public bool AddNavmeshObstacle = true;
     private SimpleShaker _simpleShaker;
 
-    public string PPRHD_EntityTag { get; set; }
+    public string MELDEVO_EntityTag { get; set; }
 
     protected override void Construct()
     {

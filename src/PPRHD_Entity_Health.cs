@@ -11,6 +11,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
+using ToolsEngine = DALDELOR.Scripts.ToolsEngine;
 using static AirFighterController;
 
 

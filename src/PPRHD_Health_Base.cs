@@ -12,6 +12,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using Zenject;
+using ToolsEngine = DALDELOR.Scripts.ToolsEngine;
 
 public class PPRHD_Health_Base : BaseBehaviour{
 

@@ -5,6 +5,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.Events;
 using Zenject;
+using ToolsEngine = DALDELOR.Scripts.ToolsEngine;
 
 /// <summary>
 /// Player health: invulnerability buffs, invincibility frames, parry window, hit feedback, death

@@ -5,6 +5,7 @@ using Localization;
 using DALDELOR.Scripts;
 using GarleRix.Scripting;
 using UnityEngine;
+using ToolsEngine = DALDELOR.Scripts.ToolsEngine;
 
 /// <summary>
 /// Exposes gameplay actions and data to Level Script so levels can script their events.

@@ -4,6 +4,7 @@ using DALDELOR.Scripts;
 using Sigtrap.Relays;
 using UnityEngine;
 using Zenject;
+using ToolsEngine = DALDELOR.Scripts.ToolsEngine;
 
 /// <summary>
 /// Trigger hitbox. Each health component and each rigidbody is hit at most once until this object

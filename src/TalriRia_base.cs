@@ -7,6 +7,7 @@ using DALDELOR.Scripts;
 using DALDELOR.Scripts.ToolsEngine;
 using Sigtrap.Relays;
 using UnityEngine;
+using ToolsEngine = DALDELOR.Scripts.ToolsEngine;
 using Random = UnityEngine.Random;
 
 /// <summary>
@@ -49,7 +50,7 @@ public class TalriRia_base : MonoBehaviour
         PPRHD_EnemyType enemyType,
         int amount,
         bool standStillForever,
-        PPRHD_AI_Spawner.MELDEVO_AI_SpawnState spawnState,
+        PPRHD_AI_Spawner.PPRHD_AI_SpawnState spawnState,
         float wanderAroundRadius,
         List<Transform> patrolPoints,
         float patrolWaitAtPointTime,
@@ -82,7 +83,7 @@ public class TalriRia_base : MonoBehaviour
             enemyType,
             amount,
             false,
-            PPRHD_AI_Spawner.MELDEVO_AI_SpawnState.Chase,
+            PPRHD_AI_Spawner.PPRHD_AI_SpawnState.Chase,
             0,
             null,
             0,

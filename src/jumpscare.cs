@@ -2,6 +2,7 @@ using DALDELOR.Scripts;
 using UnityEngine;
 using UnityTimer;
 using Zenject;
+using ToolsEngine = DALDELOR.Scripts.ToolsEngine;
 
 /// <summary>
 /// While the camera reports IsJumpScared, deals 2 damage and draws blood every 0.5 s.

@@ -469,11 +469,11 @@ namespace EncounterManager
                 return;
             }
 
-            PPRHD_AI_Spawner.MELDEVO_AI_SpawnState spawnState = PPRHD_AI_Spawner.MELDEVO_AI_SpawnState.Chase;
+            PPRHD_AI_Spawner.PPRHD_AI_SpawnState spawnState = PPRHD_AI_Spawner.PPRHD_AI_SpawnState.Chase;
             // SpawnPool enemies start idle; every other type starts chasing the player.
             if (wave.Type == PPRHD_EnemyType.SpawnPool)
             {
-                spawnState = PPRHD_AI_Spawner.MELDEVO_AI_SpawnState.Idle;
+                spawnState = PPRHD_AI_Spawner.PPRHD_AI_SpawnState.Idle;
             }
 
             Transform target = PPRHD_player_locomotion_rb.Instance.transform;

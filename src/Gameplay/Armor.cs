@@ -25,7 +25,7 @@ namespace Gameplay
 		[SerializeField] bool _makeTrowable;
 		[SerializeField] bool _makeJumpable;
 		[SerializeField] float _dealDamageAfterArmorGone;
-		[SerializeField] PPRHD_Entity_Health.MELDEVO_hit_material _armorHitMaterial = PPRHD_Entity_Health.MELDEVO_hit_material.Metal;
+		[SerializeField] PPRHD_Entity_Health.PPRHD_hit_material _armorHitMaterial = PPRHD_Entity_Health.PPRHD_hit_material.Metal;
 		[SerializeField] bool spawnBloodOnArmorDestroy = true;
 		[SerializeField] bool spawnMetalOnArmorDestroy = true;
 		[Tooltip("player bullets and pellets this armor stops bounce off and hit mobs and props around")]
@@ -35,7 +35,7 @@ namespace Gameplay
 		[Tooltip("ricochets never go inside this cone toward the shooter")]
 		[SerializeField, Range(0, 180)] float _ricochetBackCone = 60;
 		bool ShowRicochet => IsEnemy && _ricochetShots;
-		PPRHD_Entity_Health.MELDEVO_hit_material _ogHitMaterial;
+		PPRHD_Entity_Health.PPRHD_hit_material _ogHitMaterial;
 
 		readonly UniRx.ReactiveProperty<float> _amount = new UniRx.ReactiveProperty<float>();
 		public IReadOnlyReactiveProperty<float> Amount => _amount;

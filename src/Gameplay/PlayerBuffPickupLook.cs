@@ -37,7 +37,7 @@ namespace Gameplay
             if (_pickup == null)
                 return;
 
-            if (_pickup.MeldevoPickupType == PPRHD_ItemPickupType.buff_random)
+            if (_pickup.PprhdPickupType == PPRHD_ItemPickupType.buff_random)
             {
                 var config = PlayerBuffsConfig.Instance;
                 if (config != null)
@@ -54,7 +54,7 @@ namespace Gameplay
                 return;
             }
 
-            var type = _pickup.MeldevoPickupType.ToBuff();
+            var type = _pickup.PprhdPickupType.ToBuff();
             var buffConfig = PlayerBuffsConfig.For(type);
             if (buffConfig != null)
                 Paint(buffConfig.Color);
