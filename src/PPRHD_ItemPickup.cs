@@ -13,6 +13,7 @@ using UnityEngine.Events;
 using DALDELOR.Scripts.ToolsEngine;
 using UnityTimer;
 using Zenject;
+using Characters.Stats;
 
 /// <summary>
 /// Pickup that spins and bobs, can be pulled to the player, and is consumed by touch, by proximity

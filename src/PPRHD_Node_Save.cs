@@ -8,6 +8,7 @@ using NodeCanvas.Framework;
 using UnityEngine.Video;
 
 using DALDELOR.Scripts.ToolsEngine;
+using Core;
 
 public class PPRHD_Node_Save : CallableActionNode<string>
 {

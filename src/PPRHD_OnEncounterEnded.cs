@@ -4,6 +4,7 @@ using FlowCanvas.Nodes;
 using NodeCanvas.Framework;
 using EncounterManager;
 using DALDELOR.Scripts.ToolsEngine;
+using Core;
 
 
 /// <summary>

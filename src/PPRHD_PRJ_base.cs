@@ -12,7 +12,7 @@ using UnityEngine;
 using UnityTimer;
 using DALDELOR.Scripts.ToolsEngine;
 
-public class PPRHD_PRJ_base : MonoBehaviour, Gameplay.ICollisionsReceiver
+public class PPRHD_PRJ_base : MonoBehaviour, ICollisionsReceiver
 {
     [Header("Base")]
     public PPRHD_damage_type DamageType;

@@ -5,6 +5,7 @@ using Localization;
 using DALDELOR.Scripts;
 using GarleRix.Scripting;
 using UnityEngine;
+using Core;
 using ToolsEngine = DALDELOR.Scripts.ToolsEngine;
 
 /// <summary>

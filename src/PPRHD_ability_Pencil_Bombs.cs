@@ -4,6 +4,7 @@ using UniRx;
 using DG.Tweening;
 using UnityEngine;
 using Zenject;
+using Characters.Stats;
 
 public class PPRHD_ability_Pencil_Bombs : PPRHD_ability_pencil_base
 {

@@ -1,6 +1,7 @@
 using DALDELOR.Scripts.ToolsEngine;
 using Zenject;
 using UnityEngine;
+using Characters.Stats;
 
 public class PPRHD_ability_Pencil_Use : PPRHD_ability_pencil_base
 {

@@ -22,6 +22,7 @@ using Localization;
 using DALDELOR.Scripts.ToolsEngine;
 using UI.Dialogs;
 using Zenject;
+using Core;
 
 /// <summary>
 /// Level entry point: holds level goals and start flags, and applies them to the player a few

@@ -7,6 +7,7 @@ using UnityEngine;
 
 using Extensions;
 using Localization;
+using Characters.Stats;
 using StatType = Characters.Stats.StatType;
 using StatState = Characters.Stats.StatState;
 using StatLockType = Characters.Stats.StatLockType;

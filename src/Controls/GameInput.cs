@@ -53,7 +53,7 @@ namespace Controls
         public IReadOnlyReactiveProperty<bool> CameraEnabledRx => _cameraEnabled;
         public IReadOnlyReactiveProperty<bool> ControlsEnabledRx => _controlsEnabled;
         public IReadOnlyReactiveProperty<GameInputSource> InputSource => _inputSource;
-        public static Player RewiredPlayer => ReInput.isReady ? ReInput.players.GetPlayer(0) : null;
+        public static Rewired.Player RewiredPlayer => ReInput.isReady ? ReInput.players.GetPlayer(0) : null;
         public static IInput Instance { get; private set; }
         private bool IsLoading => _gameStateMachine.IsLoading;
         private bool GamepadDetectionOff => _gameOptions.TurnOffGamepadDetection.Value;

@@ -18,6 +18,7 @@ using Difficulties;
 using Lore;
 using Extensions;
 using ShaderPrewarm;
+using Core;
 
 namespace Installers
 {

@@ -1,4 +1,5 @@
 using GarleRix.Scripting;
+using Core;
 
 namespace TalriRia {
     [System.Serializable]

@@ -88,7 +88,7 @@ namespace Lore.UI
             _loreService.OnNodeUnlocked.Subscribe(OnNodeUnlocked).AddTo(this);
         }
 
-        private void OnNodeUnlocked(LoreNodeInfo nodeInfo)
+        private void OnNodeUnlocked(Lore.LoreNodeInfo nodeInfo)
         {
             var unlockedNode = Nodes.Find(n => n.Id == nodeInfo.Id);
 

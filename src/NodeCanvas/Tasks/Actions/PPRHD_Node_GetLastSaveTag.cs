@@ -2,6 +2,7 @@ using FlowCanvas;
 using FlowCanvas.Nodes;
 using ParadoxNotion.Design;
 using UnityEngine;
+using Core;
 
 namespace NodeCanvas.Tasks.Actions
 {

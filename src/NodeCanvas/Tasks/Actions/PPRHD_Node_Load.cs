@@ -3,6 +3,7 @@ using FlowCanvas.Nodes;
 using ParadoxNotion.Design;
 using UnityEngine;
 using NodeCanvas.Framework;
+using Core;
 
 namespace NodeCanvas.Tasks.Actions
 {
