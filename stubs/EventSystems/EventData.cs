@@ -1,0 +1,58 @@
+// Stand-in for the uGUI event data (BaseEventData, PointerEventData, RaycastResult): plain carriers of the values set.
+namespace UnityEngine.EventSystems
+{
+    public class BaseEventData
+    {
+        private readonly EventSystem _eventSystem;
+
+        public BaseEventData(EventSystem eventSystem)
+        {
+            _eventSystem = eventSystem;
+        }
+
+        public bool used { get; private set; }
+
+        public GameObject selectedObject
+        {
+            get => _eventSystem != null ? _eventSystem.currentSelectedGameObject : null;
+            set
+            {
+                if (_eventSystem != null)
+                {
+                    _eventSystem.SetSelectedGameObject(value);
+                }
+            }
+        }
+
+        public void Use()
+        {
+            used = true;
+        }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public enum InputButton
+        {
+            Left = 0,
+            Right = 1,
+            Middle = 2
+        }
+
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem)
+        {
+        }
+
+        public Vector2 position { get; set; }
+        public Vector2 delta { get; set; }
+        public InputButton button { get; set; }
+        public RaycastResult pointerCurrentRaycast { get; set; }
+    }
+
+    public struct RaycastResult
+    {
+        public GameObject gameObject { get; set; }
+        public Vector2 screenPosition;
+        public float distance;
+    }
+}

@@ -1,0 +1,54 @@
+// Stand-in for UnityEngine.EventSystems.EventSystem (uGUI): keeps the current selection; no input module, raycasts find nothing.
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+    public class EventSystem : UIBehaviour
+    {
+        public static EventSystem current { get; set; }
+
+        public bool sendNavigationEvents = true;
+
+        private GameObject _selected;
+
+        public GameObject currentSelectedGameObject => _selected;
+
+        public void SetSelectedGameObject(GameObject selected)
+        {
+            if (_selected == selected)
+            {
+                return;
+            }
+            var data = new BaseEventData(this);
+            if (_selected != null)
+            {
+                ExecuteEvents.Execute(_selected, data, ExecuteEvents.deselectHandler);
+            }
+            _selected = selected;
+            if (_selected != null)
+            {
+                ExecuteEvents.Execute(_selected, data, ExecuteEvents.selectHandler);
+            }
+        }
+
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+        }
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            current = this;
+        }
+
+        protected override void OnDisable()
+        {
+            if (current == this)
+            {
+                current = null;
+            }
+            base.OnDisable();
+        }
+    }
+}
