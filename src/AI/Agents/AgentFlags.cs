@@ -1,0 +1,6 @@
+namespace AI.Agents
+{
+    public class AgentFlags : FlagsContainer<AgentFlag>
+    {
+    }
+}

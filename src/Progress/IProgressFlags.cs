@@ -1,0 +1,8 @@
+using AI.Agents;
+
+namespace Progress
+{
+    public interface IProgressFlags : IFlagsContainer<string>
+    {
+    }
+}
