@@ -88,8 +88,8 @@ public class MELDEVO_UI_DoubleIconLayout : MonoBehaviour
         if (_looks.TryGetValue(weapon, out Look look))
             return look;
 
-        // Pistol45 never loads a prefab and always uses the default look.
-        var layout = weapon == PPRHD_weapon_type.Pistol45
+        // Pistol never loads a prefab and always uses the default look.
+        var layout = weapon == PPRHD_weapon_type.Pistol
             ? null
             : Resources.Load<MELDEVO_UI_DoubleIconLayout>(ResourcesFolder + weapon);
 

@@ -20,7 +20,7 @@ public class PPRHD_FriendScoresList : MonoBehaviour
 {
     public PPRHD_FriendScoresListEntry entryTemplate;
     
-    public enum LeaderboardMode { Time, Score, Waves }
+    public enum LeaderboardMode { Time, Score, Waves, Survival, SurvivalWaves }
     public LeaderboardMode mode;
 
     public string levelName = "arena_test";

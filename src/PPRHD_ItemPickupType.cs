@@ -5,6 +5,7 @@ public enum PPRHD_ItemPickupType
     /// ammo uses x01 or x02; for example, railgun is 200 and 201.
     /// </summary>
     None = 0,
+    Empty = -1,
     
     // HEALTH & COINS
     health = 69_001,

@@ -5,5 +5,6 @@ public enum PPRHD_MeatFaceState
    /// </summary>
    empty = 0,
    alive = 10,
-   dead = 20
+   dead = 20,
+   normal_paper_state_mask = 30
 }

@@ -17,5 +17,6 @@ public enum PPRHD_damage_type
 	KickedObjectImpact = 103,
 	Grenade = 104,
 	Scissors = 105,
-	PlayerJumpOn = 106
+	PlayerJumpOn = 106,
+	unset = -1
 }

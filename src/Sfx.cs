@@ -677,6 +677,7 @@ public enum Sfx
   Player_GetHit = 332,
   Player_HeartBeatSensorLoop = 703,
   Player_Jump = 333,
+  PLAYER_JUMP_IMPACT = 733,
   Player_Kick = 334,
   Player_KickDeflect = 335,
   Player_LandBasic = 336,
@@ -707,6 +708,7 @@ public enum Sfx
   PROTOTYPE_Level_Spook = 354,
   PROTOTYPE_Music_MenuDrone = 355,
   RealityGlitch_RealityGlitchShort = 356,
+  SFX_Enemies_EnemyLegKickImpact = 734,
   /// <summary>
   /// Shop members hold 612 to 614, just before the UI block 615 to 619 and the 620 to 637 block.
   /// </summary>

@@ -14,6 +14,8 @@ namespace Characters
         Golden = 20,
         Ghost = 30,
         Speedrunner = 40,
-        Otherworlder = 50
+        Otherworlder = 50,
+        Paperkid = 60,
+        Default = 70
     }
 }

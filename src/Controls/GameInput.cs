@@ -213,8 +213,8 @@ namespace Controls
             var lastController = LastActiveController;
             var controller = GetActiveController();
             
-            var newInputSource = controller?.type.ToInputSource() ?? GameInputSource.MouseKeyboard;
-            var inputSource = lastController?.type.ToInputSource() ?? GameInputSource.MouseKeyboard;
+            var newInputSource = controller?.type.ToInputSource() ?? GameInputSource.KeyboardAndMouse;
+            var inputSource = lastController?.type.ToInputSource() ?? GameInputSource.KeyboardAndMouse;
             var hasNewController = controller != lastController;
             var hasNewInputSource = newInputSource != inputSource;
             var hasNewInputSourceValue = _inputSource.Value != newInputSource;

@@ -71,6 +71,7 @@ namespace Controls
         /// <summary>
         /// New keys go after SwapShoulder so that existing members keep their numbers.
         /// </summary>
-        SwapShoulder
+        SwapShoulder,
+        Count
     }
 }

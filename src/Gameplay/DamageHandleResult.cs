@@ -13,6 +13,11 @@ namespace Gameplay
         Ignored,
         Reflected,
         Avoided,
-        Absorbed
+        Absorbed,
+        Immune,
+        IgnoredByCooldown,
+        IgnoredByOwner,
+        IgnoredInvulnerabilityBuff,
+        IgnoredMissEmitDisableCooldown
     }
 }

@@ -10,6 +10,7 @@ namespace Progress
         QuickSave,
         AutoSave,
         LevelStart,
-        LevelEnd
+        LevelEnd,
+        AutoCheckpoint
     }
 }

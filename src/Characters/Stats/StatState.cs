@@ -7,6 +7,7 @@ namespace Characters.Stats
     {
         None,
         Locked,
-        Available
+        Available,
+        Ready
     }
 }

@@ -9,6 +9,7 @@ namespace Shop.UI
         MaxLevel,
         NotNeeded,
         NotEnoughResources,
-        CanBeBought
+        CanBeBought,
+        CantBeBought
     }
 }

@@ -115,7 +115,7 @@ namespace Shop.UI
         {
             // Only the first matching case sets the progress text, in the order required resource,
             // then health, then armor. Other items leave _progress untouched.
-            if (itemConfig.ReqResourceType != PPRHD_ResourceType.none &&
+            if (itemConfig.ReqResourceType != PPRHD_ResourceType.None &&
                 _inventory.Get(itemConfig.ReqResourceType) != null)
             {
                 _progress.gameObject.SetActive(true);

@@ -7,6 +7,7 @@ namespace DALDELOR.Scripts.Projectiles
     public enum ProjectileShootingType
     {
         Cone,
-        Spread
+        Spread,
+        Random
     }
 }
