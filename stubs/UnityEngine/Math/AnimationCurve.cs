@@ -35,8 +35,6 @@ namespace UnityEngine
 
         public int length => m_Curve.Count;
 
-        public Keyframe this[int index] => m_Curve[index];
-
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             if (timeStart == timeEnd)
@@ -45,22 +43,6 @@ namespace UnityEngine
             }
             float slope = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-
-        public int AddKey(Keyframe key)
-        {
-            for (int i = 0; i < m_Curve.Count; i++)
-            {
-                if (m_Curve[i].time == key.time)
-                {
-                    return -1;
-                }
-            }
-            m_Curve.Add(key);
-            Sort();
-            return m_Curve.IndexOf(key);
         }
 
         // Sets both tangents of a key to the mean of the slopes towards its neighbours (a weight of 0 in Unity's terms).

@@ -103,7 +103,7 @@ namespace UnityEngine
             }
         }
 
-        public static Vector3 onUnitSphere
+        private static Vector3 onUnitSphere
         {
             get
             {

@@ -19,14 +19,6 @@ namespace UnityEngine
             m_Height = height;
         }
 
-        public RectInt(Vector2Int position, Vector2Int size)
-        {
-            m_XMin = position.x;
-            m_YMin = position.y;
-            m_Width = size.x;
-            m_Height = size.y;
-        }
-
         public int x
         {
             get => m_XMin;
@@ -83,14 +75,6 @@ namespace UnityEngine
         {
             get => Math.Max(m_YMin, m_YMin + m_Height);
             set => m_Height = value - m_YMin;
-        }
-
-        public Vector2Int position => new Vector2Int(m_XMin, m_YMin);
-        public Vector2Int size => new Vector2Int(m_Width, m_Height);
-
-        public bool Contains(Vector2Int position)
-        {
-            return position.x >= xMin && position.y >= yMin && position.x < xMax && position.y < yMax;
         }
 
         public bool Equals(RectInt other) => m_XMin == other.m_XMin && m_YMin == other.m_YMin && m_Width == other.m_Width && m_Height == other.m_Height;
