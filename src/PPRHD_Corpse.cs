@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using DALDELOR.Scripts.Scriptables;
 using DALDELOR.Scripts.ToolsEngine;
-using Assets.Scripts.Managers;
 using Assets.Scripts.Utils;
 using Zenject;
 using Saves;
@@ -77,9 +75,9 @@ public class PPRHD_Corpse : PPRHD_Destructible, PPRHD_GoreObject, ISavableAddon
 
     void Awake()
     {
-        if (!TryGetComponent<PPRHD_StatusEffectManager>(out _))
+        if (!TryGetComponent<MELDEVO_StatusEffectManager>(out _))
         {
-            gameObject.AddComponent<PPRHD_StatusEffectManager>();
+            gameObject.AddComponent<MELDEVO_StatusEffectManager>();
         }
 
         // Кэш рендереров тела для обжига.
@@ -396,7 +394,7 @@ public class PPRHD_Corpse : PPRHD_Destructible, PPRHD_GoreObject, ISavableAddon
             HealthAmount = HealthAmountMax;
             Burn();
             SpawnBurnSmoke();
-            if (TryGetComponent<PPRHD_StatusEffectManager>(out var statusManager))
+            if (TryGetComponent<MELDEVO_StatusEffectManager>(out var statusManager))
             {
                 statusManager.RemoveStatusEffect("fire");
             }

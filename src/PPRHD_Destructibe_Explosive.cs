@@ -1,8 +1,8 @@
 using Extensions;
-using ListExtensions;
 using DALDELOR.Scripts.ToolsEngine;
 using UnityEngine;
 using UnityTimer;
+using ToolsEngine = DALDELOR.Scripts.ToolsEngine;
 
 public class PPRHD_Destructibe_Explosive : PPRHD_Destructible
 {

@@ -3,8 +3,6 @@ using Extensions;
 using Gameplay;
 using Options.UI;
 using DALDELOR.Scripts.ToolsEngine;
-using DALDELOR.Scripts.ToolsEngine.Extensions;
-using DALDELOR.Scripts.ToolsEngine.Utilities;
 using Progress;
 using UnityEngine;
 using Zenject;
@@ -75,7 +73,7 @@ namespace Options
                 return;
             
             // The hotkey does nothing unless the game instance exists and is in debug mode.
-            if (! MELDEVO_Game.Instance || ! MELDEVO_Game.Instance.DEBUG_MODE)
+            if (! PPRHD_Game.Instance || ! PPRHD_Game.Instance.DEBUG_MODE)
                 return;
 
             Debug.Log("DevOptions.OnUpdate", this);

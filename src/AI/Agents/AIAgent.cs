@@ -2,22 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AI.States;
-using Assets.Scripts.Extensions;
 using Assets.Scripts.Utils;
 using DG.Tweening;
-using DialogueSystem;
 using FlowCanvas;
 using FMODUnity;
-using SyvoLin;
 using ModestTree;
 using NavMeshComponents;
-using DALDELOR.Scripts.ENEMIES;
-using DALDELOR.Scripts.GAME;
-using DALDELOR.Scripts.MAIN.WEAPONS;
 using DALDELOR.Scripts.ToolsEngine;
 using Pathfinding;
 using Sigtrap.Relays;
-using UI.Tutorials;
 using UniRx;
 using UnityEngine;
 using UnityEngine.AI;
@@ -55,7 +48,7 @@ namespace AI.Agents
         [Header("Boss")]
         public bool IsMeLastBoss;
         public PPRHD_AI_Health Health { get; private set; }
-        public PPRHD_AI_Sensor Sensor { get; private set; }
+        public MELDEVO_AI_Sensor Sensor { get; private set; }
         public PPRHD_TokenBankUser TokenBankUser { get; private set; }
         public Animator Animator { get; private set; }
         public AI.PathFinding.IPathController PathController { get; private set; }
@@ -198,7 +191,7 @@ namespace AI.Agents
             }
 
             Player = Singleton<PPRHD_player_locomotion_rb>.Instance;
-            Sensor = GetComponent<PPRHD_AI_Sensor>();
+            Sensor = GetComponent<MELDEVO_AI_Sensor>();
             TokenBankUser = GetComponent<PPRHD_TokenBankUser>();
 
             // Both start at the scene placement. OnStart or Load may later replace SpawnPosition.

@@ -1,12 +1,11 @@
 using System.Collections.Generic;
-using DALDELOR.Scripts.Player;
 using DALDELOR.Scripts.ToolsEngine.ImguiWindows.DebugActions;
 using UnityEngine;
 using Zenject;
 
 namespace DALDELOR.Scripts.ToolsEngine.ImguiWindows
 {
-    public class DebugActionsImguiMenu : MeldevoImguiBaseWindow
+    public class DebugActionsImguiMenu : PprhdImguiBaseWindow
     {
         [SerializeField] private List<DebugAction> debugActions = new();
 
