@@ -207,7 +207,9 @@ namespace UnityEngine
                 chain.Add(t);
             }
             chain.Reverse();
-            bool engineStruct = type.IsValueType && type.Assembly == StubAssembly;
+            // Engine types (and other stand-in structs) are written by their whole layout, as Unity's native ones are.
+            bool engineType = type.Assembly == StubAssembly
+                && (type.IsValueType || type.Namespace != null && type.Namespace.StartsWith("UnityEngine", StringComparison.Ordinal));
             var result = new List<FieldInfo>();
             foreach (Type t in chain)
             {
@@ -217,7 +219,7 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    if (!engineStruct && (field.IsInitOnly || !field.IsPublic && !field.IsDefined(typeof(SerializeField), true)))
+                    if (!engineType && (field.IsInitOnly || !field.IsPublic && !field.IsDefined(typeof(SerializeField), true)))
                     {
                         continue;
                     }
