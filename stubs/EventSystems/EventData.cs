@@ -3,30 +3,8 @@ namespace UnityEngine.EventSystems
 {
     public class BaseEventData
     {
-        private readonly EventSystem _eventSystem;
-
         public BaseEventData(EventSystem eventSystem)
         {
-            _eventSystem = eventSystem;
-        }
-
-        public bool used { get; private set; }
-
-        public GameObject selectedObject
-        {
-            get => _eventSystem != null ? _eventSystem.currentSelectedGameObject : null;
-            set
-            {
-                if (_eventSystem != null)
-                {
-                    _eventSystem.SetSelectedGameObject(value);
-                }
-            }
-        }
-
-        public void Use()
-        {
-            used = true;
         }
     }
 
@@ -52,7 +30,5 @@ namespace UnityEngine.EventSystems
     public struct RaycastResult
     {
         public GameObject gameObject { get; set; }
-        public Vector2 screenPosition;
-        public float distance;
     }
 }

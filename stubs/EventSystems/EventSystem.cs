@@ -15,20 +15,7 @@ namespace UnityEngine.EventSystems
 
         public void SetSelectedGameObject(GameObject selected)
         {
-            if (_selected == selected)
-            {
-                return;
-            }
-            var data = new BaseEventData(this);
-            if (_selected != null)
-            {
-                ExecuteEvents.Execute(_selected, data, ExecuteEvents.deselectHandler);
-            }
             _selected = selected;
-            if (_selected != null)
-            {
-                ExecuteEvents.Execute(_selected, data, ExecuteEvents.selectHandler);
-            }
         }
 
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)

@@ -95,8 +95,9 @@ namespace UnityEngine.UI
         public virtual void CalculateLayoutInputHorizontal()
         {
             m_RectChildren.Clear();
-            foreach (Transform child in transform)
+            for (var i = 0; i < transform.childCount; i++)
             {
+                var child = transform.GetChild(i);
                 if (!(child is RectTransform rect) || !child.gameObject.activeInHierarchy)
                 {
                     continue;
@@ -364,9 +365,9 @@ namespace UnityEngine.UI
                     controllers.Add(controller);
                 }
             }
-            foreach (Transform child in node)
+            for (var i = 0; i < node.childCount; i++)
             {
-                Collect(child, elements, controllers);
+                Collect(node.GetChild(i), elements, controllers);
             }
         }
     }
