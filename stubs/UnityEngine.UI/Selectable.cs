@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Selectable and ColorBlock (uGUI): interactable state (with CanvasGroups above), colours, selection.
+// Stand-in for UnityEngine.UI.Selectable and ColorBlock (uGUI): interactable state (with the CanvasGroups above), colours, target graphic.
 using System;
 using UnityEngine.EventSystems;
 
@@ -118,15 +118,6 @@ namespace UnityEngine.UI
                 }
             }
             return true;
-        }
-
-        public virtual void Select()
-        {
-            if (EventSystem.current == null)
-            {
-                return;
-            }
-            EventSystem.current.SetSelectedGameObject(gameObject);
         }
     }
 }
