@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using _Core.Scripts.Extensions;
 using AI.Agents;
 using Extensions;
 using Gameplay;
-using DALDELOR.Scripts.Dialog;
 using DALDELOR.Scripts.ToolsEngine;
 using GarleRix.Scripting;
 using UniRx;
@@ -14,7 +12,7 @@ using UnityEngine.Events;
 using UnityEngine.Serialization;
 using Random = UnityEngine.Random;
 
-public class PPRHD_AI_Group : PPRHD_ScriptingEntity_base, ITargetsGroup
+public class PPRHD_AI_Group : MELDEVO_ScriptingEntity_base, ITargetsGroup
 {
     public bool ifOneDetectedNotifyAll = true;
     public bool UseVFX = true;

@@ -11,19 +11,12 @@ using Doozy.Engine.UI;
 using Extensions;
 using GoogleSheetsForUnity;
 using Localization;
-using DALDELOR.Interfaces;
-using DALDELOR.Scripts.Actors;
-using DALDELOR.Scripts.KineticSystem;
-using DALDELOR.Scripts.Level;
-using DALDELOR.Scripts.Player;
 using DALDELOR.Scripts.ToolsEngine;
 using GarleRix.Scripting;
 using Saves;
 using Sigtrap.Relays;
 using UnityEngine.Events;
 using Relay = Sigtrap.Relays.Relay;
-using Save;
-using Settings;
 using Sirenix.OdinInspector;
 using Unity.Collections;
 using UnityEngine.AI;
@@ -32,7 +25,7 @@ using UnityEngine.Serialization;
 using Zenject;
 using Random = UnityEngine.Random;
 
-public class PPRHD_Door : PPRHD_ScriptingEntity_base, PPRHD_Usable, ISavable
+public class PPRHD_Door : MELDEVO_ScriptingEntity_base, PPRHD_Usable, ISavable
 {
 
     public enum PPRHD_Door_MotionType

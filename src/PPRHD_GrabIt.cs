@@ -5,7 +5,6 @@ using Controls;
 using Zenject;
 using Characters.Stats;
 using DALDELOR.Scripts.ToolsEngine;
-using PlayerWeapons.PlayerWeaponManager;
 
 /// <summary>
 /// Picks up the grabbable rigidbody under the aim, pulls it each physics step toward a point in
@@ -211,9 +210,9 @@ public class PPRHD_GrabIt : Singleton<PPRHD_GrabIt>
                                 holdingTimedExplosive._beingHold = true;
                             }
 
-                            if (rb.GetComponent<PPRHD_Rigidbody>())
+                            if (rb.GetComponent<MELDEVO_Rigidbody>())
                             {
-                                rb.GetComponent<PPRHD_Rigidbody>().OnPickedUp?.Dispatch();
+                                rb.GetComponent<MELDEVO_Rigidbody>().OnPickedUp?.Dispatch();
                             }
                         }
                     }

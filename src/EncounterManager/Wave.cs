@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AI.Agents;
-using Assets.Scripts.Utils;
 using DALDELOR.Scripts.ToolsEngine;
-using MELDEVO_Enemy;
 using UnityEngine;
 using UnityEngine.Events;
 using Object = UnityEngine.Object;
@@ -24,7 +22,7 @@ namespace EncounterManager
         public string Tag;
         public bool LinkToPrev = false;
         public int Amount;
-        [EnemyTypePicker(40)] public MELDEVO_EnemyType Type;
+        [EnemyTypePicker(40)] public PPRHD_EnemyType Type;
         public float DelayToSpawn;
         public float EachEnemySpawnDelay;
 
@@ -37,7 +35,7 @@ namespace EncounterManager
         [Range(0, 100)] public float PercentageDied = 100;
 
         // Links
-        public MELDEVO_AI_Group SpawnGroup;
+        public PPRHD_AI_Group SpawnGroup;
 
         // State
         private WaveState _state;
@@ -110,7 +108,7 @@ namespace EncounterManager
                 }
 
                 // Empty wave
-                if (Type == MELDEVO_EnemyType.Empty)
+                if (Type == PPRHD_EnemyType.Empty)
                 {
                     // Amount is read as seconds for Empty waves, so Amount 3 completes after more
                     // than 3 s.
@@ -138,7 +136,7 @@ namespace EncounterManager
         /// </summary>
         public void OnUpdate(float deltaTime) => _stateTime += deltaTime;
 
-        public List<MELDEVO_AI_Health> GetSpawnedEnemiesHealths()
+        public List<PPRHD_AI_Health> GetSpawnedEnemiesHealths()
         {
             return SpawnedEnemies
                 .Select(go => go.Health)
