@@ -15,11 +15,12 @@ using Proto;
 using Saves;
 using GarleRix.Scripting;
 using DALDELOR.Scripts;
+using ToolsEngine = DALDELOR.Scripts.ToolsEngine;
 
 //-------------------------------------------
 // Спаунер врагов
 //-------------------------------------------
-public class PPRHD_AI_Spawner : PPRHD_ScriptingEntity_base, ISavable
+public class PPRHD_AI_Spawner : MELDEVO_ScriptingEntity_base, ISavable
 {
     public enum PPRHD_AI_SpawnState
     {

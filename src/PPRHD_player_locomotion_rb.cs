@@ -8,10 +8,8 @@ using FMOD.Studio;
 using FMODUnity;
 using ModestTree;
 using DALDELOR.Scripts.ToolsEngine;
-using DALDELOR.Scripts.DefaultProject;
 using DALDELOR.Scripts.Weapons;
 using Sigtrap.Relays;
-using Sperlich.PdhUi;
 using UnityEngine.Serialization;
 using UnityEngine.VFX;
 using UnityEngine.Rendering.HighDefinition;
@@ -43,7 +41,7 @@ public class PPRHD_player_locomotion_rb : Singleton<PPRHD_player_locomotion_rb>,
     public Transform Orientation;
     [HideInInspector] public Rigidbody rb;
 
-    public PPRHD_StatusEffectManager StatusEffectManager;
+    public MELDEVO_StatusEffectManager StatusEffectManager;
     
     [SerializeField] private Collider _collider;
 
@@ -353,7 +351,7 @@ public class PPRHD_player_locomotion_rb : Singleton<PPRHD_player_locomotion_rb>,
 
     private float FlyForceMp => _ghostFlight ? GhostFlightSpeedMultiplier : 1f;
 
-    public static bool CheatGhost => PPRHD_ThirdPersonView.CheatModel == Characters.CharacterType.Ghost;
+    public static bool CheatGhost => MELDEVO_ThirdPersonView.CheatModel == Characters.CharacterType.Ghost;
 
     private bool IsGhost => CheatGhost || _gameProfile.CurrentCharacter == Characters.CharacterType.Ghost;
 

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Controls;
 using Cysharp.Threading.Tasks;
-using DataModel;
 using Extensions;
-using Lore.LoreIdContainers;
 using Scenes;
 using Loc = Localization.LocalizationService;
 using TMPro;
@@ -90,7 +88,7 @@ namespace Lore.UI
             _loreService.OnNodeUnlocked.Subscribe(OnNodeUnlocked).AddTo(this);
         }
 
-        private void OnNodeUnlocked(LoreNodeInfo nodeInfo)
+        private void OnNodeUnlocked(Lore.LoreNodeInfo nodeInfo)
         {
             var unlockedNode = Nodes.Find(n => n.Id == nodeInfo.Id);
 
