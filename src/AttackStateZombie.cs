@@ -113,7 +113,7 @@ public class AttackStateZombie : MeleeAttackState
         StopDashing();
         base.OnExit();
         // Returns the token that IsTriggered may have taken, on every exit.
-        MELDEVO_TokenBank.Instance.ReturnToken(Agent.TokenBankUser, TokenType);
+        PPRHD_TokenBank.Instance.ReturnToken(Agent.TokenBankUser, TokenType);
     }
 
     public override void OnAgentDied()
@@ -245,7 +245,7 @@ public class AttackStateZombie : MeleeAttackState
         bool triggered = base.IsTriggered() &&
                          (Agent.HasTargetOverride || Player.IsRealGrounded);
         if (triggered && Agent.TargetTransform && needToken && !Agent.HasTargetOverride)
-            triggered = MELDEVO_TokenBank.Instance.AskForToken(Agent.TokenBankUser, TokenType);
+            triggered = PPRHD_TokenBank.Instance.AskForToken(Agent.TokenBankUser, TokenType);
         return triggered;
     }
 }
