@@ -3,11 +3,10 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// One marker on the map: the target it follows and the UI element MapManager moves for it.
+/// One marker on the map: the UI element MapManager moves for the target it keys the marker by.
 /// </summary>
 public class MapMarker
 {
-    public readonly GameObject target;
     public readonly RectTransform uiElement;
     public readonly MapMarkerUIInstance MapMarkerUIInstance;
     public readonly Image iconImage;
@@ -23,7 +22,6 @@ public class MapMarker
 
     public MapMarker(GameObject target, RectTransform uiElement, bool keepInScreenRange)
     {
-        this.target = target;
         this.uiElement = uiElement;
         MapMarkerUIInstance = uiElement.GetComponent<MapMarkerUIInstance>();
         if (MapMarkerUIInstance != null)
