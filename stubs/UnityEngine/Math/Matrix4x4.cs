@@ -88,6 +88,34 @@ namespace UnityEngine
 
         public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
 
+        // A mirroring matrix reports its x scale negative, matching rotation, so TRS(position, rotation, lossyScale) rebuilds it.
+        public Vector3 lossyScale
+        {
+            get
+            {
+                Vector3 r = GetColumn(0);
+                Vector3 u = GetColumn(1);
+                Vector3 f = GetColumn(2);
+                float sx = Vector3.Dot(Vector3.Cross(u, f), r) < 0f ? -r.magnitude : r.magnitude;
+                return new Vector3(sx, u.magnitude, f.magnitude);
+            }
+        }
+
+        public Quaternion rotation
+        {
+            get
+            {
+                Vector3 r = ((Vector3)GetColumn(0)).normalized;
+                Vector3 u = ((Vector3)GetColumn(1)).normalized;
+                Vector3 f = ((Vector3)GetColumn(2)).normalized;
+                if (Vector3.Dot(Vector3.Cross(u, f), r) < 0f)
+                {
+                    r = -r;
+                }
+                return Quaternion.FromBasis(r, u, f);
+            }
+        }
+
         public float determinant
         {
             get

@@ -30,6 +30,14 @@ namespace UnityEngine
             w = 0f;
         }
 
+        public Vector4(float x, float y)
+        {
+            this.x = x;
+            this.y = y;
+            z = 0f;
+            w = 0f;
+        }
+
         public float this[int index]
         {
             get
