@@ -1,6 +1,5 @@
 // Stand-in for Unity.Mathematics.quaternion and float3 (Unity Mathematics package): the parts the game uses,
 // converting to and from UnityEngine's Quaternion and Vector3 as the package does inside Unity.
-#pragma warning disable CS8981 // the package names its types in lower case
 using UnityEngine;
 
 namespace Unity.Mathematics
