@@ -1,0 +1,66 @@
+// Stand-in for Unity.Collections (Unity engine): NativeArray<T> backed by a managed array; allocators only named.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Unity.Collections
+{
+    public enum Allocator
+    {
+        Invalid = 0,
+        None = 1,
+        Temp = 2,
+        TempJob = 3,
+        Persistent = 4
+    }
+
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Parameter)]
+    public sealed class ReadOnlyAttribute : Attribute
+    {
+    }
+
+    public struct NativeArray<T> : IDisposable, IEnumerable<T> where T : struct
+    {
+        private T[] _items;
+
+        public NativeArray(int length, Allocator allocator)
+        {
+            if (length < 0)
+                throw new ArgumentOutOfRangeException(nameof(length));
+            _items = new T[length];
+        }
+
+        public NativeArray(T[] array, Allocator allocator)
+        {
+            if (array == null)
+                throw new ArgumentNullException(nameof(array));
+            _items = (T[])array.Clone();
+        }
+
+        public bool IsCreated => _items != null;
+        public int Length => _items?.Length ?? 0;
+
+        public T this[int index]
+        {
+            get => Items[index];
+            set => Items[index] = value;
+        }
+
+        private T[] Items => _items ?? throw new ObjectDisposedException("The NativeArray has been deallocated.");
+
+        public void Dispose()
+        {
+            if (_items == null)
+                throw new ObjectDisposedException("The NativeArray has been deallocated.");
+            _items = null;
+        }
+
+        public T[] ToArray() => (T[])Items.Clone();
+
+        public void CopyFrom(T[] array) => Array.Copy(array, Items, Length);
+
+        public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)Items).GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}

@@ -1,0 +1,34 @@
+// Stand-in for UnityEngine.VFX.VisualEffect (Unity engine): keeps the exposed values it is given; simulates and
+// draws nothing, and a property exists only once a value was set.
+using System.Collections.Generic;
+
+namespace UnityEngine.VFX
+{
+    public class VisualEffect : Behaviour
+    {
+        private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+
+        private T Get<T>(string name) => _values.TryGetValue(name, out var value) && value is T typed ? typed : default;
+        private bool Has<T>(string name) => _values.TryGetValue(name, out var value) && value is T;
+
+        public bool GetBool(string name) => Get<bool>(name);
+        public float GetFloat(string name) => Get<float>(name);
+        public Vector2 GetVector2(string name) => Get<Vector2>(name);
+        public Vector3 GetVector3(string name) => Get<Vector3>(name);
+
+        public bool HasBool(string name) => Has<bool>(name);
+        public bool HasFloat(string name) => Has<float>(name);
+        public bool HasVector2(string name) => Has<Vector2>(name);
+        public bool HasVector3(string name) => Has<Vector3>(name);
+
+        public void SetBool(string name, bool b) => _values[name] = b;
+        public void SetFloat(string name, float f) => _values[name] = f;
+        public void SetVector2(string name, Vector2 v) => _values[name] = v;
+        public void SetVector3(string name, Vector3 v) => _values[name] = v;
+
+        // No effect runs here, so an event changes nothing.
+        public void SendEvent(string eventName)
+        {
+        }
+    }
+}
