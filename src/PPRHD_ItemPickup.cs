@@ -7,13 +7,13 @@ using Extensions;
 using Gameplay;
 using Progress;
 using Saves;
-using Saves.Integrations;
 using Sigtrap.Relays;
 using UnityEngine;
 using UnityEngine.Events;
 using DALDELOR.Scripts.ToolsEngine;
 using UnityTimer;
 using Zenject;
+using Characters.Stats;
 
 /// <summary>
 /// Pickup that spins and bobs, can be pulled to the player, and is consumed by touch, by proximity
@@ -64,7 +64,7 @@ public class PPRHD_ItemPickup : BaseBehaviour, ISavable, IPoolablePPRHD
     /// instead. buff_random replaces it with the rolled buff's message.
     /// </summary>
     public string PickupMessage = "null";
-    public List<PPRHD_Action> OnPickup_PPRHD_actions = new List<PPRHD_Action>();
+    public List<MELDEVO_Action> OnPickup_PPRHD_actions = new List<MELDEVO_Action>();
 
     public bool spawnedOnMyOwn;
 

@@ -1,4 +1,3 @@
-using DALDELOR.Scripts.UI.GameKey;
 using StateMachine;
 using UnityEngine;
 using UnityEngine.Serialization;
@@ -19,6 +18,7 @@ using Difficulties;
 using Lore;
 using Extensions;
 using ShaderPrewarm;
+using Core;
 
 namespace Installers
 {
