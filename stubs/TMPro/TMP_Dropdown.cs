@@ -44,6 +44,10 @@ namespace TMPro
         [SerializeField]
         private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
+        private bool _expanded;
+
+        public bool IsExpanded => _expanded;
+
         public TMP_Text captionText
         {
             get => m_CaptionText;
@@ -109,6 +113,11 @@ namespace TMPro
             m_CaptionText.text = m_Options.Count > 0 && m_Value >= 0 && m_Value < m_Options.Count
                 ? m_Options[m_Value].text ?? string.Empty
                 : string.Empty;
+        }
+
+        public void Hide()
+        {
+            _expanded = false;
         }
 
         public void AddOptions(List<string> options)
