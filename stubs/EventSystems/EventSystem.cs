@@ -7,7 +7,14 @@ namespace UnityEngine.EventSystems
     {
         public static EventSystem current { get; set; }
 
-        public bool sendNavigationEvents = true;
+        [SerializeField]
+        private bool m_sendNavigationEvents = true;
+
+        public bool sendNavigationEvents
+        {
+            get => m_sendNavigationEvents;
+            set => m_sendNavigationEvents = value;
+        }
 
         private GameObject _selected;
 

@@ -11,7 +11,9 @@ namespace Febucci.UI.Core
     {
         private static readonly Regex AppearanceTag = new Regex(@"\{/?[A-Za-z][A-Za-z0-9 =.,#_-]*\}");
 
+        [SerializeField]
         private string[] _defaultAppearancesTags = Array.Empty<string>();
+        [SerializeField]
         private string[] _defaultBehaviorsTags = Array.Empty<string>();
 
         public string[] DefaultAppearancesTags

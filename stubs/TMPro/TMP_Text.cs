@@ -128,7 +128,14 @@ namespace TMPro
 
         public bool havePropertiesChanged { get; set; }
 
-        public int maxVisibleCharacters { get; set; } = 99999;
+        [SerializeField]
+        protected int m_maxVisibleCharacters = 99999;
+
+        public int maxVisibleCharacters
+        {
+            get => m_maxVisibleCharacters;
+            set => m_maxVisibleCharacters = value;
+        }
 
         public TMP_TextInfo textInfo
         {
@@ -187,7 +194,7 @@ namespace TMPro
             foreach (var line in StripTags(text ?? string.Empty).Split('\n'))
             {
                 var length = line.Length;
-                var wrapped = length == 0 ? 1 : (length + perLine - 1) / perLine;
+                var wrapped = length <= perLine ? 1 : (length - 1) / perLine + 1;
                 lines += wrapped;
                 longest = Mathf.Max(longest, Mathf.Min(length, perLine));
             }

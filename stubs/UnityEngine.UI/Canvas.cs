@@ -10,10 +10,22 @@ namespace UnityEngine
 
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
-        public float scaleFactor { get; set; } = 1f;
-        public bool overrideSorting { get; set; }
+        [SerializeField]
+        private RenderMode m_RenderMode;
+
+        [SerializeField]
+        private Camera m_Camera;
+
+        [SerializeField]
+        private float m_ScaleFactor = 1f;
+
+        [SerializeField]
+        private bool m_OverrideSorting;
+
+        public RenderMode renderMode { get => m_RenderMode; set => m_RenderMode = value; }
+        public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
+        public float scaleFactor { get => m_ScaleFactor; set => m_ScaleFactor = value; }
+        public bool overrideSorting { get => m_OverrideSorting; set => m_OverrideSorting = value; }
 
         public bool isRootCanvas
         {
@@ -63,9 +75,18 @@ namespace UnityEngine
             set => m_Alpha = Mathf.Clamp01(value);
         }
 
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
+        [SerializeField]
+        private bool m_Interactable = true;
+
+        [SerializeField]
+        private bool m_BlocksRaycasts = true;
+
+        [SerializeField]
+        private bool m_IgnoreParentGroups;
+
+        public bool interactable { get => m_Interactable; set => m_Interactable = value; }
+        public bool blocksRaycasts { get => m_BlocksRaycasts; set => m_BlocksRaycasts = value; }
+        public bool ignoreParentGroups { get => m_IgnoreParentGroups; set => m_IgnoreParentGroups = value; }
     }
 
     public sealed class CanvasRenderer : Component
@@ -96,6 +117,7 @@ namespace UnityEngine
         LowerRight = 8
     }
 
+    [System.Serializable]
     public class RectOffset
     {
         public RectOffset()
@@ -110,10 +132,22 @@ namespace UnityEngine
             this.bottom = bottom;
         }
 
-        public int left { get; set; }
-        public int right { get; set; }
-        public int top { get; set; }
-        public int bottom { get; set; }
+        [SerializeField]
+        private int m_Left;
+
+        [SerializeField]
+        private int m_Right;
+
+        [SerializeField]
+        private int m_Top;
+
+        [SerializeField]
+        private int m_Bottom;
+
+        public int left { get => m_Left; set => m_Left = value; }
+        public int right { get => m_Right; set => m_Right = value; }
+        public int top { get => m_Top; set => m_Top = value; }
+        public int bottom { get => m_Bottom; set => m_Bottom = value; }
         public int horizontal => left + right;
         public int vertical => top + bottom;
     }
