@@ -5,8 +5,6 @@ namespace UnityEngine.UI
 {
     public abstract class Graphic : UIBehaviour
     {
-        private static Texture2D s_WhiteTextureValue;
-
         [SerializeField]
         private Color m_Color = Color.white;
 
@@ -16,7 +14,7 @@ namespace UnityEngine.UI
         [SerializeField]
         protected Material m_Material;
 
-        public static Texture2D s_WhiteTexture => s_WhiteTextureValue ??= Texture2D.whiteTexture;
+        protected static Texture2D s_WhiteTexture => Texture2D.whiteTexture;
 
         public virtual Color color
         {
