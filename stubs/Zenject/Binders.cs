@@ -103,7 +103,7 @@ namespace Zenject
         {
         }
 
-        // The given object, injected once: when the container starts or when first resolved, whichever comes first.
+        // The given object as it is: as in Zenject, binding does not inject it (scene objects get injected by the SceneContext).
         public ScopeConcreteIdArgConditionCopyNonLazyBinder FromInstance(object instance)
         {
             foreach (Type contract in Binding.Contracts)
@@ -113,7 +113,6 @@ namespace Zenject
             }
             Binding.Source = BindingSource.Instance;
             Binding.Instance = instance;
-            Binding.Container.QueueForInject(instance);
             return this;
         }
 

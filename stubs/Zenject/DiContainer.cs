@@ -51,13 +51,14 @@ namespace Zenject
 
     public class DiContainer
     {
-        // Objects injected by any container: "inject once" for queued scene objects, FromInstance and LazyInject.
+        // Objects injected by any container: queued scene objects and LazyInject skip them.
         private static readonly ConditionalWeakTable<object, object> _injected = new ConditionalWeakTable<object, object>();
 
         private readonly DiContainer _parent;
         private readonly List<Binding> _bindings = new List<Binding>();
         private readonly Dictionary<Type, List<Binding>> _byContract = new Dictionary<Type, List<Binding>>();
         private readonly List<object> _injectQueue = new List<object>();
+        private readonly HashSet<object> _queued = new HashSet<object>(ReferenceEqualityComparer.Instance);
         private readonly List<IInitializable> _initializables = new List<IInitializable>();
         private readonly List<IDisposable> _disposables = new List<IDisposable>();
         private bool _resolvedRoots;
@@ -107,7 +108,7 @@ namespace Zenject
 
         internal void QueueForInject(object instance)
         {
-            if (instance != null && !IsInjected(instance))
+            if (instance != null && !_resolvedRoots && !IsInjected(instance) && _queued.Add(instance))
                 _injectQueue.Add(instance);
         }
 
@@ -193,7 +194,9 @@ namespace Zenject
         {
             if (binding.Source == BindingSource.Instance)
             {
-                LazyInject(binding.Instance);
+                // A queued (scene) object resolved before the queue is flushed gets injected first.
+                if (binding.Instance != null && _queued.Contains(binding.Instance))
+                    LazyInject(binding.Instance);
                 return binding.Instance;
             }
             if (binding.HasCached)
@@ -455,6 +458,7 @@ namespace Zenject
             for (int i = 0; i < _injectQueue.Count; i++)
                 LazyInject(_injectQueue[i]);
             _injectQueue.Clear();
+            _queued.Clear();
             for (int i = 0; i < _bindings.Count; i++)
             {
                 if (_bindings[i].NonLazy)
