@@ -60,6 +60,11 @@ namespace FMODUnity
             };
         }
 
+        public static ATTRIBUTES_3D To3DAttributes(this GameObject go)
+        {
+            return go.transform.To3DAttributes();
+        }
+
         public static ATTRIBUTES_3D To3DAttributes(Transform transform, Rigidbody rigidbody = null)
         {
             var attributes = transform.To3DAttributes();

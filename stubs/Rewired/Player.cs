@@ -187,9 +187,8 @@ namespace Rewired
                 maps = new MapHelper(player);
             }
 
-            public Keyboard Keyboard => ReInput.controllers.Keyboard;
-
-            public Mouse Mouse => ReInput.controllers.Mouse;
+            // Typed Controller here: the game writes `Joysticks.FirstOrDefault() ?? Keyboard`.
+            public Controller Keyboard => ReInput.controllers.Keyboard;
 
             public IList<Joystick> Joysticks => ReInput.controllers.Joysticks;
 
@@ -197,7 +196,7 @@ namespace Rewired
             {
                 get
                 {
-                    var list = new List<Controller> { Keyboard, Mouse };
+                    var list = new List<Controller> { Keyboard, ReInput.controllers.Mouse };
                     list.AddRange(Joysticks);
                     return list;
                 }
