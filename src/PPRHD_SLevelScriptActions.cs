@@ -3,9 +3,10 @@ using FMODUnity;
 using Gameplay;
 using Localization;
 using DALDELOR.Scripts;
-using DALDELOR.Scripts.InternalPlayerObjects;
 using GarleRix.Scripting;
 using UnityEngine;
+using Core;
+using ToolsEngine = DALDELOR.Scripts.ToolsEngine;
 
 /// <summary>
 /// Exposes gameplay actions and data to Level Script so levels can script their events.

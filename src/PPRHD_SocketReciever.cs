@@ -1,7 +1,6 @@
 using UnityEngine;
 using Sigtrap.Relays;
 using DALDELOR.Scripts.ToolsEngine;
-using DALDELOR.Scripts.SaveSystem;
 using GarleRix.Scripting;
 using UnityEngine.Events;
 
@@ -74,7 +73,7 @@ public class PPRHD_SocketReciever : BaseBehaviour, Saves.ISavable
         }
 
         // Calls LockUnlock(true) on the tip's button, if it has one.
-        if (ButtonTip && ButtonTip.TryGetComponent(out PPRHD_button buttonTip))
+        if (ButtonTip && ButtonTip.TryGetComponent(out MELDEVO_button buttonTip))
         {
             buttonTip.LockUnlock(true);
         }

@@ -1,14 +1,13 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Utils;
 using GarleRix.Scripting;
 using Sigtrap.Relays;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityTimer;
 
-public class PPRHD_explosionGroup : PPRHD_ScriptingEntity_base
+public class PPRHD_explosionGroup : MELDEVO_ScriptingEntity_base
 {
     public List<Transform> ExplosionTransforms;
     [Header("Main")] public PPRHD_Explosion.PPRHD_ExplosionScale ExplosionScale;

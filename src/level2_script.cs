@@ -5,10 +5,7 @@ using NodeCanvas.Framework;
 using ParadoxNotion;
 using ParadoxNotion.Design;
 using Pathfinding;
-using PrototypeAbilities.AI;
-using PrototypeAbilities.Interfaces;
 using Sigtrap.Relays;
-using SoundSystem;
 using TMPro;
 using UniRx;
 using UnityEngine;
@@ -33,7 +30,7 @@ public class level2_script : TalriRia_base
     public TextMeshPro NoPowerSign;
     public Light NoPowerLight;
     
-    public PPRHD_Trigger PlayerGotPistolAndOut;
+    public MELDEVO_Trigger PlayerGotPistolAndOut;
     
     public PPRHD_Door afterDoor;
 

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UI;
 using UI.Base;
-using UI.Options;
-using Effects;
 using Proto;
 using Options;
 using Options.UI;
@@ -55,7 +53,7 @@ namespace Controls
         public IReadOnlyReactiveProperty<bool> CameraEnabledRx => _cameraEnabled;
         public IReadOnlyReactiveProperty<bool> ControlsEnabledRx => _controlsEnabled;
         public IReadOnlyReactiveProperty<GameInputSource> InputSource => _inputSource;
-        public static Player RewiredPlayer => ReInput.isReady ? ReInput.players.GetPlayer(0) : null;
+        public static Rewired.Player RewiredPlayer => ReInput.isReady ? ReInput.players.GetPlayer(0) : null;
         public static IInput Instance { get; private set; }
         private bool IsLoading => _gameStateMachine.IsLoading;
         private bool GamepadDetectionOff => _gameOptions.TurnOffGamepadDetection.Value;
@@ -215,8 +213,8 @@ namespace Controls
             var lastController = LastActiveController;
             var controller = GetActiveController();
             
-            var newInputSource = controller?.type.ToInputSource() ?? GameInputSource.MouseKeyboard;
-            var inputSource = lastController?.type.ToInputSource() ?? GameInputSource.MouseKeyboard;
+            var newInputSource = controller?.type.ToInputSource() ?? GameInputSource.KeyboardAndMouse;
+            var inputSource = lastController?.type.ToInputSource() ?? GameInputSource.KeyboardAndMouse;
             var hasNewController = controller != lastController;
             var hasNewInputSource = newInputSource != inputSource;
             var hasNewInputSourceValue = _inputSource.Value != newInputSource;

@@ -2,17 +2,12 @@ using System;
 using AI.Agents;
 using AI.Behaviours;
 using Assets.Scripts.Utils;
-using Data.AI;
 using Extensions;
 using FMODUnity;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Random = UnityEngine.Random;
-using DALDELOR.Scripts.Serialization;
 using DALDELOR.Scripts.ToolsEngine;
-using Utils;
-using Data;
-using Enums;
 using UnityEngine.AI;
 using Sequence = DG.Tweening.Sequence;
 using Vector3 = UnityEngine.Vector3;
@@ -52,9 +47,9 @@ namespace AI.States
 
         public bool IsTargetUnreachable { get; private set; }
 
-        public MELDEVO_AI_State NextStateIfChaseFinished = MELDEVO_AI_State.None;
+        public PPRHD_AI_State NextStateIfChaseFinished = PPRHD_AI_State.None;
 
-        public MELDEVO_AI_State AutoSwitchStateHack = MELDEVO_AI_State.None;
+        public PPRHD_AI_State AutoSwitchStateHack = PPRHD_AI_State.None;
 
         public float speedBoostMp = 2;
 
@@ -76,7 +71,7 @@ namespace AI.States
 
         private float _movingSpeed;
 
-        public override MELDEVO_AI_State Type => MELDEVO_AI_State.Chase;
+        public override PPRHD_AI_State Type => PPRHD_AI_State.Chase;
 
         protected Transform TargetTransform => Agent.TargetTransform;
         private AggroEnemy Agent => base.Agent as AggroEnemy;
@@ -109,7 +104,7 @@ namespace AI.States
 
             if (TargetTransform == null)
             {
-                RunState(MELDEVO_AI_State.Idle);
+                RunState(PPRHD_AI_State.Idle);
                 return;
             }
 
@@ -134,10 +129,10 @@ namespace AI.States
             }
             if (chaseSoundEventInstance.isValid())
                 chaseSoundEventInstance.start();
-            GameSounds.Instance.PlayOneShot(Agent.SoundPack.TryGetSound(MELDEVO_Data_EnemySoundPack.SoundType.ChasePlayer), Agent.transform.position);
+            GameSounds.Instance.PlayOneShot(Agent.SoundPack.TryGetSound(PPRHD_Data_EnemySoundPack.SoundType.ChasePlayer), Agent.transform.position);
 
             // Right after setup, the state hands over to AutoSwitchStateHack if one is set.
-            if (AutoSwitchStateHack != MELDEVO_AI_State.None)
+            if (AutoSwitchStateHack != PPRHD_AI_State.None)
             {
                 RunState(AutoSwitchStateHack);
             }
@@ -152,7 +147,7 @@ namespace AI.States
                 if (_chaseSoundTimer.IsFinished.Value)
                 {
                     _chaseSoundTimer.Restart();
-                    GameSounds.Instance.PlayOneShot(Agent.SoundPack.TryGetSound(MELDEVO_Data_EnemySoundPack.SoundType.ChasePlayer), Agent.transform.position);
+                    GameSounds.Instance.PlayOneShot(Agent.SoundPack.TryGetSound(PPRHD_Data_EnemySoundPack.SoundType.ChasePlayer), Agent.transform.position);
                 }
             }
 
@@ -169,7 +164,7 @@ namespace AI.States
             if (TargetTransform == null)
             {
                 // Fallback if targetTransform is still null
-                RunState(MELDEVO_AI_State.Idle);
+                RunState(PPRHD_AI_State.Idle);
                 return;
             }
 
@@ -181,7 +176,7 @@ namespace AI.States
             {
                 Agent.Stop();
                 Agent.RunState(NextStateIfChaseFinished);
-                GameSounds.Instance.PlayOneShot(Agent.SoundPack.TryGetSound(MELDEVO_Data_EnemySoundPack.SoundType.ChasePlayer), Agent.transform.position);
+                GameSounds.Instance.PlayOneShot(Agent.SoundPack.TryGetSound(PPRHD_Data_EnemySoundPack.SoundType.ChasePlayer), Agent.transform.position);
 
                 return;
             }
@@ -220,7 +215,7 @@ namespace AI.States
             {
                 if (RandomUtil.GetChance(RandomSoundChance))
                 {
-                    GameSounds.Instance.PlayOneShot(Agent.SoundPack.TryGetSound(MELDEVO_Data_EnemySoundPack.SoundType.ChasePlayer), Agent.transform.position);
+                    GameSounds.Instance.PlayOneShot(Agent.SoundPack.TryGetSound(PPRHD_Data_EnemySoundPack.SoundType.ChasePlayer), Agent.transform.position);
                 }
                 ChangeMovingPosition();
             }
