@@ -3,7 +3,6 @@ using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using Extensions;
 using FMODUnity;
-using GameMusic;
 using Lore.UI;
 using DALDELOR.Scripts.ToolsEngine;
 using Saves;
@@ -13,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UI.Dialogs;
-using UI.Saves;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Video;
@@ -42,7 +40,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
 
     [Inject] private LoreMap _loreMap;
 
-    [Inject] private MELDEVO_UI _ui;
+    [Inject] private PPRHD_UI _ui;
 
     [Inject] private DialogPopup _dialogPopup;
 
@@ -104,7 +102,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
     [Header("Music")]
     [EventRef] public string Sound = "";
     public Music MusicTrackToStart = 0;
-    public Region MusicParamToPass = 0;
+    public GameMusic.Region MusicParamToPass = 0;
     public bool StopTheMusic = false;
     public bool ForceStopTheMusic = false;
     public bool PsychoFastSwitch = false;
@@ -201,7 +199,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
     {
         // Only the player's locomotion root counts. Tracking that root object stops several child
         // colliders from firing enter more than once.
-        if (!IsPrewarming && other.TryGetComponentInParent(out MELDEVO_player_locomotion_rb playerController, false))
+        if (!IsPrewarming && other.TryGetComponentInParent(out PPRHD_player_locomotion_rb playerController, false))
         {
             if (playerController != null && !GameObjectsInTheTrigger.Contains(playerController.gameObject))
                 TriggerEnterObject(playerController.gameObject);
@@ -231,7 +229,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
         #region Lore
         if (LoreNodeId != "")
         {
-           MELDEVO_Game.Instance.UnlockLore(LoreNodeId, true, true);
+           PPRHD_Game.Instance.UnlockLore(LoreNodeId, true, true);
         }
         #endregion
 
@@ -243,9 +241,9 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
         if (PsychoSprites.Count > 0)
         {
             if (PsychoFastSwitch)
-                MELDEVO_UI.Instance.StartPsychoMode(-1, PsychoSprites, null, true);
+                PPRHD_UI.Instance.StartPsychoMode(-1, PsychoSprites, null, true);
             else
-                MELDEVO_UI.Instance.StartPsychoMode(-1, PsychoSprites);
+                PPRHD_UI.Instance.StartPsychoMode(-1, PsychoSprites);
         }
         #endregion
 
@@ -270,7 +268,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
         {
             state.CinematicPlayed = true;
             if (gameOptions.ShowCinematics)
-                MELDEVO_Game.Instance.PlayCinematic(PlayCinematic, EndLevelOnCinematicEnd);
+                PPRHD_Game.Instance.PlayCinematic(PlayCinematic, EndLevelOnCinematicEnd);
             else
             {
                 if (EndLevelOnCinematicEnd)
@@ -282,7 +280,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
         if (PlayAudioTape && !state.CinematicPlayed)
         {
             state.CinematicPlayed = true;
-            MELDEVO_Game.Instance.PlayAudioTape(PlayAudioTape);
+            PPRHD_Game.Instance.PlayAudioTape(PlayAudioTape);
         }
 
         // The plain secret marker is swapped for a done marker, and the secret is counted once.
@@ -294,7 +292,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
             state.SecretTriggeredOnce = true;
 
             _ui.MessengerSecretFound.DrawMessageStory("secret_found");
-            MELDEVO_Game.Instance.CountSecret(true, SecretTag);
+            PPRHD_Game.Instance.CountSecret(true, SecretTag);
         }
 
         if (PlayerInTriggerShowText != "")
@@ -312,49 +310,49 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
             if(ShowTextOnlyWhenInTrigger)
                 _ui.ShowStoryTriggerBoxText(PlayerInTriggerShowText);
             else
-                MELDEVO_player_feedback.Instance.DrawMessageStory(PlayerInTriggerShowText);
+                PPRHD_player_feedback.Instance.DrawMessageStory(PlayerInTriggerShowText);
         }
 
         if (IsStragneZoneEnter)
         {
-            MELDEVO_player_locomotion_rb.Instance.IsInStrangeZone = true;
+            PPRHD_player_locomotion_rb.Instance.IsInStrangeZone = true;
 
             if (_abilities.Get(AbilityType.Flashlight).TryStopAbility())
-                MELDEVO_Music.Instance.PlaySound("event:/SFX/Level/Electricity/ElectricSpark");
+                PPRHD_Music.Instance.PlaySound("event:/SFX/Level/Electricity/ElectricSpark");
 
             // The default message is used only when no trigger text is configured.
             if(PlayerInTriggerShowText == "")
-                MELDEVO_player_feedback.Instance.DrawMessageStory("You broke your flashlight...");
+                PPRHD_player_feedback.Instance.DrawMessageStory("You broke your flashlight...");
         }
 
         if (IsStragneZoneExit)
         {
-            MELDEVO_player_locomotion_rb.Instance.IsInStrangeZone = false;
+            PPRHD_player_locomotion_rb.Instance.IsInStrangeZone = false;
 
             if (PlayerInTriggerShowText == "")
-                MELDEVO_player_feedback.Instance.DrawMessageStory("You found a spare flashlight");
+                PPRHD_player_feedback.Instance.DrawMessageStory("You found a spare flashlight");
         }
 
         if (FlashlightFlickeringZoneEnter)
         {
-            ((MELDEVO_ability_flashlight)MELDEVO_player_ability_manager.Instance.Get(AbilityType.Flashlight)).CanFlicker(true);
+            ((PPRHD_ability_flashlight)PPRHD_player_ability_manager.Instance.Get(AbilityType.Flashlight)).CanFlicker(true);
         }
 
         if (FlashlightFlickeringZoneExit)
         {
-            ((MELDEVO_ability_flashlight)MELDEVO_player_ability_manager.Instance.Get(AbilityType.Flashlight)).CanFlicker(false);
+            ((PPRHD_ability_flashlight)PPRHD_player_ability_manager.Instance.Get(AbilityType.Flashlight)).CanFlicker(false);
         }
 
         if (ForceFlashlightFlicker)
         {
-            ((MELDEVO_ability_flashlight)MELDEVO_player_ability_manager.Instance.Get(AbilityType.Flashlight)).Flickering(true);
+            ((PPRHD_ability_flashlight)PPRHD_player_ability_manager.Instance.Get(AbilityType.Flashlight)).Flickering(true);
         }
 
         if (ForceJumpIfSliding)
         {
-            if (MELDEVO_player_locomotion_rb.Instance.IsSlidingForAFewSec)
+            if (PPRHD_player_locomotion_rb.Instance.IsSlidingForAFewSec)
             {
-                MELDEVO_player_locomotion_rb.Instance.ManualJump(1.5f, 0);
+                PPRHD_player_locomotion_rb.Instance.ManualJump(1.5f, 0);
 
                 GameSounds.Instance.PlayOneShot("event:/SFX/Player/CriticalHit", transform.position);
                 GameSounds.Instance.PlayOneShot("event:/SFX/Player/Jump", transform.position);
@@ -364,7 +362,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
 
         if (ForceStopSliding)
         {
-            MELDEVO_player_locomotion_rb.Instance.EnableDisableSlide(false);
+            PPRHD_player_locomotion_rb.Instance.EnableDisableSlide(false);
         }
 
         // Nothing happens while the track is 0. A nonzero region parameter only updates that
@@ -372,19 +370,19 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
         if (MusicTrackToStart != 0)
         {
             if (MusicParamToPass != 0)
-                GameMusic.GameMusic.Instance.UpdateRegionParam(MusicParamToPass);
+                GameMusic.Instance.UpdateRegionParam(MusicParamToPass);
             else
-                GameMusic.GameMusic.Instance.Play(MusicTrackToStart);
+                GameMusic.Instance.Play(MusicTrackToStart);
         }
 
         if (StopTheMusic)
         {
-            GameMusic.GameMusic.Instance.Stop();
+            GameMusic.Instance.Stop();
         }
 
         if (ForceStopTheMusic)
         {
-            GameMusic.GameMusic.Instance.ForceStop();
+            GameMusic.Instance.ForceStop();
         }
 
         if (Sound != "")
@@ -396,7 +394,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
         // flag was already set above.
         if (TriggerSave && !state.SecretTriggeredOnce)
         {
-            Player.Health.MELDEVO_invincibility_frames = 1f;
+            Player.Health.PPRHD_invincibility_frames = 1f;
             _gameGlobal.AutoSave(SaveTag);
         }
     }
@@ -407,15 +405,15 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
         {
             _levelInfo.NextLevel = NextLevel;
         }
-        MELDEVO_Game.Instance.Victory();
+        PPRHD_Game.Instance.Victory();
     }
 
     private void OnTriggerExit(Collider other)
     {
         // The player is matched by the same root object that was stored on enter.
-        if (other.GetComponentInParent<MELDEVO_player_locomotion_rb>() && GameObjectsInTheTrigger.Contains(other.GetComponentInParent<MELDEVO_player_locomotion_rb>().gameObject))
+        if (other.GetComponentInParent<PPRHD_player_locomotion_rb>() && GameObjectsInTheTrigger.Contains(other.GetComponentInParent<PPRHD_player_locomotion_rb>().gameObject))
         {
-            TriggerExitObject(other.GetComponentInParent<MELDEVO_player_locomotion_rb>().gameObject);
+            TriggerExitObject(other.GetComponentInParent<PPRHD_player_locomotion_rb>().gameObject);
         }
     }
 
@@ -482,7 +480,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
         if (IsSecret && Vector3.Distance(player.Transform.position, transform.position) <= 15 && !state.Explored)
         {
             state.Explored = true;
-            if (MELDEVO_Game.Instance.IsSecretCounted(SecretTag))
+            if (PPRHD_Game.Instance.IsSecretCounted(SecretTag))
                 mapManager.AddMapMarker(gameObject, transform.GetObjectCenter(), MapManager.MarkerType.SecretDone);
             else
                 mapManager.AddMapMarker(gameObject, transform.GetObjectCenter(), MapManager.MarkerType.Secret);

@@ -2,8 +2,9 @@ using ParadoxNotion.Design;
 using FlowCanvas;
 using FlowCanvas.Nodes;
 using NodeCanvas.Framework;
-using DALDELOR.Scripts.EncounterManager;
+using EncounterManager;
 using DALDELOR.Scripts.ToolsEngine;
+using Core;
 
 
 /// <summary>

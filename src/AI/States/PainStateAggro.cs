@@ -2,17 +2,11 @@ using Extensions;
 using System;
 using AI.Agents;
 using AI.Behaviours;
-using Data.AI;
 using FMOD.Studio;
 using FMODUnity;
 using DALDELOR.Scripts;
-using DALDELOR.Scripts.Environment;
-using DALDELOR.Scripts.InteractableCore;
-using DALDELOR.Scripts.ItemEngine.Items;
-using DALDELOR.Scripts.SoundEngine;
 using UnityEngine;
 using UnityEngine.Serialization;
-using DALDELOR.Scripts.Serialization;
 using DALDELOR.Scripts.ToolsEngine;
 
 namespace AI.States
@@ -38,7 +32,7 @@ namespace AI.States
                 Agent.TargetTransform = Health.LastAttacker.transform;
                 // When the attacker is another AI, the sensor's obstacle mask is replaced with
                 // Default and MELDEVO_Dynamic for the rest of its life.
-                if (Agent.TargetTransform.GetComponentInChildren<MELDEVO_AI_Health>())
+                if (Agent.TargetTransform.GetComponentInChildren<PPRHD_AI_Health>())
                 {
                     Sensor.obstaclesLayer = LayerMask.GetMask("Default", "MELDEVO_Dynamic");
                 }
