@@ -42,6 +42,16 @@ namespace UniRx
         private readonly List<IDisposable> _disposables = new List<IDisposable>();
         private bool _disposed;
 
+        public CompositeDisposable()
+        {
+        }
+
+        public CompositeDisposable(params IDisposable[] disposables)
+        {
+            foreach (var disposable in disposables)
+                Add(disposable);
+        }
+
         public int Count => _disposables.Count;
         public bool IsReadOnly => false;
         public bool IsDisposed => _disposed;

@@ -1,6 +1,7 @@
 // Stand-in for UniRx.Observable (UniRx): the factories and operators the game uses, run on the engine's frame loop.
 using System;
 using System.Collections.Generic;
+using Cysharp.Threading.Tasks.Internal;
 using UnityEngine;
 
 namespace UniRx
@@ -205,8 +206,14 @@ namespace UniRx
         {
             private static readonly List<Step> Steps = new List<Step>();
 
+            static FrameLoop()
+            {
+                EngineEpoch.OnReset(Steps.Clear);
+            }
+
             public static IDisposable Add(Func<bool> tick)
             {
+                EngineEpoch.Check();
                 var step = new Step(tick);
                 Steps.Add(step);
                 // Removing first keeps one subscription, and renews it after Engine.Reset cleared the hooks.

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using Cysharp.Threading.Tasks.Internal;
 using UnityEngine;
 
 namespace Cysharp.Threading.Tasks
@@ -35,6 +36,17 @@ namespace Cysharp.Threading.Tasks
         private static readonly List<IPlayerLoopItem> EndOfFrameItems = new List<IPlayerLoopItem>();
         private static int _mainThreadId;
 
+        static PlayerLoopRunner()
+        {
+            EngineEpoch.OnReset(() =>
+            {
+                lock (UpdateItems)
+                    UpdateItems.Clear();
+                lock (EndOfFrameItems)
+                    EndOfFrameItems.Clear();
+            });
+        }
+
         public static bool IsMainThread
         {
             get
@@ -47,7 +59,8 @@ namespace Cysharp.Threading.Tasks
 
         public static void AddAction(PlayerLoopTiming timing, IPlayerLoopItem item)
         {
-            _ = IsMainThread;
+            if (IsMainThread)
+                EngineEpoch.Check();
             if (timing == PlayerLoopTiming.EndOfFrame)
             {
                 lock (EndOfFrameItems)

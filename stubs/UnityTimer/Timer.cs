@@ -1,6 +1,7 @@
 // Stand-in for UnityTimer.Timer (akbiggs/UnityTimer): timers ticked by the engine's frame loop on scaled or real time.
 using System;
 using System.Collections.Generic;
+using Cysharp.Threading.Tasks.Internal;
 using UnityEngine;
 
 namespace UnityTimer
@@ -9,6 +10,15 @@ namespace UnityTimer
     {
         private static readonly List<Timer> Timers = new List<Timer>();
         private static readonly List<Timer> TimersToAdd = new List<Timer>();
+
+        static Timer()
+        {
+            EngineEpoch.OnReset(() =>
+            {
+                Timers.Clear();
+                TimersToAdd.Clear();
+            });
+        }
 
         private readonly Action _onComplete;
         private readonly Action<float> _onUpdate;
@@ -40,6 +50,7 @@ namespace UnityTimer
         public static Timer Register(float duration, Action onComplete, Action<float> onUpdate = null,
             bool isLooped = false, bool useRealTime = false, MonoBehaviour autoDestroyOwner = null)
         {
+            EngineEpoch.Check();
             var timer = new Timer(duration, onComplete, onUpdate, isLooped, useRealTime, autoDestroyOwner);
             TimersToAdd.Add(timer);
             // Removing first keeps a single subscription, and renews it after Engine.Reset cleared the hooks.

@@ -1,5 +1,6 @@
 // Stand-in for DOTween's tween manager (DG.Tweening.Core.TweenManager): runs the tweens on the engine's frame loop.
 using System.Collections.Generic;
+using Cysharp.Threading.Tasks.Internal;
 using UnityEngine;
 
 namespace DG.Tweening
@@ -12,6 +13,11 @@ namespace DG.Tweening
     internal static class TweenManager
     {
         private static readonly List<Tween> Tweens = new List<Tween>();
+
+        static TweenManager()
+        {
+            EngineEpoch.OnReset(Tweens.Clear);
+        }
 
         internal static IEnumerable<Tween> Active
         {
@@ -27,6 +33,7 @@ namespace DG.Tweening
 
         public static void Add(Tween tween)
         {
+            EngineEpoch.Check();
             Tweens.Add(tween);
             // Removing first keeps one subscription, and renews it after Engine.Reset cleared the hooks.
             Engine.OnUpdate -= Update;

@@ -1,6 +1,7 @@
 // Stand-in for UniRx.Triggers.ObservableDestroyTrigger (UniRx): disposes what was added to a GameObject when it is destroyed.
 using System;
 using System.Collections.Generic;
+using Cysharp.Threading.Tasks.Internal;
 using UnityEngine;
 
 namespace UniRx.Triggers
@@ -13,6 +14,11 @@ namespace UniRx.Triggers
     public class ObservableDestroyTrigger : MonoBehaviour
     {
         private static readonly List<ObservableDestroyTrigger> Watched = new List<ObservableDestroyTrigger>();
+
+        static ObservableDestroyTrigger()
+        {
+            EngineEpoch.OnReset(Watched.Clear);
+        }
 
         [NonSerialized] private CompositeDisposable _disposablesOnDestroy;
         [NonSerialized] private bool _calledOnDestroy;
@@ -29,6 +35,7 @@ namespace UniRx.Triggers
             if (_disposablesOnDestroy == null)
             {
                 _disposablesOnDestroy = new CompositeDisposable();
+                EngineEpoch.Check();
                 Watched.Add(this);
                 Engine.OnUpdate -= CheckDestroyed;
                 Engine.OnUpdate += CheckDestroyed;

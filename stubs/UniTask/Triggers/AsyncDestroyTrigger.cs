@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using Cysharp.Threading.Tasks.Internal;
 using UnityEngine;
 
 namespace Cysharp.Threading.Tasks.Triggers
@@ -14,6 +15,11 @@ namespace Cysharp.Threading.Tasks.Triggers
     public sealed class AsyncDestroyTrigger : MonoBehaviour
     {
         private static readonly List<AsyncDestroyTrigger> Watched = new List<AsyncDestroyTrigger>();
+
+        static AsyncDestroyTrigger()
+        {
+            EngineEpoch.OnReset(Watched.Clear);
+        }
 
         [NonSerialized] private CancellationTokenSource _cancellationTokenSource;
         [NonSerialized] private bool _called;
@@ -31,6 +37,7 @@ namespace Cysharp.Threading.Tasks.Triggers
                     }
                     else
                     {
+                        EngineEpoch.Check();
                         Watched.Add(this);
                         Engine.OnUpdate -= CheckDestroyed;
                         Engine.OnUpdate += CheckDestroyed;
