@@ -54,7 +54,6 @@ namespace UniRx
 
         public int Count => _disposables.Count;
         public bool IsReadOnly => false;
-        public bool IsDisposed => _disposed;
 
         public void Add(IDisposable item)
         {

@@ -8,8 +8,6 @@ namespace UniRx
     {
         private IObserver<T>[] _observers = Array.Empty<IObserver<T>>();
 
-        public bool HasObservers => _observers.Length > 0;
-
         public IObserver<T>[] Snapshot => _observers;
 
         public IDisposable Add(IObserver<T> observer)

@@ -8,7 +8,6 @@ namespace UniRx
     public interface IReadOnlyReactiveProperty<T> : IObservable<T>
     {
         T Value { get; }
-        bool HasValue { get; }
     }
 
     public interface IReactiveProperty<T> : IReadOnlyReactiveProperty<T>
@@ -51,8 +50,6 @@ namespace UniRx
                 SetValueAndForceNotify(value);
             }
         }
-
-        public bool HasValue => true;
 
         public void SetValueAndForceNotify(T value)
         {

@@ -10,8 +10,6 @@ namespace UniRx
         private bool _disposed;
         private Exception _error;
 
-        public bool HasObservers => !_stopped && !_disposed && _observers.HasObservers;
-
         public void OnNext(T value)
         {
             ThrowIfDisposed();

@@ -5,7 +5,7 @@ using Cysharp.Threading.Tasks.CompilerServices;
 
 namespace Cysharp.Threading.Tasks
 {
-    public enum UniTaskStatus
+    internal enum UniTaskStatus
     {
         Pending = 0,
         Succeeded = 1,
@@ -24,11 +24,9 @@ namespace Cysharp.Threading.Tasks
             Promise = promise;
         }
 
-        public UniTaskStatus Status => Promise?.Status ?? UniTaskStatus.Succeeded;
+        internal UniTaskStatus Status => Promise?.Status ?? UniTaskStatus.Succeeded;
 
         public Awaiter GetAwaiter() => new Awaiter(this);
-
-        public override string ToString() => Status.ToString();
 
         public readonly struct Awaiter : ICriticalNotifyCompletion
         {
@@ -67,17 +65,15 @@ namespace Cysharp.Threading.Tasks
             _result = default;
         }
 
-        public UniTask(T result)
+        internal UniTask(T result)
         {
             Promise = null;
             _result = result;
         }
 
-        public UniTaskStatus Status => Promise?.Status ?? UniTaskStatus.Succeeded;
+        internal UniTaskStatus Status => Promise?.Status ?? UniTaskStatus.Succeeded;
 
         public Awaiter GetAwaiter() => new Awaiter(this);
-
-        public override string ToString() => Promise == null ? _result?.ToString() : Status.ToString();
 
         public readonly struct Awaiter : ICriticalNotifyCompletion
         {
