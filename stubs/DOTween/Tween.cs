@@ -185,7 +185,7 @@ namespace DG.Tweening
                 return;
             if (complete && loops >= 0)
             {
-                CompleteNow(true);
+                CompleteNow(false);
                 if (!active)
                     return;
             }

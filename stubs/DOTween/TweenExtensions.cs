@@ -47,13 +47,13 @@ namespace DG.Tweening
                 t.Rewind();
         }
 
-        /// <summary>Sends the tween to a time over all loops; it plays on only with andPlay.</summary>
+        /// <summary>Sends the tween to a time over all loops (Sequence callbacks are skipped); it plays on only with andPlay.</summary>
         public static void Goto(this Tween t, float to, bool andPlay = false)
         {
             if (t == null || !t.active)
                 return;
             t.delayComplete = true;
-            t.GotoFull(to, true);
+            t.GotoFull(to, false);
             if (t.active && !t.isComplete)
                 t.isPlaying = andPlay;
         }
