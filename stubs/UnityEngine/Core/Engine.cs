@@ -18,9 +18,9 @@
 // first scene is loaded.
 //
 // Scenes (stand-in members for the SceneManagement stand-in): every GameObject has a scene handle. New root objects
-// take CurrentSceneHandle, children take their parent's, DontDestroyOnLoad moves a root to DontDestroyOnLoadHandle.
-// SceneFromHandle turns a handle into a Scene for GameObject.scene (the SceneManager stand-in sets it; Reset keeps it).
-// AllRootObjects lists the live root objects of every scene; GetSceneHandle/SetSceneHandle read and move them.
+// take CurrentSceneHandle, children take their parent's, DontDestroyOnLoad moves a root to the SceneManager's
+// DontDestroyOnLoad scene. AllRootObjects lists the live root objects of every scene; GetSceneHandle/SetSceneHandle
+// read and move them. Reset also clears the SceneManager's loaded scenes (its registered builders stay).
 // Prefabs (assets): CreatePrefab makes an object that is in no scene, never active in the hierarchy (so its scripts
 // get no messages) and not found by Find*; Instantiate of it makes a normal live copy.
 using System;
@@ -43,10 +43,8 @@ namespace UnityEngine
         public static event Action OnLateUpdate;
         public static event Action OnEndOfFrame;
 
-        // Stand-in scene members (see the top of this file).
-        public const int DontDestroyOnLoadHandle = -1;
+        // Stand-in scene member (see the top of this file).
         public static int CurrentSceneHandle;
-        public static Func<int, Scene> SceneFromHandle;
 
         internal static bool CreatingAssets;
 
@@ -244,6 +242,7 @@ namespace UnityEngine
             {
             }
 
+            SceneManager.ResetState();
             OnFixedUpdate = null;
             OnUpdate = null;
             OnLateUpdate = null;

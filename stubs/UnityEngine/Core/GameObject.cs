@@ -5,6 +5,11 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
+    public enum PrimitiveType
+    {
+        Sphere = 0
+    }
+
     public sealed class GameObject : Object
     {
         internal readonly List<Component> m_Components = new List<Component>();
@@ -100,7 +105,7 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public Scene scene => Engine.SceneFromHandle != null ? Engine.SceneFromHandle(m_SceneHandle) : default(Scene);
+        public Scene scene => new Scene(m_SceneHandle);
 
         public bool CompareTag(string tag)
         {
@@ -415,6 +420,22 @@ namespace UnityEngine
             }
 
             return null;
+        }
+
+        // Makes a sphere with the mesh, renderer and collider components of the stand-ins that exist.
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            foreach (string name in new[] { "UnityEngine.MeshFilter", "UnityEngine.MeshRenderer", "UnityEngine.SphereCollider" })
+            {
+                Type t = typeof(GameObject).Assembly.GetType(name);
+                if (t != null)
+                {
+                    go.AddComponent(t);
+                }
+            }
+
+            return go;
         }
 
         // Finding objects by name and tag

@@ -178,7 +178,7 @@ namespace UnityEngine
 
             if (go != null)
             {
-                go.transform.root.gameObject.SetSceneHandleRecursive(Engine.DontDestroyOnLoadHandle);
+                go.transform.root.gameObject.SetSceneHandleRecursive(SceneManagement.SceneManager.DontDestroyOnLoadScene.handle);
             }
         }
 
