@@ -46,7 +46,8 @@ namespace UnityEngine
         // Stand-in scene member (see the top of this file).
         public static int CurrentSceneHandle;
 
-        internal static bool CreatingAssets;
+        // Stand-in member: while true, new GameObjects are made as prefabs (see the top of this file).
+        public static bool CreatingAssets;
 
         private const int WaitFrame = 0;
         private const int WaitSeconds = 1;
