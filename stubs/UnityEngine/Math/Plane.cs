@@ -1,37 +1,20 @@
-// Stand-in for UnityEngine.Plane (Unity engine): a plane as unit normal and distance from the origin (for GeometryUtility).
+// Stand-in for UnityEngine.Plane (Unity engine): a plane by its normal and distance from the origin.
 namespace UnityEngine
 {
     public struct Plane
     {
-        private Vector3 m_Normal;
-        private float m_Distance;
-
-        public Plane(Vector3 inNormal, float d)
-        {
-            m_Normal = inNormal.normalized;
-            m_Distance = d;
-        }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
 
         public Plane(Vector3 inNormal, Vector3 inPoint)
         {
-            m_Normal = inNormal.normalized;
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
+            normal = inNormal.normalized;
+            distance = -Vector3.Dot(normal, inPoint);
         }
 
-        public Vector3 normal
+        public float GetDistanceToPoint(Vector3 point)
         {
-            get => m_Normal;
-            set => m_Normal = value;
+            return Vector3.Dot(normal, point) + distance;
         }
-
-        public float distance
-        {
-            get => m_Distance;
-            set => m_Distance = value;
-        }
-
-        public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
-
-        public override string ToString() => "(normal:" + m_Normal.ToString() + ", distance:" + m_Distance.ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + ")";
     }
 }
