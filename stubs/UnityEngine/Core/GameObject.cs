@@ -5,11 +5,6 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum PrimitiveType
-    {
-        Sphere = 0
-    }
-
     public sealed class GameObject : Object
     {
         internal readonly List<Component> m_Components = new List<Component>();
@@ -422,11 +417,12 @@ namespace UnityEngine
             return null;
         }
 
-        // Makes a sphere with the mesh, renderer and collider components of the stand-ins that exist.
+        // Makes the object with a mesh filter, a renderer and the matching collider (no mesh data here).
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var go = new GameObject(type.ToString());
-            foreach (string name in new[] { "UnityEngine.MeshFilter", "UnityEngine.MeshRenderer", "UnityEngine.SphereCollider" })
+            string collider = type == PrimitiveType.Sphere ? "SphereCollider" : type == PrimitiveType.Capsule ? "CapsuleCollider" : type == PrimitiveType.Cube ? "BoxCollider" : "MeshCollider";
+            foreach (string name in new[] { "UnityEngine.MeshFilter", "UnityEngine.MeshRenderer", "UnityEngine." + collider })
             {
                 Type t = typeof(GameObject).Assembly.GetType(name);
                 if (t != null)
