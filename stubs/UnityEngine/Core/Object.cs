@@ -229,6 +229,11 @@ namespace UnityEngine
             return ToArray<T>(Sorted(Engine.FindAll(typeof(T), false), sortMode));
         }
 
+        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
+        {
+            return ToArray<T>(Engine.FindAll(typeof(T), findObjectsInactive == FindObjectsInactive.Include));
+        }
+
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
         {
             return ToArray<T>(Sorted(Engine.FindAll(typeof(T), findObjectsInactive == FindObjectsInactive.Include), sortMode));

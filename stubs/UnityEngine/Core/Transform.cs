@@ -215,6 +215,12 @@ namespace UnityEngine
             rotation = q * rotation;
         }
 
+        // Unity's old form: turns in place about an axis through the object's own position.
+        public void RotateAround(Vector3 axis, float angle)
+        {
+            rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+        }
+
         public void LookAt(Transform target)
         {
             LookAt(target.position, Vector3.up);
