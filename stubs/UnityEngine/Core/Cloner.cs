@@ -445,13 +445,32 @@ namespace UnityEngine
             return instance;
         }
 
+        [ThreadStatic]
+        private static List<Type> s_FillPath;
+
         // Gives a fresh plain object what Unity's deserializer would: no null plain class, list, array or string.
+        // A class already being filled further up is left null (no endless self-nesting).
         private static void FillDefaults(object instance, Type type, int depth)
         {
-            if (depth >= MaxDepth)
+            s_FillPath ??= new List<Type>();
+            if (depth >= MaxDepth || s_FillPath.Contains(type))
             {
                 return;
             }
+
+            s_FillPath.Add(type);
+            try
+            {
+                FillFields(instance, type, depth);
+            }
+            finally
+            {
+                s_FillPath.RemoveAt(s_FillPath.Count - 1);
+            }
+        }
+
+        private static void FillFields(object instance, Type type, int depth)
+        {
 
             for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
             {
@@ -462,7 +481,7 @@ namespace UnityEngine
 
                 foreach (FieldInfo f in FieldsOf(t))
                 {
-                    if (f.GetValue(instance) == null)
+                    if (f.GetValue(instance) == null && !s_FillPath.Contains(f.FieldType))
                     {
                         object value = CreateDefault(f.FieldType, depth);
                         if (value != null)

@@ -123,11 +123,10 @@ namespace UnityEngine
         public static void RunFor(float seconds)
         {
             double end = Time.s_UnscaledTime + seconds - 1e-6;
-            do
+            while (Time.s_UnscaledTime < end)
             {
                 RunFrame();
             }
-            while (Time.s_UnscaledTime < end);
         }
 
         private static void RunFrame()
