@@ -46,6 +46,9 @@ namespace UnityEngine
 
         public int fullPathHash => FullPath;
         public int shortNameHash => ShortName;
+
+        // Tags come from the controller asset, which is not read here: no state has one.
+        public int tagHash => 0;
         public float normalizedTime => Normalized;
         public float length => 0f;
         public float speed => 1f;

@@ -25,6 +25,7 @@ namespace UnityEngine.Rendering.HighDefinition
         }
 
         public ClearColorMode clearColorMode = ClearColorMode.Sky;
+        public Color backgroundColorHDR = new Color(0.025f, 0.07f, 0.19f, 0f);
     }
 
     public sealed class LiftGammaGain : VolumeComponent

@@ -196,9 +196,14 @@ namespace UnityEngine.AI
             results?.Clear();
         }
 
-        // No baker here: the data stays empty.
-        public static bool UpdateNavMeshData(NavMeshData data, NavMeshBuildSettings buildSettings,
-            List<NavMeshBuildSource> sources, Bounds localBounds) => false;
+        // No baker here: the data stays empty; the operation ends on the next frame.
+        public static AsyncOperation UpdateNavMeshDataAsync(NavMeshData data, NavMeshBuildSettings buildSettings,
+            List<NavMeshBuildSource> sources, Bounds localBounds)
+        {
+            var operation = new AsyncOperation();
+            Engine.Post(operation.Finish);
+            return operation;
+        }
     }
 
     public sealed class NavMeshObstacle : Behaviour

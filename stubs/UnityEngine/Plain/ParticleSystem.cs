@@ -345,6 +345,9 @@ namespace UnityEngine
             public ParticleSystemCollisionType CollisionType = ParticleSystemCollisionType.Planes;
 
             public bool VelocityEnabled;
+            public MinMaxCurve VelocityX = 0f;
+            public MinMaxCurve VelocityY = 0f;
+            public MinMaxCurve VelocityZ = 0f;
             public MinMaxCurve SpeedModifier = 1f;
 
             public bool InheritEnabled;
@@ -433,6 +436,9 @@ namespace UnityEngine
             internal VelocityOverLifetimeModule(ParticleSystem system) => _s = system._settings;
 
             public bool enabled { get => _s.VelocityEnabled; set => _s.VelocityEnabled = value; }
+            public MinMaxCurve x { get => _s.VelocityX; set => _s.VelocityX = value; }
+            public MinMaxCurve y { get => _s.VelocityY; set => _s.VelocityY = value; }
+            public MinMaxCurve z { get => _s.VelocityZ; set => _s.VelocityZ = value; }
             public MinMaxCurve speedModifier { get => _s.SpeedModifier; set => _s.SpeedModifier = value; }
         }
 

@@ -232,8 +232,4 @@ namespace UnityEngine
         public ParticleSystemRenderMode renderMode { get; set; } = ParticleSystemRenderMode.Billboard;
         public Mesh mesh { get; set; }
     }
-
-    public sealed class CanvasRenderer : Component
-    {
-    }
 }

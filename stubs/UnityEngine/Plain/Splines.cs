@@ -1,16 +1,18 @@
 // Stand-in for UnityEngine.Splines (Unity Splines package): a spline with no knots (none can come from a
 // scene here): it has no length and evaluates to its origin.
+using Unity.Mathematics;
+
 namespace UnityEngine.Splines
 {
     public class Spline
     {
         public float GetLength() => 0f;
 
-        public bool Evaluate(float t, out Vector3 position, out Vector3 tangent, out Vector3 upVector)
+        public bool Evaluate(float t, out float3 position, out float3 tangent, out float3 upVector)
         {
-            position = Vector3.zero;
-            tangent = Vector3.zero;
-            upVector = Vector3.up;
+            position = default;
+            tangent = default;
+            upVector = new float3(0f, 1f, 0f);
             return false;
         }
     }

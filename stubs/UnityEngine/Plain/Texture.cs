@@ -79,6 +79,23 @@ namespace UnityEngine
 
         public TextureFormat format { get; private set; }
 
+        private static Texture2D _white;
+
+        // A 4x4 opaque white texture, as Unity gives.
+        public static Texture2D whiteTexture
+        {
+            get
+            {
+                if (_white == null)
+                {
+                    _white = new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = "UnityWhite" };
+                    for (var i = 0; i < _white._pixels.Length; i++)
+                        _white._pixels[i] = Color.white;
+                }
+                return _white;
+            }
+        }
+
         public override int width
         {
             get => base.width;
