@@ -42,7 +42,7 @@ namespace Febucci.UI.Core
             _elapsed = 0f;
         }
 
-        private void Update()
+        protected void Update()
         {
             if (_direction != 0)
             {
