@@ -1,4 +1,5 @@
-// Stand-in for the TextMesh Pro assets and settings (TMP_FontAsset, TMP_SpriteAsset, TMP_Settings): data holders only.
+// Stand-in for the TextMesh Pro assets and settings (TMP_FontAsset, TMP_SpriteAsset, TMP_Character, TMP_Settings): data holders
+// only; a font asset has no glyphs loaded, so its character lookup table starts empty.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -8,8 +9,20 @@ namespace TMPro
     {
     }
 
+    public class TMP_TextElement
+    {
+        public TMP_Asset textAsset { get; set; }
+    }
+
+    public class TMP_Character : TMP_TextElement
+    {
+    }
+
     public class TMP_FontAsset : TMP_Asset
     {
+        private readonly Dictionary<uint, TMP_Character> _characterLookup = new Dictionary<uint, TMP_Character>();
+
+        public Dictionary<uint, TMP_Character> characterLookupTable => _characterLookup;
     }
 
     public class TMP_SpriteAsset : TMP_Asset
