@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Canvas, CanvasGroup and CanvasRenderer (UI module): keep the settings given; nothing is drawn.
+// Stand-in for UnityEngine.Canvas, CanvasGroup, CanvasRenderer, TextAnchor and RectOffset (UI module): keep the settings given; nothing is drawn.
 namespace UnityEngine
 {
     public enum RenderMode

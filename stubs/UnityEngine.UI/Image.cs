@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Image and RawImage (uGUI): keep the sprite/texture and fill settings given.
+// Stand-in for UnityEngine.UI.Image and RawImage (uGUI): keep the sprite or texture and the fill settings given.
 namespace UnityEngine.UI
 {
     public class Image : MaskableGraphic

@@ -1,4 +1,4 @@
-// Stand-in for the uGUI mesh types (UIVertex, VertexHelper, BaseMeshEffect): vertex lists kept in memory; nothing is drawn.
+// Stand-in for the uGUI mesh types (UIVertex, VertexHelper, IMeshModifier, BaseMeshEffect): vertex lists kept in memory; nothing is drawn.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
