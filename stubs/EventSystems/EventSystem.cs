@@ -1,11 +1,29 @@
-// Stand-in for UnityEngine.EventSystems.EventSystem (uGUI): keeps the current selection; no input module, raycasts find nothing.
+// Stand-in for UnityEngine.EventSystems.EventSystem (uGUI): the first enabled one is current; keeps the selection; no input module, raycasts find nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
 {
     public class EventSystem : UIBehaviour
     {
-        public static EventSystem current { get; set; }
+        private static readonly List<EventSystem> s_EventSystems = new List<EventSystem>();
+
+        public static EventSystem current
+        {
+            get
+            {
+                s_EventSystems.RemoveAll(system => system == null);
+                return s_EventSystems.Count > 0 ? s_EventSystems[0] : null;
+            }
+            set
+            {
+                var index = s_EventSystems.IndexOf(value);
+                if (index > 0)
+                {
+                    s_EventSystems.RemoveAt(index);
+                    s_EventSystems.Insert(0, value);
+                }
+            }
+        }
 
         [SerializeField]
         private bool m_sendNavigationEvents = true;
@@ -33,15 +51,12 @@ namespace UnityEngine.EventSystems
         protected override void OnEnable()
         {
             base.OnEnable();
-            current = this;
+            s_EventSystems.Add(this);
         }
 
         protected override void OnDisable()
         {
-            if (current == this)
-            {
-                current = null;
-            }
+            s_EventSystems.Remove(this);
             base.OnDisable();
         }
     }
