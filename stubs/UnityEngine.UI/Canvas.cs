@@ -8,6 +8,7 @@ namespace UnityEngine
         WorldSpace = 2
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         [SerializeField]

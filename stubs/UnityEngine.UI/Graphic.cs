@@ -3,6 +3,9 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [DisallowMultipleComponent]
+    [RequireComponent(typeof(RectTransform))]
+    [RequireComponent(typeof(CanvasRenderer))]
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField]

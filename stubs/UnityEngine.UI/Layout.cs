@@ -23,6 +23,7 @@ namespace UnityEngine.UI
     {
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : UIBehaviour, ILayoutElement
     {
         [SerializeField]
@@ -61,6 +62,8 @@ namespace UnityEngine.UI
         }
     }
 
+    [DisallowMultipleComponent]
+    [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutController
     {
         [SerializeField]
