@@ -248,7 +248,7 @@ namespace Zenject
                 default:
                     if (typeof(Component).IsAssignableFrom(concrete))
                         throw new ZenjectException($"'{concrete}' is a component: bind it from a GameObject or a prefab");
-                    result = Construct(concrete, args, out object[] _);
+                    result = Construct(concrete, args);
                     Cache(binding, result);
                     InjectExplicit(result, args);
                     break;
@@ -266,19 +266,16 @@ namespace Zenject
             binding.HasCached = true;
         }
 
-        private object Construct(Type type, List<object> args, out object[] parameters)
+        private object Construct(Type type, List<object> args)
         {
             ConstructorInfo ctor = TypeAnalyzer.GetInfo(type).Constructor;
             if (ctor == null)
             {
                 if (type.IsValueType)
-                {
-                    parameters = Array.Empty<object>();
                     return Activator.CreateInstance(type);
-                }
                 throw new ZenjectException($"'{type}' has no constructor the container can use");
             }
-            parameters = ResolveParameters(ctor, type, args);
+            object[] parameters = ResolveParameters(ctor, type, args);
             try
             {
                 return ctor.Invoke(parameters);
@@ -383,7 +380,7 @@ namespace Zenject
         public T Instantiate<T>(IEnumerable<object> extraArgs = null)
         {
             List<object> args = extraArgs?.ToList() ?? new List<object>();
-            object instance = Construct(typeof(T), args, out object[] _);
+            object instance = Construct(typeof(T), args);
             InjectExplicit(instance, args);
             if (args.Any(a => a != null))
                 throw new ZenjectException($"Passed unnecessary arguments when instantiating '{typeof(T)}'");
