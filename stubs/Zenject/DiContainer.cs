@@ -392,17 +392,26 @@ namespace Zenject
         public GameObject InstantiatePrefab(Object prefab, Vector3 position, Quaternion rotation, Transform parentTransform) =>
             InstantiatePrefab(prefab, parentTransform, position, rotation);
 
-        public T InstantiatePrefabForComponent<T>(Object prefab) => ForComponent<T>(InstantiatePrefab(prefab, null, null, null));
+        public T InstantiatePrefabForComponent<T>(Object prefab) => ForComponent<T>(prefab, null, null, null);
 
         public T InstantiatePrefabForComponent<T>(Object prefab, Transform parentTransform) =>
-            ForComponent<T>(InstantiatePrefab(prefab, parentTransform, null, null));
+            ForComponent<T>(prefab, parentTransform, null, null);
 
         public T InstantiatePrefabForComponent<T>(Object prefab, Vector3 position, Quaternion rotation, Transform parentTransform) =>
-            ForComponent<T>(InstantiatePrefab(prefab, parentTransform, position, rotation));
+            ForComponent<T>(prefab, parentTransform, position, rotation);
 
-        private static T ForComponent<T>(GameObject gameObject)
+        // A component prefab gives its own copy (as Object.Instantiate would); otherwise the first T in the copy.
+        private T ForComponent<T>(Object prefab, Transform parent, Vector3? position, Quaternion? rotation)
         {
-            object component = FindComponent(gameObject, typeof(T));
+            GameObject gameObject = InstantiatePrefab(prefab, parent, position, rotation);
+            object component = null;
+            if (prefab is Component original && original is T)
+            {
+                int index = Array.IndexOf(original.gameObject.GetComponents<Component>(), original);
+                Component[] copies = gameObject.GetComponents<Component>();
+                if (index >= 0 && index < copies.Length && copies[index] is T) component = copies[index];
+            }
+            component ??= FindComponent(gameObject, typeof(T));
             if (component == null)
                 throw new ZenjectException($"Could not find component '{typeof(T)}' on prefab instance '{gameObject.name}'");
             return (T)component;
