@@ -57,21 +57,6 @@ namespace UnityEngine
 
     public sealed class Texture2D : Texture
     {
-        private static Texture2D _white;
-
-        public static Texture2D whiteTexture
-        {
-            get
-            {
-                if (_white != null) return _white;
-                _white = new Texture2D(4, 4);
-                var pixels = new Color[16];
-                for (var i = 0; i < pixels.Length; i++) pixels[i] = Color.white;
-                _white.SetPixels(pixels);
-                return _white;
-            }
-        }
-
         private Color[] _pixels;
         private readonly bool _linear;
 
