@@ -236,12 +236,24 @@ namespace UnityEngine
             }
             catch (MissingMethodException)
             {
-                return RuntimeHelpers.GetUninitializedObject(type);
+                return Uninitialized(type);
             }
             catch (TargetInvocationException)
             {
-                return RuntimeHelpers.GetUninitializedObject(type);
+                return Uninitialized(type);
             }
+        }
+
+        private static object Uninitialized(Type type)
+        {
+            object instance = RuntimeHelpers.GetUninitializedObject(type);
+            if (instance is Object o)
+            {
+                o.m_InstanceID = Object.NewInstanceId();
+                o.m_Name = "";
+            }
+
+            return instance;
         }
 
         // Copies the fields of src into dst for the class chain of type, stopping at the engine's base classes.
