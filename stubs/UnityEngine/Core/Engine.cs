@@ -21,8 +21,10 @@
 // take CurrentSceneHandle, children take their parent's, DontDestroyOnLoad moves a root to the SceneManager's
 // DontDestroyOnLoad scene. AllRootObjects lists the live root objects of every scene; GetSceneHandle/SetSceneHandle
 // read and move them. Reset also clears the SceneManager's loaded scenes (its registered builders stay).
-// Prefabs (assets): CreatePrefab makes an object that is in no scene, never active in the hierarchy (so its scripts
-// get no messages) and not found by Find*; Instantiate of it makes a normal live copy.
+// Prefabs (assets): CreatePrefab (or new GameObject while CreatingAssets is true, e.g. for a prefab's children) makes
+// an object that is in no scene, never active in the hierarchy (so its scripts get no messages) and not found by
+// Find*; Instantiate of it makes a normal live copy.
+// Quit() sends OnApplicationQuit to the live scripts (the start calls it when the program ends).
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
