@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Canvas, CanvasGroup and CanvasRenderer (UI module): keep the settings given; nothing is drawn.
+// Stand-in for UnityEngine.Canvas, CanvasGroup, CanvasRenderer, TextAnchor and RectOffset (UI module): keep the settings given; nothing is drawn.
 namespace UnityEngine
 {
     public enum RenderMode
@@ -8,6 +8,7 @@ namespace UnityEngine
         WorldSpace = 2
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         [SerializeField]

@@ -57,21 +57,6 @@ namespace UnityEngine
 
     public sealed class Texture2D : Texture
     {
-        private static Texture2D _white;
-
-        public static Texture2D whiteTexture
-        {
-            get
-            {
-                if (_white != null) return _white;
-                _white = new Texture2D(4, 4);
-                var pixels = new Color[16];
-                for (var i = 0; i < pixels.Length; i++) pixels[i] = Color.white;
-                _white.SetPixels(pixels);
-                return _white;
-            }
-        }
-
         private Color[] _pixels;
         private readonly bool _linear;
 
@@ -93,6 +78,23 @@ namespace UnityEngine
         }
 
         public TextureFormat format { get; private set; }
+
+        private static Texture2D _white;
+
+        // A 4x4 opaque white texture, as Unity gives.
+        public static Texture2D whiteTexture
+        {
+            get
+            {
+                if (_white == null)
+                {
+                    _white = new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = "UnityWhite" };
+                    for (var i = 0; i < _white._pixels.Length; i++)
+                        _white._pixels[i] = Color.white;
+                }
+                return _white;
+            }
+        }
 
         public override int width
         {
