@@ -103,7 +103,7 @@ namespace UnityEngine
             }
         }
 
-        private static Vector3 onUnitSphere
+        public static Vector3 onUnitSphere
         {
             get
             {
