@@ -134,9 +134,18 @@ namespace UnityEngine
             {
                 return null;
             }
-            ScriptableObject instance = ScriptableObject.CreateInstance(type);
+            // As when Unity loads an asset: the fields are filled first, then Awake and OnEnable run.
+            var instance = (ScriptableObject)Activator.CreateInstance(type, true);
             instance.name = Path.GetFileName(key);
-            JsonUtility.FromJsonOverwrite(File.ReadAllText(jsonFile), instance);
+            try
+            {
+                JsonUtility.FromJsonOverwrite(File.ReadAllText(jsonFile), instance);
+            }
+            catch (ArgumentException e)
+            {
+                Debug.LogError("Resources: " + jsonFile + " is not valid JSON: " + e.Message);
+            }
+            Engine.InitScriptableObject(instance);
             return instance;
         }
 

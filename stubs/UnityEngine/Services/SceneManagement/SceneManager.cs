@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.SceneManagement.SceneManager (Unity engine): scenes are made by builders the start registers, in build order.
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
@@ -28,9 +29,13 @@ namespace UnityEngine.SceneManagement
         private static readonly List<(string Name, Action<Scene> Build)> _buildScenes = new List<(string, Action<Scene>)>();
         private static readonly Dictionary<int, SceneRecord> _scenes = new Dictionary<int, SceneRecord>();
         private static readonly List<Pending> _queue = new List<Pending>();
+        private static readonly SceneRecord DontDestroyOnLoad = new SceneRecord
+        {
+            Handle = Engine.DontDestroyOnLoadHandle, Name = "DontDestroyOnLoad", Path = "", BuildIndex = -1, IsLoaded = true
+        };
         private static int _nextHandle = 1;
         private static int _activeHandle;
-        private static int _dontDestroyOnLoadHandle;
+        private static bool _building;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
@@ -51,7 +56,11 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        public static Scene GetActiveScene() => new Scene(_activeHandle);
+        public static Scene GetActiveScene()
+        {
+            ForgetIfReset();
+            return new Scene(_activeHandle);
+        }
 
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
         {
@@ -85,7 +94,7 @@ namespace UnityEngine.SceneManagement
         {
             foreach (SceneRecord record in _scenes.Values)
             {
-                if (record.IsLoaded && record.Handle != _dontDestroyOnLoadHandle && Matches(record.Name, record.Path, sceneName))
+                if (record.IsLoaded && Matches(record.Name, record.Path, sceneName))
                 {
                     return Enqueue(new Pending { BuildIndex = -1, UnloadHandle = record.Handle });
                 }
@@ -109,7 +118,18 @@ namespace UnityEngine.SceneManagement
 
         internal static SceneRecord Record(int handle)
         {
+            if (handle == Engine.DontDestroyOnLoadHandle)
+            {
+                return DontDestroyOnLoad;
+            }
             return handle != 0 && _scenes.TryGetValue(handle, out SceneRecord record) ? record : null;
+        }
+
+        // GameObject.scene asks this stand-in for the Scene of a handle, from the moment the assembly loads.
+        [ModuleInitializer]
+        internal static void Connect()
+        {
+            Engine.SceneFromHandle = handle => new Scene(handle);
         }
 
         internal static string PathOf(int buildIndex)
@@ -117,20 +137,12 @@ namespace UnityEngine.SceneManagement
             return buildIndex >= 0 && buildIndex < _buildScenes.Count ? "Assets/Scenes/" + _buildScenes[buildIndex].Name + ".unity" : "";
         }
 
-        // The scene that DontDestroyOnLoad objects move to; made on first use.
-        internal static Scene DontDestroyOnLoadScene
+        // Engine.Reset destroys every object and puts new ones in no scene: the scenes that held them are gone too.
+        private static void ForgetIfReset()
         {
-            get
+            if (_activeHandle != 0 && Engine.CurrentSceneHandle == 0 && !_building)
             {
-                if (_dontDestroyOnLoadHandle == 0)
-                {
-                    _dontDestroyOnLoadHandle = _nextHandle++;
-                    _scenes[_dontDestroyOnLoadHandle] = new SceneRecord
-                    {
-                        Handle = _dontDestroyOnLoadHandle, Name = "DontDestroyOnLoad", Path = "", BuildIndex = -1, IsLoaded = true
-                    };
-                }
-                return new Scene(_dontDestroyOnLoadHandle);
+                ResetState();
             }
         }
 
@@ -140,7 +152,6 @@ namespace UnityEngine.SceneManagement
             _scenes.Clear();
             _queue.Clear();
             _activeHandle = 0;
-            _dontDestroyOnLoadHandle = 0;
             Engine.CurrentSceneHandle = 0;
             Engine.OnUpdate -= Pump;
         }
@@ -180,6 +191,7 @@ namespace UnityEngine.SceneManagement
 
         private static AsyncOperation Enqueue(Pending pending)
         {
+            ForgetIfReset();
             pending.Operation = new AsyncOperation();
             pending.RequestFrame = Time.frameCount;
             _queue.Add(pending);
@@ -224,10 +236,7 @@ namespace UnityEngine.SceneManagement
             {
                 foreach (SceneRecord loaded in new List<SceneRecord>(_scenes.Values))
                 {
-                    if (loaded.Handle != _dontDestroyOnLoadHandle)
-                    {
-                        Unload(loaded.Handle);
-                    }
+                    Unload(loaded.Handle);
                 }
             }
             var record = new SceneRecord
@@ -245,6 +254,7 @@ namespace UnityEngine.SceneManagement
                 _activeHandle = record.Handle;
             }
             Engine.CurrentSceneHandle = record.Handle;
+            _building = true;
             try
             {
                 _buildScenes[buildIndex].Build?.Invoke(scene);
@@ -255,6 +265,7 @@ namespace UnityEngine.SceneManagement
             }
             finally
             {
+                _building = false;
                 Engine.CurrentSceneHandle = _activeHandle;
             }
             sceneLoaded?.Invoke(scene, mode);
@@ -281,7 +292,7 @@ namespace UnityEngine.SceneManagement
                 _activeHandle = 0;
                 foreach (SceneRecord other in _scenes.Values)
                 {
-                    if (other.IsLoaded && other.Handle != _dontDestroyOnLoadHandle)
+                    if (other.IsLoaded)
                     {
                         _activeHandle = other.Handle;
                         break;
