@@ -34,8 +34,6 @@ namespace UnityEngine
         public int nameHash => Animator.StringToHash(name);
         public AnimatorControllerParameterType type { get; set; }
         public float defaultFloat { get; set; }
-        public int defaultInt { get; set; }
-        public bool defaultBool { get; set; }
     }
 
     public struct AnimatorStateInfo
@@ -76,9 +74,6 @@ namespace UnityEngine
     {
         public string functionName { get; set; } = string.Empty;
         public float time { get; set; }
-        public string stringParameter { get; set; } = string.Empty;
-        public float floatParameter { get; set; }
-        public int intParameter { get; set; }
     }
 
     public sealed class AnimationClip : Motion
@@ -121,7 +116,6 @@ namespace UnityEngine
         public AnimatorUpdateMode updateMode { get; set; } = AnimatorUpdateMode.Normal;
         public bool applyRootMotion { get; set; }
         public bool fireEvents { get; set; } = true;
-        public bool keepAnimatorStateOnDisable { get; set; }
 
         // Parameters and layers are defined by a controller asset, which cannot be read here.
         public AnimatorControllerParameter[] parameters => Array.Empty<AnimatorControllerParameter>();
@@ -143,7 +137,6 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetFloat(int id, float value) => _floats[id] = value;
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(name, value);
         public float GetFloat(string name) => GetFloat(StringToHash(name));
         public float GetFloat(int id) => _floats.TryGetValue(id, out var value) ? value : 0f;
 
@@ -208,17 +201,10 @@ namespace UnityEngine
 
         public void SetLayerWeight(int layerIndex, float weight) => _layerWeights[layerIndex] = weight;
 
-        public float GetLayerWeight(int layerIndex) =>
-            _layerWeights.TryGetValue(layerIndex, out var weight) ? weight : layerIndex == 0 ? 1f : 0f;
-
         // No clips play, so there are none to report.
-        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => Array.Empty<AnimatorClipInfo>();
-
         public void GetCurrentAnimatorClipInfo(int layerIndex, List<AnimatorClipInfo> clips) => clips.Clear();
 
         public int GetCurrentAnimatorClipInfoCount(int layerIndex) => 0;
-
-        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) => Array.Empty<AnimatorClipInfo>();
 
         public void GetNextAnimatorClipInfo(int layerIndex, List<AnimatorClipInfo> clips) => clips.Clear();
 

@@ -52,8 +52,6 @@ namespace UnityEngine
             set => _aspect = value;
         }
 
-        public void ResetAspect() => _aspect = -1f;
-
         // Nothing is drawn here.
         public void Render()
         {
@@ -98,11 +96,6 @@ namespace UnityEngine
 
         public Vector3 ScreenToWorldPoint(Vector3 position) =>
             ViewportToWorldPoint(ScreenToViewport(position));
-
-        public Vector3 ScreenToViewportPoint(Vector3 position) => ScreenToViewport(position);
-
-        public Vector3 ViewportToScreenPoint(Vector3 position) =>
-            new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
 
         public Ray ViewportPointToRay(Vector3 position)
         {

@@ -4,16 +4,17 @@ namespace UnityEngine.Rendering
 {
     public class GraphicsStateCollection : Object
     {
-        public bool isTracing { get; private set; }
+        private bool _tracing;
+
         public bool isWarmedUp { get; private set; }
 
         public bool BeginTrace()
         {
-            isTracing = true;
+            _tracing = true;
             return true;
         }
 
-        public void EndTrace() => isTracing = false;
+        public void EndTrace() => _tracing = false;
 
         // Nothing was traced, so there is nothing to warm: it is done at once.
         public void WarmUp() => isWarmedUp = true;

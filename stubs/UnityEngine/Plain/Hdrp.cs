@@ -30,8 +30,6 @@ namespace UnityEngine.Rendering.HighDefinition
 
     public sealed class LiftGammaGain : VolumeComponent
     {
-        public Vector4Parameter lift = new Vector4Parameter(new Vector4(1f, 1f, 1f, 0f));
-        public Vector4Parameter gamma = new Vector4Parameter(new Vector4(1f, 1f, 1f, 0f));
         public Vector4Parameter gain = new Vector4Parameter(new Vector4(1f, 1f, 1f, 0f));
     }
 

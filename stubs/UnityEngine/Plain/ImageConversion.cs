@@ -26,9 +26,7 @@ namespace UnityEngine
             return Png.Encode(rgba, tex.width, tex.height);
         }
 
-        public static bool LoadImage(this Texture2D tex, byte[] data) => LoadImage(tex, data, false);
-
-        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable)
+        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable = false)
         {
             if (tex == null || data == null)
                 return false;

@@ -4,10 +4,6 @@ namespace UnityEngine
 {
     public class GUIContent
     {
-        public GUIContent()
-        {
-        }
-
         public GUIContent(string text)
         {
             this.text = text;
@@ -19,14 +15,12 @@ namespace UnityEngine
     public sealed class GUIStyleState
     {
         public Color textColor { get; set; } = Color.black;
-        public Texture2D background { get; set; }
     }
 
     public sealed class GUIStyle
     {
         public int fontSize { get; set; }
         public TextAnchor alignment { get; set; }
-        public bool wordWrap { get; set; }
         public GUIStyleState normal { get; set; } = new GUIStyleState();
 
         // No fonts here to measure text with: the size is zero.
@@ -35,12 +29,8 @@ namespace UnityEngine
 
     public static class GUI
     {
-        public static Color color { get; set; } = Color.white;
-
         // Nothing is shown, so no button is ever pressed.
         public static bool Button(Rect position, string text) => false;
-        public static bool Button(Rect position, string text, GUIStyle style) => false;
-        public static bool Button(Rect position, GUIContent content) => false;
 
         public static void Label(Rect position, string text)
         {
@@ -60,13 +50,8 @@ namespace UnityEngine
     public sealed class Gizmos
     {
         public static Color color { get; set; } = Color.white;
-        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
         public static void DrawLine(Vector3 from, Vector3 to)
-        {
-        }
-
-        public static void DrawRay(Vector3 from, Vector3 direction)
         {
         }
 
@@ -89,10 +74,6 @@ namespace UnityEngine
         public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation)
         {
         }
-
-        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Vector3 scale)
-        {
-        }
     }
 
     public sealed class GL
@@ -106,10 +87,6 @@ namespace UnityEngine
     {
         // No GPU: nothing is copied.
         public static void Blit(Texture source, RenderTexture dest)
-        {
-        }
-
-        public static void Blit(Texture source, RenderTexture dest, Material mat)
         {
         }
     }

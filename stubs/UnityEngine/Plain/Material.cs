@@ -126,7 +126,6 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = -1;
-        public string[] shaderKeywords => new List<string>(_keywords).ToArray();
 
         public Color color
         {
@@ -151,8 +150,6 @@ namespace UnityEngine
 
         public void SetInt(string name, int value) => SetInt(Shader.PropertyToID(name), value);
         public void SetInt(int nameID, int value) => Values.Ints[nameID] = value;
-        public int GetInt(string name) => GetInt(Shader.PropertyToID(name));
-        public int GetInt(int nameID) => Values.GetInt(nameID);
 
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => Values.Colors[nameID] = value;
@@ -172,49 +169,18 @@ namespace UnityEngine
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
         public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
-
-        public void CopyPropertiesFromMaterial(Material source)
-        {
-            if (source == null)
-                return;
-            Values.CopyFrom(source.Values);
-            _keywords.Clear();
-            _keywords.UnionWith(source._keywords);
-        }
     }
 
     public sealed class MaterialPropertyBlock
     {
         internal readonly PropertyValues Values = new PropertyValues();
 
-        public bool isEmpty => Values.IsEmpty;
-
         public void Clear() => Values.Clear();
 
-        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => Values.Floats[nameID] = value;
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => Values.GetFloat(nameID);
-
-        public void SetInt(string name, int value) => SetInt(Shader.PropertyToID(name), value);
-        public void SetInt(int nameID, int value) => Values.Ints[nameID] = value;
-        public int GetInt(int nameID) => Values.GetInt(nameID);
-
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => Values.Colors[nameID] = value;
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-        public Color GetColor(int nameID) => Values.GetColor(nameID);
-
-        public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) => Values.Vectors[nameID] = value;
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => Values.GetVector(nameID);
-
-        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
-        public void SetTexture(int nameID, Texture value) => Values.Textures[nameID] = value;
-        public Texture GetTexture(int nameID) => Values.GetTexture(nameID);
-
-        public bool HasProperty(int nameID) => Values.Has(nameID);
     }
 
     public sealed class ComputeShader : Object
@@ -232,14 +198,9 @@ namespace UnityEngine
             return _kernels.Count - 1;
         }
 
-        public void SetFloat(string name, float value) => Values.Floats[Shader.PropertyToID(name)] = value;
         public void SetFloat(int nameID, float value) => Values.Floats[nameID] = value;
-        public void SetInt(string name, int value) => Values.Ints[Shader.PropertyToID(name)] = value;
         public void SetInt(int nameID, int value) => Values.Ints[nameID] = value;
-        public void SetVector(string name, Vector4 value) => Values.Vectors[Shader.PropertyToID(name)] = value;
         public void SetVector(int nameID, Vector4 value) => Values.Vectors[nameID] = value;
-        public void SetTexture(int kernelIndex, string name, Texture texture) =>
-            Values.Textures[Shader.PropertyToID(name)] = texture;
         public void SetTexture(int kernelIndex, int nameID, Texture texture) => Values.Textures[nameID] = texture;
 
         // No GPU here: nothing runs.

@@ -17,7 +17,6 @@ namespace UnityEngine
 
         public bool isReadable => true;
         public int subMeshCount => 1;
-        public int vertexCount => _vertices.Length;
         public Bounds bounds { get; set; }
         public Vector3[] normals { get; set; } = Array.Empty<Vector3>();
         public Vector2[] uv { get; set; } = Array.Empty<Vector2>();
@@ -61,8 +60,6 @@ namespace UnityEngine
             vertices.Clear();
             vertices.AddRange(_vertices);
         }
-
-        public void SetVertices(List<Vector3> vertices) => this.vertices = vertices.ToArray();
 
         public uint GetIndexCount(int submesh) => submesh == 0 ? (uint)_triangles.Length : 0u;
 

@@ -1,7 +1,5 @@
 // Stand-in for Unity.Collections (Unity engine): NativeArray<T> backed by a managed array; allocators only named.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 
 namespace Unity.Collections
 {
@@ -19,7 +17,7 @@ namespace Unity.Collections
     {
     }
 
-    public struct NativeArray<T> : IDisposable, IEnumerable<T> where T : struct
+    public struct NativeArray<T> : IDisposable where T : struct
     {
         private T[] _items;
 
@@ -56,11 +54,5 @@ namespace Unity.Collections
         }
 
         public T[] ToArray() => (T[])Items.Clone();
-
-        public void CopyFrom(T[] array) => Array.Copy(array, Items, Length);
-
-        public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)Items).GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

@@ -12,15 +12,6 @@ namespace UnityEngine.AI
         PathInvalid = 2
     }
 
-    public enum ObstacleAvoidanceType
-    {
-        NoObstacleAvoidance = 0,
-        LowQualityObstacleAvoidance = 1,
-        MedQualityObstacleAvoidance = 2,
-        GoodQualityObstacleAvoidance = 3,
-        HighQualityObstacleAvoidance = 4
-    }
-
     public enum NavMeshBuildSourceShape
     {
         Mesh = 0,
@@ -40,9 +31,7 @@ namespace UnityEngine.AI
     public struct NavMeshHit
     {
         public Vector3 position { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public int mask { get; set; }
         public bool hit { get; set; }
     }
 
@@ -55,18 +44,12 @@ namespace UnityEngine.AI
 
     public struct OffMeshLinkData
     {
-        public bool valid => false;
-        public Vector3 startPos => default;
         public Vector3 endPos => default;
     }
 
     public struct NavMeshBuildSettings
     {
         public int agentTypeID { get; set; }
-        public float agentRadius { get; set; }
-        public float agentHeight { get; set; }
-        public float agentSlope { get; set; }
-        public float agentClimb { get; set; }
         public float minRegionArea { get; set; }
     }
 
@@ -77,30 +60,17 @@ namespace UnityEngine.AI
         public NavMeshBuildSourceShape shape { get; set; }
         public int area { get; set; }
         public Object sourceObject { get; set; }
-        public Component component { get; set; }
     }
 
     public struct NavMeshBuildMarkup
     {
-        public bool overrideArea { get; set; }
-        public int area { get; set; }
-        public bool ignoreFromBuild { get; set; }
-        public Transform root { get; set; }
     }
 
     public sealed class NavMeshData : Object
     {
-        public NavMeshData()
-        {
-        }
-
         public NavMeshData(int agentTypeID)
         {
-            this.agentTypeID = agentTypeID;
         }
-
-        public int agentTypeID { get; }
-        public Bounds sourceBounds { get; internal set; }
     }
 
     public struct NavMeshDataInstance
@@ -116,8 +86,6 @@ namespace UnityEngine.AI
     {
         public Vector3[] corners => Array.Empty<Vector3>();
         public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
-
-        public int GetCornersNonAlloc(Vector3[] results) => 0;
 
         public void ClearCorners() => status = NavMeshPathStatus.PathInvalid;
     }
@@ -150,21 +118,11 @@ namespace UnityEngine.AI
             return true;
         }
 
-        public static bool FindClosestEdge(Vector3 sourcePosition, out NavMeshHit hit, int areaMask)
-        {
-            hit = default;
-            return false;
-        }
-
         public static int GetAreaFromName(string areaName) => Array.IndexOf(AreaNames, areaName);
 
         public static NavMeshBuildSettings GetSettingsByID(int agentTypeID) => new NavMeshBuildSettings
         {
             agentTypeID = agentTypeID,
-            agentRadius = 0.5f,
-            agentHeight = 2f,
-            agentSlope = 45f,
-            agentClimb = 0.75f,
             minRegionArea = 2f
         };
 
@@ -209,10 +167,6 @@ namespace UnityEngine.AI
     public sealed class NavMeshObstacle : Behaviour
     {
         public bool carving { get; set; }
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; } = new Vector3(1f, 1f, 1f);
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
     }
 
     public class NavMeshAgent : Behaviour
@@ -228,7 +182,6 @@ namespace UnityEngine.AI
         public float height { get; set; } = 2f;
         public int areaMask { get; set; } = NavMesh.AllAreas;
         public int avoidancePriority { get; set; } = 50;
-        public ObstacleAvoidanceType obstacleAvoidanceType { get; set; } = ObstacleAvoidanceType.HighQualityObstacleAvoidance;
         public bool autoBraking { get; set; } = true;
         public bool autoTraverseOffMeshLink { get; set; } = true;
         public bool updatePosition { get; set; } = true;
@@ -244,7 +197,6 @@ namespace UnityEngine.AI
         public bool pathPending => false;
         public float remainingDistance => float.PositiveInfinity;
         public NavMeshPath path { get; set; } = new NavMeshPath();
-        public NavMeshPathStatus pathStatus => NavMeshPathStatus.PathInvalid;
 
         public Vector3 nextPosition
         {

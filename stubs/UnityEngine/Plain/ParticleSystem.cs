@@ -34,15 +34,6 @@ namespace UnityEngine
         TwoConstants = 3
     }
 
-    public enum ParticleSystemGradientMode
-    {
-        Color = 0,
-        Gradient = 1,
-        TwoColors = 2,
-        TwoGradients = 3,
-        RandomColor = 4
-    }
-
     public enum ParticleSystemCullingMode
     {
         Automatic = 0,
@@ -79,8 +70,6 @@ namespace UnityEngine
     {
         public Vector3 intersection => default;
         public Vector3 normal => default;
-        public Vector3 velocity => default;
-        public Component colliderComponent => null;
     }
 
     public static class ParticlePhysicsExtensions
@@ -102,8 +91,7 @@ namespace UnityEngine
             private float _constantMin;
             private float _constantMax;
             private float _curveMultiplier;
-            private AnimationCurve _curveMin;
-            private AnimationCurve _curveMax;
+            private AnimationCurve _curve;
 
             public MinMaxCurve(float constant)
             {
@@ -125,16 +113,7 @@ namespace UnityEngine
                 this = default;
                 _mode = ParticleSystemCurveMode.Curve;
                 _curveMultiplier = multiplier;
-                _curveMax = curve;
-            }
-
-            public MinMaxCurve(float multiplier, AnimationCurve min, AnimationCurve max)
-            {
-                this = default;
-                _mode = ParticleSystemCurveMode.TwoCurves;
-                _curveMultiplier = multiplier;
-                _curveMin = min;
-                _curveMax = max;
+                _curve = curve;
             }
 
             public ParticleSystemCurveMode mode
@@ -167,24 +146,6 @@ namespace UnityEngine
                 set => _curveMultiplier = value;
             }
 
-            public AnimationCurve curve
-            {
-                get => _curveMax;
-                set => _curveMax = value;
-            }
-
-            public AnimationCurve curveMin
-            {
-                get => _curveMin;
-                set => _curveMin = value;
-            }
-
-            public AnimationCurve curveMax
-            {
-                get => _curveMax;
-                set => _curveMax = value;
-            }
-
             public float Evaluate(float time, float lerpFactor = 1f)
             {
                 switch (_mode)
@@ -193,60 +154,33 @@ namespace UnityEngine
                         return _constantMax;
                     case ParticleSystemCurveMode.TwoConstants:
                         return Mathf.Lerp(_constantMin, _constantMax, lerpFactor);
-                    case ParticleSystemCurveMode.Curve:
-                        return _curveMax != null ? _curveMax.Evaluate(time) * _curveMultiplier : 0f;
                     default:
-                        var min = _curveMin != null ? _curveMin.Evaluate(time) : 0f;
-                        var max = _curveMax != null ? _curveMax.Evaluate(time) : 0f;
-                        return Mathf.Lerp(min, max, lerpFactor) * _curveMultiplier;
+                        return _curve != null ? _curve.Evaluate(time) * _curveMultiplier : 0f;
                 }
             }
 
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
+        // One colour, two colours to pick between, or a gradient.
         public struct MinMaxGradient
         {
-            private ParticleSystemGradientMode _mode;
             private Color _colorMin;
             private Color _colorMax;
-            private Gradient _gradientMin;
-            private Gradient _gradientMax;
+            private Gradient _gradient;
 
             public MinMaxGradient(Color color)
             {
                 this = default;
-                _mode = ParticleSystemGradientMode.Color;
+                _colorMin = color;
                 _colorMax = color;
             }
 
             public MinMaxGradient(Color min, Color max)
             {
                 this = default;
-                _mode = ParticleSystemGradientMode.TwoColors;
                 _colorMin = min;
                 _colorMax = max;
-            }
-
-            public MinMaxGradient(Gradient gradient)
-            {
-                this = default;
-                _mode = ParticleSystemGradientMode.Gradient;
-                _gradientMax = gradient;
-            }
-
-            public MinMaxGradient(Gradient min, Gradient max)
-            {
-                this = default;
-                _mode = ParticleSystemGradientMode.TwoGradients;
-                _gradientMin = min;
-                _gradientMax = max;
-            }
-
-            public ParticleSystemGradientMode mode
-            {
-                get => _mode;
-                set => _mode = value;
             }
 
             public Color color
@@ -255,38 +189,8 @@ namespace UnityEngine
                 set => _colorMax = value;
             }
 
-            public Color colorMin
-            {
-                get => _colorMin;
-                set => _colorMin = value;
-            }
-
-            public Color colorMax
-            {
-                get => _colorMax;
-                set => _colorMax = value;
-            }
-
-            public Gradient gradient
-            {
-                get => _gradientMax;
-                set => _gradientMax = value;
-            }
-
-            public Gradient gradientMin
-            {
-                get => _gradientMin;
-                set => _gradientMin = value;
-            }
-
-            public Gradient gradientMax
-            {
-                get => _gradientMax;
-                set => _gradientMax = value;
-            }
-
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-            public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
+            public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient { _gradient = gradient };
         }
 
         public struct Particle
@@ -294,11 +198,8 @@ namespace UnityEngine
             public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
             public Vector3 rotation3D { get; set; }
-            public float rotation { get; set; }
             public float startLifetime { get; set; }
             public float remainingLifetime { get; set; }
-            public float startSize { get; set; }
-            public Color32 startColor { get; set; }
         }
 
         public struct EmitParams
@@ -306,10 +207,8 @@ namespace UnityEngine
             public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
             public Vector3 rotation3D { get; set; }
-            public float rotation { get; set; }
             public float startLifetime { get; set; }
             public float startSize { get; set; }
-            public Color32 startColor { get; set; }
             public bool applyShapeToPosition { get; set; }
         }
 
@@ -337,7 +236,6 @@ namespace UnityEngine
             public MinMaxCurve RateOverTime = 10f;
             public MinMaxCurve RateOverDistance = 0f;
 
-            public bool ShapeEnabled = true;
             public ParticleSystemShapeType ShapeType = ParticleSystemShapeType.Cone;
             public float ShapeRadius = 1f;
 
@@ -416,7 +314,6 @@ namespace UnityEngine
             private readonly Settings _s;
             internal ShapeModule(ParticleSystem system) => _s = system._settings;
 
-            public bool enabled { get => _s.ShapeEnabled; set => _s.ShapeEnabled = value; }
             public ParticleSystemShapeType shapeType { get => _s.ShapeType; set => _s.ShapeType = value; }
             public float radius { get => _s.ShapeRadius; set => _s.ShapeRadius = value; }
         }
@@ -497,7 +394,6 @@ namespace UnityEngine
         public bool isPlaying => Running && !_paused;
         public bool isEmitting => _emitting && isPlaying &&
                                   (_settings.Loop || Elapsed < _settings.Duration + _settings.StartDelay.constantMax);
-        public bool isPaused => _paused;
         public bool isStopped => !Running && !_paused;
         public int particleCount => 0;
 
@@ -586,13 +482,7 @@ namespace UnityEngine
 
         public int GetParticles(Particle[] particles) => 0;
 
-        public int GetParticles(Particle[] particles, int size) => 0;
-
         public void SetParticles(Particle[] particles, int size)
-        {
-        }
-
-        public void SetParticles(Particle[] particles)
         {
         }
 

@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.Physics and its query types (Unity engine): there is no collision world here, so
 // every query hits nothing (false, 0 or an empty array); settings are kept.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -27,7 +26,6 @@ namespace UnityEngine
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Vector2 textureCoord => default;
         public int triangleIndex => -1;
         public Collider collider => null;
         public Transform transform => null;
@@ -38,10 +36,7 @@ namespace UnityEngine
     {
         public Vector3 point => default;
         public Vector3 normal => default;
-        public float separation => 0f;
-        public Vector3 impulse => default;
         public Collider thisCollider => null;
-        public Collider otherCollider => null;
     }
 
     // The report of a collision; none happen here, so the engine never makes one.
@@ -52,7 +47,6 @@ namespace UnityEngine
         public Transform transform => null;
         public Rigidbody rigidbody => null;
         public Vector3 relativeVelocity => default;
-        public Vector3 impulse => default;
         public int contactCount => 0;
         public ContactPoint[] contacts => Array.Empty<ContactPoint>();
 
@@ -61,15 +55,10 @@ namespace UnityEngine
 
     public class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
 
-        private static readonly HashSet<(Collider, Collider)> IgnoredPairs = new HashSet<(Collider, Collider)>();
-        private static readonly HashSet<(int, int)> IgnoredLayers = new HashSet<(int, int)>();
-
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers { get; set; } = true;
 
         // Raycast
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity,
@@ -98,15 +87,9 @@ namespace UnityEngine
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
             Array.Empty<RaycastHit>();
 
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Array.Empty<RaycastHit>();
-
         public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results,
             float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
-
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
 
         // SphereCast
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo,
@@ -140,9 +123,6 @@ namespace UnityEngine
             float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
 
-        public static int SphereCastNonAlloc(Ray ray, float radius, RaycastHit[] results, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
-
         // Linecast
         public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => false;
@@ -161,14 +141,6 @@ namespace UnityEngine
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
 
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents) => Array.Empty<Collider>();
-
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation,
-            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            Array.Empty<Collider>();
-
-        public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results) => 0;
-
         public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation,
             int mask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
 
@@ -181,46 +153,10 @@ namespace UnityEngine
         public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => false;
 
-        public static bool CheckBox(Vector3 center, Vector3 halfExtents) => false;
-
-        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => false;
-
-        // Kept for asking back; nothing collides anyway.
+        // Nothing collides here, so there is nothing to ignore.
         public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
         {
-            if (collider1 == null || collider2 == null)
-                return;
-            if (ignore)
-            {
-                IgnoredPairs.Add((collider1, collider2));
-                IgnoredPairs.Add((collider2, collider1));
-            }
-            else
-            {
-                IgnoredPairs.Remove((collider1, collider2));
-                IgnoredPairs.Remove((collider2, collider1));
-            }
         }
-
-        public static bool GetIgnoreCollision(Collider collider1, Collider collider2) =>
-            IgnoredPairs.Contains((collider1, collider2));
-
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-        {
-            if (ignore)
-            {
-                IgnoredLayers.Add((layer1, layer2));
-                IgnoredLayers.Add((layer2, layer1));
-            }
-            else
-            {
-                IgnoredLayers.Remove((layer1, layer2));
-                IgnoredLayers.Remove((layer2, layer1));
-            }
-        }
-
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => IgnoredLayers.Contains((layer1, layer2));
 
         // Nothing to bring up to date: there is no physics scene.
         public static void SyncTransforms()

@@ -91,17 +91,12 @@ namespace UnityEngine
             result.AddRange(_sharedMaterials);
         }
 
-        public bool HasPropertyBlock() => _block != null && !_block.isEmpty;
-
         public void GetPropertyBlock(MaterialPropertyBlock properties)
         {
             properties.Values.Clear();
             if (_block != null)
                 properties.Values.CopyFrom(_block.Values);
         }
-
-        public void GetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) =>
-            GetPropertyBlock(properties);
 
         public void SetPropertyBlock(MaterialPropertyBlock properties)
         {
@@ -149,7 +144,6 @@ namespace UnityEngine
 
         public Mesh sharedMesh { get; set; }
         public Transform rootBone { get; set; }
-        public Transform[] bones { get; set; } = Array.Empty<Transform>();
         public bool updateWhenOffscreen { get; set; }
 
         public override Bounds localBounds => sharedMesh != null ? sharedMesh.bounds : default;
@@ -165,7 +159,6 @@ namespace UnityEngine
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }
-        public bool flipY { get; set; }
 
         public override Bounds localBounds => sprite != null ? sprite.bounds : default;
     }
@@ -174,11 +167,8 @@ namespace UnityEngine
     {
         private Vector3[] _positions = Array.Empty<Vector3>();
 
-        public bool useWorldSpace { get; set; } = true;
-        public bool loop { get; set; }
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public Gradient colorGradient { get; set; } = new Gradient();
@@ -194,9 +184,6 @@ namespace UnityEngine
             if (index >= 0 && index < _positions.Length)
                 _positions[index] = position;
         }
-
-        public Vector3 GetPosition(int index) =>
-            index >= 0 && index < _positions.Length ? _positions[index] : Vector3.zero;
 
         public void SetPositions(Vector3[] positions)
         {
@@ -230,6 +217,5 @@ namespace UnityEngine
     public sealed class ParticleSystemRenderer : Renderer
     {
         public ParticleSystemRenderMode renderMode { get; set; } = ParticleSystemRenderMode.Billboard;
-        public Mesh mesh { get; set; }
     }
 }

@@ -29,13 +29,13 @@ namespace UnityEngine.Rendering
         private readonly int _nameId;
         private readonly Texture _texture;
 
-        public RenderTargetIdentifier(int nameID)
+        private RenderTargetIdentifier(int nameID)
         {
             _nameId = nameID;
             _texture = null;
         }
 
-        public RenderTargetIdentifier(Texture texture)
+        private RenderTargetIdentifier(Texture texture)
         {
             _nameId = 0;
             _texture = texture;
@@ -46,10 +46,8 @@ namespace UnityEngine.Rendering
     }
 
     // Records nothing: no command is ever executed here.
-    public class CommandBuffer : IDisposable
+    public class CommandBuffer
     {
-        public string name { get; set; } = string.Empty;
-
         public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest)
         {
         }
@@ -65,10 +63,6 @@ namespace UnityEngine.Rendering
 
         public void RequestAsyncReadback(Texture src, int mipIndex, TextureFormat dstFormat,
             Action<AsyncGPUReadbackRequest> callback)
-        {
-        }
-
-        public void Dispose()
         {
         }
     }
@@ -130,7 +124,6 @@ namespace UnityEngine.Rendering
 
     public class VolumeComponent : ScriptableObject
     {
-        public bool active { get; set; } = true;
     }
 
     public class VolumeParameter<T>

@@ -132,13 +132,6 @@ namespace UnityEngine
             return true;
         }
 
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            this.format = format;
-            Allocate(width, height);
-            return true;
-        }
-
         public bool Resize(int width, int height) => Reinitialize(width, height);
 
         public Color GetPixel(int x, int y)
@@ -184,15 +177,6 @@ namespace UnityEngine
                 throw new ArgumentException("Array size must be at least width*height");
             for (var i = 0; i < colors.Length; i++)
                 _pixels[i] = Quantize(colors[i]);
-        }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            if (colors == null || colors.Length < blockWidth * blockHeight)
-                throw new ArgumentException("Array size must be at least width*height");
-            for (var row = 0; row < blockHeight; row++)
-            for (var column = 0; column < blockWidth; column++)
-                SetPixel(x + column, y + row, colors[row * blockWidth + column]);
         }
 
         public void SetPixels32(Color32[] colors)

@@ -34,8 +34,6 @@ namespace UnityEngine.Video
         public double length => clip != null ? clip.length : 0d;
         public bool isPlaying => false;
         public bool isPrepared => false;
-        public bool isLooping { get; set; }
-        public bool playOnAwake { get; set; } = true;
 
         // Nothing is decoded or shown here.
         public void Play()
@@ -58,8 +56,5 @@ namespace UnityEngine.Video
             _targets.TryGetValue(trackIndex, out var source) ? source : null;
 
         public void SetDirectAudioVolume(ushort trackIndex, float volume) => _directVolumes[trackIndex] = volume;
-
-        public float GetDirectAudioVolume(ushort trackIndex) =>
-            _directVolumes.TryGetValue(trackIndex, out var volume) ? volume : 1f;
     }
 }
