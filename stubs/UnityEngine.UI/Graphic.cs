@@ -3,10 +3,11 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [DisallowMultipleComponent]
+    [RequireComponent(typeof(RectTransform))]
+    [RequireComponent(typeof(CanvasRenderer))]
     public abstract class Graphic : UIBehaviour
     {
-        private static Texture2D s_WhiteTextureValue;
-
         [SerializeField]
         private Color m_Color = Color.white;
 
@@ -16,7 +17,7 @@ namespace UnityEngine.UI
         [SerializeField]
         protected Material m_Material;
 
-        public static Texture2D s_WhiteTexture => s_WhiteTextureValue ??= Texture2D.whiteTexture;
+        protected static Texture2D s_WhiteTexture => Texture2D.whiteTexture;
 
         public virtual Color color
         {
