@@ -1,6 +1,20 @@
-// Stand-in for engine namespaces the game names in usings but takes no type from (UnityEngine.Playables,
-// UnityEngine.Windows): each holds one internal marker so the namespace exists.
+// Stand-in for engine namespaces the game names in usings but takes no type from (UnityEngine.Audio,
+// UnityEngine.Playables, UnityEngine.Pool, UnityEngine.Windows): each holds one internal marker so the namespace exists.
+namespace UnityEngine.Audio
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
 namespace UnityEngine.Playables
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace UnityEngine.Pool
 {
     internal static class NamespaceMarker
     {

@@ -10,7 +10,7 @@ namespace UnityEngine
     {
         private Material[] _sharedMaterials = Array.Empty<Material>();
         private bool _instanced;
-        private MaterialPropertyBlock _block;
+        private readonly Dictionary<int, MaterialPropertyBlock> _blocks = new Dictionary<int, MaterialPropertyBlock>();
 
         public bool enabled { get; set; } = true;
         public bool isVisible => false;
@@ -91,26 +91,29 @@ namespace UnityEngine
             result.AddRange(_sharedMaterials);
         }
 
-        public void GetPropertyBlock(MaterialPropertyBlock properties)
+        // Renderer-wide block under -1, per-material blocks under their index.
+        public void GetPropertyBlock(MaterialPropertyBlock properties) => GetPropertyBlock(properties, -1);
+
+        public void GetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
         {
             properties.Values.Clear();
-            if (_block != null)
-                properties.Values.CopyFrom(_block.Values);
+            if (_blocks.TryGetValue(materialIndex, out var block))
+                properties.Values.CopyFrom(block.Values);
         }
 
-        public void SetPropertyBlock(MaterialPropertyBlock properties)
+        public void SetPropertyBlock(MaterialPropertyBlock properties) => SetPropertyBlock(properties, -1);
+
+        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
         {
             if (properties == null)
             {
-                _block = null;
+                _blocks.Remove(materialIndex);
                 return;
             }
-            _block ??= new MaterialPropertyBlock();
-            _block.Values.CopyFrom(properties.Values);
+            if (!_blocks.TryGetValue(materialIndex, out var block))
+                _blocks[materialIndex] = block = new MaterialPropertyBlock();
+            block.Values.CopyFrom(properties.Values);
         }
-
-        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) =>
-            SetPropertyBlock(properties);
 
         // Local bounds of what it would draw; no mesh means an empty box at the origin.
         public virtual Bounds localBounds
