@@ -123,6 +123,9 @@ namespace FlowCanvas
 
         public override object objectValue => value;
 
+        // Not connected and still holding the type's default value.
+        public bool isDefaultValue => source == null && EqualityComparer<T>.Default.Equals(_value, default);
+
         public ValueInput<T> SetDefaultAndSerializedValue(T defaultValue)
         {
             _value = defaultValue;

@@ -108,11 +108,8 @@ namespace Rewired
             public string message { get; }
         }
 
-        private static readonly HashSet<KeyCode> ModifierKeys = new HashSet<KeyCode>
-        {
-            KeyCode.LeftShift, KeyCode.RightShift, KeyCode.LeftControl, KeyCode.RightControl,
-            KeyCode.LeftAlt, KeyCode.RightAlt, KeyCode.LeftCommand, KeyCode.RightCommand,
-        };
+        // Unity's shift, control, alt and command key codes (303-310).
+        private static bool IsModifierKey(KeyCode key) => (int)key >= 303 && (int)key <= 310;
 
         private Context _context;
         private float _startTime;
@@ -189,7 +186,7 @@ namespace Rewired
                 {
                     continue;
                 }
-                if (ModifierKeys.Contains(key) && !options.allowKeyboardModifierKeyAsPrimary)
+                if (IsModifierKey(key) && !options.allowKeyboardModifierKeyAsPrimary)
                 {
                     continue;
                 }
