@@ -46,7 +46,47 @@ namespace Rewired
             {
                 return elementName;
             }
-            return type == ControllerType.Keyboard ? (keyCode != KeyCode.None ? keyCode : (KeyCode)elementIdentifierId).ToString() : "Element " + elementIdentifierId;
+            return type == ControllerType.Keyboard ? KeyName(keyCode != KeyCode.None ? keyCode : (KeyCode)elementIdentifierId) : "Element " + elementIdentifierId;
+        }
+
+        // Unity key code numbers: letters 97-122, digits 48-57, F1-F15 282-296, arrows 273-276,
+        // modifiers 303-310.
+        private static string KeyName(KeyCode key)
+        {
+            var code = (int)key;
+            if (code >= 97 && code <= 122)
+            {
+                return ((char)(code - 32)).ToString();
+            }
+            if (code >= 48 && code <= 57)
+            {
+                return ((char)code).ToString();
+            }
+            if (code >= 282 && code <= 296)
+            {
+                return "F" + (code - 281);
+            }
+            switch (code)
+            {
+                case 8: return "Backspace";
+                case 9: return "Tab";
+                case 13: return "Return";
+                case 27: return "Escape";
+                case 32: return "Space";
+                case 273: return "Up Arrow";
+                case 274: return "Down Arrow";
+                case 275: return "Right Arrow";
+                case 276: return "Left Arrow";
+                case 303: return "Right Shift";
+                case 304: return "Left Shift";
+                case 305: return "Right Control";
+                case 306: return "Left Control";
+                case 307: return "Right Alt";
+                case 308: return "Left Alt";
+                case 309: return "Right Command";
+                case 310: return "Left Command";
+            }
+            return System.Enum.IsDefined(typeof(KeyCode), key) ? key.ToString() : "Key " + code;
         }
     }
 
