@@ -48,7 +48,6 @@ namespace FMOD.Studio
             public bool Paused;
             public bool Released;
             public float Volume = 1f;
-            public float Pitch = 1f;
             public int TimelinePosition;
             public ATTRIBUTES_3D Attributes;
             public readonly Dictionary<string, float> Parameters = new Dictionary<string, float>();
@@ -60,7 +59,6 @@ namespace FMOD.Studio
             public string Path;
             public float Volume = 1f;
             public bool Mute;
-            public bool Paused;
         }
 
         private static long _nextHandle = 1;
@@ -231,11 +229,6 @@ namespace FMOD.Studio
             return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
         }
 
-        public RESULT getLength(out int length)
-        {
-            length = 0;
-            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
     }
 
     public struct EventInstance
@@ -333,24 +326,6 @@ namespace FMOD.Studio
             return RESULT.OK;
         }
 
-        public RESULT getVolume(out float volume)
-        {
-            var s = State;
-            volume = s?.Volume ?? 0f;
-            return s != null ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
-
-        public RESULT setPitch(float pitch)
-        {
-            var s = State;
-            if (s == null)
-            {
-                return RESULT.ERR_INVALID_HANDLE;
-            }
-            s.Pitch = pitch;
-            return RESULT.OK;
-        }
-
         public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false)
         {
             var s = State;
@@ -398,13 +373,6 @@ namespace FMOD.Studio
             }
             s.Attributes = attributes;
             return RESULT.OK;
-        }
-
-        public RESULT get3DAttributes(out ATTRIBUTES_3D attributes)
-        {
-            var s = State;
-            attributes = s?.Attributes ?? default;
-            return s != null ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
         }
 
         public RESULT setTimelinePosition(int position)
@@ -497,24 +465,6 @@ namespace FMOD.Studio
         {
             var s = State;
             mute = s != null && s.Mute;
-            return s != null ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
-
-        public RESULT setPaused(bool paused)
-        {
-            var s = State;
-            if (s == null)
-            {
-                return RESULT.ERR_INVALID_HANDLE;
-            }
-            s.Paused = paused;
-            return RESULT.OK;
-        }
-
-        public RESULT getPaused(out bool paused)
-        {
-            var s = State;
-            paused = s != null && s.Paused;
             return s != null ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
         }
 

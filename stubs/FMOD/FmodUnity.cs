@@ -221,8 +221,6 @@ namespace FMODUnity
 
         public bool IsActive { get; private set; }
 
-        public EventInstance EventInstance => _instance;
-
         public EventDescription EventDescription
         {
             get
