@@ -100,7 +100,7 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public Scene scene => Engine.SceneFromHandle != null ? Engine.SceneFromHandle(m_SceneHandle) : default(Scene);
+        public Scene scene => new Scene(m_SceneHandle);
 
         public bool CompareTag(string tag)
         {
@@ -415,6 +415,23 @@ namespace UnityEngine
             }
 
             return null;
+        }
+
+        // Makes the object with a mesh filter, a renderer and the matching collider (no mesh data here).
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            string collider = type == PrimitiveType.Sphere ? "SphereCollider" : type == PrimitiveType.Capsule ? "CapsuleCollider" : type == PrimitiveType.Cube ? "BoxCollider" : "MeshCollider";
+            foreach (string name in new[] { "UnityEngine.MeshFilter", "UnityEngine.MeshRenderer", "UnityEngine." + collider })
+            {
+                Type t = typeof(GameObject).Assembly.GetType(name);
+                if (t != null)
+                {
+                    go.AddComponent(t);
+                }
+            }
+
+            return go;
         }
 
         // Finding objects by name and tag

@@ -178,7 +178,7 @@ namespace UnityEngine
 
             if (go != null)
             {
-                go.transform.root.gameObject.SetSceneHandleRecursive(Engine.DontDestroyOnLoadHandle);
+                go.transform.root.gameObject.SetSceneHandleRecursive(SceneManagement.SceneManager.DontDestroyOnLoadScene.handle);
             }
         }
 
@@ -227,6 +227,11 @@ namespace UnityEngine
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
         {
             return ToArray<T>(Sorted(Engine.FindAll(typeof(T), false), sortMode));
+        }
+
+        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
+        {
+            return ToArray<T>(Engine.FindAll(typeof(T), findObjectsInactive == FindObjectsInactive.Include));
         }
 
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
