@@ -47,6 +47,7 @@ namespace UnityEngine
 
         // Stand-in scene member (see the top of this file).
         public static int CurrentSceneHandle;
+        public const int DontDestroyOnLoadHandle = -1;
 
         // Stand-in member: while true, new GameObjects are made as prefabs (see the top of this file).
         public static bool CreatingAssets;

@@ -125,12 +125,7 @@ namespace UnityEngine.SceneManagement
             return handle != 0 && _scenes.TryGetValue(handle, out SceneRecord record) ? record : null;
         }
 
-        // GameObject.scene asks this stand-in for the Scene of a handle, from the moment the assembly loads.
-        [ModuleInitializer]
-        internal static void Connect()
-        {
-            Engine.SceneFromHandle = handle => new Scene(handle);
-        }
+        internal static Scene DontDestroyOnLoadScene => new Scene(Engine.DontDestroyOnLoadHandle);
 
         internal static string PathOf(int buildIndex)
         {
