@@ -162,7 +162,17 @@ namespace UnityEngine
             }
 
             Engine.AddRequiredComponents(this, componentType);
-            Component c = Engine.CreateComponent(componentType);
+            Component c;
+            try
+            {
+                c = Engine.CreateComponent(componentType);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                return null;
+            }
+
             c.m_GameObject = this;
             m_Components.Add(c);
             if (activeInHierarchy)
