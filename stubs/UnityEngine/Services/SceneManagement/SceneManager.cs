@@ -64,6 +64,7 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
         {
+            ForgetIfReset();
             if (CheckIndex(sceneBuildIndex, sceneBuildIndex.ToString()))
             {
                 Engine.Post(() => Load(sceneBuildIndex, mode));
@@ -72,6 +73,7 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
+            ForgetIfReset();
             int index = IndexOf(sceneName);
             if (CheckIndex(index, sceneName))
             {
