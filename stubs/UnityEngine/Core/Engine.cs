@@ -18,11 +18,13 @@
 // first scene is loaded.
 //
 // Scenes (stand-in members for the SceneManagement stand-in): every GameObject has a scene handle. New root objects
-// take CurrentSceneHandle, children take their parent's, DontDestroyOnLoad moves a root to DontDestroyOnLoadHandle.
-// SceneFromHandle turns a handle into a Scene for GameObject.scene (the SceneManager stand-in sets it; Reset keeps it).
-// AllRootObjects lists the live root objects of every scene; GetSceneHandle/SetSceneHandle read and move them.
-// Prefabs (assets): CreatePrefab makes an object that is in no scene, never active in the hierarchy (so its scripts
-// get no messages) and not found by Find*; Instantiate of it makes a normal live copy.
+// take CurrentSceneHandle, children take their parent's, DontDestroyOnLoad moves a root to the SceneManager's
+// DontDestroyOnLoad scene. AllRootObjects lists the live root objects of every scene; GetSceneHandle/SetSceneHandle
+// read and move them. Reset also clears the SceneManager's loaded scenes (its registered builders stay).
+// Prefabs (assets): CreatePrefab (or new GameObject while CreatingAssets is true, e.g. for a prefab's children) makes
+// an object that is in no scene, never active in the hierarchy (so its scripts get no messages) and not found by
+// Find*; Instantiate of it makes a normal live copy.
+// Quit() sends OnApplicationQuit to the live scripts (the start calls it when the program ends).
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -43,12 +45,11 @@ namespace UnityEngine
         public static event Action OnLateUpdate;
         public static event Action OnEndOfFrame;
 
-        // Stand-in scene members (see the top of this file).
-        public const int DontDestroyOnLoadHandle = -1;
+        // Stand-in scene member (see the top of this file).
         public static int CurrentSceneHandle;
-        public static Func<int, Scene> SceneFromHandle;
 
-        internal static bool CreatingAssets;
+        // Stand-in member: while true, new GameObjects are made as prefabs (see the top of this file).
+        public static bool CreatingAssets;
 
         private const int WaitFrame = 0;
         private const int WaitSeconds = 1;
@@ -124,11 +125,10 @@ namespace UnityEngine
         public static void RunFor(float seconds)
         {
             double end = Time.s_UnscaledTime + seconds - 1e-6;
-            do
+            while (Time.s_UnscaledTime < end)
             {
                 RunFrame();
             }
-            while (Time.s_UnscaledTime < end);
         }
 
         private static void RunFrame()
@@ -244,6 +244,7 @@ namespace UnityEngine
             {
             }
 
+            SceneManager.ResetState();
             OnFixedUpdate = null;
             OnUpdate = null;
             OnLateUpdate = null;

@@ -10,7 +10,7 @@ namespace UnityEngine
     {
         private Material[] _sharedMaterials = Array.Empty<Material>();
         private bool _instanced;
-        private MaterialPropertyBlock _block;
+        private readonly Dictionary<int, MaterialPropertyBlock> _blocks = new Dictionary<int, MaterialPropertyBlock>();
 
         public bool enabled { get; set; } = true;
         public bool isVisible => false;
@@ -91,31 +91,29 @@ namespace UnityEngine
             result.AddRange(_sharedMaterials);
         }
 
-        public bool HasPropertyBlock() => _block != null && !_block.isEmpty;
+        // Renderer-wide block under -1, per-material blocks under their index.
+        public void GetPropertyBlock(MaterialPropertyBlock properties) => GetPropertyBlock(properties, -1);
 
-        public void GetPropertyBlock(MaterialPropertyBlock properties)
+        public void GetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
         {
             properties.Values.Clear();
-            if (_block != null)
-                properties.Values.CopyFrom(_block.Values);
+            if (_blocks.TryGetValue(materialIndex, out var block))
+                properties.Values.CopyFrom(block.Values);
         }
 
-        public void GetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) =>
-            GetPropertyBlock(properties);
+        public void SetPropertyBlock(MaterialPropertyBlock properties) => SetPropertyBlock(properties, -1);
 
-        public void SetPropertyBlock(MaterialPropertyBlock properties)
+        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
         {
             if (properties == null)
             {
-                _block = null;
+                _blocks.Remove(materialIndex);
                 return;
             }
-            _block ??= new MaterialPropertyBlock();
-            _block.Values.CopyFrom(properties.Values);
+            if (!_blocks.TryGetValue(materialIndex, out var block))
+                _blocks[materialIndex] = block = new MaterialPropertyBlock();
+            block.Values.CopyFrom(properties.Values);
         }
-
-        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) =>
-            SetPropertyBlock(properties);
 
         // Local bounds of what it would draw; no mesh means an empty box at the origin.
         public virtual Bounds localBounds
@@ -149,7 +147,6 @@ namespace UnityEngine
 
         public Mesh sharedMesh { get; set; }
         public Transform rootBone { get; set; }
-        public Transform[] bones { get; set; } = Array.Empty<Transform>();
         public bool updateWhenOffscreen { get; set; }
 
         public override Bounds localBounds => sharedMesh != null ? sharedMesh.bounds : default;
@@ -165,7 +162,6 @@ namespace UnityEngine
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }
-        public bool flipY { get; set; }
 
         public override Bounds localBounds => sprite != null ? sprite.bounds : default;
     }
@@ -174,11 +170,8 @@ namespace UnityEngine
     {
         private Vector3[] _positions = Array.Empty<Vector3>();
 
-        public bool useWorldSpace { get; set; } = true;
-        public bool loop { get; set; }
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public Gradient colorGradient { get; set; } = new Gradient();
@@ -194,9 +187,6 @@ namespace UnityEngine
             if (index >= 0 && index < _positions.Length)
                 _positions[index] = position;
         }
-
-        public Vector3 GetPosition(int index) =>
-            index >= 0 && index < _positions.Length ? _positions[index] : Vector3.zero;
 
         public void SetPositions(Vector3[] positions)
         {
@@ -230,6 +220,5 @@ namespace UnityEngine
     public sealed class ParticleSystemRenderer : Renderer
     {
         public ParticleSystemRenderMode renderMode { get; set; } = ParticleSystemRenderMode.Billboard;
-        public Mesh mesh { get; set; }
     }
 }
