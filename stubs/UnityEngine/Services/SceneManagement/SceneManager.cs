@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.SceneManagement.SceneManager (Unity engine): scenes are made by builders the start registers, in build order.
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
@@ -29,13 +28,13 @@ namespace UnityEngine.SceneManagement
         private static readonly List<(string Name, Action<Scene> Build)> _buildScenes = new List<(string, Action<Scene>)>();
         private static readonly Dictionary<int, SceneRecord> _scenes = new Dictionary<int, SceneRecord>();
         private static readonly List<Pending> _queue = new List<Pending>();
+        // The scene that DontDestroyOnLoad moves objects to; it is never unloaded.
         private static readonly SceneRecord DontDestroyOnLoad = new SceneRecord
         {
-            Handle = Engine.DontDestroyOnLoadHandle, Name = "DontDestroyOnLoad", Path = "", BuildIndex = -1, IsLoaded = true
+            Handle = -1, Name = "DontDestroyOnLoad", Path = "", BuildIndex = -1, IsLoaded = true
         };
         private static int _nextHandle = 1;
         private static int _activeHandle;
-        private static bool _building;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
@@ -56,15 +55,10 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        public static Scene GetActiveScene()
-        {
-            ForgetIfReset();
-            return new Scene(_activeHandle);
-        }
+        public static Scene GetActiveScene() => new Scene(_activeHandle);
 
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
         {
-            ForgetIfReset();
             if (CheckIndex(sceneBuildIndex, sceneBuildIndex.ToString()))
             {
                 Engine.Post(() => Load(sceneBuildIndex, mode));
@@ -73,7 +67,6 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
-            ForgetIfReset();
             int index = IndexOf(sceneName);
             if (CheckIndex(index, sceneName))
             {
@@ -120,32 +113,18 @@ namespace UnityEngine.SceneManagement
 
         internal static SceneRecord Record(int handle)
         {
-            if (handle == Engine.DontDestroyOnLoadHandle)
+            if (handle == DontDestroyOnLoad.Handle)
             {
                 return DontDestroyOnLoad;
             }
             return handle != 0 && _scenes.TryGetValue(handle, out SceneRecord record) ? record : null;
         }
 
-        // GameObject.scene asks this stand-in for the Scene of a handle, from the moment the assembly loads.
-        [ModuleInitializer]
-        internal static void Connect()
-        {
-            Engine.SceneFromHandle = handle => new Scene(handle);
-        }
+        internal static Scene DontDestroyOnLoadScene => new Scene(DontDestroyOnLoad.Handle);
 
         internal static string PathOf(int buildIndex)
         {
             return buildIndex >= 0 && buildIndex < _buildScenes.Count ? "Assets/Scenes/" + _buildScenes[buildIndex].Name + ".unity" : "";
-        }
-
-        // Engine.Reset destroys every object and puts new ones in no scene: the scenes that held them are gone too.
-        private static void ForgetIfReset()
-        {
-            if (_activeHandle != 0 && Engine.CurrentSceneHandle == 0 && !_building)
-            {
-                ResetState();
-            }
         }
 
         // Forgets loaded scenes and pending operations (Engine.Reset); the registered builders stay.
@@ -193,7 +172,6 @@ namespace UnityEngine.SceneManagement
 
         private static AsyncOperation Enqueue(Pending pending)
         {
-            ForgetIfReset();
             pending.Operation = new AsyncOperation();
             pending.RequestFrame = Time.frameCount;
             _queue.Add(pending);
@@ -256,7 +234,6 @@ namespace UnityEngine.SceneManagement
                 _activeHandle = record.Handle;
             }
             Engine.CurrentSceneHandle = record.Handle;
-            _building = true;
             try
             {
                 _buildScenes[buildIndex].Build?.Invoke(scene);
@@ -267,7 +244,6 @@ namespace UnityEngine.SceneManagement
             }
             finally
             {
-                _building = false;
                 Engine.CurrentSceneHandle = _activeHandle;
             }
             sceneLoaded?.Invoke(scene, mode);
