@@ -10,6 +10,9 @@ namespace UnityEngine
 
         private static string _dataFolder;
 
+        [ThreadStatic]
+        private static bool _raising;
+
         public static event LogCallback logMessageReceived;
         public static event Func<bool> wantsToQuit;
         public static event Action quitting;
@@ -27,7 +30,8 @@ namespace UnityEngine
         // The player's install folder, inside the data folder so that runs don't touch each other.
         public static string dataPath => Path.Combine(DataFolder, "Game_Data");
 
-        // Stand-in: chooses the folder that holds persistent data and PlayerPrefs (created if missing).
+        // Stand-in: chooses the folder that holds persistent data and PlayerPrefs (created if missing);
+        // a run starts with it, so a quit asked for by an earlier run no longer stands.
         public static void SetDataFolder(string path)
         {
             string full = Path.GetFullPath(path);
@@ -79,10 +83,12 @@ namespace UnityEngine
         internal static void RaiseLogMessage(string condition, string stackTrace, LogType type)
         {
             LogCallback callback = logMessageReceived;
-            if (callback == null)
+            // A message logged by a handler itself reaches the console only, so handlers can't recurse.
+            if (callback == null || _raising)
             {
                 return;
             }
+            _raising = true;
             try
             {
                 callback(condition, stackTrace, type);
@@ -90,6 +96,10 @@ namespace UnityEngine
             catch (Exception e)
             {
                 Console.Out.WriteLine("[Error] Application.logMessageReceived handler failed: " + e);
+            }
+            finally
+            {
+                _raising = false;
             }
         }
     }
