@@ -31,7 +31,7 @@ namespace UnityEngine.SceneManagement
         // The scene that DontDestroyOnLoad moves objects to; it is never unloaded.
         private static readonly SceneRecord DontDestroyOnLoad = new SceneRecord
         {
-            Handle = -1, Name = "DontDestroyOnLoad", Path = "", BuildIndex = -1, IsLoaded = true
+            Handle = Engine.DontDestroyOnLoadHandle, Name = "DontDestroyOnLoad", Path = "", BuildIndex = -1, IsLoaded = true
         };
         private static int _nextHandle = 1;
         private static int _activeHandle;
@@ -120,7 +120,7 @@ namespace UnityEngine.SceneManagement
             return handle != 0 && _scenes.TryGetValue(handle, out SceneRecord record) ? record : null;
         }
 
-        internal static Scene DontDestroyOnLoadScene => new Scene(DontDestroyOnLoad.Handle);
+        internal static Scene DontDestroyOnLoadScene => new Scene(Engine.DontDestroyOnLoadHandle);
 
         internal static string PathOf(int buildIndex)
         {
