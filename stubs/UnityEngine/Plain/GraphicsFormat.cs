@@ -4,13 +4,13 @@ namespace UnityEngine.Experimental.Rendering
     public enum GraphicsFormat
     {
         None = 0,
-        R8G8B8_SRGB = 29,
-        R8G8B8_UNorm = 30,
-        R8G8B8A8_SRGB = 8,
-        R8G8B8A8_UNorm = 4,
-        B8G8R8A8_SRGB = 88,
-        B8G8R8A8_UNorm = 87,
-        R16G16B16A16_SFloat = 48,
-        R32G32B32A32_SFloat = 52
+        R8G8B8_SRGB,
+        R8G8B8_UNorm,
+        R8G8B8A8_SRGB,
+        R8G8B8A8_UNorm,
+        B8G8R8A8_SRGB,
+        B8G8R8A8_UNorm,
+        R16G16B16A16_SFloat,
+        R32G32B32A32_SFloat
     }
 }

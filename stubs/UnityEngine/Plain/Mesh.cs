@@ -40,7 +40,11 @@ namespace UnityEngine
                 foreach (var index in list)
                 {
                     if (index < 0 || index >= _vertices.Length)
-                        throw new ArgumentException("Mesh.triangles: some indices are referencing out of bounds vertices.");
+                    {
+                        // As Unity: an error is logged and the triangles stay as they were.
+                        Debug.LogError("Failed setting triangles. Some indices are referencing out of bounds vertices.");
+                        return;
+                    }
                 }
                 _triangles = (int[])list.Clone();
             }

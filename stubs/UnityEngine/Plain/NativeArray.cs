@@ -44,12 +44,12 @@ namespace Unity.Collections
             set => Items[index] = value;
         }
 
-        private T[] Items => _items ?? throw new ObjectDisposedException("The NativeArray has been deallocated.");
+        private T[] Items => _items ?? throw new InvalidOperationException("The NativeArray has been deallocated.");
 
         public void Dispose()
         {
             if (_items == null)
-                throw new ObjectDisposedException("The NativeArray has been deallocated.");
+                throw new InvalidOperationException("The NativeArray has been deallocated.");
             _items = null;
         }
 
