@@ -1,6 +1,4 @@
-// Stand-in for UnityEngine.Animator and the animation types (Unity engine): the animator keeps its parameters
-// and the state last played per layer; there is no controller graph here, so no clip runs, no transition
-// happens and time does not move through a state.
+// Stand-in for UnityEngine.Animator and the animation types (Unity engine): the animator keeps its parameters and the state last played per layer; there is no controller graph here, so no clip runs, no transition happens and time does not move through a state.
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.AudioSource and AudioClip (Unity engine): the source keeps its clip and settings;
-// no sound is played, so it is never playing.
+// Stand-in for UnityEngine.AudioSource and AudioClip (Unity engine): the source keeps its clip and settings; no sound is played, so it is never playing.
 namespace UnityEngine
 {
     public sealed class AudioClip : Object

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Collider and its kinds, CharacterController and PhysicsMaterial (Unity engine): shapes
-// keep their sizes, give real bounds and closest points from their transform; nothing ever collides.
+// Stand-in for UnityEngine.Collider and its kinds, CharacterController and PhysicsMaterial (Unity engine): shapes keep their sizes, give real bounds and closest points from their transform; nothing ever collides.
 using System;
 
 namespace UnityEngine

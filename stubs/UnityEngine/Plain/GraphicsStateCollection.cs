@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Rendering.GraphicsStateCollection (Unity engine): records no GPU state, so a
-// warm-up has nothing to do and nothing is saved.
+// Stand-in for UnityEngine.Rendering.GraphicsStateCollection (Unity engine): records no GPU state, so a warm-up has nothing to do and nothing is saved.
 namespace UnityEngine.Rendering
 {
     public class GraphicsStateCollection : Object

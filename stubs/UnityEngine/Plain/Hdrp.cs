@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Rendering.HighDefinition (HDRP): components and volume overrides keep their values;
-// nothing is rendered.
+// Stand-in for UnityEngine.Rendering.HighDefinition (HDRP): components and volume overrides keep their values; nothing is rendered.
 namespace UnityEngine.Rendering.HighDefinition
 {
     public class DecalProjector : MonoBehaviour

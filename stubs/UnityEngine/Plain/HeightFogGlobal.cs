@@ -1,5 +1,4 @@
-// Stand-in for Boxophobic.AtmosphericHeightFog.HeightFogGlobal (Atmospheric Height Fog asset): keeps its camera;
-// draws no fog.
+// Stand-in for Boxophobic.AtmosphericHeightFog.HeightFogGlobal (Atmospheric Height Fog asset): keeps its camera; draws no fog.
 namespace Boxophobic.AtmosphericHeightFog
 {
     public class HeightFogGlobal : UnityEngine.MonoBehaviour

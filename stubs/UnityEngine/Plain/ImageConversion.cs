@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.ImageConversion (Unity engine): real PNG encoding (8-bit RGBA) and decoding of
-// plain 8-bit RGB/RGBA PNGs (others give false); JPG/EXR are not done.
+// Stand-in for UnityEngine.ImageConversion (Unity engine): real PNG encoding (8-bit RGBA) and decoding of plain 8-bit RGB/RGBA PNGs (others give false); JPG/EXR are not done.
 using System;
 using System.IO;
 using System.IO.Compression;

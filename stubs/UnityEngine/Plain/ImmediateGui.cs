@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine's immediate-mode drawing (GUI, GUIStyle, GUIContent, GUIUtility, Gizmos, GL, Graphics)
-// (Unity engine): nothing is drawn and no GUI control is ever clicked; set values are kept.
+// Stand-in for UnityEngine's immediate-mode drawing (GUI, GUIStyle, GUIContent, GUIUtility, Gizmos, GL, Graphics) (Unity engine): nothing is drawn and no GUI control is ever clicked; set values are kept.
 namespace UnityEngine
 {
     public class GUIContent

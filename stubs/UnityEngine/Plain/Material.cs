@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Material, MaterialPropertyBlock, Shader and ComputeShader (Unity engine): they keep the
-// values they are given, by property id; nothing is drawn or dispatched.
+// Stand-in for UnityEngine.Material, MaterialPropertyBlock, Shader and ComputeShader (Unity engine): they keep the values they are given, by property id; nothing is drawn or dispatched.
 using System.Collections.Generic;
 
 namespace UnityEngine

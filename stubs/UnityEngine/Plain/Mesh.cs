@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Mesh, MeshFilter and Sprite (Unity engine): meshes keep their arrays and compute
-// bounds and normals for real; nothing is uploaded or drawn.
+// Stand-in for UnityEngine.Mesh, MeshFilter and Sprite (Unity engine): meshes keep their arrays and compute bounds and normals for real; nothing is uploaded or drawn.
 using System;
 using System.Collections.Generic;
 

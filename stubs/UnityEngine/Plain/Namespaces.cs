@@ -1,5 +1,4 @@
-// Stand-in for engine namespaces the game names in usings but takes no type from (UnityEngine.Audio,
-// UnityEngine.Playables, UnityEngine.Pool, UnityEngine.Windows): each holds one internal marker so the namespace exists.
+// Stand-in for engine namespaces the game names in usings but takes no type from (UnityEngine.Audio, UnityEngine.Playables, UnityEngine.Pool, UnityEngine.Windows): each holds one internal marker so the namespace exists.
 namespace UnityEngine.Audio
 {
     internal static class NamespaceMarker

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.AI (Unity engine): no navmesh can be baked here, so sampling, path and ray queries
-// find nothing, agents are never on a navmesh, and builds give empty data; settings are kept.
+// Stand-in for UnityEngine.AI (Unity engine): no navmesh can be baked here, so sampling, path and ray queries find nothing, agents are never on a navmesh, and builds give empty data; settings are kept.
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,4 @@
-// Stand-in for UnityEngine.ParticleSystem (Unity engine): keeps its module settings and whether it plays (a
-// non-looping system ends after its duration and longest lifetime); no particle is ever simulated, so there
-// are none to count, read or collide.
+// Stand-in for UnityEngine.ParticleSystem (Unity engine): keeps its module settings and whether it plays (a non-looping system ends after its duration and longest lifetime); no particle is ever simulated, so there are none to count, read or collide.
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Physics and its query types (Unity engine): there is no collision world here, so
-// every query hits nothing (false, 0 or an empty array); settings are kept.
+// Stand-in for UnityEngine.Physics and its query types (Unity engine): there is no collision world here, so every query hits nothing (false, 0 or an empty array); settings are kept.
 using System;
 
 namespace UnityEngine

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.RectTransformUtility (Unity engine): plain geometry between screen points and
-// rect transforms; with no camera, screen space is world space (an overlay canvas).
+// Stand-in for UnityEngine.RectTransformUtility (Unity engine): plain geometry between screen points and rect transforms; with no camera, screen space is world space (an overlay canvas).
 namespace UnityEngine
 {
     public sealed class RectTransformUtility

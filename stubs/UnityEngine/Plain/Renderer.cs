@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Renderer and its kinds (Unity engine): renderers keep their materials, property
-// blocks and settings; they draw nothing, so none is ever visible.
+// Stand-in for UnityEngine.Renderer and its kinds (Unity engine): renderers keep their materials, property blocks and settings; they draw nothing, so none is ever visible.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;

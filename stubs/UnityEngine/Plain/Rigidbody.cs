@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Rigidbody (Unity engine): keeps its settings; forces change its velocities as the
-// force mode says (no solver: nothing moves the body by itself, nothing collides).
+// Stand-in for UnityEngine.Rigidbody (Unity engine): keeps its settings; forces change its velocities as the force mode says (no solver: nothing moves the body by itself, nothing collides).
 using System;
 
 namespace UnityEngine

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Splines (Unity Splines package): a spline with no knots (none can come from a
-// scene here): it has no length and evaluates to its origin.
+// Stand-in for UnityEngine.Splines (Unity Splines package): a spline with no knots (none can come from a scene here): it has no length and evaluates to its origin.
 using Unity.Mathematics;
 
 namespace UnityEngine.Splines

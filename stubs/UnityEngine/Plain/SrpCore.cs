@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Rendering (Unity engine and SRP core): volumes keep their profiles and parameters;
-// command buffers, capture hooks and GPU readbacks run nothing (no GPU here: readbacks end with an error).
+// Stand-in for UnityEngine.Rendering (Unity engine and SRP core): volumes keep their profiles and parameters; command buffers, capture hooks and GPU readbacks run nothing (no GPU here: readbacks end with an error).
 using System;
 using System.Collections.Generic;
 using Unity.Collections;

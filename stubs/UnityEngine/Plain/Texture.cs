@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Texture, Texture2D and RenderTexture (Unity engine): Texture2D keeps real pixels in
-// memory (no GPU: ReadPixels reads nothing); RenderTexture keeps its settings and holds nothing drawn.
+// Stand-in for UnityEngine.Texture, Texture2D and RenderTexture (Unity engine): Texture2D keeps real pixels in memory (no GPU: ReadPixels reads nothing); RenderTexture keeps its settings and holds nothing drawn.
 using System;
 using UnityEngine.Experimental.Rendering;
 

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Video (Unity engine): the player keeps its clip and settings but plays nothing, so
-// it is never playing and never reaches its loop point.
+// Stand-in for UnityEngine.Video (Unity engine): the player keeps its clip and settings but plays nothing, so it is never playing and never reaches its loop point.
 using System.Collections.Generic;
 
 namespace UnityEngine.Video

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.VFX.VisualEffect (Unity engine): keeps the exposed values it is given; simulates and
-// draws nothing, and a property exists only once a value was set.
+// Stand-in for UnityEngine.VFX.VisualEffect (Unity engine): keeps the exposed values it is given; simulates and draws nothing, and a property exists only once a value was set.
 using System.Collections.Generic;
 
 namespace UnityEngine.VFX
