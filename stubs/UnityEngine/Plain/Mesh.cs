@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Mesh, MeshFilter and Sprite (Unity engine): meshes keep their arrays and compute
-// bounds and normals for real; nothing is uploaded or drawn.
+// Stand-in for UnityEngine.Mesh, MeshFilter and Sprite (Unity engine): meshes keep their arrays and compute bounds and normals for real; nothing is uploaded or drawn.
 using System;
 using System.Collections.Generic;
 
@@ -40,7 +39,11 @@ namespace UnityEngine
                 foreach (var index in list)
                 {
                     if (index < 0 || index >= _vertices.Length)
-                        throw new ArgumentException("Mesh.triangles: some indices are referencing out of bounds vertices.");
+                    {
+                        // As Unity: an error is logged and the triangles stay as they were.
+                        Debug.LogError("Failed setting triangles. Some indices are referencing out of bounds vertices.");
+                        return;
+                    }
                 }
                 _triangles = (int[])list.Clone();
             }
