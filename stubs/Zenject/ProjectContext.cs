@@ -3,7 +3,7 @@
 // "ProjectContext" object and adds the installers to Installers / ScriptableObjectInstallers as the prefab would hold them.
 // Start-up: ScriptableObjectInstallers then Installers are injected and installed in order, queued objects are injected,
 // NonLazy bindings made, the object is switched on (its children's Awake run now), then IInitializable.Initialize runs.
-// IDisposables bound here are disposed when the object is destroyed.
+// IDisposables bound here are disposed on quit or when the object is destroyed.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -59,6 +59,11 @@ namespace Zenject
             Container.ResolveRoots();
             gameObject.SetActive(true);
             Container.InitializeAll();
+        }
+
+        private void OnApplicationQuit()
+        {
+            Container?.DisposeAll();
         }
 
         private void OnDestroy()

@@ -4,7 +4,7 @@
 // their [Inject] members, the SceneContext must wake first. Run(): PreInstall; every MonoBehaviour under the scene's
 // root objects (inactive too, installers excepted) is queued for injection; ScriptableObjectInstallers then Installers
 // are injected and installed; the queued objects are injected, NonLazy bindings made, IInitializable.Initialize
-// called; PostResolve. IDisposables bound here are disposed when the SceneContext is destroyed (scene unload).
+// called; PostResolve. IDisposables bound here are disposed on quit or when the SceneContext is destroyed (scene unload).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -58,6 +58,11 @@ namespace Zenject
             Container.ResolveRoots();
             Container.InitializeAll();
             PostResolve?.Invoke();
+        }
+
+        private void OnApplicationQuit()
+        {
+            Container?.DisposeAll();
         }
 
         private void OnDestroy()
