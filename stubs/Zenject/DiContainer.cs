@@ -462,7 +462,10 @@ namespace Zenject
             if (_resolvedRoots) return;
             _resolvedRoots = true;
             for (int i = 0; i < _injectQueue.Count; i++)
-                LazyInject(_injectQueue[i]);
+            {
+                if (!(_injectQueue[i] is Object unityObject) || unityObject != null)
+                    LazyInject(_injectQueue[i]);
+            }
             _injectQueue.Clear();
             _queued.Clear();
             for (int i = 0; i < _bindings.Count; i++)
