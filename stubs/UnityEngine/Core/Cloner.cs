@@ -236,12 +236,24 @@ namespace UnityEngine
             }
             catch (MissingMethodException)
             {
-                return RuntimeHelpers.GetUninitializedObject(type);
+                return Uninitialized(type);
             }
             catch (TargetInvocationException)
             {
-                return RuntimeHelpers.GetUninitializedObject(type);
+                return Uninitialized(type);
             }
+        }
+
+        private static object Uninitialized(Type type)
+        {
+            object instance = RuntimeHelpers.GetUninitializedObject(type);
+            if (instance is Object o)
+            {
+                o.m_InstanceID = Object.NewInstanceId();
+                o.m_Name = "";
+            }
+
+            return instance;
         }
 
         // Copies the fields of src into dst for the class chain of type, stopping at the engine's base classes.
@@ -445,13 +457,32 @@ namespace UnityEngine
             return instance;
         }
 
+        [ThreadStatic]
+        private static List<Type> s_FillPath;
+
         // Gives a fresh plain object what Unity's deserializer would: no null plain class, list, array or string.
+        // A class already being filled further up is left null (no endless self-nesting).
         private static void FillDefaults(object instance, Type type, int depth)
         {
-            if (depth >= MaxDepth)
+            s_FillPath ??= new List<Type>();
+            if (depth >= MaxDepth || s_FillPath.Contains(type))
             {
                 return;
             }
+
+            s_FillPath.Add(type);
+            try
+            {
+                FillFields(instance, type, depth);
+            }
+            finally
+            {
+                s_FillPath.RemoveAt(s_FillPath.Count - 1);
+            }
+        }
+
+        private static void FillFields(object instance, Type type, int depth)
+        {
 
             for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
             {
@@ -462,7 +493,7 @@ namespace UnityEngine
 
                 foreach (FieldInfo f in FieldsOf(t))
                 {
-                    if (f.GetValue(instance) == null)
+                    if (f.GetValue(instance) == null && !s_FillPath.Contains(f.FieldType))
                     {
                         object value = CreateDefault(f.FieldType, depth);
                         if (value != null)

@@ -1,6 +1,4 @@
-// Stand-in for UnityEngine.Animator and the animation types (Unity engine): the animator keeps its parameters
-// and the state last played per layer; there is no controller graph here, so no clip runs, no transition
-// happens and time does not move through a state.
+// Stand-in for UnityEngine.Animator and the animation types (Unity engine): the animator keeps its parameters and the state last played per layer; there is no controller graph here, so no clip runs, no transition happens and time does not move through a state.
 using System;
 using System.Collections.Generic;
 
@@ -34,8 +32,6 @@ namespace UnityEngine
         public int nameHash => Animator.StringToHash(name);
         public AnimatorControllerParameterType type { get; set; }
         public float defaultFloat { get; set; }
-        public int defaultInt { get; set; }
-        public bool defaultBool { get; set; }
     }
 
     public struct AnimatorStateInfo
@@ -46,6 +42,9 @@ namespace UnityEngine
 
         public int fullPathHash => FullPath;
         public int shortNameHash => ShortName;
+
+        // Tags come from the controller asset, which is not read here: no state has one.
+        public int tagHash => 0;
         public float normalizedTime => Normalized;
         public float length => 0f;
         public float speed => 1f;
@@ -73,9 +72,6 @@ namespace UnityEngine
     {
         public string functionName { get; set; } = string.Empty;
         public float time { get; set; }
-        public string stringParameter { get; set; } = string.Empty;
-        public float floatParameter { get; set; }
-        public int intParameter { get; set; }
     }
 
     public sealed class AnimationClip : Motion
@@ -118,7 +114,6 @@ namespace UnityEngine
         public AnimatorUpdateMode updateMode { get; set; } = AnimatorUpdateMode.Normal;
         public bool applyRootMotion { get; set; }
         public bool fireEvents { get; set; } = true;
-        public bool keepAnimatorStateOnDisable { get; set; }
 
         // Parameters and layers are defined by a controller asset, which cannot be read here.
         public AnimatorControllerParameter[] parameters => Array.Empty<AnimatorControllerParameter>();
@@ -140,7 +135,6 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetFloat(int id, float value) => _floats[id] = value;
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(name, value);
         public float GetFloat(string name) => GetFloat(StringToHash(name));
         public float GetFloat(int id) => _floats.TryGetValue(id, out var value) ? value : 0f;
 
@@ -205,17 +199,10 @@ namespace UnityEngine
 
         public void SetLayerWeight(int layerIndex, float weight) => _layerWeights[layerIndex] = weight;
 
-        public float GetLayerWeight(int layerIndex) =>
-            _layerWeights.TryGetValue(layerIndex, out var weight) ? weight : layerIndex == 0 ? 1f : 0f;
-
         // No clips play, so there are none to report.
-        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => Array.Empty<AnimatorClipInfo>();
-
         public void GetCurrentAnimatorClipInfo(int layerIndex, List<AnimatorClipInfo> clips) => clips.Clear();
 
         public int GetCurrentAnimatorClipInfoCount(int layerIndex) => 0;
-
-        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) => Array.Empty<AnimatorClipInfo>();
 
         public void GetNextAnimatorClipInfo(int layerIndex, List<AnimatorClipInfo> clips) => clips.Clear();
 

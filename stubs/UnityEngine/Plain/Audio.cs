@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.AudioSource and AudioClip (Unity engine): the source keeps its clip and settings;
-// no sound is played, so it is never playing.
+// Stand-in for UnityEngine.AudioSource and AudioClip (Unity engine): the source keeps its clip and settings; no sound is played, so it is never playing.
 namespace UnityEngine
 {
     public sealed class AudioClip : Object
@@ -13,7 +12,6 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public float time { get; set; }
         public bool isPlaying => false;
 

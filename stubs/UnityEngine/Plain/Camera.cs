@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Camera (Unity engine): keeps its settings and does real projection math from its
-// transform, field of view and the screen size; renders nothing.
+// Stand-in for UnityEngine.Camera (Unity engine): keeps its settings and does real projection math from its transform, field of view and the screen size; renders nothing.
 using System;
 using UnityEngine.Rendering;
 
@@ -52,8 +51,6 @@ namespace UnityEngine
             set => _aspect = value;
         }
 
-        public void ResetAspect() => _aspect = -1f;
-
         // Nothing is drawn here.
         public void Render()
         {
@@ -98,11 +95,6 @@ namespace UnityEngine
 
         public Vector3 ScreenToWorldPoint(Vector3 position) =>
             ViewportToWorldPoint(ScreenToViewport(position));
-
-        public Vector3 ScreenToViewportPoint(Vector3 position) => ScreenToViewport(position);
-
-        public Vector3 ViewportToScreenPoint(Vector3 position) =>
-            new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
 
         public Ray ViewportPointToRay(Vector3 position)
         {

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Rendering.HighDefinition (HDRP): components and volume overrides keep their values;
-// nothing is rendered.
+// Stand-in for UnityEngine.Rendering.HighDefinition (HDRP): components and volume overrides keep their values; nothing is rendered.
 namespace UnityEngine.Rendering.HighDefinition
 {
     public class DecalProjector : MonoBehaviour
@@ -25,12 +24,11 @@ namespace UnityEngine.Rendering.HighDefinition
         }
 
         public ClearColorMode clearColorMode = ClearColorMode.Sky;
+        public Color backgroundColorHDR = new Color(0.025f, 0.07f, 0.19f, 0f);
     }
 
     public sealed class LiftGammaGain : VolumeComponent
     {
-        public Vector4Parameter lift = new Vector4Parameter(new Vector4(1f, 1f, 1f, 0f));
-        public Vector4Parameter gamma = new Vector4Parameter(new Vector4(1f, 1f, 1f, 0f));
         public Vector4Parameter gain = new Vector4Parameter(new Vector4(1f, 1f, 1f, 0f));
     }
 

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.ImageConversion (Unity engine): real PNG encoding (8-bit RGBA) and decoding of
-// plain 8-bit RGB/RGBA PNGs (others give false); JPG/EXR are not done.
+// Stand-in for UnityEngine.ImageConversion (Unity engine): real PNG encoding (8-bit RGBA) and decoding of plain 8-bit RGB/RGBA PNGs (others give false); JPG/EXR are not done.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -26,9 +25,7 @@ namespace UnityEngine
             return Png.Encode(rgba, tex.width, tex.height);
         }
 
-        public static bool LoadImage(this Texture2D tex, byte[] data) => LoadImage(tex, data, false);
-
-        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable)
+        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable = false)
         {
             if (tex == null || data == null)
                 return false;

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Mesh, MeshFilter and Sprite (Unity engine): meshes keep their arrays and compute
-// bounds and normals for real; nothing is uploaded or drawn.
+// Stand-in for UnityEngine.Mesh, MeshFilter and Sprite (Unity engine): meshes keep their arrays and compute bounds and normals for real; nothing is uploaded or drawn.
 using System;
 using System.Collections.Generic;
 
@@ -17,7 +16,6 @@ namespace UnityEngine
 
         public bool isReadable => true;
         public int subMeshCount => 1;
-        public int vertexCount => _vertices.Length;
         public Bounds bounds { get; set; }
         public Vector3[] normals { get; set; } = Array.Empty<Vector3>();
         public Vector2[] uv { get; set; } = Array.Empty<Vector2>();
@@ -41,7 +39,11 @@ namespace UnityEngine
                 foreach (var index in list)
                 {
                     if (index < 0 || index >= _vertices.Length)
-                        throw new ArgumentException("Mesh.triangles: some indices are referencing out of bounds vertices.");
+                    {
+                        // As Unity: an error is logged and the triangles stay as they were.
+                        Debug.LogError("Failed setting triangles. Some indices are referencing out of bounds vertices.");
+                        return;
+                    }
                 }
                 _triangles = (int[])list.Clone();
             }
@@ -61,8 +63,6 @@ namespace UnityEngine
             vertices.Clear();
             vertices.AddRange(_vertices);
         }
-
-        public void SetVertices(List<Vector3> vertices) => this.vertices = vertices.ToArray();
 
         public uint GetIndexCount(int submesh) => submesh == 0 ? (uint)_triangles.Length : 0u;
 

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Texture, Texture2D and RenderTexture (Unity engine): Texture2D keeps real pixels in
-// memory (no GPU: ReadPixels reads nothing); RenderTexture keeps its settings and holds nothing drawn.
+// Stand-in for UnityEngine.Texture, Texture2D and RenderTexture (Unity engine): Texture2D keeps real pixels in memory (no GPU: ReadPixels reads nothing); RenderTexture keeps its settings and holds nothing drawn.
 using System;
 using UnityEngine.Experimental.Rendering;
 
@@ -57,21 +56,6 @@ namespace UnityEngine
 
     public sealed class Texture2D : Texture
     {
-        private static Texture2D _white;
-
-        public static Texture2D whiteTexture
-        {
-            get
-            {
-                if (_white != null) return _white;
-                _white = new Texture2D(4, 4);
-                var pixels = new Color[16];
-                for (var i = 0; i < pixels.Length; i++) pixels[i] = Color.white;
-                _white.SetPixels(pixels);
-                return _white;
-            }
-        }
-
         private Color[] _pixels;
         private readonly bool _linear;
 
@@ -93,6 +77,23 @@ namespace UnityEngine
         }
 
         public TextureFormat format { get; private set; }
+
+        private static Texture2D _white;
+
+        // A 4x4 opaque white texture, as Unity gives.
+        public static Texture2D whiteTexture
+        {
+            get
+            {
+                if (_white == null)
+                {
+                    _white = new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = "UnityWhite" };
+                    for (var i = 0; i < _white._pixels.Length; i++)
+                        _white._pixels[i] = Color.white;
+                }
+                return _white;
+            }
+        }
 
         public override int width
         {
@@ -126,13 +127,6 @@ namespace UnityEngine
 
         public bool Reinitialize(int width, int height)
         {
-            Allocate(width, height);
-            return true;
-        }
-
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            this.format = format;
             Allocate(width, height);
             return true;
         }
@@ -182,15 +176,6 @@ namespace UnityEngine
                 throw new ArgumentException("Array size must be at least width*height");
             for (var i = 0; i < colors.Length; i++)
                 _pixels[i] = Quantize(colors[i]);
-        }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            if (colors == null || colors.Length < blockWidth * blockHeight)
-                throw new ArgumentException("Array size must be at least width*height");
-            for (var row = 0; row < blockHeight; row++)
-            for (var column = 0; column < blockWidth; column++)
-                SetPixel(x + column, y + row, colors[row * blockWidth + column]);
         }
 
         public void SetPixels32(Color32[] colors)

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Video (Unity engine): the player keeps its clip and settings but plays nothing, so
-// it is never playing and never reaches its loop point.
+// Stand-in for UnityEngine.Video (Unity engine): the player keeps its clip and settings but plays nothing, so it is never playing and never reaches its loop point.
 using System.Collections.Generic;
 
 namespace UnityEngine.Video
@@ -34,8 +33,6 @@ namespace UnityEngine.Video
         public double length => clip != null ? clip.length : 0d;
         public bool isPlaying => false;
         public bool isPrepared => false;
-        public bool isLooping { get; set; }
-        public bool playOnAwake { get; set; } = true;
 
         // Nothing is decoded or shown here.
         public void Play()
@@ -58,8 +55,5 @@ namespace UnityEngine.Video
             _targets.TryGetValue(trackIndex, out var source) ? source : null;
 
         public void SetDirectAudioVolume(ushort trackIndex, float volume) => _directVolumes[trackIndex] = volume;
-
-        public float GetDirectAudioVolume(ushort trackIndex) =>
-            _directVolumes.TryGetValue(trackIndex, out var volume) ? volume : 1f;
     }
 }

@@ -28,9 +28,13 @@ namespace UnityEngine.SceneManagement
         private static readonly List<(string Name, Action<Scene> Build)> _buildScenes = new List<(string, Action<Scene>)>();
         private static readonly Dictionary<int, SceneRecord> _scenes = new Dictionary<int, SceneRecord>();
         private static readonly List<Pending> _queue = new List<Pending>();
+        // The scene that DontDestroyOnLoad moves objects to; it is never unloaded.
+        private static readonly SceneRecord DontDestroyOnLoad = new SceneRecord
+        {
+            Handle = Engine.DontDestroyOnLoadHandle, Name = "DontDestroyOnLoad", Path = "", BuildIndex = -1, IsLoaded = true
+        };
         private static int _nextHandle = 1;
         private static int _activeHandle;
-        private static int _dontDestroyOnLoadHandle;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
@@ -85,7 +89,7 @@ namespace UnityEngine.SceneManagement
         {
             foreach (SceneRecord record in _scenes.Values)
             {
-                if (record.IsLoaded && record.Handle != _dontDestroyOnLoadHandle && Matches(record.Name, record.Path, sceneName))
+                if (record.IsLoaded && Matches(record.Name, record.Path, sceneName))
                 {
                     return Enqueue(new Pending { BuildIndex = -1, UnloadHandle = record.Handle });
                 }
@@ -109,29 +113,18 @@ namespace UnityEngine.SceneManagement
 
         internal static SceneRecord Record(int handle)
         {
+            if (handle == DontDestroyOnLoad.Handle)
+            {
+                return DontDestroyOnLoad;
+            }
             return handle != 0 && _scenes.TryGetValue(handle, out SceneRecord record) ? record : null;
         }
+
+        internal static Scene DontDestroyOnLoadScene => new Scene(Engine.DontDestroyOnLoadHandle);
 
         internal static string PathOf(int buildIndex)
         {
             return buildIndex >= 0 && buildIndex < _buildScenes.Count ? "Assets/Scenes/" + _buildScenes[buildIndex].Name + ".unity" : "";
-        }
-
-        // The scene that DontDestroyOnLoad objects move to; made on first use.
-        internal static Scene DontDestroyOnLoadScene
-        {
-            get
-            {
-                if (_dontDestroyOnLoadHandle == 0)
-                {
-                    _dontDestroyOnLoadHandle = _nextHandle++;
-                    _scenes[_dontDestroyOnLoadHandle] = new SceneRecord
-                    {
-                        Handle = _dontDestroyOnLoadHandle, Name = "DontDestroyOnLoad", Path = "", BuildIndex = -1, IsLoaded = true
-                    };
-                }
-                return new Scene(_dontDestroyOnLoadHandle);
-            }
         }
 
         // Forgets loaded scenes and pending operations (Engine.Reset); the registered builders stay.
@@ -140,7 +133,6 @@ namespace UnityEngine.SceneManagement
             _scenes.Clear();
             _queue.Clear();
             _activeHandle = 0;
-            _dontDestroyOnLoadHandle = 0;
             Engine.CurrentSceneHandle = 0;
             Engine.OnUpdate -= Pump;
         }
@@ -224,10 +216,7 @@ namespace UnityEngine.SceneManagement
             {
                 foreach (SceneRecord loaded in new List<SceneRecord>(_scenes.Values))
                 {
-                    if (loaded.Handle != _dontDestroyOnLoadHandle)
-                    {
-                        Unload(loaded.Handle);
-                    }
+                    Unload(loaded.Handle);
                 }
             }
             var record = new SceneRecord
@@ -281,7 +270,7 @@ namespace UnityEngine.SceneManagement
                 _activeHandle = 0;
                 foreach (SceneRecord other in _scenes.Values)
                 {
-                    if (other.IsLoaded && other.Handle != _dontDestroyOnLoadHandle)
+                    if (other.IsLoaded)
                     {
                         _activeHandle = other.Handle;
                         break;
