@@ -1,4 +1,4 @@
-// Stand-in for DOTween's shortcut extensions (DG.Tweening.ShortcutExtensions and the UI/physics/TMP modules).
+// Stand-in for DOTween's shortcut extensions (DG.Tweening.ShortcutExtensions and its UI and physics modules).
 using DG.Tweening.Core;
 using DG.Tweening.Plugins;
 using DG.Tweening.Plugins.Options;
