@@ -80,12 +80,11 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetRelative<T>(this T t) where T : Tween => SetRelative(t, true);
-
-        public static T SetRelative<T>(this T t, bool isRelative) where T : Tween
+        /// <summary>The end value is added to the start value when the tween starts.</summary>
+        public static T SetRelative<T>(this T t) where T : Tween
         {
             if (Usable(t) && !t.startupDone)
-                t.isRelative = isRelative;
+                t.isRelative = true;
             return t;
         }
 

@@ -24,12 +24,12 @@ namespace UnityTimer
         private readonly Action<float> _onUpdate;
         private readonly MonoBehaviour _autoDestroyOwner;
         private readonly bool _hasAutoDestroyOwner;
+        private readonly bool _isLooped;
+        private readonly bool _usesRealTime;
         private float _startTime;
 
         public float duration { get; private set; }
-        public bool isLooped { get; set; }
         public bool isCompleted { get; private set; }
-        public bool usesRealTime { get; private set; }
         public bool isCancelled { get; private set; }
         public bool isDone => isCompleted || isCancelled || (_hasAutoDestroyOwner && _autoDestroyOwner == null);
 
@@ -39,8 +39,8 @@ namespace UnityTimer
             this.duration = duration;
             _onComplete = onComplete;
             _onUpdate = onUpdate;
-            this.isLooped = isLooped;
-            this.usesRealTime = usesRealTime;
+            _isLooped = isLooped;
+            _usesRealTime = usesRealTime;
             _autoDestroyOwner = autoDestroyOwner;
             _hasAutoDestroyOwner = !ReferenceEquals(autoDestroyOwner, null);
             _startTime = GetWorldTime();
@@ -82,7 +82,7 @@ namespace UnityTimer
 
         public float GetRatioComplete() => duration > 0f ? GetTimeElapsed() / duration : 1f;
 
-        private float GetWorldTime() => usesRealTime ? Time.realtimeSinceStartup : Time.time;
+        private float GetWorldTime() => _usesRealTime ? Time.realtimeSinceStartup : Time.time;
 
         private float GetFireTime() => _startTime + duration;
 
@@ -96,7 +96,7 @@ namespace UnityTimer
             if (GetWorldTime() < GetFireTime())
                 return;
 
-            if (isLooped)
+            if (_isLooped)
                 _startTime = GetWorldTime();
             else
                 isCompleted = true;
