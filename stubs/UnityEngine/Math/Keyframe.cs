@@ -39,13 +39,13 @@ namespace UnityEngine
             set => m_Value = value;
         }
 
-        public float inTangent
+        internal float inTangent
         {
             get => m_InTangent;
             set => m_InTangent = value;
         }
 
-        public float outTangent
+        internal float outTangent
         {
             get => m_OutTangent;
             set => m_OutTangent = value;

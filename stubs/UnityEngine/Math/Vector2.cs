@@ -7,8 +7,8 @@ namespace UnityEngine
     [Serializable]
     public struct Vector2 : IEquatable<Vector2>, IFormattable
     {
-        public const float kEpsilon = 1e-5f;
-        public const float kEpsilonNormalSqrt = 1e-15f;
+        private const float kEpsilon = 1e-5f;
+        private const float kEpsilonNormalSqrt = 1e-15f;
 
         public float x;
         public float y;

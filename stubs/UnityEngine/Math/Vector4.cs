@@ -7,7 +7,7 @@ namespace UnityEngine
     [Serializable]
     public struct Vector4 : IEquatable<Vector4>, IFormattable
     {
-        public const float kEpsilon = 1e-5f;
+        private const float kEpsilon = 1e-5f;
 
         public float x;
         public float y;
