@@ -28,7 +28,7 @@ namespace Unity.Mathematics
         private readonly float z;
         private readonly float w;
 
-        public quaternion(float x, float y, float z, float w)
+        private quaternion(float x, float y, float z, float w)
         {
             this.x = x;
             this.y = y;

@@ -12,7 +12,7 @@ namespace UnityEngine
         public float m02, m12, m22, m32;
         public float m03, m13, m23, m33;
 
-        public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
+        private Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
         {
             m00 = column0.x; m10 = column0.y; m20 = column0.z; m30 = column0.w;
             m01 = column1.x; m11 = column1.y; m21 = column1.z; m31 = column1.w;
@@ -20,13 +20,13 @@ namespace UnityEngine
             m03 = column3.x; m13 = column3.y; m23 = column3.z; m33 = column3.w;
         }
 
-        public float this[int row, int column]
+        private float this[int row, int column]
         {
             get => this[row + column * 4];
             set => this[row + column * 4] = value;
         }
 
-        public float this[int index]
+        private float this[int index]
         {
             get
             {
@@ -76,7 +76,7 @@ namespace UnityEngine
             }
         }
 
-        public static Matrix4x4 zero => new Matrix4x4();
+        private static Matrix4x4 zero => new Matrix4x4();
 
         public static Matrix4x4 identity => new Matrix4x4
         {
@@ -138,7 +138,7 @@ namespace UnityEngine
 
         public Matrix4x4 inverse => Inverse(this);
 
-        public static Matrix4x4 Inverse(Matrix4x4 m)
+        private static Matrix4x4 Inverse(Matrix4x4 m)
         {
             float s0 = m.m00 * m.m11 - m.m10 * m.m01;
             float s1 = m.m00 * m.m12 - m.m10 * m.m02;
@@ -233,23 +233,6 @@ namespace UnityEngine
             }
             return r;
         }
-
-        public static Vector4 operator *(Matrix4x4 lhs, Vector4 v)
-        {
-            return new Vector4(
-                lhs.m00 * v.x + lhs.m01 * v.y + lhs.m02 * v.z + lhs.m03 * v.w,
-                lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
-                lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
-                lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
-        }
-
-        public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)
-        {
-            return lhs.GetColumn(0) == rhs.GetColumn(0) && lhs.GetColumn(1) == rhs.GetColumn(1)
-                && lhs.GetColumn(2) == rhs.GetColumn(2) && lhs.GetColumn(3) == rhs.GetColumn(3);
-        }
-
-        public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) => !(lhs == rhs);
 
         public bool Equals(Matrix4x4 other)
         {

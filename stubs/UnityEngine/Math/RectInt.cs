@@ -19,30 +19,6 @@ namespace UnityEngine
             m_Height = height;
         }
 
-        public int x
-        {
-            get => m_XMin;
-            set => m_XMin = value;
-        }
-
-        public int y
-        {
-            get => m_YMin;
-            set => m_YMin = value;
-        }
-
-        public int width
-        {
-            get => m_Width;
-            set => m_Width = value;
-        }
-
-        public int height
-        {
-            get => m_Height;
-            set => m_Height = value;
-        }
-
         public int xMin
         {
             get => Math.Min(m_XMin, m_XMin + m_Width);
@@ -80,6 +56,6 @@ namespace UnityEngine
         public bool Equals(RectInt other) => m_XMin == other.m_XMin && m_YMin == other.m_YMin && m_Width == other.m_Width && m_Height == other.m_Height;
         public override bool Equals(object other) => other is RectInt r && Equals(r);
         public override int GetHashCode() => m_XMin ^ (m_YMin << 8) ^ (m_Width << 16) ^ (m_Height << 24);
-        public override string ToString() => "(x:" + x + ", y:" + y + ", width:" + width + ", height:" + height + ")";
+        public override string ToString() => "(x:" + m_XMin + ", y:" + m_YMin + ", width:" + m_Width + ", height:" + m_Height + ")";
     }
 }
