@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Camera (Unity engine): keeps its settings and does real projection math from its transform, field of view and the screen size; renders nothing.
-
 namespace UnityEngine
 {
     public enum CameraClearFlags
