@@ -1,4 +1,4 @@
-// Stand-in for engine namespaces the game names in usings but takes no type from (UnityEngine.Audio, UnityEngine.Playables, UnityEngine.Pool, UnityEngine.Windows): each holds one internal marker so the namespace exists.
+// Stand-in for engine namespaces the game names in usings but takes no type from (UnityEngine.Audio, UnityEngine.Playables, UnityEngine.Pool, UnityEngine.UIElements, UnityEngine.Windows): each holds one internal marker so the namespace exists.
 namespace UnityEngine.Audio
 {
     internal static class NamespaceMarker
@@ -14,6 +14,13 @@ namespace UnityEngine.Playables
 }
 
 namespace UnityEngine.Pool
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace UnityEngine.UIElements
 {
     internal static class NamespaceMarker
     {
