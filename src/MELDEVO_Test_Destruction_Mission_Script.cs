@@ -1,6 +1,6 @@
 using FlowCanvas;
 using NodeCanvas.Framework;
-using NodeCanvas.StateMachines;using PPGC;
+using NodeCanvas.StateMachines;
 using UnityEngine;
 using UnityEngine.AI;
 

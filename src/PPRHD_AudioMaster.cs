@@ -3,7 +3,6 @@ using FMODUnity;
 using DALDELOR.Scripts.ToolsEngine;
 using UnityEngine;
 using UnityEngine.Serialization;
-using UnityPerlin = Extensions.UnityPerlin;
 
 /// <summary>
 /// Empty and marked Obsolete, so remaining uses raise compiler warnings.

@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
 using ToolsEngine = DALDELOR.Scripts.ToolsEngine;
-using static AirFighterController;
 
 
 

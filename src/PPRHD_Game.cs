@@ -4,6 +4,7 @@ using UnityEngine;
 
 using Sigtrap.Relays;
 
+using DALDELOR.Scripts;
 using DALDELOR.Scripts.ToolsEngine;
 using UI;
 using Video;
@@ -34,7 +35,7 @@ public class PPRHD_Game : Singleton<PPRHD_Game>, IGame
     [Inject] private Options.IGameOptions _gameOptions;
     [Inject] private Progress.IGameProfile _gameProfile;
     [Inject] private ISteam _steam;
-    [Inject] private DALDELOR.Scripts.Gameplay.ILevelStates _levelStates;
+    [Inject] private Gameplay.ILevelStates _levelStates;
 
     [Inject] private IPlayer _player;
     [Inject] private IWeapons _weapons;
@@ -66,7 +67,7 @@ public class PPRHD_Game : Singleton<PPRHD_Game>, IGame
     /// </summary>
     public static bool OverworlderHealDamageActive =>
         Singleton<PPRHD_player_locomotion_rb>.Instance != null &&
-        Singleton<PPRHD_player_locomotion_rb>.Instance.CharacterType == DALDELOR.Scripts.Characters.CharacterType.Otherworlder &&
+        Singleton<PPRHD_player_locomotion_rb>.Instance.CharacterType == Characters.CharacterType.Otherworlder &&
         (HealAbility?.IsAbilityRunning ?? false);
 
     /// <summary>
@@ -266,11 +267,11 @@ public class PPRHD_Game : Singleton<PPRHD_Game>, IGame
         // survival mode, and the unlocked check stops it repeating.
         if (Survival.SurvivalMode.Instance == null || !Survival.SurvivalMode.Instance.IsEnabled)
         {
-            if (!_gameProfile.IsCharacterUnlocked(DALDELOR.Scripts.Characters.CharacterType.Golden))
+            if (!_gameProfile.IsCharacterUnlocked(Characters.CharacterType.Golden))
             {
             if (_inventory.Get(PPRHD_ResourceType.gold_coins).AmountInt >= 50 && _inventory.Get(PPRHD_ResourceType.coins).AmountInt >= 5000)
             {
-                    _gameProfile.UnlockCharacter(DALDELOR.Scripts.Characters.CharacterType.Golden);
+                    _gameProfile.UnlockCharacter(Characters.CharacterType.Golden);
                 _steam.UnlockAchievement("char_golden");
             }
         }
@@ -467,23 +468,23 @@ public class PPRHD_Game : Singleton<PPRHD_Game>, IGame
         if (LastLevel)
         {
             _steam.UnlockAchievement("the_end");
-            _gameProfile.UnlockCharacter(DALDELOR.Scripts.Characters.CharacterType.Speedrunner);
+            _gameProfile.UnlockCharacter(Characters.CharacterType.Speedrunner);
             _steam.UnlockAchievement("char_speedrunner");
             // Hp1 unlocks when health is within 1 of max, so max 100 and health 99 qualifies.
             if (_player.Health.HealthAmount >= _player.Health.HealthAmountMax - 1)
             {
-                _gameProfile.UnlockCharacter(DALDELOR.Scripts.Characters.CharacterType.Hp1);
+                _gameProfile.UnlockCharacter(Characters.CharacterType.Hp1);
                 _steam.UnlockAchievement("char_hp1");
             }
         }
 
         if (_gameProfile.AllLevelsFinishedOnCharacter(_gameProfile.CurrentCharacter))
         {
-            if (_gameProfile.CurrentCharacter == DALDELOR.Scripts.Characters.CharacterType.Hp1)
+            if (_gameProfile.CurrentCharacter == Characters.CharacterType.Hp1)
             {
                 _steam.UnlockAchievement("all_char_hp1");
             }
-            if (_gameProfile.CurrentCharacter == DALDELOR.Scripts.Characters.CharacterType.Jeb)
+            if (_gameProfile.CurrentCharacter == Characters.CharacterType.Jeb)
             {
                 _steam.UnlockAchievement("all_char_jeb");
             }

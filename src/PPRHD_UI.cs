@@ -13,6 +13,7 @@ using Sigtrap.Relays;
 using DALDELOR.Scripts.ToolsEngine;
 using Localization;
 using StateMachine;
+using StateMachine.States;
 using TMPro;
 using UniRx;
 using UnityEngine;
@@ -20,7 +21,6 @@ using UnityEngine.Serialization;
 using UnityEngine.UI;
 using UnityTimer;
 using Zenject;
-using Time = UnityEngine.Time;
 using STOP_MODE = FMOD.Studio.STOP_MODE;
 
 /// <summary>
@@ -30,7 +30,7 @@ using STOP_MODE = FMOD.Studio.STOP_MODE;
 public class PPRHD_UI : Singleton<PPRHD_UI>
 {
     [Inject] private IGameStateMachine _gameStateMachine;
-    [Inject] private _Game.Scripts.Options.DevOptions _devOptions;
+    [Inject] private Options.DevOptions _devOptions;
     [Inject] private Controls.IInput _input;
     [Inject] private ISurvivalMode _survivalMode;
     [Inject] private IGameProfile _gameProfile;
@@ -40,8 +40,8 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
     [Inject] private SurvivalModeResultPopup _survivalModeResultPopup;
     [Inject] private PPRHD_player_ability_manager _abilityManager;
     [Inject] private PPRHD_UseCollider _useCollider;
-    [Inject] private _Game.Scripts.UI.CinematicUI _cinematicUI;
-    [Inject] private _Game.Scripts.UI.GameplayUI _gameplayUI;
+    [Inject] private UI.CinematicUI _cinematicUI;
+    [Inject] private UI.GameplayUI _gameplayUI;
     [Inject] private LoreMap _loreMap;
 
     [Header("Main")] 
@@ -127,7 +127,7 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
     public GameObject WeaponSelection;
 
     private Timer psychoTimer;
-    [Inject] private _Game.Scripts.Options.IGameOptions _options;
+    [Inject] private Options.IGameOptions _options;
     
     public void SetPlayerSpeed(float speed)
     {

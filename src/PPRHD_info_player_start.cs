@@ -16,7 +16,6 @@ using UnityEngine;
 using Sirenix.OdinInspector;
 using UnityEngine.Rendering;
 using UnityEngine.Serialization;
-using UnityStandardAssets.ImageEffects;
 using Cysharp.Threading.Tasks;
 using Localization;
 using DALDELOR.Scripts.ToolsEngine;

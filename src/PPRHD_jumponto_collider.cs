@@ -8,7 +8,6 @@ using Zenject;
 using Characters;
 using Characters.Stats;
 using Assets.Scripts.Utils;
-using Utils.UniqueId;
 using System.Linq;
 using Progress;
 

@@ -1,4 +1,3 @@
-using Assets.Scripts.ThirdParty.NaughtyAttributes.Core;
 using DALDELOR.Scripts.ToolsEngine;
 using TMPro;
 using UnityEngine;

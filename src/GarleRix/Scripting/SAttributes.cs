@@ -9,7 +9,7 @@ namespace GarleRix.Scripting
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Event)]
     public sealed class SLevelScriptAttribute : Attribute
     {
-        public SLevelScriptAttribute(string name)
+        public SLevelScriptAttribute(string name = null)
         {
             Name = name;
         }
