@@ -112,12 +112,12 @@ public class GameSounds : IGameSounds
     /// <summary>
     /// The path goes to FMOD as is, without a container lookup.
     /// </summary>
-    public void PlayOneShotAttached(string path, GameObject gameObject)
+    public void PlayOneShotAttached(string path, GameObject attachedTo)
     {
         if (!IsPlayingSoundsAllowed)
             return;
 
-        RuntimeManager.PlayOneShotAttached(path, gameObject);
+        RuntimeManager.PlayOneShotAttached(path, attachedTo);
     }
 
     public void Mute(bool mute)

@@ -32,7 +32,7 @@ public interface IGameSounds
 
     void PlayOneShot(string eventName, Vector3 position = default, bool playerIsCenter = false);
 
-    void PlayOneShotAttached(string path, GameObject gameObject);
+    void PlayOneShotAttached(string path, GameObject attachedTo);
 
     void Mute(bool mute);
 

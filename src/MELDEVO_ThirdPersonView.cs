@@ -129,7 +129,7 @@ public partial class MELDEVO_ThirdPersonView : BaseBehaviour
         if (_modelShown && _shownWeapon == weapon && _shownAkimbo == akimbo)
             return 0;
         var pose = _config.GetPoseSet(_config.GetPose(weapon));
-        if (pose == null || !pose.HasAimPose || pose.AimHand == PPRHD_ThirdPersonModel.Hand.None)
+        if (pose == null || !pose.HasAimPose || pose.AimHand == PPRHD_ThirdPersonAimHand.None)
             return 0;
         return _config.EquipSpinTurns;
     }

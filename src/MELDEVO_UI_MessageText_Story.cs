@@ -8,7 +8,7 @@ public class MELDEVO_UI_MessageText_Story : MELDEVO_UI_MessageText
 {
     private Tween shakeTween;
 
-    public void DrawMessageStory(string text, bool shakeText, float time)
+    public void DrawMessageStory(string text, bool shakeText = false, float time = 1)
     {
         // The previous shake is killed first, so overlapping messages never stack shakes.
         if (shakeTween != null) shakeTween.Kill();

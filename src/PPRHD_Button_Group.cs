@@ -51,7 +51,7 @@ public class PPRHD_Button_Group : BaseBehaviour, ITargetsGroup
         
         // Shows how many presses remain. For example, with 5 buttons and 2 pressed it shows 3; the
         // last press shows 0.
-        PPRHD_player_feedback.Instance.DrawMessageGameplay((Buttons.Count-buttonPressedCount)+" "+Localization.LocalizationService.Localized("more_to_go"), autocolor: false, bold: true);
+        PPRHD_player_feedback.Instance.DrawMessageGameplay((Buttons.Count-buttonPressedCount)+" "+Localization.LocalizationService.Localized("more_to_go"), bold: true);
 
         // The check is equality, so the completion message and event fire only on the press that
         // reaches the total.
@@ -59,11 +59,11 @@ public class PPRHD_Button_Group : BaseBehaviour, ITargetsGroup
         {
             if (CustomMessage == "")
             {
-                PPRHD_player_feedback.Instance.DrawMessageGameplay("sequence_complete", autocolor: false, bold: true); 
+                PPRHD_player_feedback.Instance.DrawMessageGameplay("sequence_complete", bold: true); 
             }
             else
             {
-                PPRHD_player_feedback.Instance.DrawMessageGameplay(CustomMessage, autocolor: false, bold: true);
+                PPRHD_player_feedback.Instance.DrawMessageGameplay(CustomMessage, bold: true);
                 // Only the "secret_revealed" message also plays the secret sound.
                 if (CustomMessage == "secret_revealed")
                 {

@@ -408,7 +408,7 @@ public class PPRHD_ComboMeter : Singleton<PPRHD_ComboMeter> {
             _inventory.AddResourceAmount(PPRHD_ResourceType.coins, landedReward);
             GameSounds.Instance.PlayOneShot("event:/SFX/Player/PickupPaperclip", transform.position);
             string currencyShortString = Localization.LocalizationService.Localized("<sprite=5>");
-            PPRHD_player_feedback.Instance.DrawMessageGameplay(string.Format("+<size=200%>{0}{1}", landedReward, currencyShortString), autocolor: false, bold: false);
+            PPRHD_player_feedback.Instance.DrawMessageGameplay(string.Format("+<size=200%>{0}{1}", landedReward, currencyShortString));
         }
         
         ShowComboMeter = false;

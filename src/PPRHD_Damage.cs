@@ -97,7 +97,7 @@ public class PPRHD_Damage
         PositionOfGettingDamage = Vector3.zero;
     }
 
-    public PPRHD_Damage(float damageAmount, Vector3 hitPosition, Vector3 hitDirection, float force, GameObject attacker, Collider hitCollider)
+    public PPRHD_Damage(float damageAmount, Vector3 hitPosition, Vector3 hitDirection, float force, GameObject attacker = null, Collider hitCollider = null)
     {
         DamageAmount = damageAmount;
         HitPosition = hitPosition;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Scripts.Utils;
 using Difficulties;
 using Extensions;
 using DALDELOR.Scripts.ToolsEngine;

@@ -1,4 +1,5 @@
 using System.Collections;
+using Assets.Scripts.Utils;
 using Extensions;
 using UnityEngine;
 using Zenject;

@@ -354,7 +354,7 @@ public class PPRHD_GoreManager : Singleton<PPRHD_GoreManager>
                 }
                 
                 rb.tintHack = tintColor;
-                rb.Initialise();
+                rb.Initialise(true);
                 rb.SetupDroppedFromEnemy();
 
                 // Raises HitForce on damage itself, so gibs handled later in this loop also see at

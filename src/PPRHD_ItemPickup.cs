@@ -253,7 +253,7 @@ public class PPRHD_ItemPickup : BaseBehaviour, ISavable, IPoolablePPRHD
     /// Needs a Rigidbody and a TrailRenderer on the object. Only the bob tween is killed on enable;
     /// the spin keeps running.
     /// </summary>
-    public void EnableRB(bool enable)
+    public void EnableRB(bool enable = true)
     {
         if(enable)
         {
@@ -383,7 +383,7 @@ public class PPRHD_ItemPickup : BaseBehaviour, ISavable, IPoolablePPRHD
                 _player.StatusEffectManager.TryExtinguishFire();
                 break;
             case PPRHD_ItemPickupType.health_shard:
-                _player.Health.Heal(amount, healShards : true);
+                _player.Health.Heal(amount, allowOverHeal : true);
                 _player.StatusEffectManager.TryExtinguishFire();
                 break;
             case PPRHD_ItemPickupType.armorDefault:

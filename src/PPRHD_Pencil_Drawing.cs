@@ -1,3 +1,4 @@
+using Assets.Scripts.Utils;
 using Configs;
 using Localization;
 using System.Collections.Generic;

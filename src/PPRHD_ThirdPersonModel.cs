@@ -414,7 +414,7 @@ BuildShot();
 }
 
 /// Play a shot action: a full-body animator state or a clip over the bones.
-public void PlayAction(PPRHD_ThirdPersonAction action,bool otherHand,bool volley,float speed){
+public void PlayAction(PPRHD_ThirdPersonAction action,bool otherHand=false,bool volley=false,float speed=1f){
 // The action's integer value indexes every per-take array, so action values must run from 0 to one
 // less than their count.
 var take=(int)action;
@@ -438,7 +438,7 @@ StartShot(ref _bodyShot,take,speed,mirrored,false);
 }
 
 /// Loop an action's clip while held; letting go lets it run to its end.
-public void HoldAction(PPRHD_ThirdPersonAction action,bool held,float speed){
+public void HoldAction(PPRHD_ThirdPersonAction action,bool held,float speed=1f){
 var take=(int)action;
 var holding=_bodyShot.Active&&_bodyShot.Take==take&&_bodyShot.Hold;
 // Only a change in the held state acts, so calling this every frame with the same value doesn't

@@ -643,7 +643,7 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
         Flash.Tint(color);
     }
 
-    public void ShowStoryTriggerBoxText(string text, bool show)
+    public void ShowStoryTriggerBoxText(string text, bool show = true)
     {
         if (show)
         {
@@ -661,7 +661,7 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
     }
     
     public void StartPsychoMode(float timeBetweenStartEnd, List<Sprite> imagesStart,
-        List<Sprite> imagesEnd, bool fast, bool single, bool blockMovement = true,
+        List<Sprite> imagesEnd = null, bool fast = false, bool single = false, bool blockMovement = true,
         bool fromHealAbility = false, Action onStartSpritesFinished = null,
         bool realtimeStartSprites = false)
     {
@@ -695,7 +695,7 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
         _psychoModeEndCoroutine = StartCoroutine(StopPsychoModeCoroutine(images, fast));
     }
 
-    public void TogglePsychoMode(float timeBetweenStartEnd, List<Sprite> imagesStart = null, List<Sprite> imagesEnd = null, bool fast = false,
+    public void TogglePsychoMode(float timeBetweenStartEnd = -1, List<Sprite> imagesStart = null, List<Sprite> imagesEnd = null, bool fast = false,
         bool single = false)
     {
         // The defaults are copied, so the shared DefaulPsychoImages list is never the instance

@@ -1,3 +1,4 @@
+using Assets.Scripts.Utils;
 using Extensions;
 using System.Collections.Generic;
 using Options;

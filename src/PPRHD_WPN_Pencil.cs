@@ -360,7 +360,7 @@ public class PPRHD_WPN_Pencil : PPRHD_WPN_Base
 							break;
 						}
 						GameSounds.Instance.PlayOneShot("event:/SFX/Pencil/Vandalism", transform.position);
-						vandalismDrawing.RefreshDrawings(_storageService);
+						vandalismDrawing.RefreshDrawings(_storageService, false);
 						DrawFunnyShit(_raycastHit);
 						break;
 					}

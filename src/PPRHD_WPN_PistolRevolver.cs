@@ -1,5 +1,6 @@
 using CameraShake;
 using DALDELOR;
+using Extensions;
 using DALDELOR.Scripts;
 using Characters.Stats;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using DALDELOR;
+using Extensions;
 using DALDELOR.Scripts;
 using UnityEngine;
 using UnityTimer;

@@ -393,7 +393,7 @@ public class PPRHD_WPN_Shootable : PPRHD_WPN_Base
 
     public static event System.Action<PPRHD_WPN_Shootable, bool, bool> MuzzlePlayed;
 
-    protected void PlayMuzzle(bool withFlash)
+    protected void PlayMuzzle(bool withFlash = true)
     {
         if (firepointMuzzle != null) firepointMuzzle.Play();
         if (withFlash && muzzleFlash != null) muzzleFlash.Play();

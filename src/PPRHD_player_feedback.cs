@@ -379,13 +379,15 @@ public class PPRHD_player_feedback : Singleton<PPRHD_player_feedback>
     }
 
     
-    public void DrawMessageGameplay(string text, bool secret = false, bool sound = true, bool fast = false)
+    public void DrawMessageGameplay(string text, bool secret = false, bool sound = true, bool fast = false, bool bold = false)
     {
         // Text equal to "Null" or "null" counts as no message.
         if (string.IsNullOrEmpty(text) || text == "Null" || text == "null" || text == "")
         {
             return;
         }
+        // Bold wraps the localized text, so a key still finds its translation.
+        if (bold) text = "<b>" + Localization.LocalizationService.Localized(text) + "</b>";
         PprhdUI.Messenger.DrawMessage(text, secret, sound: sound, fast: fast);
     }
 
@@ -408,7 +410,7 @@ public class PPRHD_player_feedback : Singleton<PPRHD_player_feedback>
             PprhdUI.PickupLog.SetMessage(id, display);
         }
     }
-    public void DrawMessageStory(string text, bool shake, float time = 1)
+    public void DrawMessageStory(string text, bool shake = false, float time = 1)
     {
         PprhdUI.MessengerStory.DrawMessageStory(text, shake, time: time);
     }

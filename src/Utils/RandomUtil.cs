@@ -26,7 +26,7 @@ namespace Assets.Scripts.Utils
             return items[Random.Range(0, items.Length)];
         }
 
-        public static T NextItem<T>(IList<T> items)
+        public static T NextItem<T>(this List<T> items)
         {
             return items[Random.Range(0, items.Count)];
         }
