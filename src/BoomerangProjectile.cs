@@ -49,7 +49,7 @@ public class BoomerangProjectile : MonoBehaviour
 		{
 			canDie = true;
 		}
-		collidedHealthCooldown.Update(runTimer: true);
+		collidedHealthCooldown.Update(forward: true);
 		// Once the 0.5 s timer reports finished, the hit list is emptied so the same targets can
 		// be damaged again.
 		if (collidedHealthCooldown.IsFinished.Value)
@@ -171,7 +171,7 @@ public class BoomerangProjectile : MonoBehaviour
 
 	public void Die()
 	{
-		Singleton<PPRHD_Game>.Instance.SpawnExplosion(asPlayer: true, base.transform.position, _player.gameObject, PPRHD_Explosion.PPRHD_ExplosionScale.medium, 10f, 50f, 50f);
+		Singleton<PPRHD_Game>.Instance.SpawnExplosion(AutoDetonate: true, base.transform.position, _player.gameObject, PPRHD_Explosion.PPRHD_ExplosionScale.medium, 10f, 50f, 50f);
 		Object.Destroy(base.gameObject);
 	}
 }

@@ -126,8 +126,8 @@ public class FlexibleGridLayout : LayoutGroup
 		float totalMin2 = base.padding.vertical + contentHeight;
 		float totalMinSize = base.padding.horizontal + CellSize.x;
 		float totalMinSize2 = base.padding.vertical + CellSize.y;
-		SetLayoutInputForAxis(totalMinSize, float.PositiveInfinity, totalMin, -1f, 0);
-		SetLayoutInputForAxis(totalMinSize2, float.PositiveInfinity, totalMin2, -1f, 1);
+		SetLayoutInputForAxis(totalMinSize, totalMin, -1f, 0);
+		SetLayoutInputForAxis(totalMinSize2, totalMin2, -1f, 1);
 	}
 
 	/// <summary>

@@ -71,7 +71,7 @@ public class GameplaySpawnerComponent : MonoBehaviour
                     // from the locator's facing.
                     var sideBaseRotation = transform.rotation * Quaternion.Euler(0, -90, 0);
                     var localDirections = PPRHD_static_tools.GetRadialDirections(directionsAmount);
-                    for (int i = 0; i < localDirections.Length; i++)
+                    for (int i = 0; i < localDirections.Count; i++)
                     {
                         directions.Add(sideBaseRotation * localDirections[i]);
                     }

@@ -45,8 +45,8 @@ public class GrenadeProjectile : MonoBehaviour
 	{
 		_player = Singleton<PPRHD_player_locomotion_rb>.Instance;
 		// The fuse length is read here, so changing timeToExplode after Awake has no effect. The
-		// timer only advances through Update(runTimer: true).
-		_explodeTimer = new ManualTimer(timeToExplode, isStart: false);
+		// timer only advances through Update(forward: true).
+		_explodeTimer = new ManualTimer(timeToExplode);
 		_rb = GetComponent<Rigidbody>();
 	}
 
@@ -118,7 +118,7 @@ public class GrenadeProjectile : MonoBehaviour
 		}
 		if (Explosion)
 		{
-			_explodeTimer.Update(runTimer: true);
+			_explodeTimer.Update(forward: true);
 			// An expired fuse alone is not enough. A grenade still in the air waits until it
 			// lands.
 			if (_explodeTimer.IsFinished.Value && isGrounded())
@@ -142,7 +142,7 @@ public class GrenadeProjectile : MonoBehaviour
 			damageAmount *= PPRHD_Game.OverworlderDamageMp;
 		}
 		damageAmount *= PlayerBuffs.DamageMultiplier;
-		PPRHD_Explosion pPRHD_Explosion = Singleton<PPRHD_Game>.Instance.SpawnExplosion(asPlayer: false, base.transform.position, _player.gameObject, ExplosionScale, DamageAmountToPlayer, damageAmount, HitForce, false, 1f, false, 1f, false);
+		PPRHD_Explosion pPRHD_Explosion = Singleton<PPRHD_Game>.Instance.SpawnExplosion(AutoDetonate: false, base.transform.position, _player.gameObject, ExplosionScale, DamageAmountToPlayer, damageAmount, HitForce, false, 1f, false, 1f, false);
 		pPRHD_Explosion.DamageType = PPRHD_damage_type.Grenade;
 		pPRHD_Explosion.CustomRadius = stunRadius;
 		pPRHD_Explosion.CustomVFX = PPRHD_VFX_tools.Data.GrenadeExplosion;

@@ -99,7 +99,7 @@ public class JumpMovementState : AIState
                 Agent.Stop();
                 if (runThisStateForever)
                 {
-                    Agent.RestartCurrentState();
+                    RunState(Type, Tag);
                 }
                 else
                 {

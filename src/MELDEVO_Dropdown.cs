@@ -62,7 +62,7 @@ public class MELDEVO_Dropdown : MonoBehaviour, IPointerClickHandler, ISubmitHand
         // The locked message depends on the dropdown's own flag. A canvas group that blocks it
         // plays the locked sound without the message.
         if (!_dropdown.interactable && !string.IsNullOrEmpty(_lockedMessageToken))
-            _uiNotification?.Show(_lockedMessageToken, FeedbackColor.White, instantly: false, orderFeedback: true);
+            _uiNotification?.Show(_lockedMessageToken, FeedbackColor.White);
     }
 
     private void PlaySfx(string sfx)

@@ -164,7 +164,7 @@ public class MeleeAttackState : AttackState
         if (!useCustomCollider)
         {
             // Mobs are only overlapped while an override target exists.
-            var mask = mob ? AttackLayer | MobMask : AttackLayer;
+            var mask = mob ? AttackLayer | MobMask : AttackLayer.value;
             amountOfColliders = Physics.OverlapSphereNonAlloc(AttackPosition, meleeColliderRadius, colliders, mask);
         }
         else

@@ -530,13 +530,13 @@ public class PPRHD_AI_Health : PPRHD_Entity_Health
                         if (airborne.IsUnderFloor())
                         {
                             airborne.RestoreNavMeshControl(
-                                maxSearchDistance: 5f, recoveryAttempts: 8);
+                                radius: 5f, samples: 8);
                             return;
                         }
                         if (_landingStuck.Update(Agent.Position, 0.1f))
                         {
                             airborne.RestoreNavMeshControl(
-                                maxSearchDistance: 5f, recoveryAttempts: 8);
+                                radius: 5f, samples: 8);
                             return;
                         }
                     }
@@ -563,7 +563,7 @@ public class PPRHD_AI_Health : PPRHD_Entity_Health
     {
         if (Agent is AIAgent aiAgent)
         {
-            aiAgent.ReturnToNavMesh(maxSearchDistance: 5f, recoveryAttempts: 8);
+            aiAgent.ReturnToNavMesh(radius: 5f, samples: 8);
         }
         else
         {

@@ -410,7 +410,7 @@ public class PPRHD_Cheats_ImguiMenu : PprhdImguiBaseWindow
             return;
 
         // Ends only when TryUpgrade eventually returns false.
-        while (character.TryUpgrade(statType))
+        while (character.TryUpgrade(statType, true))
         {
         }
     }

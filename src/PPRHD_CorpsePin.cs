@@ -243,7 +243,7 @@ public class PPRHD_CorpsePin : MonoBehaviour
 		// different.
 		Quaternion rotation = Quaternion.AngleAxis(Random.Range(0f, 360f), _normal) * Quaternion.LookRotation(_normal);
 		Quaternion quaternion = Quaternion.Inverse(_endRotation) * rotation;
-		GameObject gameObject = Pool.Instance.Spawn(clipPrefab, base.transform.TransformPoint(_pinLocal), base.transform.rotation * quaternion, removeCloneText: true);
+		GameObject gameObject = Pool.Instance.Spawn(clipPrefab, base.transform.TransformPoint(_pinLocal), base.transform.rotation * quaternion);
 		if (Random.value < 0.5f)
 		{
 			Vector3 localScale = gameObject.transform.localScale;

@@ -144,7 +144,7 @@ public class PPRHD_FriendScoresList : MonoBehaviour
         }
         while (_entries.Count < display.Count)
         {
-            _entries.Add(_entries[0].Copy(insideParent: true));
+            _entries.Add(_entries[0].Copy());
         }
 
         for (int i = 0; i < display.Count; i++)

@@ -140,7 +140,7 @@ public class PPRHD_Game : Singleton<PPRHD_Game>, IGame
 
     public void OnNewGameStarted()
     {
-        _gameProfile.Flags.SetNewGameStarted();
+        _gameProfile.Flags.SetNewGameStarted(true);
     }
     /// <summary>
     /// Level time counts only in the play state.
@@ -438,7 +438,7 @@ public class PPRHD_Game : Singleton<PPRHD_Game>, IGame
 
         if (_levelInfo.IsFinalLevel)
         {
-            _gameProfile.Flags.SetJustFinished();
+            _gameProfile.Flags.SetJustFinished(true);
         }
 
         // Tapes are stopped so none keep playing over the end screen.

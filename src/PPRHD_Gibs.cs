@@ -287,7 +287,7 @@ public class PPRHD_Gibs : BaseBehaviour, PPRHD_GoreObject, IPoolablePPRHD
     {
         // The cast starts one unit above the root. At most two hits get decals, and only meat and
         // corpse types print them.
-        var hits = PPRHD_static_tools.CrossCast(transform.position + Vector3.up, rayLength: 6f, LayerMask.GetMask("Default")); // no need in PPRHD_Obstruction
+        var hits = PPRHD_static_tools.CrossCast(transform.position + Vector3.up, distanceOfRays: 6f, LayerMask.GetMask("Default")); // no need in PPRHD_Obstruction
         int spawned = 0;
         foreach (var hit in hits)
         {

@@ -585,7 +585,7 @@ public class PPRHD_MainMenu : BaseWindow<PPRHD_MainMenu>
     /// </summary>
     private void StartMainMenuMusic(bool ep1)
     {
-        GameMusic gameMusic = GameMusic.Instance;
+        IGameMusic gameMusic = GameMusic.Instance;
         
         // Stops the music currently playing in GameMusic before a menu drone starts.
         gameMusic.Stop();
@@ -603,7 +603,7 @@ public class PPRHD_MainMenu : BaseWindow<PPRHD_MainMenu>
                 return;
             }
         
-            GameSounds gameSounds = GameSounds.Instance;
+            IGameSounds gameSounds = GameSounds.Instance;
             
             _mainMenuDroneInstanceEp1 = gameSounds.CreateInstance(_soundsContainer.GetFmodEventByName(Music.EP1_EP1MenuMusic.ToString()));
             gameMusic.RegisterExternalMusic(_mainMenuDroneInstanceEp1);
@@ -623,7 +623,7 @@ public class PPRHD_MainMenu : BaseWindow<PPRHD_MainMenu>
                 return;
             }
         
-            GameSounds gameSounds = GameSounds.Instance;
+            IGameSounds gameSounds = GameSounds.Instance;
             
             _mainMenuDroneInstanceEp0 = gameSounds.CreateInstance(_soundsContainer.GetFmodEventByName(Music.EP0_EP0MainMenu.ToString()));
             gameMusic.RegisterExternalMusic(_mainMenuDroneInstanceEp0);

@@ -153,7 +153,7 @@ public class PPRHD_Player_Health : PPRHD_Health_Base
       return;
 
     if (damage.NoSlowTimer)
-      ToolsEngine.Singleton<PPRHD_player_feedback>.Instance.freeze_frame_than_slowmo(0.05f, 0.1f, slow_amount: 0.5f);
+      ToolsEngine.Singleton<PPRHD_player_feedback>.Instance.freeze_frame_than_slowmo(0.05f, 0.1f, slowMoScale: 0.5f);
     if (!damage.NoFeedback)
     {
       ToolsEngine.Singleton<PPRHD_player_feedback>.Instance.TOOLS_FlashScreenDamage(dmgAmountMp);
@@ -196,7 +196,7 @@ public class PPRHD_Player_Health : PPRHD_Health_Base
     PlayerBuffs.Current?.Clear();
 
     if (ToolsEngine.Singleton<PPRHD_UI_StatusEffectOverlay>.Instance != null)
-      ToolsEngine.Singleton<PPRHD_UI_StatusEffectOverlay>.Instance.EnableGameObject(MELDEVO_StatusEffect.OverlayStyle.Death);
+      ToolsEngine.Singleton<PPRHD_UI_StatusEffectOverlay>.Instance.EnableGameObject(MELDEVO_StatusEffect.OverlayStyle.Death, true);
     ToolsEngine.Singleton<PPRHD_player_weapon_manager>.Instance.HideWeaponAndLockWeaponUse();
 
     if (DALDELOR.Scripts.ToolsEngine.Singleton<PPRHD_player_ability_manager>.Instance != null)

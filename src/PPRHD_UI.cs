@@ -8,6 +8,7 @@ using Progress;
 using Survival;
 using Survival.UI;
 using DG.Tweening;
+using Extensions;
 using FMODUnity;
 using Sigtrap.Relays;
 using DALDELOR.Scripts.ToolsEngine;

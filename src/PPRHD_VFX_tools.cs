@@ -25,7 +25,7 @@ internal class PPRHD_VFX_tools : MonoBehaviour
 	}
 
 	#region Decals
-	public static GameObject PrintDecal(GameObject decal, Vector3 position, Vector3 normal, float scale, bool constantScale = false)
+	public static GameObject PrintDecal(GameObject decal, Vector3 position, Vector3 normal, float scale = 1, bool constantScale = false)
 	{
 		return Singleton<PPRHD_GoreManager>.Instance.PrintDecal(decal, position, normal, scale, constantScale);
     }
@@ -34,7 +34,7 @@ internal class PPRHD_VFX_tools : MonoBehaviour
 	/// A dot product above 0.5 means the normal is within 60 degrees of up or down, so the floor
 	/// and ceiling set is used; otherwise the wall set.
 	/// </summary>
-	public static GameObject PrintBloodDecal (Vector3 position, Vector3 normal, float scale, bool constantScale = false)
+	public static GameObject PrintBloodDecal (Vector3 position, Vector3 normal, float scale = 1, bool constantScale = false)
 	{
 		GameObject decal = null;
 		//decal = floor
@@ -47,7 +47,7 @@ internal class PPRHD_VFX_tools : MonoBehaviour
         return Singleton<PPRHD_GoreManager>.Instance.PrintDecal(decal, position, normal, scale, constantScale);
 	}
 
-	public static GameObject PrintBloodDecalSpray(Vector3 position, Vector3 normal, float scale, bool constantScale = false)
+	public static GameObject PrintBloodDecalSpray(Vector3 position, Vector3 normal, float scale = 1, bool constantScale = false)
 	{
 		GameObject decal = null;
 
@@ -70,7 +70,7 @@ internal class PPRHD_VFX_tools : MonoBehaviour
 	/// <summary>
 	/// Pooled prefabs go through the pool; others are instantiated.
 	/// </summary>
-	public static GameObject SpawnParticles(GameObject particles, RaycastHit raycastHit, float scale)
+	public static GameObject SpawnParticles(GameObject particles, RaycastHit raycastHit, float scale = 1)
 	{
 		GameObject particleObject = null;
 		if(particles.TryGetComponent<PoolEntry>(out _))

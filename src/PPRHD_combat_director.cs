@@ -291,7 +291,7 @@ public class PPRHD_combat_director : MonoBehaviour
 				{
 					Timer.Cancel(part1Timer);
 				}
-			}, loop: true);
+			}, isLooped: true);
 		});
 	}
 

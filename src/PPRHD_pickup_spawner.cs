@@ -160,12 +160,12 @@ public class PPRHD_pickup_spawner : MELDEVO_ScriptingEntity_base, Saves.ISavable
                 {
                     if (SpawnedOnce)
                     {
-                        PPRHD_VFX_tools.SpawnParticles(PPRHD_VFX_tools.Data.Sparks, PIckupSpawnPosition2, Vector3.up, t: 1f);
+                        PPRHD_VFX_tools.SpawnParticles(PPRHD_VFX_tools.Data.Sparks, PIckupSpawnPosition2, Vector3.up, scale: 1f);
                     }
                 }
                 else
                 {
-                    PPRHD_VFX_tools.SpawnParticles(PPRHD_VFX_tools.Data.Sparks, PIckupSpawnPosition2, Vector3.up, t: 1f);    
+                    PPRHD_VFX_tools.SpawnParticles(PPRHD_VFX_tools.Data.Sparks, PIckupSpawnPosition2, Vector3.up, scale: 1f);    
                 }
                 
                 itemPickupSpawn.MakePickable(canBePickedUp);

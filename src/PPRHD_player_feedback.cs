@@ -428,7 +428,7 @@ public class PPRHD_player_feedback : Singleton<PPRHD_player_feedback>
         // stage.
         Timer.Register(0.2f, () => {
             freeze_frame(time_to_freeze_frame);
-        }, isUnscaledTime: true);
+        }, useRealTime: true);
         
     }
 

@@ -23,10 +23,12 @@ public static class PPRHD_static_tools
 		return GetDirectionAtoB(from.transform.position, to.transform.position, normalized);
 	}
 
-	public static Vector3 GetDirectionAtoB(Vector3 a, Vector3 b, bool normalized = true)
+	public static Vector3 GetDirectionAtoB(this Vector3 a, Vector3 b, bool normalized = true, bool randomizeXZ = false)
 	{
 		Vector3 result = b - a;
 		if (normalized) { result = result.normalized; }
+		// randomizeXZ scales each horizontal part by a random factor from -1 to 1; the vertical part stays.
+		if (randomizeXZ) { result.x *= UnityEngine.Random.Range(-1f, 1f); result.z *= UnityEngine.Random.Range(-1f, 1f); }
 		return result;
 	}
 	#endregion
@@ -574,7 +576,7 @@ public static class PPRHD_static_tools
 	/// Both tags must exist in the project's tag list, because Unity rejects unknown tags on
 	/// assignment.
 	/// </summary>
-	public static void ReplaceTagRecursively(Transform parent, string oldTag, string newTag)
+	public static void ReplaceTagRecursively(this Transform parent, string oldTag, string newTag)
 	{
 		// Check if the current parent has the old tag
 		if (parent.CompareTag(oldTag))
@@ -610,7 +612,7 @@ public static class PPRHD_static_tools
 	/// <param name="objectToCheck">The GameObject to check.</param>
 	/// <param name="objectCenter">Output parameter that receives the center of the object.</param>
 	/// <returns>The size of the object.</returns>
-	public static Vector3 ObjectSize(GameObject objectToCheck, out Vector3 objectCenter)
+	public static Vector3 ObjectSize(this GameObject objectToCheck, out Vector3 objectCenter)
 	{
 		// Save the current rotation of the object
 		Quaternion objectRotation = objectToCheck.transform.rotation;

@@ -121,7 +121,7 @@ public class TalriRia_base : MonoBehaviour
 
     public void LS_CountDeathsAI(List<IAgent> LS_AIsToCountDeaths, int CountTo, Action OnCountReached)
     {
-        var healths = LS_AIsToCountDeaths.Select(ai => ai.Health).ToList();
+        var healths = LS_AIsToCountDeaths.Select(ai => (PPRHD_Health_Base)ai.Health).ToList();
 
         LS_CountDeaths(healths, CountTo, OnCountReached);
     }

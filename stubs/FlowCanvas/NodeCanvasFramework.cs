@@ -14,6 +14,17 @@ namespace NodeCanvas.Framework
 
         public Component graphAgent => graph != null ? graph.agent : null;
 
+        // Coroutines run on the graph's agent, the behaviour that runs the graph.
+        public Coroutine StartCoroutine(System.Collections.IEnumerator routine)
+        {
+            return ((MonoBehaviour)graphAgent).StartCoroutine(routine);
+        }
+
+        public void StopCoroutine(Coroutine routine)
+        {
+            ((MonoBehaviour)graphAgent).StopCoroutine(routine);
+        }
+
         public virtual void OnGraphStarted()
         {
         }

@@ -237,6 +237,11 @@ namespace UnityEngine
             }
         }
 
+        public void LoadRawTextureData<T>(Unity.Collections.NativeArray<T> data) where T : struct
+        {
+            LoadRawTextureData(System.Runtime.InteropServices.MemoryMarshal.AsBytes(data.ToArray().AsSpan()).ToArray());
+        }
+
         public Unity.Collections.NativeArray<T> GetPixelData<T>(int mipLevel) where T : struct
         {
             var bytes = GetRawTextureData();
