@@ -261,6 +261,14 @@ namespace Characters
             UpdateStatsLocks(true);
         }
 
+        public T GetData<T>()
+        {
+            // The counterpart of SetData: the stored data of the asked type, or default.
+            if (Weapons is T weapons) return weapons;
+            if (Abilities is T abilities) return abilities;
+            return default;
+        }
+
         public void OnBeforeSerialize()
         {
             // Marks this instance so OnAfterDeserialize swaps in a fresh inventory.

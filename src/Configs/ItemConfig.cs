@@ -52,10 +52,10 @@ namespace Configs
 
         /// <summary>
         /// A stat config always wins over a custom description token and receives DescriptionToken
-        /// as its custom level.
+        /// as its custom description token.
         /// </summary>
         public string LocalizedDescription => _scriptable is StatConfig sc
-            ? sc.Type.GetStat().GetLocalizedDescription(customLevel: DescriptionToken) : (!_customDescriptionToken.IsNullOrEmpty()
+            ? sc.Type.GetStat().GetLocalizedDescription(customDescriptionToken: DescriptionToken) : (!_customDescriptionToken.IsNullOrEmpty()
             ? LocalizationService.Localized(_customDescriptionToken)
             : SubConfig?.LocalizedDescription);
 

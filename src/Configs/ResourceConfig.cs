@@ -10,7 +10,7 @@ using Characters.Stats;
 namespace Configs
 {
     [CreateAssetMenu(fileName = "ResourceConfig", menuName = "DALDELOR/ResourceConfig", order = 1)]
-    public class ResourceConfig : ConfigScriptableObject<ResourceConfig>, IResourceConfig
+    public class ResourceConfig : ConfigScriptableObject<ResourceConfig>, IResourceConfig, IConfig
     {
         [SerializeField] private PPRHD_ResourceType type;
         [SerializeField] private Sprite _sprite;

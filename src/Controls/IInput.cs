@@ -44,7 +44,7 @@ namespace Controls
         /// </summary>
         Vector2? GetNavigationInput();
         void DisableInput();
-        (string glyph, Sprite sprite) GetKeyGlyph(GameKey key);
+        (string mapString, Sprite glyph) GetKeyGlyph(GameKey key);
         void SuppressOneFrame(int frames = 1);
         Controller GetLastActiveControllerBySource(GameInputSource source);
     }

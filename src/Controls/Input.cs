@@ -10,6 +10,7 @@ namespace Controls
         /// name Input binds to this class, so call sites there go through it without qualifying.
         /// </summary>
         public static Vector3 mousePosition => UnityEngine.Input.mousePosition;
+        public static bool anyKey => UnityEngine.Input.anyKey;
         public static bool GetKeyDown(KeyCode keyCode) => UnityEngine.Input.GetKeyDown(keyCode);
         public static bool GetKeyUp(KeyCode keyCode) => UnityEngine.Input.GetKeyUp(keyCode);
         public static bool GetKey(KeyCode keyCode) => UnityEngine.Input.GetKey(keyCode);

@@ -34,7 +34,7 @@ namespace Items
             return this;
         }
 
-        protected void UpdateDescription(bool nextLevel)
+        protected void UpdateDescription(bool nextLevel = true)
         {
             // Stat items show the current- or next-level description and progress as level over
             // max, for example 2/5. Other items hide the progress.

@@ -131,7 +131,7 @@ namespace Localization
             return (token.ToLower() + "_desc").Localized(false, null, arguments);
         }
         
-        public static bool TryGetLocalized(string token, out string localized)
+        public static bool TryGetLocalized(this string token, out string localized)
         {
             return LocalizationContainer.TryGetLocalized(token, _currentLanguage.Value, out localized);   
         }
@@ -180,10 +180,10 @@ namespace Localization
         private static string HandleLocalizationTags(string source)
         {
             var matches = _tagsRegex.Matches(source);
-            foreach (var match in matches)
+            foreach (Match match in matches)
             {
                 // Group 0 is the whole match, including the angle brackets.
-                var tag = match.Groups.First().Value;
+                var tag = match.Groups[0].Value;
                 var raw = tag.Replace("<", string.Empty).Replace(">", string.Empty);
 
                 foreach (var handler in _localizationTagHandlers)

@@ -49,7 +49,7 @@ namespace Options
 
         public static readonly List<FullScreenMode> ScreenModes = new()
             { FullScreenMode.FullScreenWindow, FullScreenMode.Windowed };
-        [SerializeField] private ReactiveProperty<Language> _language = new(Language.English);
+        [SerializeField] private ReactiveProperty<Language> _language = new(Localization.Language.English);
         [SerializeField] private bool _showDamage = true;
         [SerializeField] private float _mouseSensitivity = 0.2f;
         [SerializeField] private bool _invertMouse;

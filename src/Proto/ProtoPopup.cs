@@ -36,7 +36,7 @@ namespace Proto
 			this.TryGetComponentInChildren<CharacterStatsView>(out _statsView);
 			// Opens only on the proto popup input, only while closed, and only in the main menu or
 			// a play state. The stream is disposed with this object.
-			this.EveryUpdate().Where((long _) => _input.PressedProtoPopup && !IsOpened).Where(delegate
+			Observable.EveryUpdate().Where((long _) => _input.PressedProtoPopup && !IsOpened).Where(delegate
 			{
 				GameState value = _gameStateMachine.CurrentState.Value;
 				bool result;

@@ -1,5 +1,4 @@
 using Progress;
-using static Saves.SavesHelperEditor;
 using System.Collections.Generic;
 using UnityEngine;
 

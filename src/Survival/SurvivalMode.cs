@@ -24,7 +24,6 @@ using Player;
 using Steamworks;
 using Zenject;
 using Controls;
-using Music = Sounds.Data.Music;
 
 
 
@@ -751,7 +750,7 @@ namespace Survival {
 
         private void AddRandomWave() {
             var cfg = WavesConfig.RandomConfig;
-            var wave = SurvivalWaveGenerator.Generate(cfg, _runWaves.Count + 1, _waveRamp, _gameData, _waveRandom, allowBosses: true, _shieldStreak);
+            var wave = SurvivalWaveGenerator.Generate(cfg, _runWaves.Count + 1, _waveRamp, _gameData, _waveRandom, log: true, _shieldStreak);
             _shieldStreak = SurvivalWaveGenerator.NextShieldStreak(cfg, wave, _shieldStreak);
             _runWaves.Add(wave);
         }

@@ -1,18 +1,6 @@
 namespace Survival
 {
     /// <summary>
-    /// Вариант Survival-режима. Общий каркас (скоры, UI, таблица рекордов, ранг) —
-    /// отличается только то, кто управляет волнами: классическая прогрессия или волны SurvivalWave.
-    /// </summary>
-    public enum SurvivalModeType
-    {
-        // Классическая прогрессия по тратам и времени.
-        Classic,
-        // Волновой режим.
-        Waves
-    }
-
-    /// <summary>
     /// WavesEnabled is static readonly, so it is fixed once the class loads and cannot be toggled
     /// at runtime.
     /// </summary>

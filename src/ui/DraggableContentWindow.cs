@@ -7,7 +7,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Time = UnityEngine.Time;
 
 namespace UI
 {
@@ -168,7 +167,7 @@ namespace UI
 			}
 
 			// One wheel notch adds _zoomStep × unscaled frame time, e.g. 1 × 0.016 at 60 fps.
-			var scroll = Input.GetAxis("Mouse ScrollWheel");
+			var scroll = UnityEngine.Input.GetAxis("Mouse ScrollWheel");
 
 			if (scroll.EqualsTo(0f))
 			{

@@ -166,7 +166,7 @@ namespace UI
 				return;
 			// With a fade, the hide runs inside the fade callback: 0.5 s in, 3 s out.
 			if(useFade)
-				_fadePanelWholeGame.FadeInOut(DoClose, fadeInDuration: 0.5f, fadeOutDuration: 3f);
+				_fadePanelWholeGame.FadeInOut(DoClose, durationIn: 0.5f, durationOut: 3f);
 			else
 				DoClose();
 			return;

@@ -320,7 +320,7 @@ namespace AI.Agents
                 lootDropper.enabled = false;
             }
             
-            Health.DieSimple(silentDeath: true);
+            Health.DieSimple(damage: false);
         }
 
         protected virtual void OnEnable()

@@ -102,7 +102,7 @@ namespace AI.States
                 // When the agent keeps moving, it only closes in if it is farther than
                 // minimalStoppingDistance.
                 if (Vector3.Distance(Agent.TargetTransform.position, Agent.transform.position) > minimalStoppingDistance)
-                    Agent.GoToPosition(Agent.TargetTransform.position, Agent.MovingSpeed, stopWhenReachTarget: true);
+                    Agent.GoToPosition(Agent.TargetTransform.position, Agent.MovingSpeed, straightForward: true);
             }
 
             if (RotateOnAttack)

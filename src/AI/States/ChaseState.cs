@@ -300,7 +300,7 @@ namespace AI.States
             if ((_edgePoint - Position).WithY(0).magnitude > unreachableWanderRadius)
             {
                 _hasWanderPoint = false;
-                Agent.GoToPosition(_edgePoint, _movingSpeed, stopWhenReachTarget: true);
+                Agent.GoToPosition(_edgePoint, _movingSpeed, straightForward: true);
                 return;
             }
 
@@ -332,7 +332,7 @@ namespace AI.States
                 return;
             }
 
-            Agent.GoToPosition(_wanderPoint, _movingSpeed * unreachableWanderSpeedMp, stopWhenReachTarget: true);
+            Agent.GoToPosition(_wanderPoint, _movingSpeed * unreachableWanderSpeedMp, straightForward: true);
         }
 
         private void PauseWander()

@@ -85,7 +85,7 @@ namespace AI.States
                 // level hit, it is 45 degrees upward.
                 PPRHD_player_locomotion_rb.Instance.AddForceToPlayerNoControl(
                     (PPRHD_static_tools.GetDirectionAtoB(Agent.transform.position, Player.transform.position).normalized + Vector3.up).normalized
-                    * HitForce, ForceMode.Impulse);
+                    * HitForce, ForceMode.Impulse, 0f);
                 return;
             }
 
@@ -174,7 +174,7 @@ namespace AI.States
             }
             else
             {
-                Agent.GoToPosition(nextPointPosition, _speed, ignoreNavMeshDrift: true);
+                Agent.GoToPosition(nextPointPosition, _speed, straightForward: true);
             }
         }
 

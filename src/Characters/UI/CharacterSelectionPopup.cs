@@ -102,8 +102,6 @@ namespace Characters.UI
 					_uiNotification.Show(
 						"cant_select_character_notification"
 						, FeedbackColor.Red
-						, startBlinking: true
-						, createNotificationBall: true
 					);
 				});
 			}
@@ -140,9 +138,7 @@ namespace Characters.UI
 				{
 					_uiNotification.Show(
 						"cant_select_character_notification"
-						, FeedbackColor.Red
-						, startBlinking: true
-						, createNotificationBall: true);
+						, FeedbackColor.Red);
 					return;
 				}
 

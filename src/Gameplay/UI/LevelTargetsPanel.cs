@@ -237,7 +237,7 @@ namespace Gameplay.UI
                 return;
             }
 
-            var levelTarget = new LevelStateTarget(-1, target, persistent: false, temporary: true);
+            var levelTarget = new LevelStateTarget(-1, target, isSubTarget: false, isDynamicallyCreated: true);
             levelTarget.Enable();
 
             var marker = (_markersPool.PeekLast() ?? _markerPrefab.Copy())
@@ -286,7 +286,7 @@ namespace Gameplay.UI
             if (!_temporaryMarkers.Remove(temp))
                 return;
 
-            temp.Target.Disable(hide: true);
+            temp.Target.Disable(changeAvailability: true);
             temp.Marker.Hide().AddTo(_markersPool);
         }
 

@@ -368,7 +368,7 @@ namespace Lore.UI
 
             if (GameInput.GetKeyDown(GameKey.Ok))
             {
-                Sfx.UI_Select.PlayOneShot();
+                global::Sfx.UI_Select.PlayOneShot();
                 if (SelectedNode.Value != null)
                 {
                     var loreNode = SelectedNode.Value as LoreNode;

@@ -124,7 +124,7 @@ public class LoreNodeInfo : NodeInfo
                 ((Component)_pauseGameWindow).gameObject.SetActive(true);
             }
         }, true);
-        _cinematicUI.PlayCinematic(null, cinematic, pauseGame: false);
+        _cinematicUI.PlayCinematic(null, cinematic);
     }
 
     private bool IsStillOpened(BaseWindow window)

@@ -4,7 +4,6 @@ using Zenject;
 using TMPro;
 using UnityEngine;
 using DG.Tweening;
-using UnityEngine.UIElements;
 using Localization;
 
 namespace Saves.UI
@@ -36,7 +35,7 @@ namespace Saves.UI
             _canvasGroup = GetComponentInChildren<CanvasGroup>();
             gameObject.SetActive(false);
 
-            gameProfile.OnSave.Where(s => s is SaveType.Auto or SaveType.Manual or SaveType.Checkpoint)
+            gameProfile.OnSave.Where(s => s is SaveType.AutoSave or SaveType.Save or SaveType.AutoCheckpoint)
                        .Subscribe(_ => Show())
                        .AddTo(this);
             gameProfile.IsSaving.Where(s => !s)

@@ -310,7 +310,7 @@ namespace StateMachine.States
 			}
 			else if (_mode is LoadMode.NewGame or LoadMode.LevelDemo)
 			{
-				Character.Current.Load();
+				Character.Current.Load(null);
 			}
 		}
 

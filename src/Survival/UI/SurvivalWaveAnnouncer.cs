@@ -4,6 +4,7 @@ using Febucci.UI;
 using FMODUnity;
 using Localization;
 using DALDELOR.Scripts.ToolsEngine;
+using TMPro;
 using UniRx;
 using UnityEngine;
 using Zenject;

@@ -197,7 +197,7 @@ namespace UI.MainMenu
 
             if (!_availableLevels.Contains(levelName))
             {
-                _notification.Show("cant_select_level_notification", FeedbackColor.Red, forceImmediate: true);
+                _notification.Show("cant_select_level_notification", FeedbackColor.Red);
                 Debug.Log("Level locked. Play blocked.");
                 return;
             }

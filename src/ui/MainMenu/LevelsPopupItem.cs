@@ -229,7 +229,7 @@ namespace UI.MainMenu
             }
 
             var maxTime = _levelsConfig.GetMaxTime(LevelName);
-            var baseText = stats.Time.FormatTime() + "/" + maxTime.FormatTime();
+            var baseText = PPRHD_static_tools.FormatTime(stats.Time) + "/" + PPRHD_static_tools.FormatTime(maxTime);
             // A time of 0 means no recorded finish and never earns the star. A time equal to the
             // limit does earn it; for example, 95 against 120 earns it.
             if (stats.Time > 0 && stats.Time <= maxTime)

@@ -173,13 +173,13 @@ namespace UI.MainMenu
             // Rows are destroyed only once the fade-out ends, so the list stays visible while the
             // screen darkens.
             _fadePanelWholeGame.FadeInOut(
-                onFadeOutEnd: () =>
+                callbackEnd: () =>
                 {
                     ClearRows();
                     base.Close();
                 },
-                fadeInDuration: 0.2f,
-                fadeOutDuration: 0.5f
+                durationIn: 0.2f,
+                durationOut: 0.5f
             );
         }
 
@@ -214,7 +214,7 @@ namespace UI.MainMenu
                     .Inject(_diContainer)
                     .AddTo(_rows);
 
-                row.Init(character, _selected, onClick: () => Select(character));
+                row.Init(character, _selected, onSelect: () => Select(character));
 
                 if (row.TryGetComponent(out StatisticsCharacterRow statsRow))
                     statsRow.Set(

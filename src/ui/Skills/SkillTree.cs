@@ -118,7 +118,7 @@ namespace UI.Skills
                 node.OnWindowOpened();
             }
 
-            OwnerCharacter?.UpdateStatsLocks();
+            OwnerCharacter?.UpdateStatsLocks(false);
 
             UpdateGamepadHint();
 
