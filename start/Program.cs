@@ -1,5 +1,11 @@
-// The program's start: plays the part the engine plays for the game's scripts.
+// The program's start: plays the part the engine plays for the game's scripts (data folder, scenes, frame loop) and
+// reads typed commands from standard input, one a line (see Commands.cs and README.md, "Start").
 using System;
+using System.IO;
+using System.Linq;
+using Rewired;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace Start
 {
@@ -7,8 +13,80 @@ namespace Start
     {
         public static int Main(string[] args)
         {
-            Console.WriteLine("Program start: the engine stand-in is not in place yet.");
+            string data = Path.Combine(Directory.GetCurrentDirectory(), "data");
+            bool manual = false;
+            for (int i = 0; i < args.Length; i++)
+            {
+                switch (args[i])
+                {
+                    case "--data" when i + 1 < args.Length:
+                        data = args[++i];
+                        break;
+                    case "--fps" when i + 1 < args.Length:
+                        Engine.FrameStep = 1f / float.Parse(args[++i], System.Globalization.CultureInfo.InvariantCulture);
+                        break;
+                    case "--manual":
+                        manual = true;
+                        break;
+                    case "--help":
+                    case "-h":
+                        Console.WriteLine("dotnet run --project start -- [--data <folder>] [--fps <frames per second>] [--manual]");
+                        Console.WriteLine("Commands on standard input: " + Commands.Help);
+                        return 0;
+                    default:
+                        if (args[i].StartsWith("-"))
+                        {
+                            Console.Error.WriteLine("unknown option " + args[i] + " (see --help)");
+                            return 2;
+                        }
+
+                        data = args[i];
+                        break;
+                }
+            }
+
+            Boot(data);
+            if (!manual)
+            {
+                Commands.RunUntil(() => Commands.MainMenuOpen(), 60f);
+                Commands.Show();
+            }
+
+            Commands.Run(Console.In);
+            Commands.Quit();
             return 0;
+        }
+
+        // Unity's part at start-up: data folder, runtime initializers, the scenes in build order, scene 0.
+        public static void Boot(string dataFolder)
+        {
+            Application.SetDataFolder(dataFolder);
+            Console.WriteLine("[start] data folder " + Application.persistentDataPath + ", resources " + Resources.Root);
+            RegisterInputManager();
+            Engine.RunRuntimeInitializers(Wire.Game);
+            Scenes.Register();
+            if (Wire.BlankConfigs.Count > 0)
+            {
+                Console.WriteLine("[start] configs without a data file (blank): " + string.Join(", ", Wire.BlankConfigs));
+            }
+
+            Commands.Watch();
+            SceneManager.LoadScene(0);
+            Engine.Step();
+            Engine.RunAfterSceneLoadInitializers(Wire.Game);
+        }
+
+        // Rewired's input data, as the "RewiredInputManager" prefab the game loads (data file RewiredInputManager.json).
+        private static void RegisterInputManager()
+        {
+            GameObject prefab = Engine.CreatePrefab("RewiredInputManager", typeof(InputManager));
+            string file = Path.Combine(Resources.Root, "RewiredInputManager.json");
+            if (File.Exists(file))
+            {
+                JsonUtility.FromJsonOverwrite(File.ReadAllText(file), prefab.GetComponent<InputManager>());
+            }
+
+            Resources.Register("RewiredInputManager", prefab);
         }
     }
 }

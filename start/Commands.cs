@@ -1,0 +1,326 @@
+// The start's typed commands (one a line) and its report of what is going on: game state, scenes, windows, texts.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Rewired;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Start
+{
+    public static class Commands
+    {
+        public const string Help =
+            "press|hold|release <KeyCode or input action>, axis <action> <value>, call <object> <method> [args], " +
+            "click <object>, wait <seconds> | wait <frames>f, until <state, window or text> [seconds], show, quit";
+
+        private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+        private static string s_State = "";
+        public static int Errors;
+
+        // Prints each scene load and each change of the game state as it happens, and counts errors.
+        public static void Watch()
+        {
+            SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("[scene] " + scene.name + " loaded");
+            Engine.OnUpdate += () =>
+            {
+                string state = CurrentState();
+                if (state != s_State)
+                {
+                    s_State = state;
+                    Console.WriteLine("[state] " + (state.Length > 0 ? state : "none"));
+                }
+            };
+            Application.logMessageReceived += (condition, trace, type) =>
+            {
+                if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+                {
+                    Errors++;
+                }
+            };
+        }
+
+        public static void Run(TextReader input)
+        {
+            string line;
+            while (!Application.QuitRequested && (line = input.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0 || line.StartsWith("#"))
+                {
+                    continue;
+                }
+
+                Console.WriteLine("> " + line);
+                if (!Execute(line))
+                {
+                    break;
+                }
+            }
+        }
+
+        // Runs one command; false for quit.
+        public static bool Execute(string line)
+        {
+            string[] a = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            try
+            {
+                switch (a[0].ToLowerInvariant())
+                {
+                    case "quit":
+                    case "exit":
+                        return false;
+                    case "show":
+                        Show();
+                        break;
+                    case "wait":
+                        if (a.Length > 1 && a[1].EndsWith("f"))
+                        {
+                            Engine.Step(int.Parse(a[1].TrimEnd('f'), Inv));
+                        }
+                        else
+                        {
+                            Engine.RunFor(a.Length > 1 ? float.Parse(a[1], Inv) : 1f);
+                        }
+
+                        break;
+                    case "until":
+                        string what = a[1];
+                        float limit = a.Length > 2 ? float.Parse(a[2], Inv) : 60f;
+                        if (!RunUntil(() => Matches(what), limit))
+                        {
+                            Console.WriteLine("[start] not reached in " + limit + " s: " + what);
+                        }
+
+                        break;
+                    case "press":
+                        Input(a[1], true);
+                        Engine.Step();
+                        Input(a[1], false);
+                        Engine.Step();
+                        break;
+                    case "hold":
+                        Input(a[1], true);
+                        break;
+                    case "release":
+                        Input(a[1], false);
+                        break;
+                    case "axis":
+                        ReInput.Simulate.SetAxis(a[1], float.Parse(a[2], Inv));
+                        break;
+                    case "call":
+                        Call(a[1], a[2], a.Skip(3).ToArray());
+                        Engine.Step();
+                        break;
+                    case "click":
+                        Click(a[1]);
+                        Engine.Step();
+                        break;
+                    default:
+                        Console.WriteLine("[start] unknown command; commands: " + Help);
+                        break;
+                }
+            }
+            catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException)
+            {
+                Console.WriteLine("[start] bad command: " + line + " (" + Help + ")");
+            }
+
+            return true;
+        }
+
+        public static void Quit()
+        {
+            Application.Quit();
+            Engine.Quit();
+            Console.WriteLine("[start] quit at " + Time.realtimeSinceStartup.ToString("0.00", Inv) + " s, frame " + Time.frameCount + ", " + Errors + " errors logged");
+        }
+
+        // Runs frames until the condition holds or the time (unscaled seconds) is up.
+        public static bool RunUntil(Func<bool> done, float seconds)
+        {
+            float end = Time.realtimeSinceStartup + seconds;
+            while (!done() && Time.realtimeSinceStartup < end && !Application.QuitRequested)
+            {
+                Engine.Step();
+            }
+
+            return done();
+        }
+
+        public static bool MainMenuOpen() => OpenWindows().Contains("PPRHD_MainMenu");
+
+        private static bool Matches(string what)
+        {
+            return CurrentState() == what || OpenWindows().Contains(what) || SceneManager.GetActiveScene().name == what
+                   || VisibleTexts().Any(t => t.Text.Contains(what));
+        }
+
+        // A key (UnityEngine.KeyCode name) goes to the legacy Input and to Rewired's keyboard; anything else is a
+        // Rewired action (GameKey / GameAxis names).
+        private static void Input(string name, bool down)
+        {
+            if (Enum.TryParse(name, true, out KeyCode key) && !int.TryParse(name, out _))
+            {
+                UnityEngine.Input.SetKey(key, down);
+                ReInput.Simulate.SetKey(key, down);
+            }
+            else
+            {
+                ReInput.Simulate.SetButton(name, down);
+            }
+        }
+
+        // As a wired button does: the public method of a component on the named object, with the given arguments.
+        private static void Call(string objectName, string method, string[] args)
+        {
+            GameObject go = Wire.Find(objectName);
+            if (go == null)
+            {
+                Console.WriteLine("[start] no object " + objectName);
+                return;
+            }
+
+            foreach (Component c in go.GetComponents<Component>())
+            {
+                foreach (MethodInfo m in c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
+                {
+                    ParameterInfo[] ps = m.GetParameters();
+                    if (m.Name != method || ps.Length != args.Length)
+                    {
+                        continue;
+                    }
+
+                    object[] values = ps.Select((p, i) => Value(args[i], p.ParameterType)).ToArray();
+                    object result = m.Invoke(c, values);
+                    if (m.ReturnType != typeof(void) && result != null)
+                    {
+                        Console.WriteLine("[call] " + result);
+                    }
+
+                    return;
+                }
+            }
+
+            Console.WriteLine("[start] " + objectName + " has no public method " + method + " taking " + args.Length + " arguments");
+        }
+
+        private static object Value(string text, Type type)
+        {
+            if (type == typeof(string))
+            {
+                return text;
+            }
+
+            if (type.IsEnum)
+            {
+                return Enum.Parse(type, text, true);
+            }
+
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                GameObject go = Wire.Find(text);
+                return type == typeof(GameObject) ? go : go != null ? go.GetComponent(type) : null;
+            }
+
+            return Convert.ChangeType(text, type, Inv);
+        }
+
+        private static void Click(string objectName)
+        {
+            GameObject go = Wire.Find(objectName);
+            var button = go != null ? go.GetComponent<Button>() : null;
+            if (button == null)
+            {
+                Console.WriteLine("[start] no button " + objectName);
+                return;
+            }
+
+            button.onClick.Invoke();
+        }
+
+        public static string CurrentState()
+        {
+            Type gameState = Wire.T("StateMachine.GameState");
+            if (gameState == null)
+            {
+                return "";
+            }
+
+            foreach (GameObject root in Engine.AllRootObjects)
+            {
+                foreach (Component c in root.GetComponentsInChildren(gameState, true))
+                {
+                    if (c.name.EndsWith("(running)"))
+                    {
+                        return c.GetType().Name;
+                    }
+                }
+            }
+
+            return "";
+        }
+
+        public static List<string> OpenWindows()
+        {
+            var open = new List<string>();
+            Type window = Wire.T("UI.Base.BaseWindow");
+            if (window == null)
+            {
+                return open;
+            }
+
+            foreach (GameObject root in Engine.AllRootObjects)
+            {
+                foreach (Component c in root.GetComponentsInChildren(window, false))
+                {
+                    open.Add(c.GetType().Name);
+                }
+            }
+
+            return open;
+        }
+
+        private struct ShownText
+        {
+            public string Path;
+            public string Text;
+        }
+
+        private static IEnumerable<ShownText> VisibleTexts()
+        {
+            foreach (GameObject root in Engine.AllRootObjects)
+            {
+                foreach (TMP_Text t in root.GetComponentsInChildren<TMP_Text>(false))
+                {
+                    if (t.enabled && !string.IsNullOrEmpty(t.text))
+                    {
+                        yield return new ShownText { Path = PathOf(t.transform), Text = t.text };
+                    }
+                }
+            }
+        }
+
+        private static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+
+        public static void Show()
+        {
+            Console.WriteLine("[show] time " + Time.realtimeSinceStartup.ToString("0.00", Inv) + " s, frame " + Time.frameCount);
+            Console.WriteLine("[show] scene: " + SceneManager.GetActiveScene().name);
+            string state = CurrentState();
+            Console.WriteLine("[show] state: " + (state.Length > 0 ? state : "none"));
+            List<string> windows = OpenWindows();
+            Console.WriteLine("[show] windows: " + (windows.Count > 0 ? string.Join(", ", windows) : "none"));
+            foreach (ShownText t in VisibleTexts())
+            {
+                Console.WriteLine("[show] text " + t.Path + ": " + t.Text.Replace("\n", " "));
+            }
+        }
+    }
+}

@@ -1,0 +1,489 @@
+// The start's scene-building helper: finds the game's classes by name (so the start compiles whatever game files are
+// in the build), makes objects with them, sets serialized fields by reflection and fills the rest as Unity's
+// deserializer would leave them (no null string, list, array or plain [Serializable] object; configs from data files;
+// other references as blank placeholder objects of the field's type).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Start
+{
+    public static class Wire
+    {
+        public static readonly Assembly Game = Assembly.Load("Game");
+        private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        private static Dictionary<string, Type> s_Types;
+        private static readonly HashSet<string> s_Missing = new HashSet<string>();
+        private static readonly Dictionary<Type, Object> s_Configs = new Dictionary<Type, Object>();
+        public static readonly List<string> BlankConfigs = new List<string>();
+
+        // Resources paths the game itself loads; other configs live at "Configs/<TypeName>", lists of them in the
+        // folder "Configs/<TypeName>/".
+        private static readonly Dictionary<string, string> s_ConfigPaths = new Dictionary<string, string>
+        {
+            ["LocalizationContainer"] = "LocalizationContainer",
+            ["ProtoConfig"] = "ProtoConfig",
+            ["DevOptions"] = "DevOptions",
+            ["PPRHD_GameData"] = "PPRHD/PPRHD_GameData",
+            ["PPRHD_VisualEffectsData"] = "PPRHD/PPRHD_VisualEffectsData",
+        };
+
+        // A game type by full or short name; null (reported once) while its file is left out of the build.
+        public static Type T(string name)
+        {
+            if (s_Types == null)
+            {
+                s_Types = new Dictionary<string, Type>();
+                Type[] types;
+                try
+                {
+                    types = Game.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    types = e.Types.Where(t => t != null).ToArray();
+                }
+
+                foreach (Type t in types)
+                {
+                    s_Types[t.FullName] = t;
+                    s_Types.TryAdd(t.Name, t);
+                }
+            }
+
+            if (s_Types.TryGetValue(name, out Type type))
+            {
+                return type;
+            }
+
+            if (s_Missing.Add(name))
+            {
+                Console.WriteLine("[start] not in the build: " + name);
+            }
+
+            return null;
+        }
+
+        public static bool Has(string name) => T(name) != null;
+
+        // A new object, inactive when it is a root (scene builders switch roots on at the end).
+        public static GameObject Obj(string name, Transform parent = null)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            if (parent != null)
+            {
+                go.transform.SetParent(parent, false);
+            }
+            else
+            {
+                go.SetActive(false);
+            }
+
+            return go;
+        }
+
+        public static Component Add(GameObject go, string typeName)
+        {
+            Type type = T(typeName);
+            return type == null ? null : go.GetComponent(type) ?? go.AddComponent(type);
+        }
+
+        // An object holding one game component; null when the type is not in the build.
+        public static Component Make(string typeName, Transform parent = null, string name = null)
+        {
+            Type type = T(typeName);
+            return type == null ? null : Obj(name ?? type.Name, parent).AddComponent(type);
+        }
+
+        public static Component Prefab(string typeName, string name = null)
+        {
+            Type type = T(typeName);
+            if (type == null)
+            {
+                return null;
+            }
+
+            Component c = Engine.CreatePrefab(name ?? type.Name, typeof(RectTransform), type).GetComponent(type);
+            Fill(c);
+            return c;
+        }
+
+        // Sets a field (any visibility, inherited) or property; a null target or a missing member is skipped.
+        public static void Set(object target, string member, object value)
+        {
+            if (target == null)
+            {
+                return;
+            }
+
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(member, Fields);
+                if (f != null)
+                {
+                    f.SetValue(target, Convert(value, f.FieldType));
+                    return;
+                }
+
+                PropertyInfo p = t.GetProperty(member, Fields);
+                if (p != null && p.CanWrite)
+                {
+                    p.SetValue(target, Convert(value, p.PropertyType));
+                    return;
+                }
+            }
+
+            Console.WriteLine("[start] " + target.GetType().Name + " has no member " + member);
+        }
+
+        public static object Get(object target, string member)
+        {
+            for (Type t = target?.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(member, Fields);
+                if (f != null)
+                {
+                    return f.GetValue(target);
+                }
+
+                PropertyInfo p = t.GetProperty(member, Fields);
+                if (p != null && p.CanRead && p.GetIndexParameters().Length == 0)
+                {
+                    return p.GetValue(target);
+                }
+            }
+
+            return null;
+        }
+
+        private static object Convert(object value, Type type)
+        {
+            if (value == null || type.IsInstanceOfType(value))
+            {
+                return value;
+            }
+
+            if (value is Component c && type == typeof(GameObject))
+            {
+                return c.gameObject;
+            }
+
+            if (value is GameObject go && typeof(Component).IsAssignableFrom(type))
+            {
+                return go.GetComponent(type);
+            }
+
+            if (value is IEnumerable items && !(value is string))
+            {
+                Type element = ElementType(type);
+                if (element != null)
+                {
+                    IList list = NewList(element);
+                    foreach (object item in items)
+                    {
+                        list.Add(Convert(item, element));
+                    }
+
+                    return type.IsArray ? ToArray(list, element) : list;
+                }
+            }
+
+            return value;
+        }
+
+        // Serialized fields: public or [SerializeField], not static, readonly or [NonSerialized].
+        public static IEnumerable<FieldInfo> SerializedFields(Type type)
+        {
+            var chain = new List<Type>();
+            for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object)
+                 && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            {
+                chain.Insert(0, t);
+            }
+
+            foreach (Type t in chain)
+            {
+                foreach (FieldInfo f in t.GetFields(Fields))
+                {
+                    if (f.IsInitOnly || f.IsNotSerialized || f.IsLiteral)
+                    {
+                        continue;
+                    }
+
+                    if (f.IsPublic || f.IsDefined(typeof(SerializeField), true))
+                    {
+                        yield return f;
+                    }
+                }
+            }
+        }
+
+        // Fills the null serialized fields of a game component or config, as a loaded scene or asset has them.
+        public static void Fill(object target, int depth = 0)
+        {
+            if (target == null || depth > 3)
+            {
+                return;
+            }
+
+            foreach (FieldInfo f in SerializedFields(target.GetType()))
+            {
+                object value = f.GetValue(target);
+                if (value is Object uo ? uo != null : value != null)
+                {
+                    if (value is IList list && !(value is Array))
+                    {
+                        FillList(list, f, depth);
+                    }
+
+                    continue;
+                }
+
+                object made = Blank(f.FieldType, f.Name, target, depth);
+                if (made != null)
+                {
+                    f.SetValue(target, made);
+                }
+            }
+        }
+
+        private static void FillList(IList list, FieldInfo f, int depth)
+        {
+            Type element = ElementType(f.FieldType);
+            if (element == null || list.Count > 0)
+            {
+                if (element != null && IsPlain(element))
+                {
+                    foreach (object item in list)
+                    {
+                        Fill(item, depth + 1);
+                    }
+                }
+
+                return;
+            }
+
+            if (typeof(ScriptableObject).IsAssignableFrom(element))
+            {
+                foreach (Object config in ConfigList(element))
+                {
+                    list.Add(config);
+                }
+            }
+        }
+
+        private static object Blank(Type type, string field, object owner, int depth)
+        {
+            if (type == typeof(string))
+            {
+                return "";
+            }
+
+            Type element = ElementType(type);
+            if (element != null)
+            {
+                IList list = NewList(element);
+                if (typeof(ScriptableObject).IsAssignableFrom(element))
+                {
+                    foreach (Object config in ConfigList(element))
+                    {
+                        list.Add(config);
+                    }
+                }
+
+                return type.IsArray ? ToArray(list, element) : list;
+            }
+
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
+            {
+                return type.IsAbstract ? null : Config(type);
+            }
+
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                return Placeholder(type, field, owner, depth);
+            }
+
+            if (IsPlain(type))
+            {
+                object made;
+                try
+                {
+                    made = Activator.CreateInstance(type, true);
+                }
+                catch (Exception)
+                {
+                    made = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+                }
+
+                Fill(made, depth + 1);
+                return made;
+            }
+
+            return null;
+        }
+
+        // A reference nothing here needs yet: a child object of the owner in its scene (or prefab), or a prefab when
+        // the owner is an asset, an installer, or the field names a prefab. Engine assets (sprites, clips ...) stay null.
+        private static Object Placeholder(Type type, string field, object owner, int depth)
+        {
+            bool isGameObject = type == typeof(GameObject);
+            bool isComponent = typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface;
+            if (!isGameObject && !isComponent && type != typeof(Transform) && type != typeof(RectTransform))
+            {
+                return null;
+            }
+
+            if (depth > 2 && type.Assembly == Game)
+            {
+                return null;
+            }
+
+            string lower = field.ToLowerInvariant();
+            var ownerComponent = owner as Component;
+            bool asPrefab = ownerComponent == null || owner is Zenject.MonoInstaller || lower.Contains("prefab") || lower.Contains("template");
+            string name = field.TrimStart('_', 'm');
+            GameObject go;
+            if (asPrefab)
+            {
+                go = Engine.CreatePrefab(name.Length > 0 ? name : field, typeof(RectTransform));
+            }
+            else
+            {
+                bool was = Engine.CreatingAssets;
+                Engine.CreatingAssets = Engine.GetSceneHandle(ownerComponent.gameObject) == 0;
+                go = Obj(name.Length > 0 ? name : field, ownerComponent.transform);
+                Engine.CreatingAssets = was;
+            }
+
+            if (isGameObject)
+            {
+                return go;
+            }
+
+            if (typeof(Transform).IsAssignableFrom(type))
+            {
+                return go.transform;
+            }
+
+            Component c = go.AddComponent(type);
+            if (type.Assembly == Game)
+            {
+                Fill(c, depth + 1);
+            }
+
+            return c;
+        }
+
+        public static Object Config(Type type)
+        {
+            if (s_Configs.TryGetValue(type, out Object known))
+            {
+                return known;
+            }
+
+            string path = s_ConfigPaths.TryGetValue(type.Name, out string p) ? p : "Configs/" + type.Name;
+            Object config = LoadAs(path, type);
+            if (config == null)
+            {
+                config = ScriptableObject.CreateInstance(type);
+                config.name = type.Name;
+                BlankConfigs.Add(type.Name);
+            }
+
+            s_Configs[type] = config;
+            Fill(config);
+            return config;
+        }
+
+        private static Object LoadAs(string path, Type type)
+        {
+            MethodInfo load = typeof(Resources).GetMethod("Load", new[] { typeof(string) }).MakeGenericMethod(type);
+            return (Object)load.Invoke(null, new object[] { path });
+        }
+
+        // Every data file in the folder Configs/<TypeName>/, in name order.
+        public static List<Object> ConfigList(Type type)
+        {
+            var found = new List<Object>();
+            string folder = Path.Combine(Resources.Root, "Configs", type.Name);
+            if (!Directory.Exists(folder) || type.IsAbstract)
+            {
+                return found;
+            }
+
+            foreach (string file in Directory.GetFiles(folder, "*.json").OrderBy(f => f, StringComparer.Ordinal))
+            {
+                Object config = LoadAs("Configs/" + type.Name + "/" + Path.GetFileNameWithoutExtension(file), type);
+                if (config != null)
+                {
+                    Fill(config);
+                    found.Add(config);
+                }
+            }
+
+            return found;
+        }
+
+        private static bool IsPlain(Type type)
+        {
+            return type.IsClass && !type.IsAbstract && !typeof(Object).IsAssignableFrom(type) && type.IsSerializable
+                   && !type.IsGenericTypeDefinition && type != typeof(string) && !typeof(Delegate).IsAssignableFrom(type);
+        }
+
+        private static Type ElementType(Type type)
+        {
+            if (type.IsArray)
+            {
+                return type.GetElementType();
+            }
+
+            return type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
+        }
+
+        private static IList NewList(Type element) => (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
+
+        private static Array ToArray(IList list, Type element)
+        {
+            Array array = Array.CreateInstance(element, list.Count);
+            list.CopyTo(array, 0);
+            return array;
+        }
+
+        // Every live object (active or not) in the scenes, roots first.
+        public static IEnumerable<GameObject> AllObjects()
+        {
+            foreach (GameObject root in Engine.AllRootObjects)
+            {
+                foreach (Transform t in root.GetComponentsInChildren<Transform>(true))
+                {
+                    yield return t.gameObject;
+                }
+            }
+        }
+
+        public static GameObject Find(string name)
+        {
+            GameObject inactive = null;
+            foreach (GameObject go in AllObjects())
+            {
+                if (go.name == name || go.name == "~" + name)
+                {
+                    if (go.activeInHierarchy)
+                    {
+                        return go;
+                    }
+
+                    inactive ??= go;
+                }
+            }
+
+            return inactive;
+        }
+    }
+}
