@@ -166,7 +166,7 @@ namespace Start
         // Rewired action (GameKey / GameAxis names).
         private static void Input(string name, bool down)
         {
-            if (Enum.TryParse(name, true, out KeyCode key) && !int.TryParse(name, out _))
+            if (TryKey(name, out KeyCode key))
             {
                 UnityEngine.Input.SetKey(key, down);
                 ReInput.Simulate.SetKey(key, down);
@@ -175,6 +175,41 @@ namespace Start
             {
                 ReInput.Simulate.SetButton(name, down);
             }
+        }
+
+        // Unity's KeyCode numbers: the stand-in's enum names, letters, Alpha0-9 (or a digit), arrows, F1-F12, Tab.
+        private static bool TryKey(string name, out KeyCode key)
+        {
+            int code = -1;
+            string n = name.ToLowerInvariant();
+            if (n.Length == 1 && char.IsLetterOrDigit(n[0]))
+            {
+                code = n[0];
+            }
+            else if (n.StartsWith("alpha") && n.Length == 6 && char.IsDigit(n[5]))
+            {
+                code = n[5];
+            }
+            else if (n.Length > 1 && n[0] == 'f' && int.TryParse(n.Substring(1), out int f) && f >= 1 && f <= 15)
+            {
+                code = 281 + f;
+            }
+            else
+            {
+                string[] named = { "tab:9", "uparrow:273", "downarrow:274", "rightarrow:275", "leftarrow:276", "delete:127" };
+                string match = named.FirstOrDefault(e => e.StartsWith(n + ":"));
+                if (match != null)
+                {
+                    code = int.Parse(match.Substring(n.Length + 1), Inv);
+                }
+                else if (Enum.TryParse(name, true, out key) && !int.TryParse(name, out _))
+                {
+                    return true;
+                }
+            }
+
+            key = (KeyCode)code;
+            return code >= 0;
         }
 
         // As a wired button does: the public method of a component on the named object, with the given arguments.
