@@ -1534,9 +1534,7 @@ public class PPRHD_UI_LevelEndScreen : BaseWindow<PPRHD_UI_LevelEndScreen>
         var current = _levelStats.Time;
         var max = _levelStats.TimeMax;
 
-        // Yellow and the star come from this run's rank. autoYellowOnCross uses TimeEarned, which
-        // also accepts a saved best, so the row can still turn yellow when the count crosses the
-        // target.
+        // Yellow and the star come from this run's rank.
         var yellow = _levelRank.TimeGood;
         return entry.PlayAsync(TimeLabelKey.Localized(), current, max, true,
             v => FormatTimeCustom(v, true, true) + " / " + FormatTimeCustom(max, true, true),
@@ -1545,15 +1543,11 @@ public class PPRHD_UI_LevelEndScreen : BaseWindow<PPRHD_UI_LevelEndScreen>
             false,
             animSettings.speedMultipliers.time,
             yellow ? Color.yellow : Color.white,
-            onSkipTarget: () =>
+            onStarAppeared: () =>
             {
                 if (entry.Star != null) SpawnBloodAt(entry.Star.transform);
             },
-            resetBestPerRamp: true,
-            holdForEarned: true,
-            autoYellowOnCross: TimeEarned,
-            extremeRange: false,
-            timeMaxDurationMultiplier: animSettings.speedMultipliers.timeMaxDuration);
+            maxCountUpDuration: animSettings.speedMultipliers.timeMaxDuration);
     }
 
     UniTask PlayScoreEntry(CancellationToken ct)
@@ -1572,13 +1566,10 @@ public class PPRHD_UI_LevelEndScreen : BaseWindow<PPRHD_UI_LevelEndScreen>
             true,
             scoreSpeed,
             yellow ? Color.yellow : Color.white,
-            onSkipTarget: () =>
+            onStarAppeared: () =>
             {
                 if (entry.Star != null) SpawnBloodAt(entry.Star.transform);
-            },
-            resetBestPerRamp: true,
-            holdForEarned: true,
-            autoYellowOnCross: ScoreEarned);
+            });
     }
 
     UniTask PlaySecretsEntry(CancellationToken ct)
@@ -1595,13 +1586,10 @@ public class PPRHD_UI_LevelEndScreen : BaseWindow<PPRHD_UI_LevelEndScreen>
             false,
             animSettings.speedMultipliers.secrets,
             yellow ? Color.yellow : Color.white,
-            onSkipTarget: () =>
+            onStarAppeared: () =>
             {
                 if (entry.Star != null) SpawnBloodAt(entry.Star.transform);
-            },
-            resetBestPerRamp: true,
-            holdForEarned: true,
-            autoYellowOnCross: SecretsEarned);
+            });
     }
 
     UniTask PlayDifficultyEntry(CancellationToken ct)
