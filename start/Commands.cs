@@ -18,16 +18,17 @@ namespace Start
     {
         public const string Help =
             "press|hold|release <KeyCode or input action>, axis <action> <value>, call <object> <method> [args], " +
-            "click <object>, wait <seconds> | wait <frames>f, until <state, window or text> [seconds], show, quit";
+            "click <object>, config <type>, wait <seconds> | wait <frames>f, until <state, window or text> [seconds], show, quit";
 
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         private static string s_State = "";
         public static int Errors;
+        private static bool s_Watching;
 
         // Prints each scene load and each change of the game state as it happens, and counts errors.
         public static void Watch()
         {
-            SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("[scene] " + scene.name + " loaded");
+            s_State = "";
             Engine.OnUpdate += () =>
             {
                 string state = CurrentState();
@@ -37,6 +38,13 @@ namespace Start
                     Console.WriteLine("[state] " + (state.Length > 0 ? state : "none"));
                 }
             };
+            if (s_Watching)
+            {
+                return;
+            }
+
+            s_Watching = true;
+            SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("[scene] " + scene.name + " loaded");
             Application.logMessageReceived += (condition, trace, type) =>
             {
                 if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
@@ -117,6 +125,14 @@ namespace Start
                     case "call":
                         Call(a[1], a[2], a.Skip(3).ToArray());
                         Engine.Step();
+                        break;
+                    case "config":
+                        Type type = Wire.T(a[1]);
+                        if (type != null)
+                        {
+                            Console.WriteLine("[config] " + JsonUtility.ToJson(Wire.Config(type)));
+                        }
+
                         break;
                     case "click":
                         Click(a[1]);

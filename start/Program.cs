@@ -57,7 +57,8 @@ namespace Start
             return 0;
         }
 
-        // Unity's part at start-up: data folder, runtime initializers, the scenes in build order, scene 0.
+        // Unity's part at start-up: data folder, runtime initializers, the scenes in build order, scene 0. Tests call it
+        // too (after Engine.Reset() for a fresh start), then drive the game with Commands.Execute / RunUntil.
         public static void Boot(string dataFolder)
         {
             Application.SetDataFolder(dataFolder);

@@ -59,7 +59,15 @@ namespace Start
             return (Wire.Get(config, "_levels") as IEnumerable<string> ?? Array.Empty<string>()).Where(l => l != MainMenu);
         }
 
-        private static Component LoadingScreenPrefab() => s_LoadingScreen ??= Wire.Prefab("UI.LoadingScreen");
+        private static Component LoadingScreenPrefab()
+        {
+            if (s_LoadingScreen == null)
+            {
+                s_LoadingScreen = Wire.Prefab("UI.LoadingScreen");
+            }
+
+            return s_LoadingScreen;
+        }
 
         private static void BuildPreloader(Scene scene)
         {

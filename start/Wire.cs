@@ -382,7 +382,7 @@ namespace Start
 
         public static Object Config(Type type)
         {
-            if (s_Configs.TryGetValue(type, out Object known))
+            if (s_Configs.TryGetValue(type, out Object known) && known != null)
             {
                 return known;
             }
