@@ -36,7 +36,27 @@ namespace Start
             "Lore.UI.LoreMap",
         };
 
+        // The level requirements prefab PPRHD_info_player_start spawns (its req_setup2): object path, components.
+        private static readonly (string Path, string[] Types)[] Requirements =
+        {
+            ("Game", new[] { "PPRHD_Game", "PPRHD_ComboMeter", "PPRHD_GoreManager", "PPRHD_AudioMaster", "PPRHD_PowerSystemController",
+                "PPRHD_raycasting_tools", "PPRHD_VolumeController", "PPRHD_combat_director", "PPRHD_TokenBank" }),
+            ("Player", new[] { "PPRHD_player_locomotion_rb", "PPRHD_Player_Health", "PPRHD_player_inventory", "PPRHD_player_feedback",
+                "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy" }),
+            ("Player/Camera", new[] { "PPRHD_player_camera", "MELDEVO_Camera", "PPRHD_UseCollider" }),
+            ("Player/Camera/Weapons", new[] { "PPRHD_player_weapon_manager", "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
+            ("Player/Camera/Abilities", new[] { "PPRHD_player_ability_manager" }),
+            ("UI", new[] { "PPRHD_UI", "PPRHD_UI_manager", "PPRHD_UI_WeaponInfo", "PPRHD_UI_StatusEffectOverlay", "LevelTitle", "Subtitles" }),
+            ("UI/GameplayUI", new[] { "UI.GameplayUI" }),
+            ("UI/PauseWindow", new[] { "PPRHD_UI_PauseGameWindow" }),
+            ("UI/GameOverScreen", new[] { "PPRHD_UI_GameOverScreen" }),
+            ("UI/LevelEndScreen", new[] { "PPRHD_UI_LevelEndScreen" }),
+            ("UI/Reading", new[] { "PPRHD_UI_Reading" }),
+            ("UI/Cinematic", new[] { "UI.CinematicUI" }),
+        };
+
         private static Component s_LoadingScreen;
+        private static GameObject s_Requirements;
 
         // Build order: Preloader (0), Init (1), Main_Menu, the levels of LevelsConfig, the survival scenes.
         public static void Register()
@@ -250,6 +270,39 @@ namespace Start
             return state != null && state.IsAssignableFrom(type);
         }
 
+        private static GameObject RequirementsPrefab()
+        {
+            if (s_Requirements != null)
+            {
+                return s_Requirements;
+            }
+
+            s_Requirements = Engine.CreatePrefab("LevelRequirements", typeof(RectTransform));
+            var made = new List<Component>();
+            Engine.CreatingAssets = true;
+            try
+            {
+                foreach ((string path, string[] types) in Requirements)
+                {
+                    Transform parent = s_Requirements.transform;
+                    foreach (string part in path.Split('/'))
+                    {
+                        parent = parent.Find(part) ?? Wire.Obj(part, parent).transform;
+                    }
+
+                    made.AddRange(types.Select(t => Wire.Add(parent.gameObject, t)).Where(c => c != null));
+                }
+
+                made.ForEach(c => Wire.Fill(c));
+            }
+            finally
+            {
+                Engine.CreatingAssets = false;
+            }
+
+            return s_Requirements;
+        }
+
         // A level: the level start (PPRHD_info_player_start with its LevelStates) holding the SceneContext and the
         // LevelInstaller, which looks for the level start in its parents.
         private static void BuildLevel(Scene scene)
@@ -259,6 +312,7 @@ namespace Start
             Component installer = Wire.Add(root, "Installers.LevelInstaller");
             Component start = Wire.Add(root, "PPRHD_info_player_start");
             Wire.Add(root, "LevelStates");
+            Wire.Set(start, "req_setup2", RequirementsPrefab());
             Wire.Fill(start);
             if (installer != null)
             {

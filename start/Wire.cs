@@ -328,8 +328,9 @@ namespace Start
             return null;
         }
 
-        // A reference nothing here needs yet: a child object of the owner in its scene (or prefab), or a prefab when
-        // the owner is an asset, an installer, or the field names a prefab. Engine assets (sprites, clips ...) stay null.
+        // A reference nothing here needs yet: a game component of that type already in the owner's hierarchy, else a new
+        // child object of the owner in its scene (or prefab), or a prefab when the owner is an asset, an installer, or the
+        // field names a prefab. Engine assets (sprites, clips ...) stay null.
         private static Object Placeholder(Type type, string field, object owner, int depth)
         {
             bool isGameObject = type == typeof(GameObject);
@@ -347,6 +348,16 @@ namespace Start
             string lower = field.ToLowerInvariant();
             var ownerComponent = owner as Component;
             bool asPrefab = ownerComponent == null || owner is Zenject.MonoInstaller || lower.Contains("prefab") || lower.Contains("template");
+            // A game component the owner's hierarchy already holds is what the scene would point at.
+            if (!asPrefab && isComponent && type.Assembly == Game)
+            {
+                Component existing = ownerComponent.transform.root.GetComponentInChildren(type, true);
+                if (existing != null)
+                {
+                    return existing;
+                }
+            }
+
             string name = field.TrimStart('_', 'm');
             GameObject go;
             if (asPrefab)
