@@ -333,6 +333,15 @@ namespace Start
         // field names a prefab. Engine assets (sprites, clips ...) stay null.
         private static Object Placeholder(Type type, string field, object owner, int depth)
         {
+            if (type.IsAbstract)
+            {
+                // What the editor would hold for a field of an abstract type.
+                type = typeof(TMPro.TMP_Text).IsAssignableFrom(type) ? typeof(TMPro.TextMeshProUGUI)
+                    : typeof(UnityEngine.UI.Graphic).IsAssignableFrom(type) ? typeof(UnityEngine.UI.Image)
+                    : typeof(Collider).IsAssignableFrom(type) ? typeof(BoxCollider)
+                    : type;
+            }
+
             bool isGameObject = type == typeof(GameObject);
             bool isComponent = typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface;
             if (!isGameObject && !isComponent && type != typeof(Transform) && type != typeof(RectTransform))
