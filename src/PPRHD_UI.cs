@@ -8,11 +8,13 @@ using Progress;
 using Survival;
 using Survival.UI;
 using DG.Tweening;
+using Extensions;
 using FMODUnity;
 using Sigtrap.Relays;
 using DALDELOR.Scripts.ToolsEngine;
 using Localization;
 using StateMachine;
+using StateMachine.States;
 using TMPro;
 using UniRx;
 using UnityEngine;
@@ -20,7 +22,6 @@ using UnityEngine.Serialization;
 using UnityEngine.UI;
 using UnityTimer;
 using Zenject;
-using Time = UnityEngine.Time;
 using STOP_MODE = FMOD.Studio.STOP_MODE;
 
 /// <summary>
@@ -30,7 +31,7 @@ using STOP_MODE = FMOD.Studio.STOP_MODE;
 public class PPRHD_UI : Singleton<PPRHD_UI>
 {
     [Inject] private IGameStateMachine _gameStateMachine;
-    [Inject] private _Game.Scripts.Options.DevOptions _devOptions;
+    [Inject] private Options.DevOptions _devOptions;
     [Inject] private Controls.IInput _input;
     [Inject] private ISurvivalMode _survivalMode;
     [Inject] private IGameProfile _gameProfile;
@@ -40,8 +41,8 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
     [Inject] private SurvivalModeResultPopup _survivalModeResultPopup;
     [Inject] private PPRHD_player_ability_manager _abilityManager;
     [Inject] private PPRHD_UseCollider _useCollider;
-    [Inject] private _Game.Scripts.UI.CinematicUI _cinematicUI;
-    [Inject] private _Game.Scripts.UI.GameplayUI _gameplayUI;
+    [Inject] private UI.CinematicUI _cinematicUI;
+    [Inject] private UI.GameplayUI _gameplayUI;
     [Inject] private LoreMap _loreMap;
 
     [Header("Main")] 
@@ -127,7 +128,7 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
     public GameObject WeaponSelection;
 
     private Timer psychoTimer;
-    [Inject] private _Game.Scripts.Options.IGameOptions _options;
+    [Inject] private Options.IGameOptions _options;
     
     public void SetPlayerSpeed(float speed)
     {
@@ -643,7 +644,7 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
         Flash.Tint(color);
     }
 
-    public void ShowStoryTriggerBoxText(string text, bool show)
+    public void ShowStoryTriggerBoxText(string text, bool show = true)
     {
         if (show)
         {
@@ -661,7 +662,7 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
     }
     
     public void StartPsychoMode(float timeBetweenStartEnd, List<Sprite> imagesStart,
-        List<Sprite> imagesEnd, bool fast, bool single, bool blockMovement = true,
+        List<Sprite> imagesEnd = null, bool fast = false, bool single = false, bool blockMovement = true,
         bool fromHealAbility = false, Action onStartSpritesFinished = null,
         bool realtimeStartSprites = false)
     {
@@ -695,7 +696,7 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
         _psychoModeEndCoroutine = StartCoroutine(StopPsychoModeCoroutine(images, fast));
     }
 
-    public void TogglePsychoMode(float timeBetweenStartEnd, List<Sprite> imagesStart = null, List<Sprite> imagesEnd = null, bool fast = false,
+    public void TogglePsychoMode(float timeBetweenStartEnd = -1, List<Sprite> imagesStart = null, List<Sprite> imagesEnd = null, bool fast = false,
         bool single = false)
     {
         // The defaults are copied, so the shared DefaulPsychoImages list is never the instance
