@@ -156,5 +156,82 @@ namespace Tests
             Assert.Equal("no start room fits", layout.Error);
             Assert.Empty(layout.Placements);
         }
+    
+        // The library as the game holds it: piece prefabs whose door objects sit where the piece's cells and directions put
+        // them, in a SurvivalMapGenConfig asset.
+        private static SurvivalMapGenConfig ConfigAsset(params MapPieceDef[] defs)
+        {
+            var config = ScriptableObject.CreateInstance<SurvivalMapGenConfig>();
+            config.Generator = new MapGenSettings { MaxFloors = 1 };
+            config.Schemes = new List<MapSchemeSettings> { new MapSchemeSettings() };
+            foreach (MapPieceDef def in defs)
+            {
+                GameObject prefab = Engine.CreatePrefab(def.Name, typeof(SurvivalPiece));
+                var piece = prefab.GetComponent<SurvivalPiece>();
+                piece.Kind = def.Kind;
+                piece.Roles = def.Roles;
+                piece.Footprint = def.Cells.Select(c => new CellBox(c, Vector3Int.one)).ToList();
+                foreach (MapDoorDef door in def.Doors)
+                {
+                    GameObject doorObject = Engine.CreatePrefab("Door", typeof(SurvivalPieceDoor));
+                    doorObject.transform.SetParent(prefab.transform, false);
+                    doorObject.transform.localPosition = piece.DoorPosition(door.Cell, door.Dir, 1, config);
+                    doorObject.transform.localRotation = MapGrid.RotationOf(door.Dir);
+                }
+                config.Pieces.Add(piece);
+            }
+            return config;
+        }
+
+        private static SurvivalMapBuilder Builder(SurvivalMapGenConfig config)
+        {
+            var builder = new GameObject("SurvivalMap").AddComponent<SurvivalMapBuilder>();
+            SetField(builder, "_config", config);
+            return builder;
+        }
+
+        private static string Spawned(SurvivalMapBuilder builder)
+        {
+            return string.Join(";", builder.MapRoot.GetComponentsInChildren<SurvivalPiece>().Select(p => $"{p.name}@{p.transform.position}/{p.transform.rotation.eulerAngles}"));
+        }
+
+        // Job 34 as the survival level runs it: the builder reads its piece prefabs, generates the layout for the seed and
+        // spawns it; the same seed gives the same map.
+        [Fact]
+        public void Builder_SpawnsTheSameMapForTheSameSeed()
+        {
+            SurvivalMapGenConfig config = ConfigAsset(Library().Pieces.ToArray());
+            SurvivalMapBuilder first = Builder(config);
+            SurvivalMapBuilder second = Builder(config);
+
+            Assert.True(first.Build(11));
+            Assert.True(second.Build(11));
+
+            Assert.True(first.IsBuilt);
+            Assert.Equal(11, first.Seed);
+            Assert.Equal(Describe(first.Layout), Describe(second.Layout));
+            Assert.Equal(Describe(first.Layout), Describe(new MapGenerator(Library()).Generate(11)));
+            Assert.Equal(first.Layout.Placements.Count, first.MapRoot.childCount);
+            Assert.Equal(Spawned(first), Spawned(second));
+            Assert.NotNull(first.PlayerStart);
+            Assert.True(first.PlayerStart.IsChildOf(first.MapRoot.GetChild(first.Layout.StartPlacement)));
+
+            Assert.True(first.Build(12));
+            Assert.Equal(11, first.Seed);
+        }
+
+        // No config, or pieces that make no map, fail the build with an error and spawn nothing.
+        [Fact]
+        public void Builder_FailsWithoutAUsableLibrary()
+        {
+            Assert.False(Builder(null).Build(1));
+            Assert.Contains("Error: SurvivalMapBuilder: no config", Logged);
+
+            SurvivalMapBuilder builder = Builder(ConfigAsset(Corridor("straight", 0)));
+            Assert.False(builder.Build(1));
+            Assert.False(builder.IsBuilt);
+            Assert.Null(builder.MapRoot);
+            Assert.Contains("Error: SurvivalMapBuilder: no map for seed 1: no start room fits", Logged);
+        }
     }
 }
