@@ -91,6 +91,11 @@ namespace UnityEngine.SceneManagement
             {
                 if (record.IsLoaded && Matches(record.Name, record.Path, sceneName))
                 {
+                    if (_scenes.Count == 1)
+                    {
+                        Debug.LogError("Unloading the last loaded scene " + record.Path + " (build index: " + record.BuildIndex + "), is not supported. Please use SceneManager.LoadScene() to switch to another scene.");
+                        return null;
+                    }
                     return Enqueue(new Pending { BuildIndex = -1, UnloadHandle = record.Handle });
                 }
             }
