@@ -7,7 +7,6 @@ namespace UnityEngine
     public enum LogType
     {
         Error = 0,
-        Assert = 1,
         Warning = 2,
         Log = 3,
         Exception = 4
@@ -40,7 +39,7 @@ namespace UnityEngine
                 Write(LogType.Exception, LogOption.None, "Exception: null", null);
                 return;
             }
-            Write(LogType.Exception, LogOption.None, exception.GetType().Name + ": " + exception.Message, exception.ToString());
+            Write(LogType.Exception, LogOption.None, exception.GetType().Name + ": " + exception.Message, exception);
         }
 
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, LogOption.None, string.Format(format, args), null);
@@ -62,7 +61,7 @@ namespace UnityEngine
 
         private static readonly object _consoleLock = new object();
 
-        private static void Write(LogType type, LogOption options, string condition, string exceptionText)
+        private static void Write(LogType type, LogOption options, string condition, Exception exception)
         {
             string prefix = type switch
             {
@@ -72,17 +71,16 @@ namespace UnityEngine
             };
             lock (_consoleLock)
             {
-                Console.Out.WriteLine(prefix + (exceptionText ?? condition));
+                Console.Out.WriteLine(prefix + (exception != null ? exception.ToString() : condition));
             }
             if (!Application.HasLogListeners)
             {
                 return;
             }
             string stackTrace = "";
-            if (exceptionText != null)
+            if (exception != null)
             {
-                int at = exceptionText.IndexOf(Environment.NewLine + "   at ", StringComparison.Ordinal);
-                stackTrace = at >= 0 ? exceptionText.Substring(at + Environment.NewLine.Length) : "";
+                stackTrace = exception.StackTrace ?? "";
             }
             else if (options != LogOption.NoStacktrace)
             {
