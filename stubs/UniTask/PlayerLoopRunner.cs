@@ -59,8 +59,7 @@ namespace Cysharp.Threading.Tasks
 
         public static void AddAction(PlayerLoopTiming timing, IPlayerLoopItem item)
         {
-            if (IsMainThread)
-                EngineEpoch.Check();
+            EngineEpoch.Check();
             if (timing == PlayerLoopTiming.EndOfFrame)
             {
                 lock (EndOfFrameItems)
