@@ -61,23 +61,23 @@ namespace Sigtrap.Relays
         }
 
         /// <summary>
-        /// Persistent listeners first, then one-time listeners, each from the list as it stood when the
-        /// dispatch began; a one-time listener is removed before it is called.
+        /// Persistent listeners, then one-time listeners, each newest first as Sigtrap walks its lists from the end,
+        /// and each from the list as it stood when the dispatch began; one-time listeners are removed before the call.
         /// </summary>
         protected void DispatchTo(Action<TDelegate> invoke)
         {
             if (_listeners.Count > 0)
             {
                 var listeners = _snapshot ??= _listeners.ToArray();
-                foreach (var listener in listeners)
-                    invoke(listener);
+                for (int i = listeners.Length - 1; i >= 0; i--)
+                    invoke(listeners[i]);
             }
             if (_onceListeners.Count > 0)
             {
                 var once = _onceListeners.ToArray();
                 _onceListeners.Clear();
-                foreach (var listener in once)
-                    invoke(listener);
+                for (int i = once.Length - 1; i >= 0; i--)
+                    invoke(once[i]);
             }
         }
     }
