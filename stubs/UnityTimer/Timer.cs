@@ -1,24 +1,17 @@
 // Stand-in for UnityTimer.Timer (akbiggs/UnityTimer): timers ticked by the engine's frame loop on scaled or real time.
 using System;
 using System.Collections.Generic;
-using Cysharp.Threading.Tasks.Internal;
 using UnityEngine;
 
 namespace UnityTimer
 {
+    /// <summary>
+    /// As in UnityTimer, the timers are held by a "TimerManager" object created in the active scene, so loading
+    /// another scene drops them with it; they are advanced on each Engine.OnUpdate.
+    /// </summary>
     public class Timer
     {
-        private static readonly List<Timer> Timers = new List<Timer>();
-        private static readonly List<Timer> TimersToAdd = new List<Timer>();
-
-        static Timer()
-        {
-            EngineEpoch.OnReset(() =>
-            {
-                Timers.Clear();
-                TimersToAdd.Clear();
-            });
-        }
+        private static TimerManager _manager;
 
         private readonly Action _onComplete;
         private readonly Action<float> _onUpdate;
@@ -50,9 +43,10 @@ namespace UnityTimer
         public static Timer Register(float duration, Action onComplete, Action<float> onUpdate = null,
             bool isLooped = false, bool useRealTime = false, MonoBehaviour autoDestroyOwner = null)
         {
-            EngineEpoch.Check();
+            if (_manager == null)
+                _manager = new GameObject("TimerManager").AddComponent<TimerManager>();
             var timer = new Timer(duration, onComplete, onUpdate, isLooped, useRealTime, autoDestroyOwner);
-            TimersToAdd.Add(timer);
+            _manager.TimersToAdd.Add(timer);
             // Removing first keeps a single subscription, and renews it after Engine.Reset cleared the hooks.
             Engine.OnUpdate -= UpdateAllTimers;
             Engine.OnUpdate += UpdateAllTimers;
@@ -105,13 +99,21 @@ namespace UnityTimer
 
         private static void UpdateAllTimers()
         {
-            if (TimersToAdd.Count > 0)
+            if (_manager == null)
             {
-                Timers.AddRange(TimersToAdd);
-                TimersToAdd.Clear();
+                // The manager went with its scene (or Engine.Reset), and its timers with it.
+                _manager = null;
+                Engine.OnUpdate -= UpdateAllTimers;
+                return;
+            }
+            var manager = _manager;
+            if (manager.TimersToAdd.Count > 0)
+            {
+                manager.Timers.AddRange(manager.TimersToAdd);
+                manager.TimersToAdd.Clear();
             }
 
-            foreach (var timer in Timers.ToArray())
+            foreach (var timer in manager.Timers.ToArray())
             {
                 try
                 {
@@ -123,9 +125,14 @@ namespace UnityTimer
                 }
             }
 
-            Timers.RemoveAll(t => t.isDone);
-            if (Timers.Count == 0 && TimersToAdd.Count == 0)
-                Engine.OnUpdate -= UpdateAllTimers;
+            manager.Timers.RemoveAll(t => t.isDone);
+        }
+
+        /// <summary>The scene object that holds the timers.</summary>
+        private sealed class TimerManager : MonoBehaviour
+        {
+            [NonSerialized] public readonly List<Timer> Timers = new List<Timer>();
+            [NonSerialized] public readonly List<Timer> TimersToAdd = new List<Timer>();
         }
     }
 }
