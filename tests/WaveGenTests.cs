@@ -78,23 +78,27 @@ namespace Tests
             }
         }
 
-        // Forced enemies join on their waves without budget, merged into an entry of the same type.
+        // Forced enemies join on their waves without budget: merged into the rolled entry of their type, or added.
         [Fact]
         public void Generate_AddsForcedEnemiesOnTheirWaves()
         {
+            int seed = Enumerable.Range(0, 50).First(n => Wave(2, n).Any(e => e.Type == PPRHD_EnemyType.Zombie));
+            List<SurvivalSquadEntry> plain2 = Wave(2, seed), plain3 = Wave(3, seed);
+            Assert.DoesNotContain(plain2, e => e.Type == PPRHD_EnemyType.Bomber);
             _config.Forced.Add(new SurvivalForcedEnemy { Type = PPRHD_EnemyType.Zombie, Amount = 4, FirstWave = 2, EveryWaves = 3 });
+            _config.Forced.Add(new SurvivalForcedEnemy { Type = PPRHD_EnemyType.Bomber, Amount = 1, FirstWave = 2, EveryWaves = 0 });
             _config.Forced.Add(new SurvivalForcedEnemy { Type = PPRHD_EnemyType.Zombie, Amount = 1, FirstWave = 5, EveryWaves = 0 });
 
             Assert.Equal(4, SurvivalWaveGenerator.ForcedAmount(_config, PPRHD_EnemyType.Zombie, 2));
             Assert.Equal(0, SurvivalWaveGenerator.ForcedAmount(_config, PPRHD_EnemyType.Zombie, 3));
             Assert.Equal(5, SurvivalWaveGenerator.ForcedAmount(_config, PPRHD_EnemyType.Zombie, 5));
 
-            _config.Forced.RemoveAt(1);
-            _config.Enemies.RemoveAll(r => r.Type == PPRHD_EnemyType.Zombie);
-            _config.Enemies.Add(new SurvivalRandomEnemy { Type = PPRHD_EnemyType.Zombie, Min = 2, Max = 8, Difficulty = 100, FromWave = 99 });
-            List<SurvivalSquadEntry> wave = Wave(2, 1);
-            Assert.Equal(4, wave.Single(e => e.Type == PPRHD_EnemyType.Zombie).Amount);
-            Assert.DoesNotContain(Wave(3, 1), e => e.Type == PPRHD_EnemyType.Zombie);
+            List<SurvivalSquadEntry> forced2 = Wave(2, seed);
+            var expected = plain2.ToDictionary(e => e.Type, e => e.Amount);
+            expected[PPRHD_EnemyType.Zombie] += 4;
+            expected[PPRHD_EnemyType.Bomber] = 1;
+            Assert.Equal(expected.OrderBy(p => p.Key).Select(p => $"{p.Key}x{p.Value}"), forced2.OrderBy(e => e.Type).Select(e => $"{e.Type}x{e.Amount}"));
+            Assert.Equal(Describe(plain3), Describe(Wave(3, seed)));
         }
 
         [Theory]
