@@ -2,7 +2,6 @@
 using System.Linq;
 using GarleRix.Scripting;
 using UnityEngine;
-using UnityEngine.Events;
 using Xunit;
 
 namespace Tests
@@ -17,14 +16,6 @@ namespace Tests
         {
             // The catalog registers the bindings at start-up, as the start does.
             Engine.RunRuntimeInitializers(typeof(SLevelScript).Assembly);
-            if (!SBindings.TryGet("PPRHD_Monitor_Switcher.TurnImageOff", out _))
-            {
-                // Copies of the generated catalog's entries (GarleRix/Scripting/Generated/SLevelScript.Catalog.cs) while
-                // that file is left out of the build.
-                SBindings.Method("PPRHD_Monitor_Switcher.TurnImageOff", typeof(global::PPRHD_Monitor_Switcher), "TurnImageOff", "Turn Image Off", "Objects", null, 2, new SParam[]{ SBindings.P("start", typeof(bool), SValue.Bool(false)) }, null, (t, a) => { ((global::PPRHD_Monitor_Switcher)t).TurnImageOff(a[0].AsBool); return default; });
-                SBindings.Method("PPRHD_Monitor_Switcher.TurnImageOn", typeof(global::PPRHD_Monitor_Switcher), "TurnImageOn", "Turn Image On", "Objects", null, 2, SBindings.NoParams, null, (t, a) => { ((global::PPRHD_Monitor_Switcher)t).TurnImageOn(); return default; });
-                SBindings.Event("TapePlayer.TapeFinished", typeof(global::TapePlayer), "TapeFinished", "On Tape Finished", "Tapes", null, 0, SBindings.NoParams, (t, s) => { var c = (global::TapePlayer)t; UnityAction h = () => s.Raise(); c.TapeFinished.AddListener(h); return () => c.TapeFinished.RemoveListener(h); });
-            }
 
             var monitor = new GameObject("Monitor");
             _image = new GameObject("Image");
