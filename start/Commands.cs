@@ -18,7 +18,7 @@ namespace Start
     {
         public const string Help =
             "press|hold|release <KeyCode or input action>, axis <action> <value>, call <object> <method> [args], " +
-            "click <object>, config <type>, wait <seconds> | wait <frames>f, until <state, window or text> [seconds], show, quit";
+            "click <object>, tree <object> [depth], config <type>, wait <seconds> | wait <frames>f, until <state, window or text> [seconds], show, quit";
 
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         private static string s_State = "";
@@ -133,6 +133,9 @@ namespace Start
                             Console.WriteLine("[config] " + JsonUtility.ToJson(Wire.Config(type)));
                         }
 
+                        break;
+                    case "tree":
+                        Tree(Wire.Find(a[1])?.transform, "", a.Length > 2 ? int.Parse(a[2], Inv) : 3);
                         break;
                     case "click":
                         Click(a[1]);
@@ -294,6 +297,22 @@ namespace Start
             }
 
             button.onClick.Invoke();
+        }
+
+        // The object's hierarchy with each object's components ("-" marks an inactive object).
+        private static void Tree(Transform t, string indent, int depth)
+        {
+            if (t == null || depth < 0)
+            {
+                return;
+            }
+
+            Console.WriteLine("[tree] " + indent + (t.gameObject.activeSelf ? "" : "-") + t.name + " ["
+                              + string.Join(", ", t.GetComponents<Component>().Skip(1).Select(c => c.GetType().Name)) + "]");
+            for (int i = 0; i < t.childCount; i++)
+            {
+                Tree(t.GetChild(i), indent + "  ", depth - 1);
+            }
         }
 
         public static string CurrentState()

@@ -1,6 +1,7 @@
 // The program's start: plays the part the engine plays for the game's scripts (data folder, scenes, frame loop) and
 // reads typed commands from standard input, one a line (see Commands.cs and README.md, "Start").
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Rewired;
@@ -77,6 +78,14 @@ namespace Start
             Engine.RunAfterSceneLoadInitializers(Wire.Game);
         }
 
+        [Serializable]
+        private class InputData
+        {
+            public List<InputMapCategory> mapCategories = new List<InputMapCategory>();
+            public List<InputAction> actions = new List<InputAction>();
+            public List<InputManager.ElementMapData> defaultMaps = new List<InputManager.ElementMapData>();
+        }
+
         // Rewired's input data, as the "RewiredInputManager" prefab the game loads (data file RewiredInputManager.json).
         private static void RegisterInputManager()
         {
@@ -84,7 +93,11 @@ namespace Start
             string file = Path.Combine(Resources.Root, "RewiredInputManager.json");
             if (File.Exists(file))
             {
-                JsonUtility.FromJsonOverwrite(File.ReadAllText(file), prefab.GetComponent<InputManager>());
+                var manager = prefab.GetComponent<InputManager>();
+                var data = JsonUtility.FromJson<InputData>(File.ReadAllText(file));
+                manager.mapCategories = data.mapCategories;
+                manager.actions = data.actions;
+                manager.defaultMaps = data.defaultMaps;
             }
 
             Resources.Register("RewiredInputManager", prefab);

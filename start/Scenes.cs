@@ -13,19 +13,27 @@ namespace Start
 {
     public static class Scenes
     {
-        public const string Preloader = "Preloader";
+        // Build index 0 is named Init: when the Preloader starts the ProjectContext, LoadingState reads the active scene
+        // and takes any scene but Init and Main_Menu for a level to restart (from a save); index 1 holds the prewarm.
         public const string Init = "Init";
+        public const string Prewarm = "ShadersPrewarm";
         public const string MainMenu = "Main_Menu";
         public static readonly string[] SurvivalScenes = { "survival_procedural", "endless_survival_nexus" };
 
-        // The game states the game-states prefab holds, each on its own child object.
+        // The game states the project's game-states prefab holds, each on its own child object. States that inject
+        // what only a scene binds live in that scene (GameState registers on Construct and leaves on OnDestroy):
+        // MainMenuState (PPRHD_MainMenu) in Main_Menu, LevelInitializationState and ReadyToPlayState (level, player)
+        // in each level.
         private static readonly string[] States =
         {
-            "StateMachine.States.LoadingState", "ShaderPrewarm.ShadersPrewarmState", "StateMachine.States.MainMenuState",
-            "StateMachine.States.LevelInitializationState", "StateMachine.States.ReadyToPlayState", "StateMachine.States.PlayState",
+            "StateMachine.States.LoadingState", "ShaderPrewarm.ShadersPrewarmState", "StateMachine.States.PlayState",
             "StateMachine.States.PauseState", "StateMachine.States.ReadingState", "StateMachine.States.CinematicState",
             "StateMachine.States.DeadState", "StateMachine.States.VictoryState",
         };
+
+        private static readonly string[] MenuStates = { "StateMachine.States.MainMenuState" };
+
+        private static readonly string[] LevelStates = { "StateMachine.States.LevelInitializationState", "StateMachine.States.ReadyToPlayState" };
 
         // The windows the main menu's canvas holds (and whatever else they inject, found by Canvas()).
         private static readonly string[] MenuWindows =
@@ -58,11 +66,42 @@ namespace Start
         private static Component s_LoadingScreen;
         private static GameObject s_Requirements;
 
-        // Build order: Preloader (0), Init (1), Main_Menu, the levels of LevelsConfig, the survival scenes.
+        // Build order: Init (0, the Preloader), ShadersPrewarm (1), Main_Menu, the levels of LevelsConfig, the survival scenes.
         public static void Register()
         {
-            SceneManager.RegisterScene(Preloader, BuildPreloader);
-            SceneManager.RegisterScene(Init, BuildInit);
+            Wire.Parts["LoadingScreen"] = new[]
+            {
+                ("HoldKeyView", new[] { "Controls.UI.HoldKeyView", "UnityEngine.CanvasGroup" }),
+                ("LoadingTipsView", new[] { "Controls.UI.LoadingTipsView" }),
+                ("levelIntroStory", new[] { "Febucci.UI.TextAnimator_TMP", "Febucci.UI.TypewriterByCharacter" }),
+            };
+            Wire.Parts["DialogPopupBase"] = new[]
+            {
+                ("Layout", new[] { "UnityEngine.UI.VerticalLayoutGroup" }),
+                ("Layout/Buttons", new[] { "UnityEngine.UI.HorizontalLayoutGroup" }),
+                ("Layout/Buttons/Button", new[] { "UI.Dialogs.Base.DialogPopupButton", "UnityEngine.UI.Button" }),
+                ("Layout/Buttons/Button/Text", new[] { "TMPro.TextMeshProUGUI" }),
+                ("Layout/Buttons/Button/Key", new[] { "Controls.UI.GameKeyView" }),
+                ("HoldKeyView", new[] { "Controls.UI.HoldKeyView", "UnityEngine.CanvasGroup" }),
+            };
+            Wire.Parts["FadePanelWholeGame"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }) };
+            Wire.Parts["FeedbackPanel"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) };
+            Wire.Parts["UINotification"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Text", new[] { "TMPro.TextMeshProUGUI" }) };
+            Wire.Parts["GameKeyView"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }), ("Icon", new[] { "UnityEngine.UI.Image" }) };
+            Wire.Parts["LoreMap"] = new[] { ("Info", new[] { "Lore.UI.LoreNodeInfo" }) };
+            Wire.Parts["SavedGamesPopup"] = new[] { ("Items/SavePopupItem", new[] { "SavePopupItem" }) };
+            Wire.Parts["LoadSaveDialog"] = new[] { ("Screenshot", new[] { "ScreenshotUI" }) };
+            Wire.Parts["CharacterSelectionPopup"] = new[]
+            {
+                (".", new[] { "UnityEngine.CanvasGroup" }),
+                ("Grid", new[] { "CharactersGrid" }),
+                ("Info", new[] { "CharacterInfo" }),
+            };
+            Wire.Parts["LevelsPopup"] = new[] { ("Items/LevelsPopupItem", new[] { "LevelsPopupItem" }) };
+            Wire.Parts["DifficultyPopup"] = new[] { ("Buttons/DifficultyPopupButton", new[] { "DifficultyPopupButton", "UnityEngine.UI.Button" }) };
+            Wire.Parts["DifficultyPopupButton"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }) };
+            SceneManager.RegisterScene(Init, BuildPreloader);
+            SceneManager.RegisterScene(Prewarm, BuildPrewarm);
             SceneManager.RegisterScene(MainMenu, BuildMainMenu);
             foreach (string level in Levels().Concat(SurvivalScenes).Distinct())
             {
@@ -198,7 +237,7 @@ namespace Start
             }
         }
 
-        private static void BuildInit(Scene scene)
+        private static void BuildPrewarm(Scene scene)
         {
             GameObject context = Context();
             Hook(Wire.Add(context, "Installers.InitSceneInstaller"), context.GetComponent<SceneContext>());
@@ -210,58 +249,85 @@ namespace Start
         {
             GameObject canvas = Wire.Obj("Canvas");
             canvas.AddComponent<Canvas>();
-            var made = new Dictionary<Type, Component>();
-            var queue = new Queue<Component>();
             foreach (string window in MenuWindows)
             {
-                Component c = Wire.Make(window, canvas.transform);
-                if (c != null)
-                {
-                    made[c.GetType()] = c;
-                    queue.Enqueue(c);
-                }
+                Wire.Fill(Wire.Make(window, canvas.transform));
             }
 
-            // Whatever these components inject from the scene (a game MonoBehaviour type) gets an object on the canvas too.
-            while (queue.Count > 0)
-            {
-                foreach (Type needed in InjectedComponents(queue.Dequeue().GetType()))
-                {
-                    if (!made.ContainsKey(needed) && !made.Keys.Any(needed.IsAssignableFrom))
-                    {
-                        Component c = Wire.Obj(needed.Name, canvas.transform).AddComponent(needed);
-                        made[needed] = c;
-                        queue.Enqueue(c);
-                    }
-                }
-            }
-
-            foreach (Component c in made.Values)
-            {
-                Wire.Fill(c);
-            }
-
+            Complete(canvas);
             GameObject context = Context();
             Component installer = Wire.Add(context, "Installers.MainMenuInstaller");
             Wire.Set(installer, "canvas", canvas);
             Hook(installer, context.GetComponent<SceneContext>());
-            Activate(context, canvas);
+            Activate(context, canvas, SceneStates(MenuStates));
         }
 
+        // Whatever the components under the root inject from the scene (a game MonoBehaviour type) gets an object
+        // there too, until nothing is missing.
+        private static void Complete(GameObject root)
+        {
+            for (int pass = 0; pass < 10; pass++)
+            {
+                var present = new HashSet<Type>(root.GetComponentsInChildren<MonoBehaviour>(true).Select(c => c.GetType()));
+                var missing = present.Where(t => t.Assembly == Wire.Game).SelectMany(InjectedComponents)
+                    .Where(t => !present.Any(t.IsAssignableFrom)).Distinct().ToList();
+                if (missing.Count == 0)
+                {
+                    return;
+                }
+
+                foreach (Type type in missing)
+                {
+                    Wire.Fill(Wire.Obj(type.Name, root.transform).AddComponent(type));
+                }
+            }
+        }
+
+        private static GameObject SceneStates(string[] states)
+        {
+            GameObject root = Wire.Obj("GameStates");
+            foreach (string state in states)
+            {
+                Wire.Fill(Wire.Make(state, root.transform));
+            }
+
+            return root;
+        }
+
+        // The scene components a game component injects: its [Inject] fields and properties of a concrete game
+        // MonoBehaviour type, or of an interface only one IBindable game MonoBehaviour implements (as CursorUI for
+        // ICursorUI); game states and what the ProjectInstaller's prefabs give are left to the project.
         private static IEnumerable<Type> InjectedComponents(Type type)
         {
+            const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
             for (Type t = type; t != null && t.Assembly == Wire.Game; t = t.BaseType)
             {
-                const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-                foreach (FieldInfo f in t.GetFields(all).Where(f => f.IsDefined(typeof(InjectAttribute), true)))
+                IEnumerable<Type> wanted = t.GetFields(all).Where(f => f.IsDefined(typeof(InjectAttribute), true)).Select(f => f.FieldType)
+                    .Concat(t.GetProperties(all).Where(p => p.IsDefined(typeof(InjectAttribute), true)).Select(p => p.PropertyType));
+                foreach (Type w in wanted)
                 {
-                    if (f.FieldType.Assembly == Wire.Game && typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract
-                        && !IsGameState(f.FieldType))
+                    Type concrete = w.IsInterface ? Bindable(w) : w;
+                    if (concrete != null && concrete.Assembly == Wire.Game && typeof(MonoBehaviour).IsAssignableFrom(concrete) && !concrete.IsAbstract
+                        && !IsGameState(concrete) && !FromProject(concrete))
                     {
-                        yield return f.FieldType;
+                        yield return concrete;
                     }
                 }
             }
+        }
+
+        private static Type Bindable(Type contract)
+        {
+            Type bindable = Wire.T("Installers.Base.IBindable");
+            Type[] found = Wire.GameTypes().Where(t => contract.IsAssignableFrom(t) && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract
+                                                       && bindable != null && bindable.IsAssignableFrom(t)).ToArray();
+            return found.Length == 1 ? found[0] : null;
+        }
+
+        private static bool FromProject(Type type)
+        {
+            Type installer = Wire.T("Installers.ProjectInstaller");
+            return installer != null && Wire.SerializedFields(installer).Any(f => f.FieldType.IsAssignableFrom(type) && f.FieldType != typeof(GameObject));
         }
 
         private static bool IsGameState(Type type)
@@ -319,7 +385,9 @@ namespace Start
                 Hook(installer, context);
             }
 
+            GameObject states = SceneStates(LevelStates);
             root.SetActive(true);
+            states.SetActive(true);
         }
     }
 }

@@ -22,6 +22,10 @@ namespace Start
         private static readonly Dictionary<Type, Object> s_Configs = new Dictionary<Type, Object>();
         public static readonly List<string> BlankConfigs = new List<string>();
 
+        // What a game component's prefab holds besides its fields (Scenes fills it): per type name, object paths
+        // under the component's object ("." for the object itself) and the components they carry.
+        public static readonly Dictionary<string, (string Path, string[] Types)[]> Parts = new Dictionary<string, (string, string[])[]>();
+
         // Resources paths the game itself loads; other configs live at "Configs/<TypeName>", lists of them in the
         // folder "Configs/<TypeName>/".
         private static readonly Dictionary<string, string> s_ConfigPaths = new Dictionary<string, string>
@@ -49,14 +53,18 @@ namespace Start
                     types = e.Types.Where(t => t != null).ToArray();
                 }
 
+                foreach (Type t in types.Where(t => !t.IsNested))
+                {
+                    s_Types.TryAdd(t.Name, t);
+                }
+
                 foreach (Type t in types)
                 {
                     s_Types[t.FullName] = t;
-                    s_Types.TryAdd(t.Name, t);
                 }
             }
 
-            if (s_Types.TryGetValue(name, out Type type))
+            if (s_Types.TryGetValue(name, out Type type) || (type = typeof(Engine).Assembly.GetType(name)) != null)
             {
                 return type;
             }
@@ -70,6 +78,12 @@ namespace Start
         }
 
         public static bool Has(string name) => T(name) != null;
+
+        public static IEnumerable<Type> GameTypes()
+        {
+            T("StateMachine.GameState");
+            return s_Types.Values.Distinct();
+        }
 
         // A new object, inactive when it is a root (scene builders switch roots on at the end).
         public static GameObject Obj(string name, Transform parent = null)
@@ -231,6 +245,49 @@ namespace Start
                 return;
             }
 
+            FillFields(target, depth);
+            var parts = new List<(string Path, string[] Types)>();
+            for (Type t = target.GetType(); t != null && target is Component; t = t.BaseType)
+            {
+                if (Parts.TryGetValue(t.Name.Split('`')[0], out (string Path, string[] Types)[] more))
+                {
+                    parts.AddRange(more);
+                }
+            }
+
+            if (parts.Count > 0)
+            {
+                var owner = (Component)target;
+                bool was = Engine.CreatingAssets;
+                Engine.CreatingAssets = Engine.GetSceneHandle(owner.gameObject) == 0;
+                foreach ((string path, string[] types) in parts)
+                {
+                    Transform at = owner.transform;
+                    foreach (string part in path.Split('/').Where(p => p != "."))
+                    {
+                        at = at.Find(part) ?? Obj(part, at).transform;
+                    }
+
+                    foreach (string typeName in types)
+                    {
+                        Type type = T(typeName);
+                        if (type != null && typeof(Component).IsAssignableFrom(type) && at.GetComponent(type) == null)
+                        {
+                            Component c = at.gameObject.AddComponent(type);
+                            if (c != null && type.Assembly == Game)
+                            {
+                                FillFields(c, depth + 1);
+                            }
+                        }
+                    }
+                }
+
+                Engine.CreatingAssets = was;
+            }
+        }
+
+        private static void FillFields(object target, int depth)
+        {
             foreach (FieldInfo f in SerializedFields(target.GetType()))
             {
                 object value = f.GetValue(target);
@@ -367,7 +424,7 @@ namespace Start
                 }
             }
 
-            string name = field.TrimStart('_', 'm');
+            string name = (field.StartsWith("m_") ? field.Substring(2) : field).TrimStart('_');
             GameObject go;
             if (asPrefab)
             {
