@@ -29,15 +29,7 @@ namespace Start
         public static void Watch()
         {
             s_State = "";
-            Engine.OnUpdate += () =>
-            {
-                string state = CurrentState();
-                if (state != s_State)
-                {
-                    s_State = state;
-                    Console.WriteLine("[state] " + (state.Length > 0 ? state : "none"));
-                }
-            };
+            Engine.OnUpdate += Poll;
             if (s_Watching)
             {
                 return;
@@ -54,6 +46,17 @@ namespace Start
             };
         }
 
+        // Prints the game state when it has changed.
+        public static void Poll()
+        {
+            string state = CurrentState();
+            if (state != s_State)
+            {
+                s_State = state;
+                Console.WriteLine("[state] " + (state.Length > 0 ? state : "none"));
+            }
+        }
+
         public static void Run(TextReader input)
         {
             string line;
@@ -66,7 +69,9 @@ namespace Start
                 }
 
                 Console.WriteLine("> " + line);
-                if (!Execute(line))
+                bool more = Execute(line);
+                Poll();
+                if (!more)
                 {
                     break;
                 }
@@ -170,6 +175,7 @@ namespace Start
                 Engine.Step();
             }
 
+            Poll();
             return done();
         }
 

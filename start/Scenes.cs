@@ -89,6 +89,11 @@ namespace Start
             Wire.Parts["UINotification"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Text", new[] { "TMPro.TextMeshProUGUI" }) };
             Wire.Parts["GameKeyView"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }), ("Icon", new[] { "UnityEngine.UI.Image" }) };
             Wire.Parts["LoreMap"] = new[] { ("Info", new[] { "Lore.UI.LoreNodeInfo" }) };
+            Wire.Parts["CinematicUI"] = new[]
+            {
+                (".", new[] { "UnityEngine.Video.VideoPlayer", "UnityEngine.AudioSource" }),
+                ("HoldKeyView", new[] { "Controls.UI.HoldKeyView", "UnityEngine.CanvasGroup" }),
+            };
             Wire.Parts["SavedGamesPopup"] = new[] { ("Items/SavePopupItem", new[] { "SavePopupItem" }) };
             Wire.Parts["LoadSaveDialog"] = new[] { ("Screenshot", new[] { "ScreenshotUI" }) };
             Wire.Parts["CharacterSelectionPopup"] = new[]

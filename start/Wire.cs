@@ -387,7 +387,7 @@ namespace Start
 
         // A reference nothing here needs yet: a game component of that type already in the owner's hierarchy, else a new
         // child object of the owner in its scene (or prefab), or a prefab when the owner is an asset, an installer, or the
-        // field names a prefab. Engine assets (sprites, clips ...) stay null.
+        // field names a prefab (a template is a child the game copies). Engine assets (sprites, clips ...) stay null.
         private static Object Placeholder(Type type, string field, object owner, int depth)
         {
             if (type.IsAbstract)
@@ -413,7 +413,7 @@ namespace Start
 
             string lower = field.ToLowerInvariant();
             var ownerComponent = owner as Component;
-            bool asPrefab = ownerComponent == null || owner is Zenject.MonoInstaller || lower.Contains("prefab") || lower.Contains("template");
+            bool asPrefab = ownerComponent == null || owner is Zenject.MonoInstaller || lower.Contains("prefab");
             // A game component the owner's hierarchy already holds is what the scene would point at.
             if (!asPrefab && isComponent && type.Assembly == Game)
             {
