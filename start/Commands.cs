@@ -258,10 +258,18 @@ namespace Start
                     }
 
                     object[] values = ps.Select((p, i) => Value(args[i], p.ParameterType)).ToArray();
-                    object result = m.Invoke(c, values);
-                    if (m.ReturnType != typeof(void) && result != null)
+                    try
                     {
-                        Console.WriteLine("[call] " + result);
+                        object result = m.Invoke(c, values);
+                        if (m.ReturnType != typeof(void) && result != null)
+                        {
+                            Console.WriteLine("[call] " + result);
+                        }
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        // As the engine does for a button's listener: the exception is logged and the frame goes on.
+                        Debug.LogException(e.InnerException ?? e);
                     }
 
                     return;
@@ -302,7 +310,14 @@ namespace Start
                 return;
             }
 
-            button.onClick.Invoke();
+            try
+            {
+                button.onClick.Invoke();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
 
         // The object's hierarchy with each object's components ("-" marks an inactive object).

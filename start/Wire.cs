@@ -276,7 +276,7 @@ namespace Start
                             Component c = at.gameObject.AddComponent(type);
                             if (c != null && type.Assembly == Game)
                             {
-                                FillFields(c, depth + 1);
+                                Fill(c, depth + 1);
                             }
                         }
                     }
