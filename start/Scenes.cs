@@ -100,6 +100,8 @@ namespace Start
             {
                 (".", new[] { "UnityEngine.CanvasGroup" }),
                 ("Grid", new[] { "CharactersGrid" }),
+                ("Grid/CharacterGridView", new[] { "CharacterGridView", "UnityEngine.UI.Button" }),
+                ("Grid/CharacterGridView/Name", new[] { "TMPro.TextMeshProUGUI" }),
                 ("Info", new[] { "CharacterInfo" }),
             };
             Wire.Parts["LevelsPopup"] = new[] { ("Items/LevelsPopupItem", new[] { "LevelsPopupItem" }) };

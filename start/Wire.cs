@@ -385,7 +385,7 @@ namespace Start
             return null;
         }
 
-        // A reference nothing here needs yet: a game component of that type already in the owner's hierarchy, else a new
+        // A reference nothing here needs yet: a game component of that type already under the owner, else a new
         // child object of the owner in its scene (or prefab), or a prefab when the owner is an asset, an installer, or the
         // field names a prefab (a template is a child the game copies). Engine assets (sprites, clips ...) stay null.
         private static Object Placeholder(Type type, string field, object owner, int depth)
@@ -414,10 +414,12 @@ namespace Start
             string lower = field.ToLowerInvariant();
             var ownerComponent = owner as Component;
             bool asPrefab = ownerComponent == null || owner is Zenject.MonoInstaller || lower.Contains("prefab");
-            // A game component the owner's hierarchy already holds is what the scene would point at.
+            // A game component the owner's own hierarchy (or, in a prefab, the whole prefab) already holds is what the
+            // field would point at.
             if (!asPrefab && isComponent && type.Assembly == Game)
             {
-                Component existing = ownerComponent.transform.root.GetComponentInChildren(type, true);
+                Transform scope = Engine.GetSceneHandle(ownerComponent.gameObject) == 0 ? ownerComponent.transform.root : ownerComponent.transform;
+                Component existing = scope.GetComponentInChildren(type, true);
                 if (existing != null)
                 {
                     return existing;
