@@ -238,26 +238,38 @@ namespace Start
         }
 
         // As a wired button does: the public method of a component on the named object, with the given arguments.
+        // A named object that is no scene object may be a service the ProjectContext binds (call GameGlobal LoadLevel
+        // level_1 0), as a debug menu would call it.
         private static void Call(string objectName, string method, string[] args)
         {
             GameObject go = Wire.Find(objectName);
-            if (go == null)
+            IEnumerable<object> targets = go != null ? go.GetComponents<Component>() : Service(objectName);
+            if (targets == null)
             {
                 Console.WriteLine("[start] no object " + objectName);
                 return;
             }
 
-            foreach (Component c in go.GetComponents<Component>())
+            foreach (object c in targets)
             {
                 foreach (MethodInfo m in c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
                 {
                     ParameterInfo[] ps = m.GetParameters();
-                    if (m.Name != method || ps.Length != args.Length)
+                    if (m.Name != method || ps.Length < args.Length || ps.Skip(args.Length).Any(p => !p.HasDefaultValue))
                     {
                         continue;
                     }
 
-                    object[] values = ps.Select((p, i) => Value(args[i], p.ParameterType)).ToArray();
+                    object[] values;
+                    try
+                    {
+                        values = ps.Select((p, i) => i < args.Length ? Value(args[i], p.ParameterType) : p.DefaultValue).ToArray();
+                    }
+                    catch (Exception e) when (e is FormatException || e is InvalidCastException || e is ArgumentException || e is OverflowException)
+                    {
+                        continue;
+                    }
+
                     try
                     {
                         object result = m.Invoke(c, values);
@@ -277,6 +289,25 @@ namespace Start
             }
 
             Console.WriteLine("[start] " + objectName + " has no public method " + method + " taking " + args.Length + " arguments");
+        }
+
+        private static IEnumerable<object> Service(string name)
+        {
+            Type type = Wire.T(name);
+            if (type == null || typeof(Object).IsAssignableFrom(type))
+            {
+                return null;
+            }
+
+            MethodInfo resolve = typeof(Zenject.DiContainer).GetMethod("Resolve", Type.EmptyTypes).MakeGenericMethod(type);
+            try
+            {
+                return new[] { resolve.Invoke(Zenject.ProjectContext.Instance.Container, null) };
+            }
+            catch (TargetInvocationException)
+            {
+                return null;
+            }
         }
 
         private static object Value(string text, Type type)

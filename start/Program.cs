@@ -49,7 +49,12 @@ namespace Start
             Boot(data);
             if (!manual)
             {
-                Commands.RunUntil(() => Commands.MainMenuOpen(), 60f);
+                // To the main menu, then two more seconds for the loading screen's fade-out to end.
+                if (Commands.RunUntil(() => Commands.MainMenuOpen(), 60f))
+                {
+                    Engine.RunFor(2f);
+                }
+
                 Commands.Show();
             }
 

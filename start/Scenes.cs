@@ -100,10 +100,10 @@ namespace Start
             {
                 (".", new[] { "UnityEngine.CanvasGroup" }),
                 ("Grid", new[] { "CharactersGrid" }),
-                ("Grid/CharacterGridView", new[] { "CharacterGridView", "UnityEngine.UI.Button" }),
-                ("Grid/CharacterGridView/Name", new[] { "TMPro.TextMeshProUGUI" }),
+                ("Grid/CharacterGridView", new[] { "CharacterGridView" }),
                 ("Info", new[] { "CharacterInfo" }),
             };
+            Wire.Parts["CharacterGridView"] = new[] { (".", new[] { "UnityEngine.UI.Button" }), ("Name", new[] { "TMPro.TextMeshProUGUI" }) };
             Wire.Parts["LevelsPopup"] = new[] { ("Items/LevelsPopupItem", new[] { "LevelsPopupItem" }) };
             Wire.Parts["DifficultyPopup"] = new[] { ("Buttons/DifficultyPopupButton", new[] { "DifficultyPopupButton", "UnityEngine.UI.Button" }) };
             Wire.Parts["DifficultyPopupButton"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }) };
