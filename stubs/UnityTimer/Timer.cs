@@ -1,35 +1,28 @@
 // Stand-in for UnityTimer.Timer (akbiggs/UnityTimer): timers ticked by the engine's frame loop on scaled or real time.
 using System;
 using System.Collections.Generic;
-using Cysharp.Threading.Tasks.Internal;
 using UnityEngine;
 
 namespace UnityTimer
 {
+    /// <summary>
+    /// As in UnityTimer, the timers are held by a "TimerManager" object created in the active scene, so loading
+    /// another scene drops them with it; they are advanced on each Engine.OnUpdate.
+    /// </summary>
     public class Timer
     {
-        private static readonly List<Timer> Timers = new List<Timer>();
-        private static readonly List<Timer> TimersToAdd = new List<Timer>();
-
-        static Timer()
-        {
-            EngineEpoch.OnReset(() =>
-            {
-                Timers.Clear();
-                TimersToAdd.Clear();
-            });
-        }
+        private static TimerManager _manager;
 
         private readonly Action _onComplete;
         private readonly Action<float> _onUpdate;
         private readonly MonoBehaviour _autoDestroyOwner;
         private readonly bool _hasAutoDestroyOwner;
+        private readonly bool _isLooped;
+        private readonly bool _usesRealTime;
         private float _startTime;
 
         public float duration { get; private set; }
-        public bool isLooped { get; set; }
         public bool isCompleted { get; private set; }
-        public bool usesRealTime { get; private set; }
         public bool isCancelled { get; private set; }
         public bool isDone => isCompleted || isCancelled || (_hasAutoDestroyOwner && _autoDestroyOwner == null);
 
@@ -39,8 +32,8 @@ namespace UnityTimer
             this.duration = duration;
             _onComplete = onComplete;
             _onUpdate = onUpdate;
-            this.isLooped = isLooped;
-            this.usesRealTime = usesRealTime;
+            _isLooped = isLooped;
+            _usesRealTime = usesRealTime;
             _autoDestroyOwner = autoDestroyOwner;
             _hasAutoDestroyOwner = !ReferenceEquals(autoDestroyOwner, null);
             _startTime = GetWorldTime();
@@ -50,9 +43,10 @@ namespace UnityTimer
         public static Timer Register(float duration, Action onComplete, Action<float> onUpdate = null,
             bool isLooped = false, bool useRealTime = false, MonoBehaviour autoDestroyOwner = null)
         {
-            EngineEpoch.Check();
+            if (_manager == null)
+                _manager = new GameObject("TimerManager").AddComponent<TimerManager>();
             var timer = new Timer(duration, onComplete, onUpdate, isLooped, useRealTime, autoDestroyOwner);
-            TimersToAdd.Add(timer);
+            _manager.TimersToAdd.Add(timer);
             // Removing first keeps a single subscription, and renews it after Engine.Reset cleared the hooks.
             Engine.OnUpdate -= UpdateAllTimers;
             Engine.OnUpdate += UpdateAllTimers;
@@ -82,7 +76,7 @@ namespace UnityTimer
 
         public float GetRatioComplete() => duration > 0f ? GetTimeElapsed() / duration : 1f;
 
-        private float GetWorldTime() => usesRealTime ? Time.realtimeSinceStartup : Time.time;
+        private float GetWorldTime() => _usesRealTime ? Time.realtimeSinceStartup : Time.time;
 
         private float GetFireTime() => _startTime + duration;
 
@@ -96,7 +90,7 @@ namespace UnityTimer
             if (GetWorldTime() < GetFireTime())
                 return;
 
-            if (isLooped)
+            if (_isLooped)
                 _startTime = GetWorldTime();
             else
                 isCompleted = true;
@@ -105,13 +99,21 @@ namespace UnityTimer
 
         private static void UpdateAllTimers()
         {
-            if (TimersToAdd.Count > 0)
+            if (_manager == null)
             {
-                Timers.AddRange(TimersToAdd);
-                TimersToAdd.Clear();
+                // The manager went with its scene (or Engine.Reset), and its timers with it.
+                _manager = null;
+                Engine.OnUpdate -= UpdateAllTimers;
+                return;
+            }
+            var manager = _manager;
+            if (manager.TimersToAdd.Count > 0)
+            {
+                manager.Timers.AddRange(manager.TimersToAdd);
+                manager.TimersToAdd.Clear();
             }
 
-            foreach (var timer in Timers.ToArray())
+            foreach (var timer in manager.Timers.ToArray())
             {
                 try
                 {
@@ -123,9 +125,14 @@ namespace UnityTimer
                 }
             }
 
-            Timers.RemoveAll(t => t.isDone);
-            if (Timers.Count == 0 && TimersToAdd.Count == 0)
-                Engine.OnUpdate -= UpdateAllTimers;
+            manager.Timers.RemoveAll(t => t.isDone);
+        }
+
+        /// <summary>The scene object that holds the timers.</summary>
+        private sealed class TimerManager : MonoBehaviour
+        {
+            [NonSerialized] public readonly List<Timer> Timers = new List<Timer>();
+            [NonSerialized] public readonly List<Timer> TimersToAdd = new List<Timer>();
         }
     }
 }
