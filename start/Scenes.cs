@@ -8,6 +8,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Zenject;
+using Object = UnityEngine.Object;
 
 namespace Start
 {
@@ -48,14 +49,19 @@ namespace Start
         private static readonly (string Path, string[] Types)[] Requirements =
         {
             ("Game", new[] { "PPRHD_Game", "PPRHD_ComboMeter", "PPRHD_GoreManager", "PPRHD_AudioMaster", "PPRHD_PowerSystemController",
-                "PPRHD_raycasting_tools", "PPRHD_VolumeController", "PPRHD_combat_director", "PPRHD_TokenBank" }),
-            ("Player", new[] { "PPRHD_player_locomotion_rb", "PPRHD_Player_Health", "PPRHD_player_inventory", "PPRHD_player_feedback",
+                "PPRHD_raycasting_tools", "PPRHD_VolumeController", "UnityEngine.Rendering.Volume", "PPRHD_combat_director" }),
+            ("Player", new[] { "PPRHD_player_locomotion_rb", "UnityEngine.Rigidbody", "UnityEngine.CapsuleCollider", "UnityEngine.InputSystem.PlayerInput",
+                "PPRHD_Player_Health", "MELDEVO_StatusEffectManager", "Gameplay.Armor", "PPRHD_player_inventory", "PPRHD_player_feedback",
                 "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy" }),
-            ("Player/Camera", new[] { "PPRHD_player_camera", "MELDEVO_Camera", "PPRHD_UseCollider" }),
+            ("Player/Camera", new[] { "PPRHD_player_camera", "UnityEngine.Camera", "MELDEVO_Camera", "PPRHD_UseCollider" }),
             ("Player/Camera/Weapons", new[] { "PPRHD_player_weapon_manager", "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
             ("Player/Camera/Abilities", new[] { "PPRHD_player_ability_manager" }),
-            ("UI", new[] { "PPRHD_UI", "PPRHD_UI_manager", "PPRHD_UI_WeaponInfo", "PPRHD_UI_StatusEffectOverlay", "LevelTitle", "Subtitles" }),
+            ("UI", new[] { "PPRHD_UI", "PPRHD_UI_manager", "Subtitles" }),
+            ("UI/WeaponInfo", new[] { "PPRHD_UI_WeaponInfo", "UnityEngine.CanvasGroup" }),
+            ("UI/StatusEffectOverlay", new[] { "PPRHD_UI_StatusEffectOverlay" }),
+            ("UI/LevelTitle", new[] { "LevelTitle", "TMPro.TextMeshProUGUI", "Febucci.UI.TextAnimator_TMP", "Febucci.UI.TypewriterByCharacter" }),
             ("UI/GameplayUI", new[] { "UI.GameplayUI" }),
+            ("UI/RadialMenu", new[] { "UI.RadialMenu" }),
             ("UI/PauseWindow", new[] { "PPRHD_UI_PauseGameWindow" }),
             ("UI/GameOverScreen", new[] { "PPRHD_UI_GameOverScreen" }),
             ("UI/LevelEndScreen", new[] { "PPRHD_UI_LevelEndScreen" }),
@@ -273,11 +279,12 @@ namespace Start
         // there too, until nothing is missing.
         private static void Complete(GameObject root)
         {
+            var failed = new HashSet<Type>();
             for (int pass = 0; pass < 10; pass++)
             {
                 var present = new HashSet<Type>(root.GetComponentsInChildren<MonoBehaviour>(true).Select(c => c.GetType()));
                 var missing = present.Where(t => t.Assembly == Wire.Game).SelectMany(InjectedComponents)
-                    .Where(t => !present.Any(t.IsAssignableFrom)).Distinct().ToList();
+                    .Where(t => !present.Any(t.IsAssignableFrom) && !failed.Contains(t)).Distinct().ToList();
                 if (missing.Count == 0)
                 {
                     return;
@@ -285,7 +292,16 @@ namespace Start
 
                 foreach (Type type in missing)
                 {
-                    Wire.Fill(Wire.Obj(type.Name, root.transform).AddComponent(type));
+                    GameObject go = Wire.Obj(type.Name, root.transform);
+                    Component c = go.AddComponent(type);
+                    if (c == null)
+                    {
+                        failed.Add(type);
+                        Object.Destroy(go);
+                        continue;
+                    }
+
+                    Wire.Fill(c);
                 }
             }
         }
@@ -363,10 +379,18 @@ namespace Start
                         parent = parent.Find(part) ?? Wire.Obj(part, parent).transform;
                     }
 
-                    made.AddRange(types.Select(t => Wire.Add(parent.gameObject, t)).Where(c => c != null));
+                    made.AddRange(types.Select(t => Wire.Add(parent.gameObject, t)).Where(c => c != null && c.GetType().Assembly == Wire.Game));
                 }
 
                 made.ForEach(c => Wire.Fill(c));
+                Complete(s_Requirements);
+
+                // As a prefab is saved: its windows inactive until opened (their OnEnable would run before injection).
+                Type window = Wire.T("UI.Base.BaseWindow");
+                foreach (Component c in s_Requirements.GetComponentsInChildren(window ?? typeof(Canvas), true))
+                {
+                    c.gameObject.SetActive(false);
+                }
             }
             finally
             {
