@@ -36,7 +36,7 @@ namespace Start
 
         private static readonly string[] LevelStates = { "StateMachine.States.LevelInitializationState", "StateMachine.States.ReadyToPlayState" };
 
-        // The windows the main menu's canvas holds (and whatever else they inject, found by Canvas()).
+        // The windows the main menu's canvas holds (and whatever else they inject, added by Complete()).
         private static readonly string[] MenuWindows =
         {
             "PPRHD_MainMenu", "UI.Dialogs.DialogPopup", "Saves.UI.SavedGamesPopup", "Survival.UI.SurvivalModeStartPopup",
@@ -69,19 +69,17 @@ namespace Start
             ("UI/Cinematic", new[] { "UI.CinematicUI" }),
         };
 
-        private static Component s_LoadingScreen;
-        private static GameObject s_Requirements;
-
-        // Build order: Init (0, the Preloader), ShadersPrewarm (1), Main_Menu, the levels of LevelsConfig, the survival scenes.
-        public static void Register()
+        // What a prefab or scene object holds besides its serialized fields, found by the game's GetComponent* calls:
+        // per component type name (base types count too), object paths under it ("." is the object) and their components.
+        private static readonly Dictionary<string, (string Path, string[] Types)[]> Parts = new Dictionary<string, (string Path, string[] Types)[]>
         {
-            Wire.Parts["LoadingScreen"] = new[]
+            ["LoadingScreen"] = new[]
             {
                 ("HoldKeyView", new[] { "Controls.UI.HoldKeyView", "UnityEngine.CanvasGroup" }),
                 ("LoadingTipsView", new[] { "Controls.UI.LoadingTipsView" }),
                 ("levelIntroStory", new[] { "Febucci.UI.TextAnimator_TMP", "Febucci.UI.TypewriterByCharacter" }),
-            };
-            Wire.Parts["DialogPopupBase"] = new[]
+            },
+            ["DialogPopupBase"] = new[]
             {
                 ("Layout", new[] { "UnityEngine.UI.VerticalLayoutGroup" }),
                 ("Layout/Buttons", new[] { "UnityEngine.UI.HorizontalLayoutGroup" }),
@@ -89,30 +87,43 @@ namespace Start
                 ("Layout/Buttons/Button/Text", new[] { "TMPro.TextMeshProUGUI" }),
                 ("Layout/Buttons/Button/Key", new[] { "Controls.UI.GameKeyView" }),
                 ("HoldKeyView", new[] { "Controls.UI.HoldKeyView", "UnityEngine.CanvasGroup" }),
-            };
-            Wire.Parts["FadePanelWholeGame"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }) };
-            Wire.Parts["FeedbackPanel"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) };
-            Wire.Parts["UINotification"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Text", new[] { "TMPro.TextMeshProUGUI" }) };
-            Wire.Parts["GameKeyView"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }), ("Icon", new[] { "UnityEngine.UI.Image" }) };
-            Wire.Parts["LoreMap"] = new[] { ("Info", new[] { "Lore.UI.LoreNodeInfo" }) };
-            Wire.Parts["CinematicUI"] = new[]
+            },
+            ["FadePanelWholeGame"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }) },
+            ["FeedbackPanel"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
+            ["UINotification"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
+            ["GameKeyView"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }), ("Icon", new[] { "UnityEngine.UI.Image" }) },
+            ["LoreMap"] = new[] { ("Info", new[] { "Lore.UI.LoreNodeInfo" }) },
+            ["CinematicUI"] = new[]
             {
                 (".", new[] { "UnityEngine.Video.VideoPlayer", "UnityEngine.AudioSource" }),
                 ("HoldKeyView", new[] { "Controls.UI.HoldKeyView", "UnityEngine.CanvasGroup" }),
-            };
-            Wire.Parts["SavedGamesPopup"] = new[] { ("Items/SavePopupItem", new[] { "SavePopupItem" }) };
-            Wire.Parts["LoadSaveDialog"] = new[] { ("Screenshot", new[] { "ScreenshotUI" }) };
-            Wire.Parts["CharacterSelectionPopup"] = new[]
+            },
+            ["SavedGamesPopup"] = new[] { ("Items/SavePopupItem", new[] { "SavePopupItem" }) },
+            ["LoadSaveDialog"] = new[] { ("Screenshot", new[] { "ScreenshotUI" }) },
+            ["CharacterSelectionPopup"] = new[]
             {
                 (".", new[] { "UnityEngine.CanvasGroup" }),
                 ("Grid", new[] { "CharactersGrid" }),
                 ("Grid/CharacterGridView", new[] { "CharacterGridView" }),
                 ("Info", new[] { "CharacterInfo" }),
-            };
-            Wire.Parts["CharacterGridView"] = new[] { (".", new[] { "UnityEngine.UI.Button" }), ("Name", new[] { "TMPro.TextMeshProUGUI" }) };
-            Wire.Parts["LevelsPopup"] = new[] { ("Items/LevelsPopupItem", new[] { "LevelsPopupItem" }) };
-            Wire.Parts["DifficultyPopup"] = new[] { ("Buttons/DifficultyPopupButton", new[] { "DifficultyPopupButton", "UnityEngine.UI.Button" }) };
-            Wire.Parts["DifficultyPopupButton"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }) };
+            },
+            ["CharacterGridView"] = new[] { (".", new[] { "UnityEngine.UI.Button" }), ("Name", new[] { "TMPro.TextMeshProUGUI" }) },
+            ["LevelsPopup"] = new[] { ("Items/LevelsPopupItem", new[] { "LevelsPopupItem" }) },
+            ["DifficultyPopup"] = new[] { ("Buttons/DifficultyPopupButton", new[] { "DifficultyPopupButton", "UnityEngine.UI.Button" }) },
+            ["DifficultyPopupButton"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
+        };
+
+        private static Component s_LoadingScreen;
+        private static GameObject s_Requirements;
+
+        // Build order: Init (0, the Preloader), ShadersPrewarm (1), Main_Menu, the levels of LevelsConfig, the survival scenes.
+        public static void Register()
+        {
+            foreach (KeyValuePair<string, (string Path, string[] Types)[]> parts in Parts)
+            {
+                Wire.Parts[parts.Key] = parts.Value;
+            }
+
             SceneManager.RegisterScene(Init, BuildPreloader);
             SceneManager.RegisterScene(Prewarm, BuildPrewarm);
             SceneManager.RegisterScene(MainMenu, BuildMainMenu);
