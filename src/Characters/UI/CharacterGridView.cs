@@ -29,7 +29,7 @@ namespace Characters.UI
 			// don't re-check unlocking.
 			bool isUnlocked = character.IsUnlocked;
 
-			_name ??= GetComponentInChildren<TextMeshProUGUI>();
+			_name ??= GetComponentInChildren<TextMeshProUGUI>(true);
 			_name.text = isUnlocked ? character.Type.Localized() : "???";
 
 			if (GameOptions.Instance?.Language != null && _name != null)
@@ -40,7 +40,7 @@ namespace Characters.UI
 				}).AddTo(this);
 			}
 
-			_icon ??= GetComponentInChildren<Image>();
+			_icon ??= GetComponentInChildren<Image>(true);
 			_icon.sprite = isUnlocked ? character.Config.Sprite : _notAvailableSprite;
 
 			// The selection ring and simulated hover follow whichever character is previewed, so

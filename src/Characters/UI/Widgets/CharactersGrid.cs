@@ -31,7 +31,7 @@ namespace Characters.UI.Widgets
             // Cells already in the hierarchy are reused. Extra cells are destroyed from the end
             // and missing ones are copied from the first. For example, 8 cells and 5 characters
             // leaves 5; 3 cells and 5 characters adds 2 copies.
-            _charactersGrid = GetComponentsInChildren<CharacterGridView>().ToList();
+            _charactersGrid = GetComponentsInChildren<CharacterGridView>(true).ToList();
             var characters = _charactersService.AvailableCharacters.Where(c => c.GameMode == gameMode).ToList();
             while (_charactersGrid.Count > characters.Count)
             {
