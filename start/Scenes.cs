@@ -111,6 +111,8 @@ namespace Start
             ["LevelsPopup"] = new[] { ("Items/LevelsPopupItem", new[] { "LevelsPopupItem" }) },
             ["DifficultyPopup"] = new[] { ("Buttons/DifficultyPopupButton", new[] { "DifficultyPopupButton", "UnityEngine.UI.Button" }) },
             ["DifficultyPopupButton"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
+            ["MELDEVO_UI_MessageText"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI" }) },
+            ["MapManager"] = new[] { ("mapCamera", new[] { "MinimapCamera" }) },
         };
 
         private static Component s_LoadingScreen;
