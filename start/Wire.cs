@@ -37,34 +37,11 @@ namespace Start
             ["PPRHD_VisualEffectsData"] = "PPRHD/PPRHD_VisualEffectsData",
         };
 
-        // A game type by full or short name; null (reported once) while its file is left out of the build.
+        // A game type by full or short name (else a stand-in type by full name); null, reported once, while its file is
+        // left out of the build.
         public static Type T(string name)
         {
-            if (s_Types == null)
-            {
-                s_Types = new Dictionary<string, Type>();
-                Type[] types;
-                try
-                {
-                    types = Game.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    types = e.Types.Where(t => t != null).ToArray();
-                }
-
-                foreach (Type t in types.Where(t => !t.IsNested))
-                {
-                    s_Types.TryAdd(t.Name, t);
-                }
-
-                foreach (Type t in types)
-                {
-                    s_Types[t.FullName] = t;
-                }
-            }
-
-            if (s_Types.TryGetValue(name, out Type type) || (type = typeof(Engine).Assembly.GetType(name)) != null)
+            if (Types().TryGetValue(name, out Type type) || (type = typeof(Engine).Assembly.GetType(name)) != null)
             {
                 return type;
             }
@@ -77,12 +54,37 @@ namespace Start
             return null;
         }
 
-        public static bool Has(string name) => T(name) != null;
+        public static IEnumerable<Type> GameTypes() => Types().Values.Distinct();
 
-        public static IEnumerable<Type> GameTypes()
+        private static Dictionary<string, Type> Types()
         {
-            T("StateMachine.GameState");
-            return s_Types.Values.Distinct();
+            if (s_Types != null)
+            {
+                return s_Types;
+            }
+
+            s_Types = new Dictionary<string, Type>();
+            Type[] types;
+            try
+            {
+                types = Game.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                types = e.Types.Where(t => t != null).ToArray();
+            }
+
+            foreach (Type t in types.Where(t => !t.IsNested))
+            {
+                s_Types.TryAdd(t.Name, t);
+            }
+
+            foreach (Type t in types)
+            {
+                s_Types[t.FullName] = t;
+            }
+
+            return s_Types;
         }
 
         // A new object, inactive when it is a root (scene builders switch roots on at the end).
@@ -107,14 +109,15 @@ namespace Start
             return type == null ? null : go.GetComponent(type) ?? go.AddComponent(type);
         }
 
-        // An object holding one game component; null when the type is not in the build.
-        public static Component Make(string typeName, Transform parent = null, string name = null)
+        // An object named after the game component it holds; null when the type is not in the build.
+        public static Component Make(string typeName, Transform parent = null)
         {
             Type type = T(typeName);
-            return type == null ? null : Obj(name ?? type.Name, parent).AddComponent(type);
+            return type == null ? null : Obj(type.Name, parent).AddComponent(type);
         }
 
-        public static Component Prefab(string typeName, string name = null)
+        // A filled prefab holding one game component.
+        public static Component Prefab(string typeName)
         {
             Type type = T(typeName);
             if (type == null)
@@ -122,7 +125,7 @@ namespace Start
                 return null;
             }
 
-            Component c = Engine.CreatePrefab(name ?? type.Name, typeof(RectTransform), type).GetComponent(type);
+            Component c = Engine.CreatePrefab(type.Name, typeof(RectTransform), type).GetComponent(type);
             Fill(c);
             return c;
         }
@@ -291,6 +294,14 @@ namespace Start
             foreach (FieldInfo f in SerializedFields(target.GetType()))
             {
                 object value = f.GetValue(target);
+                if (f.FieldType.IsValueType && f.FieldType.Assembly == Game && !f.FieldType.IsEnum && f.FieldType.IsSerializable && depth < 3)
+                {
+                    // A plain struct: its strings and lists are filled in a boxed copy that is stored back.
+                    FillFields(value, depth + 1);
+                    f.SetValue(target, value);
+                    continue;
+                }
+
                 if (value is Object uo ? uo != null : value != null)
                 {
                     if (value is IList list && !(value is Array))
