@@ -18,7 +18,7 @@ namespace Start
     {
         public const string Help =
             "press|hold|release <KeyCode or input action>, axis <action> <value>, call <object> <method> [args], " +
-            "click <object>, tree <object> [depth], config <type>, wait <seconds> | wait <frames>f, until <state, window or text> [seconds], show, quit";
+            "click <object or label>, tree <object> [depth], config <type>, wait <seconds> | wait <frames>f, until <state, window or text> [seconds], show, quit";
 
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         private static string s_State = "";
@@ -331,10 +331,13 @@ namespace Start
             return Convert.ChangeType(text, type, Inv);
         }
 
+        // The Button on the named object, else the active button whose label reads so (click Hardcore).
         private static void Click(string objectName)
         {
             GameObject go = Wire.Find(objectName);
             var button = go != null ? go.GetComponent<Button>() : null;
+            button ??= Engine.AllRootObjects.SelectMany(r => r.GetComponentsInChildren<Button>(false))
+                .FirstOrDefault(b => b.GetComponentsInChildren<TMP_Text>(false).Any(t => t.text == objectName));
             if (button == null)
             {
                 Console.WriteLine("[start] no button " + objectName);
@@ -439,6 +442,9 @@ namespace Start
             Console.WriteLine("[show] state: " + (state.Length > 0 ? state : "none"));
             List<string> windows = OpenWindows();
             Console.WriteLine("[show] windows: " + (windows.Count > 0 ? string.Join(", ", windows) : "none"));
+            List<string> buttons = Engine.AllRootObjects.SelectMany(r => r.GetComponentsInChildren<Button>(false))
+                .Where(b => b.enabled && b.interactable).Select(b => b.name).Distinct().ToList();
+            Console.WriteLine("[show] buttons: " + (buttons.Count > 0 ? string.Join(", ", buttons) : "none"));
             foreach (ShownText t in VisibleTexts())
             {
                 Console.WriteLine("[show] text " + t.Path + ": " + t.Text.Replace("\n", " "));
