@@ -160,8 +160,8 @@ namespace Start
             Component preloader = Wire.Add(root, "Preloader");
             GameObject canvas = Wire.Obj("Canvas");
             canvas.AddComponent<Canvas>();
-            TextMeshProUGUI text1 = Text(canvas.transform, "Text1", "Best played with headphones");
-            TextMeshProUGUI text2 = Text(canvas.transform, "Text2", "This game contains flashing lights");
+            TextMeshProUGUI text1 = Text(canvas.transform, "Text1", "(preloader text 1)");
+            TextMeshProUGUI text2 = Text(canvas.transform, "Text2", "(preloader text 2)");
             text2.gameObject.SetActive(false);
             Wire.Set(preloader, "text1", text1);
             Wire.Set(preloader, "text2", text2);
