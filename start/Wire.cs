@@ -430,7 +430,9 @@ namespace Start
             if (!asPrefab && isComponent && type.Assembly == Game)
             {
                 Transform scope = Engine.GetSceneHandle(ownerComponent.gameObject) == 0 ? ownerComponent.transform.root : ownerComponent.transform;
-                Component existing = scope.GetComponentInChildren(type, true);
+                // Not one another field of the owner already holds (two counters of one type are two objects).
+                Component existing = scope.GetComponentsInChildren(type, true)
+                    .FirstOrDefault(e => !SerializedFields(owner.GetType()).Any(f => ReferenceEquals(f.GetValue(owner), e)));
                 if (existing != null)
                 {
                     return existing;
