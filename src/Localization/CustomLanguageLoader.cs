@@ -36,7 +36,8 @@ public static class CustomLanguageLoader
     {
         get
         {
-            return false;
+            EnsureInitialized();
+            return _isAvailable;
         }
     }
 

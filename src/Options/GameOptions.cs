@@ -303,11 +303,10 @@ namespace Options
 
         public void NextLanguage()
         {
-            // Languages whose numeric value is 0 are left out of the cycle. The rest go in numeric
-            // order.
+            // None (-1) is left out of the cycle. The rest go in numeric order.
             var languages = Enum.GetValues(typeof(Language))
                 .Cast<Language>()
-                .Where(l => Convert.ToInt32(l) != 0)
+                .Where(l => Convert.ToInt32(l) >= 0)
                 .OrderBy(l => Convert.ToInt32(l))
                 .ToArray();
 
@@ -647,7 +646,7 @@ namespace Options
         public void ResetCameraControlsOptions()
         {
             CameraSensitivity = DefaultOptions.CameraSensitivity;
-            InvertCamera = DefaultOptions.InvertMouse;
+            InvertCamera = DefaultOptions.InvertCamera;
         }
 
         /// <summary>

@@ -317,13 +317,13 @@ namespace Options.UI
                 _steamCloud.gameObject.SetActive(steamOptionsAvailable);
             }
             
-            _mouseSensitivityValue.text = _options.CameraSensitivity.ToString("0.00");
+            _mouseSensitivityValue.text = _options.MouseSensitivity.ToString("0.00");
             _mouseSensitivity.onValueChanged.AddListener(v =>
             {
                 _mouseSensitivityValue.text = v.ToString("0.00");
             });
 
-            _cameraSensitivityValue.text = _options.MouseSensitivity.ToString("N0");
+            _cameraSensitivityValue.text = _options.CameraSensitivity.ToString("N0");
             _cameraSensitivity.onValueChanged.AddListener(v =>
             {
                 _cameraSensitivityValue.text = Mathf.RoundToInt(v).ToString();
