@@ -227,7 +227,7 @@ namespace Start
             {
                 foreach (FieldInfo f in t.GetFields(Fields))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || f.IsLiteral)
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsLiteral)
                     {
                         continue;
                     }
@@ -294,7 +294,7 @@ namespace Start
             foreach (FieldInfo f in SerializedFields(target.GetType()))
             {
                 object value = f.GetValue(target);
-                if (f.FieldType.IsValueType && f.FieldType.Assembly == Game && !f.FieldType.IsEnum && f.FieldType.IsSerializable && depth < 3)
+                if (f.FieldType.IsValueType && f.FieldType.Assembly == Game && !f.FieldType.IsEnum && f.FieldType.IsDefined(typeof(SerializableAttribute), false) && depth < 3)
                 {
                     // A plain struct: its strings and lists are filled in a boxed copy that is stored back.
                     FillFields(value, depth + 1);
@@ -522,7 +522,7 @@ namespace Start
 
         private static bool IsPlain(Type type)
         {
-            return type.IsClass && !type.IsAbstract && !typeof(Object).IsAssignableFrom(type) && type.IsSerializable
+            return type.IsClass && !type.IsAbstract && !typeof(Object).IsAssignableFrom(type) && type.IsDefined(typeof(SerializableAttribute), false)
                    && !type.IsGenericTypeDefinition && type != typeof(string) && !typeof(Delegate).IsAssignableFrom(type);
         }
 
