@@ -109,6 +109,22 @@ namespace Start
             },
             ["CharacterGridView"] = new[] { (".", new[] { "UnityEngine.UI.Button" }), ("Name", new[] { "TMPro.TextMeshProUGUI" }) },
             ["LevelsPopup"] = new[] { ("Items/LevelsPopupItem", new[] { "LevelsPopupItem" }) },
+            // The options' tabs and pages; a controls page holds a group header and a key row the game copies per key.
+            ["OptionsPopup"] = new[]
+            {
+                ("Tabs/GeneralTab", new[] { "Options.UI.OptionsTab(_type=General)", "UnityEngine.UI.Button" }),
+                ("Tabs/KeyboardTab", new[] { "Options.UI.OptionsTab(_type=ControlsKeyboard)", "UnityEngine.UI.Button" }),
+                ("Tabs/GamepadTab", new[] { "Options.UI.OptionsTab(_type=ControlsGamepad)", "UnityEngine.UI.Button" }),
+                ("GeneralPage", new[] { "Options.UI.OptionsTabContent(_type=General)", "UnityEngine.CanvasGroup" }),
+                ("KeyboardPage", new[] { "Options.UI.Tabs.Controls.ControlOptions(_type=ControlsKeyboard,_inputSource=KeyboardAndMouse)", "UnityEngine.CanvasGroup" }),
+                ("KeyboardPage/Group", new[] { "Options.UI.Tabs.Controls.GameKeyMapGroupView" }),
+                ("KeyboardPage/Group/Text", new[] { "TMPro.TextMeshProUGUI" }),
+                ("KeyboardPage/Row", new[] { "Options.UI.Tabs.Controls.GameKeyMapView", "UnityEngine.EventSystems.EventTrigger" }),
+                ("GamepadPage", new[] { "Options.UI.Tabs.Controls.ControlOptions(_type=ControlsGamepad,_inputSource=Gamepad)", "UnityEngine.CanvasGroup" }),
+                ("GamepadPage/Group", new[] { "Options.UI.Tabs.Controls.GameKeyMapGroupView" }),
+                ("GamepadPage/Group/Text", new[] { "TMPro.TextMeshProUGUI" }),
+                ("GamepadPage/Row", new[] { "Options.UI.Tabs.Controls.GameKeyMapView", "UnityEngine.EventSystems.EventTrigger" }),
+            },
             ["DifficultyPopup"] = new[] { ("Buttons/DifficultyPopupButton", new[] { "DifficultyPopupButton", "UnityEngine.UI.Button" }) },
             ["DifficultyPopupButton"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
             ["MELDEVO_UI_MessageText"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI" }) },
@@ -285,7 +301,10 @@ namespace Start
             Component installer = Wire.Add(context, "Installers.MainMenuInstaller");
             Wire.Set(installer, "canvas", canvas);
             Hook(installer, context.GetComponent<SceneContext>());
-            Activate(context, canvas, SceneStates(MenuStates));
+            // The scene's event system (the windows clear its selection; a key row's press does too).
+            GameObject events = Wire.Obj("EventSystem");
+            events.AddComponent<UnityEngine.EventSystems.EventSystem>();
+            Activate(context, canvas, SceneStates(MenuStates), events);
         }
 
         // Whatever the components under the root inject from the scene (a game MonoBehaviour type) gets an object

@@ -271,14 +271,17 @@ namespace Start
                         at = at.Find(part) ?? Obj(part, at).transform;
                     }
 
-                    foreach (string typeName in types)
+                    foreach (string entry in types)
                     {
+                        // "Type(field=value,...)": a component with serialized values of its prefab (enums, numbers, text).
+                        string typeName = entry.Split('(')[0];
                         Type type = T(typeName);
                         if (type != null && typeof(Component).IsAssignableFrom(type) && at.GetComponent(type) == null)
                         {
                             Component c = at.gameObject.AddComponent(type);
                             if (c != null && type.Assembly == Game)
                             {
+                                SetValues(c, entry.Length > typeName.Length ? entry.Substring(typeName.Length + 1).TrimEnd(')') : "");
                                 Fill(c, depth + 1);
                             }
                         }
@@ -286,6 +289,20 @@ namespace Start
                 }
 
                 Engine.CreatingAssets = was;
+            }
+        }
+
+        private static void SetValues(Component c, string values)
+        {
+            foreach (string pair in values.Split(',', StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] kv = pair.Split('=');
+                FieldInfo f = SerializedFields(c.GetType()).FirstOrDefault(x => x.Name == kv[0].Trim());
+                if (f != null)
+                {
+                    string v = kv[1].Trim();
+                    f.SetValue(c, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, v) : System.Convert.ChangeType(v, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+                }
             }
         }
 

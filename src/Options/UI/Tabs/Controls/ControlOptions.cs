@@ -41,8 +41,8 @@ namespace Options.UI.Tabs.Controls
 
 			// The first row and group found are used as templates and hidden, and every visible
 			// entry is a copy of them.
-			GameKeyMapView prefabView = GetComponentInChildren<GameKeyMapView>().Deactivate();
-			GameKeyMapGroupView groupPrefab = GetComponentInChildren<GameKeyMapGroupView>().Deactivate();
+			GameKeyMapView prefabView = GetComponentInChildren<GameKeyMapView>(true).Deactivate();
+			GameKeyMapGroupView groupPrefab = GetComponentInChildren<GameKeyMapGroupView>(true).Deactivate();
 
 			IEnumerable<GameKeysMapGroup> groups = _mapper.GetMapGroups(_inputSource);
 			foreach (GameKeysMapGroup group in groups)
@@ -79,12 +79,12 @@ namespace Options.UI.Tabs.Controls
 
 		private async void HandleMappingKey(GameKey key)
 		{
-			// Count means no key is being mapped. The blocker is removed one frame late, so it
+			// None means no key is being mapped. The blocker is removed one frame late, so it
 			// stays up for the frame in which mapping ended.
-			if (key == GameKey.Count)
+			if (key == GameKey.None)
 				await UniTask.DelayFrame(1);
 
-			_mapBlockerPanel.SetActive(key != GameKey.Count);
+			_mapBlockerPanel.SetActive(key != GameKey.None);
 		}
 
 		public override void Show()

@@ -11,7 +11,7 @@ namespace Options.UI.Tabs.Controls
 		/// </summary>
 		public void Init(string group)
 		{
-			LocalizationService.AutoLocalize(GetComponentInChildren<TextMeshProUGUI>(), group);
+			LocalizationService.AutoLocalize(GetComponentInChildren<TextMeshProUGUI>(true), group);
 		}
 	}
 }

@@ -35,7 +35,7 @@ namespace Options.UI.Tabs.Controls
 			// Redraws only when the binding of this row's key changes.
 			_inputMapper.OnMapChanged.Where(k => k == _key).Subscribe(_ => Redraw()).AddTo(this);
 
-			var trigger = GetComponentInChildren<EventTrigger>();
+			var trigger = GetComponentInChildren<EventTrigger>(true);
 			if (trigger != null)
 				trigger.AddEventTrigger(EventTriggerType.PointerClick, OnPress);
 
@@ -47,8 +47,8 @@ namespace Options.UI.Tabs.Controls
 
 		private void OnResetPressed()
 		{
-			// Ignored while any key is being remapped, because Count means none is.
-			if (_inputMapper.CurrentMappingKey.Value != GameKey.Count)
+			// Ignored while any key is being remapped, because None means none is.
+			if (_inputMapper.CurrentMappingKey.Value != GameKey.None)
 				return;
 
 			_inputMapper.ResetKey(_key, _inputSource);
@@ -56,7 +56,7 @@ namespace Options.UI.Tabs.Controls
 
 		public void OnPress()
 		{
-			if (_inputMapper.CurrentMappingKey.Value != GameKey.Count)
+			if (_inputMapper.CurrentMappingKey.Value != GameKey.None)
 				return;
 
 			// Clears the UI selection before listening for a new binding.
