@@ -162,6 +162,9 @@ namespace Start
         public static void Quit()
         {
             Application.Quit();
+            // As the engine: a wantsToQuit handler may refuse the quit to finish its work (the storage waits for its
+            // pending writes, then quits itself), so frames go on until the quit goes through, at most 10 s.
+            RunUntil(() => Application.QuitRequested, 10f);
             Engine.Quit();
             Console.WriteLine("[start] quit at " + Time.realtimeSinceStartup.ToString("0.00", Inv) + " s, frame " + Time.frameCount + ", " + Errors + " errors logged");
         }
