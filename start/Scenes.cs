@@ -111,6 +111,7 @@ namespace Start
             ["LevelsPopup"] = new[] { ("Items/LevelsPopupItem", new[] { "LevelsPopupItem" }) },
             ["DifficultyPopup"] = new[] { ("Buttons/DifficultyPopupButton", new[] { "DifficultyPopupButton", "UnityEngine.UI.Button" }) },
             ["DifficultyPopupButton"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
+            ["CharacterConfig._preview"] = new[] { (".", new[] { "Characters.UI.CharacterUIView" }) },
         };
 
         private static Component s_LoadingScreen;

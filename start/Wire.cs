@@ -442,6 +442,24 @@ namespace Start
 
             if (isGameObject)
             {
+                // A prefab field whose prefab holds components the game looks up: Parts under "<owner type>.<field>".
+                if (Parts.TryGetValue(owner.GetType().Name + "." + field, out (string Path, string[] Types)[] held))
+                {
+                    bool was = Engine.CreatingAssets;
+                    Engine.CreatingAssets = Engine.GetSceneHandle(go) == 0;
+                    foreach (string typeName in held.SelectMany(h => h.Types))
+                    {
+                        Type t = T(typeName);
+                        Component part = t == null ? null : go.AddComponent(t);
+                        if (part != null && t.Assembly == Game)
+                        {
+                            Fill(part, depth + 1);
+                        }
+                    }
+
+                    Engine.CreatingAssets = was;
+                }
+
                 return go;
             }
 
