@@ -129,6 +129,7 @@ namespace Start
             ["DifficultyPopupButton"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
             ["MELDEVO_UI_MessageText"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI" }) },
             ["MapManager"] = new[] { ("mapCamera", new[] { "MinimapCamera" }) },
+            ["CharacterConfig._preview"] = new[] { (".", new[] { "Characters.UI.CharacterUIView" }) },
         };
 
         private static Component s_LoadingScreen;
