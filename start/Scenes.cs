@@ -61,6 +61,7 @@ namespace Start
             ("UI/StatusEffectOverlay", new[] { "PPRHD_UI_StatusEffectOverlay" }),
             ("UI/LevelTitle", new[] { "LevelTitle", "TMPro.TextMeshProUGUI", "Febucci.UI.TextAnimator_TMP", "Febucci.UI.TypewriterByCharacter" }),
             ("UI/GameplayUI", new[] { "UI.GameplayUI" }),
+            ("UI/GameplayUI/LoreHudButton", new[] { "Lore.UI.LoreHudButton", "UnityEngine.CanvasGroup" }),
             ("UI/RadialMenu", new[] { "UI.RadialMenu" }),
             ("UI/PauseWindow", new[] { "PPRHD_UI_PauseGameWindow" }),
             ("UI/GameOverScreen", new[] { "PPRHD_UI_GameOverScreen" }),
@@ -92,7 +93,14 @@ namespace Start
             ["FeedbackPanel"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
             ["UINotification"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
             ["GameKeyView"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }), ("Icon", new[] { "UnityEngine.UI.Image" }) },
-            ["LoreMap"] = new[] { ("Info", new[] { "Lore.UI.LoreNodeInfo" }) },
+            ["LoreMap"] = new[]
+            {
+                ("Info", new[] { "Lore.UI.LoreNodeInfo" }),
+                // A few map nodes (the map's real nodes are scene content not in the repository).
+                ("Nodes/lore_node_intro", new[] { "Lore.UI.LoreNode(_id=lore_node_intro,_size=Large)", "UnityEngine.CanvasGroup" }),
+                ("Nodes/lore_node_letter_1", new[] { "Lore.UI.LoreNode(_id=lore_node_letter_1)", "UnityEngine.CanvasGroup" }),
+                ("Nodes/lore_node_cinematic_PPRHD_Release_Credits", new[] { "Lore.UI.LoreNode(_id=lore_node_cinematic_PPRHD_Release_Credits)", "UnityEngine.CanvasGroup" }),
+            },
             ["CinematicUI"] = new[]
             {
                 (".", new[] { "UnityEngine.Video.VideoPlayer", "UnityEngine.AudioSource" }),

@@ -88,7 +88,7 @@ namespace Lore.UI
             {
                 _canvasGroup.alpha = 0;
                 _canvasGroup
-                    .DOFade(0.2f, 0.25f)
+                    .DOFade(1f, 0.25f)
                     .SetEase(Ease.OutQuad)
                     .SetUpdate(true);
             }
