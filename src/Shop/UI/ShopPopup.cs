@@ -56,12 +56,12 @@ namespace Shop.UI
             List<Configs.ShopItemConfig> items = shop.GetItems().ToList();
 
             // Weapon-gated items need the weapon unless ReverseRules is set; in that case owning
-            // the weapon removes them. Items with a ReqStatType are dropped while their StatType
+            // the weapon removes them. Items with a ReqStatType are dropped while that ReqStatType's
             // level is 0 or below.
             items.RemoveAll(x => x.ReqWeaponType != PPRHD_weapon_type.None && 
                                 !_weapons.HasWeapon(x.ReqWeaponType) && x.ReverseRules == false);
             
-            items.RemoveAll(x => (x.ReqStatType != StatType.None && x.StatType.Level() <= 0));
+            items.RemoveAll(x => (x.ReqStatType != StatType.None && x.ReqStatType.Level() <= 0));
             
             items.RemoveAll(x => x.ReqWeaponType != PPRHD_weapon_type.None && 
                                   _weapons.HasWeapon(x.ReqWeaponType) && x.ReverseRules == true);
