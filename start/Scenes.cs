@@ -67,6 +67,8 @@ namespace Start
             ("UI/LevelEndScreen", new[] { "PPRHD_UI_LevelEndScreen" }),
             ("UI/Reading", new[] { "PPRHD_UI_Reading" }),
             ("UI/Cinematic", new[] { "UI.CinematicUI" }),
+            ("UI/SavingIndicator", new[] { "Saves.UI.SavingIndicator", "UnityEngine.CanvasGroup" }),
+            ("UI/SavingIndicator/Text", new[] { "TMPro.TextMeshProUGUI" }),
         };
 
         // What a prefab or scene object holds besides its serialized fields, found by the game's GetComponent* calls:
