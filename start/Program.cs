@@ -16,6 +16,7 @@ namespace Start
         {
             string data = Path.Combine(Directory.GetCurrentDirectory(), "data");
             bool manual = false;
+            int seed = Environment.TickCount;
             for (int i = 0; i < args.Length; i++)
             {
                 switch (args[i])
@@ -29,9 +30,12 @@ namespace Start
                     case "--manual":
                         manual = true;
                         break;
+                    case "--seed" when i + 1 < args.Length:
+                        seed = int.Parse(args[++i], System.Globalization.CultureInfo.InvariantCulture);
+                        break;
                     case "--help":
                     case "-h":
-                        Console.WriteLine("dotnet run --project start -- [--data <folder>] [--fps <frames per second>] [--manual]");
+                        Console.WriteLine("dotnet run --project start -- [--data <folder>] [--fps <frames per second>] [--manual] [--seed <n>]");
                         Console.WriteLine("Commands on standard input: " + Commands.Help);
                         return 0;
                     default:
@@ -46,6 +50,10 @@ namespace Start
                 }
             }
 
+            // As the engine: UnityEngine.Random starts from a new seed at each launch, so a restart on the same data
+            // folder doesn't repeat the last run's numbers (a save's id names its screenshot); --seed repeats a run.
+            UnityEngine.Random.InitState(seed);
+            Console.WriteLine("[start] random seed " + seed);
             Boot(data);
             if (!manual)
             {
