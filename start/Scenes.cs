@@ -61,8 +61,7 @@ namespace Start
             ("UI/StatusEffectOverlay", new[] { "PPRHD_UI_StatusEffectOverlay" }),
             ("UI/LevelTitle", new[] { "LevelTitle", "TMPro.TextMeshProUGUI", "Febucci.UI.TextAnimator_TMP", "Febucci.UI.TypewriterByCharacter" }),
             ("UI/GameplayUI", new[] { "UI.GameplayUI" }),
-            ("UI/RadialMenu", new[] { "UI.RadialMenu", "UnityEngine.CanvasGroup" }),
-            ("UI/RadialMenu/Sector", new[] { "UI.RadialMenuSector" }),
+            ("UI/RadialMenu", new[] { "UI.RadialMenu" }),
             ("UI/PauseWindow", new[] { "PPRHD_UI_PauseGameWindow" }),
             ("UI/GameOverScreen", new[] { "PPRHD_UI_GameOverScreen" }),
             ("UI/LevelEndScreen", new[] { "PPRHD_UI_LevelEndScreen" }),
@@ -96,14 +95,6 @@ namespace Start
             ["UINotification"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
             ["GameKeyView"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }), ("Icon", new[] { "UnityEngine.UI.Image" }) },
             ["LoreMap"] = new[] { ("Info", new[] { "Lore.UI.LoreNodeInfo" }) },
-            ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
-            ["PPRHD_UI"] = new[] { ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }), ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }) },
-            ["LevelTargetsPanel"] = new[]
-            {
-                ("markersContainer", new[] { "UnityEngine.CanvasGroup" }),
-                ("markersContainer/LevelTargetMarker", new[] { "Gameplay.UI.LevelTargetMarker" }),
-                ("hintsContainer/LevelTargetHint", new[] { "Gameplay.UI.LevelTargetHint" }),
-            },
             ["CinematicUI"] = new[]
             {
                 (".", new[] { "UnityEngine.Video.VideoPlayer", "UnityEngine.AudioSource" }),
@@ -433,7 +424,7 @@ namespace Start
             var context = root.AddComponent<SceneContext>();
             Component installer = Wire.Add(root, "Installers.LevelInstaller");
             Component start = Wire.Add(root, "PPRHD_info_player_start");
-            Wire.Fill(Wire.Add(root, "LevelStates"));
+            Wire.Add(root, "LevelStates");
             Wire.Set(start, "req_setup2", RequirementsPrefab());
             Wire.Fill(start);
             if (installer != null)
