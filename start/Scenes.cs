@@ -108,10 +108,10 @@ namespace Start
                 ("Info", new[] { "CharacterInfo" }),
             },
             ["CharacterGridView"] = new[] { (".", new[] { "UnityEngine.UI.Button" }), ("Name", new[] { "TMPro.TextMeshProUGUI" }) },
+            ["CharacterConfig._preview"] = new[] { (".", new[] { "Characters.UI.CharacterUIView" }) },
             ["LevelsPopup"] = new[] { ("Items/LevelsPopupItem", new[] { "LevelsPopupItem" }) },
             ["DifficultyPopup"] = new[] { ("Buttons/DifficultyPopupButton", new[] { "DifficultyPopupButton", "UnityEngine.UI.Button" }) },
             ["DifficultyPopupButton"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
-            ["CharacterConfig._preview"] = new[] { (".", new[] { "Characters.UI.CharacterUIView" }) },
         };
 
         private static Component s_LoadingScreen;
