@@ -108,10 +108,12 @@ namespace Start
                 ("Info", new[] { "CharacterInfo" }),
             },
             ["CharacterGridView"] = new[] { (".", new[] { "UnityEngine.UI.Button" }), ("Name", new[] { "TMPro.TextMeshProUGUI" }) },
-            ["CharacterConfig._preview"] = new[] { (".", new[] { "Characters.UI.CharacterUIView" }) },
             ["LevelsPopup"] = new[] { ("Items/LevelsPopupItem", new[] { "LevelsPopupItem" }) },
             ["DifficultyPopup"] = new[] { ("Buttons/DifficultyPopupButton", new[] { "DifficultyPopupButton", "UnityEngine.UI.Button" }) },
             ["DifficultyPopupButton"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
+            ["MELDEVO_UI_MessageText"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI" }) },
+            ["MapManager"] = new[] { ("mapCamera", new[] { "MinimapCamera" }) },
+            ["CharacterConfig._preview"] = new[] { (".", new[] { "Characters.UI.CharacterUIView" }) },
         };
 
         private static Component s_LoadingScreen;
@@ -159,8 +161,8 @@ namespace Start
             Component preloader = Wire.Add(root, "Preloader");
             GameObject canvas = Wire.Obj("Canvas");
             canvas.AddComponent<Canvas>();
-            TextMeshProUGUI text1 = Text(canvas.transform, "Text1", "Best played with headphones");
-            TextMeshProUGUI text2 = Text(canvas.transform, "Text2", "This game contains flashing lights");
+            TextMeshProUGUI text1 = Text(canvas.transform, "Text1", "(preloader text 1)");
+            TextMeshProUGUI text2 = Text(canvas.transform, "Text2", "(preloader text 2)");
             text2.gameObject.SetActive(false);
             Wire.Set(preloader, "text1", text1);
             Wire.Set(preloader, "text2", text2);

@@ -525,8 +525,8 @@ namespace UnityEngine
             Component c;
             try
             {
-                // A script with only constructors taking arguments (the engine never calls them): its field
-                // initializers still run, through the simplest one with default arguments.
+                // The engine makes components itself: a class that declares only constructors with
+                // parameters gets the shortest one with default arguments, so its field initializers run.
                 ConstructorInfo ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null)
                     ?? type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(k => k.GetParameters().Length).First();
                 c = (Component)ctor.Invoke(ctor.GetParameters().Select(p => p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray());
