@@ -93,6 +93,14 @@ namespace Start
             ["UINotification"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
             ["GameKeyView"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }), ("Icon", new[] { "UnityEngine.UI.Image" }) },
             ["LoreMap"] = new[] { ("Info", new[] { "Lore.UI.LoreNodeInfo" }) },
+            ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
+            ["RadialMenu"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Sector", new[] { "UI.RadialMenuSector" }) },
+            ["LevelTargetsPanel"] = new[]
+            {
+                ("markersContainer", new[] { "UnityEngine.CanvasGroup" }),
+                ("markersContainer/LevelTargetMarker", new[] { "Gameplay.UI.LevelTargetMarker" }),
+                ("hintsContainer/LevelTargetHint", new[] { "Gameplay.UI.LevelTargetHint" }),
+            },
             ["CinematicUI"] = new[]
             {
                 (".", new[] { "UnityEngine.Video.VideoPlayer", "UnityEngine.AudioSource" }),
@@ -422,7 +430,7 @@ namespace Start
             var context = root.AddComponent<SceneContext>();
             Component installer = Wire.Add(root, "Installers.LevelInstaller");
             Component start = Wire.Add(root, "PPRHD_info_player_start");
-            Wire.Add(root, "LevelStates");
+            Wire.Fill(Wire.Add(root, "LevelStates"));
             Wire.Set(start, "req_setup2", RequirementsPrefab());
             Wire.Fill(start);
             if (installer != null)
