@@ -95,6 +95,12 @@ namespace Start
             ["LoreMap"] = new[] { ("Info", new[] { "Lore.UI.LoreNodeInfo" }) },
             ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
             ["RadialMenu"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Sector", new[] { "UI.RadialMenuSector" }) },
+            ["PPRHD_UI"] = new[]
+            {
+                ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }),
+                ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }),
+                ("DamageIndicators", new[] { "DamageIndicatorManager" }),
+            },
             ["LevelTargetsPanel"] = new[]
             {
                 ("markersContainer", new[] { "UnityEngine.CanvasGroup" }),
