@@ -150,6 +150,40 @@ namespace Start
             }
 
             ProjectContext.Builder = BuildProjectContext;
+            GameDataPickups();
+        }
+
+        // The game data's pickup table, an Odin-serialized dictionary its JSON can't hold: a prefab per pickup type
+        // holding the pickup, as the asset points at.
+        private static void GameDataPickups()
+        {
+            Type data = Wire.T("PPRHD_GameData");
+            Type kind = Wire.T("PPRHD_ItemPickupType");
+            Type pickup = Wire.T("PPRHD_ItemPickup");
+            if (data == null || kind == null || pickup == null || !(Wire.Get(Wire.Config(data), "PickUpArchetypes") is System.Collections.IDictionary table))
+            {
+                return;
+            }
+
+            Engine.CreatingAssets = true;
+            try
+            {
+                foreach (object value in Enum.GetValues(kind))
+                {
+                    if ((int)value > 0 && !table.Contains(value))
+                    {
+                        GameObject prefab = Engine.CreatePrefab(value.ToString());
+                        Component c = prefab.AddComponent(pickup);
+                        Wire.Set(c, "PprhdPickupType", value);
+                        Wire.Fill(c);
+                        table[value] = prefab;
+                    }
+                }
+            }
+            finally
+            {
+                Engine.CreatingAssets = false;
+            }
         }
 
         public static IEnumerable<string> Levels()
