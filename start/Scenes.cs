@@ -56,7 +56,8 @@ namespace Start
             ("Player/Camera", new[] { "PPRHD_player_camera", "UnityEngine.Camera", "MELDEVO_Camera", "PPRHD_UseCollider" }),
             ("Player/Camera/Weapons", new[] { "PPRHD_player_weapon_manager", "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
             ("Player/Camera/Abilities", new[] { "PPRHD_player_ability_manager" }),
-            ("UI", new[] { "PPRHD_UI", "PPRHD_UI_manager", "Subtitles" }),
+            ("UI", new[] { "PPRHD_UI", "PPRHD_UI_manager" }),
+            ("UI/Subtitles", new[] { "Subtitles" }),
             ("UI/WeaponInfo", new[] { "PPRHD_UI_WeaponInfo", "UnityEngine.CanvasGroup" }),
             ("UI/StatusEffectOverlay", new[] { "PPRHD_UI_StatusEffectOverlay" }),
             ("UI/LevelTitle", new[] { "LevelTitle", "TMPro.TextMeshProUGUI", "Febucci.UI.TextAnimator_TMP", "Febucci.UI.TypewriterByCharacter" }),
@@ -99,8 +100,9 @@ namespace Start
             {
                 ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }),
                 ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }),
-                ("DamageIndicators", new[] { "DamageIndicatorManager" }),
             },
+            ["MELDEVO_UI_Flash"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
+            ["PPRHD_Game"] = new[] { ("Music", new[] { "PPRHD_Music" }) },
             ["LevelTargetsPanel"] = new[]
             {
                 ("markersContainer", new[] { "UnityEngine.CanvasGroup" }),

@@ -102,10 +102,14 @@ namespace UniRx
                 T previous = default;
                 return Operator<T, Pair<T>>(source, (o, value) =>
                 {
-                    if (hasPrevious)
-                        o.OnNext(new Pair<T>(previous, value));
+                    // The pair is taken and the previous value moved on before it goes out, so a value
+                    // pushed from inside a subscriber pairs with this one.
+                    bool had = hasPrevious;
+                    T before = previous;
                     hasPrevious = true;
                     previous = value;
+                    if (had)
+                        o.OnNext(new Pair<T>(before, value));
                     return true;
                 }).Subscribe(observer);
             });
