@@ -56,7 +56,8 @@ namespace Start
             ("Player/Camera", new[] { "PPRHD_player_camera", "UnityEngine.Camera", "MELDEVO_Camera", "PPRHD_UseCollider" }),
             ("Player/Camera/Weapons", new[] { "PPRHD_player_weapon_manager", "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
             ("Player/Camera/Abilities", new[] { "PPRHD_player_ability_manager" }),
-            ("UI", new[] { "PPRHD_UI", "PPRHD_UI_manager", "Subtitles" }),
+            ("UI", new[] { "PPRHD_UI", "PPRHD_UI_manager" }),
+            ("UI/Subtitles", new[] { "Subtitles" }),
             ("UI/WeaponInfo", new[] { "PPRHD_UI_WeaponInfo", "UnityEngine.CanvasGroup" }),
             ("UI/StatusEffectOverlay", new[] { "PPRHD_UI_StatusEffectOverlay" }),
             ("UI/LevelTitle", new[] { "LevelTitle", "TMPro.TextMeshProUGUI", "Febucci.UI.TextAnimator_TMP", "Febucci.UI.TypewriterByCharacter" }),
@@ -102,6 +103,21 @@ namespace Start
                 ("Nodes/lore_node_intro", new[] { "Lore.UI.LoreNode(_id=lore_node_intro,_size=Large)", "UnityEngine.CanvasGroup" }),
                 ("Nodes/lore_node_letter_1", new[] { "Lore.UI.LoreNode(_id=lore_node_letter_1)", "UnityEngine.CanvasGroup" }),
                 ("Nodes/lore_node_cinematic_PPRHD_Release_Credits", new[] { "Lore.UI.LoreNode(_id=lore_node_cinematic_PPRHD_Release_Credits)", "UnityEngine.CanvasGroup" }),
+            },
+            ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
+            ["RadialMenu"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Sector", new[] { "UI.RadialMenuSector" }) },
+            ["PPRHD_UI"] = new[]
+            {
+                ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }),
+                ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }),
+            },
+            ["MELDEVO_UI_Flash"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
+            ["PPRHD_Game"] = new[] { ("Music", new[] { "PPRHD_Music" }) },
+            ["LevelTargetsPanel"] = new[]
+            {
+                ("markersContainer", new[] { "UnityEngine.CanvasGroup" }),
+                ("markersContainer/LevelTargetMarker", new[] { "Gameplay.UI.LevelTargetMarker" }),
+                ("hintsContainer/LevelTargetHint", new[] { "Gameplay.UI.LevelTargetHint" }),
             },
             ["CinematicUI"] = new[]
             {
@@ -162,6 +178,40 @@ namespace Start
             }
 
             ProjectContext.Builder = BuildProjectContext;
+            GameDataPickups();
+        }
+
+        // The game data's pickup table, an Odin-serialized dictionary its JSON can't hold: a prefab per pickup type
+        // holding the pickup, as the asset points at.
+        private static void GameDataPickups()
+        {
+            Type data = Wire.T("PPRHD_GameData");
+            Type kind = Wire.T("PPRHD_ItemPickupType");
+            Type pickup = Wire.T("PPRHD_ItemPickup");
+            if (data == null || kind == null || pickup == null || !(Wire.Get(Wire.Config(data), "PickUpArchetypes") is System.Collections.IDictionary table))
+            {
+                return;
+            }
+
+            Engine.CreatingAssets = true;
+            try
+            {
+                foreach (object value in Enum.GetValues(kind))
+                {
+                    if ((int)value > 0 && !table.Contains(value))
+                    {
+                        GameObject prefab = Engine.CreatePrefab(value.ToString());
+                        Component c = prefab.AddComponent(pickup);
+                        Wire.Set(c, "PprhdPickupType", value);
+                        Wire.Fill(c);
+                        table[value] = prefab;
+                    }
+                }
+            }
+            finally
+            {
+                Engine.CreatingAssets = false;
+            }
         }
 
         public static IEnumerable<string> Levels()
@@ -451,7 +501,7 @@ namespace Start
             var context = root.AddComponent<SceneContext>();
             Component installer = Wire.Add(root, "Installers.LevelInstaller");
             Component start = Wire.Add(root, "PPRHD_info_player_start");
-            Wire.Add(root, "LevelStates");
+            Wire.Fill(Wire.Add(root, "LevelStates"));
             Wire.Set(start, "req_setup2", RequirementsPrefab());
             Wire.Fill(start);
             if (installer != null)
