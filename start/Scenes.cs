@@ -52,10 +52,10 @@ namespace Start
                 "PPRHD_raycasting_tools", "PPRHD_VolumeController", "UnityEngine.Rendering.Volume", "PPRHD_combat_director" }),
             ("Player", new[] { "PPRHD_player_locomotion_rb", "UnityEngine.Rigidbody", "UnityEngine.CapsuleCollider", "UnityEngine.InputSystem.PlayerInput",
                 "PPRHD_Player_Health", "MELDEVO_StatusEffectManager", "Gameplay.Armor", "PPRHD_player_inventory", "PPRHD_player_feedback",
-                "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy" }),
+                "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy",
+                "PPRHD_player_weapon_manager", "PPRHD_player_ability_manager" }),
             ("Player/Camera", new[] { "PPRHD_player_camera", "UnityEngine.Camera", "MELDEVO_Camera", "PPRHD_UseCollider" }),
-            ("Player/Camera/Weapons", new[] { "PPRHD_player_weapon_manager", "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
-            ("Player/Camera/Abilities", new[] { "PPRHD_player_ability_manager" }),
+            ("Player/Camera/Weapons", new[] { "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
             ("UI", new[] { "PPRHD_UI", "PPRHD_UI_manager", "Subtitles" }),
             ("UI/WeaponInfo", new[] { "PPRHD_UI_WeaponInfo", "UnityEngine.CanvasGroup" }),
             ("UI/StatusEffectOverlay", new[] { "PPRHD_UI_StatusEffectOverlay" }),
@@ -93,6 +93,15 @@ namespace Start
             ["UINotification"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
             ["GameKeyView"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }), ("Icon", new[] { "UnityEngine.UI.Image" }) },
             ["LoreMap"] = new[] { ("Info", new[] { "Lore.UI.LoreNodeInfo" }) },
+            ["RadialMenu"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Sectors/RadialMenuSector", new[] { "UI.RadialMenuSector" }) },
+            ["LevelTargetsPanel"] = new[]
+            {
+                ("markersContainer", new[] { "UnityEngine.CanvasGroup" }),
+                ("markersContainer/LevelTargetMarker", new[] { "Gameplay.UI.LevelTargetMarker" }),
+                ("hintsContainer/LevelTargetHint", new[] { "Gameplay.UI.LevelTargetHint" }),
+            },
+            ["PPRHD_UI"] = new[] { ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }), ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }) },
+            ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
             ["CinematicUI"] = new[]
             {
                 (".", new[] { "UnityEngine.Video.VideoPlayer", "UnityEngine.AudioSource" }),
@@ -197,9 +206,51 @@ namespace Start
             {
                 var configsInstaller = (ScriptableObjectInstaller)ScriptableObject.CreateInstance(configs);
                 configsInstaller.name = configs.Name;
+                // The ability prefabs the player spawns: one of each ability class.
+                Wire.Set(configsInstaller, "_abilities", Prefabs("PPRHD_ability_base"));
                 Wire.Fill(configsInstaller);
+                PickupArchetypes();
                 context.ScriptableObjectInstallers.Add(configsInstaller);
             }
+        }
+
+        // The game data's pickup prefabs, one per pickup type: the item with its trigger collider and rigidbody.
+        private static void PickupArchetypes()
+        {
+            Type data = Wire.T("PPRHD_GameData");
+            Type pickupType = Wire.T("PPRHD_ItemPickupType");
+            if (data == null || pickupType == null || !(Wire.Get(Wire.Config(data), "PickUpArchetypes") is System.Collections.IDictionary archetypes)
+                || archetypes.Count > 0)
+            {
+                return;
+            }
+
+            foreach (object type in Enum.GetValues(pickupType))
+            {
+                if ((int)type <= 0)
+                {
+                    continue;
+                }
+
+                Component pickup = Wire.Prefab("PPRHD_ItemPickup");
+                pickup.name = "pickup_" + type;
+                Wire.Set(pickup, "PprhdPickupType", type);
+                Wire.Set(pickup, "amount", 1f);
+                bool was = Engine.CreatingAssets;
+                Engine.CreatingAssets = true;
+                pickup.gameObject.AddComponent<SphereCollider>().isTrigger = true;
+                pickup.gameObject.AddComponent<Rigidbody>();
+                Engine.CreatingAssets = was;
+                archetypes[type] = pickup.gameObject;
+            }
+        }
+
+        // A filled prefab of each concrete game class deriving from the named one, in name order.
+        private static List<Component> Prefabs(string baseType)
+        {
+            Type type = Wire.T(baseType);
+            return type == null ? new List<Component>() : Wire.GameTypes().Where(t => type.IsAssignableFrom(t) && !t.IsAbstract)
+                .OrderBy(t => t.FullName, StringComparer.Ordinal).Select(t => Wire.Prefab(t.FullName)).ToList();
         }
 
         private static GameObject GameStatesPrefab()
@@ -422,7 +473,7 @@ namespace Start
             var context = root.AddComponent<SceneContext>();
             Component installer = Wire.Add(root, "Installers.LevelInstaller");
             Component start = Wire.Add(root, "PPRHD_info_player_start");
-            Wire.Add(root, "LevelStates");
+            Wire.Fill(Wire.Add(root, "Gameplay.LevelStates"));
             Wire.Set(start, "req_setup2", RequirementsPrefab());
             Wire.Fill(start);
             if (installer != null)
