@@ -50,6 +50,7 @@ namespace Start
         {
             ("Game", new[] { "PPRHD_Game", "PPRHD_ComboMeter", "PPRHD_GoreManager", "PPRHD_AudioMaster", "PPRHD_PowerSystemController",
                 "PPRHD_raycasting_tools", "PPRHD_VolumeController", "UnityEngine.Rendering.Volume", "PPRHD_combat_director" }),
+            ("Music", new[] { "PPRHD_Music" }),
             ("Player", new[] { "PPRHD_player_locomotion_rb", "UnityEngine.Rigidbody", "UnityEngine.CapsuleCollider", "UnityEngine.InputSystem.PlayerInput",
                 "PPRHD_Player_Health", "MELDEVO_StatusEffectManager", "Gameplay.Armor", "PPRHD_player_inventory", "PPRHD_player_feedback",
                 "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy",
@@ -101,6 +102,7 @@ namespace Start
                 ("hintsContainer/LevelTargetHint", new[] { "Gameplay.UI.LevelTargetHint" }),
             },
             ["PPRHD_UI"] = new[] { ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }), ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }) },
+            ["MapManager.markerPrefab"] = new[] { (".", new[] { "MapMarkerUIInstance", "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
             ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
             ["CinematicUI"] = new[]
             {
@@ -126,7 +128,7 @@ namespace Start
         };
 
         private static Component s_LoadingScreen;
-        private static GameObject s_Requirements;
+        private static readonly Dictionary<bool, GameObject> s_Requirements = new Dictionary<bool, GameObject>();
 
         // Build order: Init (0, the Preloader), ShadersPrewarm (1), Main_Menu, the levels of LevelsConfig, the survival scenes.
         public static void Register()
@@ -424,21 +426,24 @@ namespace Start
             return state != null && state.IsAssignableFrom(type);
         }
 
-        private static GameObject RequirementsPrefab()
+        // The requirements of a campaign level, or of a survival scene: the same objects, with the survival mode's
+        // component switched on only in the latter (in a campaign level it stays, disabled, for those that inject it).
+        private static GameObject RequirementsPrefab(bool survival)
         {
-            if (s_Requirements != null)
+            if (s_Requirements.TryGetValue(survival, out GameObject known))
             {
-                return s_Requirements;
+                return known;
             }
 
-            s_Requirements = Engine.CreatePrefab("LevelRequirements", typeof(RectTransform));
+            GameObject requirements = Engine.CreatePrefab("LevelRequirements", typeof(RectTransform));
+            s_Requirements[survival] = requirements;
             var made = new List<Component>();
             Engine.CreatingAssets = true;
             try
             {
                 foreach ((string path, string[] types) in Requirements)
                 {
-                    Transform parent = s_Requirements.transform;
+                    Transform parent = requirements.transform;
                     foreach (string part in path.Split('/'))
                     {
                         parent = parent.Find(part) ?? Wire.Obj(part, parent).transform;
@@ -448,11 +453,16 @@ namespace Start
                 }
 
                 made.ForEach(c => Wire.Fill(c));
-                Complete(s_Requirements);
+                Complete(requirements);
+                RequirementsValues(requirements);
+                foreach (MonoBehaviour mode in requirements.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().FullName == "Survival.SurvivalMode"))
+                {
+                    mode.enabled = survival;
+                }
 
                 // As a prefab is saved: its windows inactive until opened (their OnEnable would run before injection).
                 Type window = Wire.T("UI.Base.BaseWindow");
-                foreach (Component c in s_Requirements.GetComponentsInChildren(window ?? typeof(Canvas), true))
+                foreach (Component c in requirements.GetComponentsInChildren(window ?? typeof(Canvas), true))
                 {
                     c.gameObject.SetActive(false);
                 }
@@ -462,7 +472,25 @@ namespace Start
                 Engine.CreatingAssets = false;
             }
 
-            return s_Requirements;
+            return requirements;
+        }
+
+        // Values the requirements prefab's components hold in the editor: the psycho mode's volume profile (film grain
+        // and colour filter), its images and colours.
+        private static void RequirementsValues(GameObject requirements)
+        {
+            Component volume = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "PPRHD_VolumeController");
+            if (volume != null)
+            {
+                var psyco = ScriptableObject.CreateInstance<UnityEngine.Rendering.VolumeProfile>();
+                psyco.name = "Psyco";
+                psyco.components.Add(ScriptableObject.CreateInstance<UnityEngine.Rendering.HighDefinition.FilmGrain>());
+                psyco.components.Add(ScriptableObject.CreateInstance<UnityEngine.Rendering.HighDefinition.ColorAdjustments>());
+                Wire.Set(volume, "Psyco", psyco);
+                var image = new Texture2D(4, 4) { name = "psyco" };
+                Wire.Set(volume, "PsycoModeImages", new[] { Sprite.Create(image, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f)) });
+                Wire.Set(volume, "PsycoModeColors", new[] { Color.red, Color.green, Color.blue });
+            }
         }
 
         // A level: the level start (PPRHD_info_player_start with its LevelStates) holding the SceneContext and the
@@ -474,7 +502,7 @@ namespace Start
             Component installer = Wire.Add(root, "Installers.LevelInstaller");
             Component start = Wire.Add(root, "PPRHD_info_player_start");
             Wire.Fill(Wire.Add(root, "Gameplay.LevelStates"));
-            Wire.Set(start, "req_setup2", RequirementsPrefab());
+            Wire.Set(start, "req_setup2", RequirementsPrefab(SurvivalScenes.Contains(scene.name)));
             Wire.Fill(start);
             if (installer != null)
             {
