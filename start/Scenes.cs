@@ -103,6 +103,7 @@ namespace Start
             },
             ["PPRHD_UI"] = new[] { ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }), ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }) },
             ["MapManager.markerPrefab"] = new[] { (".", new[] { "MapMarkerUIInstance", "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
+            ["PPRHD_LightFlicker"] = new[] { (".", new[] { "UnityEngine.Light" }) },
             ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
             ["CinematicUI"] = new[]
             {
@@ -475,10 +476,12 @@ namespace Start
             return requirements;
         }
 
-        // Values the requirements prefab's components hold in the editor: the psycho mode's volume profile (film grain
+        // Values the requirements prefab's components hold in the editor: the map's compute shader, the psycho mode's volume profile (film grain
         // and colour filter), its images and colours.
         private static void RequirementsValues(GameObject requirements)
         {
+            Component map = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "MapManager");
+            Wire.Set(map, "mapComputeShader", new ComputeShader { name = "MapCompute" });
             Component volume = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "PPRHD_VolumeController");
             if (volume != null)
             {

@@ -486,6 +486,11 @@ namespace Start
             {
                 Fill(c, depth + 1);
             }
+            else if (c is Renderer renderer && renderer.sharedMaterials.Length == 0)
+            {
+                // A renderer in the editor holds at least one material (its slot's default).
+                renderer.sharedMaterial = new Material(Shader.Find("HDRP/Lit")) { name = "Lit" };
+            }
 
             return c;
         }
