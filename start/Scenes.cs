@@ -57,7 +57,8 @@ namespace Start
                 "PPRHD_player_weapon_manager", "PPRHD_player_ability_manager" }),
             ("Player/Camera", new[] { "PPRHD_player_camera", "UnityEngine.Camera", "MELDEVO_Camera", "PPRHD_UseCollider" }),
             ("Player/Camera/Weapons", new[] { "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
-            ("UI", new[] { "PPRHD_UI", "PPRHD_UI_manager", "Subtitles" }),
+            ("UI", new[] { "PPRHD_UI", "PPRHD_UI_manager" }),
+            ("UI/Subtitles", new[] { "Subtitles" }),
             ("UI/WeaponInfo", new[] { "PPRHD_UI_WeaponInfo", "UnityEngine.CanvasGroup" }),
             ("UI/StatusEffectOverlay", new[] { "PPRHD_UI_StatusEffectOverlay" }),
             ("UI/LevelTitle", new[] { "LevelTitle", "TMPro.TextMeshProUGUI", "Febucci.UI.TextAnimator_TMP", "Febucci.UI.TypewriterByCharacter" }),
@@ -476,10 +477,17 @@ namespace Start
             return requirements;
         }
 
-        // Values the requirements prefab's components hold in the editor: the map's compute shader, the psycho mode's volume profile (film grain
+        // Values the requirements prefab's components hold in the editor: the pencil bar's dots, the map's compute shader, the psycho mode's volume profile (film grain
         // and colour filter), its images and colours.
         private static void RequirementsValues(GameObject requirements)
         {
+            // The pencil bar's dots: one image per dot.
+            foreach (Component bar in requirements.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().Name == "PPRHD_ResourceBarDots"))
+            {
+                int count = (int)Wire.Get(bar, "numberOfDots");
+                Wire.Set(bar, "dots", Enumerable.Range(0, count).Select(i => Wire.Obj("dot" + i, bar.transform).AddComponent<UnityEngine.UI.Image>()).ToArray());
+            }
+
             Component map = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "MapManager");
             Wire.Set(map, "mapComputeShader", new ComputeShader { name = "MapCompute" });
             Component volume = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "PPRHD_VolumeController");
