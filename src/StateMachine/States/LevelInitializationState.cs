@@ -271,6 +271,7 @@ namespace StateMachine.States
 		public static bool IsLoadingSave(LoadMode mode)
 		{
 			return mode is LoadMode.LevelStart
+				or LoadMode.FromSave
 				or LoadMode.Continue
 				or LoadMode.Restart;
 		}
