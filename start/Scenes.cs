@@ -50,12 +50,13 @@ namespace Start
         {
             ("Game", new[] { "PPRHD_Game", "PPRHD_ComboMeter", "PPRHD_GoreManager", "PPRHD_AudioMaster", "PPRHD_PowerSystemController",
                 "PPRHD_raycasting_tools", "PPRHD_VolumeController", "UnityEngine.Rendering.Volume", "PPRHD_combat_director" }),
+            ("Music", new[] { "PPRHD_Music" }),
             ("Player", new[] { "PPRHD_player_locomotion_rb", "UnityEngine.Rigidbody", "UnityEngine.CapsuleCollider", "UnityEngine.InputSystem.PlayerInput",
                 "PPRHD_Player_Health", "MELDEVO_StatusEffectManager", "Gameplay.Armor", "PPRHD_player_inventory", "PPRHD_player_feedback",
-                "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy" }),
+                "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy",
+                "PPRHD_player_weapon_manager", "PPRHD_player_ability_manager" }),
             ("Player/Camera", new[] { "PPRHD_player_camera", "UnityEngine.Camera", "MELDEVO_Camera", "PPRHD_UseCollider" }),
-            ("Player/Camera/Weapons", new[] { "PPRHD_player_weapon_manager", "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
-            ("Player/Camera/Abilities", new[] { "PPRHD_player_ability_manager" }),
+            ("Player/Camera/Weapons", new[] { "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
             ("UI", new[] { "PPRHD_UI", "PPRHD_UI_manager" }),
             ("UI/Subtitles", new[] { "Subtitles" }),
             ("UI/WeaponInfo", new[] { "PPRHD_UI_WeaponInfo", "UnityEngine.CanvasGroup" }),
@@ -105,7 +106,7 @@ namespace Start
                 ("Nodes/lore_node_cinematic_PPRHD_Release_Credits", new[] { "Lore.UI.LoreNode(_id=lore_node_cinematic_PPRHD_Release_Credits)", "UnityEngine.CanvasGroup" }),
             },
             ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
-            ["RadialMenu"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Sector", new[] { "UI.RadialMenuSector" }) },
+            ["RadialMenu"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Sectors/RadialMenuSector", new[] { "UI.RadialMenuSector" }) },
             ["PPRHD_UI"] = new[]
             {
                 ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }),
@@ -119,6 +120,8 @@ namespace Start
                 ("markersContainer/LevelTargetMarker", new[] { "Gameplay.UI.LevelTargetMarker" }),
                 ("hintsContainer/LevelTargetHint", new[] { "Gameplay.UI.LevelTargetHint" }),
             },
+            ["MapManager.markerPrefab"] = new[] { (".", new[] { "MapMarkerUIInstance", "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
+            ["PPRHD_LightFlicker"] = new[] { (".", new[] { "UnityEngine.Light" }) },
             ["CinematicUI"] = new[]
             {
                 (".", new[] { "UnityEngine.Video.VideoPlayer", "UnityEngine.AudioSource" }),
@@ -159,7 +162,7 @@ namespace Start
         };
 
         private static Component s_LoadingScreen;
-        private static GameObject s_Requirements;
+        private static readonly Dictionary<bool, GameObject> s_Requirements = new Dictionary<bool, GameObject>();
 
         // Build order: Init (0, the Preloader), ShadersPrewarm (1), Main_Menu, the levels of LevelsConfig, the survival scenes.
         public static void Register()
@@ -273,9 +276,51 @@ namespace Start
             {
                 var configsInstaller = (ScriptableObjectInstaller)ScriptableObject.CreateInstance(configs);
                 configsInstaller.name = configs.Name;
+                // The ability prefabs the player spawns: one of each ability class.
+                Wire.Set(configsInstaller, "_abilities", Prefabs("PPRHD_ability_base"));
                 Wire.Fill(configsInstaller);
+                PickupArchetypes();
                 context.ScriptableObjectInstallers.Add(configsInstaller);
             }
+        }
+
+        // The game data's pickup prefabs, one per pickup type: the item with its trigger collider and rigidbody.
+        private static void PickupArchetypes()
+        {
+            Type data = Wire.T("PPRHD_GameData");
+            Type pickupType = Wire.T("PPRHD_ItemPickupType");
+            if (data == null || pickupType == null || !(Wire.Get(Wire.Config(data), "PickUpArchetypes") is System.Collections.IDictionary archetypes)
+                || archetypes.Count > 0)
+            {
+                return;
+            }
+
+            foreach (object type in Enum.GetValues(pickupType))
+            {
+                if ((int)type <= 0)
+                {
+                    continue;
+                }
+
+                Component pickup = Wire.Prefab("PPRHD_ItemPickup");
+                pickup.name = "pickup_" + type;
+                Wire.Set(pickup, "PprhdPickupType", type);
+                Wire.Set(pickup, "amount", 1f);
+                bool was = Engine.CreatingAssets;
+                Engine.CreatingAssets = true;
+                pickup.gameObject.AddComponent<SphereCollider>().isTrigger = true;
+                pickup.gameObject.AddComponent<Rigidbody>();
+                Engine.CreatingAssets = was;
+                archetypes[type] = pickup.gameObject;
+            }
+        }
+
+        // A filled prefab of each concrete game class deriving from the named one, in name order.
+        private static List<Component> Prefabs(string baseType)
+        {
+            Type type = Wire.T(baseType);
+            return type == null ? new List<Component>() : Wire.GameTypes().Where(t => type.IsAssignableFrom(t) && !t.IsAbstract)
+                .OrderBy(t => t.FullName, StringComparer.Ordinal).Select(t => Wire.Prefab(t.FullName)).ToList();
         }
 
         private static GameObject GameStatesPrefab()
@@ -452,21 +497,24 @@ namespace Start
             return state != null && state.IsAssignableFrom(type);
         }
 
-        private static GameObject RequirementsPrefab()
+        // The requirements of a campaign level, or of a survival scene: the same objects, with the survival mode's
+        // component switched on only in the latter (in a campaign level it stays, disabled, for those that inject it).
+        private static GameObject RequirementsPrefab(bool survival)
         {
-            if (s_Requirements != null)
+            if (s_Requirements.TryGetValue(survival, out GameObject known))
             {
-                return s_Requirements;
+                return known;
             }
 
-            s_Requirements = Engine.CreatePrefab("LevelRequirements", typeof(RectTransform));
+            GameObject requirements = Engine.CreatePrefab("LevelRequirements", typeof(RectTransform));
+            s_Requirements[survival] = requirements;
             var made = new List<Component>();
             Engine.CreatingAssets = true;
             try
             {
                 foreach ((string path, string[] types) in Requirements)
                 {
-                    Transform parent = s_Requirements.transform;
+                    Transform parent = requirements.transform;
                     foreach (string part in path.Split('/'))
                     {
                         parent = parent.Find(part) ?? Wire.Obj(part, parent).transform;
@@ -476,11 +524,16 @@ namespace Start
                 }
 
                 made.ForEach(c => Wire.Fill(c));
-                Complete(s_Requirements);
+                Complete(requirements);
+                RequirementsValues(requirements);
+                foreach (MonoBehaviour mode in requirements.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().FullName == "Survival.SurvivalMode"))
+                {
+                    mode.enabled = survival;
+                }
 
                 // As a prefab is saved: its windows inactive until opened (their OnEnable would run before injection).
                 Type window = Wire.T("UI.Base.BaseWindow");
-                foreach (Component c in s_Requirements.GetComponentsInChildren(window ?? typeof(Canvas), true))
+                foreach (Component c in requirements.GetComponentsInChildren(window ?? typeof(Canvas), true))
                 {
                     c.gameObject.SetActive(false);
                 }
@@ -490,7 +543,34 @@ namespace Start
                 Engine.CreatingAssets = false;
             }
 
-            return s_Requirements;
+            return requirements;
+        }
+
+        // Values the requirements prefab's components hold in the editor: the pencil bar's dots, the map's compute shader, the psycho mode's volume profile (film grain
+        // and colour filter), its images and colours.
+        private static void RequirementsValues(GameObject requirements)
+        {
+            // The pencil bar's dots: one image per dot.
+            foreach (Component bar in requirements.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().Name == "PPRHD_ResourceBarDots"))
+            {
+                int count = (int)Wire.Get(bar, "numberOfDots");
+                Wire.Set(bar, "dots", Enumerable.Range(0, count).Select(i => Wire.Obj("dot" + i, bar.transform).AddComponent<UnityEngine.UI.Image>()).ToArray());
+            }
+
+            Component map = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "MapManager");
+            Wire.Set(map, "mapComputeShader", new ComputeShader { name = "MapCompute" });
+            Component volume = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "PPRHD_VolumeController");
+            if (volume != null)
+            {
+                var psyco = ScriptableObject.CreateInstance<UnityEngine.Rendering.VolumeProfile>();
+                psyco.name = "Psyco";
+                psyco.components.Add(ScriptableObject.CreateInstance<UnityEngine.Rendering.HighDefinition.FilmGrain>());
+                psyco.components.Add(ScriptableObject.CreateInstance<UnityEngine.Rendering.HighDefinition.ColorAdjustments>());
+                Wire.Set(volume, "Psyco", psyco);
+                var image = new Texture2D(4, 4) { name = "psyco" };
+                Wire.Set(volume, "PsycoModeImages", new[] { Sprite.Create(image, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f)) });
+                Wire.Set(volume, "PsycoModeColors", new[] { Color.red, Color.green, Color.blue });
+            }
         }
 
         // A level: the level start (PPRHD_info_player_start with its LevelStates) holding the SceneContext and the
@@ -501,8 +581,8 @@ namespace Start
             var context = root.AddComponent<SceneContext>();
             Component installer = Wire.Add(root, "Installers.LevelInstaller");
             Component start = Wire.Add(root, "PPRHD_info_player_start");
-            Wire.Fill(Wire.Add(root, "LevelStates"));
-            Wire.Set(start, "req_setup2", RequirementsPrefab());
+            Wire.Fill(Wire.Add(root, "Gameplay.LevelStates"));
+            Wire.Set(start, "req_setup2", RequirementsPrefab(SurvivalScenes.Contains(scene.name)));
             Wire.Fill(start);
             if (installer != null)
             {
