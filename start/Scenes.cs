@@ -114,6 +114,19 @@ namespace Start
             ["MELDEVO_UI_MessageText"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI" }) },
             ["MapManager"] = new[] { ("mapCamera", new[] { "MinimapCamera" }) },
             ["CharacterConfig._preview"] = new[] { (".", new[] { "Characters.UI.CharacterUIView" }) },
+            // The game's audio source (cinematics, tapes); the level's debug windows (IMGUI, each toggled by its key in debug mode during play) and the dev options popup.
+            ["PPRHD_Game"] = new[]
+            {
+                ("Audio", new[] { "UnityEngine.AudioSource" }),
+                ("ImguiManager", new[] { "ImguiManager" }),
+                ("ImguiManager/Cheats", new[] { "PPRHD_Cheats_ImguiMenu" }),
+                ("ImguiManager/WeaponCheats", new[] { "WeaponCheatsImguiMenu" }),
+                ("ImguiManager/Teleport", new[] { "TeleportImguiMenu" }),
+                ("ImguiManager/CombatDirector", new[] { "CombatDirectorImguiMenu" }),
+                ("ImguiManager/DebugActions", new[] { "DALDELOR.Scripts.ToolsEngine.ImguiWindows.DebugActionsImguiMenu" }),
+                ("ImguiManager/LevelSelector", new[] { "Debug_Level_Selector" }),
+            },
+            ["PPRHD_UI"] = new[] { ("DevOptionsPopup", new[] { "Options.UI.DevOptionsPopup" }) },
         };
 
         private static Component s_LoadingScreen;

@@ -21,8 +21,8 @@ namespace UnityEngine
 
     public static class Debug
     {
-        // A player build made for release, not a development build.
-        public static bool isDebugBuild => false;
+        // A player build made for release, unless the environment variable UNITY_DEVELOPMENT_BUILD is 1 (a development build).
+        public static bool isDebugBuild => Environment.GetEnvironmentVariable("UNITY_DEVELOPMENT_BUILD") == "1";
 
         public static void Log(object message) => Write(LogType.Log, LogOption.None, Text(message), null);
         public static void Log(object message, Object context) => Write(LogType.Log, LogOption.None, Text(message), null);
