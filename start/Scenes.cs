@@ -100,7 +100,8 @@ namespace Start
                 ("markersContainer/LevelTargetMarker", new[] { "Gameplay.UI.LevelTargetMarker" }),
                 ("hintsContainer/LevelTargetHint", new[] { "Gameplay.UI.LevelTargetHint" }),
             },
-            ["PPRHD_UI"] = new[] { ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }), ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }) },
+            ["PPRHD_UI"] = new[] { ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }), ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }),
+                ("DevOptionsPopup", new[] { "Options.UI.DevOptionsPopup" }) },
             ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
             ["CinematicUI"] = new[]
             {
@@ -123,7 +124,7 @@ namespace Start
             ["MELDEVO_UI_MessageText"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI" }) },
             ["MapManager"] = new[] { ("mapCamera", new[] { "MinimapCamera" }) },
             ["CharacterConfig._preview"] = new[] { (".", new[] { "Characters.UI.CharacterUIView" }) },
-            // The game's audio source (cinematics, tapes); the level's debug windows (IMGUI, each toggled by its key in debug mode during play) and the dev options popup.
+            // The game's audio source (cinematics, tapes); the level's debug windows (IMGUI, each toggled by its key in debug mode during play).
             ["PPRHD_Game"] = new[]
             {
                 ("Audio", new[] { "UnityEngine.AudioSource" }),
@@ -135,7 +136,11 @@ namespace Start
                 ("ImguiManager/DebugActions", new[] { "DALDELOR.Scripts.ToolsEngine.ImguiWindows.DebugActionsImguiMenu" }),
                 ("ImguiManager/LevelSelector", new[] { "Debug_Level_Selector" }),
             },
-            ["PPRHD_UI"] = new[] { ("DevOptionsPopup", new[] { "Options.UI.DevOptionsPopup" }) },
+            ["MapManager.markerPrefab"] = new[]
+            {
+                (".", new[] { "UnityEngine.CanvasGroup", "MapMarkerUIInstance" }),
+                ("Icon", new[] { "UnityEngine.UI.Image" }),
+            },
         };
 
         private static Component s_LoadingScreen;
