@@ -124,10 +124,11 @@ namespace Start
             ["MELDEVO_UI_MessageText"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI" }) },
             ["MapManager"] = new[] { ("mapCamera", new[] { "MinimapCamera" }) },
             ["CharacterConfig._preview"] = new[] { (".", new[] { "Characters.UI.CharacterUIView" }) },
-            // The game's audio source (cinematics, tapes); the level's debug windows (IMGUI, each toggled by its key in debug mode during play).
+            // The game's audio source (cinematics, tapes) and music; the level's debug windows (IMGUI, each toggled by its key in debug mode during play).
             ["PPRHD_Game"] = new[]
             {
                 ("Audio", new[] { "UnityEngine.AudioSource" }),
+                ("Music", new[] { "PPRHD_Music" }),
                 ("ImguiManager", new[] { "ImguiManager" }),
                 ("ImguiManager/Cheats", new[] { "PPRHD_Cheats_ImguiMenu" }),
                 ("ImguiManager/WeaponCheats", new[] { "WeaponCheatsImguiMenu" }),

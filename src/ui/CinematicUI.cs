@@ -176,7 +176,7 @@ namespace UI
 		{
 			if (_audioSource is null)
 			{
-				_audioSource = GetComponentInChildren<AudioSource>();
+				_audioSource = GetComponentInChildren<AudioSource>(true);
 			}
 
 			// Option values are percentages, e.g. cinematic 80 and master 50 give 0.8 × 0.5 = 0.4.
