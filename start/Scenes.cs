@@ -50,6 +50,7 @@ namespace Start
         {
             ("Game", new[] { "PPRHD_Game", "PPRHD_ComboMeter", "PPRHD_GoreManager", "PPRHD_AudioMaster", "PPRHD_PowerSystemController",
                 "PPRHD_raycasting_tools", "PPRHD_VolumeController", "UnityEngine.Rendering.Volume", "PPRHD_combat_director" }),
+            ("Music", new[] { "PPRHD_Music" }),
             ("Player", new[] { "PPRHD_player_locomotion_rb", "UnityEngine.Rigidbody", "UnityEngine.CapsuleCollider", "UnityEngine.InputSystem.PlayerInput",
                 "PPRHD_Player_Health", "MELDEVO_StatusEffectManager", "Gameplay.Armor", "PPRHD_player_inventory", "PPRHD_player_feedback",
                 "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy",
@@ -102,6 +103,8 @@ namespace Start
             },
             ["PPRHD_UI"] = new[] { ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }), ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }),
                 ("DevOptionsPopup", new[] { "Options.UI.DevOptionsPopup" }) },
+            ["MapManager.markerPrefab"] = new[] { (".", new[] { "MapMarkerUIInstance", "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
+            ["PPRHD_LightFlicker"] = new[] { (".", new[] { "UnityEngine.Light" }) },
             ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
             ["CinematicUI"] = new[]
             {
@@ -124,11 +127,10 @@ namespace Start
             ["MELDEVO_UI_MessageText"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI" }) },
             ["MapManager"] = new[] { ("mapCamera", new[] { "MinimapCamera" }) },
             ["CharacterConfig._preview"] = new[] { (".", new[] { "Characters.UI.CharacterUIView" }) },
-            // The game's audio source (cinematics, tapes) and music; the level's debug windows (IMGUI, each toggled by its key in debug mode during play).
+            // The game's audio source (cinematics, tapes); the level's debug windows (IMGUI, each toggled by its key in debug mode during play).
             ["PPRHD_Game"] = new[]
             {
                 ("Audio", new[] { "UnityEngine.AudioSource" }),
-                ("Music", new[] { "PPRHD_Music" }),
                 ("ImguiManager", new[] { "ImguiManager" }),
                 ("ImguiManager/Cheats", new[] { "PPRHD_Cheats_ImguiMenu" }),
                 ("ImguiManager/WeaponCheats", new[] { "WeaponCheatsImguiMenu" }),
@@ -137,15 +139,10 @@ namespace Start
                 ("ImguiManager/DebugActions", new[] { "DALDELOR.Scripts.ToolsEngine.ImguiWindows.DebugActionsImguiMenu" }),
                 ("ImguiManager/LevelSelector", new[] { "Debug_Level_Selector" }),
             },
-            ["MapManager.markerPrefab"] = new[]
-            {
-                (".", new[] { "UnityEngine.CanvasGroup", "MapMarkerUIInstance" }),
-                ("Icon", new[] { "UnityEngine.UI.Image" }),
-            },
         };
 
         private static Component s_LoadingScreen;
-        private static GameObject s_Requirements;
+        private static readonly Dictionary<bool, GameObject> s_Requirements = new Dictionary<bool, GameObject>();
 
         // Build order: Init (0, the Preloader), ShadersPrewarm (1), Main_Menu, the levels of LevelsConfig, the survival scenes.
         public static void Register()
@@ -443,21 +440,24 @@ namespace Start
             return state != null && state.IsAssignableFrom(type);
         }
 
-        private static GameObject RequirementsPrefab()
+        // The requirements of a campaign level, or of a survival scene: the same objects, with the survival mode's
+        // component switched on only in the latter (in a campaign level it stays, disabled, for those that inject it).
+        private static GameObject RequirementsPrefab(bool survival)
         {
-            if (s_Requirements != null)
+            if (s_Requirements.TryGetValue(survival, out GameObject known))
             {
-                return s_Requirements;
+                return known;
             }
 
-            s_Requirements = Engine.CreatePrefab("LevelRequirements", typeof(RectTransform));
+            GameObject requirements = Engine.CreatePrefab("LevelRequirements", typeof(RectTransform));
+            s_Requirements[survival] = requirements;
             var made = new List<Component>();
             Engine.CreatingAssets = true;
             try
             {
                 foreach ((string path, string[] types) in Requirements)
                 {
-                    Transform parent = s_Requirements.transform;
+                    Transform parent = requirements.transform;
                     foreach (string part in path.Split('/'))
                     {
                         parent = parent.Find(part) ?? Wire.Obj(part, parent).transform;
@@ -467,11 +467,16 @@ namespace Start
                 }
 
                 made.ForEach(c => Wire.Fill(c));
-                Complete(s_Requirements);
+                Complete(requirements);
+                RequirementsValues(requirements);
+                foreach (MonoBehaviour mode in requirements.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().FullName == "Survival.SurvivalMode"))
+                {
+                    mode.enabled = survival;
+                }
 
                 // As a prefab is saved: its windows inactive until opened (their OnEnable would run before injection).
                 Type window = Wire.T("UI.Base.BaseWindow");
-                foreach (Component c in s_Requirements.GetComponentsInChildren(window ?? typeof(Canvas), true))
+                foreach (Component c in requirements.GetComponentsInChildren(window ?? typeof(Canvas), true))
                 {
                     c.gameObject.SetActive(false);
                 }
@@ -481,7 +486,27 @@ namespace Start
                 Engine.CreatingAssets = false;
             }
 
-            return s_Requirements;
+            return requirements;
+        }
+
+        // Values the requirements prefab's components hold in the editor: the map's compute shader, the psycho mode's volume profile (film grain
+        // and colour filter), its images and colours.
+        private static void RequirementsValues(GameObject requirements)
+        {
+            Component map = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "MapManager");
+            Wire.Set(map, "mapComputeShader", new ComputeShader { name = "MapCompute" });
+            Component volume = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "PPRHD_VolumeController");
+            if (volume != null)
+            {
+                var psyco = ScriptableObject.CreateInstance<UnityEngine.Rendering.VolumeProfile>();
+                psyco.name = "Psyco";
+                psyco.components.Add(ScriptableObject.CreateInstance<UnityEngine.Rendering.HighDefinition.FilmGrain>());
+                psyco.components.Add(ScriptableObject.CreateInstance<UnityEngine.Rendering.HighDefinition.ColorAdjustments>());
+                Wire.Set(volume, "Psyco", psyco);
+                var image = new Texture2D(4, 4) { name = "psyco" };
+                Wire.Set(volume, "PsycoModeImages", new[] { Sprite.Create(image, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f)) });
+                Wire.Set(volume, "PsycoModeColors", new[] { Color.red, Color.green, Color.blue });
+            }
         }
 
         // A level: the level start (PPRHD_info_player_start with its LevelStates) holding the SceneContext and the
@@ -493,7 +518,7 @@ namespace Start
             Component installer = Wire.Add(root, "Installers.LevelInstaller");
             Component start = Wire.Add(root, "PPRHD_info_player_start");
             Wire.Fill(Wire.Add(root, "Gameplay.LevelStates"));
-            Wire.Set(start, "req_setup2", RequirementsPrefab());
+            Wire.Set(start, "req_setup2", RequirementsPrefab(SurvivalScenes.Contains(scene.name)));
             Wire.Fill(start);
             if (installer != null)
             {
