@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rendering (Unity engine and SRP core): volumes keep their profiles and parameters; command buffers, capture hooks and GPU readbacks run nothing (no GPU here: readbacks end with an error).
+// Stand-in for UnityEngine.Rendering (Unity engine and SRP core): volumes keep their profiles and parameters; command buffers and capture hooks run nothing; GPU readbacks read a texture's blank pixels (nothing is drawn here).
 using System;
 using System.Collections.Generic;
 using Unity.Collections;
@@ -96,25 +96,36 @@ namespace UnityEngine.Rendering
     {
         public bool done { get; internal set; }
         public bool hasError { get; internal set; }
+        internal int byteLength;
 
-        // Nothing was read: the data is empty.
+        // The texture's blank pixels (nothing is drawn here): zeros, as many as the texture holds.
         public NativeArray<T> GetData<T>(int layer = 0) where T : struct =>
-            new NativeArray<T>(0, Allocator.None);
+            new NativeArray<T>(byteLength / System.Runtime.CompilerServices.Unsafe.SizeOf<T>(), Allocator.None);
     }
 
-    // No GPU here: every readback is done with an error, reported to its callback on the next frame.
+    // No GPU here: a render texture holds nothing drawn, so a readback of a texture reads its blank (zero) pixels;
+    // without a texture it ends with an error. The callback hears of it on the next frame.
     public static class AsyncGPUReadback
     {
         public static AsyncGPUReadbackRequest Request(Texture src, int mipIndex, TextureFormat dstFormat,
-            Action<AsyncGPUReadbackRequest> callback) => Fail(callback);
+            Action<AsyncGPUReadbackRequest> callback) => Read(src, callback);
 
         public static AsyncGPUReadbackRequest RequestIntoNativeArray<T>(ref NativeArray<T> output, Texture src,
-            int mipIndex, TextureFormat dstFormat, Action<AsyncGPUReadbackRequest> callback) where T : struct =>
-            Fail(callback);
-
-        private static AsyncGPUReadbackRequest Fail(Action<AsyncGPUReadbackRequest> callback)
+            int mipIndex, TextureFormat dstFormat, Action<AsyncGPUReadbackRequest> callback) where T : struct
         {
-            var request = new AsyncGPUReadbackRequest { done = true, hasError = true };
+            if (src != null && output.IsCreated)
+            {
+                for (int i = 0; i < output.Length; i++)
+                    output[i] = default;
+            }
+            return Read(src, callback);
+        }
+
+        private static AsyncGPUReadbackRequest Read(Texture src, Action<AsyncGPUReadbackRequest> callback)
+        {
+            var request = src == null
+                ? new AsyncGPUReadbackRequest { done = true, hasError = true }
+                : new AsyncGPUReadbackRequest { done = true, byteLength = src.width * src.height * 4 };
             if (callback != null)
                 Engine.Post(() => callback(request));
             return request;
