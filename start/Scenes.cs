@@ -490,10 +490,17 @@ namespace Start
             return requirements;
         }
 
-        // Values the requirements prefab's components hold in the editor: the map's compute shader, the psycho mode's volume profile (film grain
+        // Values the requirements prefab's components hold in the editor: the pencil bar's dots, the map's compute shader, the psycho mode's volume profile (film grain
         // and colour filter), its images and colours.
         private static void RequirementsValues(GameObject requirements)
         {
+            // The pencil bar's dots: one image per dot.
+            foreach (Component bar in requirements.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().Name == "PPRHD_ResourceBarDots"))
+            {
+                int count = (int)Wire.Get(bar, "numberOfDots");
+                Wire.Set(bar, "dots", Enumerable.Range(0, count).Select(i => Wire.Obj("dot" + i, bar.transform).AddComponent<UnityEngine.UI.Image>()).ToArray());
+            }
+
             Component map = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "MapManager");
             Wire.Set(map, "mapComputeShader", new ComputeShader { name = "MapCompute" });
             Component volume = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "PPRHD_VolumeController");
