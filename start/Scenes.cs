@@ -65,12 +65,15 @@ namespace Start
             ("UI/StatusEffectOverlay", new[] { "PPRHD_UI_StatusEffectOverlay" }),
             ("UI/LevelTitle", new[] { "LevelTitle", "TMPro.TextMeshProUGUI", "Febucci.UI.TextAnimator_TMP", "Febucci.UI.TypewriterByCharacter" }),
             ("UI/GameplayUI", new[] { "UI.GameplayUI" }),
+            ("UI/GameplayUI/LoreHudButton", new[] { "Lore.UI.LoreHudButton", "UnityEngine.CanvasGroup" }),
             ("UI/RadialMenu", new[] { "UI.RadialMenu" }),
             ("UI/PauseWindow", new[] { "PPRHD_UI_PauseGameWindow" }),
             ("UI/GameOverScreen", new[] { "PPRHD_UI_GameOverScreen" }),
             ("UI/LevelEndScreen", new[] { "PPRHD_UI_LevelEndScreen" }),
             ("UI/Reading", new[] { "PPRHD_UI_Reading" }),
             ("UI/Cinematic", new[] { "UI.CinematicUI" }),
+            ("UI/SavingIndicator", new[] { "Saves.UI.SavingIndicator", "UnityEngine.CanvasGroup" }),
+            ("UI/SavingIndicator/Text", new[] { "TMPro.TextMeshProUGUI" }),
         };
 
         // What a prefab or scene object holds besides its serialized fields, found by the game's GetComponent* calls:
@@ -96,7 +99,14 @@ namespace Start
             ["FeedbackPanel"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
             ["UINotification"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
             ["GameKeyView"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }), ("Icon", new[] { "UnityEngine.UI.Image" }) },
-            ["LoreMap"] = new[] { ("Info", new[] { "Lore.UI.LoreNodeInfo" }) },
+            ["LoreMap"] = new[]
+            {
+                ("Info", new[] { "Lore.UI.LoreNodeInfo" }),
+                // A few map nodes (the map's real nodes are scene content not in the repository).
+                ("Nodes/lore_node_intro", new[] { "Lore.UI.LoreNode(_id=lore_node_intro,_size=Large)", "UnityEngine.CanvasGroup" }),
+                ("Nodes/lore_node_letter_1", new[] { "Lore.UI.LoreNode(_id=lore_node_letter_1)", "UnityEngine.CanvasGroup" }),
+                ("Nodes/lore_node_cinematic_PPRHD_Release_Credits", new[] { "Lore.UI.LoreNode(_id=lore_node_cinematic_PPRHD_Release_Credits)", "UnityEngine.CanvasGroup" }),
+            },
             ["RadialMenu"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Sectors/RadialMenuSector", new[] { "UI.RadialMenuSector" }) },
             ["LevelTargetsPanel"] = new[]
             {
@@ -126,22 +136,39 @@ namespace Start
             },
             ["CharacterGridView"] = new[] { (".", new[] { "UnityEngine.UI.Button" }), ("Name", new[] { "TMPro.TextMeshProUGUI" }) },
             ["LevelsPopup"] = new[] { ("Items/LevelsPopupItem", new[] { "LevelsPopupItem" }) },
+            // The options' tabs and pages; a controls page holds a group header and a key row the game copies per key.
+            ["OptionsPopup"] = new[]
+            {
+                ("Tabs/GeneralTab", new[] { "Options.UI.OptionsTab(_type=General)", "UnityEngine.UI.Button" }),
+                ("Tabs/KeyboardTab", new[] { "Options.UI.OptionsTab(_type=ControlsKeyboard)", "UnityEngine.UI.Button" }),
+                ("Tabs/GamepadTab", new[] { "Options.UI.OptionsTab(_type=ControlsGamepad)", "UnityEngine.UI.Button" }),
+                ("GeneralPage", new[] { "Options.UI.OptionsTabContent(_type=General)", "UnityEngine.CanvasGroup" }),
+                ("KeyboardPage", new[] { "Options.UI.Tabs.Controls.ControlOptions(_type=ControlsKeyboard,_inputSource=KeyboardAndMouse)", "UnityEngine.CanvasGroup" }),
+                ("KeyboardPage/Group", new[] { "Options.UI.Tabs.Controls.GameKeyMapGroupView" }),
+                ("KeyboardPage/Group/Text", new[] { "TMPro.TextMeshProUGUI" }),
+                ("KeyboardPage/Row", new[] { "Options.UI.Tabs.Controls.GameKeyMapView", "UnityEngine.EventSystems.EventTrigger" }),
+                ("GamepadPage", new[] { "Options.UI.Tabs.Controls.ControlOptions(_type=ControlsGamepad,_inputSource=Gamepad)", "UnityEngine.CanvasGroup" }),
+                ("GamepadPage/Group", new[] { "Options.UI.Tabs.Controls.GameKeyMapGroupView" }),
+                ("GamepadPage/Group/Text", new[] { "TMPro.TextMeshProUGUI" }),
+                ("GamepadPage/Row", new[] { "Options.UI.Tabs.Controls.GameKeyMapView", "UnityEngine.EventSystems.EventTrigger" }),
+            },
             ["DifficultyPopup"] = new[] { ("Buttons/DifficultyPopupButton", new[] { "DifficultyPopupButton", "UnityEngine.UI.Button" }) },
             ["DifficultyPopupButton"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
             ["MELDEVO_UI_MessageText"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI" }) },
             ["MapManager"] = new[] { ("mapCamera", new[] { "MinimapCamera" }) },
             ["CharacterConfig._preview"] = new[] { (".", new[] { "Characters.UI.CharacterUIView" }) },
-            // The game's audio source (cinematics, tapes); the level's debug windows (IMGUI, each toggled by its key in debug mode during play).
+            // The game's audio source (cinematics, tapes); the level's debug windows (IMGUI, each toggled by its key in debug mode during play:
+            // F1-F4, F6, F7 here; F5/F9 are quick save/load, F8 the PerfStand window).
             ["PPRHD_Game"] = new[]
             {
                 ("Audio", new[] { "UnityEngine.AudioSource" }),
                 ("ImguiManager", new[] { "ImguiManager" }),
-                ("ImguiManager/Cheats", new[] { "PPRHD_Cheats_ImguiMenu" }),
-                ("ImguiManager/WeaponCheats", new[] { "WeaponCheatsImguiMenu" }),
-                ("ImguiManager/Teleport", new[] { "TeleportImguiMenu" }),
-                ("ImguiManager/CombatDirector", new[] { "CombatDirectorImguiMenu" }),
-                ("ImguiManager/DebugActions", new[] { "DALDELOR.Scripts.ToolsEngine.ImguiWindows.DebugActionsImguiMenu" }),
-                ("ImguiManager/LevelSelector", new[] { "Debug_Level_Selector" }),
+                ("ImguiManager/Cheats", new[] { "PPRHD_Cheats_ImguiMenu(keyCode=F1)" }),
+                ("ImguiManager/WeaponCheats", new[] { "WeaponCheatsImguiMenu(keyCode=F2)" }),
+                ("ImguiManager/Teleport", new[] { "TeleportImguiMenu(keyCode=F3)" }),
+                ("ImguiManager/CombatDirector", new[] { "CombatDirectorImguiMenu(keyCode=F4)" }),
+                ("ImguiManager/DebugActions", new[] { "DALDELOR.Scripts.ToolsEngine.ImguiWindows.DebugActionsImguiMenu(keyCode=F6)" }),
+                ("ImguiManager/LevelSelector", new[] { "Debug_Level_Selector(keyCode=F7)" }),
             },
         };
 
@@ -357,7 +384,10 @@ namespace Start
             Component installer = Wire.Add(context, "Installers.MainMenuInstaller");
             Wire.Set(installer, "canvas", canvas);
             Hook(installer, context.GetComponent<SceneContext>());
-            Activate(context, canvas, SceneStates(MenuStates));
+            // The scene's event system (the windows clear its selection; a key row's press does too).
+            GameObject events = Wire.Obj("EventSystem");
+            events.AddComponent<UnityEngine.EventSystems.EventSystem>();
+            Activate(context, canvas, SceneStates(MenuStates), events);
         }
 
         // Whatever the components under the root inject from the scene (a game MonoBehaviour type) gets an object
