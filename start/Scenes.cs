@@ -51,6 +51,8 @@ namespace Start
             ("Game", new[] { "PPRHD_Game", "PPRHD_ComboMeter", "PPRHD_GoreManager", "PPRHD_AudioMaster", "PPRHD_PowerSystemController",
                 "PPRHD_raycasting_tools", "PPRHD_VolumeController", "UnityEngine.Rendering.Volume", "PPRHD_combat_director" }),
             ("Music", new[] { "PPRHD_Music" }),
+            // The UI object comes before the player: the player's feedback takes the UI singleton on its Awake.
+            ("UI", new string[0]),
             ("Player", new[] { "PPRHD_player_locomotion_rb", "UnityEngine.Rigidbody", "UnityEngine.CapsuleCollider", "UnityEngine.InputSystem.PlayerInput",
                 "PPRHD_Player_Health", "MELDEVO_StatusEffectManager", "Gameplay.Armor", "PPRHD_player_inventory", "PPRHD_player_feedback",
                 "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy",
@@ -111,6 +113,7 @@ namespace Start
             {
                 ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }),
                 ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }),
+                ("DevOptionsPopup", new[] { "Options.UI.DevOptionsPopup" }),
             },
             ["MELDEVO_UI_Flash"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
             ["PPRHD_Game"] = new[] { ("Music", new[] { "PPRHD_Music" }) },
@@ -159,6 +162,19 @@ namespace Start
             ["MELDEVO_UI_MessageText"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI" }) },
             ["MapManager"] = new[] { ("mapCamera", new[] { "MinimapCamera" }) },
             ["CharacterConfig._preview"] = new[] { (".", new[] { "Characters.UI.CharacterUIView" }) },
+            // The game's audio source (cinematics, tapes); the level's debug windows (IMGUI, each toggled by its key in debug mode during play:
+            // F1-F4, F6, F7 here; F5/F9 are quick save/load, F8 the PerfStand window).
+            ["PPRHD_Game"] = new[]
+            {
+                ("Audio", new[] { "UnityEngine.AudioSource" }),
+                ("ImguiManager", new[] { "ImguiManager" }),
+                ("ImguiManager/Cheats", new[] { "PPRHD_Cheats_ImguiMenu(keyCode=F1)" }),
+                ("ImguiManager/WeaponCheats", new[] { "WeaponCheatsImguiMenu(keyCode=F2)" }),
+                ("ImguiManager/Teleport", new[] { "TeleportImguiMenu(keyCode=F3)" }),
+                ("ImguiManager/CombatDirector", new[] { "CombatDirectorImguiMenu(keyCode=F4)" }),
+                ("ImguiManager/DebugActions", new[] { "DALDELOR.Scripts.ToolsEngine.ImguiWindows.DebugActionsImguiMenu(keyCode=F6)" }),
+                ("ImguiManager/LevelSelector", new[] { "Debug_Level_Selector(keyCode=F7)" }),
+            },
         };
 
         private static Component s_LoadingScreen;
