@@ -18,7 +18,7 @@ namespace Start
     {
         public const string Help =
             "press|hold|release <KeyCode or input action>, axis <action> <value>, call <object> <method> [args], " +
-            "click <object>, config <type>, wait <seconds> | wait <frames>f, until <state, window or text> [seconds], show, quit";
+            "click <object or label>, tree <object> [depth], config <type>, wait <seconds> | wait <frames>f, until <state, window or text> [seconds], show, quit";
 
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         private static string s_State = "";
@@ -29,15 +29,7 @@ namespace Start
         public static void Watch()
         {
             s_State = "";
-            Engine.OnUpdate += () =>
-            {
-                string state = CurrentState();
-                if (state != s_State)
-                {
-                    s_State = state;
-                    Console.WriteLine("[state] " + (state.Length > 0 ? state : "none"));
-                }
-            };
+            Engine.OnUpdate += Poll;
             if (s_Watching)
             {
                 return;
@@ -54,6 +46,17 @@ namespace Start
             };
         }
 
+        // Prints the game state when it has changed.
+        public static void Poll()
+        {
+            string state = CurrentState();
+            if (state != s_State)
+            {
+                s_State = state;
+                Console.WriteLine("[state] " + (state.Length > 0 ? state : "none"));
+            }
+        }
+
         public static void Run(TextReader input)
         {
             string line;
@@ -66,7 +69,9 @@ namespace Start
                 }
 
                 Console.WriteLine("> " + line);
-                if (!Execute(line))
+                bool more = Execute(line);
+                Poll();
+                if (!more)
                 {
                     break;
                 }
@@ -134,6 +139,9 @@ namespace Start
                         }
 
                         break;
+                    case "tree":
+                        Tree(Wire.Find(a[1])?.transform, "", a.Length > 2 ? int.Parse(a[2], Inv) : 3);
+                        break;
                     case "click":
                         Click(a[1]);
                         Engine.Step();
@@ -154,6 +162,9 @@ namespace Start
         public static void Quit()
         {
             Application.Quit();
+            // As the engine: a wantsToQuit handler may refuse the quit to finish its work (the storage waits for its
+            // pending writes, then quits itself), so frames go on until the quit goes through, at most 10 s.
+            RunUntil(() => Application.QuitRequested, 10f);
             Engine.Quit();
             Console.WriteLine("[start] quit at " + Time.realtimeSinceStartup.ToString("0.00", Inv) + " s, frame " + Time.frameCount + ", " + Errors + " errors logged");
         }
@@ -167,6 +178,7 @@ namespace Start
                 Engine.Step();
             }
 
+            Poll();
             return done();
         }
 
@@ -229,30 +241,50 @@ namespace Start
         }
 
         // As a wired button does: the public method of a component on the named object, with the given arguments.
+        // A named object that is no scene object may be a service the ProjectContext binds (call GameGlobal LoadLevel
+        // level_1 0), as a debug menu would call it.
         private static void Call(string objectName, string method, string[] args)
         {
             GameObject go = Wire.Find(objectName);
-            if (go == null)
+            IEnumerable<object> targets = go != null ? go.GetComponents<Component>() : Service(objectName);
+            if (targets == null)
             {
                 Console.WriteLine("[start] no object " + objectName);
                 return;
             }
 
-            foreach (Component c in go.GetComponents<Component>())
+            foreach (object c in targets)
             {
                 foreach (MethodInfo m in c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
                 {
                     ParameterInfo[] ps = m.GetParameters();
-                    if (m.Name != method || ps.Length != args.Length)
+                    if (m.Name != method || ps.Length < args.Length || ps.Skip(args.Length).Any(p => !p.HasDefaultValue))
                     {
                         continue;
                     }
 
-                    object[] values = ps.Select((p, i) => Value(args[i], p.ParameterType)).ToArray();
-                    object result = m.Invoke(c, values);
-                    if (m.ReturnType != typeof(void) && result != null)
+                    object[] values;
+                    try
                     {
-                        Console.WriteLine("[call] " + result);
+                        values = ps.Select((p, i) => i < args.Length ? Value(args[i], p.ParameterType) : p.DefaultValue).ToArray();
+                    }
+                    catch (Exception e) when (e is FormatException || e is InvalidCastException || e is ArgumentException || e is OverflowException)
+                    {
+                        continue;
+                    }
+
+                    try
+                    {
+                        object result = m.Invoke(c, values);
+                        if (m.ReturnType != typeof(void) && result != null)
+                        {
+                            Console.WriteLine("[call] " + result);
+                        }
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        // As the engine does for a button's listener: the exception is logged and the frame goes on.
+                        Debug.LogException(e.InnerException ?? e);
                     }
 
                     return;
@@ -260,6 +292,25 @@ namespace Start
             }
 
             Console.WriteLine("[start] " + objectName + " has no public method " + method + " taking " + args.Length + " arguments");
+        }
+
+        private static IEnumerable<object> Service(string name)
+        {
+            Type type = Wire.T(name);
+            if (type == null || typeof(Object).IsAssignableFrom(type))
+            {
+                return null;
+            }
+
+            MethodInfo resolve = typeof(Zenject.DiContainer).GetMethod("Resolve", Type.EmptyTypes).MakeGenericMethod(type);
+            try
+            {
+                return new[] { resolve.Invoke(Zenject.ProjectContext.Instance.Container, null) };
+            }
+            catch (TargetInvocationException)
+            {
+                return null;
+            }
         }
 
         private static object Value(string text, Type type)
@@ -283,17 +334,43 @@ namespace Start
             return Convert.ChangeType(text, type, Inv);
         }
 
+        // The Button on the named object, else the active button whose label reads so (click Hardcore).
         private static void Click(string objectName)
         {
             GameObject go = Wire.Find(objectName);
             var button = go != null ? go.GetComponent<Button>() : null;
+            button ??= Engine.AllRootObjects.SelectMany(r => r.GetComponentsInChildren<Button>(false))
+                .FirstOrDefault(b => b.GetComponentsInChildren<TMP_Text>(false).Any(t => t.text == objectName));
             if (button == null)
             {
                 Console.WriteLine("[start] no button " + objectName);
                 return;
             }
 
-            button.onClick.Invoke();
+            try
+            {
+                button.onClick.Invoke();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
+        }
+
+        // The object's hierarchy with each object's components ("-" marks an inactive object).
+        private static void Tree(Transform t, string indent, int depth)
+        {
+            if (t == null || depth < 0)
+            {
+                return;
+            }
+
+            Console.WriteLine("[tree] " + indent + (t.gameObject.activeSelf ? "" : "-") + t.name + " ["
+                              + string.Join(", ", t.GetComponents<Component>().Skip(1).Select(c => c.GetType().Name)) + "]");
+            for (int i = 0; i < t.childCount; i++)
+            {
+                Tree(t.GetChild(i), indent + "  ", depth - 1);
+            }
         }
 
         public static string CurrentState()
@@ -368,6 +445,9 @@ namespace Start
             Console.WriteLine("[show] state: " + (state.Length > 0 ? state : "none"));
             List<string> windows = OpenWindows();
             Console.WriteLine("[show] windows: " + (windows.Count > 0 ? string.Join(", ", windows) : "none"));
+            List<string> buttons = Engine.AllRootObjects.SelectMany(r => r.GetComponentsInChildren<Button>(false))
+                .Where(b => b.enabled && b.interactable).Select(b => b.name).Distinct().ToList();
+            Console.WriteLine("[show] buttons: " + (buttons.Count > 0 ? string.Join(", ", buttons) : "none"));
             foreach (ShownText t in VisibleTexts())
             {
                 Console.WriteLine("[show] text " + t.Path + ": " + t.Text.Replace("\n", " "));

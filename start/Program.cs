@@ -1,6 +1,7 @@
 // The program's start: plays the part the engine plays for the game's scripts (data folder, scenes, frame loop) and
 // reads typed commands from standard input, one a line (see Commands.cs and README.md, "Start").
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Rewired;
@@ -15,6 +16,7 @@ namespace Start
         {
             string data = Path.Combine(Directory.GetCurrentDirectory(), "data");
             bool manual = false;
+            int seed = Environment.TickCount;
             for (int i = 0; i < args.Length; i++)
             {
                 switch (args[i])
@@ -28,9 +30,12 @@ namespace Start
                     case "--manual":
                         manual = true;
                         break;
+                    case "--seed" when i + 1 < args.Length:
+                        seed = int.Parse(args[++i], System.Globalization.CultureInfo.InvariantCulture);
+                        break;
                     case "--help":
                     case "-h":
-                        Console.WriteLine("dotnet run --project start -- [--data <folder>] [--fps <frames per second>] [--manual]");
+                        Console.WriteLine("dotnet run --project start -- [--data <folder>] [--fps <frames per second>] [--manual] [--seed <n>]");
                         Console.WriteLine("Commands on standard input: " + Commands.Help);
                         return 0;
                     default:
@@ -45,10 +50,19 @@ namespace Start
                 }
             }
 
+            // As the engine: UnityEngine.Random starts from a new seed at each launch, so a restart on the same data
+            // folder doesn't repeat the last run's numbers (a save's id names its screenshot); --seed repeats a run.
+            UnityEngine.Random.InitState(seed);
+            Console.WriteLine("[start] random seed " + seed);
             Boot(data);
             if (!manual)
             {
-                Commands.RunUntil(() => Commands.MainMenuOpen(), 60f);
+                // To the main menu, then two more seconds for the loading screen's fade-out to end.
+                if (Commands.RunUntil(() => Commands.MainMenuOpen(), 60f))
+                {
+                    Engine.RunFor(2f);
+                }
+
                 Commands.Show();
             }
 
@@ -77,6 +91,14 @@ namespace Start
             Engine.RunAfterSceneLoadInitializers(Wire.Game);
         }
 
+        [Serializable]
+        private class InputData
+        {
+            public List<InputMapCategory> mapCategories = new List<InputMapCategory>();
+            public List<InputAction> actions = new List<InputAction>();
+            public List<InputManager.ElementMapData> defaultMaps = new List<InputManager.ElementMapData>();
+        }
+
         // Rewired's input data, as the "RewiredInputManager" prefab the game loads (data file RewiredInputManager.json).
         private static void RegisterInputManager()
         {
@@ -84,7 +106,11 @@ namespace Start
             string file = Path.Combine(Resources.Root, "RewiredInputManager.json");
             if (File.Exists(file))
             {
-                JsonUtility.FromJsonOverwrite(File.ReadAllText(file), prefab.GetComponent<InputManager>());
+                var manager = prefab.GetComponent<InputManager>();
+                var data = JsonUtility.FromJson<InputData>(File.ReadAllText(file));
+                manager.mapCategories = data.mapCategories;
+                manager.actions = data.actions;
+                manager.defaultMaps = data.defaultMaps;
             }
 
             Resources.Register("RewiredInputManager", prefab);

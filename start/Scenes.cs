@@ -8,26 +8,35 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Zenject;
+using Object = UnityEngine.Object;
 
 namespace Start
 {
     public static class Scenes
     {
-        public const string Preloader = "Preloader";
+        // Build index 0 is named Init: when the Preloader starts the ProjectContext, LoadingState reads the active scene
+        // and takes any scene but Init and Main_Menu for a level to restart (from a save); index 1 holds the prewarm.
         public const string Init = "Init";
+        public const string Prewarm = "ShadersPrewarm";
         public const string MainMenu = "Main_Menu";
         public static readonly string[] SurvivalScenes = { "survival_procedural", "endless_survival_nexus" };
 
-        // The game states the game-states prefab holds, each on its own child object.
+        // The game states the project's game-states prefab holds, each on its own child object. States that inject
+        // what only a scene binds live in that scene (GameState registers on Construct and leaves on OnDestroy):
+        // MainMenuState (PPRHD_MainMenu) in Main_Menu, LevelInitializationState and ReadyToPlayState (level, player)
+        // in each level.
         private static readonly string[] States =
         {
-            "StateMachine.States.LoadingState", "ShaderPrewarm.ShadersPrewarmState", "StateMachine.States.MainMenuState",
-            "StateMachine.States.LevelInitializationState", "StateMachine.States.ReadyToPlayState", "StateMachine.States.PlayState",
+            "StateMachine.States.LoadingState", "ShaderPrewarm.ShadersPrewarmState", "StateMachine.States.PlayState",
             "StateMachine.States.PauseState", "StateMachine.States.ReadingState", "StateMachine.States.CinematicState",
             "StateMachine.States.DeadState", "StateMachine.States.VictoryState",
         };
 
-        // The windows the main menu's canvas holds (and whatever else they inject, found by Canvas()).
+        private static readonly string[] MenuStates = { "StateMachine.States.MainMenuState" };
+
+        private static readonly string[] LevelStates = { "StateMachine.States.LevelInitializationState", "StateMachine.States.ReadyToPlayState" };
+
+        // The windows the main menu's canvas holds (and whatever else they inject, added by Complete()).
         private static readonly string[] MenuWindows =
         {
             "PPRHD_MainMenu", "UI.Dialogs.DialogPopup", "Saves.UI.SavedGamesPopup", "Survival.UI.SurvivalModeStartPopup",
@@ -40,29 +49,147 @@ namespace Start
         private static readonly (string Path, string[] Types)[] Requirements =
         {
             ("Game", new[] { "PPRHD_Game", "PPRHD_ComboMeter", "PPRHD_GoreManager", "PPRHD_AudioMaster", "PPRHD_PowerSystemController",
-                "PPRHD_raycasting_tools", "PPRHD_VolumeController", "PPRHD_combat_director", "PPRHD_TokenBank" }),
-            ("Player", new[] { "PPRHD_player_locomotion_rb", "PPRHD_Player_Health", "PPRHD_player_inventory", "PPRHD_player_feedback",
-                "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy" }),
-            ("Player/Camera", new[] { "PPRHD_player_camera", "MELDEVO_Camera", "PPRHD_UseCollider" }),
-            ("Player/Camera/Weapons", new[] { "PPRHD_player_weapon_manager", "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
-            ("Player/Camera/Abilities", new[] { "PPRHD_player_ability_manager" }),
-            ("UI", new[] { "PPRHD_UI", "PPRHD_UI_manager", "PPRHD_UI_WeaponInfo", "PPRHD_UI_StatusEffectOverlay", "LevelTitle", "Subtitles" }),
+                "PPRHD_raycasting_tools", "PPRHD_VolumeController", "UnityEngine.Rendering.Volume", "PPRHD_combat_director" }),
+            ("Music", new[] { "PPRHD_Music" }),
+            // The UI object comes before the player: the player's feedback takes the UI singleton on its Awake.
+            ("UI", new string[0]),
+            ("Player", new[] { "PPRHD_player_locomotion_rb", "UnityEngine.Rigidbody", "UnityEngine.CapsuleCollider", "UnityEngine.InputSystem.PlayerInput",
+                "PPRHD_Player_Health", "MELDEVO_StatusEffectManager", "Gameplay.Armor", "PPRHD_player_inventory", "PPRHD_player_feedback",
+                "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy",
+                "PPRHD_player_weapon_manager", "PPRHD_player_ability_manager" }),
+            ("Player/Camera", new[] { "PPRHD_player_camera", "UnityEngine.Camera", "MELDEVO_Camera", "PPRHD_UseCollider" }),
+            ("Player/Camera/Weapons", new[] { "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
+            ("UI", new[] { "PPRHD_UI", "PPRHD_UI_manager" }),
+            ("UI/Subtitles", new[] { "Subtitles" }),
+            ("UI/WeaponInfo", new[] { "PPRHD_UI_WeaponInfo", "UnityEngine.CanvasGroup" }),
+            ("UI/StatusEffectOverlay", new[] { "PPRHD_UI_StatusEffectOverlay" }),
+            ("UI/LevelTitle", new[] { "LevelTitle", "TMPro.TextMeshProUGUI", "Febucci.UI.TextAnimator_TMP", "Febucci.UI.TypewriterByCharacter" }),
             ("UI/GameplayUI", new[] { "UI.GameplayUI" }),
+            ("UI/GameplayUI/LoreHudButton", new[] { "Lore.UI.LoreHudButton", "UnityEngine.CanvasGroup" }),
+            ("UI/RadialMenu", new[] { "UI.RadialMenu" }),
             ("UI/PauseWindow", new[] { "PPRHD_UI_PauseGameWindow" }),
             ("UI/GameOverScreen", new[] { "PPRHD_UI_GameOverScreen" }),
             ("UI/LevelEndScreen", new[] { "PPRHD_UI_LevelEndScreen" }),
             ("UI/Reading", new[] { "PPRHD_UI_Reading" }),
             ("UI/Cinematic", new[] { "UI.CinematicUI" }),
+            ("UI/SavingIndicator", new[] { "Saves.UI.SavingIndicator", "UnityEngine.CanvasGroup" }),
+            ("UI/SavingIndicator/Text", new[] { "TMPro.TextMeshProUGUI" }),
+        };
+
+        // What a prefab or scene object holds besides its serialized fields, found by the game's GetComponent* calls:
+        // per component type name (base types count too), object paths under it ("." is the object) and their components.
+        private static readonly Dictionary<string, (string Path, string[] Types)[]> Parts = new Dictionary<string, (string Path, string[] Types)[]>
+        {
+            ["LoadingScreen"] = new[]
+            {
+                ("HoldKeyView", new[] { "Controls.UI.HoldKeyView", "UnityEngine.CanvasGroup" }),
+                ("LoadingTipsView", new[] { "Controls.UI.LoadingTipsView" }),
+                ("levelIntroStory", new[] { "Febucci.UI.TextAnimator_TMP", "Febucci.UI.TypewriterByCharacter" }),
+            },
+            ["DialogPopupBase"] = new[]
+            {
+                ("Layout", new[] { "UnityEngine.UI.VerticalLayoutGroup" }),
+                ("Layout/Buttons", new[] { "UnityEngine.UI.HorizontalLayoutGroup" }),
+                ("Layout/Buttons/Button", new[] { "UI.Dialogs.Base.DialogPopupButton", "UnityEngine.UI.Button" }),
+                ("Layout/Buttons/Button/Text", new[] { "TMPro.TextMeshProUGUI" }),
+                ("Layout/Buttons/Button/Key", new[] { "Controls.UI.GameKeyView" }),
+                ("HoldKeyView", new[] { "Controls.UI.HoldKeyView", "UnityEngine.CanvasGroup" }),
+            },
+            ["FadePanelWholeGame"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }) },
+            ["FeedbackPanel"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
+            ["UINotification"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
+            ["GameKeyView"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }), ("Icon", new[] { "UnityEngine.UI.Image" }) },
+            ["LoreMap"] = new[]
+            {
+                ("Info", new[] { "Lore.UI.LoreNodeInfo" }),
+                // A few map nodes (the map's real nodes are scene content not in the repository).
+                ("Nodes/lore_node_intro", new[] { "Lore.UI.LoreNode(_id=lore_node_intro,_size=Large)", "UnityEngine.CanvasGroup" }),
+                ("Nodes/lore_node_letter_1", new[] { "Lore.UI.LoreNode(_id=lore_node_letter_1)", "UnityEngine.CanvasGroup" }),
+                ("Nodes/lore_node_cinematic_PPRHD_Release_Credits", new[] { "Lore.UI.LoreNode(_id=lore_node_cinematic_PPRHD_Release_Credits)", "UnityEngine.CanvasGroup" }),
+            },
+            ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
+            ["RadialMenu"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Sectors/RadialMenuSector", new[] { "UI.RadialMenuSector" }) },
+            ["PPRHD_UI"] = new[]
+            {
+                ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }),
+                ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }),
+                ("DevOptionsPopup", new[] { "Options.UI.DevOptionsPopup" }),
+            },
+            ["MELDEVO_UI_Flash"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
+            ["PPRHD_Game"] = new[] { ("Music", new[] { "PPRHD_Music" }) },
+            ["LevelTargetsPanel"] = new[]
+            {
+                ("markersContainer", new[] { "UnityEngine.CanvasGroup" }),
+                ("markersContainer/LevelTargetMarker", new[] { "Gameplay.UI.LevelTargetMarker" }),
+                ("hintsContainer/LevelTargetHint", new[] { "Gameplay.UI.LevelTargetHint" }),
+            },
+            ["MapManager.markerPrefab"] = new[] { (".", new[] { "MapMarkerUIInstance", "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
+            ["PPRHD_LightFlicker"] = new[] { (".", new[] { "UnityEngine.Light" }) },
+            ["CinematicUI"] = new[]
+            {
+                (".", new[] { "UnityEngine.Video.VideoPlayer", "UnityEngine.AudioSource" }),
+                ("HoldKeyView", new[] { "Controls.UI.HoldKeyView", "UnityEngine.CanvasGroup" }),
+            },
+            ["SavedGamesPopup"] = new[] { ("Items/SavePopupItem", new[] { "SavePopupItem" }) },
+            ["LoadSaveDialog"] = new[] { ("Screenshot", new[] { "ScreenshotUI" }) },
+            ["CharacterSelectionPopup"] = new[]
+            {
+                (".", new[] { "UnityEngine.CanvasGroup" }),
+                ("Grid", new[] { "CharactersGrid" }),
+                ("Grid/CharacterGridView", new[] { "CharacterGridView" }),
+                ("Info", new[] { "CharacterInfo" }),
+            },
+            ["CharacterGridView"] = new[] { (".", new[] { "UnityEngine.UI.Button" }), ("Name", new[] { "TMPro.TextMeshProUGUI" }) },
+            ["LevelsPopup"] = new[] { ("Items/LevelsPopupItem", new[] { "LevelsPopupItem" }) },
+            // The options' tabs and pages; a controls page holds a group header and a key row the game copies per key.
+            ["OptionsPopup"] = new[]
+            {
+                ("Tabs/GeneralTab", new[] { "Options.UI.OptionsTab(_type=General)", "UnityEngine.UI.Button" }),
+                ("Tabs/KeyboardTab", new[] { "Options.UI.OptionsTab(_type=ControlsKeyboard)", "UnityEngine.UI.Button" }),
+                ("Tabs/GamepadTab", new[] { "Options.UI.OptionsTab(_type=ControlsGamepad)", "UnityEngine.UI.Button" }),
+                ("GeneralPage", new[] { "Options.UI.OptionsTabContent(_type=General)", "UnityEngine.CanvasGroup" }),
+                ("KeyboardPage", new[] { "Options.UI.Tabs.Controls.ControlOptions(_type=ControlsKeyboard,_inputSource=KeyboardAndMouse)", "UnityEngine.CanvasGroup" }),
+                ("KeyboardPage/Group", new[] { "Options.UI.Tabs.Controls.GameKeyMapGroupView" }),
+                ("KeyboardPage/Group/Text", new[] { "TMPro.TextMeshProUGUI" }),
+                ("KeyboardPage/Row", new[] { "Options.UI.Tabs.Controls.GameKeyMapView", "UnityEngine.EventSystems.EventTrigger" }),
+                ("GamepadPage", new[] { "Options.UI.Tabs.Controls.ControlOptions(_type=ControlsGamepad,_inputSource=Gamepad)", "UnityEngine.CanvasGroup" }),
+                ("GamepadPage/Group", new[] { "Options.UI.Tabs.Controls.GameKeyMapGroupView" }),
+                ("GamepadPage/Group/Text", new[] { "TMPro.TextMeshProUGUI" }),
+                ("GamepadPage/Row", new[] { "Options.UI.Tabs.Controls.GameKeyMapView", "UnityEngine.EventSystems.EventTrigger" }),
+            },
+            ["DifficultyPopup"] = new[] { ("Buttons/DifficultyPopupButton", new[] { "DifficultyPopupButton", "UnityEngine.UI.Button" }) },
+            ["DifficultyPopupButton"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
+            ["MELDEVO_UI_MessageText"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI" }) },
+            ["MapManager"] = new[] { ("mapCamera", new[] { "MinimapCamera" }) },
+            ["CharacterConfig._preview"] = new[] { (".", new[] { "Characters.UI.CharacterUIView" }) },
+            // The game's audio source (cinematics, tapes); the level's debug windows (IMGUI, each toggled by its key in debug mode during play:
+            // F1-F4, F6, F7 here; F5/F9 are quick save/load, F8 the PerfStand window).
+            ["PPRHD_Game"] = new[]
+            {
+                ("Audio", new[] { "UnityEngine.AudioSource" }),
+                ("ImguiManager", new[] { "ImguiManager" }),
+                ("ImguiManager/Cheats", new[] { "PPRHD_Cheats_ImguiMenu(keyCode=F1)" }),
+                ("ImguiManager/WeaponCheats", new[] { "WeaponCheatsImguiMenu(keyCode=F2)" }),
+                ("ImguiManager/Teleport", new[] { "TeleportImguiMenu(keyCode=F3)" }),
+                ("ImguiManager/CombatDirector", new[] { "CombatDirectorImguiMenu(keyCode=F4)" }),
+                ("ImguiManager/DebugActions", new[] { "DALDELOR.Scripts.ToolsEngine.ImguiWindows.DebugActionsImguiMenu(keyCode=F6)" }),
+                ("ImguiManager/LevelSelector", new[] { "Debug_Level_Selector(keyCode=F7)" }),
+            },
         };
 
         private static Component s_LoadingScreen;
-        private static GameObject s_Requirements;
+        private static readonly Dictionary<bool, GameObject> s_Requirements = new Dictionary<bool, GameObject>();
 
-        // Build order: Preloader (0), Init (1), Main_Menu, the levels of LevelsConfig, the survival scenes.
+        // Build order: Init (0, the Preloader), ShadersPrewarm (1), Main_Menu, the levels of LevelsConfig, the survival scenes.
         public static void Register()
         {
-            SceneManager.RegisterScene(Preloader, BuildPreloader);
-            SceneManager.RegisterScene(Init, BuildInit);
+            foreach (KeyValuePair<string, (string Path, string[] Types)[]> parts in Parts)
+            {
+                Wire.Parts[parts.Key] = parts.Value;
+            }
+
+            SceneManager.RegisterScene(Init, BuildPreloader);
+            SceneManager.RegisterScene(Prewarm, BuildPrewarm);
             SceneManager.RegisterScene(MainMenu, BuildMainMenu);
             foreach (string level in Levels().Concat(SurvivalScenes).Distinct())
             {
@@ -70,6 +197,40 @@ namespace Start
             }
 
             ProjectContext.Builder = BuildProjectContext;
+            GameDataPickups();
+        }
+
+        // The game data's pickup table, an Odin-serialized dictionary its JSON can't hold: a prefab per pickup type
+        // holding the pickup, as the asset points at.
+        private static void GameDataPickups()
+        {
+            Type data = Wire.T("PPRHD_GameData");
+            Type kind = Wire.T("PPRHD_ItemPickupType");
+            Type pickup = Wire.T("PPRHD_ItemPickup");
+            if (data == null || kind == null || pickup == null || !(Wire.Get(Wire.Config(data), "PickUpArchetypes") is System.Collections.IDictionary table))
+            {
+                return;
+            }
+
+            Engine.CreatingAssets = true;
+            try
+            {
+                foreach (object value in Enum.GetValues(kind))
+                {
+                    if ((int)value > 0 && !table.Contains(value))
+                    {
+                        GameObject prefab = Engine.CreatePrefab(value.ToString());
+                        Component c = prefab.AddComponent(pickup);
+                        Wire.Set(c, "PprhdPickupType", value);
+                        Wire.Fill(c);
+                        table[value] = prefab;
+                    }
+                }
+            }
+            finally
+            {
+                Engine.CreatingAssets = false;
+            }
         }
 
         public static IEnumerable<string> Levels()
@@ -95,8 +256,8 @@ namespace Start
             Component preloader = Wire.Add(root, "Preloader");
             GameObject canvas = Wire.Obj("Canvas");
             canvas.AddComponent<Canvas>();
-            TextMeshProUGUI text1 = Text(canvas.transform, "Text1", "Best played with headphones");
-            TextMeshProUGUI text2 = Text(canvas.transform, "Text2", "This game contains flashing lights");
+            TextMeshProUGUI text1 = Text(canvas.transform, "Text1", "(preloader text 1)");
+            TextMeshProUGUI text2 = Text(canvas.transform, "Text2", "(preloader text 2)");
             text2.gameObject.SetActive(false);
             Wire.Set(preloader, "text1", text1);
             Wire.Set(preloader, "text2", text2);
@@ -131,9 +292,51 @@ namespace Start
             {
                 var configsInstaller = (ScriptableObjectInstaller)ScriptableObject.CreateInstance(configs);
                 configsInstaller.name = configs.Name;
+                // The ability prefabs the player spawns: one of each ability class.
+                Wire.Set(configsInstaller, "_abilities", Prefabs("PPRHD_ability_base"));
                 Wire.Fill(configsInstaller);
+                PickupArchetypes();
                 context.ScriptableObjectInstallers.Add(configsInstaller);
             }
+        }
+
+        // The game data's pickup prefabs, one per pickup type: the item with its trigger collider and rigidbody.
+        private static void PickupArchetypes()
+        {
+            Type data = Wire.T("PPRHD_GameData");
+            Type pickupType = Wire.T("PPRHD_ItemPickupType");
+            if (data == null || pickupType == null || !(Wire.Get(Wire.Config(data), "PickUpArchetypes") is System.Collections.IDictionary archetypes)
+                || archetypes.Count > 0)
+            {
+                return;
+            }
+
+            foreach (object type in Enum.GetValues(pickupType))
+            {
+                if ((int)type <= 0)
+                {
+                    continue;
+                }
+
+                Component pickup = Wire.Prefab("PPRHD_ItemPickup");
+                pickup.name = "pickup_" + type;
+                Wire.Set(pickup, "PprhdPickupType", type);
+                Wire.Set(pickup, "amount", 1f);
+                bool was = Engine.CreatingAssets;
+                Engine.CreatingAssets = true;
+                pickup.gameObject.AddComponent<SphereCollider>().isTrigger = true;
+                pickup.gameObject.AddComponent<Rigidbody>();
+                Engine.CreatingAssets = was;
+                archetypes[type] = pickup.gameObject;
+            }
+        }
+
+        // A filled prefab of each concrete game class deriving from the named one, in name order.
+        private static List<Component> Prefabs(string baseType)
+        {
+            Type type = Wire.T(baseType);
+            return type == null ? new List<Component>() : Wire.GameTypes().Where(t => type.IsAssignableFrom(t) && !t.IsAbstract)
+                .OrderBy(t => t.FullName, StringComparer.Ordinal).Select(t => Wire.Prefab(t.FullName)).ToList();
         }
 
         private static GameObject GameStatesPrefab()
@@ -198,7 +401,7 @@ namespace Start
             }
         }
 
-        private static void BuildInit(Scene scene)
+        private static void BuildPrewarm(Scene scene)
         {
             GameObject context = Context();
             Hook(Wire.Add(context, "Installers.InitSceneInstaller"), context.GetComponent<SceneContext>());
@@ -210,58 +413,98 @@ namespace Start
         {
             GameObject canvas = Wire.Obj("Canvas");
             canvas.AddComponent<Canvas>();
-            var made = new Dictionary<Type, Component>();
-            var queue = new Queue<Component>();
             foreach (string window in MenuWindows)
             {
-                Component c = Wire.Make(window, canvas.transform);
-                if (c != null)
-                {
-                    made[c.GetType()] = c;
-                    queue.Enqueue(c);
-                }
+                Wire.Fill(Wire.Make(window, canvas.transform));
             }
 
-            // Whatever these components inject from the scene (a game MonoBehaviour type) gets an object on the canvas too.
-            while (queue.Count > 0)
-            {
-                foreach (Type needed in InjectedComponents(queue.Dequeue().GetType()))
-                {
-                    if (!made.ContainsKey(needed) && !made.Keys.Any(needed.IsAssignableFrom))
-                    {
-                        Component c = Wire.Obj(needed.Name, canvas.transform).AddComponent(needed);
-                        made[needed] = c;
-                        queue.Enqueue(c);
-                    }
-                }
-            }
-
-            foreach (Component c in made.Values)
-            {
-                Wire.Fill(c);
-            }
-
+            Complete(canvas);
             GameObject context = Context();
             Component installer = Wire.Add(context, "Installers.MainMenuInstaller");
             Wire.Set(installer, "canvas", canvas);
             Hook(installer, context.GetComponent<SceneContext>());
-            Activate(context, canvas);
+            // The scene's event system (the windows clear its selection; a key row's press does too).
+            GameObject events = Wire.Obj("EventSystem");
+            events.AddComponent<UnityEngine.EventSystems.EventSystem>();
+            Activate(context, canvas, SceneStates(MenuStates), events);
         }
 
+        // Whatever the components under the root inject from the scene (a game MonoBehaviour type) gets an object
+        // there too, until nothing is missing.
+        private static void Complete(GameObject root)
+        {
+            var failed = new HashSet<Type>();
+            for (int pass = 0; pass < 10; pass++)
+            {
+                var present = new HashSet<Type>(root.GetComponentsInChildren<MonoBehaviour>(true).Select(c => c.GetType()));
+                var missing = present.Where(t => t.Assembly == Wire.Game).SelectMany(InjectedComponents)
+                    .Where(t => !present.Any(t.IsAssignableFrom) && !failed.Contains(t)).Distinct().ToList();
+                if (missing.Count == 0)
+                {
+                    return;
+                }
+
+                foreach (Type type in missing)
+                {
+                    GameObject go = Wire.Obj(type.Name, root.transform);
+                    Component c = go.AddComponent(type);
+                    if (c == null)
+                    {
+                        failed.Add(type);
+                        Object.Destroy(go);
+                        continue;
+                    }
+
+                    Wire.Fill(c);
+                }
+            }
+        }
+
+        private static GameObject SceneStates(string[] states)
+        {
+            GameObject root = Wire.Obj("GameStates");
+            foreach (string state in states)
+            {
+                Wire.Fill(Wire.Make(state, root.transform));
+            }
+
+            return root;
+        }
+
+        // The scene components a game component injects: its [Inject] fields and properties of a concrete game
+        // MonoBehaviour type, or of an interface only one IBindable game MonoBehaviour implements (as CursorUI for
+        // ICursorUI); game states and what the ProjectInstaller's prefabs give are left to the project.
         private static IEnumerable<Type> InjectedComponents(Type type)
         {
+            const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
             for (Type t = type; t != null && t.Assembly == Wire.Game; t = t.BaseType)
             {
-                const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-                foreach (FieldInfo f in t.GetFields(all).Where(f => f.IsDefined(typeof(InjectAttribute), true)))
+                IEnumerable<Type> wanted = t.GetFields(all).Where(f => f.IsDefined(typeof(InjectAttribute), true)).Select(f => f.FieldType)
+                    .Concat(t.GetProperties(all).Where(p => p.IsDefined(typeof(InjectAttribute), true)).Select(p => p.PropertyType));
+                foreach (Type w in wanted)
                 {
-                    if (f.FieldType.Assembly == Wire.Game && typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract
-                        && !IsGameState(f.FieldType))
+                    Type concrete = w.IsInterface ? Bindable(w) : w;
+                    if (concrete != null && concrete.Assembly == Wire.Game && typeof(MonoBehaviour).IsAssignableFrom(concrete) && !concrete.IsAbstract
+                        && !IsGameState(concrete) && !FromProject(concrete))
                     {
-                        yield return f.FieldType;
+                        yield return concrete;
                     }
                 }
             }
+        }
+
+        private static Type Bindable(Type contract)
+        {
+            Type bindable = Wire.T("Installers.Base.IBindable");
+            Type[] found = Wire.GameTypes().Where(t => contract.IsAssignableFrom(t) && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract
+                                                       && bindable != null && bindable.IsAssignableFrom(t)).ToArray();
+            return found.Length == 1 ? found[0] : null;
+        }
+
+        private static bool FromProject(Type type)
+        {
+            Type installer = Wire.T("Installers.ProjectInstaller");
+            return installer != null && Wire.SerializedFields(installer).Any(f => f.FieldType.IsAssignableFrom(type) && f.FieldType != typeof(GameObject));
         }
 
         private static bool IsGameState(Type type)
@@ -270,37 +513,80 @@ namespace Start
             return state != null && state.IsAssignableFrom(type);
         }
 
-        private static GameObject RequirementsPrefab()
+        // The requirements of a campaign level, or of a survival scene: the same objects, with the survival mode's
+        // component switched on only in the latter (in a campaign level it stays, disabled, for those that inject it).
+        private static GameObject RequirementsPrefab(bool survival)
         {
-            if (s_Requirements != null)
+            if (s_Requirements.TryGetValue(survival, out GameObject known))
             {
-                return s_Requirements;
+                return known;
             }
 
-            s_Requirements = Engine.CreatePrefab("LevelRequirements", typeof(RectTransform));
+            GameObject requirements = Engine.CreatePrefab("LevelRequirements", typeof(RectTransform));
+            s_Requirements[survival] = requirements;
             var made = new List<Component>();
             Engine.CreatingAssets = true;
             try
             {
                 foreach ((string path, string[] types) in Requirements)
                 {
-                    Transform parent = s_Requirements.transform;
+                    Transform parent = requirements.transform;
                     foreach (string part in path.Split('/'))
                     {
                         parent = parent.Find(part) ?? Wire.Obj(part, parent).transform;
                     }
 
-                    made.AddRange(types.Select(t => Wire.Add(parent.gameObject, t)).Where(c => c != null));
+                    made.AddRange(types.Select(t => Wire.Add(parent.gameObject, t)).Where(c => c != null && c.GetType().Assembly == Wire.Game));
                 }
 
                 made.ForEach(c => Wire.Fill(c));
+                Complete(requirements);
+                RequirementsValues(requirements);
+                foreach (MonoBehaviour mode in requirements.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().FullName == "Survival.SurvivalMode"))
+                {
+                    mode.enabled = survival;
+                }
+
+                // As a prefab is saved: its windows inactive until opened (their OnEnable would run before injection).
+                Type window = Wire.T("UI.Base.BaseWindow");
+                foreach (Component c in requirements.GetComponentsInChildren(window ?? typeof(Canvas), true))
+                {
+                    c.gameObject.SetActive(false);
+                }
             }
             finally
             {
                 Engine.CreatingAssets = false;
             }
 
-            return s_Requirements;
+            return requirements;
+        }
+
+        // Values the requirements prefab's components hold in the editor: the pencil bar's dots, the map's compute shader, the psycho mode's volume profile (film grain
+        // and colour filter), its images and colours.
+        private static void RequirementsValues(GameObject requirements)
+        {
+            // The pencil bar's dots: one image per dot.
+            foreach (Component bar in requirements.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().Name == "PPRHD_ResourceBarDots"))
+            {
+                int count = (int)Wire.Get(bar, "numberOfDots");
+                Wire.Set(bar, "dots", Enumerable.Range(0, count).Select(i => Wire.Obj("dot" + i, bar.transform).AddComponent<UnityEngine.UI.Image>()).ToArray());
+            }
+
+            Component map = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "MapManager");
+            Wire.Set(map, "mapComputeShader", new ComputeShader { name = "MapCompute" });
+            Component volume = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "PPRHD_VolumeController");
+            if (volume != null)
+            {
+                var psyco = ScriptableObject.CreateInstance<UnityEngine.Rendering.VolumeProfile>();
+                psyco.name = "Psyco";
+                psyco.components.Add(ScriptableObject.CreateInstance<UnityEngine.Rendering.HighDefinition.FilmGrain>());
+                psyco.components.Add(ScriptableObject.CreateInstance<UnityEngine.Rendering.HighDefinition.ColorAdjustments>());
+                Wire.Set(volume, "Psyco", psyco);
+                var image = new Texture2D(4, 4) { name = "psyco" };
+                Wire.Set(volume, "PsycoModeImages", new[] { Sprite.Create(image, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f)) });
+                Wire.Set(volume, "PsycoModeColors", new[] { Color.red, Color.green, Color.blue });
+            }
         }
 
         // A level: the level start (PPRHD_info_player_start with its LevelStates) holding the SceneContext and the
@@ -311,15 +597,17 @@ namespace Start
             var context = root.AddComponent<SceneContext>();
             Component installer = Wire.Add(root, "Installers.LevelInstaller");
             Component start = Wire.Add(root, "PPRHD_info_player_start");
-            Wire.Add(root, "LevelStates");
-            Wire.Set(start, "req_setup2", RequirementsPrefab());
+            Wire.Fill(Wire.Add(root, "Gameplay.LevelStates"));
+            Wire.Set(start, "req_setup2", RequirementsPrefab(SurvivalScenes.Contains(scene.name)));
             Wire.Fill(start);
             if (installer != null)
             {
                 Hook(installer, context);
             }
 
+            GameObject states = SceneStates(LevelStates);
             root.SetActive(true);
+            states.SetActive(true);
         }
     }
 }

@@ -22,6 +22,10 @@ namespace Start
         private static readonly Dictionary<Type, Object> s_Configs = new Dictionary<Type, Object>();
         public static readonly List<string> BlankConfigs = new List<string>();
 
+        // What a game component's prefab holds besides its fields (Scenes fills it): per type name, object paths
+        // under the component's object ("." for the object itself) and the components they carry.
+        public static readonly Dictionary<string, (string Path, string[] Types)[]> Parts = new Dictionary<string, (string, string[])[]>();
+
         // Resources paths the game itself loads; other configs live at "Configs/<TypeName>", lists of them in the
         // folder "Configs/<TypeName>/".
         private static readonly Dictionary<string, string> s_ConfigPaths = new Dictionary<string, string>
@@ -33,30 +37,11 @@ namespace Start
             ["PPRHD_VisualEffectsData"] = "PPRHD/PPRHD_VisualEffectsData",
         };
 
-        // A game type by full or short name; null (reported once) while its file is left out of the build.
+        // A game type by full or short name (else a stand-in type by full name); null, reported once, while its file is
+        // left out of the build.
         public static Type T(string name)
         {
-            if (s_Types == null)
-            {
-                s_Types = new Dictionary<string, Type>();
-                Type[] types;
-                try
-                {
-                    types = Game.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    types = e.Types.Where(t => t != null).ToArray();
-                }
-
-                foreach (Type t in types)
-                {
-                    s_Types[t.FullName] = t;
-                    s_Types.TryAdd(t.Name, t);
-                }
-            }
-
-            if (s_Types.TryGetValue(name, out Type type))
+            if (Types().TryGetValue(name, out Type type) || (type = typeof(Engine).Assembly.GetType(name)) != null)
             {
                 return type;
             }
@@ -69,7 +54,38 @@ namespace Start
             return null;
         }
 
-        public static bool Has(string name) => T(name) != null;
+        public static IEnumerable<Type> GameTypes() => Types().Values.Distinct();
+
+        private static Dictionary<string, Type> Types()
+        {
+            if (s_Types != null)
+            {
+                return s_Types;
+            }
+
+            s_Types = new Dictionary<string, Type>();
+            Type[] types;
+            try
+            {
+                types = Game.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                types = e.Types.Where(t => t != null).ToArray();
+            }
+
+            foreach (Type t in types.Where(t => !t.IsNested))
+            {
+                s_Types.TryAdd(t.Name, t);
+            }
+
+            foreach (Type t in types)
+            {
+                s_Types[t.FullName] = t;
+            }
+
+            return s_Types;
+        }
 
         // A new object, inactive when it is a root (scene builders switch roots on at the end).
         public static GameObject Obj(string name, Transform parent = null)
@@ -93,14 +109,15 @@ namespace Start
             return type == null ? null : go.GetComponent(type) ?? go.AddComponent(type);
         }
 
-        // An object holding one game component; null when the type is not in the build.
-        public static Component Make(string typeName, Transform parent = null, string name = null)
+        // An object named after the game component it holds; null when the type is not in the build.
+        public static Component Make(string typeName, Transform parent = null)
         {
             Type type = T(typeName);
-            return type == null ? null : Obj(name ?? type.Name, parent).AddComponent(type);
+            return type == null ? null : Obj(type.Name, parent).AddComponent(type);
         }
 
-        public static Component Prefab(string typeName, string name = null)
+        // A filled prefab holding one game component.
+        public static Component Prefab(string typeName)
         {
             Type type = T(typeName);
             if (type == null)
@@ -108,7 +125,7 @@ namespace Start
                 return null;
             }
 
-            Component c = Engine.CreatePrefab(name ?? type.Name, typeof(RectTransform), type).GetComponent(type);
+            Component c = Engine.CreatePrefab(type.Name, typeof(RectTransform), type).GetComponent(type);
             Fill(c);
             return c;
         }
@@ -210,7 +227,7 @@ namespace Start
             {
                 foreach (FieldInfo f in t.GetFields(Fields))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || f.IsLiteral)
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsLiteral)
                     {
                         continue;
                     }
@@ -231,9 +248,77 @@ namespace Start
                 return;
             }
 
+            FillFields(target, depth);
+            var parts = new List<(string Path, string[] Types)>();
+            for (Type t = target.GetType(); t != null && target is Component; t = t.BaseType)
+            {
+                if (Parts.TryGetValue(t.Name.Split('`')[0], out (string Path, string[] Types)[] more))
+                {
+                    parts.AddRange(more);
+                }
+            }
+
+            if (parts.Count > 0)
+            {
+                var owner = (Component)target;
+                bool was = Engine.CreatingAssets;
+                Engine.CreatingAssets = Engine.GetSceneHandle(owner.gameObject) == 0;
+                foreach ((string path, string[] types) in parts)
+                {
+                    Transform at = owner.transform;
+                    foreach (string part in path.Split('/').Where(p => p != "."))
+                    {
+                        at = at.Find(part) ?? Obj(part, at).transform;
+                    }
+
+                    foreach (string entry in types)
+                    {
+                        // "Type(field=value,...)": a component with serialized values of its prefab (enums, numbers, text).
+                        string typeName = entry.Split('(')[0];
+                        Type type = T(typeName);
+                        if (type != null && typeof(Component).IsAssignableFrom(type) && at.GetComponent(type) == null)
+                        {
+                            Component c = at.gameObject.AddComponent(type);
+                            if (c != null && type.Assembly == Game)
+                            {
+                                SetValues(c, entry.Length > typeName.Length ? entry.Substring(typeName.Length + 1).TrimEnd(')') : "");
+                                Fill(c, depth + 1);
+                            }
+                        }
+                    }
+                }
+
+                Engine.CreatingAssets = was;
+            }
+        }
+
+        private static void SetValues(Component c, string values)
+        {
+            foreach (string pair in values.Split(',', StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] kv = pair.Split('=');
+                FieldInfo f = SerializedFields(c.GetType()).FirstOrDefault(x => x.Name == kv[0].Trim());
+                if (f != null)
+                {
+                    string v = kv[1].Trim();
+                    f.SetValue(c, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, v) : System.Convert.ChangeType(v, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+                }
+            }
+        }
+
+        private static void FillFields(object target, int depth)
+        {
             foreach (FieldInfo f in SerializedFields(target.GetType()))
             {
                 object value = f.GetValue(target);
+                if (f.FieldType.IsValueType && f.FieldType.Assembly == Game && !f.FieldType.IsEnum && f.FieldType.IsDefined(typeof(SerializableAttribute), false) && depth < 3)
+                {
+                    // A plain struct: its strings and lists are filled in a boxed copy that is stored back.
+                    FillFields(value, depth + 1);
+                    f.SetValue(target, value);
+                    continue;
+                }
+
                 if (value is Object uo ? uo != null : value != null)
                 {
                     if (value is IList list && !(value is Array))
@@ -328,9 +413,9 @@ namespace Start
             return null;
         }
 
-        // A reference nothing here needs yet: a game component of that type already in the owner's hierarchy, else a new
+        // A reference nothing here needs yet: a game component of that type already under the owner, else a new
         // child object of the owner in its scene (or prefab), or a prefab when the owner is an asset, an installer, or the
-        // field names a prefab. Engine assets (sprites, clips ...) stay null.
+        // field names a prefab (a template is a child the game copies). Engine assets (sprites, clips ...) stay null.
         private static Object Placeholder(Type type, string field, object owner, int depth)
         {
             if (type.IsAbstract)
@@ -356,18 +441,22 @@ namespace Start
 
             string lower = field.ToLowerInvariant();
             var ownerComponent = owner as Component;
-            bool asPrefab = ownerComponent == null || owner is Zenject.MonoInstaller || lower.Contains("prefab") || lower.Contains("template");
-            // A game component the owner's hierarchy already holds is what the scene would point at.
+            bool asPrefab = ownerComponent == null || owner is Zenject.MonoInstaller || lower.Contains("prefab");
+            // A game component the owner's own hierarchy (or, in a prefab, the whole prefab) already holds is what the
+            // field would point at.
             if (!asPrefab && isComponent && type.Assembly == Game)
             {
-                Component existing = ownerComponent.transform.root.GetComponentInChildren(type, true);
+                Transform scope = Engine.GetSceneHandle(ownerComponent.gameObject) == 0 ? ownerComponent.transform.root : ownerComponent.transform;
+                // Not one another field of the owner already holds (two counters of one type are two objects).
+                Component existing = scope.GetComponentsInChildren(type, true)
+                    .FirstOrDefault(e => !SerializedFields(owner.GetType()).Any(f => ReferenceEquals(f.GetValue(owner), e)));
                 if (existing != null)
                 {
                     return existing;
                 }
             }
 
-            string name = field.TrimStart('_', 'm');
+            string name = (field.StartsWith("m_") ? field.Substring(2) : field).TrimStart('_');
             GameObject go;
             if (asPrefab)
             {
@@ -383,6 +472,24 @@ namespace Start
 
             if (isGameObject)
             {
+                // A prefab field whose prefab holds components the game looks up: Parts under "<owner type>.<field>".
+                if (Parts.TryGetValue(owner.GetType().Name + "." + field, out (string Path, string[] Types)[] held))
+                {
+                    bool was = Engine.CreatingAssets;
+                    Engine.CreatingAssets = Engine.GetSceneHandle(go) == 0;
+                    foreach (string typeName in held.SelectMany(h => h.Types))
+                    {
+                        Type t = T(typeName);
+                        Component part = t == null ? null : go.AddComponent(t);
+                        if (part != null && t.Assembly == Game)
+                        {
+                            Fill(part, depth + 1);
+                        }
+                    }
+
+                    Engine.CreatingAssets = was;
+                }
+
                 return go;
             }
 
@@ -395,6 +502,11 @@ namespace Start
             if (type.Assembly == Game)
             {
                 Fill(c, depth + 1);
+            }
+            else if (c is Renderer renderer && renderer.sharedMaterials.Length == 0)
+            {
+                // A renderer in the editor holds at least one material (its slot's default).
+                renderer.sharedMaterial = new Material(Shader.Find("HDRP/Lit")) { name = "Lit" };
             }
 
             return c;
@@ -452,7 +564,7 @@ namespace Start
 
         private static bool IsPlain(Type type)
         {
-            return type.IsClass && !type.IsAbstract && !typeof(Object).IsAssignableFrom(type) && type.IsSerializable
+            return type.IsClass && !type.IsAbstract && !typeof(Object).IsAssignableFrom(type) && type.IsDefined(typeof(SerializableAttribute), false)
                    && !type.IsGenericTypeDefinition && type != typeof(string) && !typeof(Delegate).IsAssignableFrom(type);
         }
 
