@@ -75,7 +75,8 @@ namespace Tests
             Assert.Equal(7, profile.WaveSurvivalRecords.BestStats.Waves);
             Assert.True(profile.WaveSurvivalRecords.LastFlags.Waves);
             string guid = profile.Guid;
-            Engine.Step(2);
+            // Quitting waits for the storage's pending writes.
+            Start.Commands.Quit();
             Assert.True(File.Exists(Path.Combine(DataFolder, "Saves", "save1.json")));
 
             Engine.Reset();
