@@ -86,5 +86,33 @@ namespace Tests
             Assert.Equal(100000, loaded.SurvivalBestStats.Score);
             Assert.Equal(7, loaded.GetBestSurvivalResult(SurvivalModeType.Waves).Stats.Waves.Value);
         }
+    
+        // Job 17: the log service keeps errors and forced messages in Logs/logs.txt and drops an error repeating the last.
+        [Fact]
+        public void LogService_WritesErrorsAndForcedMessages_DroppingRepeats()
+        {
+            BootToMainMenu();
+            string path = Path.Combine(DataFolder, "Logs", "logs.txt");
+            Assert.False(File.Exists(path));
+
+            Debug.LogError("door 7 has no key");
+            Debug.LogError("door 7 has no key");
+            Debug.LogWarning("just a warning");
+            Debug.Log("just a note");
+            LogService.LogForce("profile saved");
+            Debug.LogError("level has no exit");
+            Debug.LogError("door 7 has no key");
+
+            string added = File.ReadAllText(path);
+            int Count(string text) => added.Split(text).Length - 1;
+            Assert.Equal(2, Count("door 7 has no key"));
+            Assert.Equal(1, Count("[forced]: profile saved"));
+            Assert.Equal(1, Count("level has no exit"));
+            Assert.Equal(0, Count("just a"));
+            Assert.Equal(4, Count(", version v" + Application.version));
+            // Entries are apart by a blank line, each starting with its time stamp.
+            Assert.Equal(3, Count("\n\n["));
+            Assert.StartsWith("[", added);
+        }
     }
 }
