@@ -9,13 +9,13 @@ public class Debug_Level_Selector : PprhdImguiBaseWindow
     private string[] _scenes;
     private void Start()
     {
-        // Scene paths are listed in build index order and passed unchanged to LoadLevel.
+        // Scenes are listed in build index order by name (the file name of the scene path), as LoadLevel takes them.
         var _no = SceneManager.sceneCountInBuildSettings;
         var _sceneNames = new string[_no];
         for (var i = 0; i < _no; i++)
         {
             var pathToScene = SceneUtility.GetScenePathByBuildIndex(i);
-            _sceneNames[i] = pathToScene;
+            _sceneNames[i] = System.IO.Path.GetFileNameWithoutExtension(pathToScene);
         }
          
         this._scenes = _sceneNames;
