@@ -107,19 +107,24 @@ namespace Start
                 ("Nodes/lore_node_letter_1", new[] { "Lore.UI.LoreNode(_id=lore_node_letter_1)", "UnityEngine.CanvasGroup" }),
                 ("Nodes/lore_node_cinematic_PPRHD_Release_Credits", new[] { "Lore.UI.LoreNode(_id=lore_node_cinematic_PPRHD_Release_Credits)", "UnityEngine.CanvasGroup" }),
             },
+            ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
             ["RadialMenu"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Sectors/RadialMenuSector", new[] { "UI.RadialMenuSector" }) },
+            ["PPRHD_UI"] = new[]
+            {
+                ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }),
+                ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }),
+                ("DevOptionsPopup", new[] { "Options.UI.DevOptionsPopup" }),
+            },
+            ["MELDEVO_UI_Flash"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
+            ["PPRHD_Game"] = new[] { ("Music", new[] { "PPRHD_Music" }) },
             ["LevelTargetsPanel"] = new[]
             {
                 ("markersContainer", new[] { "UnityEngine.CanvasGroup" }),
                 ("markersContainer/LevelTargetMarker", new[] { "Gameplay.UI.LevelTargetMarker" }),
                 ("hintsContainer/LevelTargetHint", new[] { "Gameplay.UI.LevelTargetHint" }),
             },
-            ["PPRHD_UI"] = new[] { ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }), ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }),
-                ("DevOptionsPopup", new[] { "Options.UI.DevOptionsPopup" }) },
             ["MapManager.markerPrefab"] = new[] { (".", new[] { "MapMarkerUIInstance", "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
             ["PPRHD_LightFlicker"] = new[] { (".", new[] { "UnityEngine.Light" }) },
-            ["MELDEVO_UI_Flash"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
-            ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
             ["CinematicUI"] = new[]
             {
                 (".", new[] { "UnityEngine.Video.VideoPlayer", "UnityEngine.AudioSource" }),
@@ -192,6 +197,40 @@ namespace Start
             }
 
             ProjectContext.Builder = BuildProjectContext;
+            GameDataPickups();
+        }
+
+        // The game data's pickup table, an Odin-serialized dictionary its JSON can't hold: a prefab per pickup type
+        // holding the pickup, as the asset points at.
+        private static void GameDataPickups()
+        {
+            Type data = Wire.T("PPRHD_GameData");
+            Type kind = Wire.T("PPRHD_ItemPickupType");
+            Type pickup = Wire.T("PPRHD_ItemPickup");
+            if (data == null || kind == null || pickup == null || !(Wire.Get(Wire.Config(data), "PickUpArchetypes") is System.Collections.IDictionary table))
+            {
+                return;
+            }
+
+            Engine.CreatingAssets = true;
+            try
+            {
+                foreach (object value in Enum.GetValues(kind))
+                {
+                    if ((int)value > 0 && !table.Contains(value))
+                    {
+                        GameObject prefab = Engine.CreatePrefab(value.ToString());
+                        Component c = prefab.AddComponent(pickup);
+                        Wire.Set(c, "PprhdPickupType", value);
+                        Wire.Fill(c);
+                        table[value] = prefab;
+                    }
+                }
+            }
+            finally
+            {
+                Engine.CreatingAssets = false;
+            }
         }
 
         public static IEnumerable<string> Levels()
