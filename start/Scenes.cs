@@ -116,7 +116,6 @@ namespace Start
                 ("DevOptionsPopup", new[] { "Options.UI.DevOptionsPopup" }),
             },
             ["MELDEVO_UI_Flash"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
-            ["PPRHD_Game"] = new[] { ("Music", new[] { "PPRHD_Music" }) },
             ["LevelTargetsPanel"] = new[]
             {
                 ("markersContainer", new[] { "UnityEngine.CanvasGroup" }),
@@ -166,6 +165,7 @@ namespace Start
             // F1-F4, F6, F7 here; F5/F9 are quick save/load, F8 the PerfStand window).
             ["PPRHD_Game"] = new[]
             {
+                ("Music", new[] { "PPRHD_Music" }),
                 ("Audio", new[] { "UnityEngine.AudioSource" }),
                 ("ImguiManager", new[] { "ImguiManager" }),
                 ("ImguiManager/Cheats", new[] { "PPRHD_Cheats_ImguiMenu(keyCode=F1)" }),
