@@ -104,7 +104,14 @@ namespace Start
                 ("Nodes/lore_node_letter_1", new[] { "Lore.UI.LoreNode(_id=lore_node_letter_1)", "UnityEngine.CanvasGroup" }),
                 ("Nodes/lore_node_cinematic_PPRHD_Release_Credits", new[] { "Lore.UI.LoreNode(_id=lore_node_cinematic_PPRHD_Release_Credits)", "UnityEngine.CanvasGroup" }),
             },
-            ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
+            ["SkillTree"] = new[]
+            {
+                ("Info", new[] { "UI.Skills.SkillNodeInfo" }),
+                // A few skill nodes (the tree's real nodes are prefab content not in the repository).
+                ("campaignSkills/Player_Health_Max_Upgrade", new[] { "UI.Skills.SkillNode(_config=Player_Health_Max_Upgrade,_statType=Player_Health_Max_Upgrade)", "UnityEngine.CanvasGroup", "Tint.SkillNodeUITint" }),
+                ("campaignSkills/ObjectsPickup_Perk", new[] { "UI.Skills.SkillNode(_config=ObjectsPickup_Perk,_statType=ObjectsPickup_Perk)", "UnityEngine.CanvasGroup", "Tint.SkillNodeUITint" }),
+                ("survivalSkills/surv_player_speed", new[] { "UI.Skills.SkillNode(_config=surv_player_speed,_statType=surv_player_speed)", "UnityEngine.CanvasGroup", "Tint.SkillNodeUITint" }),
+            },
             ["RadialMenu"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Sector", new[] { "UI.RadialMenuSector" }) },
             ["PPRHD_UI"] = new[]
             {

@@ -301,7 +301,11 @@ namespace Start
                 if (f != null)
                 {
                     string v = kv[1].Trim();
-                    f.SetValue(c, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, v) : System.Convert.ChangeType(v, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+                    // A config field names its data file in Configs/<Type>/ (as the asset the prefab points at).
+                    f.SetValue(c, typeof(ScriptableObject).IsAssignableFrom(f.FieldType)
+                        ? ConfigList(f.FieldType).FirstOrDefault(o => o.name == v) ?? LoadAs("Configs/" + f.FieldType.Name + "/" + v, f.FieldType)
+                        : f.FieldType.IsEnum ? Enum.Parse(f.FieldType, v)
+                        : System.Convert.ChangeType(v, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
         }
