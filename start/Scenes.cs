@@ -69,6 +69,8 @@ namespace Start
             ("UI/LevelEndScreen", new[] { "PPRHD_UI_LevelEndScreen" }),
             ("UI/Reading", new[] { "PPRHD_UI_Reading" }),
             ("UI/Cinematic", new[] { "UI.CinematicUI" }),
+            ("UI/ShopPopup", new[] { "Shop.UI.ShopPopup" }),
+            ("Shop", new[] { "Shop.ShopLevelObject" }),
             ("UI/SavingIndicator", new[] { "Saves.UI.SavingIndicator", "UnityEngine.CanvasGroup" }),
             ("UI/SavingIndicator/Text", new[] { "TMPro.TextMeshProUGUI" }),
         };
@@ -104,6 +106,7 @@ namespace Start
                 ("Nodes/lore_node_letter_1", new[] { "Lore.UI.LoreNode(_id=lore_node_letter_1)", "UnityEngine.CanvasGroup" }),
                 ("Nodes/lore_node_cinematic_PPRHD_Release_Credits", new[] { "Lore.UI.LoreNode(_id=lore_node_cinematic_PPRHD_Release_Credits)", "UnityEngine.CanvasGroup" }),
             },
+            ["ShopPopup"] = new[] { ("Items/ShopItemView", new[] { "Shop.UI.ShopItemView" }) },
             ["SkillTree"] = new[]
             {
                 ("Info", new[] { "UI.Skills.SkillNodeInfo" }),
