@@ -17,6 +17,5 @@ namespace Scenes
         Continue,
         SharedGameState,
         Survival,
-        LevelStart,
     }
 }
