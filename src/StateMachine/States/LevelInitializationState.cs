@@ -235,7 +235,7 @@ namespace StateMachine.States
 					return;
 			}
 
-			// Reached by LevelStart and Continue.
+			// Reached by FromSave and Continue.
 			if (IsLoadingSave())
 			{
 				SavedGame saveToLoad = _gameProfile.GetSave(_loadingInfo);
