@@ -481,8 +481,19 @@ namespace Start
             }
 
             GameObject states = SceneStates(LevelStates);
+            // The map builder is a scene object that is there when the level initializes (before the context runs).
+            GameObject map = scene.name == SurvivalScenes[0] ? SurvivalMap() : null;
+            map?.SetActive(true);
             root.SetActive(true);
             states.SetActive(true);
+        }
+
+        // The procedural survival level's map builder, with its piece library config (SurvivalMode.BuildMap finds it).
+        private static GameObject SurvivalMap()
+        {
+            Component builder = Wire.Make("Survival.MapGen.SurvivalMapBuilder");
+            Wire.Fill(builder);
+            return builder?.gameObject;
         }
     }
 }
