@@ -62,12 +62,15 @@ namespace Start
             ("UI/StatusEffectOverlay", new[] { "PPRHD_UI_StatusEffectOverlay" }),
             ("UI/LevelTitle", new[] { "LevelTitle", "TMPro.TextMeshProUGUI", "Febucci.UI.TextAnimator_TMP", "Febucci.UI.TypewriterByCharacter" }),
             ("UI/GameplayUI", new[] { "UI.GameplayUI" }),
+            ("UI/GameplayUI/LoreHudButton", new[] { "Lore.UI.LoreHudButton", "UnityEngine.CanvasGroup" }),
             ("UI/RadialMenu", new[] { "UI.RadialMenu" }),
             ("UI/PauseWindow", new[] { "PPRHD_UI_PauseGameWindow" }),
             ("UI/GameOverScreen", new[] { "PPRHD_UI_GameOverScreen" }),
             ("UI/LevelEndScreen", new[] { "PPRHD_UI_LevelEndScreen" }),
             ("UI/Reading", new[] { "PPRHD_UI_Reading" }),
             ("UI/Cinematic", new[] { "UI.CinematicUI" }),
+            ("UI/SavingIndicator", new[] { "Saves.UI.SavingIndicator", "UnityEngine.CanvasGroup" }),
+            ("UI/SavingIndicator/Text", new[] { "TMPro.TextMeshProUGUI" }),
         };
 
         // What a prefab or scene object holds besides its serialized fields, found by the game's GetComponent* calls:
@@ -93,7 +96,14 @@ namespace Start
             ["FeedbackPanel"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
             ["UINotification"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
             ["GameKeyView"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }), ("Icon", new[] { "UnityEngine.UI.Image" }) },
-            ["LoreMap"] = new[] { ("Info", new[] { "Lore.UI.LoreNodeInfo" }) },
+            ["LoreMap"] = new[]
+            {
+                ("Info", new[] { "Lore.UI.LoreNodeInfo" }),
+                // A few map nodes (the map's real nodes are scene content not in the repository).
+                ("Nodes/lore_node_intro", new[] { "Lore.UI.LoreNode(_id=lore_node_intro,_size=Large)", "UnityEngine.CanvasGroup" }),
+                ("Nodes/lore_node_letter_1", new[] { "Lore.UI.LoreNode(_id=lore_node_letter_1)", "UnityEngine.CanvasGroup" }),
+                ("Nodes/lore_node_cinematic_PPRHD_Release_Credits", new[] { "Lore.UI.LoreNode(_id=lore_node_cinematic_PPRHD_Release_Credits)", "UnityEngine.CanvasGroup" }),
+            },
             ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
             ["RadialMenu"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Sector", new[] { "UI.RadialMenuSector" }) },
             ["PPRHD_UI"] = new[]
@@ -125,6 +135,22 @@ namespace Start
             },
             ["CharacterGridView"] = new[] { (".", new[] { "UnityEngine.UI.Button" }), ("Name", new[] { "TMPro.TextMeshProUGUI" }) },
             ["LevelsPopup"] = new[] { ("Items/LevelsPopupItem", new[] { "LevelsPopupItem" }) },
+            // The options' tabs and pages; a controls page holds a group header and a key row the game copies per key.
+            ["OptionsPopup"] = new[]
+            {
+                ("Tabs/GeneralTab", new[] { "Options.UI.OptionsTab(_type=General)", "UnityEngine.UI.Button" }),
+                ("Tabs/KeyboardTab", new[] { "Options.UI.OptionsTab(_type=ControlsKeyboard)", "UnityEngine.UI.Button" }),
+                ("Tabs/GamepadTab", new[] { "Options.UI.OptionsTab(_type=ControlsGamepad)", "UnityEngine.UI.Button" }),
+                ("GeneralPage", new[] { "Options.UI.OptionsTabContent(_type=General)", "UnityEngine.CanvasGroup" }),
+                ("KeyboardPage", new[] { "Options.UI.Tabs.Controls.ControlOptions(_type=ControlsKeyboard,_inputSource=KeyboardAndMouse)", "UnityEngine.CanvasGroup" }),
+                ("KeyboardPage/Group", new[] { "Options.UI.Tabs.Controls.GameKeyMapGroupView" }),
+                ("KeyboardPage/Group/Text", new[] { "TMPro.TextMeshProUGUI" }),
+                ("KeyboardPage/Row", new[] { "Options.UI.Tabs.Controls.GameKeyMapView", "UnityEngine.EventSystems.EventTrigger" }),
+                ("GamepadPage", new[] { "Options.UI.Tabs.Controls.ControlOptions(_type=ControlsGamepad,_inputSource=Gamepad)", "UnityEngine.CanvasGroup" }),
+                ("GamepadPage/Group", new[] { "Options.UI.Tabs.Controls.GameKeyMapGroupView" }),
+                ("GamepadPage/Group/Text", new[] { "TMPro.TextMeshProUGUI" }),
+                ("GamepadPage/Row", new[] { "Options.UI.Tabs.Controls.GameKeyMapView", "UnityEngine.EventSystems.EventTrigger" }),
+            },
             ["DifficultyPopup"] = new[] { ("Buttons/DifficultyPopupButton", new[] { "DifficultyPopupButton", "UnityEngine.UI.Button" }) },
             ["DifficultyPopupButton"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
             ["MELDEVO_UI_MessageText"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI" }) },
@@ -336,7 +362,10 @@ namespace Start
             Component installer = Wire.Add(context, "Installers.MainMenuInstaller");
             Wire.Set(installer, "canvas", canvas);
             Hook(installer, context.GetComponent<SceneContext>());
-            Activate(context, canvas, SceneStates(MenuStates));
+            // The scene's event system (the windows clear its selection; a key row's press does too).
+            GameObject events = Wire.Obj("EventSystem");
+            events.AddComponent<UnityEngine.EventSystems.EventSystem>();
+            Activate(context, canvas, SceneStates(MenuStates), events);
         }
 
         // Whatever the components under the root inject from the scene (a game MonoBehaviour type) gets an object
