@@ -331,6 +331,18 @@ namespace Start
                 return type == typeof(GameObject) ? go : go != null ? go.GetComponent(type) : null;
             }
 
+            if (!typeof(IConvertible).IsAssignableFrom(type))
+            {
+                // A plain class or struct made from one value by its one-argument constructor (Damage 30 makes a
+                // PPRHD_Damage of 30).
+                ConstructorInfo make = type.GetConstructors().FirstOrDefault(c => c.GetParameters().Length == 1
+                    && typeof(IConvertible).IsAssignableFrom(c.GetParameters()[0].ParameterType));
+                if (make != null)
+                {
+                    return make.Invoke(new[] { Value(text, make.GetParameters()[0].ParameterType) });
+                }
+            }
+
             return Convert.ChangeType(text, type, Inv);
         }
 

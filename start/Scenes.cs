@@ -45,18 +45,12 @@ namespace Start
             "Lore.UI.LoreMap",
         };
 
-        // The level requirements prefab PPRHD_info_player_start spawns (its req_setup2): object path, components.
+        // The level requirements prefab PPRHD_info_player_start spawns (its req_setup2): object path, components. The UI
+        // comes before the player, whose feedback takes the UI singleton when it wakes.
         private static readonly (string Path, string[] Types)[] Requirements =
         {
             ("Game", new[] { "PPRHD_Game", "PPRHD_ComboMeter", "PPRHD_GoreManager", "PPRHD_AudioMaster", "PPRHD_PowerSystemController",
                 "PPRHD_raycasting_tools", "PPRHD_VolumeController", "UnityEngine.Rendering.Volume", "PPRHD_combat_director" }),
-            ("Music", new[] { "PPRHD_Music" }),
-            ("Player", new[] { "PPRHD_player_locomotion_rb", "UnityEngine.Rigidbody", "UnityEngine.CapsuleCollider", "UnityEngine.InputSystem.PlayerInput",
-                "PPRHD_Player_Health", "MELDEVO_StatusEffectManager", "Gameplay.Armor", "PPRHD_player_inventory", "PPRHD_player_feedback",
-                "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy",
-                "PPRHD_player_weapon_manager", "PPRHD_player_ability_manager" }),
-            ("Player/Camera", new[] { "PPRHD_player_camera", "UnityEngine.Camera", "MELDEVO_Camera", "PPRHD_UseCollider" }),
-            ("Player/Camera/Weapons", new[] { "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
             ("UI", new[] { "PPRHD_UI", "PPRHD_UI_manager" }),
             ("UI/Subtitles", new[] { "Subtitles" }),
             ("UI/WeaponInfo", new[] { "PPRHD_UI_WeaponInfo", "UnityEngine.CanvasGroup" }),
@@ -69,6 +63,13 @@ namespace Start
             ("UI/LevelEndScreen", new[] { "PPRHD_UI_LevelEndScreen" }),
             ("UI/Reading", new[] { "PPRHD_UI_Reading" }),
             ("UI/Cinematic", new[] { "UI.CinematicUI" }),
+            ("Music", new[] { "PPRHD_Music" }),
+            ("Player", new[] { "PPRHD_player_locomotion_rb", "UnityEngine.Rigidbody", "UnityEngine.CapsuleCollider", "UnityEngine.InputSystem.PlayerInput",
+                "PPRHD_Player_Health", "MELDEVO_StatusEffectManager", "Gameplay.Armor", "PPRHD_player_inventory", "PPRHD_player_feedback",
+                "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy",
+                "PPRHD_player_weapon_manager", "PPRHD_player_ability_manager" }),
+            ("Player/Camera", new[] { "PPRHD_player_camera", "UnityEngine.Camera", "MELDEVO_Camera", "PPRHD_UseCollider" }),
+            ("Player/Camera/Weapons", new[] { "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
         };
 
         // What a prefab or scene object holds besides its serialized fields, found by the game's GetComponent* calls:
@@ -105,6 +106,7 @@ namespace Start
             ["PPRHD_UI"] = new[] { ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }), ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }) },
             ["MapManager.markerPrefab"] = new[] { (".", new[] { "MapMarkerUIInstance", "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
             ["PPRHD_LightFlicker"] = new[] { (".", new[] { "UnityEngine.Light" }) },
+            ["MELDEVO_UI_Flash"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
             ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
             ["CinematicUI"] = new[]
             {
@@ -214,6 +216,7 @@ namespace Start
                 Wire.Set(configsInstaller, "_abilities", Prefabs("PPRHD_ability_base"));
                 Wire.Fill(configsInstaller);
                 PickupArchetypes();
+                EffectPrefabs();
                 context.ScriptableObjectInstallers.Add(configsInstaller);
             }
         }
@@ -246,6 +249,32 @@ namespace Start
                 pickup.gameObject.AddComponent<Rigidbody>();
                 Engine.CreatingAssets = was;
                 archetypes[type] = pickup.gameObject;
+            }
+        }
+
+        // The visual effects data's prefab lists (blood puddles, decals, blood on screen ...) hold a prefab each, with
+        // what the game looks up on it.
+        private static void EffectPrefabs()
+        {
+            Type data = Wire.T("PPRHD_VisualEffectsData");
+            Object effects = data == null ? null : Wire.Config(data);
+            foreach (System.Reflection.FieldInfo f in data == null ? Enumerable.Empty<System.Reflection.FieldInfo>() : Wire.SerializedFields(data))
+            {
+                if (f.FieldType != typeof(List<GameObject>) || (f.GetValue(effects) as List<GameObject>)?.Count > 0)
+                {
+                    continue;
+                }
+
+                GameObject prefab = Engine.CreatePrefab(f.Name, typeof(RectTransform));
+                if (f.Name == "UI_BloodOnScreen")
+                {
+                    Engine.CreatingAssets = true;
+                    prefab.AddComponent<UnityEngine.UI.Image>();
+                    Wire.Add(prefab, "PPRHD_UI_BloodOnScreenElement");
+                    Engine.CreatingAssets = false;
+                }
+
+                f.SetValue(effects, new List<GameObject> { prefab });
             }
         }
 
@@ -477,7 +506,7 @@ namespace Start
             return requirements;
         }
 
-        // Values the requirements prefab's components hold in the editor: the pencil bar's dots, the map's compute shader, the psycho mode's volume profile (film grain
+        // Values the requirements prefab's components hold in the editor: the pencil bar's dots, the player's armor, the map's compute shader, the psycho mode's volume profile (film grain
         // and colour filter), its images and colours.
         private static void RequirementsValues(GameObject requirements)
         {
@@ -487,6 +516,10 @@ namespace Start
                 int count = (int)Wire.Get(bar, "numberOfDots");
                 Wire.Set(bar, "dots", Enumerable.Range(0, count).Select(i => Wire.Obj("dot" + i, bar.transform).AddComponent<UnityEngine.UI.Image>()).ToArray());
             }
+
+            // The player starts without armor (armor pickups give it).
+            Component armor = requirements.transform.Find("Player")?.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().FullName == "Gameplay.Armor");
+            Wire.Set(armor, "_startAmount", 0f);
 
             Component map = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "MapManager");
             Wire.Set(map, "mapComputeShader", new ComputeShader { name = "MapCompute" });
