@@ -547,6 +547,16 @@ namespace Start
             Component start = Wire.Add(root, "PPRHD_info_player_start");
             Wire.Fill(Wire.Add(root, "Gameplay.LevelStates"));
             Wire.Set(start, "req_setup2", RequirementsPrefab(SurvivalScenes.Contains(scene.name)));
+            // Each level's start names the next level of the campaign (LevelsConfig's order); the last is the final one.
+            List<string> levels = Levels().ToList();
+            int index = levels.IndexOf(scene.name);
+            if (index >= 0)
+            {
+                Wire.Set(start, "levelNumber", index + 1);
+                Wire.Set(start, "NextLevel", index + 1 < levels.Count ? levels[index + 1] : MainMenu);
+                Wire.Set(start, "thisLevelIsFinal", index + 1 == levels.Count);
+            }
+
             Wire.Fill(start);
             if (installer != null)
             {
