@@ -57,13 +57,15 @@ namespace Start
             ("UI/StatusEffectOverlay", new[] { "PPRHD_UI_StatusEffectOverlay" }),
             ("UI/LevelTitle", new[] { "LevelTitle", "TMPro.TextMeshProUGUI", "Febucci.UI.TextAnimator_TMP", "Febucci.UI.TypewriterByCharacter" }),
             ("UI/GameplayUI", new[] { "UI.GameplayUI" }),
+            ("UI/GameplayUI/LoreHudButton", new[] { "Lore.UI.LoreHudButton", "UnityEngine.CanvasGroup" }),
             ("UI/RadialMenu", new[] { "UI.RadialMenu" }),
             ("UI/PauseWindow", new[] { "PPRHD_UI_PauseGameWindow" }),
             ("UI/GameOverScreen", new[] { "PPRHD_UI_GameOverScreen" }),
             ("UI/LevelEndScreen", new[] { "PPRHD_UI_LevelEndScreen" }),
             ("UI/Reading", new[] { "PPRHD_UI_Reading" }),
             ("UI/Cinematic", new[] { "UI.CinematicUI" }),
-            ("Music", new[] { "PPRHD_Music" }),
+            ("UI/SavingIndicator", new[] { "Saves.UI.SavingIndicator", "UnityEngine.CanvasGroup" }),
+            ("UI/SavingIndicator/Text", new[] { "TMPro.TextMeshProUGUI" }),
             ("Player", new[] { "PPRHD_player_locomotion_rb", "UnityEngine.Rigidbody", "UnityEngine.CapsuleCollider", "UnityEngine.InputSystem.PlayerInput",
                 "PPRHD_Player_Health", "MELDEVO_StatusEffectManager", "Gameplay.Armor", "PPRHD_player_inventory", "PPRHD_player_feedback",
                 "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy",
@@ -95,19 +97,31 @@ namespace Start
             ["FeedbackPanel"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
             ["UINotification"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
             ["GameKeyView"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }), ("Icon", new[] { "UnityEngine.UI.Image" }) },
-            ["LoreMap"] = new[] { ("Info", new[] { "Lore.UI.LoreNodeInfo" }) },
+            ["LoreMap"] = new[]
+            {
+                ("Info", new[] { "Lore.UI.LoreNodeInfo" }),
+                // A few map nodes (the map's real nodes are scene content not in the repository).
+                ("Nodes/lore_node_intro", new[] { "Lore.UI.LoreNode(_id=lore_node_intro,_size=Large)", "UnityEngine.CanvasGroup" }),
+                ("Nodes/lore_node_letter_1", new[] { "Lore.UI.LoreNode(_id=lore_node_letter_1)", "UnityEngine.CanvasGroup" }),
+                ("Nodes/lore_node_cinematic_PPRHD_Release_Credits", new[] { "Lore.UI.LoreNode(_id=lore_node_cinematic_PPRHD_Release_Credits)", "UnityEngine.CanvasGroup" }),
+            },
+            ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
             ["RadialMenu"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Sectors/RadialMenuSector", new[] { "UI.RadialMenuSector" }) },
+            ["PPRHD_UI"] = new[]
+            {
+                ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }),
+                ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }),
+            },
+            ["MELDEVO_UI_Flash"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
+            ["PPRHD_Game"] = new[] { ("Music", new[] { "PPRHD_Music" }) },
             ["LevelTargetsPanel"] = new[]
             {
                 ("markersContainer", new[] { "UnityEngine.CanvasGroup" }),
                 ("markersContainer/LevelTargetMarker", new[] { "Gameplay.UI.LevelTargetMarker" }),
                 ("hintsContainer/LevelTargetHint", new[] { "Gameplay.UI.LevelTargetHint" }),
             },
-            ["PPRHD_UI"] = new[] { ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }), ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }) },
             ["MapManager.markerPrefab"] = new[] { (".", new[] { "MapMarkerUIInstance", "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
             ["PPRHD_LightFlicker"] = new[] { (".", new[] { "UnityEngine.Light" }) },
-            ["MELDEVO_UI_Flash"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
-            ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
             ["CinematicUI"] = new[]
             {
                 (".", new[] { "UnityEngine.Video.VideoPlayer", "UnityEngine.AudioSource" }),
@@ -124,6 +138,22 @@ namespace Start
             },
             ["CharacterGridView"] = new[] { (".", new[] { "UnityEngine.UI.Button" }), ("Name", new[] { "TMPro.TextMeshProUGUI" }) },
             ["LevelsPopup"] = new[] { ("Items/LevelsPopupItem", new[] { "LevelsPopupItem" }) },
+            // The options' tabs and pages; a controls page holds a group header and a key row the game copies per key.
+            ["OptionsPopup"] = new[]
+            {
+                ("Tabs/GeneralTab", new[] { "Options.UI.OptionsTab(_type=General)", "UnityEngine.UI.Button" }),
+                ("Tabs/KeyboardTab", new[] { "Options.UI.OptionsTab(_type=ControlsKeyboard)", "UnityEngine.UI.Button" }),
+                ("Tabs/GamepadTab", new[] { "Options.UI.OptionsTab(_type=ControlsGamepad)", "UnityEngine.UI.Button" }),
+                ("GeneralPage", new[] { "Options.UI.OptionsTabContent(_type=General)", "UnityEngine.CanvasGroup" }),
+                ("KeyboardPage", new[] { "Options.UI.Tabs.Controls.ControlOptions(_type=ControlsKeyboard,_inputSource=KeyboardAndMouse)", "UnityEngine.CanvasGroup" }),
+                ("KeyboardPage/Group", new[] { "Options.UI.Tabs.Controls.GameKeyMapGroupView" }),
+                ("KeyboardPage/Group/Text", new[] { "TMPro.TextMeshProUGUI" }),
+                ("KeyboardPage/Row", new[] { "Options.UI.Tabs.Controls.GameKeyMapView", "UnityEngine.EventSystems.EventTrigger" }),
+                ("GamepadPage", new[] { "Options.UI.Tabs.Controls.ControlOptions(_type=ControlsGamepad,_inputSource=Gamepad)", "UnityEngine.CanvasGroup" }),
+                ("GamepadPage/Group", new[] { "Options.UI.Tabs.Controls.GameKeyMapGroupView" }),
+                ("GamepadPage/Group/Text", new[] { "TMPro.TextMeshProUGUI" }),
+                ("GamepadPage/Row", new[] { "Options.UI.Tabs.Controls.GameKeyMapView", "UnityEngine.EventSystems.EventTrigger" }),
+            },
             ["DifficultyPopup"] = new[] { ("Buttons/DifficultyPopupButton", new[] { "DifficultyPopupButton", "UnityEngine.UI.Button" }) },
             ["DifficultyPopupButton"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
             ["MELDEVO_UI_MessageText"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI" }) },
@@ -151,6 +181,40 @@ namespace Start
             }
 
             ProjectContext.Builder = BuildProjectContext;
+            GameDataPickups();
+        }
+
+        // The game data's pickup table, an Odin-serialized dictionary its JSON can't hold: a prefab per pickup type
+        // holding the pickup, as the asset points at.
+        private static void GameDataPickups()
+        {
+            Type data = Wire.T("PPRHD_GameData");
+            Type kind = Wire.T("PPRHD_ItemPickupType");
+            Type pickup = Wire.T("PPRHD_ItemPickup");
+            if (data == null || kind == null || pickup == null || !(Wire.Get(Wire.Config(data), "PickUpArchetypes") is System.Collections.IDictionary table))
+            {
+                return;
+            }
+
+            Engine.CreatingAssets = true;
+            try
+            {
+                foreach (object value in Enum.GetValues(kind))
+                {
+                    if ((int)value > 0 && !table.Contains(value))
+                    {
+                        GameObject prefab = Engine.CreatePrefab(value.ToString());
+                        Component c = prefab.AddComponent(pickup);
+                        Wire.Set(c, "PprhdPickupType", value);
+                        Wire.Fill(c);
+                        table[value] = prefab;
+                    }
+                }
+            }
+            finally
+            {
+                Engine.CreatingAssets = false;
+            }
         }
 
         public static IEnumerable<string> Levels()
@@ -370,7 +434,10 @@ namespace Start
             Component installer = Wire.Add(context, "Installers.MainMenuInstaller");
             Wire.Set(installer, "canvas", canvas);
             Hook(installer, context.GetComponent<SceneContext>());
-            Activate(context, canvas, SceneStates(MenuStates));
+            // The scene's event system (the windows clear its selection; a key row's press does too).
+            GameObject events = Wire.Obj("EventSystem");
+            events.AddComponent<UnityEngine.EventSystems.EventSystem>();
+            Activate(context, canvas, SceneStates(MenuStates), events);
         }
 
         // Whatever the components under the root inject from the scene (a game MonoBehaviour type) gets an object
