@@ -325,6 +325,20 @@ namespace Start
                 return Enum.Parse(type, text, true);
             }
 
+            if (type == typeof(Vector3))
+            {
+                // "x,y,z", or an object's name for its position (SpawnPickup coin Player).
+                string[] xyz = text.Split(',');
+                GameObject at = xyz.Length == 3 ? null : Wire.Find(text);
+                if (xyz.Length != 3 && at == null)
+                {
+                    throw new FormatException("no position " + text);
+                }
+
+                return at != null ? at.transform.position
+                    : new Vector3(float.Parse(xyz[0], Inv), float.Parse(xyz[1], Inv), float.Parse(xyz[2], Inv));
+            }
+
             if (typeof(Object).IsAssignableFrom(type))
             {
                 GameObject go = Wire.Find(text);

@@ -121,6 +121,7 @@ namespace Start
                 ("hintsContainer/LevelTargetHint", new[] { "Gameplay.UI.LevelTargetHint" }),
             },
             ["MapManager.markerPrefab"] = new[] { (".", new[] { "MapMarkerUIInstance", "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
+            ["ScrollingLog.logTextPrefab"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI", "UnityEngine.CanvasGroup" }) },
             ["PPRHD_LightFlicker"] = new[] { (".", new[] { "UnityEngine.Light" }) },
             ["CinematicUI"] = new[]
             {
@@ -185,7 +186,7 @@ namespace Start
         }
 
         // The game data's pickup table, an Odin-serialized dictionary its JSON can't hold: a prefab per pickup type
-        // holding the pickup, as the asset points at.
+        // holding the pickup (an amount of 1) with its trigger collider and rigidbody, as the asset points at.
         private static void GameDataPickups()
         {
             Type data = Wire.T("PPRHD_GameData");
@@ -206,7 +207,11 @@ namespace Start
                         GameObject prefab = Engine.CreatePrefab(value.ToString());
                         Component c = prefab.AddComponent(pickup);
                         Wire.Set(c, "PprhdPickupType", value);
+                        Wire.Set(c, "amount", 1f);
                         Wire.Fill(c);
+                        // Its trigger and body (the pickup reads its rigidbody every fixed step).
+                        prefab.AddComponent<SphereCollider>().isTrigger = true;
+                        prefab.AddComponent<Rigidbody>();
                         table[value] = prefab;
                     }
                 }
@@ -279,40 +284,8 @@ namespace Start
                 // The ability prefabs the player spawns: one of each ability class.
                 Wire.Set(configsInstaller, "_abilities", Prefabs("PPRHD_ability_base"));
                 Wire.Fill(configsInstaller);
-                PickupArchetypes();
                 EffectPrefabs();
                 context.ScriptableObjectInstallers.Add(configsInstaller);
-            }
-        }
-
-        // The game data's pickup prefabs, one per pickup type: the item with its trigger collider and rigidbody.
-        private static void PickupArchetypes()
-        {
-            Type data = Wire.T("PPRHD_GameData");
-            Type pickupType = Wire.T("PPRHD_ItemPickupType");
-            if (data == null || pickupType == null || !(Wire.Get(Wire.Config(data), "PickUpArchetypes") is System.Collections.IDictionary archetypes)
-                || archetypes.Count > 0)
-            {
-                return;
-            }
-
-            foreach (object type in Enum.GetValues(pickupType))
-            {
-                if ((int)type <= 0)
-                {
-                    continue;
-                }
-
-                Component pickup = Wire.Prefab("PPRHD_ItemPickup");
-                pickup.name = "pickup_" + type;
-                Wire.Set(pickup, "PprhdPickupType", type);
-                Wire.Set(pickup, "amount", 1f);
-                bool was = Engine.CreatingAssets;
-                Engine.CreatingAssets = true;
-                pickup.gameObject.AddComponent<SphereCollider>().isTrigger = true;
-                pickup.gameObject.AddComponent<Rigidbody>();
-                Engine.CreatingAssets = was;
-                archetypes[type] = pickup.gameObject;
             }
         }
 
