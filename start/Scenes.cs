@@ -70,7 +70,8 @@ namespace Start
                 "PPRHD_Player_Health", "MELDEVO_StatusEffectManager", "Gameplay.Armor", "PPRHD_player_inventory", "PPRHD_player_feedback",
                 "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy",
                 "PPRHD_player_weapon_manager", "PPRHD_player_ability_manager" }),
-            ("Player/Camera", new[] { "PPRHD_player_camera", "UnityEngine.Camera", "MELDEVO_Camera", "PPRHD_UseCollider" }),
+            ("Player/Camera", new[] { "PPRHD_player_camera", "UnityEngine.Camera", "MELDEVO_Camera", "PPRHD_UseCollider",
+                "CameraShake.CameraShaker" }),
             ("Player/Camera/Weapons", new[] { "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
         };
 
@@ -283,10 +284,64 @@ namespace Start
                 configsInstaller.name = configs.Name;
                 // The ability prefabs the player spawns: one of each ability class.
                 Wire.Set(configsInstaller, "_abilities", Prefabs("PPRHD_ability_base"));
+                Wire.Set(configsInstaller, "_weapons", WeaponPrefabs());
                 Wire.Fill(configsInstaller);
                 EffectPrefabs();
                 context.ScriptableObjectInstallers.Add(configsInstaller);
             }
+        }
+
+        // The weapon prefabs: class, weapon type (its key), slot (keys 1-7 in order), ammo resource and damage type.
+        private static readonly (string Class, string Type, int Slot, string Ammo, string Damage)[] Weapons =
+        {
+            ("PPRHD_WPN_PistolRevolver", "Pistol", 0, "ammo_pistol", "BulletGeneric"),
+            ("PPRHD_WPN_Shootable", "Shotgun", 1, "ammo_shotgun", "ShotgunPellet"),
+            ("PPRHD_WPN_Shootable", "MachineGun", 2, "ammo_machinegun", "BulletGeneric"),
+            ("PPRHD_WPN_Railgun", "RailGun", 3, "ammo_railgun", "Lazer"),
+            ("WPN_Grenades", "Grenades", 4, "ammo_grenades", "Grenade"),
+            ("MELDEVO_WPN_RocketLauncher", "RocketLauncher", 5, "ammo_rockets", "Explosion"),
+            ("PPRHD_WPN_Pencil", "Pencil", 6, "ink", "Eraser"),
+            ("MELDEVO_WPN_RocketLauncher", "Nuke", 7, "ammo_nuke", "Explosion"),
+        };
+
+        // A prefab per weapon: the weapon's class with its type, slot, ammo and damage, a rigidbody (held weapons are
+        // kinematic, thrown ones fall) and an animator.
+        private static List<Component> WeaponPrefabs()
+        {
+            var prefabs = new List<Component>();
+            foreach ((string cls, string type, int slot, string ammo, string damage) in Weapons)
+            {
+                Type t = Wire.T(cls);
+                if (t == null)
+                {
+                    continue;
+                }
+
+                GameObject prefab = Engine.CreatePrefab("WPN_" + type, typeof(RectTransform));
+                Engine.CreatingAssets = true;
+                prefab.AddComponent<Rigidbody>();
+                prefab.AddComponent<Animator>();
+                Component weapon = prefab.AddComponent(t);
+                Wire.Set(weapon, "myWeaponType", Enum.Parse(Wire.T("PPRHD_weapon_type"), type));
+                Wire.Set(weapon, "slotNumber", slot);
+                Wire.Set(weapon, "myAmmoType", Enum.Parse(Wire.T("PPRHD_ResourceType"), ammo));
+                Wire.Set(weapon, "myDamageType", Enum.Parse(Wire.T("PPRHD_damage_type"), damage));
+                if (t.GetField("projectile") != null)
+                {
+                    // What a shootable fires: a player projectile with its body and collider.
+                    GameObject projectile = Engine.CreatePrefab("PRJ_" + type, typeof(RectTransform));
+                    projectile.AddComponent<Rigidbody>();
+                    projectile.AddComponent<SphereCollider>();
+                    Wire.Fill(Wire.Add(projectile, "DALDELOR.Scripts.Weapons.MELDEVO_PRJ_Player_base"));
+                    Wire.Set(weapon, "projectile", projectile);
+                }
+
+                Wire.Fill(weapon);
+                Engine.CreatingAssets = false;
+                prefabs.Add(weapon);
+            }
+
+            return prefabs;
         }
 
         // The visual effects data's prefab lists (blood puddles, decals, blood on screen ...) hold a prefab each, with
