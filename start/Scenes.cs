@@ -45,20 +45,12 @@ namespace Start
             "Lore.UI.LoreMap",
         };
 
-        // The level requirements prefab PPRHD_info_player_start spawns (its req_setup2): object path, components.
+        // The level requirements prefab PPRHD_info_player_start spawns (its req_setup2): object path, components. The UI
+        // comes before the player, whose feedback takes the UI singleton when it wakes.
         private static readonly (string Path, string[] Types)[] Requirements =
         {
             ("Game", new[] { "PPRHD_Game", "PPRHD_ComboMeter", "PPRHD_GoreManager", "PPRHD_AudioMaster", "PPRHD_PowerSystemController",
                 "PPRHD_raycasting_tools", "PPRHD_VolumeController", "UnityEngine.Rendering.Volume", "PPRHD_combat_director" }),
-            ("Music", new[] { "PPRHD_Music" }),
-            // The UI object comes before the player: the player's feedback takes the UI singleton on its Awake.
-            ("UI", new string[0]),
-            ("Player", new[] { "PPRHD_player_locomotion_rb", "UnityEngine.Rigidbody", "UnityEngine.CapsuleCollider", "UnityEngine.InputSystem.PlayerInput",
-                "PPRHD_Player_Health", "MELDEVO_StatusEffectManager", "Gameplay.Armor", "PPRHD_player_inventory", "PPRHD_player_feedback",
-                "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy",
-                "PPRHD_player_weapon_manager", "PPRHD_player_ability_manager" }),
-            ("Player/Camera", new[] { "PPRHD_player_camera", "UnityEngine.Camera", "MELDEVO_Camera", "PPRHD_UseCollider" }),
-            ("Player/Camera/Weapons", new[] { "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
             ("UI", new[] { "PPRHD_UI", "PPRHD_UI_manager" }),
             ("UI/Subtitles", new[] { "Subtitles" }),
             ("UI/WeaponInfo", new[] { "PPRHD_UI_WeaponInfo", "UnityEngine.CanvasGroup" }),
@@ -72,8 +64,17 @@ namespace Start
             ("UI/LevelEndScreen", new[] { "PPRHD_UI_LevelEndScreen" }),
             ("UI/Reading", new[] { "PPRHD_UI_Reading" }),
             ("UI/Cinematic", new[] { "UI.CinematicUI" }),
+            ("UI/ShopPopup", new[] { "Shop.UI.ShopPopup" }),
+            ("Shop", new[] { "Shop.ShopLevelObject" }),
             ("UI/SavingIndicator", new[] { "Saves.UI.SavingIndicator", "UnityEngine.CanvasGroup" }),
             ("UI/SavingIndicator/Text", new[] { "TMPro.TextMeshProUGUI" }),
+            ("Player", new[] { "PPRHD_player_locomotion_rb", "UnityEngine.Rigidbody", "UnityEngine.CapsuleCollider", "UnityEngine.InputSystem.PlayerInput",
+                "PPRHD_Player_Health", "MELDEVO_StatusEffectManager", "Gameplay.Armor", "PPRHD_player_inventory", "PPRHD_player_feedback",
+                "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy",
+                "PPRHD_player_weapon_manager", "PPRHD_player_ability_manager" }),
+            ("Player/Camera", new[] { "PPRHD_player_camera", "UnityEngine.Camera", "MELDEVO_Camera", "PPRHD_UseCollider",
+                "CameraShake.CameraShaker" }),
+            ("Player/Camera/Weapons", new[] { "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
         };
 
         // What a prefab or scene object holds besides its serialized fields, found by the game's GetComponent* calls:
@@ -107,7 +108,15 @@ namespace Start
                 ("Nodes/lore_node_letter_1", new[] { "Lore.UI.LoreNode(_id=lore_node_letter_1)", "UnityEngine.CanvasGroup" }),
                 ("Nodes/lore_node_cinematic_PPRHD_Release_Credits", new[] { "Lore.UI.LoreNode(_id=lore_node_cinematic_PPRHD_Release_Credits)", "UnityEngine.CanvasGroup" }),
             },
-            ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
+            ["ShopPopup"] = new[] { ("Items/ShopItemView", new[] { "Shop.UI.ShopItemView" }) },
+            ["SkillTree"] = new[]
+            {
+                ("Info", new[] { "UI.Skills.SkillNodeInfo" }),
+                // A few skill nodes (the tree's real nodes are prefab content not in the repository).
+                ("campaignSkills/Player_Health_Max_Upgrade", new[] { "UI.Skills.SkillNode(_config=Player_Health_Max_Upgrade,_statType=Player_Health_Max_Upgrade)", "UnityEngine.CanvasGroup", "Tint.SkillNodeUITint" }),
+                ("campaignSkills/ObjectsPickup_Perk", new[] { "UI.Skills.SkillNode(_config=ObjectsPickup_Perk,_statType=ObjectsPickup_Perk)", "UnityEngine.CanvasGroup", "Tint.SkillNodeUITint" }),
+                ("survivalSkills/surv_player_speed", new[] { "UI.Skills.SkillNode(_config=surv_player_speed,_statType=surv_player_speed)", "UnityEngine.CanvasGroup", "Tint.SkillNodeUITint" }),
+            },
             ["RadialMenu"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Sectors/RadialMenuSector", new[] { "UI.RadialMenuSector" }) },
             ["PPRHD_UI"] = new[]
             {
@@ -116,7 +125,6 @@ namespace Start
                 ("DevOptionsPopup", new[] { "Options.UI.DevOptionsPopup" }),
             },
             ["MELDEVO_UI_Flash"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
-            ["PPRHD_Game"] = new[] { ("Music", new[] { "PPRHD_Music" }) },
             ["LevelTargetsPanel"] = new[]
             {
                 ("markersContainer", new[] { "UnityEngine.CanvasGroup" }),
@@ -124,6 +132,7 @@ namespace Start
                 ("hintsContainer/LevelTargetHint", new[] { "Gameplay.UI.LevelTargetHint" }),
             },
             ["MapManager.markerPrefab"] = new[] { (".", new[] { "MapMarkerUIInstance", "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
+            ["ScrollingLog.logTextPrefab"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI", "UnityEngine.CanvasGroup" }) },
             ["PPRHD_LightFlicker"] = new[] { (".", new[] { "UnityEngine.Light" }) },
             ["CinematicUI"] = new[]
             {
@@ -166,6 +175,7 @@ namespace Start
             // F1-F4, F6, F7 here; F5/F9 are quick save/load, F8 the PerfStand window).
             ["PPRHD_Game"] = new[]
             {
+                ("Music", new[] { "PPRHD_Music" }),
                 ("Audio", new[] { "UnityEngine.AudioSource" }),
                 ("ImguiManager", new[] { "ImguiManager" }),
                 ("ImguiManager/Cheats", new[] { "PPRHD_Cheats_ImguiMenu(keyCode=F1)" }),
@@ -201,7 +211,7 @@ namespace Start
         }
 
         // The game data's pickup table, an Odin-serialized dictionary its JSON can't hold: a prefab per pickup type
-        // holding the pickup, as the asset points at.
+        // holding the pickup (an amount of 1) with its trigger collider and rigidbody, as the asset points at.
         private static void GameDataPickups()
         {
             Type data = Wire.T("PPRHD_GameData");
@@ -222,7 +232,11 @@ namespace Start
                         GameObject prefab = Engine.CreatePrefab(value.ToString());
                         Component c = prefab.AddComponent(pickup);
                         Wire.Set(c, "PprhdPickupType", value);
+                        Wire.Set(c, "amount", 1f);
                         Wire.Fill(c);
+                        // Its trigger and body (the pickup reads its rigidbody every fixed step).
+                        prefab.AddComponent<SphereCollider>().isTrigger = true;
+                        prefab.AddComponent<Rigidbody>();
                         table[value] = prefab;
                     }
                 }
@@ -294,40 +308,89 @@ namespace Start
                 configsInstaller.name = configs.Name;
                 // The ability prefabs the player spawns: one of each ability class.
                 Wire.Set(configsInstaller, "_abilities", Prefabs("PPRHD_ability_base"));
+                Wire.Set(configsInstaller, "_weapons", WeaponPrefabs());
                 Wire.Fill(configsInstaller);
-                PickupArchetypes();
+                EffectPrefabs();
                 context.ScriptableObjectInstallers.Add(configsInstaller);
             }
         }
 
-        // The game data's pickup prefabs, one per pickup type: the item with its trigger collider and rigidbody.
-        private static void PickupArchetypes()
+        // The weapon prefabs: class, weapon type (its key), slot (keys 1-7 in order), ammo resource and damage type.
+        private static readonly (string Class, string Type, int Slot, string Ammo, string Damage)[] Weapons =
         {
-            Type data = Wire.T("PPRHD_GameData");
-            Type pickupType = Wire.T("PPRHD_ItemPickupType");
-            if (data == null || pickupType == null || !(Wire.Get(Wire.Config(data), "PickUpArchetypes") is System.Collections.IDictionary archetypes)
-                || archetypes.Count > 0)
-            {
-                return;
-            }
+            ("PPRHD_WPN_PistolRevolver", "Pistol", 0, "ammo_pistol", "BulletGeneric"),
+            ("PPRHD_WPN_Shootable", "Shotgun", 1, "ammo_shotgun", "ShotgunPellet"),
+            ("PPRHD_WPN_Shootable", "MachineGun", 2, "ammo_machinegun", "BulletGeneric"),
+            ("PPRHD_WPN_Railgun", "RailGun", 3, "ammo_railgun", "Lazer"),
+            ("WPN_Grenades", "Grenades", 4, "ammo_grenades", "Grenade"),
+            ("MELDEVO_WPN_RocketLauncher", "RocketLauncher", 5, "ammo_rockets", "Explosion"),
+            ("PPRHD_WPN_Pencil", "Pencil", 6, "ink", "Eraser"),
+            ("MELDEVO_WPN_RocketLauncher", "Nuke", 7, "ammo_nuke", "Explosion"),
+        };
 
-            foreach (object type in Enum.GetValues(pickupType))
+        // A prefab per weapon: the weapon's class with its type, slot, ammo and damage, a rigidbody (held weapons are
+        // kinematic, thrown ones fall) and an animator.
+        private static List<Component> WeaponPrefabs()
+        {
+            var prefabs = new List<Component>();
+            foreach ((string cls, string type, int slot, string ammo, string damage) in Weapons)
             {
-                if ((int)type <= 0)
+                Type t = Wire.T(cls);
+                if (t == null)
                 {
                     continue;
                 }
 
-                Component pickup = Wire.Prefab("PPRHD_ItemPickup");
-                pickup.name = "pickup_" + type;
-                Wire.Set(pickup, "PprhdPickupType", type);
-                Wire.Set(pickup, "amount", 1f);
-                bool was = Engine.CreatingAssets;
+                GameObject prefab = Engine.CreatePrefab("WPN_" + type, typeof(RectTransform));
                 Engine.CreatingAssets = true;
-                pickup.gameObject.AddComponent<SphereCollider>().isTrigger = true;
-                pickup.gameObject.AddComponent<Rigidbody>();
-                Engine.CreatingAssets = was;
-                archetypes[type] = pickup.gameObject;
+                prefab.AddComponent<Rigidbody>();
+                prefab.AddComponent<Animator>();
+                Component weapon = prefab.AddComponent(t);
+                Wire.Set(weapon, "myWeaponType", Enum.Parse(Wire.T("PPRHD_weapon_type"), type));
+                Wire.Set(weapon, "slotNumber", slot);
+                Wire.Set(weapon, "myAmmoType", Enum.Parse(Wire.T("PPRHD_ResourceType"), ammo));
+                Wire.Set(weapon, "myDamageType", Enum.Parse(Wire.T("PPRHD_damage_type"), damage));
+                if (t.GetField("projectile") != null)
+                {
+                    // What a shootable fires: a player projectile with its body and collider.
+                    GameObject projectile = Engine.CreatePrefab("PRJ_" + type, typeof(RectTransform));
+                    projectile.AddComponent<Rigidbody>();
+                    projectile.AddComponent<SphereCollider>();
+                    Wire.Fill(Wire.Add(projectile, "DALDELOR.Scripts.Weapons.MELDEVO_PRJ_Player_base"));
+                    Wire.Set(weapon, "projectile", projectile);
+                }
+
+                Wire.Fill(weapon);
+                Engine.CreatingAssets = false;
+                prefabs.Add(weapon);
+            }
+
+            return prefabs;
+        }
+
+        // The visual effects data's prefab lists (blood puddles, decals, blood on screen ...) hold a prefab each, with
+        // what the game looks up on it.
+        private static void EffectPrefabs()
+        {
+            Type data = Wire.T("PPRHD_VisualEffectsData");
+            Object effects = data == null ? null : Wire.Config(data);
+            foreach (System.Reflection.FieldInfo f in data == null ? Enumerable.Empty<System.Reflection.FieldInfo>() : Wire.SerializedFields(data))
+            {
+                if (f.FieldType != typeof(List<GameObject>) || (f.GetValue(effects) as List<GameObject>)?.Count > 0)
+                {
+                    continue;
+                }
+
+                GameObject prefab = Engine.CreatePrefab(f.Name, typeof(RectTransform));
+                if (f.Name == "UI_BloodOnScreen")
+                {
+                    Engine.CreatingAssets = true;
+                    prefab.AddComponent<UnityEngine.UI.Image>();
+                    Wire.Add(prefab, "PPRHD_UI_BloodOnScreenElement");
+                    Engine.CreatingAssets = false;
+                }
+
+                f.SetValue(effects, new List<GameObject> { prefab });
             }
         }
 
@@ -562,7 +625,7 @@ namespace Start
             return requirements;
         }
 
-        // Values the requirements prefab's components hold in the editor: the pencil bar's dots, the map's compute shader, the psycho mode's volume profile (film grain
+        // Values the requirements prefab's components hold in the editor: the pencil bar's dots, the player's armor, the map's compute shader, the psycho mode's volume profile (film grain
         // and colour filter), its images and colours.
         private static void RequirementsValues(GameObject requirements)
         {
@@ -572,6 +635,10 @@ namespace Start
                 int count = (int)Wire.Get(bar, "numberOfDots");
                 Wire.Set(bar, "dots", Enumerable.Range(0, count).Select(i => Wire.Obj("dot" + i, bar.transform).AddComponent<UnityEngine.UI.Image>()).ToArray());
             }
+
+            // The player starts without armor (armor pickups give it).
+            Component armor = requirements.transform.Find("Player")?.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().FullName == "Gameplay.Armor");
+            Wire.Set(armor, "_startAmount", 0f);
 
             Component map = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "MapManager");
             Wire.Set(map, "mapComputeShader", new ComputeShader { name = "MapCompute" });
@@ -599,6 +666,16 @@ namespace Start
             Component start = Wire.Add(root, "PPRHD_info_player_start");
             Wire.Fill(Wire.Add(root, "Gameplay.LevelStates"));
             Wire.Set(start, "req_setup2", RequirementsPrefab(SurvivalScenes.Contains(scene.name)));
+            // Each level's start names the next level of the campaign (LevelsConfig's order); the last is the final one.
+            List<string> levels = Levels().ToList();
+            int index = levels.IndexOf(scene.name);
+            if (index >= 0)
+            {
+                Wire.Set(start, "levelNumber", index + 1);
+                Wire.Set(start, "NextLevel", index + 1 < levels.Count ? levels[index + 1] : MainMenu);
+                Wire.Set(start, "thisLevelIsFinal", index + 1 == levels.Count);
+            }
+
             Wire.Fill(start);
             if (installer != null)
             {
@@ -606,8 +683,19 @@ namespace Start
             }
 
             GameObject states = SceneStates(LevelStates);
+            // The map builder is a scene object that is there when the level initializes (before the context runs).
+            GameObject map = scene.name == SurvivalScenes[0] ? SurvivalMap() : null;
+            map?.SetActive(true);
             root.SetActive(true);
             states.SetActive(true);
+        }
+
+        // The procedural survival level's map builder, with its piece library config (SurvivalMode.BuildMap finds it).
+        private static GameObject SurvivalMap()
+        {
+            Component builder = Wire.Make("Survival.MapGen.SurvivalMapBuilder");
+            Wire.Fill(builder);
+            return builder?.gameObject;
         }
     }
 }
