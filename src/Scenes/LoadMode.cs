@@ -17,5 +17,6 @@ namespace Scenes
         Continue,
         SharedGameState,
         Survival,
+        LevelStart,
     }
 }

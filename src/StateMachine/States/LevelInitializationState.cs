@@ -235,7 +235,7 @@ namespace StateMachine.States
 					return;
 			}
 
-			// Reached by FromSave and Continue.
+			// Reached by LevelStart and Continue.
 			if (IsLoadingSave())
 			{
 				SavedGame saveToLoad = _gameProfile.GetSave(_loadingInfo);
@@ -270,7 +270,7 @@ namespace StateMachine.States
 		/// </summary>
 		public static bool IsLoadingSave(LoadMode mode)
 		{
-			return mode is LoadMode.FromSave
+			return mode is LoadMode.LevelStart
 				or LoadMode.Continue
 				or LoadMode.Restart;
 		}
