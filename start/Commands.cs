@@ -325,10 +325,36 @@ namespace Start
                 return Enum.Parse(type, text, true);
             }
 
+            if (type == typeof(Vector3))
+            {
+                // "x,y,z", or an object's name for its position (SpawnPickup coin Player).
+                string[] xyz = text.Split(',');
+                GameObject at = xyz.Length == 3 ? null : Wire.Find(text);
+                if (xyz.Length != 3 && at == null)
+                {
+                    throw new FormatException("no position " + text);
+                }
+
+                return at != null ? at.transform.position
+                    : new Vector3(float.Parse(xyz[0], Inv), float.Parse(xyz[1], Inv), float.Parse(xyz[2], Inv));
+            }
+
             if (typeof(Object).IsAssignableFrom(type))
             {
                 GameObject go = Wire.Find(text);
                 return type == typeof(GameObject) ? go : go != null ? go.GetComponent(type) : null;
+            }
+
+            if (!typeof(IConvertible).IsAssignableFrom(type))
+            {
+                // A plain class or struct made from one value by its one-argument constructor (Damage 30 makes a
+                // PPRHD_Damage of 30).
+                ConstructorInfo make = type.GetConstructors().FirstOrDefault(c => c.GetParameters().Length == 1
+                    && typeof(IConvertible).IsAssignableFrom(c.GetParameters()[0].ParameterType));
+                if (make != null)
+                {
+                    return make.Invoke(new[] { Value(text, make.GetParameters()[0].ParameterType) });
+                }
             }
 
             return Convert.ChangeType(text, type, Inv);

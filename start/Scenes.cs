@@ -45,30 +45,36 @@ namespace Start
             "Lore.UI.LoreMap",
         };
 
-        // The level requirements prefab PPRHD_info_player_start spawns (its req_setup2): object path, components.
+        // The level requirements prefab PPRHD_info_player_start spawns (its req_setup2): object path, components. The UI
+        // comes before the player, whose feedback takes the UI singleton when it wakes.
         private static readonly (string Path, string[] Types)[] Requirements =
         {
             ("Game", new[] { "PPRHD_Game", "PPRHD_ComboMeter", "PPRHD_GoreManager", "PPRHD_AudioMaster", "PPRHD_PowerSystemController",
                 "PPRHD_raycasting_tools", "PPRHD_VolumeController", "UnityEngine.Rendering.Volume", "PPRHD_combat_director" }),
-            ("Player", new[] { "PPRHD_player_locomotion_rb", "UnityEngine.Rigidbody", "UnityEngine.CapsuleCollider", "UnityEngine.InputSystem.PlayerInput",
-                "PPRHD_Player_Health", "MELDEVO_StatusEffectManager", "Gameplay.Armor", "PPRHD_player_inventory", "PPRHD_player_feedback",
-                "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy" }),
-            ("Player/Camera", new[] { "PPRHD_player_camera", "UnityEngine.Camera", "MELDEVO_Camera", "PPRHD_UseCollider" }),
-            ("Player/Camera/Weapons", new[] { "PPRHD_player_weapon_manager", "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
-            ("Player/Camera/Abilities", new[] { "PPRHD_player_ability_manager" }),
-            ("UI", new[] { "PPRHD_UI", "PPRHD_UI_manager", "Subtitles" }),
+            ("UI", new[] { "PPRHD_UI", "PPRHD_UI_manager" }),
+            ("UI/Subtitles", new[] { "Subtitles" }),
             ("UI/WeaponInfo", new[] { "PPRHD_UI_WeaponInfo", "UnityEngine.CanvasGroup" }),
             ("UI/StatusEffectOverlay", new[] { "PPRHD_UI_StatusEffectOverlay" }),
             ("UI/LevelTitle", new[] { "LevelTitle", "TMPro.TextMeshProUGUI", "Febucci.UI.TextAnimator_TMP", "Febucci.UI.TypewriterByCharacter" }),
             ("UI/GameplayUI", new[] { "UI.GameplayUI" }),
+            ("UI/GameplayUI/LoreHudButton", new[] { "Lore.UI.LoreHudButton", "UnityEngine.CanvasGroup" }),
             ("UI/RadialMenu", new[] { "UI.RadialMenu" }),
             ("UI/PauseWindow", new[] { "PPRHD_UI_PauseGameWindow" }),
             ("UI/GameOverScreen", new[] { "PPRHD_UI_GameOverScreen" }),
             ("UI/LevelEndScreen", new[] { "PPRHD_UI_LevelEndScreen" }),
             ("UI/Reading", new[] { "PPRHD_UI_Reading" }),
             ("UI/Cinematic", new[] { "UI.CinematicUI" }),
+            ("UI/ShopPopup", new[] { "Shop.UI.ShopPopup" }),
+            ("Shop", new[] { "Shop.ShopLevelObject" }),
             ("UI/SavingIndicator", new[] { "Saves.UI.SavingIndicator", "UnityEngine.CanvasGroup" }),
             ("UI/SavingIndicator/Text", new[] { "TMPro.TextMeshProUGUI" }),
+            ("Player", new[] { "PPRHD_player_locomotion_rb", "UnityEngine.Rigidbody", "UnityEngine.CapsuleCollider", "UnityEngine.InputSystem.PlayerInput",
+                "PPRHD_Player_Health", "MELDEVO_StatusEffectManager", "Gameplay.Armor", "PPRHD_player_inventory", "PPRHD_player_feedback",
+                "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy",
+                "PPRHD_player_weapon_manager", "PPRHD_player_ability_manager" }),
+            ("Player/Camera", new[] { "PPRHD_player_camera", "UnityEngine.Camera", "MELDEVO_Camera", "PPRHD_UseCollider",
+                "CameraShake.CameraShaker" }),
+            ("Player/Camera/Weapons", new[] { "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
         };
 
         // What a prefab or scene object holds besides its serialized fields, found by the game's GetComponent* calls:
@@ -94,7 +100,40 @@ namespace Start
             ["FeedbackPanel"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
             ["UINotification"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
             ["GameKeyView"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }), ("Icon", new[] { "UnityEngine.UI.Image" }) },
-            ["LoreMap"] = new[] { ("Info", new[] { "Lore.UI.LoreNodeInfo" }) },
+            ["LoreMap"] = new[]
+            {
+                ("Info", new[] { "Lore.UI.LoreNodeInfo" }),
+                // A few map nodes (the map's real nodes are scene content not in the repository).
+                ("Nodes/lore_node_intro", new[] { "Lore.UI.LoreNode(_id=lore_node_intro,_size=Large)", "UnityEngine.CanvasGroup" }),
+                ("Nodes/lore_node_letter_1", new[] { "Lore.UI.LoreNode(_id=lore_node_letter_1)", "UnityEngine.CanvasGroup" }),
+                ("Nodes/lore_node_cinematic_PPRHD_Release_Credits", new[] { "Lore.UI.LoreNode(_id=lore_node_cinematic_PPRHD_Release_Credits)", "UnityEngine.CanvasGroup" }),
+            },
+            ["ShopPopup"] = new[] { ("Items/ShopItemView", new[] { "Shop.UI.ShopItemView" }) },
+            ["SkillTree"] = new[]
+            {
+                ("Info", new[] { "UI.Skills.SkillNodeInfo" }),
+                // A few skill nodes (the tree's real nodes are prefab content not in the repository).
+                ("campaignSkills/Player_Health_Max_Upgrade", new[] { "UI.Skills.SkillNode(_config=Player_Health_Max_Upgrade,_statType=Player_Health_Max_Upgrade)", "UnityEngine.CanvasGroup", "Tint.SkillNodeUITint" }),
+                ("campaignSkills/ObjectsPickup_Perk", new[] { "UI.Skills.SkillNode(_config=ObjectsPickup_Perk,_statType=ObjectsPickup_Perk)", "UnityEngine.CanvasGroup", "Tint.SkillNodeUITint" }),
+                ("survivalSkills/surv_player_speed", new[] { "UI.Skills.SkillNode(_config=surv_player_speed,_statType=surv_player_speed)", "UnityEngine.CanvasGroup", "Tint.SkillNodeUITint" }),
+            },
+            ["RadialMenu"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Sectors/RadialMenuSector", new[] { "UI.RadialMenuSector" }) },
+            ["PPRHD_UI"] = new[]
+            {
+                ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }),
+                ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }),
+                ("DevOptionsPopup", new[] { "Options.UI.DevOptionsPopup" }),
+            },
+            ["MELDEVO_UI_Flash"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
+            ["LevelTargetsPanel"] = new[]
+            {
+                ("markersContainer", new[] { "UnityEngine.CanvasGroup" }),
+                ("markersContainer/LevelTargetMarker", new[] { "Gameplay.UI.LevelTargetMarker" }),
+                ("hintsContainer/LevelTargetHint", new[] { "Gameplay.UI.LevelTargetHint" }),
+            },
+            ["MapManager.markerPrefab"] = new[] { (".", new[] { "MapMarkerUIInstance", "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
+            ["ScrollingLog.logTextPrefab"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI", "UnityEngine.CanvasGroup" }) },
+            ["PPRHD_LightFlicker"] = new[] { (".", new[] { "UnityEngine.Light" }) },
             ["CinematicUI"] = new[]
             {
                 (".", new[] { "UnityEngine.Video.VideoPlayer", "UnityEngine.AudioSource" }),
@@ -111,15 +150,45 @@ namespace Start
             },
             ["CharacterGridView"] = new[] { (".", new[] { "UnityEngine.UI.Button" }), ("Name", new[] { "TMPro.TextMeshProUGUI" }) },
             ["LevelsPopup"] = new[] { ("Items/LevelsPopupItem", new[] { "LevelsPopupItem" }) },
+            // The options' tabs and pages; a controls page holds a group header and a key row the game copies per key.
+            ["OptionsPopup"] = new[]
+            {
+                ("Tabs/GeneralTab", new[] { "Options.UI.OptionsTab(_type=General)", "UnityEngine.UI.Button" }),
+                ("Tabs/KeyboardTab", new[] { "Options.UI.OptionsTab(_type=ControlsKeyboard)", "UnityEngine.UI.Button" }),
+                ("Tabs/GamepadTab", new[] { "Options.UI.OptionsTab(_type=ControlsGamepad)", "UnityEngine.UI.Button" }),
+                ("GeneralPage", new[] { "Options.UI.OptionsTabContent(_type=General)", "UnityEngine.CanvasGroup" }),
+                ("KeyboardPage", new[] { "Options.UI.Tabs.Controls.ControlOptions(_type=ControlsKeyboard,_inputSource=KeyboardAndMouse)", "UnityEngine.CanvasGroup" }),
+                ("KeyboardPage/Group", new[] { "Options.UI.Tabs.Controls.GameKeyMapGroupView" }),
+                ("KeyboardPage/Group/Text", new[] { "TMPro.TextMeshProUGUI" }),
+                ("KeyboardPage/Row", new[] { "Options.UI.Tabs.Controls.GameKeyMapView", "UnityEngine.EventSystems.EventTrigger" }),
+                ("GamepadPage", new[] { "Options.UI.Tabs.Controls.ControlOptions(_type=ControlsGamepad,_inputSource=Gamepad)", "UnityEngine.CanvasGroup" }),
+                ("GamepadPage/Group", new[] { "Options.UI.Tabs.Controls.GameKeyMapGroupView" }),
+                ("GamepadPage/Group/Text", new[] { "TMPro.TextMeshProUGUI" }),
+                ("GamepadPage/Row", new[] { "Options.UI.Tabs.Controls.GameKeyMapView", "UnityEngine.EventSystems.EventTrigger" }),
+            },
             ["DifficultyPopup"] = new[] { ("Buttons/DifficultyPopupButton", new[] { "DifficultyPopupButton", "UnityEngine.UI.Button" }) },
             ["DifficultyPopupButton"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
             ["MELDEVO_UI_MessageText"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI" }) },
             ["MapManager"] = new[] { ("mapCamera", new[] { "MinimapCamera" }) },
             ["CharacterConfig._preview"] = new[] { (".", new[] { "Characters.UI.CharacterUIView" }) },
+            // The game's audio source (cinematics, tapes); the level's debug windows (IMGUI, each toggled by its key in debug mode during play:
+            // F1-F4, F6, F7 here; F5/F9 are quick save/load, F8 the PerfStand window).
+            ["PPRHD_Game"] = new[]
+            {
+                ("Music", new[] { "PPRHD_Music" }),
+                ("Audio", new[] { "UnityEngine.AudioSource" }),
+                ("ImguiManager", new[] { "ImguiManager" }),
+                ("ImguiManager/Cheats", new[] { "PPRHD_Cheats_ImguiMenu(keyCode=F1)" }),
+                ("ImguiManager/WeaponCheats", new[] { "WeaponCheatsImguiMenu(keyCode=F2)" }),
+                ("ImguiManager/Teleport", new[] { "TeleportImguiMenu(keyCode=F3)" }),
+                ("ImguiManager/CombatDirector", new[] { "CombatDirectorImguiMenu(keyCode=F4)" }),
+                ("ImguiManager/DebugActions", new[] { "DALDELOR.Scripts.ToolsEngine.ImguiWindows.DebugActionsImguiMenu(keyCode=F6)" }),
+                ("ImguiManager/LevelSelector", new[] { "Debug_Level_Selector(keyCode=F7)" }),
+            },
         };
 
         private static Component s_LoadingScreen;
-        private static GameObject s_Requirements;
+        private static readonly Dictionary<bool, GameObject> s_Requirements = new Dictionary<bool, GameObject>();
 
         // Build order: Init (0, the Preloader), ShadersPrewarm (1), Main_Menu, the levels of LevelsConfig, the survival scenes.
         public static void Register()
@@ -138,6 +207,44 @@ namespace Start
             }
 
             ProjectContext.Builder = BuildProjectContext;
+            GameDataPickups();
+        }
+
+        // The game data's pickup table, an Odin-serialized dictionary its JSON can't hold: a prefab per pickup type
+        // holding the pickup (an amount of 1) with its trigger collider and rigidbody, as the asset points at.
+        private static void GameDataPickups()
+        {
+            Type data = Wire.T("PPRHD_GameData");
+            Type kind = Wire.T("PPRHD_ItemPickupType");
+            Type pickup = Wire.T("PPRHD_ItemPickup");
+            if (data == null || kind == null || pickup == null || !(Wire.Get(Wire.Config(data), "PickUpArchetypes") is System.Collections.IDictionary table))
+            {
+                return;
+            }
+
+            Engine.CreatingAssets = true;
+            try
+            {
+                foreach (object value in Enum.GetValues(kind))
+                {
+                    if ((int)value > 0 && !table.Contains(value))
+                    {
+                        GameObject prefab = Engine.CreatePrefab(value.ToString());
+                        Component c = prefab.AddComponent(pickup);
+                        Wire.Set(c, "PprhdPickupType", value);
+                        Wire.Set(c, "amount", 1f);
+                        Wire.Fill(c);
+                        // Its trigger and body (the pickup reads its rigidbody every fixed step).
+                        prefab.AddComponent<SphereCollider>().isTrigger = true;
+                        prefab.AddComponent<Rigidbody>();
+                        table[value] = prefab;
+                    }
+                }
+            }
+            finally
+            {
+                Engine.CreatingAssets = false;
+            }
         }
 
         public static IEnumerable<string> Levels()
@@ -199,9 +306,100 @@ namespace Start
             {
                 var configsInstaller = (ScriptableObjectInstaller)ScriptableObject.CreateInstance(configs);
                 configsInstaller.name = configs.Name;
+                // The ability prefabs the player spawns: one of each ability class.
+                Wire.Set(configsInstaller, "_abilities", Prefabs("PPRHD_ability_base"));
+                Wire.Set(configsInstaller, "_weapons", WeaponPrefabs());
                 Wire.Fill(configsInstaller);
+                EffectPrefabs();
                 context.ScriptableObjectInstallers.Add(configsInstaller);
             }
+        }
+
+        // The weapon prefabs: class, weapon type (its key), slot (keys 1-7 in order), ammo resource and damage type.
+        private static readonly (string Class, string Type, int Slot, string Ammo, string Damage)[] Weapons =
+        {
+            ("PPRHD_WPN_PistolRevolver", "Pistol", 0, "ammo_pistol", "BulletGeneric"),
+            ("PPRHD_WPN_Shootable", "Shotgun", 1, "ammo_shotgun", "ShotgunPellet"),
+            ("PPRHD_WPN_Shootable", "MachineGun", 2, "ammo_machinegun", "BulletGeneric"),
+            ("PPRHD_WPN_Railgun", "RailGun", 3, "ammo_railgun", "Lazer"),
+            ("WPN_Grenades", "Grenades", 4, "ammo_grenades", "Grenade"),
+            ("MELDEVO_WPN_RocketLauncher", "RocketLauncher", 5, "ammo_rockets", "Explosion"),
+            ("PPRHD_WPN_Pencil", "Pencil", 6, "ink", "Eraser"),
+            ("MELDEVO_WPN_RocketLauncher", "Nuke", 7, "ammo_nuke", "Explosion"),
+        };
+
+        // A prefab per weapon: the weapon's class with its type, slot, ammo and damage, a rigidbody (held weapons are
+        // kinematic, thrown ones fall) and an animator.
+        private static List<Component> WeaponPrefabs()
+        {
+            var prefabs = new List<Component>();
+            foreach ((string cls, string type, int slot, string ammo, string damage) in Weapons)
+            {
+                Type t = Wire.T(cls);
+                if (t == null)
+                {
+                    continue;
+                }
+
+                GameObject prefab = Engine.CreatePrefab("WPN_" + type, typeof(RectTransform));
+                Engine.CreatingAssets = true;
+                prefab.AddComponent<Rigidbody>();
+                prefab.AddComponent<Animator>();
+                Component weapon = prefab.AddComponent(t);
+                Wire.Set(weapon, "myWeaponType", Enum.Parse(Wire.T("PPRHD_weapon_type"), type));
+                Wire.Set(weapon, "slotNumber", slot);
+                Wire.Set(weapon, "myAmmoType", Enum.Parse(Wire.T("PPRHD_ResourceType"), ammo));
+                Wire.Set(weapon, "myDamageType", Enum.Parse(Wire.T("PPRHD_damage_type"), damage));
+                if (t.GetField("projectile") != null)
+                {
+                    // What a shootable fires: a player projectile with its body and collider.
+                    GameObject projectile = Engine.CreatePrefab("PRJ_" + type, typeof(RectTransform));
+                    projectile.AddComponent<Rigidbody>();
+                    projectile.AddComponent<SphereCollider>();
+                    Wire.Fill(Wire.Add(projectile, "DALDELOR.Scripts.Weapons.MELDEVO_PRJ_Player_base"));
+                    Wire.Set(weapon, "projectile", projectile);
+                }
+
+                Wire.Fill(weapon);
+                Engine.CreatingAssets = false;
+                prefabs.Add(weapon);
+            }
+
+            return prefabs;
+        }
+
+        // The visual effects data's prefab lists (blood puddles, decals, blood on screen ...) hold a prefab each, with
+        // what the game looks up on it.
+        private static void EffectPrefabs()
+        {
+            Type data = Wire.T("PPRHD_VisualEffectsData");
+            Object effects = data == null ? null : Wire.Config(data);
+            foreach (System.Reflection.FieldInfo f in data == null ? Enumerable.Empty<System.Reflection.FieldInfo>() : Wire.SerializedFields(data))
+            {
+                if (f.FieldType != typeof(List<GameObject>) || (f.GetValue(effects) as List<GameObject>)?.Count > 0)
+                {
+                    continue;
+                }
+
+                GameObject prefab = Engine.CreatePrefab(f.Name, typeof(RectTransform));
+                if (f.Name == "UI_BloodOnScreen")
+                {
+                    Engine.CreatingAssets = true;
+                    prefab.AddComponent<UnityEngine.UI.Image>();
+                    Wire.Add(prefab, "PPRHD_UI_BloodOnScreenElement");
+                    Engine.CreatingAssets = false;
+                }
+
+                f.SetValue(effects, new List<GameObject> { prefab });
+            }
+        }
+
+        // A filled prefab of each concrete game class deriving from the named one, in name order.
+        private static List<Component> Prefabs(string baseType)
+        {
+            Type type = Wire.T(baseType);
+            return type == null ? new List<Component>() : Wire.GameTypes().Where(t => type.IsAssignableFrom(t) && !t.IsAbstract)
+                .OrderBy(t => t.FullName, StringComparer.Ordinal).Select(t => Wire.Prefab(t.FullName)).ToList();
         }
 
         private static GameObject GameStatesPrefab()
@@ -288,7 +486,10 @@ namespace Start
             Component installer = Wire.Add(context, "Installers.MainMenuInstaller");
             Wire.Set(installer, "canvas", canvas);
             Hook(installer, context.GetComponent<SceneContext>());
-            Activate(context, canvas, SceneStates(MenuStates));
+            // The scene's event system (the windows clear its selection; a key row's press does too).
+            GameObject events = Wire.Obj("EventSystem");
+            events.AddComponent<UnityEngine.EventSystems.EventSystem>();
+            Activate(context, canvas, SceneStates(MenuStates), events);
         }
 
         // Whatever the components under the root inject from the scene (a game MonoBehaviour type) gets an object
@@ -375,21 +576,24 @@ namespace Start
             return state != null && state.IsAssignableFrom(type);
         }
 
-        private static GameObject RequirementsPrefab()
+        // The requirements of a campaign level, or of a survival scene: the same objects, with the survival mode's
+        // component switched on only in the latter (in a campaign level it stays, disabled, for those that inject it).
+        private static GameObject RequirementsPrefab(bool survival)
         {
-            if (s_Requirements != null)
+            if (s_Requirements.TryGetValue(survival, out GameObject known))
             {
-                return s_Requirements;
+                return known;
             }
 
-            s_Requirements = Engine.CreatePrefab("LevelRequirements", typeof(RectTransform));
+            GameObject requirements = Engine.CreatePrefab("LevelRequirements", typeof(RectTransform));
+            s_Requirements[survival] = requirements;
             var made = new List<Component>();
             Engine.CreatingAssets = true;
             try
             {
                 foreach ((string path, string[] types) in Requirements)
                 {
-                    Transform parent = s_Requirements.transform;
+                    Transform parent = requirements.transform;
                     foreach (string part in path.Split('/'))
                     {
                         parent = parent.Find(part) ?? Wire.Obj(part, parent).transform;
@@ -399,11 +603,16 @@ namespace Start
                 }
 
                 made.ForEach(c => Wire.Fill(c));
-                Complete(s_Requirements);
+                Complete(requirements);
+                RequirementsValues(requirements);
+                foreach (MonoBehaviour mode in requirements.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().FullName == "Survival.SurvivalMode"))
+                {
+                    mode.enabled = survival;
+                }
 
                 // As a prefab is saved: its windows inactive until opened (their OnEnable would run before injection).
                 Type window = Wire.T("UI.Base.BaseWindow");
-                foreach (Component c in s_Requirements.GetComponentsInChildren(window ?? typeof(Canvas), true))
+                foreach (Component c in requirements.GetComponentsInChildren(window ?? typeof(Canvas), true))
                 {
                     c.gameObject.SetActive(false);
                 }
@@ -413,7 +622,38 @@ namespace Start
                 Engine.CreatingAssets = false;
             }
 
-            return s_Requirements;
+            return requirements;
+        }
+
+        // Values the requirements prefab's components hold in the editor: the pencil bar's dots, the player's armor, the map's compute shader, the psycho mode's volume profile (film grain
+        // and colour filter), its images and colours.
+        private static void RequirementsValues(GameObject requirements)
+        {
+            // The pencil bar's dots: one image per dot.
+            foreach (Component bar in requirements.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().Name == "PPRHD_ResourceBarDots"))
+            {
+                int count = (int)Wire.Get(bar, "numberOfDots");
+                Wire.Set(bar, "dots", Enumerable.Range(0, count).Select(i => Wire.Obj("dot" + i, bar.transform).AddComponent<UnityEngine.UI.Image>()).ToArray());
+            }
+
+            // The player starts without armor (armor pickups give it).
+            Component armor = requirements.transform.Find("Player")?.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().FullName == "Gameplay.Armor");
+            Wire.Set(armor, "_startAmount", 0f);
+
+            Component map = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "MapManager");
+            Wire.Set(map, "mapComputeShader", new ComputeShader { name = "MapCompute" });
+            Component volume = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "PPRHD_VolumeController");
+            if (volume != null)
+            {
+                var psyco = ScriptableObject.CreateInstance<UnityEngine.Rendering.VolumeProfile>();
+                psyco.name = "Psyco";
+                psyco.components.Add(ScriptableObject.CreateInstance<UnityEngine.Rendering.HighDefinition.FilmGrain>());
+                psyco.components.Add(ScriptableObject.CreateInstance<UnityEngine.Rendering.HighDefinition.ColorAdjustments>());
+                Wire.Set(volume, "Psyco", psyco);
+                var image = new Texture2D(4, 4) { name = "psyco" };
+                Wire.Set(volume, "PsycoModeImages", new[] { Sprite.Create(image, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f)) });
+                Wire.Set(volume, "PsycoModeColors", new[] { Color.red, Color.green, Color.blue });
+            }
         }
 
         // A level: the level start (PPRHD_info_player_start with its LevelStates) holding the SceneContext and the
@@ -424,8 +664,18 @@ namespace Start
             var context = root.AddComponent<SceneContext>();
             Component installer = Wire.Add(root, "Installers.LevelInstaller");
             Component start = Wire.Add(root, "PPRHD_info_player_start");
-            Wire.Add(root, "LevelStates");
-            Wire.Set(start, "req_setup2", RequirementsPrefab());
+            Wire.Fill(Wire.Add(root, "Gameplay.LevelStates"));
+            Wire.Set(start, "req_setup2", RequirementsPrefab(SurvivalScenes.Contains(scene.name)));
+            // Each level's start names the next level of the campaign (LevelsConfig's order); the last is the final one.
+            List<string> levels = Levels().ToList();
+            int index = levels.IndexOf(scene.name);
+            if (index >= 0)
+            {
+                Wire.Set(start, "levelNumber", index + 1);
+                Wire.Set(start, "NextLevel", index + 1 < levels.Count ? levels[index + 1] : MainMenu);
+                Wire.Set(start, "thisLevelIsFinal", index + 1 == levels.Count);
+            }
+
             Wire.Fill(start);
             if (installer != null)
             {
@@ -433,8 +683,19 @@ namespace Start
             }
 
             GameObject states = SceneStates(LevelStates);
+            // The map builder is a scene object that is there when the level initializes (before the context runs).
+            GameObject map = scene.name == SurvivalScenes[0] ? SurvivalMap() : null;
+            map?.SetActive(true);
             root.SetActive(true);
             states.SetActive(true);
+        }
+
+        // The procedural survival level's map builder, with its piece library config (SurvivalMode.BuildMap finds it).
+        private static GameObject SurvivalMap()
+        {
+            Component builder = Wire.Make("Survival.MapGen.SurvivalMapBuilder");
+            Wire.Fill(builder);
+            return builder?.gameObject;
         }
     }
 }
