@@ -115,6 +115,7 @@ namespace Start
                 ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }),
                 ("DevOptionsPopup", new[] { "Options.UI.DevOptionsPopup" }),
             },
+            ["MELDEVO_UI_MessageText_Story"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI", "Controls.UI.GlyphHelper" }) },
             ["MELDEVO_UI_Flash"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
             ["LevelTargetsPanel"] = new[]
             {
