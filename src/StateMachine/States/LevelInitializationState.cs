@@ -270,8 +270,7 @@ namespace StateMachine.States
 		/// </summary>
 		public static bool IsLoadingSave(LoadMode mode)
 		{
-			return mode is LoadMode.LevelStart
-				or LoadMode.FromSave
+			return mode is LoadMode.FromSave
 				or LoadMode.Continue
 				or LoadMode.Restart;
 		}
