@@ -112,9 +112,9 @@ namespace Start
             {
                 ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }),
                 ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }),
+                ("DevOptionsPopup", new[] { "Options.UI.DevOptionsPopup" }),
             },
             ["MELDEVO_UI_Flash"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
-            ["PPRHD_Game"] = new[] { ("Music", new[] { "PPRHD_Music" }) },
             ["LevelTargetsPanel"] = new[]
             {
                 ("markersContainer", new[] { "UnityEngine.CanvasGroup" }),
@@ -161,6 +161,20 @@ namespace Start
             ["MELDEVO_UI_MessageText"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI" }) },
             ["MapManager"] = new[] { ("mapCamera", new[] { "MinimapCamera" }) },
             ["CharacterConfig._preview"] = new[] { (".", new[] { "Characters.UI.CharacterUIView" }) },
+            // The game's audio source (cinematics, tapes); the level's debug windows (IMGUI, each toggled by its key in debug mode during play:
+            // F1-F4, F6, F7 here; F5/F9 are quick save/load, F8 the PerfStand window).
+            ["PPRHD_Game"] = new[]
+            {
+                ("Music", new[] { "PPRHD_Music" }),
+                ("Audio", new[] { "UnityEngine.AudioSource" }),
+                ("ImguiManager", new[] { "ImguiManager" }),
+                ("ImguiManager/Cheats", new[] { "PPRHD_Cheats_ImguiMenu(keyCode=F1)" }),
+                ("ImguiManager/WeaponCheats", new[] { "WeaponCheatsImguiMenu(keyCode=F2)" }),
+                ("ImguiManager/Teleport", new[] { "TeleportImguiMenu(keyCode=F3)" }),
+                ("ImguiManager/CombatDirector", new[] { "CombatDirectorImguiMenu(keyCode=F4)" }),
+                ("ImguiManager/DebugActions", new[] { "DALDELOR.Scripts.ToolsEngine.ImguiWindows.DebugActionsImguiMenu(keyCode=F6)" }),
+                ("ImguiManager/LevelSelector", new[] { "Debug_Level_Selector(keyCode=F7)" }),
+            },
         };
 
         private static Component s_LoadingScreen;
