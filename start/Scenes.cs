@@ -458,11 +458,7 @@ namespace Start
 
         private static void Activate(GameObject context, params GameObject[] roots)
         {
-            context.SetActive(true);
-            foreach (GameObject root in roots)
-            {
-                root.SetActive(true);
-            }
+            Engine.ActivateScene(new[] { context }.Concat(roots).ToArray());
         }
 
         private static void BuildPrewarm(Scene scene)

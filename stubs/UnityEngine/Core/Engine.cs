@@ -701,6 +701,33 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// Stand-in entry point: wakes a loaded scene's root objects the way Unity does, all active at once, then
+        /// Awake and OnEnable for every behaviour in script execution order ([DefaultExecutionOrder]), so what runs
+        /// first (a SceneContext, say) already sees the whole scene active.
+        /// </summary>
+        public static void ActivateScene(params GameObject[] roots)
+        {
+            var woken = new List<MonoBehaviour>();
+            foreach (GameObject root in roots)
+            {
+                bool was = root.activeInHierarchy;
+                root.m_ActiveSelf = true;
+                if (!was && root.activeInHierarchy)
+                {
+                    woken.AddRange(root.GetComponentsInChildren<MonoBehaviour>(false));
+                }
+            }
+
+            foreach (MonoBehaviour mb in woken.OrderBy(b => b.m_Order).ToList())
+            {
+                if (mb.m_GameObject != null && mb.m_GameObject.activeInHierarchy)
+                {
+                    AwakeAndEnable(mb);
+                }
+            }
+        }
+
         internal static void DeactivateHierarchy(GameObject go)
         {
             Deactivate(go, true);
