@@ -114,5 +114,42 @@ namespace Tests
             Assert.Equal(3, Count("\n\n["));
             Assert.StartsWith("[", added);
         }
+    
+        // Job 18: the difficulty chosen through the service is the profile's, and its config shapes the player's slow-mo
+        // and each enemy's modifiers (common values, the difficulty's damage, then that enemy's overrides, clamped).
+        [Fact]
+        public void Difficulty_ChosenForTheProfile_DrivesSlowMoAndEnemyModifiers()
+        {
+            DiContainer container = BootToMainMenu();
+            var difficulties = container.Resolve<Difficulties.IDifficultiesService>();
+            IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
+            Assert.Equal(new[] { Difficulties.DifficultyType.Story, Difficulties.DifficultyType.Normal, Difficulties.DifficultyType.Hardcore }, difficulties.AvailableDifficulties);
+
+            difficulties.CurrentDifficulty = Difficulties.DifficultyType.Hardcore;
+            Assert.Equal(Difficulties.DifficultyType.Hardcore, profile.CurrentDifficulty);
+            Configs.Difficulty hardcore = difficulties.CurrentDifficultyConfig;
+            Assert.Equal(Difficulties.DifficultyType.Hardcore, hardcore.Type);
+
+            hardcore.PlayerSlowMoMp = 0.5f;
+            Assert.Equal(0.6f, Configs.Difficulty.ApplyPlayerSlowMo(0.2f), 4);
+            Assert.Equal(1.5f, Configs.Difficulty.ApplyPlayerSlowMo(1.5f));
+            hardcore.PlayerSlowMoMp = 2f;
+            Assert.Equal(0.01f, Configs.Difficulty.ApplyPlayerSlowMo(0.2f), 4);
+
+            hardcore.EnemyDamageMp = 2f;
+            hardcore.Enemies.MoveSpeedMp = 1.2f;
+            hardcore.EnemyOverrides.Add(new Difficulties.EnemyModifiersOverride
+            {
+                Enemy = PPRHD_EnemyType.Brute,
+                DamageMp = new Difficulties.ModifierOverride { Enabled = true, Value = 3f },
+                HealthMp = new Difficulties.ModifierOverride { Enabled = true, Value = -1f },
+            });
+            var brute = new Difficulties.EnemyModifiers();
+            hardcore.GetEnemyModifiers(PPRHD_EnemyType.Brute, brute);
+            Assert.Equal((3f, 1.5f, 0.01f, 1.2f), (brute.DamageMp, brute.DamageOverrideRatio, brute.HealthMp, brute.MoveSpeedMp));
+            var zombie = new Difficulties.EnemyModifiers();
+            hardcore.GetEnemyModifiers(PPRHD_EnemyType.Zombie, zombie);
+            Assert.Equal((2f, 1f, 1f, 1.2f), (zombie.DamageMp, zombie.DamageOverrideRatio, zombie.HealthMp, zombie.MoveSpeedMp));
+        }
     }
 }
