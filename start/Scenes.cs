@@ -123,6 +123,9 @@ namespace Start
             },
             ["MapManager.markerPrefab"] = new[] { (".", new[] { "MapMarkerUIInstance", "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
             ["ScrollingLog.logTextPrefab"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI", "UnityEngine.CanvasGroup" }) },
+            ["MELDEVO_button.PressableObject"] = new[] { (".", new[] { "UnityEngine.MeshRenderer", "DG.Tweening.DOTweenAnimation" }) },
+            ["PPRHD_Door"] = new[] { (".", new[] { "UnityEngine.AI.NavMeshObstacle" }) },
+            ["MELDEVO_Trigger"] = new[] { (".", new[] { "UnityEngine.MeshRenderer" }) },
             ["PPRHD_LightFlicker"] = new[] { (".", new[] { "UnityEngine.Light" }) },
             ["CinematicUI"] = new[]
             {
@@ -646,6 +649,32 @@ namespace Start
             }
         }
 
+        // A level's own content (its geometry is not in the repository): a button, a door and a trigger, the level's
+        // targets in that order (state 0 the button, 1 the door, 2 the trigger). It lies under the level start, so it is
+        // active when the scene's context injects it (Construct methods look up their children).
+        private static void LevelContent(GameObject levelStart)
+        {
+            GameObject content = Wire.Obj("LevelContent", levelStart.transform);
+            var targets = new List<object>();
+            Type target = Wire.T("Gameplay.LevelStateTarget");
+            int state = 0;
+            foreach ((string name, string type) in new[] { ("Button", "MELDEVO_button"), ("Door", "PPRHD_Door"), ("Trigger", "MELDEVO_Trigger") })
+            {
+                GameObject go = Wire.Obj(name, content.transform);
+                go.transform.position = new Vector3(0, 0, 5 * (state + 1));
+                go.AddComponent<BoxCollider>().isTrigger = type == "MELDEVO_Trigger";
+                Wire.Fill(Wire.Add(go, type));
+                if (target != null)
+                {
+                    targets.Add(Activator.CreateInstance(target, state, go, false, false));
+                }
+
+                state++;
+            }
+
+            Wire.Set(levelStart.GetComponent(Wire.T("Gameplay.LevelStates")), "_targets", targets);
+        }
+
         // A level: the level start (PPRHD_info_player_start with its LevelStates) holding the SceneContext and the
         // LevelInstaller, which looks for the level start in its parents.
         private static void BuildLevel(Scene scene)
@@ -672,6 +701,7 @@ namespace Start
                 Hook(installer, context);
             }
 
+            LevelContent(root);
             GameObject states = SceneStates(LevelStates);
             root.SetActive(true);
             states.SetActive(true);

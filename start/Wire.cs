@@ -279,6 +279,7 @@ namespace Start
                         if (type != null && typeof(Component).IsAssignableFrom(type) && at.GetComponent(type) == null)
                         {
                             Component c = at.gameObject.AddComponent(type);
+                            Materialize(c);
                             if (c != null && type.Assembly == Game)
                             {
                                 SetValues(c, entry.Length > typeName.Length ? entry.Substring(typeName.Length + 1).TrimEnd(')') : "");
@@ -481,6 +482,7 @@ namespace Start
                     {
                         Type t = T(typeName);
                         Component part = t == null ? null : go.AddComponent(t);
+                        Materialize(part);
                         if (part != null && t.Assembly == Game)
                         {
                             Fill(part, depth + 1);
@@ -503,13 +505,21 @@ namespace Start
             {
                 Fill(c, depth + 1);
             }
-            else if (c is Renderer renderer && renderer.sharedMaterials.Length == 0)
+            else
             {
-                // A renderer in the editor holds at least one material (its slot's default).
-                renderer.sharedMaterial = new Material(Shader.Find("HDRP/Lit")) { name = "Lit" };
+                Materialize(c);
             }
 
             return c;
+        }
+
+        // A renderer in the editor holds at least one material (its slot's default).
+        private static void Materialize(Component c)
+        {
+            if (c is Renderer renderer && renderer.sharedMaterials.Length == 0)
+            {
+                renderer.sharedMaterial = new Material(Shader.Find("HDRP/Lit")) { name = "Lit" };
+            }
         }
 
         public static Object Config(Type type)
