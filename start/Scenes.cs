@@ -154,6 +154,8 @@ namespace Start
             },
             ["CharacterGridView"] = new[] { (".", new[] { "UnityEngine.UI.Button" }), ("Name", new[] { "TMPro.TextMeshProUGUI" }) },
             ["LevelsPopup"] = new[] { ("Items/LevelsPopupItem", new[] { "LevelsPopupItem" }) },
+            // The survival start popup's upgrades open the skill tree, which the main menu holds too.
+            ["PPRHD_MainMenu"] = new[] { ("SkillTree", new[] { "UI.Skills.SkillTree" }) },
             // The options' tabs and pages; a controls page holds a group header and a key row the game copies per key.
             ["OptionsPopup"] = new[]
             {
