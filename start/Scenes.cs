@@ -304,6 +304,12 @@ namespace Start
                 Wire.Set(configsInstaller, "_weapons", WeaponPrefabs());
                 Wire.Fill(configsInstaller);
                 EffectPrefabs();
+                // The buff HUD the game loads from Resources (UI/PlayerBuffsHUD).
+                Component hud = Wire.Prefab("Gameplay.PlayerBuffsHUD");
+                if (hud != null)
+                {
+                    Resources.Register("UI/PlayerBuffsHUD", hud.gameObject);
+                }
                 context.ScriptableObjectInstallers.Add(configsInstaller);
             }
         }
