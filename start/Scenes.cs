@@ -64,6 +64,8 @@ namespace Start
             ("UI/LevelEndScreen", new[] { "PPRHD_UI_LevelEndScreen" }),
             ("UI/Reading", new[] { "PPRHD_UI_Reading" }),
             ("UI/Cinematic", new[] { "UI.CinematicUI" }),
+            ("UI/ShopPopup", new[] { "Shop.UI.ShopPopup" }),
+            ("Shop", new[] { "Shop.ShopLevelObject" }),
             ("UI/SavingIndicator", new[] { "Saves.UI.SavingIndicator", "UnityEngine.CanvasGroup" }),
             ("UI/SavingIndicator/Text", new[] { "TMPro.TextMeshProUGUI" }),
             ("Player", new[] { "PPRHD_player_locomotion_rb", "UnityEngine.Rigidbody", "UnityEngine.CapsuleCollider", "UnityEngine.InputSystem.PlayerInput",
@@ -106,7 +108,15 @@ namespace Start
                 ("Nodes/lore_node_letter_1", new[] { "Lore.UI.LoreNode(_id=lore_node_letter_1)", "UnityEngine.CanvasGroup" }),
                 ("Nodes/lore_node_cinematic_PPRHD_Release_Credits", new[] { "Lore.UI.LoreNode(_id=lore_node_cinematic_PPRHD_Release_Credits)", "UnityEngine.CanvasGroup" }),
             },
-            ["SkillTree"] = new[] { ("Info", new[] { "UI.Skills.SkillNodeInfo" }) },
+            ["ShopPopup"] = new[] { ("Items/ShopItemView", new[] { "Shop.UI.ShopItemView" }) },
+            ["SkillTree"] = new[]
+            {
+                ("Info", new[] { "UI.Skills.SkillNodeInfo" }),
+                // A few skill nodes (the tree's real nodes are prefab content not in the repository).
+                ("campaignSkills/Player_Health_Max_Upgrade", new[] { "UI.Skills.SkillNode(_config=Player_Health_Max_Upgrade,_statType=Player_Health_Max_Upgrade)", "UnityEngine.CanvasGroup", "Tint.SkillNodeUITint" }),
+                ("campaignSkills/ObjectsPickup_Perk", new[] { "UI.Skills.SkillNode(_config=ObjectsPickup_Perk,_statType=ObjectsPickup_Perk)", "UnityEngine.CanvasGroup", "Tint.SkillNodeUITint" }),
+                ("survivalSkills/surv_player_speed", new[] { "UI.Skills.SkillNode(_config=surv_player_speed,_statType=surv_player_speed)", "UnityEngine.CanvasGroup", "Tint.SkillNodeUITint" }),
+            },
             ["RadialMenu"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Sectors/RadialMenuSector", new[] { "UI.RadialMenuSector" }) },
             ["PPRHD_UI"] = new[]
             {
@@ -114,6 +124,7 @@ namespace Start
                 ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }),
                 ("DevOptionsPopup", new[] { "Options.UI.DevOptionsPopup" }),
             },
+            ["MELDEVO_UI_MessageText_Story"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI", "Controls.UI.GlyphHelper" }) },
             ["MELDEVO_UI_Flash"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
             ["LevelTargetsPanel"] = new[]
             {
@@ -456,11 +467,7 @@ namespace Start
 
         private static void Activate(GameObject context, params GameObject[] roots)
         {
-            context.SetActive(true);
-            foreach (GameObject root in roots)
-            {
-                root.SetActive(true);
-            }
+            Engine.ActivateScene(new[] { context }.Concat(roots).ToArray());
         }
 
         private static void BuildPrewarm(Scene scene)
@@ -709,8 +716,19 @@ namespace Start
 
             LevelContent(root);
             GameObject states = SceneStates(LevelStates);
+            // The map builder is a scene object that is there when the level initializes (before the context runs).
+            GameObject map = scene.name == SurvivalScenes[0] ? SurvivalMap() : null;
+            map?.SetActive(true);
             root.SetActive(true);
             states.SetActive(true);
+        }
+
+        // The procedural survival level's map builder, with its piece library config (SurvivalMode.BuildMap finds it).
+        private static GameObject SurvivalMap()
+        {
+            Component builder = Wire.Make("Survival.MapGen.SurvivalMapBuilder");
+            Wire.Fill(builder);
+            return builder?.gameObject;
         }
     }
 }

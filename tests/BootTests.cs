@@ -1,0 +1,155 @@
+// Jobs 1, 13, 14, 17, 36 from the running game: the start boots to the main menu, then the project's own services act.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Progress;
+using Survival;
+using StateMachine;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Zenject;
+
+namespace Tests
+{
+    public class BootTests : GameTest
+    {
+        // Job 1: Preloader -> loading -> shader prewarm -> loading -> Main_Menu with the main menu open, without errors.
+        [Fact]
+        public void Boot_GoesThroughTheStatesToTheMainMenu()
+        {
+            var states = new List<string>();
+            Engine.OnUpdate += () =>
+            {
+                string state = Start.Commands.CurrentState();
+                if (state.Length > 0 && (states.Count == 0 || states[states.Count - 1] != state))
+                    states.Add(state);
+            };
+
+            DiContainer container = BootToMainMenu();
+
+            Assert.Equal(new[] { "LoadingState", "ShadersPrewarmState", "LoadingState", "MainMenuState" }, states);
+            Assert.Equal("Main_Menu", SceneManager.GetActiveScene().name);
+            Assert.Contains("PPRHD_MainMenu", Start.Commands.OpenWindows());
+            Assert.IsType<StateMachine.States.MainMenuState>(container.Resolve<IGameStateMachine>().CurrentState.Value);
+            Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
+        }
+    
+        private static SurvivalModeResult Run(IGameProfile profile, SurvivalModeType type, float time, int score, int coins, int waves = 0)
+        {
+            return new SurvivalModeResult
+            {
+                Type = type,
+                Character = profile.SurvivalUpgrades.Character,
+                Stats = new SurvivalModeStats(time, score, coins, waves)
+            };
+        }
+
+        // Jobs 13, 14 and 36: at start-up the profile service makes the default profile; survival results update the
+        // records against the first-record baseline and are saved to Saves/save1.json; the next start loads them back.
+        [Fact]
+        public void Profile_KeepsSurvivalRecordsAcrossAStart()
+        {
+            IGameProfilesService profiles = BootToMainMenu().Resolve<IGameProfilesService>();
+            IGameProfile profile = profiles.Current;
+            Assert.Equal("default", profile.Name);
+            Assert.Single(profiles.GameProfiles);
+
+            // Classic: 60000 points in 15 minutes make 60000 * (1 + 15 * 0.05) = 105000; the baseline is 10 coins,
+            // 600 s, 50000 points and 75000 final.
+            profile.OnNewSurvivalModeResult(Run(profile, SurvivalModeType.Classic, 900f, 60000, 5));
+            Assert.Equal(105000f, profile.SurvivalBestStats.FinalScore, 3);
+            Assert.Equal(75000f, profile.SurvivalPreviousBestStats.FinalScore, 3);
+            Assert.Equal(new SurvivalRecordFlags { Time = true, Score = true, FinalScore = true }, profile.LastSurvivalRecordFlags);
+            Assert.Equal(10, profile.SurvivalBestStats.Coins);
+
+            SurvivalModeResult second = Run(profile, SurvivalModeType.Classic, 300f, 100000, 50);
+            profile.OnNewSurvivalModeResult(second);
+            Assert.Same(second, profile.BestSurvivalModeResult);
+            Assert.Equal(new SurvivalRecordFlags { Coins = true, Score = true, FinalScore = true }, profile.LastSurvivalRecordFlags);
+            Assert.Equal(900f, profile.SurvivalBestStats.Time);
+
+            // Waves results keep their own records.
+            profile.OnNewSurvivalModeResult(Run(profile, SurvivalModeType.Waves, 100f, 10, 1, waves: 7));
+            Assert.Same(second, profile.LastSurvivalModeResult);
+            Assert.Equal(7, profile.WaveSurvivalRecords.BestStats.Waves);
+            Assert.True(profile.WaveSurvivalRecords.LastFlags.Waves);
+            string guid = profile.Guid;
+            // Quitting waits for the storage's pending writes.
+            Start.Commands.Quit();
+            Assert.True(File.Exists(Path.Combine(DataFolder, "Saves", "save1.json")));
+
+            Engine.Reset();
+            IGameProfile loaded = BootToMainMenu().Resolve<IGameProfilesService>().Current;
+            Assert.Equal(guid, loaded.Guid);
+            Assert.Equal(125000f, loaded.BestSurvivalModeResult.Stats.FinalScore, 3);
+            Assert.Equal(100000, loaded.SurvivalBestStats.Score);
+            Assert.Equal(7, loaded.GetBestSurvivalResult(SurvivalModeType.Waves).Stats.Waves.Value);
+        }
+    
+        // Job 17: the log service keeps errors and forced messages in Logs/logs.txt and drops an error repeating the last.
+        [Fact]
+        public void LogService_WritesErrorsAndForcedMessages_DroppingRepeats()
+        {
+            BootToMainMenu();
+            string path = Path.Combine(DataFolder, "Logs", "logs.txt");
+            Assert.False(File.Exists(path));
+
+            Debug.LogError("door 7 has no key");
+            Debug.LogError("door 7 has no key");
+            Debug.LogWarning("just a warning");
+            Debug.Log("just a note");
+            LogService.LogForce("profile saved");
+            Debug.LogError("level has no exit");
+            Debug.LogError("door 7 has no key");
+
+            string added = File.ReadAllText(path);
+            int Count(string text) => added.Split(text).Length - 1;
+            Assert.Equal(2, Count("door 7 has no key"));
+            Assert.Equal(1, Count("[forced]: profile saved"));
+            Assert.Equal(1, Count("level has no exit"));
+            Assert.Equal(0, Count("just a"));
+            Assert.Equal(4, Count(", version v" + Application.version));
+            // Entries are apart by a blank line, each starting with its time stamp.
+            Assert.Equal(3, Count("\n\n["));
+            Assert.StartsWith("[", added);
+        }
+    
+        // Job 18: the difficulty chosen through the service is the profile's, and its config shapes the player's slow-mo
+        // and each enemy's modifiers (common values, the difficulty's damage, then that enemy's overrides, clamped).
+        [Fact]
+        public void Difficulty_ChosenForTheProfile_DrivesSlowMoAndEnemyModifiers()
+        {
+            DiContainer container = BootToMainMenu();
+            var difficulties = container.Resolve<Difficulties.IDifficultiesService>();
+            IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
+            Assert.Equal(new[] { Difficulties.DifficultyType.Story, Difficulties.DifficultyType.Normal, Difficulties.DifficultyType.Hardcore }, difficulties.AvailableDifficulties);
+
+            difficulties.CurrentDifficulty = Difficulties.DifficultyType.Hardcore;
+            Assert.Equal(Difficulties.DifficultyType.Hardcore, profile.CurrentDifficulty);
+            Configs.Difficulty hardcore = difficulties.CurrentDifficultyConfig;
+            Assert.Equal(Difficulties.DifficultyType.Hardcore, hardcore.Type);
+
+            hardcore.PlayerSlowMoMp = 0.5f;
+            Assert.Equal(0.6f, Configs.Difficulty.ApplyPlayerSlowMo(0.2f), 4);
+            Assert.Equal(1.5f, Configs.Difficulty.ApplyPlayerSlowMo(1.5f));
+            hardcore.PlayerSlowMoMp = 2f;
+            Assert.Equal(0.01f, Configs.Difficulty.ApplyPlayerSlowMo(0.2f), 4);
+
+            hardcore.EnemyDamageMp = 2f;
+            hardcore.Enemies.MoveSpeedMp = 1.2f;
+            hardcore.EnemyOverrides.Add(new Difficulties.EnemyModifiersOverride
+            {
+                Enemy = PPRHD_EnemyType.Brute,
+                DamageMp = new Difficulties.ModifierOverride { Enabled = true, Value = 3f },
+                HealthMp = new Difficulties.ModifierOverride { Enabled = true, Value = -1f },
+            });
+            var brute = new Difficulties.EnemyModifiers();
+            hardcore.GetEnemyModifiers(PPRHD_EnemyType.Brute, brute);
+            Assert.Equal((3f, 1.5f, 0.01f, 1.2f), (brute.DamageMp, brute.DamageOverrideRatio, brute.HealthMp, brute.MoveSpeedMp));
+            var zombie = new Difficulties.EnemyModifiers();
+            hardcore.GetEnemyModifiers(PPRHD_EnemyType.Zombie, zombie);
+            Assert.Equal((2f, 1f, 1f, 1.2f), (zombie.DamageMp, zombie.DamageOverrideRatio, zombie.HealthMp, zombie.MoveSpeedMp));
+        }
+    }
+}
