@@ -370,6 +370,16 @@ namespace Start
                     Wire.Set(weapon, "projectile", projectile);
                 }
 
+                if (t.GetField("grenadeProjectile") != null)
+                {
+                    // What the grenade launcher throws: a grenade with its body and collider.
+                    GameObject grenade = Engine.CreatePrefab("PRJ_" + type, typeof(RectTransform));
+                    grenade.AddComponent<Rigidbody>();
+                    grenade.AddComponent<SphereCollider>();
+                    Wire.Fill(Wire.Add(grenade, "GrenadeProjectile"));
+                    Wire.Set(weapon, "grenadeProjectile", grenade);
+                }
+
                 Wire.Fill(weapon);
                 Engine.CreatingAssets = false;
                 prefabs.Add(weapon);

@@ -83,7 +83,7 @@ namespace Characters.UI
 				// Input is blocked for the 0.4 s delay. The callback reads the previewed character
 				// when the timer fires.
 				this.GetComponent<CanvasGroup>().interactable = false;
-				Timer.Register(0.4f, () => { onSelected(PreviewedCharacter.Value.Type); });
+				Timer.Register(0.4f, () => { onSelected(PreviewedCharacter.Value.Type); }, useRealTime: true);
 			});
 			// This second listener exists only when a CharacterPreview widget is present. It plays
 			// the start animation or warns that the character is locked.
