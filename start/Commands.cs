@@ -17,7 +17,7 @@ namespace Start
     public static class Commands
     {
         public const string Help =
-            "press|hold|release <KeyCode or input action>, axis <action> <value>, call <object> <method> [args], " +
+            "press|hold|release <KeyCode or input action>, type <text>, axis <action> <value>, call <object> <method> [args], " +
             "click <object or label>, tree <object> [depth], config <type>, wait <seconds> | wait <frames>f, until <state, window or text> [seconds], show, quit";
 
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
@@ -117,6 +117,15 @@ namespace Start
                         Engine.Step();
                         Input(a[1], false);
                         Engine.Step();
+                        break;
+                    case "type":
+                        // Text typed on the keyboard, a character a frame (string.Join keeps the spaces).
+                        foreach (char c in string.Join(" ", a.Skip(1)))
+                        {
+                            UnityEngine.InputSystem.Keyboard.current.SimulateTextInput(c);
+                            Engine.Step();
+                        }
+
                         break;
                     case "hold":
                         Input(a[1], true);

@@ -1,4 +1,5 @@
-// Stand-in for the Input System package (UnityEngine.InputSystem): no input device is present; binding overrides are kept as text.
+// Stand-in for the Input System package (UnityEngine.InputSystem): one keyboard whose text input the start types (as it
+// presses keys for the legacy Input and Rewired); binding overrides are kept as text.
 using System;
 
 namespace UnityEngine.InputSystem
@@ -9,10 +10,13 @@ namespace UnityEngine.InputSystem
         {
         }
 
-        // No keyboard device is connected to this player.
-        public static Keyboard current => null;
+        // The player's keyboard (the one the start types on).
+        public static Keyboard current { get; } = new Keyboard();
 
         public event Action<char> onTextInput;
+
+        // Not a Unity API: the start's entry for typed text, each character as the device reports it.
+        public void SimulateTextInput(char c) => onTextInput?.Invoke(c);
     }
 
     public class InputAction
