@@ -348,6 +348,20 @@ namespace Start
                     : new Vector3(float.Parse(xyz[0], Inv), float.Parse(xyz[1], Inv), float.Parse(xyz[2], Inv));
             }
 
+            if (type == typeof(Quaternion))
+            {
+                // Euler angles "x,y,z", or an object's name for its rotation.
+                string[] xyz = text.Split(',');
+                GameObject at = xyz.Length == 3 ? null : Wire.Find(text);
+                if (xyz.Length != 3 && at == null)
+                {
+                    throw new FormatException("no rotation " + text);
+                }
+
+                return at != null ? at.transform.rotation
+                    : Quaternion.Euler(float.Parse(xyz[0], Inv), float.Parse(xyz[1], Inv), float.Parse(xyz[2], Inv));
+            }
+
             if (typeof(Object).IsAssignableFrom(type))
             {
                 GameObject go = Wire.Find(text);
