@@ -163,8 +163,15 @@ namespace Start
         {
             Application.Quit();
             // As the engine: a wantsToQuit handler may refuse the quit to finish its work (the storage waits for its
-            // pending writes, then quits itself), so frames go on until the quit goes through, at most 10 s.
-            RunUntil(() => Application.QuitRequested, 10f);
+            // pending writes on worker threads, then quits itself), so frames go on until the quit goes through, at most
+            // 10 s; each frame also lets a millisecond of real time pass, as frames take time in the engine.
+            float end = Time.realtimeSinceStartup + 10f;
+            while (!Application.QuitRequested && Time.realtimeSinceStartup < end)
+            {
+                Engine.Step();
+                System.Threading.Thread.Sleep(1);
+            }
+
             Engine.Quit();
             Console.WriteLine("[start] quit at " + Time.realtimeSinceStartup.ToString("0.00", Inv) + " s, frame " + Time.frameCount + ", " + Errors + " errors logged");
         }
