@@ -5,6 +5,7 @@ using System.Linq;
 using Progress;
 using Survival;
 using StateMachine;
+using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -150,6 +151,49 @@ namespace Tests
             var zombie = new Difficulties.EnemyModifiers();
             hardcore.GetEnemyModifiers(PPRHD_EnemyType.Zombie, zombie);
             Assert.Equal((2f, 1f, 1f, 1.2f), (zombie.DamageMp, zombie.DamageOverrideRatio, zombie.HealthMp, zombie.MoveSpeedMp));
+        }
+    
+        // Job 11: lore nodes on the map unlock, reveal their neighbours and, all unlocked, give the Ghost character; the
+        // lore comes back with the profile on the next start.
+        [Fact]
+        public void Lore_UnlocksNodesAndGrantsGhostWhenAllAreOpen()
+        {
+            DiContainer container = BootToMainMenu();
+            var lore = container.Resolve<Lore.ILoreService>();
+            IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
+            foreach (string id in new[] { "diary", "photo", "tape" })
+                lore.GetNodeState(id);
+            var unlocked = new List<string>();
+            lore.OnNodeUnlocked.Subscribe(n => unlocked.Add(n.Id));
+
+            lore.UnlockNode("diary", new[] { "photo" }, new string[0]);
+            lore.UnlockNode("diary", new[] { "tape" }, new string[0]);
+            Assert.Equal(new[] { "diary" }, unlocked);
+            Assert.Equal(Lore.LoreNodeState.NewlyUnlocked, lore.GetNodeState("diary").Value);
+            Assert.Equal(Lore.LoreNodeState.Locked, lore.GetNodeState("photo").Value);
+            Assert.Equal(Lore.LoreNodeState.Hidden, lore.GetNodeState("tape").Value);
+            Assert.False(lore.IsAllUnlocked);
+            Assert.False(profile.IsCharacterUnlocked(Characters.CharacterType.Ghost));
+
+            lore.DiscoverNode("diary");
+            Assert.Equal(Lore.LoreNodeState.Unlocked, lore.GetNodeState("diary").Value);
+            lore.UnlockNode("photo", new string[0], new[] { "tape" });
+            Assert.Equal(3, lore.UnlockedMapNodesCount);
+            Assert.True(lore.MapNodesCount > 3);
+            // The main menu's lore map holds more nodes, so the reward waits for the rest (UnlockAll, the cheat).
+            Assert.False(lore.IsAllUnlocked);
+            Assert.False(profile.IsCharacterUnlocked(Characters.CharacterType.Ghost));
+            lore.UnlockAll();
+            Assert.True(lore.IsAllUnlocked);
+            Assert.True(profile.IsCharacterUnlocked(Characters.CharacterType.Ghost));
+
+            Start.Commands.Quit();
+            Engine.Reset();
+            container = BootToMainMenu();
+            lore = container.Resolve<Lore.ILoreService>();
+            Assert.Equal(Lore.LoreNodeState.Unlocked, lore.GetNodeState("diary").Value);
+            Assert.True(lore.IsUnlocked("tape"));
+            Assert.True(container.Resolve<IGameProfilesService>().Current.IsCharacterUnlocked(Characters.CharacterType.Ghost));
         }
     }
 }
