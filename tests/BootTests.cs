@@ -195,5 +195,25 @@ namespace Tests
             Assert.True(lore.IsUnlocked("tape"));
             Assert.True(container.Resolve<IGameProfilesService>().Current.IsCharacterUnlocked(Characters.CharacterType.Ghost));
         }
+    
+        // Job 2: New game from the main menu: the difficulty popup (Hardcore), the character selection, then the first
+        // level of LevelsConfig loads and gets ready to play with the chosen difficulty.
+        [Fact]
+        public void NewGame_LoadsTheFirstLevelWithTheChosenDifficulty()
+        {
+            DiContainer container = BootToMainMenu();
+            foreach (string line in new[] { "call PPRHD_MainMenu OnNewGamePressed", "wait 1", "click Hardcore", "click selectButton", "wait 1" })
+                Start.Commands.Execute(line);
+            Assert.Contains("CharacterSelectionPopup", Start.Commands.OpenWindows());
+
+            Start.Commands.Execute("click startButton");
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
+
+            string firstLevel = container.Resolve<ILevelsConfig>().FirstLevel;
+            Assert.Equal(firstLevel, SceneManager.GetActiveScene().name);
+            IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
+            Assert.Equal(Difficulties.DifficultyType.Hardcore, profile.CurrentDifficulty);
+            Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
+        }
     }
 }
