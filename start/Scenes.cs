@@ -315,6 +315,12 @@ namespace Start
                 Wire.Set(configsInstaller, "_weapons", WeaponPrefabs());
                 Wire.Fill(configsInstaller);
                 EffectPrefabs();
+                // The buff HUD the game loads from Resources (UI/PlayerBuffsHUD).
+                Component hud = Wire.Prefab("Gameplay.PlayerBuffsHUD");
+                if (hud != null)
+                {
+                    Resources.Register("UI/PlayerBuffsHUD", hud.gameObject);
+                }
                 context.ScriptableObjectInstallers.Add(configsInstaller);
             }
         }
@@ -362,6 +368,16 @@ namespace Start
                     projectile.AddComponent<SphereCollider>();
                     Wire.Fill(Wire.Add(projectile, "DALDELOR.Scripts.Weapons.MELDEVO_PRJ_Player_base"));
                     Wire.Set(weapon, "projectile", projectile);
+                }
+
+                if (t.GetField("grenadeProjectile") != null)
+                {
+                    // What the grenade launcher throws: a grenade with its body and collider.
+                    GameObject grenade = Engine.CreatePrefab("PRJ_" + type, typeof(RectTransform));
+                    grenade.AddComponent<Rigidbody>();
+                    grenade.AddComponent<SphereCollider>();
+                    Wire.Fill(Wire.Add(grenade, "GrenadeProjectile"));
+                    Wire.Set(weapon, "grenadeProjectile", grenade);
                 }
 
                 Wire.Fill(weapon);
