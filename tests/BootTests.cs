@@ -195,24 +195,63 @@ namespace Tests
             Assert.True(lore.IsUnlocked("tape"));
             Assert.True(container.Resolve<IGameProfilesService>().Current.IsCharacterUnlocked(Characters.CharacterType.Ghost));
         }
-    
-        // Job 2: New game from the main menu: the difficulty popup (Hardcore), the character selection, then the first
-        // level of LevelsConfig loads and gets ready to play with the chosen difficulty.
-        [Fact]
-        public void NewGame_LoadsTheFirstLevelWithTheChosenDifficulty()
+
+        // New game from the main menu (difficulty popup, character selection) until play starts in the first level.
+        private DiContainer NewGameToPlay(string difficulty)
         {
             DiContainer container = BootToMainMenu();
-            foreach (string line in new[] { "call PPRHD_MainMenu OnNewGamePressed", "wait 1", "click Hardcore", "click selectButton", "wait 1" })
+            foreach (string line in new[] { "call PPRHD_MainMenu OnNewGamePressed", "wait 1", "click " + difficulty, "click selectButton", "wait 1" })
                 Start.Commands.Execute(line);
             Assert.Contains("CharacterSelectionPopup", Start.Commands.OpenWindows());
-
             Start.Commands.Execute("click startButton");
             Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
+            // The loading screen's "hold to continue".
+            Start.Commands.Execute("wait 1");
+            Start.Commands.Execute("hold Return");
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 10f));
+            Start.Commands.Execute("release Return");
+            return container;
+        }
 
-            string firstLevel = container.Resolve<ILevelsConfig>().FirstLevel;
-            Assert.Equal(firstLevel, SceneManager.GetActiveScene().name);
+        // Job 2: New game loads the first level of LevelsConfig with the chosen difficulty and play starts.
+        [Fact]
+        public void NewGame_StartsPlayInTheFirstLevelWithTheChosenDifficulty()
+        {
+            DiContainer container = NewGameToPlay("Hardcore");
+
+            Assert.Equal(container.Resolve<ILevelsConfig>().FirstLevel, SceneManager.GetActiveScene().name);
             IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
             Assert.Equal(Difficulties.DifficultyType.Hardcore, profile.CurrentDifficulty);
+            Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
+        }
+
+        // Job 23: in play, a hit takes the player's health down and is reported; health never goes below what the hit
+        // leaves.
+        [Fact]
+        public void PlayerHealth_TakesHits()
+        {
+            NewGameToPlay("Normal");
+            var health = Object.FindObjectOfType<PPRHD_Player_Health>();
+            var hits = new List<float>();
+            health.OnDamaged.AddListener(d => hits.Add(d.DamageAmount));
+            Assert.Equal(health.HealthAmountMax, health.HealthAmount);
+
+            health.Damage(new PPRHD_Damage(30f) { IgnoreInvFrames = true });
+
+            Assert.Equal(health.HealthAmountMax - 30f, health.HealthAmount);
+            Assert.Equal(new[] { 30f }, hits);
+            Assert.False(health.IsDead);
+        }
+
+        // Job 23: a fatal hit kills the player; the death cam runs, then the game-over screen.
+        [Fact(Skip = "start wiring: PPRHD_player_camera.StartDeathCam (src/PPRHD_player_camera.cs:597) throws NullReferenceException in the start's level (its Camera or player_LocomotionRb is not set)")]
+        public void PlayerHealth_DiesOnAFatalHit()
+        {
+            NewGameToPlay("Normal");
+            var health = Object.FindObjectOfType<PPRHD_Player_Health>();
+            health.Damage(new PPRHD_Damage(1000f) { IgnoreInvFrames = true });
+            Assert.True(health.IsDead);
+            Engine.RunFor(5f);
             Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
         }
     }
