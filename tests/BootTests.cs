@@ -254,5 +254,35 @@ namespace Tests
             Engine.RunFor(5f);
             Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
         }
+    
+        // Job 27: kills fill the combo meter and raise its rank by the thresholds; points decay by the rank's rate but never
+        // below the rank's floor while the rank is held (the player is in the air here: the stand-in world has no ground).
+        [Fact]
+        public void ComboMeter_RanksUpAndDecaysToTheRankFloor()
+        {
+            NewGameToPlay("Normal");
+            var combo = Object.FindObjectOfType<PPRHD_ComboMeter>();
+            Assert.False(PPRHD_player_locomotion_rb.Instance.IsCustomGrounded);
+
+            for (int i = 0; i < 12; i++)
+                PPRHD_Game.Instance.UpdateComboMeter(PPRHD_Combos.Kill);
+            Assert.Equal(120f, combo.CurrentAmountOfPoints);
+            Assert.Equal((0, true, 120), (combo.CurrentRank, combo.IsComboActive, combo.ComboSessionScore.Value));
+
+            Engine.RunFor(2f);
+            Assert.Equal(90f, combo.CurrentAmountOfPoints, 1);
+
+            for (int i = 0; i < 20; i++)
+                PPRHD_Game.Instance.UpdateComboMeter(PPRHD_Combos.Kill);
+            int rank = combo.CurrentRank;
+            Vector2 range = combo.GetMinMaxPointsBasedOnRank(rank);
+            Assert.True(rank >= 1, $"rank {rank} at {combo.CurrentAmountOfPoints} points");
+            Assert.InRange(combo.CurrentAmountOfPoints, range.x + 0.001f, range.y);
+
+            Engine.RunFor(30f);
+            Assert.Equal(rank, combo.CurrentRank);
+            Assert.Equal(range.x, combo.CurrentAmountOfPoints);
+            Assert.True(combo.IsComboActive);
+        }
     }
 }
