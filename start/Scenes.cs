@@ -177,6 +177,7 @@ namespace Start
             ["CharacterConfig._preview"] = new[] { (".", new[] { "Characters.UI.CharacterUIView" }) },
             // The game's audio source (cinematics, tapes); the level's debug windows (IMGUI, each toggled by its key in debug mode during play:
             // F1-F4, F6, F7 here; F5/F9 are quick save/load, F8 the PerfStand window).
+            ["PPRDH_ability_scissors._projectile"] = new[] { (".", new[] { "BoomerangProjectile" }) },
             ["PPRHD_Game"] = new[]
             {
                 ("Music", new[] { "PPRHD_Music" }),
@@ -311,13 +312,47 @@ namespace Start
                 var configsInstaller = (ScriptableObjectInstaller)ScriptableObject.CreateInstance(configs);
                 configsInstaller.name = configs.Name;
                 // The ability prefabs the player spawns: one of each ability class.
-                Wire.Set(configsInstaller, "_abilities", Prefabs("PPRHD_ability_base"));
+                List<Component> abilities = Prefabs("PPRHD_ability_base");
+                foreach (Component ability in abilities)
+                {
+                    // The key each ability's prefab is bound to.
+                    string key = AbilityKeys.FirstOrDefault(k => ability.GetType().Name == k.Class).Key;
+                    if (key != null)
+                    {
+                        Wire.Set(ability, "inputKey", Enum.Parse(Wire.T("Controls.GameKey"), key));
+                    }
+
+                    if (ability.GetType().Name == "PPRHD_ability_flashlight")
+                    {
+                        // The flashlight's light levels: a light object each, the ability turns one on at a time.
+                        Engine.CreatingAssets = true;
+                        Wire.Set(ability, "_lightLevels", Enumerable.Range(1, 3).Select(i =>
+                        {
+                            GameObject level = Wire.Obj("LightLevel" + i, ability.transform);
+                            level.AddComponent<Light>();
+                            return level;
+                        }).ToList());
+                        Engine.CreatingAssets = false;
+                    }
+                }
+
+                Wire.Set(configsInstaller, "_abilities", abilities);
                 Wire.Set(configsInstaller, "_weapons", WeaponPrefabs());
                 Wire.Fill(configsInstaller);
                 EffectPrefabs();
                 context.ScriptableObjectInstallers.Add(configsInstaller);
             }
         }
+
+        // The abilities bound to a key of their own (GameKey names).
+        private static readonly (string Class, string Key)[] AbilityKeys =
+        {
+            ("PPRHD_ability_flashlight", "Flashlight"),
+            ("PPRHD_heal_ability", "Heal"),
+            ("PPRHD_leg_kick_ability", "Kick"),
+            ("PPRHD_ability_map", "Map"),
+            ("PPRHD_ability_Pencil_Erase", "Erase"),
+        };
 
         // The weapon prefabs: class, weapon type (its key), slot (keys 1-7 in order), ammo resource and damage type.
         private static readonly (string Class, string Type, int Slot, string Ammo, string Damage)[] Weapons =
@@ -354,6 +389,8 @@ namespace Start
                 Wire.Set(weapon, "slotNumber", slot);
                 Wire.Set(weapon, "myAmmoType", Enum.Parse(Wire.T("PPRHD_ResourceType"), ammo));
                 Wire.Set(weapon, "myDamageType", Enum.Parse(Wire.T("PPRHD_damage_type"), damage));
+                // The machine gun fires while the trigger is held.
+                Wire.Set(weapon, "singleShot", type != "MachineGun");
                 if (t.GetField("projectile") != null)
                 {
                     // What a shootable fires: a player projectile with its body and collider.
