@@ -17,7 +17,7 @@ namespace Start
     public static class Commands
     {
         public const string Help =
-            "press|hold|release <KeyCode or input action>, axis <action> <value>, call <object> <method> [args], " +
+            "press|hold|release <KeyCode or input action>, type <text>, axis <action> <value>, call <object> <method> [args], " +
             "click <object or label>, tree <object> [depth], config <type>, wait <seconds> | wait <frames>f, until <state, window or text> [seconds], show, quit";
 
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
@@ -118,6 +118,15 @@ namespace Start
                         Input(a[1], false);
                         Engine.Step();
                         break;
+                    case "type":
+                        // Text typed on the keyboard, a character a frame (string.Join keeps the spaces).
+                        foreach (char c in string.Join(" ", a.Skip(1)))
+                        {
+                            UnityEngine.InputSystem.Keyboard.current.SimulateTextInput(c);
+                            Engine.Step();
+                        }
+
+                        break;
                     case "hold":
                         Input(a[1], true);
                         break;
@@ -163,8 +172,15 @@ namespace Start
         {
             Application.Quit();
             // As the engine: a wantsToQuit handler may refuse the quit to finish its work (the storage waits for its
-            // pending writes, then quits itself), so frames go on until the quit goes through, at most 10 s.
-            RunUntil(() => Application.QuitRequested, 10f);
+            // pending writes on worker threads, then quits itself), so frames go on until the quit goes through, at most
+            // 10 s; each frame also lets a millisecond of real time pass, as frames take time in the engine.
+            float end = Time.realtimeSinceStartup + 10f;
+            while (!Application.QuitRequested && Time.realtimeSinceStartup < end)
+            {
+                Engine.Step();
+                System.Threading.Thread.Sleep(1);
+            }
+
             Engine.Quit();
             Console.WriteLine("[start] quit at " + Time.realtimeSinceStartup.ToString("0.00", Inv) + " s, frame " + Time.frameCount + ", " + Errors + " errors logged");
         }
@@ -337,6 +353,20 @@ namespace Start
 
                 return at != null ? at.transform.position
                     : new Vector3(float.Parse(xyz[0], Inv), float.Parse(xyz[1], Inv), float.Parse(xyz[2], Inv));
+            }
+
+            if (type == typeof(Quaternion))
+            {
+                // Euler angles "x,y,z", or an object's name for its rotation.
+                string[] xyz = text.Split(',');
+                GameObject at = xyz.Length == 3 ? null : Wire.Find(text);
+                if (xyz.Length != 3 && at == null)
+                {
+                    throw new FormatException("no rotation " + text);
+                }
+
+                return at != null ? at.transform.rotation
+                    : Quaternion.Euler(float.Parse(xyz[0], Inv), float.Parse(xyz[1], Inv), float.Parse(xyz[2], Inv));
             }
 
             if (typeof(Object).IsAssignableFrom(type))

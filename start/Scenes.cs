@@ -179,6 +179,7 @@ namespace Start
             ["CharacterConfig._preview"] = new[] { (".", new[] { "Characters.UI.CharacterUIView" }) },
             // The game's audio source (cinematics, tapes); the level's debug windows (IMGUI, each toggled by its key in debug mode during play:
             // F1-F4, F6, F7 here; F5/F9 are quick save/load, F8 the PerfStand window).
+            ["PPRDH_ability_scissors._projectile"] = new[] { (".", new[] { "BoomerangProjectile" }) },
             ["PPRHD_Game"] = new[]
             {
                 ("Music", new[] { "PPRHD_Music" }),
@@ -313,13 +314,54 @@ namespace Start
                 var configsInstaller = (ScriptableObjectInstaller)ScriptableObject.CreateInstance(configs);
                 configsInstaller.name = configs.Name;
                 // The ability prefabs the player spawns: one of each ability class.
-                Wire.Set(configsInstaller, "_abilities", Prefabs("PPRHD_ability_base"));
+                List<Component> abilities = Prefabs("PPRHD_ability_base");
+                foreach (Component ability in abilities)
+                {
+                    // The key each ability's prefab is bound to.
+                    string key = AbilityKeys.FirstOrDefault(k => ability.GetType().Name == k.Class).Key;
+                    if (key != null)
+                    {
+                        Wire.Set(ability, "inputKey", Enum.Parse(Wire.T("Controls.GameKey"), key));
+                    }
+
+                    if (ability.GetType().Name == "PPRHD_ability_flashlight")
+                    {
+                        // The flashlight's light levels: a light object each, the ability turns one on at a time.
+                        Engine.CreatingAssets = true;
+                        Wire.Set(ability, "_lightLevels", Enumerable.Range(1, 3).Select(i =>
+                        {
+                            GameObject level = Wire.Obj("LightLevel" + i, ability.transform);
+                            level.AddComponent<Light>();
+                            return level;
+                        }).ToList());
+                        Engine.CreatingAssets = false;
+                    }
+                }
+
+                Wire.Set(configsInstaller, "_abilities", abilities);
                 Wire.Set(configsInstaller, "_weapons", WeaponPrefabs());
                 Wire.Fill(configsInstaller);
                 EffectPrefabs();
+                EnemyPrefabs();
+                // The buff HUD the game loads from Resources (UI/PlayerBuffsHUD).
+                Component hud = Wire.Prefab("Gameplay.PlayerBuffsHUD");
+                if (hud != null)
+                {
+                    Resources.Register("UI/PlayerBuffsHUD", hud.gameObject);
+                }
                 context.ScriptableObjectInstallers.Add(configsInstaller);
             }
         }
+
+        // The abilities bound to a key of their own (GameKey names).
+        private static readonly (string Class, string Key)[] AbilityKeys =
+        {
+            ("PPRHD_ability_flashlight", "Flashlight"),
+            ("PPRHD_heal_ability", "Heal"),
+            ("PPRHD_leg_kick_ability", "Kick"),
+            ("PPRHD_ability_map", "Map"),
+            ("PPRHD_ability_Pencil_Erase", "Erase"),
+        };
 
         // The weapon prefabs: class, weapon type (its key), slot (keys 1-7 in order), ammo resource and damage type.
         private static readonly (string Class, string Type, int Slot, string Ammo, string Damage)[] Weapons =
@@ -356,6 +398,8 @@ namespace Start
                 Wire.Set(weapon, "slotNumber", slot);
                 Wire.Set(weapon, "myAmmoType", Enum.Parse(Wire.T("PPRHD_ResourceType"), ammo));
                 Wire.Set(weapon, "myDamageType", Enum.Parse(Wire.T("PPRHD_damage_type"), damage));
+                // The machine gun fires while the trigger is held.
+                Wire.Set(weapon, "singleShot", type != "MachineGun");
                 if (t.GetField("projectile") != null)
                 {
                     // What a shootable fires: a player projectile with its body and collider.
@@ -366,12 +410,49 @@ namespace Start
                     Wire.Set(weapon, "projectile", projectile);
                 }
 
+                if (t.GetField("grenadeProjectile") != null)
+                {
+                    // What the grenade launcher throws: a grenade with its body and collider.
+                    GameObject grenade = Engine.CreatePrefab("PRJ_" + type, typeof(RectTransform));
+                    grenade.AddComponent<Rigidbody>();
+                    grenade.AddComponent<SphereCollider>();
+                    Wire.Fill(Wire.Add(grenade, "GrenadeProjectile"));
+                    Wire.Set(weapon, "grenadeProjectile", grenade);
+                }
+
                 Wire.Fill(weapon);
                 Engine.CreatingAssets = false;
                 prefabs.Add(weapon);
             }
 
             return prefabs;
+        }
+
+        // The game data's enemy list: a zombie (the type every missing one falls back to), an aggressive agent with its
+        // health, sensor, token bank user, navigation agent, body, collider and animator.
+        private static void EnemyPrefabs()
+        {
+            Type data = Wire.T("PPRHD_GameData");
+            Type reference = Wire.T("EnemyTypeReference");
+            if (data == null || reference == null || !(Wire.Get(Wire.Config(data), "EnemyArchetypesList") is System.Collections.IList list) || list.Count > 0)
+            {
+                return;
+            }
+
+            GameObject prefab = Engine.CreatePrefab("Zombie", typeof(RectTransform));
+            Engine.CreatingAssets = true;
+            prefab.AddComponent<Rigidbody>();
+            prefab.AddComponent<CapsuleCollider>();
+            prefab.AddComponent<UnityEngine.AI.NavMeshAgent>();
+            prefab.AddComponent<Animator>();
+            var made = new[] { "Saves.ToBeSaved", "PPRHD_AI_Health", "MELDEVO_AI_Sensor", "PPRHD_TokenBankUser", "AI.Behaviours.AggroEnemy" }
+                .Select(t => Wire.Add(prefab, t)).Where(c => c != null).ToList();
+            made.ForEach(c => Wire.Fill(c));
+            Engine.CreatingAssets = false;
+            object zombie = Activator.CreateInstance(reference);
+            Wire.Set(zombie, "EnemyType", Enum.Parse(Wire.T("PPRHD_EnemyType"), "Zombie"));
+            Wire.Set(zombie, "EnemyPrefab", prefab);
+            list.Add(zombie);
         }
 
         // The visual effects data's prefab lists (blood puddles, decals, blood on screen ...) hold a prefab each, with

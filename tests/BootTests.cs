@@ -5,6 +5,7 @@ using System.Linq;
 using Progress;
 using Survival;
 using StateMachine;
+using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -150,6 +151,138 @@ namespace Tests
             var zombie = new Difficulties.EnemyModifiers();
             hardcore.GetEnemyModifiers(PPRHD_EnemyType.Zombie, zombie);
             Assert.Equal((2f, 1f, 1f, 1.2f), (zombie.DamageMp, zombie.DamageOverrideRatio, zombie.HealthMp, zombie.MoveSpeedMp));
+        }
+    
+        // Job 11: lore nodes on the map unlock, reveal their neighbours and, all unlocked, give the Ghost character; the
+        // lore comes back with the profile on the next start.
+        [Fact]
+        public void Lore_UnlocksNodesAndGrantsGhostWhenAllAreOpen()
+        {
+            DiContainer container = BootToMainMenu();
+            var lore = container.Resolve<Lore.ILoreService>();
+            IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
+            foreach (string id in new[] { "diary", "photo", "tape" })
+                lore.GetNodeState(id);
+            var unlocked = new List<string>();
+            lore.OnNodeUnlocked.Subscribe(n => unlocked.Add(n.Id));
+
+            lore.UnlockNode("diary", new[] { "photo" }, new string[0]);
+            lore.UnlockNode("diary", new[] { "tape" }, new string[0]);
+            Assert.Equal(new[] { "diary" }, unlocked);
+            Assert.Equal(Lore.LoreNodeState.NewlyUnlocked, lore.GetNodeState("diary").Value);
+            Assert.Equal(Lore.LoreNodeState.Locked, lore.GetNodeState("photo").Value);
+            Assert.Equal(Lore.LoreNodeState.Hidden, lore.GetNodeState("tape").Value);
+            Assert.False(lore.IsAllUnlocked);
+            Assert.False(profile.IsCharacterUnlocked(Characters.CharacterType.Ghost));
+
+            lore.DiscoverNode("diary");
+            Assert.Equal(Lore.LoreNodeState.Unlocked, lore.GetNodeState("diary").Value);
+            lore.UnlockNode("photo", new string[0], new[] { "tape" });
+            Assert.Equal(3, lore.UnlockedMapNodesCount);
+            Assert.True(lore.MapNodesCount > 3);
+            // The main menu's lore map holds more nodes, so the reward waits for the rest (UnlockAll, the cheat).
+            Assert.False(lore.IsAllUnlocked);
+            Assert.False(profile.IsCharacterUnlocked(Characters.CharacterType.Ghost));
+            lore.UnlockAll();
+            Assert.True(lore.IsAllUnlocked);
+            Assert.True(profile.IsCharacterUnlocked(Characters.CharacterType.Ghost));
+
+            Start.Commands.Quit();
+            Engine.Reset();
+            container = BootToMainMenu();
+            lore = container.Resolve<Lore.ILoreService>();
+            Assert.Equal(Lore.LoreNodeState.Unlocked, lore.GetNodeState("diary").Value);
+            Assert.True(lore.IsUnlocked("tape"));
+            Assert.True(container.Resolve<IGameProfilesService>().Current.IsCharacterUnlocked(Characters.CharacterType.Ghost));
+        }
+
+        // New game from the main menu (difficulty popup, character selection) until play starts in the first level.
+        private DiContainer NewGameToPlay(string difficulty)
+        {
+            DiContainer container = BootToMainMenu();
+            foreach (string line in new[] { "call PPRHD_MainMenu OnNewGamePressed", "wait 1", "click " + difficulty, "click selectButton", "wait 1" })
+                Start.Commands.Execute(line);
+            Assert.Contains("CharacterSelectionPopup", Start.Commands.OpenWindows());
+            Start.Commands.Execute("click startButton");
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
+            // The loading screen's "hold to continue".
+            Start.Commands.Execute("wait 1");
+            Start.Commands.Execute("hold Return");
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 10f));
+            Start.Commands.Execute("release Return");
+            return container;
+        }
+
+        // Job 2: New game loads the first level of LevelsConfig with the chosen difficulty and play starts.
+        [Fact]
+        public void NewGame_StartsPlayInTheFirstLevelWithTheChosenDifficulty()
+        {
+            DiContainer container = NewGameToPlay("Hardcore");
+
+            Assert.Equal(container.Resolve<ILevelsConfig>().FirstLevel, SceneManager.GetActiveScene().name);
+            IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
+            Assert.Equal(Difficulties.DifficultyType.Hardcore, profile.CurrentDifficulty);
+            Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
+        }
+
+        // Job 23: in play, a hit takes the player's health down and is reported; health never goes below what the hit
+        // leaves.
+        [Fact]
+        public void PlayerHealth_TakesHits()
+        {
+            NewGameToPlay("Normal");
+            var health = Object.FindObjectOfType<PPRHD_Player_Health>();
+            var hits = new List<float>();
+            health.OnDamaged.AddListener(d => hits.Add(d.DamageAmount));
+            Assert.Equal(health.HealthAmountMax, health.HealthAmount);
+
+            health.Damage(new PPRHD_Damage(30f) { IgnoreInvFrames = true });
+
+            Assert.Equal(health.HealthAmountMax - 30f, health.HealthAmount);
+            Assert.Equal(new[] { 30f }, hits);
+            Assert.False(health.IsDead);
+        }
+
+        // Job 23: a fatal hit kills the player; the death cam runs, then the game-over screen.
+        [Fact(Skip = "start wiring: PPRHD_player_camera.StartDeathCam (src/PPRHD_player_camera.cs:597) throws NullReferenceException in the start's level (its Camera or player_LocomotionRb is not set)")]
+        public void PlayerHealth_DiesOnAFatalHit()
+        {
+            NewGameToPlay("Normal");
+            var health = Object.FindObjectOfType<PPRHD_Player_Health>();
+            health.Damage(new PPRHD_Damage(1000f) { IgnoreInvFrames = true });
+            Assert.True(health.IsDead);
+            Engine.RunFor(5f);
+            Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
+        }
+    
+        // Job 27: kills fill the combo meter and raise its rank by the thresholds; points decay by the rank's rate but never
+        // below the rank's floor while the rank is held (the player is in the air here: the stand-in world has no ground).
+        [Fact]
+        public void ComboMeter_RanksUpAndDecaysToTheRankFloor()
+        {
+            NewGameToPlay("Normal");
+            var combo = Object.FindObjectOfType<PPRHD_ComboMeter>();
+            Assert.False(PPRHD_player_locomotion_rb.Instance.IsCustomGrounded);
+
+            for (int i = 0; i < 12; i++)
+                PPRHD_Game.Instance.UpdateComboMeter(PPRHD_Combos.Kill);
+            Assert.Equal(120f, combo.CurrentAmountOfPoints);
+            Assert.Equal((0, true, 120), (combo.CurrentRank, combo.IsComboActive, combo.ComboSessionScore.Value));
+
+            Engine.RunFor(2f);
+            Assert.Equal(90f, combo.CurrentAmountOfPoints, 1);
+
+            for (int i = 0; i < 20; i++)
+                PPRHD_Game.Instance.UpdateComboMeter(PPRHD_Combos.Kill);
+            int rank = combo.CurrentRank;
+            Vector2 range = combo.GetMinMaxPointsBasedOnRank(rank);
+            Assert.True(rank >= 1, $"rank {rank} at {combo.CurrentAmountOfPoints} points");
+            Assert.InRange(combo.CurrentAmountOfPoints, range.x + 0.001f, range.y);
+
+            Engine.RunFor(30f);
+            Assert.Equal(rank, combo.CurrentRank);
+            Assert.Equal(range.x, combo.CurrentAmountOfPoints);
+            Assert.True(combo.IsComboActive);
         }
     }
 }
