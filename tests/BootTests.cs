@@ -284,5 +284,28 @@ namespace Tests
             Assert.Equal(range.x, combo.CurrentAmountOfPoints);
             Assert.True(combo.IsComboActive);
         }
+    
+        // Jobs 14 and 3: a second into play the level-start save is written (profile entry, save1.json, screenshot); on
+        // the next start Continue loads the newest save into its level.
+        [Fact]
+        public void Continue_LoadsTheLevelStartSaveAfterARestart()
+        {
+            DiContainer container = NewGameToPlay("Normal");
+            string level = SceneManager.GetActiveScene().name;
+            Engine.RunFor(2f);
+            SavedGame save = container.Resolve<IGameProfilesService>().Current.GetLastSave();
+            Assert.Equal((SaveType.LevelStart, "start", level), (save.SaveType, save.SaveTag, save.CurrentLevel));
+            Start.Commands.Quit();
+            Assert.True(File.Exists(Path.Combine(DataFolder, "Saves", "save1.json")));
+            Assert.True(File.Exists(Path.Combine(DataFolder, "Saves", save.ScreenshotName + ".png")));
+
+            Engine.Reset();
+            container = BootToMainMenu();
+            Assert.Equal(save.Id, container.Resolve<IGameProfilesService>().Current.GetLastSave(SaveType.LevelStart).Id);
+            Start.Commands.Execute("call PPRHD_MainMenu OnContinuePressed");
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
+            Assert.Equal(level, SceneManager.GetActiveScene().name);
+            Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
+        }
     }
 }
