@@ -307,5 +307,33 @@ namespace Tests
             Assert.Equal(level, SceneManager.GetActiveScene().name);
             Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
         }
+    
+        // Job 15: resetting the progress backs the profile file up, wipes the saves with their screenshots, and the wiped
+        // profile is what the next start loads.
+        [Fact]
+        public void ResetProgress_BacksUpAndWipesTheSaves()
+        {
+            DiContainer container = NewGameToPlay("Normal");
+            Engine.RunFor(2f);
+            IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
+            SavedGame save = profile.GetLastSave();
+            Engine.Step(2);
+
+            profile.ResetProgress();
+            Assert.Null(profile.GetLastSave());
+            Start.Commands.Quit();
+
+            string saves = Path.Combine(DataFolder, "Saves");
+            string backup = Assert.Single(Directory.GetFiles(saves, "save1_backup_*.json"));
+            Assert.Contains("\"id\":" + save.Id, File.ReadAllText(backup));
+            Assert.DoesNotContain("\"id\":" + save.Id, File.ReadAllText(Path.Combine(saves, "save1.json")));
+            Assert.False(File.Exists(Path.Combine(saves, save.ScreenshotName + ".png")));
+
+            Engine.Reset();
+            IGameProfilesService profiles = BootToMainMenu().Resolve<IGameProfilesService>();
+            Assert.Single(profiles.GameProfiles);
+            Assert.Empty(profiles.Current.SavedGameProgresses);
+            Assert.Equal(profile.Guid, profiles.Current.Guid);
+        }
     }
 }
