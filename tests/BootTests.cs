@@ -284,5 +284,56 @@ namespace Tests
             Assert.Equal(range.x, combo.CurrentAmountOfPoints);
             Assert.True(combo.IsComboActive);
         }
+    
+        // Jobs 14 and 3: a second into play the level-start save is written (profile entry, save1.json, screenshot); on
+        // the next start Continue loads the newest save into its level.
+        [Fact]
+        public void Continue_LoadsTheLevelStartSaveAfterARestart()
+        {
+            DiContainer container = NewGameToPlay("Normal");
+            string level = SceneManager.GetActiveScene().name;
+            Engine.RunFor(2f);
+            SavedGame save = container.Resolve<IGameProfilesService>().Current.GetLastSave();
+            Assert.Equal((SaveType.LevelStart, "start", level), (save.SaveType, save.SaveTag, save.CurrentLevel));
+            Start.Commands.Quit();
+            Assert.True(File.Exists(Path.Combine(DataFolder, "Saves", "save1.json")));
+            Assert.True(File.Exists(Path.Combine(DataFolder, "Saves", save.ScreenshotName + ".png")));
+
+            Engine.Reset();
+            container = BootToMainMenu();
+            Assert.Equal(save.Id, container.Resolve<IGameProfilesService>().Current.GetLastSave(SaveType.LevelStart).Id);
+            Start.Commands.Execute("call PPRHD_MainMenu OnContinuePressed");
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
+            Assert.Equal(level, SceneManager.GetActiveScene().name);
+            Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
+        }
+    
+        // Job 15: resetting the progress backs the profile file up, wipes the saves with their screenshots, and the wiped
+        // profile is what the next start loads.
+        [Fact]
+        public void ResetProgress_BacksUpAndWipesTheSaves()
+        {
+            DiContainer container = NewGameToPlay("Normal");
+            Engine.RunFor(2f);
+            IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
+            SavedGame save = profile.GetLastSave();
+            Engine.Step(2);
+
+            profile.ResetProgress();
+            Assert.Null(profile.GetLastSave());
+            Start.Commands.Quit();
+
+            string saves = Path.Combine(DataFolder, "Saves");
+            string backup = Assert.Single(Directory.GetFiles(saves, "save1_backup_*.json"));
+            Assert.Contains("\"id\":" + save.Id, File.ReadAllText(backup));
+            Assert.DoesNotContain("\"id\":" + save.Id, File.ReadAllText(Path.Combine(saves, "save1.json")));
+            Assert.False(File.Exists(Path.Combine(saves, save.ScreenshotName + ".png")));
+
+            Engine.Reset();
+            IGameProfilesService profiles = BootToMainMenu().Resolve<IGameProfilesService>();
+            Assert.Single(profiles.GameProfiles);
+            Assert.Empty(profiles.Current.SavedGameProgresses);
+            Assert.Equal(profile.Guid, profiles.Current.Guid);
+        }
     }
 }
