@@ -265,7 +265,7 @@ namespace Start
                 foreach (MethodInfo m in c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
                 {
                     ParameterInfo[] ps = m.GetParameters();
-                    if (m.Name != method || ps.Length < args.Length || ps.Skip(args.Length).Any(p => !p.HasDefaultValue))
+                    if (m.Name != method || m.ContainsGenericParameters || ps.Length < args.Length || ps.Skip(args.Length).Any(p => !p.HasDefaultValue))
                     {
                         continue;
                     }

@@ -213,6 +213,7 @@ namespace Start
 
             ProjectContext.Builder = BuildProjectContext;
             GameDataPickups();
+            GameDataEnemies();
         }
 
         // The game data's pickup table, an Odin-serialized dictionary its JSON can't hold: a prefab per pickup type
@@ -245,6 +246,59 @@ namespace Start
                         table[value] = prefab;
                     }
                 }
+            }
+            finally
+            {
+                Engine.CreatingAssets = false;
+            }
+        }
+
+        // The game data's enemy list (the fallback type, Zombie, when it has none): a prefab with the agent, its health,
+        // sensor, token bank user, navmesh agent, body and collider, an animator on its model, and its states.
+        private static void GameDataEnemies()
+        {
+            Type data = Wire.T("PPRHD_GameData");
+            Type reference = Wire.T("EnemyTypeReference");
+            Type agent = Wire.T("AI.Behaviours.Zombie");
+            Type wrapper = Wire.T("AI.AIStateWrapper");
+            if (data == null || reference == null || agent == null || wrapper == null
+                || !(Wire.Get(Wire.Config(data), "EnemyArchetypesList") is System.Collections.IList list) || list.Count > 0)
+            {
+                return;
+            }
+
+            Engine.CreatingAssets = true;
+            try
+            {
+                GameObject prefab = Engine.CreatePrefab("Zombie");
+                prefab.AddComponent<Rigidbody>();
+                prefab.AddComponent<CapsuleCollider>();
+                prefab.AddComponent<UnityEngine.AI.NavMeshAgent>();
+                foreach (string part in new[] { "PPRHD_AI_Health", "MELDEVO_AI_Sensor", "PPRHD_TokenBankUser" })
+                {
+                    Wire.Fill(Wire.Add(prefab, part));
+                }
+
+                Wire.Obj("Model", prefab.transform).AddComponent<Animator>();
+                Component c = prefab.AddComponent(agent);
+                var states = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(wrapper));
+                foreach (string state in new[] { "IdleState", "ChaseStateZombie", "AttackState", "PainStateZombie", "FallState", "WanderAroundState" })
+                {
+                    Type t = Wire.T("AI.States." + state);
+                    if (t != null)
+                    {
+                        object instance = Activator.CreateInstance(t);
+                        Wire.Fill(instance);
+                        states.Add(Activator.CreateInstance(wrapper, instance));
+                    }
+                }
+
+                Wire.Set(c, "_states", states);
+                Wire.Fill(c);
+                object entry = Activator.CreateInstance(reference);
+                Wire.Set(entry, "EnemyType", Enum.Parse(Wire.T("PPRHD_EnemyType"), "Zombie"));
+                Wire.Set(entry, "EnemyPrefab", prefab);
+                list.Add(entry);
             }
             finally
             {
@@ -733,6 +787,14 @@ namespace Start
             }
 
             Wire.Set(levelStart.GetComponent(Wire.T("Gameplay.LevelStates")), "_targets", targets);
+
+            // An enemy spawner that waits to be told (no spawn on start).
+            GameObject spawner = Wire.Obj("Spawner", content.transform);
+            spawner.transform.position = new Vector3(0, 0, 20);
+            Component spawn = Wire.Add(spawner, "PPRHD_AI_Spawner");
+            Wire.Set(spawn, "EnemyToSpawn", Enum.Parse(Wire.T("PPRHD_EnemyType"), "Zombie"));
+            Wire.Set(spawn, "SpawnOnStart", false);
+            Wire.Fill(spawn);
         }
 
         // A level: the level start (PPRHD_info_player_start with its LevelStates) holding the SceneContext and the

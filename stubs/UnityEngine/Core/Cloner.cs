@@ -426,7 +426,18 @@ namespace UnityEngine
             }
 
             object result = type.IsValueType ? RuntimeHelpers.GetUninitializedObject(type) : NewInstance(type);
+            // As the engine: a serializable class nested in a field gets its own serialization callbacks.
+            if (value is ISerializationCallbackReceiver before)
+            {
+                Guard(before.OnBeforeSerialize);
+            }
+
             CopyFields(value, result, type, map, depth + 1);
+            if (result is ISerializationCallbackReceiver after)
+            {
+                Guard(after.OnAfterDeserialize);
+            }
+
             return result;
         }
 
