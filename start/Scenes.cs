@@ -153,6 +153,12 @@ namespace Start
                 ("Info", new[] { "CharacterInfo" }),
             },
             ["CharacterGridView"] = new[] { (".", new[] { "UnityEngine.UI.Button" }), ("Name", new[] { "TMPro.TextMeshProUGUI" }) },
+            // The survival popup's mode tabs, each on its own button.
+            ["SurvivalModeStartPopup"] = new[]
+            {
+                ("Tabs/Classic", new[] { "UnityEngine.UI.Button", "Survival.UI.SurvivalModeTab(_type=Classic,_button=.)" }),
+                ("Tabs/Waves", new[] { "UnityEngine.UI.Button", "Survival.UI.SurvivalModeTab(_type=Waves,_button=.)" }),
+            },
             ["LevelsPopup"] = new[] { ("Items/LevelsPopupItem", new[] { "LevelsPopupItem" }) },
             // The survival start popup's upgrades open the skill tree, which the main menu holds too.
             ["PPRHD_MainMenu"] = new[] { ("SkillTree", new[] { "UI.Skills.SkillTree" }) },

@@ -21,6 +21,7 @@ namespace Start
         private static readonly HashSet<string> s_Missing = new HashSet<string>();
         private static readonly Dictionary<Type, Object> s_Configs = new Dictionary<Type, Object>();
         public static readonly List<string> BlankConfigs = new List<string>();
+        private static readonly HashSet<Transform> s_PartObjects = new HashSet<Transform>();
 
         // What a game component's prefab holds besides its fields (Scenes fills it): per type name, object paths
         // under the component's object ("." for the object itself) and the components they carry.
@@ -248,7 +249,7 @@ namespace Start
                 return;
             }
 
-            FillFields(target, depth);
+            // The prefab's parts are there before its fields point at them (a list of tabs holds the tab parts).
             var parts = new List<(string Path, string[] Types)>();
             for (Type t = target.GetType(); t != null && target is Component; t = t.BaseType)
             {
@@ -269,6 +270,7 @@ namespace Start
                     foreach (string part in path.Split('/').Where(p => p != "."))
                     {
                         at = at.Find(part) ?? Obj(part, at).transform;
+                        s_PartObjects.Add(at);
                     }
 
                     foreach (string entry in types)
@@ -291,6 +293,8 @@ namespace Start
 
                 Engine.CreatingAssets = was;
             }
+
+            FillFields(target, depth);
         }
 
         private static void SetValues(Component c, string values)
@@ -302,6 +306,13 @@ namespace Start
                 if (f != null)
                 {
                     string v = kv[1].Trim();
+                    if (typeof(Component).IsAssignableFrom(f.FieldType))
+                    {
+                        // A component field names the object under the part that holds it ("." the part itself).
+                        f.SetValue(c, (v == "." ? c.transform : c.transform.Find(v))?.GetComponent(f.FieldType));
+                        continue;
+                    }
+
                     // A config field names its data file in Configs/<Type>/ (as the asset the prefab points at).
                     f.SetValue(c, typeof(ScriptableObject).IsAssignableFrom(f.FieldType)
                         ? ConfigList(f.FieldType).FirstOrDefault(o => o.name == v) ?? LoadAs("Configs/" + f.FieldType.Name + "/" + v, f.FieldType)
@@ -328,7 +339,7 @@ namespace Start
                 {
                     if (value is IList list && !(value is Array))
                     {
-                        FillList(list, f, depth);
+                        FillList(list, f, target, depth);
                     }
 
                     continue;
@@ -342,7 +353,7 @@ namespace Start
             }
         }
 
-        private static void FillList(IList list, FieldInfo f, int depth)
+        private static void FillList(IList list, FieldInfo f, object owner, int depth)
         {
             Type element = ElementType(f.FieldType);
             if (element == null || list.Count > 0)
@@ -358,13 +369,24 @@ namespace Start
                 return;
             }
 
+            foreach (Object item in Items(element, owner))
+            {
+                list.Add(item);
+            }
+        }
+
+        // What a list or array of assets or components holds: the configs of that type, or the game's components of that
+        // type under the owner (its parts: a window's tabs).
+        private static IEnumerable<Object> Items(Type element, object owner)
+        {
             if (typeof(ScriptableObject).IsAssignableFrom(element))
             {
-                foreach (Object config in ConfigList(element))
-                {
-                    list.Add(config);
-                }
+                return ConfigList(element);
             }
+
+            return owner is Component c && typeof(Component).IsAssignableFrom(element) && element.Assembly == Game
+                ? c.GetComponentsInChildren(element, true).Where(e => e != c)
+                : Enumerable.Empty<Object>();
         }
 
         private static object Blank(Type type, string field, object owner, int depth)
@@ -378,12 +400,9 @@ namespace Start
             if (element != null)
             {
                 IList list = NewList(element);
-                if (typeof(ScriptableObject).IsAssignableFrom(element))
+                foreach (Object item in Items(element, owner))
                 {
-                    foreach (Object config in ConfigList(element))
-                    {
-                        list.Add(config);
-                    }
+                    list.Add(item);
                 }
 
                 return type.IsArray ? ToArray(list, element) : list;
@@ -471,7 +490,9 @@ namespace Start
             {
                 bool was = Engine.CreatingAssets;
                 Engine.CreatingAssets = Engine.GetSceneHandle(ownerComponent.gameObject) == 0;
-                go = Obj(name.Length > 0 ? name : field, ownerComponent.transform);
+                // A part of the owner's prefab named as the field is what it points at.
+                Transform part = ownerComponent.transform.Find(name.Length > 0 ? name : field);
+                go = part != null && s_PartObjects.Contains(part) ? part.gameObject : Obj(name.Length > 0 ? name : field, ownerComponent.transform);
                 Engine.CreatingAssets = was;
             }
 
@@ -502,6 +523,12 @@ namespace Start
             if (typeof(Transform).IsAssignableFrom(type))
             {
                 return go.transform;
+            }
+
+            Component had = go.GetComponent(type);
+            if (had != null && !SerializedFields(owner.GetType()).Any(f => ReferenceEquals(f.GetValue(owner), had)))
+            {
+                return had;
             }
 
             Component c = go.AddComponent(type);
