@@ -823,6 +823,32 @@ namespace Start
             Wire.Set(spawn, "EnemyToSpawn", Enum.Parse(Wire.T("PPRHD_EnemyType"), "Zombie"));
             Wire.Set(spawn, "SpawnOnStart", false);
             Wire.Fill(spawn);
+
+            // An encounter of two waves of two zombies each, spawned by a group holding that spawner.
+            Type wave = Wire.T("EncounterManager.Wave");
+            if (spawn != null && wave != null)
+            {
+                GameObject group = Wire.Obj("SpawnGroup", content.transform);
+                Component ai = Wire.Add(group, "PPRHD_AI_Group");
+                Component encounter = Wire.Add(Wire.Obj("Encounter", content.transform), "EncounterManager.Encounter");
+                Wire.Set(ai, "AISpawners", new List<Component> { spawn });
+                Wire.Set(ai, "MyEncounter", encounter);
+                Wire.Fill(ai);
+                var waves = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(wave));
+                for (int i = 0; i < 2; i++)
+                {
+                    object w = Activator.CreateInstance(wave);
+                    Wire.Fill(w);
+                    Wire.Set(w, "Index", i);
+                    Wire.Set(w, "Amount", 2);
+                    Wire.Set(w, "Type", Enum.Parse(Wire.T("PPRHD_EnemyType"), "Zombie"));
+                    Wire.Set(w, "SpawnGroup", ai);
+                    waves.Add(w);
+                }
+
+                Wire.Set(encounter, "waves", waves);
+                Wire.Fill(encounter);
+            }
         }
 
         // A level: the level start (PPRHD_info_player_start with its LevelStates) holding the SceneContext and the
