@@ -335,5 +335,25 @@ namespace Tests
             Assert.Empty(profiles.Current.SavedGameProgresses);
             Assert.Equal(profile.Guid, profiles.Current.Guid);
         }
+    
+        // Job 5: survival is locked (a dialog says so) until a level is finished; then the survival start popup opens.
+        [Fact]
+        public void SurvivalEntry_LockedUntilALevelIsFinished()
+        {
+            DiContainer container = BootToMainMenu();
+            IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
+            Start.Commands.Execute("call PPRHD_MainMenu OnSurvivalModePressed");
+            Assert.Equal(new[] { "PPRHD_MainMenu", "DialogPopup" }, Start.Commands.OpenWindows());
+            Assert.Equal("You need to finish at least 1 level to open survival mode", Start.Wire.Find("message").GetComponent<TMPro.TMP_Text>().text);
+            Start.Commands.Execute("click OK");
+            Start.Commands.Execute("wait 1");
+            Assert.DoesNotContain("DialogPopup", Start.Commands.OpenWindows());
+
+            profile.SetLevelStatsOnVictory(new LevelStats(container.Resolve<ILevelsConfig>().FirstLevel));
+            Start.Commands.Execute("call PPRHD_MainMenu OnSurvivalModePressed");
+            Start.Commands.Execute("wait 1");
+            Assert.Contains("SurvivalModeStartPopup", Start.Commands.OpenWindows());
+            Assert.DoesNotContain("DialogPopup", Start.Commands.OpenWindows());
+        }
     }
 }
