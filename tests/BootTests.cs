@@ -355,5 +355,37 @@ namespace Tests
             Assert.Contains("SurvivalModeStartPopup", Start.Commands.OpenWindows());
             Assert.DoesNotContain("DialogPopup", Start.Commands.OpenWindows());
         }
+    
+        // Job 33: a survival run from the main menu (start popup, difficulty) plays in the survival scene: the fight clock
+        // runs; the player's death finishes the run, whose result goes to the profile's records.
+        [Fact]
+        public void SurvivalRun_CountsTimeAndRecordsTheResultOnDeath()
+        {
+            DiContainer container = BootToMainMenu();
+            IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
+            profile.SetLevelStatsOnVictory(new LevelStats(container.Resolve<ILevelsConfig>().FirstLevel));
+            foreach (string line in new[] { "call PPRHD_MainMenu OnSurvivalModePressed", "wait 1", "call SurvivalModeStartPopup OnPressedStart", "wait 1", "click selectButton" })
+                Start.Commands.Execute(line);
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
+            Assert.Equal("endless_survival_nexus", SceneManager.GetActiveScene().name);
+            Start.Commands.Execute("wait 1");
+            Start.Commands.Execute("hold Return");
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 10f));
+            Start.Commands.Execute("release Return");
+
+            ISurvivalMode mode = SurvivalMode.Instance;
+            Assert.True(mode.IsEnabled);
+            Engine.RunFor(10f);
+            Assert.Equal(SurvivalModeState.Fight, mode.State.Value);
+            Assert.Equal(1, mode.CurrentWave.Value);
+            float time = mode.Stats.Time.Value;
+            Engine.RunFor(10f);
+            Assert.InRange(mode.Stats.Time.Value, time + 9.95f, time + 10.05f);
+
+            mode.OnPlayerDie();
+            Assert.Equal(SurvivalModeState.Result, mode.State.Value);
+            Assert.Same(mode.Result, profile.GetLastSurvivalResult(mode.Type));
+            Assert.Equal(mode.Stats.Time.Value, mode.Result.Stats.Time.Value);
+        }
     }
 }
