@@ -387,5 +387,38 @@ namespace Tests
             Assert.Same(mode.Result, profile.GetLastSurvivalResult(mode.Type));
             Assert.Equal(mode.Stats.Time.Value, mode.Result.Stats.Time.Value);
         }
+    
+        // Job 12: a skill upgrade is refused when its cost can't be paid; granted (as rewards do) it raises the stat's level up
+        // to its maximum, reports a newly unlocked stat once, and stays with the profile.
+        [Fact]
+        public void SkillUpgrade_RaisesTheStatUpToItsMaximum()
+        {
+            DiContainer container = BootToMainMenu();
+            IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
+            Characters.Character character = profile.SurvivalUpgrades.Character;
+            var shotgun = Characters.Stats.StatType.Survival_Shotgun_Unlock;
+            var unlocked = new List<Characters.Stats.StatType>();
+            character.OnStatUnlocked.Subscribe(unlocked.Add);
+            Assert.Equal(0, character.UpgradeResource.AmountInt);
+            Assert.True(character.GetUpgradeCost(shotgun) > 0);
+
+            Assert.False(character.TryUpgrade(shotgun, false));
+            Assert.Equal(0, character.GetStat(shotgun).Level.Value);
+
+            int upgrades = 0;
+            while (upgrades < 50 && character.TryUpgrade(shotgun, true))
+                upgrades++;
+            Characters.CharacterStat stat = character.GetStat(shotgun);
+            Assert.InRange(upgrades, 1, 49);
+            Assert.Equal(upgrades, stat.Level.Value);
+            Assert.False(stat.CanBeUpgraded);
+            Assert.Equal(new[] { shotgun }, unlocked);
+
+            profile.Save();
+            Start.Commands.Quit();
+            Engine.Reset();
+            character = BootToMainMenu().Resolve<IGameProfilesService>().Current.SurvivalUpgrades.Character;
+            Assert.Equal(upgrades, character.GetStat(shotgun).Level.Value);
+        }
     }
 }
