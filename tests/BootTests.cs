@@ -335,5 +335,90 @@ namespace Tests
             Assert.Empty(profiles.Current.SavedGameProgresses);
             Assert.Equal(profile.Guid, profiles.Current.Guid);
         }
+    
+        // Job 5: survival is locked (a dialog says so) until a level is finished; then the survival start popup opens.
+        [Fact]
+        public void SurvivalEntry_LockedUntilALevelIsFinished()
+        {
+            DiContainer container = BootToMainMenu();
+            IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
+            Start.Commands.Execute("call PPRHD_MainMenu OnSurvivalModePressed");
+            Assert.Equal(new[] { "PPRHD_MainMenu", "DialogPopup" }, Start.Commands.OpenWindows());
+            Assert.Equal("You need to finish at least 1 level to open survival mode", Start.Wire.Find("message").GetComponent<TMPro.TMP_Text>().text);
+            Start.Commands.Execute("click OK");
+            Start.Commands.Execute("wait 1");
+            Assert.DoesNotContain("DialogPopup", Start.Commands.OpenWindows());
+
+            profile.SetLevelStatsOnVictory(new LevelStats(container.Resolve<ILevelsConfig>().FirstLevel));
+            Start.Commands.Execute("call PPRHD_MainMenu OnSurvivalModePressed");
+            Start.Commands.Execute("wait 1");
+            Assert.Contains("SurvivalModeStartPopup", Start.Commands.OpenWindows());
+            Assert.DoesNotContain("DialogPopup", Start.Commands.OpenWindows());
+        }
+    
+        // Job 33: a survival run from the main menu (start popup, difficulty) plays in the survival scene: the fight clock
+        // runs; the player's death finishes the run, whose result goes to the profile's records.
+        [Fact]
+        public void SurvivalRun_CountsTimeAndRecordsTheResultOnDeath()
+        {
+            DiContainer container = BootToMainMenu();
+            IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
+            profile.SetLevelStatsOnVictory(new LevelStats(container.Resolve<ILevelsConfig>().FirstLevel));
+            foreach (string line in new[] { "call PPRHD_MainMenu OnSurvivalModePressed", "wait 1", "call SurvivalModeStartPopup OnPressedStart", "wait 1", "click selectButton" })
+                Start.Commands.Execute(line);
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
+            Assert.Equal("endless_survival_nexus", SceneManager.GetActiveScene().name);
+            Start.Commands.Execute("wait 1");
+            Start.Commands.Execute("hold Return");
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 10f));
+            Start.Commands.Execute("release Return");
+
+            ISurvivalMode mode = SurvivalMode.Instance;
+            Assert.True(mode.IsEnabled);
+            Engine.RunFor(10f);
+            Assert.Equal(SurvivalModeState.Fight, mode.State.Value);
+            Assert.Equal(1, mode.CurrentWave.Value);
+            float time = mode.Stats.Time.Value;
+            Engine.RunFor(10f);
+            Assert.InRange(mode.Stats.Time.Value, time + 9.95f, time + 10.05f);
+
+            mode.OnPlayerDie();
+            Assert.Equal(SurvivalModeState.Result, mode.State.Value);
+            Assert.Same(mode.Result, profile.GetLastSurvivalResult(mode.Type));
+            Assert.Equal(mode.Stats.Time.Value, mode.Result.Stats.Time.Value);
+        }
+    
+        // Job 12: a skill upgrade is refused when its cost can't be paid; granted (as rewards do) it raises the stat's level up
+        // to its maximum, reports a newly unlocked stat once, and stays with the profile.
+        [Fact]
+        public void SkillUpgrade_RaisesTheStatUpToItsMaximum()
+        {
+            DiContainer container = BootToMainMenu();
+            IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
+            Characters.Character character = profile.SurvivalUpgrades.Character;
+            var shotgun = Characters.Stats.StatType.Survival_Shotgun_Unlock;
+            var unlocked = new List<Characters.Stats.StatType>();
+            character.OnStatUnlocked.Subscribe(unlocked.Add);
+            Assert.Equal(0, character.UpgradeResource.AmountInt);
+            Assert.True(character.GetUpgradeCost(shotgun) > 0);
+
+            Assert.False(character.TryUpgrade(shotgun, false));
+            Assert.Equal(0, character.GetStat(shotgun).Level.Value);
+
+            int upgrades = 0;
+            while (upgrades < 50 && character.TryUpgrade(shotgun, true))
+                upgrades++;
+            Characters.CharacterStat stat = character.GetStat(shotgun);
+            Assert.InRange(upgrades, 1, 49);
+            Assert.Equal(upgrades, stat.Level.Value);
+            Assert.False(stat.CanBeUpgraded);
+            Assert.Equal(new[] { shotgun }, unlocked);
+
+            profile.Save();
+            Start.Commands.Quit();
+            Engine.Reset();
+            character = BootToMainMenu().Resolve<IGameProfilesService>().Current.SurvivalUpgrades.Character;
+            Assert.Equal(upgrades, character.GetStat(shotgun).Level.Value);
+        }
     }
 }
