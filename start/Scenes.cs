@@ -45,6 +45,17 @@ namespace Start
             "Lore.UI.LoreMap",
         };
 
+        // The main menu's buttons (under PPRHD_MainMenu, its button fields' objects where it has them), each a Button whose
+        // onClick calls a menu method as the scene wires it: object name, the component's type, its method.
+        private static readonly (string Button, string Type, string Method)[] MenuButtons =
+        {
+            ("startGameBtn", "PPRHD_MainMenu", "OnNewGamePressed"), ("newGameBtn", "PPRHD_MainMenu", "OnNewGamePressed"),
+            ("continueBtn", "PPRHD_MainMenu", "OnContinuePressed"), ("loadGameBtn", "PPRHD_MainMenu", "OnLoadPressed"),
+            ("levelSelectBtn", "PPRHD_MainMenu", "OnLevelSelectPressed"), ("survivalModeBtn", "PPRHD_MainMenu", "OnSurvivalModePressed"),
+            ("loreBtn", "Lore.UI.LoreMap", "TryOpen"), ("statisticsBtn", "PPRHD_MainMenu", "OnStatisticsPressed"),
+            ("optionsBtn", "Options.UI.OptionsPopup", "Open"), ("creditsBtn", "PPRHD_MainMenu", "OnCreditsPressed"),
+        };
+
         // The level requirements prefab PPRHD_info_player_start spawns (its req_setup2): object path, components. The UI
         // comes before the player, whose feedback takes the UI singleton when it wakes.
         private static readonly (string Path, string[] Types)[] Requirements =
@@ -625,6 +636,7 @@ namespace Start
             }
 
             Complete(canvas);
+            MenuButtonsWired(canvas);
             GameObject context = Context();
             Component installer = Wire.Add(context, "Installers.MainMenuInstaller");
             Wire.Set(installer, "canvas", canvas);
@@ -633,6 +645,25 @@ namespace Start
             GameObject events = Wire.Obj("EventSystem");
             events.AddComponent<UnityEngine.EventSystems.EventSystem>();
             Activate(context, canvas, SceneStates(MenuStates), events);
+        }
+
+        private static void MenuButtonsWired(GameObject canvas)
+        {
+            Component menu = canvas.GetComponentInChildren(Wire.T("PPRHD_MainMenu") ?? typeof(Canvas), true);
+            foreach ((string name, string typeName, string method) in MenuButtons)
+            {
+                Type type = Wire.T(typeName);
+                Component target = type == null ? null : canvas.GetComponentInChildren(type, true);
+                MethodInfo m = target?.GetType().GetMethod(method, Type.EmptyTypes);
+                if (m == null || menu == null)
+                {
+                    continue;
+                }
+
+                GameObject go = menu.transform.Find(name)?.gameObject ?? Wire.Obj(name, menu.transform);
+                var button = go.GetComponent<UnityEngine.UI.Button>() ?? go.AddComponent<UnityEngine.UI.Button>();
+                button.onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), target, m));
+            }
         }
 
         // Whatever the components under the root inject from the scene (a game MonoBehaviour type) gets an object
