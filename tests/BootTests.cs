@@ -420,5 +420,36 @@ namespace Tests
             character = BootToMainMenu().Resolve<IGameProfilesService>().Current.SurvivalUpgrades.Character;
             Assert.Equal(upgrades, character.GetStat(shotgun).Level.Value);
         }
+    
+        // Job 4: level select: a level the profile hasn't reached is refused (the notification, no popup); a level made
+        // available goes on to the difficulty and character choice.
+        [Fact]
+        public void LevelSelect_RefusesLockedLevels()
+        {
+            DiContainer container = BootToMainMenu();
+            IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
+            Start.Commands.Execute("call PPRHD_MainMenu OnLevelSelectPressed");
+            Start.Commands.Execute("wait 1");
+            Assert.Equal(new[] { "PPRHD_MainMenu", "LevelsPopup" }, Start.Commands.OpenWindows());
+            Start.Commands.Execute("call LevelsPopup SwitchLevelNext true");
+            Start.Commands.Execute("call LevelsPopup PlaySelectedLevel");
+            Start.Commands.Execute("wait 1");
+            Assert.Equal(new[] { "PPRHD_MainMenu", "LevelsPopup" }, Start.Commands.OpenWindows());
+            Assert.Contains("Log: Level locked. Play blocked.", Logged);
+
+            // The menu reads the available levels when it is built, as after coming back from a level.
+            profile.SetLevelAsAvailable("level_2");
+            profile.Save();
+            Start.Commands.Quit();
+            Engine.Reset();
+            BootToMainMenu();
+            Start.Commands.Execute("call PPRHD_MainMenu OnLevelSelectPressed");
+            Start.Commands.Execute("wait 1");
+            Start.Commands.Execute("call LevelsPopup SwitchLevelNext true");
+            Start.Commands.Execute("call LevelsPopup PlaySelectedLevel");
+            Start.Commands.Execute("wait 1");
+            Assert.Contains("CharacterSelectionPopup", Start.Commands.OpenWindows());
+            Assert.Single(Logged, l => l == "Log: Level locked. Play blocked.");
+        }
     }
 }
