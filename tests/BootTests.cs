@@ -1,4 +1,4 @@
-// Jobs 1, 13, 14, 17, 36 from the running game: the start boots to the main menu, then the project's own services act.
+// Jobs from the running game: the start boots to the main menu (as the program does), then the game is driven.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
