@@ -451,5 +451,28 @@ namespace Tests
             Assert.Contains("CharacterSelectionPopup", Start.Commands.OpenWindows());
             Assert.Single(Logged, l => l == "Log: Level locked. Play blocked.");
         }
+    
+        // Job 7: option setters clamp their values and rewrite the GAME_OPTIONS preference at once, which the next start
+        // reads back; a reset puts the defaults back.
+        [Fact]
+        public void Options_AreClampedSavedAndReset()
+        {
+            var options = BootToMainMenu().Resolve<Options.IGameOptions>();
+            options.SetFOV(500);
+            options.SetMouseSensitivity(-3f);
+            Assert.Equal(Options.GameOptions.FOV_MAX, options.Fov.Value);
+            Assert.Equal(Options.GameOptions.MOUSE_SENSITIVITY_MIN, options.MouseSensitivity);
+            Assert.Contains("\"_mouseSensitivity\":0.001", PlayerPrefs.GetString("GAME_OPTIONS"));
+
+            Start.Commands.Quit();
+            Engine.Reset();
+            options = BootToMainMenu().Resolve<Options.IGameOptions>();
+            Assert.Equal(Options.GameOptions.FOV_MAX, options.Fov.Value);
+            Assert.Equal(Options.GameOptions.MOUSE_SENSITIVITY_MIN, options.MouseSensitivity);
+
+            options.ResetMouseControlsOptions();
+            Assert.Equal(new Options.GameOptions(null, null).MouseSensitivity, options.MouseSensitivity);
+            Assert.Equal(Options.GameOptions.FOV_MAX, options.Fov.Value);
+        }
     }
 }
