@@ -754,7 +754,8 @@ namespace Start
         // component switched on only in the latter (in a campaign level it stays, disabled, for those that inject it).
         private static GameObject RequirementsPrefab(bool survival)
         {
-            if (s_Requirements.TryGetValue(survival, out GameObject known))
+            // A prefab made before an Engine.Reset is destroyed with everything else, and is made again.
+            if (s_Requirements.TryGetValue(survival, out GameObject known) && known != null)
             {
                 return known;
             }

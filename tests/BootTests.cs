@@ -244,10 +244,12 @@ namespace Tests
         }
 
         // Job 23: a fatal hit kills the player; the death cam runs, then the game-over screen.
-        [Fact(Skip = "start wiring: PPRHD_player_camera.StartDeathCam (src/PPRHD_player_camera.cs:597) throws NullReferenceException in the start's level (its Camera or player_LocomotionRb is not set)")]
+        [Fact]
         public void PlayerHealth_DiesOnAFatalHit()
         {
             NewGameToPlay("Normal");
+            // The player's objects wake on PlayState; their Start (the camera finds the player there) runs a frame later.
+            Start.Commands.Execute("wait 1");
             var health = Object.FindObjectOfType<PPRHD_Player_Health>();
             health.Damage(new PPRHD_Damage(1000f) { IgnoreInvFrames = true });
             Assert.True(health.IsDead);
@@ -318,6 +320,7 @@ namespace Tests
             IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
             SavedGame save = profile.GetLastSave();
             Engine.Step(2);
+            WaitForWrites();
 
             profile.ResetProgress();
             Assert.Null(profile.GetLastSave());

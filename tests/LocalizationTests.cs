@@ -70,7 +70,7 @@ namespace Tests
         }
 
         // NextLanguage cycles through every language the game offers and comes back to English; None is not a language.
-        [Fact(Skip = "game fault: GameOptions.NextLanguage (Options/GameOptions.cs:308-312) leaves out value 0 (English) instead of None (-1), so the cycle never returns to English and offers None")]
+        [Fact]
         public void NextLanguage_CyclesThroughTheLanguagesBackToEnglish()
         {
             GameOptions options = Options();
