@@ -1,0 +1,108 @@
+// Jobs of playing a level (section C of the jobs list): the start boots to the main menu, a level is loaded as the debug
+// menu does, then the game is driven with the start's commands.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Progress;
+using StateMachine;
+using UniRx;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Zenject;
+
+namespace Tests
+{
+    public class LevelJobsTests : GameTest
+    {
+        private static bool InState(string state) => Start.Commands.CurrentState() == state;
+
+        private static bool Open(string window) => Start.Commands.OpenWindows().Contains(window);
+
+        // Loads level_1 from the main menu and plays past the loading screen; the player's Start has run.
+        private DiContainer PlayLevel1(System.Action<DiContainer> beforeLoad = null)
+        {
+            DiContainer container = BootToMainMenu();
+            beforeLoad?.Invoke(container);
+            Start.Commands.Execute("wait 2");
+            Start.Commands.Execute("call GameGlobal LoadLevel level_1");
+            Assert.True(Start.Commands.RunUntil(() => InState("ReadyToPlayState"), 60f));
+            Start.Commands.Execute("wait 1");
+            Start.Commands.Execute("hold Return");
+            Assert.True(Start.Commands.RunUntil(() => InState("PlayState"), 10f));
+            Start.Commands.Execute("release Return");
+            Start.Commands.Execute("wait 1");
+            return container;
+        }
+
+        // Job 19: loading a level goes through the level's initialization to ready-to-play and, past the loading screen,
+        // to play; the level-start save is made.
+        [Fact]
+        public void LevelStart_InitializesThenPlaysAndSaves()
+        {
+            var states = new List<string>();
+            DiContainer container = PlayLevel1(c => c.Resolve<IGameStateMachine>().CurrentState.Skip(1).Subscribe(s => states.Add(s.GetType().Name)));
+            Start.Commands.Execute("wait 1");
+
+            Assert.Equal(new[] { "LoadingState", "LevelInitializationState", "ReadyToPlayState", "PlayState" }, states);
+            Assert.Equal("level_1", SceneManager.GetActiveScene().name);
+            SavedGame save = container.Resolve<IGameProfilesService>().Current.GetLastSave();
+            Assert.Equal((SaveType.LevelStart, "level_1"), (save.SaveType, save.CurrentLevel));
+        }
+
+        // Job 28: Escape opens the pause window (PauseState); Continue goes back to play; going to the main menu asks,
+        // and Yes loads the main menu.
+        [Fact]
+        public void PauseMenu_ContinuesAndGoesToTheMainMenu()
+        {
+            PlayLevel1();
+            Start.Commands.Execute("press Escape");
+            Assert.Equal(("PauseState", true), (Start.Commands.CurrentState(), Open("PPRHD_UI_PauseGameWindow")));
+            Start.Commands.Execute("call PauseWindow Continue");
+            Assert.Equal(("PlayState", false), (Start.Commands.CurrentState(), Open("PPRHD_UI_PauseGameWindow")));
+
+            Start.Commands.Execute("press Escape");
+            Start.Commands.Execute("call PauseWindow GoToMainMenu");
+            Assert.True(Open("DialogPopup"));
+            Start.Commands.Execute("click Yes");
+            Assert.True(Start.Commands.RunUntil(() => InState("MainMenuState"), 60f));
+            Assert.Equal("Main_Menu", SceneManager.GetActiveScene().name);
+        }
+
+        // Job 23: a fatal hit puts the game in DeadState with the game-over screen; its restart (confirmed) loads the
+        // level again.
+        [Fact]
+        public void PlayerDeath_OpensGameOverAndRestarts()
+        {
+            PlayLevel1();
+            Start.Commands.Execute("call Player Damage 1000");
+            Assert.True(Start.Commands.RunUntil(() => InState("DeadState") && Open("PPRHD_UI_GameOverScreen"), 10f));
+            Start.Commands.Execute("call GameOverScreen RestartLevel");
+            Start.Commands.Execute("click Yes");
+            Assert.True(Start.Commands.RunUntil(() => InState("LoadingState"), 1f));
+            Assert.True(Start.Commands.RunUntil(() => InState("ReadyToPlayState"), 60f));
+            Assert.Equal("level_1", SceneManager.GetActiveScene().name);
+            Assert.False(Open("PPRHD_UI_GameOverScreen"));
+        }
+
+        // Job 29: victory opens the level-end screen, writes the LevelEnd save and makes the next level available; its
+        // NextLevel loads it.
+        [Fact]
+        public void Victory_SavesUnlocksAndGoesToTheNextLevel()
+        {
+            IGameProfile profile = PlayLevel1().Resolve<IGameProfilesService>().Current;
+            Assert.DoesNotContain("level_2", profile.AvailableLevels);
+            Start.Commands.Execute("call Game Victory");
+            Assert.True(Start.Commands.RunUntil(() => InState("VictoryState") && Open("PPRHD_UI_LevelEndScreen"), 10f));
+            SavedGame save = profile.GetLastSave();
+            Assert.Equal((SaveType.LevelEnd, "level_1"), (save.SaveType, save.CurrentLevel));
+            Assert.Contains("level_2", profile.AvailableLevels);
+            WaitForWrites();
+            Assert.Contains("\"id\":" + save.Id, File.ReadAllText(Path.Combine(DataFolder, "Saves", "save1.json")));
+
+            Start.Commands.Execute("call LevelEndScreen NextLevel");
+            Assert.True(Start.Commands.RunUntil(() => InState("ReadyToPlayState"), 60f));
+            Assert.Equal("level_2", SceneManager.GetActiveScene().name);
+        }
+    }
+}
