@@ -104,5 +104,29 @@ namespace Tests
             Assert.True(Start.Commands.RunUntil(() => InState("ReadyToPlayState"), 60f));
             Assert.Equal("level_2", SceneManager.GetActiveScene().name);
         }
+    
+
+        // Job 21: with every weapon (the game's own cheat), number key 2 takes the shotgun and 1 the pistol back; a shot
+        // spends one pistol round from the inventory.
+        [Fact]
+        public void Weapons_NumberKeysSwitchAndFiringSpendsAmmo()
+        {
+            PlayLevel1();
+            Start.Commands.Execute("call PPRHD_info_player_start GiveAllWeapons");
+            var weapons = PPRHD_player_weapon_manager.Instance;
+            var inventory = Object.FindObjectOfType<PPRHD_player_inventory>();
+            Start.Commands.Execute("press 2");
+            Start.Commands.Execute("wait 1");
+            Assert.Equal(PPRHD_weapon_type.Shotgun, weapons.EquippedWeapon.myWeaponType);
+            Start.Commands.Execute("press 1");
+            Start.Commands.Execute("wait 1");
+            Assert.Equal(PPRHD_weapon_type.Pistol, weapons.EquippedWeapon.myWeaponType);
+            float ammo = inventory.GetResourceAmount(PPRHD_ResourceType.ammo_pistol);
+            Assert.True(ammo > 0);
+
+            Start.Commands.Execute("press FirePrimary");
+            Start.Commands.Execute("wait 1");
+            Assert.Equal(ammo - 1, inventory.GetResourceAmount(PPRHD_ResourceType.ammo_pistol));
+        }
     }
 }
