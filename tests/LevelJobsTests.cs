@@ -128,5 +128,30 @@ namespace Tests
             Start.Commands.Execute("wait 1");
             Assert.Equal(ammo - 1, inventory.GetResourceAmount(PPRHD_ResourceType.ammo_pistol));
         }
+    
+
+        // Job 25: pickups the game spawns fly to the player once their magnet starts: a coin adds a coin to the inventory,
+        // a damage buff applies its buff.
+        [Fact]
+        public void Pickups_MagnetToThePlayerAndApply()
+        {
+            PlayLevel1();
+            var player = PPRHD_player_locomotion_rb.Instance;
+            var inventory = Object.FindObjectOfType<PPRHD_player_inventory>();
+            float coins = inventory.GetResourceAmount(PPRHD_ResourceType.coins);
+            Vector3 near = player.transform.position + new Vector3(0, 0, 5);
+            PPRHD_ItemPickup coin = PPRHD_Game.Instance.SpawnPickup(PPRHD_ItemPickupType.coin, near);
+            PPRHD_ItemPickup buff = PPRHD_Game.Instance.SpawnPickup(PPRHD_ItemPickupType.buff_damage, near);
+            Engine.RunFor(0.2f);
+            Assert.Equal(coins, inventory.GetResourceAmount(PPRHD_ResourceType.coins));
+            Assert.False(Gameplay.PlayerBuffs.Of(player.gameObject).IsActive(Gameplay.PlayerBuffType.Damage));
+
+            coin.start_magnet();
+            buff.start_magnet();
+            Engine.RunFor(2f);
+            Assert.Equal(coins + 1, inventory.GetResourceAmount(PPRHD_ResourceType.coins));
+            Assert.True(Gameplay.PlayerBuffs.Of(player.gameObject).IsActive(Gameplay.PlayerBuffType.Damage));
+            Assert.True(Gameplay.PlayerBuffs.DamageMultiplier > 1f);
+        }
     }
 }
