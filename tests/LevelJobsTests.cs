@@ -153,5 +153,30 @@ namespace Tests
             Assert.True(Gameplay.PlayerBuffs.Of(player.gameObject).IsActive(Gameplay.PlayerBuffType.Damage));
             Assert.True(Gameplay.PlayerBuffs.DamageMultiplier > 1f);
         }
+    
+
+        // Job 26: the level's door opens and closes-and-locks (no longer usable); RunNextState advances the level's
+        // targets from the button (state 0) to the door (state 1).
+        [Fact]
+        public void DoorsAndLevelTargets_ChangeState()
+        {
+            PlayLevel1();
+            var door = Start.Wire.Find("Door").GetComponent<PPRHD_Door>();
+            Assert.Equal((false, true), (door.IsOpened, door.ShowUseButton));
+            Start.Commands.Execute("call Door DoorOpen");
+            Engine.RunFor(2f);
+            Assert.True(door.IsOpened);
+            Start.Commands.Execute("call Door DoorCloseAndLock");
+            Engine.RunFor(2f);
+            Assert.Equal((false, false, false), (door.IsOpened, door.Usable, door.ShowUseButton));
+
+            // The level start's own LevelStates (the one holding the level's targets) began with state 0, the button.
+            var states = Start.Wire.Find("PPRHD_info_player_start").GetComponent<Gameplay.LevelStates>();
+            Assert.Equal(0, states.CurrentStateIndex.Value);
+            Assert.Equal("Button", Assert.Single(states.StateTargets).Object.name);
+            Start.Commands.Execute("call PPRHD_info_player_start RunNextState");
+            Assert.Equal(1, states.CurrentStateIndex.Value);
+            Assert.Same(door.gameObject, Assert.Single(states.StateTargets).Object);
+        }
     }
 }
