@@ -178,5 +178,33 @@ namespace Tests
             Assert.Equal(1, states.CurrentStateIndex.Value);
             Assert.Same(door.gameObject, Assert.Single(states.StateTargets).Object);
         }
+    
+
+        // Job 24: the level's spawner spawns an enemy that runs a state; a fatal hit kills it, the spawner reports the
+        // death and the kill fills the combo meter.
+        [Fact]
+        public void Enemies_SpawnRunAStateAndDie()
+        {
+            PlayLevel1();
+            var spawner = Start.Wire.Find("Spawner").GetComponent<PPRHD_AI_Spawner>();
+            var combo = Object.FindObjectOfType<PPRHD_ComboMeter>();
+            var died = new List<AI.Agents.IAgent>();
+            spawner.OnEnemyDied.AddListener(died.Add);
+            Assert.Empty(spawner.SpawnedEnemies);
+            Start.Commands.Execute("call Spawner CustomSimpleForceSpawn");
+            Start.Commands.Execute("wait 1");
+            AI.Agents.IAgent enemy = Assert.Single(spawner.SpawnedEnemies);
+            AI.AIState state = ((AI.Agents.AIAgentBase)enemy).CurrentState.Value;
+            Assert.NotNull(state);
+            Assert.False(enemy.Health.IsDead);
+            Assert.Equal(0f, combo.CurrentAmountOfPoints);
+
+            enemy.Health.Damage(new PPRHD_Damage(100000f));
+            Start.Commands.Execute("wait 1");
+            Assert.True(enemy.Health.IsDead);
+            Assert.True(spawner.AllDead);
+            Assert.Equal(new[] { enemy }, died);
+            Assert.True(combo.CurrentAmountOfPoints > 0f);
+        }
     }
 }
