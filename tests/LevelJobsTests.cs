@@ -24,6 +24,7 @@ namespace Tests
         {
             DiContainer container = BootToMainMenu();
             beforeLoad?.Invoke(container);
+            // As the start: the main menu's loading screen fades out for 2 s before the menu takes a level load.
             Start.Commands.Execute("wait 2");
             Start.Commands.Execute("call GameGlobal LoadLevel level_1");
             Assert.True(Start.Commands.RunUntil(() => InState("ReadyToPlayState"), 60f));
@@ -104,7 +105,6 @@ namespace Tests
             Assert.True(Start.Commands.RunUntil(() => InState("ReadyToPlayState"), 60f));
             Assert.Equal("level_2", SceneManager.GetActiveScene().name);
         }
-    
 
         // Job 21: with every weapon (the game's own cheat), number key 2 takes the shotgun and 1 the pistol back; a shot
         // spends one pistol round from the inventory.
@@ -128,7 +128,6 @@ namespace Tests
             Start.Commands.Execute("wait 1");
             Assert.Equal(ammo - 1, inventory.GetResourceAmount(PPRHD_ResourceType.ammo_pistol));
         }
-    
 
         // Job 25: pickups the game spawns fly to the player once their magnet starts: a coin adds a coin to the inventory,
         // a damage buff applies its buff.
@@ -153,7 +152,6 @@ namespace Tests
             Assert.True(Gameplay.PlayerBuffs.Of(player.gameObject).IsActive(Gameplay.PlayerBuffType.Damage));
             Assert.True(Gameplay.PlayerBuffs.DamageMultiplier > 1f);
         }
-    
 
         // Job 26: the level's door opens and closes-and-locks (no longer usable); RunNextState advances the level's
         // targets from the button (state 0) to the door (state 1).
@@ -178,7 +176,6 @@ namespace Tests
             Assert.Equal(1, states.CurrentStateIndex.Value);
             Assert.Same(door.gameObject, Assert.Single(states.StateTargets).Object);
         }
-    
 
         // Job 24: the level's spawner spawns an enemy that runs a state; a fatal hit kills it, the spawner reports the
         // death and the kill fills the combo meter.
