@@ -24,7 +24,7 @@ namespace Tests
         {
             DiContainer container = BootToMainMenu();
             beforeLoad?.Invoke(container);
-            // As the start: the main menu's loading screen fades out for 2 s before the menu takes a level load.
+            // The start also waits 2 s here (the loading screen's fade); a load called at once stays in LoadingState.
             Start.Commands.Execute("wait 2");
             Start.Commands.Execute("call GameGlobal LoadLevel level_1");
             Assert.True(Start.Commands.RunUntil(() => InState("ReadyToPlayState"), 60f));
