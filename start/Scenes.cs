@@ -667,10 +667,10 @@ namespace Start
         }
 
         // Whatever the components under the root inject from the scene (a game MonoBehaviour type) gets an object
-        // there too, until nothing is missing.
-        private static void Complete(GameObject root)
+        // there too, until nothing is missing; the types given as elsewhere are held by another object of the scene.
+        private static void Complete(GameObject root, params Type[] elsewhere)
         {
-            var failed = new HashSet<Type>();
+            var failed = new HashSet<Type>(elsewhere.Where(t => t != null));
             for (int pass = 0; pass < 10; pass++)
             {
                 var present = new HashSet<Type>(root.GetComponentsInChildren<MonoBehaviour>(true).Select(c => c.GetType()));
@@ -778,7 +778,8 @@ namespace Start
                 }
 
                 made.ForEach(c => Wire.Fill(c));
-                Complete(requirements);
+                // The level start holds the level's LevelStates (its LevelInstaller binds it), not the requirements.
+                Complete(requirements, Wire.T("Gameplay.LevelStates"));
                 RequirementsValues(requirements);
                 foreach (MonoBehaviour mode in requirements.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().FullName == "Survival.SurvivalMode"))
                 {
