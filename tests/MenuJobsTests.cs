@@ -1,0 +1,81 @@
+// Jobs of the menus, controls, characters, Steam, story, map and the developer tools, driven from the main menu.
+using System.Linq;
+using Controls;
+using Progress;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Tests
+{
+    public class MenuJobsTests : GameTest
+    {
+        // Job 6: the statistics and credits buttons open their popups; after the game is finished the main menu opens
+        // the thanks-for-playing popup once, remembering in the profile that it was shown.
+        [Fact]
+        public void InfoPopups_OpenFromTheMenu_ThanksOnceAfterTheFinish()
+        {
+            IGameProfile profile = BootToMainMenu().Resolve<IGameProfilesService>().Current;
+            Start.Commands.Execute("click statisticsBtn");
+            Start.Commands.Execute("wait 1");
+            Assert.Contains("StatisticsPopup", Start.Commands.OpenWindows());
+            Start.Commands.Execute("click creditsBtn");
+            Start.Commands.Execute("wait 1");
+            Assert.Contains("CreditsPopup", Start.Commands.OpenWindows());
+            Assert.DoesNotContain("ThanksForPlayingPopup", Start.Commands.OpenWindows());
+
+            profile.Flags.SetJustFinished(true);
+            profile.Save();
+            Start.Commands.Quit();
+            Engine.Reset();
+            profile = BootToMainMenu().Resolve<IGameProfilesService>().Current;
+            Assert.Contains("ThanksForPlayingPopup", Start.Commands.OpenWindows());
+            Assert.True(profile.Flags.Has("thank_you_popup_shown"));
+
+            Start.Commands.Quit();
+            Engine.Reset();
+            BootToMainMenu();
+            Assert.DoesNotContain("ThanksForPlayingPopup", Start.Commands.OpenWindows());
+        }
+
+        // Job 9: remapping Jump to K changes the keyboard map and is saved with the user data, which the next start loads:
+        // in play the glyph shows K; resetting the key puts Space back.
+        [Fact]
+        public void Remap_ChangesTheKeyUntilReset_AndSurvivesARestart()
+        {
+            var mapper = BootToMainMenu().Resolve<IGameInputMapper>();
+            Assert.Equal("Space", mapper.GetMapFor(GameKey.Jump, GameInputSource.KeyboardAndMouse).ElementStr);
+            bool done = false;
+            mapper.Remap(GameKey.Jump, GameInputSource.KeyboardAndMouse, () => done = true);
+            Start.Commands.Execute("press K");
+            Start.Commands.Execute("wait 2f");
+            Assert.True(done);
+            Assert.Equal("K", mapper.GetMapFor(GameKey.Jump, GameInputSource.KeyboardAndMouse).ElementStr);
+            Assert.False(mapper.IsKeyDefault(GameKey.Jump, GameInputSource.KeyboardAndMouse));
+
+            Start.Commands.Quit();
+            Engine.Reset();
+            DiContainer container = NewGameToPlay();
+            mapper = container.Resolve<IGameInputMapper>();
+            var glyphs = container.Resolve<Controls.UI.IGlyphProvider>();
+            Assert.Equal("K", glyphs.GetGlyphTag(GameKey.Jump));
+            mapper.ResetKey(GameKey.Jump, GameInputSource.KeyboardAndMouse);
+            Assert.Equal("Space", glyphs.GetGlyphTag(GameKey.Jump));
+            Assert.True(mapper.IsKeyDefault(GameKey.Jump, GameInputSource.KeyboardAndMouse));
+        }
+
+        // New game on Normal with the first character, through the menu, to PlayState (as BootTests does).
+        private DiContainer NewGameToPlay()
+        {
+            DiContainer container = BootToMainMenu();
+            foreach (string line in new[] { "call PPRHD_MainMenu OnNewGamePressed", "wait 1", "click Normal", "click selectButton", "wait 1", "click startButton" })
+                Start.Commands.Execute(line);
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
+            Start.Commands.Execute("wait 1");
+            Start.Commands.Execute("hold Return");
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 10f));
+            Start.Commands.Execute("release Return");
+            return container;
+        }
+    }
+}
