@@ -64,6 +64,38 @@ namespace Tests
             Assert.True(mapper.IsKeyDefault(GameKey.Jump, GameInputSource.KeyboardAndMouse));
         }
 
+        // Job 10: a locked character can't be started; unlocked through the profile it is saved, and after a restart the
+        // selection popup names it and starts the new game with it.
+        [Fact]
+        public void UnlockedCharacter_IsSavedAndSelectable()
+        {
+            IGameProfile profile = BootToMainMenu().Resolve<IGameProfilesService>().Current;
+            Characters.UI.CharacterGridView cell = OpenCharacterSelection().First(c => !c.Character.IsUnlocked);
+            Characters.CharacterType type = cell.Character.Type;
+            cell.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.NotEqual("Start", GameObject.Find("startButtonText").GetComponent<TMPro.TextMeshProUGUI>().text);
+
+            profile.UnlockCharacter(type);
+            Start.Commands.Quit();
+            Engine.Reset();
+            BootToMainMenu();
+            cell = OpenCharacterSelection().Single(c => c.Character.Type == type);
+            Assert.NotEqual("???", cell.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            cell.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.Equal("Start", GameObject.Find("startButtonText").GetComponent<TMPro.TextMeshProUGUI>().text);
+            Start.Commands.Execute("click startButton");
+            Start.Commands.Execute("wait 1");
+            Assert.Equal(type, Characters.Character.Current.Type);
+        }
+
+        private static Characters.UI.CharacterGridView[] OpenCharacterSelection()
+        {
+            foreach (string line in new[] { "call PPRHD_MainMenu OnNewGamePressed", "wait 1", "click Normal", "click selectButton", "wait 1" })
+                Start.Commands.Execute(line);
+            Assert.Contains("CharacterSelectionPopup", Start.Commands.OpenWindows());
+            return Object.FindObjectsOfType<Characters.UI.CharacterGridView>();
+        }
+
         // New game on Normal with the first character, through the menu, to PlayState (as BootTests does).
         private DiContainer NewGameToPlay()
         {
