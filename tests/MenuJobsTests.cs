@@ -88,6 +88,22 @@ namespace Tests
             Assert.Equal(type, Characters.Character.Current.Type);
         }
 
+        // Job 16: without a Steam client the game boots to the menu with Steam not connected: the supporter pack finds its
+        // DLC not owned (leg skins stay locked), leaderboards answer empty, and nothing throws.
+        [Fact]
+        public void Steam_Absent_BootsWithoutDlcOrErrors()
+        {
+            DiContainer container = BootToMainMenu();
+            ISteam steam = container.Resolve<ISteam>();
+            Assert.False(steam.IsConnected.Value);
+            Assert.False(steam.IsDlcInstalled(0));
+            Assert.False(container.Resolve<Features.IFeaturesAvailabilityService>().IsAvailable(Features.FeatureType.LegSkins));
+            steam.SubmitLevelTime("level_1", 60f);
+            Assert.Empty(steam.GetLevelTimeFriends("level_1").GetAwaiter().GetResult());
+            Assert.DoesNotContain("Log: Steam initialized!", Logged);
+            Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
+        }
+
         private static Characters.UI.CharacterGridView[] OpenCharacterSelection()
         {
             foreach (string line in new[] { "call PPRHD_MainMenu OnNewGamePressed", "wait 1", "click Normal", "click selectButton", "wait 1" })
