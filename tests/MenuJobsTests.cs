@@ -104,6 +104,32 @@ namespace Tests
             Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
         }
 
+        // Job 30: reading a letter in play opens the reading window in ReadingState with the letter's text; Continue closes
+        // it and play goes on.
+        [Fact]
+        public void Letter_OpensTheReadingWindowUntilContinue()
+        {
+            NewGameToPlay();
+            Start.Commands.Execute("wait 1");
+            // A letter placed in the level: a filled prefab made by the level's container, as the scene's objects are.
+            var prefab = (PPRHD_Letter)Start.Wire.Prefab("PPRHD_Letter");
+            prefab.FastText = "A note from the author.";
+            prefab.PressableObject = null;
+            var letter = Object.FindObjectOfType<SceneContext>().Container.InstantiatePrefabForComponent<PPRHD_Letter>(prefab);
+            Start.Commands.Execute("wait 2f");
+            letter.ButtonAction();
+            Start.Commands.Execute("wait 2f");
+            Assert.Equal("ReadingState", Start.Commands.CurrentState());
+            Assert.Contains("PPRHD_UI_Reading", Start.Commands.OpenWindows());
+            Assert.Equal("A note from the author.", Object.FindObjectOfType<PPRHD_UI_Reading>().GetComponentInChildren<TMPro.TMP_Text>().text);
+
+            Start.Commands.Execute("press Return");
+            Start.Commands.Execute("wait 2f");
+            Assert.Equal("PlayState", Start.Commands.CurrentState());
+            Assert.DoesNotContain("PPRHD_UI_Reading", Start.Commands.OpenWindows());
+            Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
+        }
+
         private static Characters.UI.CharacterGridView[] OpenCharacterSelection()
         {
             foreach (string line in new[] { "call PPRHD_MainMenu OnNewGamePressed", "wait 1", "click Normal", "click selectButton", "wait 1" })
