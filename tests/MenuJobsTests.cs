@@ -130,6 +130,30 @@ namespace Tests
             Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
         }
 
+        // Job 31: in play, with the map ability picked up, the map key opens the map; zoom keys change its zoom within its range; the key again closes it.
+        [Fact]
+        public void MapKey_OpensTheMap_ZoomKeysZoom()
+        {
+            NewGameToPlay();
+            Start.Commands.Execute("wait 1");
+            var map = Object.FindObjectOfType<MapManager>();
+            Assert.False(map.IsMapOpened.Value);
+            // The map is an ability the player picks up.
+            Object.FindObjectOfType<PPRHD_player_ability_manager>().Get(AbilityType.Map).UnlockLockAbility(true);
+            Start.Commands.Execute("press M");
+            Start.Commands.Execute("wait 2f");
+            Assert.True(map.IsMapOpened.Value);
+            float zoom = map.ZoomLevel;
+            Start.Commands.Execute("press ZoomOut");
+            Assert.Equal(zoom - 1f, map.ZoomLevel);
+            Start.Commands.Execute("press ZoomIn");
+            Start.Commands.Execute("press ZoomIn");
+            Assert.Equal(zoom, map.ZoomLevel);
+            Start.Commands.Execute("press M");
+            Start.Commands.Execute("wait 1");
+            Assert.False(map.IsMapOpened.Value);
+        }
+
         private static Characters.UI.CharacterGridView[] OpenCharacterSelection()
         {
             foreach (string line in new[] { "call PPRHD_MainMenu OnNewGamePressed", "wait 1", "click Normal", "click selectButton", "wait 1" })
