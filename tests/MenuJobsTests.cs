@@ -154,6 +154,27 @@ namespace Tests
             Assert.False(map.IsMapOpened.Value);
         }
 
+        // Job 37: F1 does nothing until the pause window switches debug mode on; then it opens the cheats window (the
+        // IMGUI manager frees the cursor and stops the camera) and its all-weapons cheat gives the weapons.
+        [Fact]
+        public void DebugMode_F1OpensTheCheats_WhichGiveAllWeapons()
+        {
+            DiContainer container = NewGameToPlay();
+            Start.Commands.Execute("wait 1");
+            var input = container.Resolve<IInput>();
+            Start.Commands.Execute("press F1");
+            Assert.True(input.CameraEnabled);
+
+            Start.Commands.Execute("call PauseWindow SwitchDebug true");
+            Start.Commands.Execute("press F1");
+            Assert.False(input.CameraEnabled);
+            Assert.False(PPRHD_player_weapon_manager.Instance.HasWeapon(PPRHD_weapon_type.RocketLauncher));
+            Start.Commands.Execute("call Cheats GiveAllWeapons");
+            Assert.True(PPRHD_player_weapon_manager.Instance.HasWeapon(PPRHD_weapon_type.RocketLauncher));
+            Start.Commands.Execute("press F1");
+            Assert.True(input.CameraEnabled);
+        }
+
         private static Characters.UI.CharacterGridView[] OpenCharacterSelection()
         {
             foreach (string line in new[] { "call PPRHD_MainMenu OnNewGamePressed", "wait 1", "click Normal", "click selectButton", "wait 1" })
