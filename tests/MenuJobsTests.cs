@@ -175,6 +175,33 @@ namespace Tests
             Assert.True(input.CameraEnabled);
         }
 
+        // Job 38: in a level the autosplit data reports play in level 1; a double Backspace opens the developer options
+        // only in debug mode (autosplit: pause), and a Backspace closes them (autosplit: play).
+        [Fact]
+        public void DevOptions_OpenOnDoubleBackspaceInDebugMode_AutosplitReportsPlay()
+        {
+            NewGameToPlay();
+            Start.Commands.Execute("wait 1");
+            Assert.Equal(AutosplitData.State.Play, AutosplitData.state);
+            Assert.Equal(1, AutosplitData.levelID);
+            Start.Commands.Execute("press Backspace");
+            Start.Commands.Execute("press Backspace");
+            Assert.DoesNotContain("DevOptionsPopup", Start.Commands.OpenWindows());
+
+            Start.Commands.Execute("call PauseWindow SwitchDebug true");
+            Start.Commands.Execute("press Backspace");
+            Start.Commands.Execute("press Backspace");
+            Start.Commands.Execute("wait 2f");
+            Assert.Contains("DevOptionsPopup", Start.Commands.OpenWindows());
+            Assert.Equal(AutosplitData.State.Pause, AutosplitData.state);
+            // A third press within half a second would count as another double press.
+            Start.Commands.Execute("wait 1");
+            Start.Commands.Execute("press Backspace");
+            Start.Commands.Execute("wait 2f");
+            Assert.DoesNotContain("DevOptionsPopup", Start.Commands.OpenWindows());
+            Assert.Equal(AutosplitData.State.Play, AutosplitData.state);
+        }
+
         private static Characters.UI.CharacterGridView[] OpenCharacterSelection()
         {
             foreach (string line in new[] { "call PPRHD_MainMenu OnNewGamePressed", "wait 1", "click Normal", "click selectButton", "wait 1" })
