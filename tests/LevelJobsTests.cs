@@ -1,0 +1,207 @@
+// Jobs of playing a level (section C of the jobs list): the start boots to the main menu, a level is loaded as the debug
+// menu does, then the game is driven with the start's commands.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Progress;
+using StateMachine;
+using UniRx;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Zenject;
+
+namespace Tests
+{
+    public class LevelJobsTests : GameTest
+    {
+        private static bool InState(string state) => Start.Commands.CurrentState() == state;
+
+        private static bool Open(string window) => Start.Commands.OpenWindows().Contains(window);
+
+        // Loads level_1 from the main menu and plays past the loading screen; the player's Start has run.
+        private DiContainer PlayLevel1(System.Action<DiContainer> beforeLoad = null)
+        {
+            DiContainer container = BootToMainMenu();
+            beforeLoad?.Invoke(container);
+            // The start also waits 2 s here (the loading screen's fade); a load called at once stays in LoadingState.
+            Start.Commands.Execute("wait 2");
+            Start.Commands.Execute("call GameGlobal LoadLevel level_1");
+            Assert.True(Start.Commands.RunUntil(() => InState("ReadyToPlayState"), 60f));
+            Start.Commands.Execute("wait 1");
+            Start.Commands.Execute("hold Return");
+            Assert.True(Start.Commands.RunUntil(() => InState("PlayState"), 10f));
+            Start.Commands.Execute("release Return");
+            Start.Commands.Execute("wait 1");
+            return container;
+        }
+
+        // Job 19: loading a level goes through the level's initialization to ready-to-play and, past the loading screen,
+        // to play; the level-start save is made.
+        [Fact]
+        public void LevelStart_InitializesThenPlaysAndSaves()
+        {
+            var states = new List<string>();
+            DiContainer container = PlayLevel1(c => c.Resolve<IGameStateMachine>().CurrentState.Skip(1).Subscribe(s => states.Add(s.GetType().Name)));
+            Start.Commands.Execute("wait 1");
+
+            Assert.Equal(new[] { "LoadingState", "LevelInitializationState", "ReadyToPlayState", "PlayState" }, states);
+            Assert.Equal("level_1", SceneManager.GetActiveScene().name);
+            SavedGame save = container.Resolve<IGameProfilesService>().Current.GetLastSave();
+            Assert.Equal((SaveType.LevelStart, "level_1"), (save.SaveType, save.CurrentLevel));
+        }
+
+        // Job 28: Escape opens the pause window (PauseState); Continue goes back to play; going to the main menu asks,
+        // and Yes loads the main menu.
+        [Fact]
+        public void PauseMenu_ContinuesAndGoesToTheMainMenu()
+        {
+            PlayLevel1();
+            Start.Commands.Execute("press Escape");
+            Assert.Equal(("PauseState", true), (Start.Commands.CurrentState(), Open("PPRHD_UI_PauseGameWindow")));
+            Start.Commands.Execute("call PauseWindow Continue");
+            Assert.Equal(("PlayState", false), (Start.Commands.CurrentState(), Open("PPRHD_UI_PauseGameWindow")));
+
+            Start.Commands.Execute("press Escape");
+            Start.Commands.Execute("call PauseWindow GoToMainMenu");
+            Assert.True(Open("DialogPopup"));
+            Start.Commands.Execute("click Yes");
+            Assert.True(Start.Commands.RunUntil(() => InState("MainMenuState"), 60f));
+            Assert.Equal("Main_Menu", SceneManager.GetActiveScene().name);
+        }
+
+        // Job 23: a fatal hit puts the game in DeadState with the game-over screen; its restart (confirmed) loads the
+        // level again.
+        [Fact]
+        public void PlayerDeath_OpensGameOverAndRestarts()
+        {
+            PlayLevel1();
+            Start.Commands.Execute("call Player Damage 1000");
+            Assert.True(Start.Commands.RunUntil(() => InState("DeadState") && Open("PPRHD_UI_GameOverScreen"), 10f));
+            Start.Commands.Execute("call GameOverScreen RestartLevel");
+            Start.Commands.Execute("click Yes");
+            Assert.True(Start.Commands.RunUntil(() => InState("LoadingState"), 1f));
+            Assert.True(Start.Commands.RunUntil(() => InState("ReadyToPlayState"), 60f));
+            Assert.Equal("level_1", SceneManager.GetActiveScene().name);
+            Assert.False(Open("PPRHD_UI_GameOverScreen"));
+        }
+
+        // Job 29: victory opens the level-end screen, writes the LevelEnd save and makes the next level available; its
+        // NextLevel loads it.
+        [Fact]
+        public void Victory_SavesUnlocksAndGoesToTheNextLevel()
+        {
+            IGameProfile profile = PlayLevel1().Resolve<IGameProfilesService>().Current;
+            Assert.DoesNotContain("level_2", profile.AvailableLevels);
+            Start.Commands.Execute("call Game Victory");
+            Assert.True(Start.Commands.RunUntil(() => InState("VictoryState") && Open("PPRHD_UI_LevelEndScreen"), 10f));
+            SavedGame save = profile.GetLastSave();
+            Assert.Equal((SaveType.LevelEnd, "level_1"), (save.SaveType, save.CurrentLevel));
+            Assert.Contains("level_2", profile.AvailableLevels);
+            WaitForWrites();
+            Assert.Contains("\"id\":" + save.Id, File.ReadAllText(Path.Combine(DataFolder, "Saves", "save1.json")));
+
+            Start.Commands.Execute("call LevelEndScreen NextLevel");
+            Assert.True(Start.Commands.RunUntil(() => InState("ReadyToPlayState"), 60f));
+            Assert.Equal("level_2", SceneManager.GetActiveScene().name);
+        }
+
+        // Job 21: with every weapon (the game's own cheat), number key 2 takes the shotgun and 1 the pistol back; a shot
+        // spends one pistol round from the inventory.
+        [Fact]
+        public void Weapons_NumberKeysSwitchAndFiringSpendsAmmo()
+        {
+            PlayLevel1();
+            Start.Commands.Execute("call PPRHD_info_player_start GiveAllWeapons");
+            var weapons = PPRHD_player_weapon_manager.Instance;
+            var inventory = Object.FindObjectOfType<PPRHD_player_inventory>();
+            Start.Commands.Execute("press 2");
+            Start.Commands.Execute("wait 1");
+            Assert.Equal(PPRHD_weapon_type.Shotgun, weapons.EquippedWeapon.myWeaponType);
+            Start.Commands.Execute("press 1");
+            Start.Commands.Execute("wait 1");
+            Assert.Equal(PPRHD_weapon_type.Pistol, weapons.EquippedWeapon.myWeaponType);
+            float ammo = inventory.GetResourceAmount(PPRHD_ResourceType.ammo_pistol);
+            Assert.True(ammo > 0);
+
+            Start.Commands.Execute("press FirePrimary");
+            Start.Commands.Execute("wait 1");
+            Assert.Equal(ammo - 1, inventory.GetResourceAmount(PPRHD_ResourceType.ammo_pistol));
+        }
+
+        // Job 25: pickups the game spawns fly to the player once their magnet starts: a coin adds a coin to the inventory,
+        // a damage buff applies its buff.
+        [Fact]
+        public void Pickups_MagnetToThePlayerAndApply()
+        {
+            PlayLevel1();
+            var player = PPRHD_player_locomotion_rb.Instance;
+            var inventory = Object.FindObjectOfType<PPRHD_player_inventory>();
+            float coins = inventory.GetResourceAmount(PPRHD_ResourceType.coins);
+            Vector3 near = player.transform.position + new Vector3(0, 0, 5);
+            PPRHD_ItemPickup coin = PPRHD_Game.Instance.SpawnPickup(PPRHD_ItemPickupType.coin, near);
+            PPRHD_ItemPickup buff = PPRHD_Game.Instance.SpawnPickup(PPRHD_ItemPickupType.buff_damage, near);
+            Engine.RunFor(0.2f);
+            Assert.Equal(coins, inventory.GetResourceAmount(PPRHD_ResourceType.coins));
+            Assert.False(Gameplay.PlayerBuffs.Of(player.gameObject).IsActive(Gameplay.PlayerBuffType.Damage));
+
+            coin.start_magnet();
+            buff.start_magnet();
+            Engine.RunFor(2f);
+            Assert.Equal(coins + 1, inventory.GetResourceAmount(PPRHD_ResourceType.coins));
+            Assert.True(Gameplay.PlayerBuffs.Of(player.gameObject).IsActive(Gameplay.PlayerBuffType.Damage));
+            Assert.True(Gameplay.PlayerBuffs.DamageMultiplier > 1f);
+        }
+
+        // Job 26: the level's door opens and closes-and-locks (no longer usable); RunNextState advances the level's
+        // targets from the button (state 0) to the door (state 1).
+        [Fact]
+        public void DoorsAndLevelTargets_ChangeState()
+        {
+            PlayLevel1();
+            var door = Start.Wire.Find("Door").GetComponent<PPRHD_Door>();
+            Assert.Equal((false, true), (door.IsOpened, door.ShowUseButton));
+            Start.Commands.Execute("call Door DoorOpen");
+            Engine.RunFor(2f);
+            Assert.True(door.IsOpened);
+            Start.Commands.Execute("call Door DoorCloseAndLock");
+            Engine.RunFor(2f);
+            Assert.Equal((false, false, false), (door.IsOpened, door.Usable, door.ShowUseButton));
+
+            // The level start's own LevelStates (the one holding the level's targets) began with state 0, the button.
+            var states = Start.Wire.Find("PPRHD_info_player_start").GetComponent<Gameplay.LevelStates>();
+            Assert.Equal(0, states.CurrentStateIndex.Value);
+            Assert.Equal("Button", Assert.Single(states.StateTargets).Object.name);
+            Start.Commands.Execute("call PPRHD_info_player_start RunNextState");
+            Assert.Equal(1, states.CurrentStateIndex.Value);
+            Assert.Same(door.gameObject, Assert.Single(states.StateTargets).Object);
+        }
+
+        // Job 24: the level's spawner spawns an enemy that runs a state; a fatal hit kills it, the spawner reports the
+        // death and the kill fills the combo meter.
+        [Fact]
+        public void Enemies_SpawnRunAStateAndDie()
+        {
+            PlayLevel1();
+            var spawner = Start.Wire.Find("Spawner").GetComponent<PPRHD_AI_Spawner>();
+            var combo = Object.FindObjectOfType<PPRHD_ComboMeter>();
+            var died = new List<AI.Agents.IAgent>();
+            spawner.OnEnemyDied.AddListener(died.Add);
+            Assert.Empty(spawner.SpawnedEnemies);
+            Start.Commands.Execute("call Spawner CustomSimpleForceSpawn");
+            Start.Commands.Execute("wait 1");
+            AI.Agents.IAgent enemy = Assert.Single(spawner.SpawnedEnemies);
+            AI.AIState state = ((AI.Agents.AIAgentBase)enemy).CurrentState.Value;
+            Assert.NotNull(state);
+            Assert.False(enemy.Health.IsDead);
+            Assert.Equal(0f, combo.CurrentAmountOfPoints);
+
+            enemy.Health.Damage(new PPRHD_Damage(100000f));
+            Start.Commands.Execute("wait 1");
+            Assert.True(enemy.Health.IsDead);
+            Assert.True(spawner.AllDead);
+            Assert.Equal(new[] { enemy }, died);
+            Assert.True(combo.CurrentAmountOfPoints > 0f);
+        }
+    }
+}
