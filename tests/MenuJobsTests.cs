@@ -1,0 +1,227 @@
+// Jobs of the menus, controls, characters, Steam, story, map and the developer tools, driven from the main menu.
+using System.Linq;
+using Controls;
+using Progress;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Tests
+{
+    public class MenuJobsTests : GameTest
+    {
+        // Job 6: the statistics and credits buttons open their popups; after the game is finished the main menu opens
+        // the thanks-for-playing popup once, remembering in the profile that it was shown.
+        [Fact]
+        public void InfoPopups_OpenFromTheMenu_ThanksOnceAfterTheFinish()
+        {
+            IGameProfile profile = BootToMainMenu().Resolve<IGameProfilesService>().Current;
+            Start.Commands.Execute("click statisticsBtn");
+            Start.Commands.Execute("wait 1");
+            Assert.Contains("StatisticsPopup", Start.Commands.OpenWindows());
+            Start.Commands.Execute("click creditsBtn");
+            Start.Commands.Execute("wait 1");
+            Assert.Contains("CreditsPopup", Start.Commands.OpenWindows());
+            Assert.DoesNotContain("ThanksForPlayingPopup", Start.Commands.OpenWindows());
+
+            profile.Flags.SetJustFinished(true);
+            profile.Save();
+            Start.Commands.Quit();
+            Engine.Reset();
+            profile = BootToMainMenu().Resolve<IGameProfilesService>().Current;
+            Assert.Contains("ThanksForPlayingPopup", Start.Commands.OpenWindows());
+            Assert.True(profile.Flags.Has("thank_you_popup_shown"));
+
+            Start.Commands.Quit();
+            Engine.Reset();
+            BootToMainMenu();
+            Assert.DoesNotContain("ThanksForPlayingPopup", Start.Commands.OpenWindows());
+        }
+
+        // Job 9: remapping Jump to K changes the keyboard map and is saved with the user data, which the next start loads:
+        // in play the glyph shows K; resetting the key puts Space back.
+        [Fact]
+        public void Remap_ChangesTheKeyUntilReset_AndSurvivesARestart()
+        {
+            var mapper = BootToMainMenu().Resolve<IGameInputMapper>();
+            Assert.Equal("Space", mapper.GetMapFor(GameKey.Jump, GameInputSource.KeyboardAndMouse).ElementStr);
+            bool done = false;
+            mapper.Remap(GameKey.Jump, GameInputSource.KeyboardAndMouse, () => done = true);
+            Start.Commands.Execute("press K");
+            Start.Commands.Execute("wait 2f");
+            Assert.True(done);
+            Assert.Equal("K", mapper.GetMapFor(GameKey.Jump, GameInputSource.KeyboardAndMouse).ElementStr);
+            Assert.False(mapper.IsKeyDefault(GameKey.Jump, GameInputSource.KeyboardAndMouse));
+
+            Start.Commands.Quit();
+            Engine.Reset();
+            DiContainer container = NewGameToPlay();
+            mapper = container.Resolve<IGameInputMapper>();
+            var glyphs = container.Resolve<Controls.UI.IGlyphProvider>();
+            Assert.Equal("K", glyphs.GetGlyphTag(GameKey.Jump));
+            mapper.ResetKey(GameKey.Jump, GameInputSource.KeyboardAndMouse);
+            Assert.Equal("Space", glyphs.GetGlyphTag(GameKey.Jump));
+            Assert.True(mapper.IsKeyDefault(GameKey.Jump, GameInputSource.KeyboardAndMouse));
+        }
+
+        // Job 10: a locked character can't be started; unlocked through the profile it is saved, and after a restart the
+        // selection popup names it and starts the new game with it.
+        [Fact]
+        public void UnlockedCharacter_IsSavedAndSelectable()
+        {
+            IGameProfile profile = BootToMainMenu().Resolve<IGameProfilesService>().Current;
+            Characters.UI.CharacterGridView cell = OpenCharacterSelection().First(c => !c.Character.IsUnlocked);
+            Characters.CharacterType type = cell.Character.Type;
+            cell.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.NotEqual("Start", GameObject.Find("startButtonText").GetComponent<TMPro.TextMeshProUGUI>().text);
+
+            profile.UnlockCharacter(type);
+            Start.Commands.Quit();
+            Engine.Reset();
+            BootToMainMenu();
+            cell = OpenCharacterSelection().Single(c => c.Character.Type == type);
+            Assert.NotEqual("???", cell.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            cell.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.Equal("Start", GameObject.Find("startButtonText").GetComponent<TMPro.TextMeshProUGUI>().text);
+            Start.Commands.Execute("click startButton");
+            Start.Commands.Execute("wait 1");
+            Assert.Equal(type, Characters.Character.Current.Type);
+        }
+
+        // Job 16: without a Steam client the game boots to the menu with Steam not connected: the supporter pack finds its
+        // DLC not owned (leg skins stay locked), leaderboards answer empty, and nothing throws.
+        [Fact]
+        public void Steam_Absent_BootsWithoutDlcOrErrors()
+        {
+            DiContainer container = BootToMainMenu();
+            ISteam steam = container.Resolve<ISteam>();
+            Assert.False(steam.IsConnected.Value);
+            Assert.False(steam.IsDlcInstalled(0));
+            Assert.False(container.Resolve<Features.IFeaturesAvailabilityService>().IsAvailable(Features.FeatureType.LegSkins));
+            steam.SubmitLevelTime("level_1", 60f);
+            Assert.Empty(steam.GetLevelTimeFriends("level_1").GetAwaiter().GetResult());
+            Assert.DoesNotContain("Log: Steam initialized!", Logged);
+            Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
+        }
+
+        // Job 30: reading a letter in play opens the reading window in ReadingState with the letter's text; Continue closes
+        // it and play goes on.
+        [Fact]
+        public void Letter_OpensTheReadingWindowUntilContinue()
+        {
+            NewGameToPlay();
+            Start.Commands.Execute("wait 1");
+            // A letter placed in the level: a filled prefab made by the level's container, as the scene's objects are.
+            var prefab = (PPRHD_Letter)Start.Wire.Prefab("PPRHD_Letter");
+            prefab.FastText = "A note from the author.";
+            prefab.PressableObject = null;
+            var letter = Object.FindObjectOfType<SceneContext>().Container.InstantiatePrefabForComponent<PPRHD_Letter>(prefab);
+            Start.Commands.Execute("wait 2f");
+            letter.ButtonAction();
+            Start.Commands.Execute("wait 2f");
+            Assert.Equal("ReadingState", Start.Commands.CurrentState());
+            Assert.Contains("PPRHD_UI_Reading", Start.Commands.OpenWindows());
+            Assert.Equal("A note from the author.", Object.FindObjectOfType<PPRHD_UI_Reading>().GetComponentInChildren<TMPro.TMP_Text>().text);
+
+            Start.Commands.Execute("press Return");
+            Start.Commands.Execute("wait 2f");
+            Assert.Equal("PlayState", Start.Commands.CurrentState());
+            Assert.DoesNotContain("PPRHD_UI_Reading", Start.Commands.OpenWindows());
+            Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
+        }
+
+        // Job 31: in play, with the map ability picked up, the map key opens the map; zoom keys change its zoom within its range; the key again closes it.
+        [Fact]
+        public void MapKey_OpensTheMap_ZoomKeysZoom()
+        {
+            NewGameToPlay();
+            Start.Commands.Execute("wait 1");
+            var map = Object.FindObjectOfType<MapManager>();
+            Assert.False(map.IsMapOpened.Value);
+            // The map is an ability the player picks up.
+            Object.FindObjectOfType<PPRHD_player_ability_manager>().Get(AbilityType.Map).UnlockLockAbility(true);
+            Start.Commands.Execute("press M");
+            Start.Commands.Execute("wait 2f");
+            Assert.True(map.IsMapOpened.Value);
+            float zoom = map.ZoomLevel;
+            Start.Commands.Execute("press ZoomOut");
+            Assert.Equal(zoom - 1f, map.ZoomLevel);
+            Start.Commands.Execute("press ZoomIn");
+            Start.Commands.Execute("press ZoomIn");
+            Assert.Equal(zoom, map.ZoomLevel);
+            Start.Commands.Execute("press M");
+            Start.Commands.Execute("wait 1");
+            Assert.False(map.IsMapOpened.Value);
+        }
+
+        // Job 37: F1 does nothing until the pause window switches debug mode on; then it opens the cheats window (the
+        // IMGUI manager frees the cursor and stops the camera) and its all-weapons cheat gives the weapons.
+        [Fact]
+        public void DebugMode_F1OpensTheCheats_WhichGiveAllWeapons()
+        {
+            DiContainer container = NewGameToPlay();
+            Start.Commands.Execute("wait 1");
+            var input = container.Resolve<IInput>();
+            Start.Commands.Execute("press F1");
+            Assert.True(input.CameraEnabled);
+
+            Start.Commands.Execute("call PauseWindow SwitchDebug true");
+            Start.Commands.Execute("press F1");
+            Assert.False(input.CameraEnabled);
+            Assert.False(PPRHD_player_weapon_manager.Instance.HasWeapon(PPRHD_weapon_type.RocketLauncher));
+            Start.Commands.Execute("call Cheats GiveAllWeapons");
+            Assert.True(PPRHD_player_weapon_manager.Instance.HasWeapon(PPRHD_weapon_type.RocketLauncher));
+            Start.Commands.Execute("press F1");
+            Assert.True(input.CameraEnabled);
+        }
+
+        // Job 38: in a level the autosplit data reports play in level 1; a double Backspace opens the developer options
+        // only in debug mode (autosplit: pause), and a Backspace closes them (autosplit: play).
+        [Fact]
+        public void DevOptions_OpenOnDoubleBackspaceInDebugMode_AutosplitReportsPlay()
+        {
+            NewGameToPlay();
+            Start.Commands.Execute("wait 1");
+            Assert.Equal(AutosplitData.State.Play, AutosplitData.state);
+            Assert.Equal(1, AutosplitData.levelID);
+            Start.Commands.Execute("press Backspace");
+            Start.Commands.Execute("press Backspace");
+            Assert.DoesNotContain("DevOptionsPopup", Start.Commands.OpenWindows());
+
+            Start.Commands.Execute("call PauseWindow SwitchDebug true");
+            Start.Commands.Execute("press Backspace");
+            Start.Commands.Execute("press Backspace");
+            Start.Commands.Execute("wait 2f");
+            Assert.Contains("DevOptionsPopup", Start.Commands.OpenWindows());
+            Assert.Equal(AutosplitData.State.Pause, AutosplitData.state);
+            // A third press within half a second would count as another double press.
+            Start.Commands.Execute("wait 1");
+            Start.Commands.Execute("press Backspace");
+            Start.Commands.Execute("wait 2f");
+            Assert.DoesNotContain("DevOptionsPopup", Start.Commands.OpenWindows());
+            Assert.Equal(AutosplitData.State.Play, AutosplitData.state);
+        }
+
+        private static Characters.UI.CharacterGridView[] OpenCharacterSelection()
+        {
+            foreach (string line in new[] { "call PPRHD_MainMenu OnNewGamePressed", "wait 1", "click Normal", "click selectButton", "wait 1" })
+                Start.Commands.Execute(line);
+            Assert.Contains("CharacterSelectionPopup", Start.Commands.OpenWindows());
+            return Object.FindObjectsOfType<Characters.UI.CharacterGridView>();
+        }
+
+        // New game on Normal with the first character, through the menu, to PlayState (as BootTests does).
+        private DiContainer NewGameToPlay()
+        {
+            DiContainer container = BootToMainMenu();
+            foreach (string line in new[] { "call PPRHD_MainMenu OnNewGamePressed", "wait 1", "click Normal", "click selectButton", "wait 1", "click startButton" })
+                Start.Commands.Execute(line);
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
+            Start.Commands.Execute("wait 1");
+            Start.Commands.Execute("hold Return");
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 10f));
+            Start.Commands.Execute("release Return");
+            return container;
+        }
+    }
+}
