@@ -1,0 +1,186 @@
+// More jobs from the running game: quick load and restart, the waves survival, movement, abilities, cinematics and a
+// TalriRia node in a level script.
+using System.Collections.Generic;
+using Features;
+using GarleRix.Scripting;
+using Progress;
+using Survival;
+using UniRx;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Zenject;
+
+namespace Tests
+{
+    public class MoreJobsTests : GameTest
+    {
+        // Job 15: a quick save in a level, then a hit; quick load brings the saved health back. Restart goes back to the
+        // level-start save (full health).
+        [Fact]
+        public void QuickLoad_BringsTheQuickSaveBack_RestartTheLevelStart()
+        {
+            DiContainer container = NewGameToPlay();
+            Engine.RunFor(2f);
+            Assert.True(container.Resolve<IFeaturesAvailabilityService>().IsAvailable(FeatureType.QuickSaves));
+            var health = Object.FindObjectOfType<PPRHD_Player_Health>();
+            health.Damage(new PPRHD_Damage(30f) { IgnoreInvFrames = true });
+            float saved = health.HealthAmount;
+            Start.Commands.Execute("call GameGlobal QuickSave");
+            WaitForWrites();
+            health.Damage(new PPRHD_Damage(20f) { IgnoreInvFrames = true });
+            Assert.Equal(saved - 20f, health.HealthAmount);
+
+            Start.Commands.Execute("call GameGlobal QuickLoad");
+            PlayAfterLoading();
+            health = Object.FindObjectOfType<PPRHD_Player_Health>();
+            Assert.Equal(saved, health.HealthAmount);
+
+            Start.Commands.Execute("call GameGlobal RestartLevel");
+            PlayAfterLoading();
+            health = Object.FindObjectOfType<PPRHD_Player_Health>();
+            Assert.Equal(health.HealthAmountMax, health.HealthAmount);
+        }
+
+        // Job 33: after a finished level, survival Waves from the start popup plays in a survival scene: Prepare, then the
+        // break or the fight; the finish-wave cheat moves to the next wave.
+        [Fact]
+        public void WavesSurvival_PreparesThenFights_FinishWaveAdvances()
+        {
+            DiContainer container = BootToMainMenu();
+            IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
+            profile.SetLevelStatsOnVictory(new LevelStats(container.Resolve<ILevelsConfig>().FirstLevel));
+            foreach (string line in new[] { "call PPRHD_MainMenu OnSurvivalModePressed", "wait 1", "call SurvivalModeStartPopup SelectMode Waves", "call SurvivalModeStartPopup OnPressedStart", "wait 1", "click selectButton" })
+                Start.Commands.Execute(line);
+            PlayAfterLoading();
+
+            ISurvivalMode mode = SurvivalMode.Instance;
+            var states = new List<SurvivalModeState>();
+            mode.State.Subscribe(states.Add);
+            Assert.Equal(SurvivalModeType.Waves, mode.Type);
+            Assert.True(Start.Commands.RunUntil(() => mode.State.Value == SurvivalModeState.Fight, 60f));
+            Assert.True(mode.IsEnabled);
+            Assert.InRange(states.IndexOf(SurvivalModeState.Prepare), 0, states.IndexOf(SurvivalModeState.Fight) - 1);
+            int wave = mode.CurrentWave.Value;
+            ((SurvivalMode)mode).CheatFinishWave();
+            Assert.True(Start.Commands.RunUntil(() => mode.CurrentWave.Value == wave + 1, 60f));
+            Assert.Equal(SurvivalModeState.Fight, mode.State.Value);
+        }
+
+        // Job 20: holding forward gives the player a forward velocity; after AllowDoubleJump a jump in the air goes up (no
+        // physics solver here, so only the velocity is set).
+        [Fact]
+        public void Movement_ForwardAndDoubleJump_SetTheVelocity()
+        {
+            NewGameToPlay();
+            Start.Commands.Execute("wait 1");
+            var player = PPRHD_player_locomotion_rb.Instance;
+            var jumps = new List<bool>();
+            player.Jumped += jumps.Add;
+            Start.Commands.Execute("axis MovementVertical 1");
+            Start.Commands.Execute("wait 10f");
+            Assert.True(Vector3.Dot(player.rb.linearVelocity, player.transform.forward) > 0.1f);
+            Start.Commands.Execute("axis MovementVertical 0");
+
+            player.rb.linearVelocity = Vector3.zero;
+            player.AllowDoubleJump();
+            Start.Commands.Execute("press Space");
+            Assert.Equal(new[] { true }, jumps);
+            Assert.True(player.rb.linearVelocity.y > 0f);
+        }
+
+        // Job 22: F switches the flashlight on and off again; with blood, H heals the player after a hit.
+        [Fact]
+        public void Abilities_FlashlightTogglesAndHealRaisesHealth()
+        {
+            NewGameToPlay();
+            Start.Commands.Execute("wait 1");
+            var abilities = Object.FindObjectOfType<PPRHD_player_ability_manager>();
+            abilities.Unlock(AbilityType.Flashlight);
+            abilities.Unlock(AbilityType.Heal);
+            PPRHD_ability_base flashlight = abilities.Get(AbilityType.Flashlight);
+            Start.Commands.Execute("press F");
+            Assert.True(flashlight.IsAbilityRunning);
+            Start.Commands.Execute("press F");
+            Assert.False(flashlight.IsAbilityRunning);
+
+            var health = Object.FindObjectOfType<PPRHD_Player_Health>();
+            health.Damage(new PPRHD_Damage(50f) { IgnoreInvFrames = true });
+            float hurt = health.HealthAmount;
+            PPRHD_player_inventory.Instance.AddResourceAmount(PPRHD_ResourceType.blood, 100f);
+            Start.Commands.Execute("press H");
+            Start.Commands.Execute("wait 1");
+            Assert.True(health.HealthAmount > hurt);
+        }
+
+        // Job 30: a cinematic switches play to CinematicState; holding the continue key skips it back to play.
+        [Fact]
+        public void Cinematic_PlaysUntilSkipped()
+        {
+            NewGameToPlay();
+            Start.Commands.Execute("wait 1");
+            Start.Commands.Execute("call Game PlayCinematic x");
+            Start.Commands.Execute("wait 2f");
+            Assert.Equal("CinematicState", Start.Commands.CurrentState());
+            Start.Commands.Execute("hold Return");
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 10f));
+            Start.Commands.Execute("release Return");
+        }
+
+        // Job 32: the TalriRia story message node in a GarleRix graph fires Done after its seconds of game time; a state
+        // captured with the timer pending and restored into a new script keeps the timer.
+        [Fact]
+        public void StoryMessageNode_FiresDoneAfterItsSeconds_TimerKeptThroughASave()
+        {
+            Engine.RunRuntimeInitializers(typeof(SLevelScript).Assembly);
+            var monitor = new GameObject("Monitor").AddComponent<PPRHD_Monitor_Switcher>();
+            var image = new GameObject("Image");
+            image.transform.SetParent(monitor.transform);
+            SetField(monitor, "_image", image);
+            image.SetActive(false);
+
+            var played = new GameObject("LevelScript").AddComponent<SLevelScript>();
+            SGraph graph = played.Graph;
+            SStartNode start = graph.Add(new SStartNode());
+            var message = graph.Add(new TalriRia.MELDEVO_SStoryMessageNode());
+            SCallNode on = graph.Add(new SCallNode("PPRHD_Monitor_Switcher.TurnImageOn", monitor.gameObject));
+            graph.Connect(start, "Start", message, "In");
+            graph.Connect(message, "Done", on, "In");
+            graph.Set(message, "Seconds", SValue.Float(2f));
+            Engine.RunFor(1f);
+            Assert.False(image.activeSelf);
+
+            SLevelScriptState state = played.Capture();
+            Object.Destroy(played.gameObject);
+            Engine.Step();
+            var reloaded = new GameObject("LevelScript").AddComponent<SLevelScript>();
+            SetField(reloaded, "_graph", graph);
+            Assert.True(reloaded.BeginRestore(state));
+            reloaded.FinishRestore();
+            Engine.RunFor(0.5f);
+            Assert.False(image.activeSelf);
+            Engine.RunFor(1f);
+            Assert.True(image.activeSelf);
+        }
+
+        // Loading to ReadyToPlayState, then the loading screen's "hold to continue" to PlayState.
+        private static void PlayAfterLoading()
+        {
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
+            Start.Commands.Execute("wait 1");
+            Start.Commands.Execute("hold Return");
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 10f));
+            Start.Commands.Execute("release Return");
+        }
+
+        // New game on Normal with the first character, through the menu, to PlayState (as BootTests does).
+        private DiContainer NewGameToPlay()
+        {
+            DiContainer container = BootToMainMenu();
+            foreach (string line in new[] { "call PPRHD_MainMenu OnNewGamePressed", "wait 1", "click Normal", "click selectButton", "wait 1", "click startButton" })
+                Start.Commands.Execute(line);
+            PlayAfterLoading();
+            return container;
+        }
+    }
+}
