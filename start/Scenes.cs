@@ -115,18 +115,28 @@ namespace Start
             {
                 ("Info", new[] { "Lore.UI.LoreNodeInfo" }),
                 // A few map nodes (the map's real nodes are scene content not in the repository).
-                ("Nodes/lore_node_intro", new[] { "Lore.UI.LoreNode(_id=lore_node_intro,_size=Large)", "UnityEngine.CanvasGroup" }),
+                ("Nodes/lore_node_intro", new[] { "Lore.UI.LoreNode(_id=lore_node_intro,_size=Large,_defaultState=Locked)", "UnityEngine.CanvasGroup" }),
                 ("Nodes/lore_node_letter_1", new[] { "Lore.UI.LoreNode(_id=lore_node_letter_1)", "UnityEngine.CanvasGroup" }),
                 ("Nodes/lore_node_cinematic_PPRHD_Release_Credits", new[] { "Lore.UI.LoreNode(_id=lore_node_cinematic_PPRHD_Release_Credits)", "UnityEngine.CanvasGroup" }),
+                // The nodes the game unlocks by name: the shop and its clips, the first weapons, the healing ability, the map.
+                ("Nodes/lore_node_shop", new[] { "Lore.UI.LoreNode(_id=lore_node_shop)", "UnityEngine.CanvasGroup" }),
+                ("Nodes/lore_node_clips", new[] { "Lore.UI.LoreNode(_id=lore_node_clips)", "UnityEngine.CanvasGroup" }),
+                ("Nodes/lore_node_pistol", new[] { "Lore.UI.LoreNode(_id=lore_node_pistol)", "UnityEngine.CanvasGroup" }),
+                ("Nodes/lore_node_shotgun", new[] { "Lore.UI.LoreNode(_id=lore_node_shotgun)", "UnityEngine.CanvasGroup" }),
+                ("Nodes/lore_node_healing_ability", new[] { "Lore.UI.LoreNode(_id=lore_node_healing_ability)", "UnityEngine.CanvasGroup" }),
+                ("Nodes/lore_node_map", new[] { "Lore.UI.LoreNode(_id=lore_node_map)", "UnityEngine.CanvasGroup" }),
             },
             ["ShopPopup"] = new[] { ("Items/ShopItemView", new[] { "Shop.UI.ShopItemView" }) },
             ["SkillTree"] = new[]
             {
                 ("Info", new[] { "UI.Skills.SkillNodeInfo" }),
-                // A few skill nodes (the tree's real nodes are prefab content not in the repository).
-                ("campaignSkills/Player_Health_Max_Upgrade", new[] { "UI.Skills.SkillNode(_config=Player_Health_Max_Upgrade,_statType=Player_Health_Max_Upgrade)", "UnityEngine.CanvasGroup", "Tint.SkillNodeUITint" }),
-                ("campaignSkills/ObjectsPickup_Perk", new[] { "UI.Skills.SkillNode(_config=ObjectsPickup_Perk,_statType=ObjectsPickup_Perk)", "UnityEngine.CanvasGroup", "Tint.SkillNodeUITint" }),
-                ("survivalSkills/surv_player_speed", new[] { "UI.Skills.SkillNode(_config=surv_player_speed,_statType=surv_player_speed)", "UnityEngine.CanvasGroup", "Tint.SkillNodeUITint" }),
+                // A few skill nodes (the tree's real nodes are prefab content not in the repository), each with its tints (before
+                // the node, which holds them).
+                ("campaignSkills/Player_Health_Max_Upgrade", new[] { "Tint.SkillNodeUITint(_tints=Enough|NotEnough)", "UI.Skills.SkillNode(_config=Player_Health_Max_Upgrade,_statType=Player_Health_Max_Upgrade)", "UnityEngine.CanvasGroup" }),
+                ("campaignSkills/ObjectsPickup_Perk", new[] { "Tint.SkillNodeUITint(_tints=Enough|NotEnough)", "UI.Skills.SkillNode(_config=ObjectsPickup_Perk,_statType=ObjectsPickup_Perk)", "UnityEngine.CanvasGroup" }),
+                // The perk that puts the gold clip in the shops.
+                ("campaignSkills/NormalClips_SkillPointsInShop_Perk", new[] { "Tint.SkillNodeUITint(_tints=Enough|NotEnough)", "UI.Skills.SkillNode(_config=NormalClips_SkillPointsInShop_Perk,_statType=NormalClips_SkillPointsInShop_Perk)", "UnityEngine.CanvasGroup" }),
+                ("survivalSkills/surv_player_speed", new[] { "Tint.SkillNodeUITint(_tints=Enough|NotEnough)", "UI.Skills.SkillNode(_config=surv_player_speed,_statType=surv_player_speed)", "UnityEngine.CanvasGroup" }),
             },
             ["RadialMenu"] = new[] { (".", new[] { "UnityEngine.CanvasGroup" }), ("Sectors/RadialMenuSector", new[] { "UI.RadialMenuSector" }) },
             ["PPRHD_UI"] = new[]

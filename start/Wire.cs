@@ -313,6 +313,13 @@ namespace Start
                         continue;
                     }
 
+                    // A list of plain entries names each by its first text field, "|" between them (a tint per name).
+                    if (ElementType(f.FieldType) is Type element && IsPlain(element))
+                    {
+                        f.SetValue(c, Convert(v.Split('|').Select(n => Named(element, n)).ToList(), f.FieldType));
+                        continue;
+                    }
+
                     // A config field names its data file in Configs/<Type>/ (as the asset the prefab points at).
                     f.SetValue(c, typeof(ScriptableObject).IsAssignableFrom(f.FieldType)
                         ? ConfigList(f.FieldType).FirstOrDefault(o => o.name == v) ?? LoadAs("Configs/" + f.FieldType.Name + "/" + v, f.FieldType)
@@ -320,6 +327,14 @@ namespace Start
                         : System.Convert.ChangeType(v, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
+        }
+
+        private static object Named(Type type, string name)
+        {
+            object entry = Activator.CreateInstance(type);
+            Fill(entry, 1);
+            SerializedFields(type).First(x => x.FieldType == typeof(string)).SetValue(entry, name);
+            return entry;
         }
 
         private static void FillFields(object target, int depth)

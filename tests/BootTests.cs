@@ -180,10 +180,13 @@ namespace Tests
             lore.UnlockNode("photo", new string[0], new[] { "tape" });
             Assert.Equal(3, lore.UnlockedMapNodesCount);
             Assert.True(lore.MapNodesCount > 3);
-            // The main menu's lore map holds more nodes, so the reward waits for the rest (UnlockAll, the cheat).
+            // The main menu's lore map holds more nodes, so the reward waits for the rest, each unlocked on the map as the
+            // game does (the large intro node too).
             Assert.False(lore.IsAllUnlocked);
             Assert.False(profile.IsCharacterUnlocked(Characters.CharacterType.Ghost));
-            lore.UnlockAll();
+            foreach (Lore.UI.LoreNode node in Object.FindObjectsOfType<Lore.UI.LoreNode>(true))
+                Start.Commands.Execute("call LoreMap UnlockNode " + node.Id);
+            Assert.True(lore.IsUnlocked("lore_node_intro"));
             Assert.True(lore.IsAllUnlocked);
             Assert.True(profile.IsCharacterUnlocked(Characters.CharacterType.Ghost));
 
