@@ -1392,11 +1392,11 @@ public class MapManager : BaseBehaviour, IMapManager, IBindable
         if (_pendingExplorationData != null)
             UnityEngine.Object.Destroy(_pendingExplorationData);
 
-        // Applied on the next InitializeMap, which runs from OnEnable. A Load after that waits for
-        // the next enable.
+        // Applied at once when the map is already initialized, else on the next InitializeMap.
         _pendingExplorationData = loaded;
 
-        Debug.Log($"[MapManager] Exploration data loaded from save id={savedGame.Id}, waiting for InitializeMap");
+        Debug.Log($"[MapManager] Exploration data loaded from save id={savedGame.Id}");
+        ApplyPendingExplorationData();
     }
 
     // Apply deferred exploration mask after InitializeMap cleared it.
