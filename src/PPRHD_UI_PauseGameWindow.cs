@@ -103,7 +103,7 @@ public class PPRHD_UI_PauseGameWindow : BaseWindow<PPRHD_UI_PauseGameWindow>
 			{
 				// Picking a character always restarts the level in campaign mode, whatever the
 				// current mode is.
-				_characterSelection.Open(_ => { _gameGlobal.RestartLevel(); }, GameMode.Campaign);
+				_characterSelection.Open(character => { _gameProfile.CurrentCharacter = character; _gameGlobal.RestartLevel(); }, GameMode.Campaign);
 			})
 			.AddNo();
 	}
