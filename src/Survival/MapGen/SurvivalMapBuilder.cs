@@ -65,6 +65,8 @@ namespace Survival.MapGen
             // Spawn indexes the same _pieces list by placement.Piece, so it must not change
             // between these calls.
             var generator = new MapGenerator(_config.BuildInput(_pieces));
+            foreach (var warning in generator.Warnings)
+                Debug.LogWarning($"{nameof(SurvivalMapBuilder)}: {warning}", this);
             MapLayout layout = null;
             // This tries seed through seed+4, and seed + attempt wraps on int overflow. The stored
             // Seed comes from the layout, so it can differ from the one passed in.
