@@ -932,7 +932,58 @@ namespace Start
         {
             Component builder = Wire.Make("Survival.MapGen.SurvivalMapBuilder");
             Wire.Fill(builder);
+            MapPieces(Wire.Get(builder, "_config"));
             return builder?.gameObject;
+        }
+
+        // The map's piece prefabs (their geometry is not in the repository): name, kind, roles, square size in cells, doors
+        // (cell x, z and the way out: 0 +z, 1 +x, 2 -z, 3 -x).
+        private static readonly (string Name, string Kind, string Roles, int Size, (int X, int Z, int Dir)[] Doors)[] Pieces =
+        {
+            ("StartRoom", "Room", "Start", 3, new[] { (1, 2, 0), (2, 1, 1), (1, 0, 2), (0, 1, 3) }),
+            ("Room", "Room", "Room, Arena", 2, new[] { (1, 1, 0), (1, 0, 1), (0, 0, 2), (0, 1, 3) }),
+            ("Straight", "Corridor", "None", 1, new[] { (0, 0, 2), (0, 0, 0) }),
+            ("Turn", "Corridor", "None", 1, new[] { (0, 0, 2), (0, 0, 1) }),
+        };
+
+        // The piece library of the map generator's config: a prefab per piece, a SurvivalPiece (sized to the map's grid)
+        // with a SurvivalPieceDoor child where the config puts each door of its cells.
+        private static void MapPieces(object config)
+        {
+            Type piece = Wire.T("Survival.MapGen.SurvivalPiece");
+            Type door = Wire.T("Survival.MapGen.SurvivalPieceDoor");
+            Type box = Wire.T("Survival.MapGen.CellBox");
+            MethodInfo rotation = Wire.T("Survival.MapGen.MapGrid")?.GetMethod("RotationOf");
+            if (piece == null || door == null || box == null || rotation == null || !(Wire.Get(config, "Pieces") is System.Collections.IList list) || list.Count > 0)
+            {
+                return;
+            }
+
+            Engine.CreatingAssets = true;
+            try
+            {
+                foreach ((string name, string kind, string roles, int size, (int X, int Z, int Dir)[] doors) in Pieces)
+                {
+                    Component c = Engine.CreatePrefab(name, piece).GetComponent(piece);
+                    Wire.Set(c, "Kind", Enum.Parse(Wire.T("Survival.MapGen.MapPieceKind"), kind));
+                    Wire.Set(c, "Roles", Enum.Parse(Wire.T("Survival.MapGen.MapRoomRoles"), roles));
+                    Wire.Set(c, "MapSized", true);
+                    Wire.Set(c, "Footprint", new[] { Activator.CreateInstance(box, Vector3Int.zero, new Vector3Int(size, 1, size)) });
+                    foreach ((int x, int z, int dir) in doors)
+                    {
+                        Transform at = Wire.Obj("Door", c.transform).transform;
+                        at.gameObject.AddComponent(door);
+                        at.localPosition = (Vector3)piece.GetMethod("DoorPosition").Invoke(c, new[] { new Vector3Int(x, 0, z), dir, 1, config });
+                        at.localRotation = (Quaternion)rotation.Invoke(null, new object[] { dir });
+                    }
+
+                    list.Add(c);
+                }
+            }
+            finally
+            {
+                Engine.CreatingAssets = false;
+            }
         }
     }
 }
