@@ -170,6 +170,12 @@ namespace Start
                 ("Tabs/Classic", new[] { "UnityEngine.UI.Button", "Survival.UI.SurvivalModeTab(_type=Classic,_button=.)" }),
                 ("Tabs/Waves", new[] { "UnityEngine.UI.Button", "Survival.UI.SurvivalModeTab(_type=Waves,_button=.)" }),
             },
+            // The survival level-up popup's rewards: a reward card (a button) the container copies per reward.
+            ["SurvivalModeLevelUpPopup"] = new[]
+            {
+                ("Rewards", new[] { "Items.RewardsContainerView" }),
+                ("Rewards/RewardView", new[] { "Items.RewardView", "UnityEngine.UI.Button" }),
+            },
             ["LevelsPopup"] = new[] { ("Items/LevelsPopupItem", new[] { "LevelsPopupItem" }) },
             // The survival start popup's upgrades open the skill tree, which the main menu holds too.
             ["PPRHD_MainMenu"] = new[] { ("SkillTree", new[] { "UI.Skills.SkillTree" }) },

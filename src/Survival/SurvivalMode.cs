@@ -46,6 +46,8 @@ namespace Survival {
 
         [Inject] private SurvivalModeGameplayUI _gameplayUI;
         [Inject] private SurvivalModeResultPopup _resultPopup;
+        [Inject] private SurvivalModeLevelUpPopup _levelUpPopup;
+        [Inject] private Items.IRewardsService _rewardsService;
         [Inject(Optional = true)] private ILevelTargetsPanel _targetsPanel;
         [Inject(Optional = true)] private IMapManager _mapManager;
         [Inject(Optional = true)] private PPRHD_EnemyManager _enemyManager;
@@ -536,6 +538,10 @@ namespace Survival {
             if (!info.IsMaxLevel && info.CurrentXp >= info.NextLevelXp && _gameUI.CurrentWindow.Value is SurvivalModeGameplayUI) {
                 Character.Level.Value++;
                 _experienceResource.Remove(info.NextLevelXp);
+                // The popup's close resumes the state the level was gained in.
+                var state = _state.Value;
+                RunState(SurvivalModeState.LevelUp);
+                _levelUpPopup.SetOnClosed(() => RunState(state));
             }
         }
 
@@ -671,6 +677,7 @@ namespace Survival {
                 case SurvivalModeState.Prepare:
                     break;
                 case SurvivalModeState.LevelUp:
+                    _levelUpPopup.Open(_rewardsService.GetSurvivalModeLevelUpRewards(3));
                     break;
             }
 

@@ -17,17 +17,30 @@ namespace Survival.UI
     public class SurvivalModeLevelUpPopup : BaseWindow<SurvivalModeLevelUpPopup>
     {
         [Inject] private ISurvivalMode _survivalMode;
+        [Inject] private IRewardsService _rewardsService;
 
         [SerializeField] private float _selectDelay = 0.5f;
 
-        private RewardsContainerView _rewardsView;
+        [SerializeField] private RewardsContainerView _rewardsView;
         private float _openedTime = 0;
 
         public override bool CanBeClosedByPressedBack => false;
 
         public SurvivalModeLevelUpPopup Open(List<RewardConfig> rewards)
         {
-            return base.Open(new object[0]);
+            _openedTime = 0;
+            // Shown once the window is active: a card finds its button among the active children.
+            base.Open(new object[0]);
+            _rewardsView.Show(rewards, OnRewardSelected);
+            return this;
+        }
+
+        private void OnRewardSelected(List<RewardConfig> rewards)
+        {
+            // A pick before the select delay has passed is ignored.
+            if (_openedTime < _selectDelay) return;
+            _rewardsService.ApplyRewards(rewards);
+            Close();
         }
 
         protected override void OnUpdate()
