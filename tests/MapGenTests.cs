@@ -220,7 +220,8 @@ namespace Tests
             Assert.Equal(11, first.Seed);
         }
 
-        // No config, or pieces that make no map, fail the build with an error and spawn nothing.
+        // No config, or pieces that make no map, fail the build with an error (the generator's warnings logged before it)
+        // and spawn nothing.
         [Fact]
         public void Builder_FailsWithoutAUsableLibrary()
         {
@@ -231,6 +232,7 @@ namespace Tests
             Assert.False(builder.Build(1));
             Assert.False(builder.IsBuilt);
             Assert.Null(builder.MapRoot);
+            Assert.Contains("Warning: SurvivalMapBuilder: no room pieces", Logged);
             Assert.Contains("Error: SurvivalMapBuilder: no map for seed 1: no start room fits", Logged);
         }
     }

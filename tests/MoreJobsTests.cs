@@ -1,6 +1,7 @@
 // More jobs from the running game: quick load and restart, the waves survival, movement, abilities, cinematics and a
 // TalriRia node in a level script.
 using System.Collections.Generic;
+using System.Linq;
 using Features;
 using GarleRix.Scripting;
 using Progress;
@@ -43,7 +44,7 @@ namespace Tests
         }
 
         // Job 33: after a finished level, survival Waves from the start popup plays in a survival scene: Prepare, then the
-        // break or the fight; the finish-wave cheat moves to the next wave.
+        // break or the fight of generated waves; the finish-wave cheat moves to the next wave.
         [Fact]
         public void WavesSurvival_PreparesThenFights_FinishWaveAdvances()
         {
@@ -61,6 +62,13 @@ namespace Tests
             Assert.True(Start.Commands.RunUntil(() => mode.State.Value == SurvivalModeState.Fight, 60f));
             Assert.True(mode.IsEnabled);
             Assert.InRange(states.IndexOf(SurvivalModeState.Prepare), 0, states.IndexOf(SurvivalModeState.Fight) - 1);
+            // The waves are generated: the random-wave count of them, the first the generator's wave 1 for the run's seed.
+            SurvivalWavesConfig waves = mode.Config.Waves;
+            Assert.Equal(waves.RandomWaveCount, mode.TotalWaves);
+            var seed = (int)typeof(SurvivalMode).GetField("_randomWavesSeed", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(mode);
+            List<SurvivalSquadEntry> first = SurvivalWaveGenerator.Generate(waves.RandomConfig, 1, SurvivalWaveGenerator.RampLength(waves.RandomConfig, waves, waves.WaveCount),
+                container.Resolve<PPRHD_GameData>(), new System.Random(seed), false);
+            Assert.Equal(first.Sum(e => e.Amount), mode.WaveEnemiesLeft);
             int wave = mode.CurrentWave.Value;
             ((SurvivalMode)mode).CheatFinishWave();
             Assert.True(Start.Commands.RunUntil(() => mode.CurrentWave.Value == wave + 1, 60f));
