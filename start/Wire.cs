@@ -498,8 +498,10 @@ namespace Start
 
             if (isGameObject)
             {
-                // A prefab field whose prefab holds components the game looks up: Parts under "<owner type>.<field>".
-                if (Parts.TryGetValue(owner.GetType().Name + "." + field, out (string Path, string[] Types)[] held))
+                // A prefab field whose prefab holds components the game looks up: Parts under "<owner type>.<field>", the
+                // owner's base types too (a letter is a button).
+                (string Path, string[] Types)[] held = null;
+                if (BaseTypes(owner.GetType()).Any(t => Parts.TryGetValue(t.Name + "." + field, out held)))
                 {
                     bool was = Engine.CreatingAssets;
                     Engine.CreatingAssets = Engine.GetSceneHandle(go) == 0;
@@ -542,6 +544,14 @@ namespace Start
             }
 
             return c;
+        }
+
+        private static IEnumerable<Type> BaseTypes(Type type)
+        {
+            for (Type t = type; t != null; t = t.BaseType)
+            {
+                yield return t;
+            }
         }
 
         // A renderer in the editor holds at least one material (its slot's default).
