@@ -15,9 +15,16 @@ namespace GarleRix.Scripting
     public sealed class SLevelScript : MonoBehaviour
     {
         /// <summary>
-        /// The script of the level being played: the last one to wake.
+        /// The script of the level being played: the last one to wake, else the one the loaded scenes hold (a level
+        /// being loaded asks for it before the script wakes).
         /// </summary>
-        public static SLevelScript Main { get; private set; }
+        public static SLevelScript Main
+        {
+            get => _main != null ? _main : _main = FindAnyObjectByType<SLevelScript>();
+            private set => _main = value;
+        }
+
+        private static SLevelScript _main;
 
         /// <summary>
         /// Makes the ids of a script's objects; the plain SObjectIds when unset.
