@@ -135,6 +135,8 @@ namespace Start
                 ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }),
                 ("DevOptionsPopup", new[] { "Options.UI.DevOptionsPopup" }),
             },
+            // The HUD's boss bar shakes its slider when the boss is hurt.
+            ["BossHealth"] = new[] { ("bar", new[] { "UnityEngine.UI.Slider", "SimpleShaker" }) },
             ["MELDEVO_UI_MessageText_Story"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI", "Controls.UI.GlyphHelper" }) },
             ["MELDEVO_UI_Flash"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
             ["LevelTargetsPanel"] = new[]
@@ -890,6 +892,8 @@ namespace Start
                 Wire.Set(encounter, "waves", waves);
                 Wire.Fill(encounter);
             }
+
+            Story.Build(content);
         }
 
         // A level: the level start (PPRHD_info_player_start with its LevelStates) holding the SceneContext and the

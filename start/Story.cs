@@ -1,0 +1,141 @@
+// The levels' story content (their scenes are not in the repository), built under the level's content by
+// Scenes.LevelContent: in level_1 a letter, a tape player, a ladder, a jump pad, the level script (GarleRix.Scripting)
+// and a FlowCanvas graph; in the campaign's last level a boss, started by its level script.
+using System.Linq;
+using FlowCanvas;
+using GarleRix.Scripting;
+using NodeCanvas.Tasks.Actions;
+using TalriRia;
+using UnityEngine;
+
+namespace Start
+{
+    public static class Story
+    {
+        public static void Build(GameObject content)
+        {
+            string level = content.scene.name;
+            if (level == "level_1")
+            {
+                Level1(content);
+            }
+
+            if (level == Scenes.Levels().LastOrDefault())
+            {
+                Boss(content);
+            }
+        }
+
+        private static void Level1(GameObject content)
+        {
+            var letter = Placed("Letter", content, new Vector3(2, 0, 3), false).AddComponent<PPRHD_Letter>();
+            letter.FastText = "If you read this, the door still works. Press the button and give it a few seconds.";
+            letter.MarkerType = MapManager.MarkerType.Letter;
+            Wire.Fill(letter);
+
+            var tape = Wire.Obj("TapePlayer", content.transform).AddComponent<TapePlayer>();
+            Wire.Set(tape, "tapeEvent", "event:/Tapes/Tape_1");
+
+            // The ladder's trigger (it doubles its width on start).
+            Placed("Ladder", content, new Vector3(4, 0, 8)).AddComponent<PPRHD_Ladder>();
+
+            // The jump pad: its field (a trigger child) and the point it throws the player at.
+            GameObject pad = Placed("JumpPad", content, new Vector3(-4, 0, 8));
+            GameObject field = Placed("JumpField", pad, Vector3.zero);
+            field.AddComponent<PPRHD_SimpleTrigger>();
+            var jumpPad = pad.AddComponent<PPRHD_JumpPad>();
+            jumpPad.jumpField = field;
+            jumpPad.jumpTarget = Wire.Obj("JumpTarget", pad.transform).transform;
+            jumpPad.jumpTarget.localPosition = new Vector3(0, 0, 10);
+            Wire.Fill(jumpPad);
+
+            var button = content.transform.Find("Button").GetComponent<MELDEVO_button>();
+            var door = content.transform.Find("Door").GetComponent<PPRHD_Door>();
+
+            // The level script: on start a story message, once it was shown a save; the button opens the door after a timed message;
+            // reading the letter plays the tape.
+            SGraph graph = LevelScript(content);
+            SStartNode start = Node(graph, "start", new SStartNode());
+            MELDEVO_SStoryMessageNode intro = Node(graph, "intro", new MELDEVO_SStoryMessageNode());
+            graph.Set(intro, "Text", SValue.Str("Find the button that opens the door."));
+            MELDEVO_SSaveCheckpointNode save = Node(graph, "save", new MELDEVO_SSaveCheckpointNode());
+            graph.Set(save, "Tag", SValue.Str("level_1_script"));
+            graph.Connect(start, "Start", intro, "In");
+            graph.Connect(intro, "Done", save, "In");
+
+            SEventNode used = Node(graph, "button used", new SEventNode("PPRHD_button.on_used_unity_event", button));
+            MELDEVO_SStoryMessageNode wait = Node(graph, "door timer", new MELDEVO_SStoryMessageNode());
+            graph.Set(wait, "Text", SValue.Str("The door opens in 3 seconds."));
+            graph.Set(wait, "Seconds", SValue.Float(3f));
+            SCallNode open = Node(graph, "door open", new SCallNode("PPRHD_Door.DoorOpen", door));
+            graph.Connect(used, "Out", wait, "In");
+            graph.Connect(wait, "Done", open, "In");
+
+            SEventNode read = Node(graph, "letter read", new SEventNode("PPRHD_button.on_used_unity_event", letter));
+            SCallNode play = Node(graph, "tape play", new SCallNode("TapePlayer.PlayAudioTape", tape));
+            graph.Connect(read, "Out", play, "In");
+
+            // The FlowCanvas graph: when the game is loaded it logs and registers the level's trigger; entering the
+            // trigger shakes the camera and shows a story message.
+            var flow = ScriptableObject.CreateInstance<FlowScript>();
+            var loaded = flow.AddNode<PPRHD_Node_Load>();
+            var log = flow.AddNode<PPRHD_Node_DebugLog>();
+            var trigger = flow.AddNode<PPRHD_Node_Trigger>();
+            var shake = flow.AddNode<PPRHD_Node_Shake>();
+            var message = flow.AddNode<PPRHD_Node_PlayerFeedback>();
+            ((ValueInput<string>)log.GetInputPort("Text")).serializedValue = "[level_1 flow] game loaded";
+            trigger.MELDEVO_Trigger.serializedValue = content.transform.Find("Trigger").GetComponent<MELDEVO_Trigger>();
+            ((ValueInput<string>)message.GetInputPort("MessageText")).serializedValue = "Something moves behind the walls.";
+            flow.ConnectPorts(loaded.GetOutputPort("Game loaded"), log.GetInputPort("In"));
+            flow.ConnectPorts(log.GetOutputPort("Out"), trigger.GetInputPort("Register Trigger"));
+            flow.ConnectPorts(trigger.GetOutputPort("OnTriggerEnter"), shake.GetInputPort("ShakeSmall"));
+            flow.ConnectPorts(shake.GetOutputPort(""), message.GetInputPort("PrintMessageText"));
+            Wire.Obj("FlowScript", content.transform).AddComponent<FlowScriptController>().graph = flow;
+        }
+
+        // The game data's zombie placed as the boss, with its stages; the level script shows its health on the boss bar as
+        // the level starts.
+        private static void Boss(GameObject content)
+        {
+            var data = (PPRHD_GameData)Wire.Config(typeof(PPRHD_GameData));
+            if (!data.TryGetEnemyPrefab(PPRHD_EnemyType.Zombie, out GameObject prefab))
+            {
+                return;
+            }
+
+            GameObject boss = Object.Instantiate(prefab, content.transform);
+            boss.name = "Boss";
+            boss.transform.position = new Vector3(0, 0, 30);
+            boss.AddComponent<PPRHD_BossStages>();
+
+            SGraph graph = LevelScript(content);
+            SStartNode start = Node(graph, "start", new SStartNode());
+            MELDEVO_SBossHealthNode health = Node(graph, "boss health", new MELDEVO_SBossHealthNode());
+            graph.Set(health, "Healths", SValue.List(new[] { boss.GetComponent<PPRHD_Health_Base>() }));
+            graph.Set(health, "Boss Name", SValue.Str("Boss"));
+            graph.Connect(start, "Start", health, "Init");
+        }
+
+        // A level script on the object "LevelScript": its graph, for the nodes the level adds.
+        private static SGraph LevelScript(GameObject content)
+        {
+            return Wire.Obj("LevelScript", content.transform).AddComponent<SLevelScript>().Graph;
+        }
+
+        // A node with a fixed id, as the saved scene keeps it: a save's script state fits the graph built again on load.
+        private static T Node<T>(SGraph graph, string id, T node) where T : SNode
+        {
+            Wire.Set(node, "_id", id);
+            return graph.Add(node);
+        }
+
+        // An object with a box collider (a trigger, unless it is a thing to use) at a place in the level.
+        private static GameObject Placed(string name, GameObject parent, Vector3 position, bool trigger = true)
+        {
+            GameObject go = Wire.Obj(name, parent.transform);
+            go.transform.localPosition = position;
+            go.AddComponent<BoxCollider>().isTrigger = trigger;
+            return go;
+        }
+    }
+}
