@@ -45,15 +45,66 @@ namespace Start
             "Lore.UI.LoreMap",
         };
 
-        // The main menu's buttons (under PPRHD_MainMenu, its button fields' objects where it has them), each a Button whose
-        // onClick calls a menu method as the scene wires it: object name, the component's type, its method.
-        private static readonly (string Button, string Type, string Method)[] MenuButtons =
+        // The windows' buttons as the scenes wire them: the window (component type) the button lies under, the button's
+        // path there (a field's object where the window has one, else made), and the component (type, found in the same
+        // scene or prefab) and public method its onClick calls, with a fixed argument as "Method(value)"; a Toggle passes
+        // its value to a method of one argument.
+        private static readonly (string Window, string Button, string Type, string Method)[] Buttons =
         {
-            ("startGameBtn", "PPRHD_MainMenu", "OnNewGamePressed"), ("newGameBtn", "PPRHD_MainMenu", "OnNewGamePressed"),
-            ("continueBtn", "PPRHD_MainMenu", "OnContinuePressed"), ("loadGameBtn", "PPRHD_MainMenu", "OnLoadPressed"),
-            ("levelSelectBtn", "PPRHD_MainMenu", "OnLevelSelectPressed"), ("survivalModeBtn", "PPRHD_MainMenu", "OnSurvivalModePressed"),
-            ("loreBtn", "Lore.UI.LoreMap", "TryOpen"), ("statisticsBtn", "PPRHD_MainMenu", "OnStatisticsPressed"),
-            ("optionsBtn", "Options.UI.OptionsPopup", "Open"), ("creditsBtn", "PPRHD_MainMenu", "OnCreditsPressed"),
+            ("PPRHD_MainMenu", "startGameBtn", "PPRHD_MainMenu", "OnNewGamePressed"), ("PPRHD_MainMenu", "newGameBtn", "PPRHD_MainMenu", "OnNewGamePressed"),
+            ("PPRHD_MainMenu", "continueBtn", "PPRHD_MainMenu", "OnContinuePressed"), ("PPRHD_MainMenu", "loadGameBtn", "PPRHD_MainMenu", "OnLoadPressed"),
+            ("PPRHD_MainMenu", "levelSelectBtn", "PPRHD_MainMenu", "OnLevelSelectPressed"), ("PPRHD_MainMenu", "survivalModeBtn", "PPRHD_MainMenu", "OnSurvivalModePressed"),
+            ("PPRHD_MainMenu", "loreBtn", "Lore.UI.LoreMap", "TryOpen"), ("PPRHD_MainMenu", "statisticsBtn", "PPRHD_MainMenu", "OnStatisticsPressed"),
+            ("PPRHD_MainMenu", "optionsBtn", "Options.UI.OptionsPopup", "Open"), ("PPRHD_MainMenu", "creditsBtn", "PPRHD_MainMenu", "OnCreditsPressed"),
+            ("PPRHD_MainMenu", "linkBtn", "PPRHD_MainMenu", "OnOpenLinkPressed"),
+            ("UI.MainMenu.LevelsPopup", "PlayButton", "UI.MainMenu.LevelsPopup", "PlaySelectedLevel"),
+            ("UI.MainMenu.LevelsPopup", "previousButton", "UI.MainMenu.LevelsPopup", "SwitchLevelNext(false)"),
+            ("UI.MainMenu.LevelsPopup", "nextButton", "UI.MainMenu.LevelsPopup", "SwitchLevelNext(true)"),
+            ("UI.MainMenu.LevelsPopup", "statisticsButton", "UI.MainMenu.LevelsPopup", "OpenStatistics"),
+            ("Survival.UI.SurvivalModeStartPopup", "startRunButton", "Survival.UI.SurvivalModeStartPopup", "OnPressedStart"),
+            ("Survival.UI.SurvivalModeStartPopup", "upgradesButton", "Survival.UI.SurvivalModeStartPopup", "OpenSurvivalUpgradesScreen"),
+            ("Survival.UI.SurvivalModeStartPopup", "skinsButton", "Survival.UI.SurvivalModeStartPopup", "OpenSkinsSelectionScreen"),
+            ("Characters.UI.CharacterSelectionPopup", "closeButton", "Characters.UI.CharacterSelectionPopup", "Close"),
+            ("CreditsPopup", "closeButton", "CreditsPopup", "CloseCredits"),
+            ("UI.ThanksForPlayingPopup", "wishlistButton", "UI.ThanksForPlayingPopup", "OnPressedWishlist"),
+            ("Options.UI.OptionsPopup", "resetProgressButton", "Options.UI.OptionsPopup", "ResetProgress"),
+            ("Options.UI.OptionsPopup", "openCustomLanguageButton", "Options.UI.OptionsPopup", "OpenCustomLanguageFolder"),
+            ("Options.UI.OptionsPopup", "resetGameplayButton", "Options.UI.OptionsPopup", "ResetGameplay"),
+            ("Options.UI.OptionsPopup", "resetAudioButton", "Options.UI.OptionsPopup", "ResetAudio"),
+            ("Options.UI.OptionsPopup", "resetMouseButton", "Options.UI.OptionsPopup", "ResetMouseControls"),
+            ("Options.UI.OptionsPopup", "resetCameraButton", "Options.UI.OptionsPopup", "ResetCameraControls"),
+            ("Options.UI.OptionsPopup", "resetGraphicsButton", "Options.UI.OptionsPopup", "ResetGraphics"),
+            ("Options.UI.OptionsPopup", "openSavesButton", "Options.UI.OptionsPopup", "OpenSaves"),
+            ("Options.UI.OptionsPopup", "openLogsButton", "Options.UI.OptionsPopup", "OpenLogs"),
+            ("Options.UI.OptionsPopup", "openDecalsButton", "Options.UI.OptionsPopup", "OpenDecals"),
+            ("PPRHD_UI_PauseGameWindow", "continueButton", "PPRHD_UI_PauseGameWindow", "Continue"),
+            ("PPRHD_UI_PauseGameWindow", "restartButton", "PPRHD_UI_PauseGameWindow", "RestartLevel"),
+            ("PPRHD_UI_PauseGameWindow", "loadLastSaveButton", "PPRHD_UI_PauseGameWindow", "LoadLastSave"),
+            ("PPRHD_UI_PauseGameWindow", "saveButton", "PPRHD_UI_PauseGameWindow", "Save"),
+            ("PPRHD_UI_PauseGameWindow", "changeCharacterButton", "PPRHD_UI_PauseGameWindow", "ChangeCharacter"),
+            ("PPRHD_UI_PauseGameWindow", "skillTreeButton", "PPRHD_UI_PauseGameWindow", "OpenSkillTree"),
+            ("PPRHD_UI_PauseGameWindow", "windowedButton", "PPRHD_UI_PauseGameWindow", "ChangeWindowed"),
+            ("PPRHD_UI_PauseGameWindow", "mainMenuButton", "PPRHD_UI_PauseGameWindow", "GoToMainMenu"),
+            ("PPRHD_UI_PauseGameWindow", "debugToggle", "PPRHD_UI_PauseGameWindow", "SwitchDebug"),
+            ("PPRHD_UI_GameOverScreen", "loadLastSaveButton", "PPRHD_UI_GameOverScreen", "LoadLastSave"),
+            ("PPRHD_UI_GameOverScreen", "restartButton", "PPRHD_UI_GameOverScreen", "RestartLevel"),
+            ("PPRHD_UI_GameOverScreen", "mainMenuButton", "PPRHD_UI_GameOverScreen", "MainMenu"),
+            ("PPRHD_UI_LevelEndScreen", "buttonsRoot/nextLevelButton", "PPRHD_UI_LevelEndScreen", "NextLevel"),
+            ("PPRHD_UI_LevelEndScreen", "buttonsRoot/restartButton", "PPRHD_UI_LevelEndScreen", "Restart"),
+            ("PPRHD_UI_LevelEndScreen", "buttonsRoot/skillTreeButton", "PPRHD_UI_LevelEndScreen", "OpenSkillTree"),
+            ("PPRHD_UI_LevelEndScreen", "buttonsRoot/mainMenuButton", "PPRHD_UI_LevelEndScreen", "MainMenu"),
+            ("PPRHD_UI_LevelEndScreen", "survivalButtonsRoot/restartButton", "PPRHD_UI_LevelEndScreen", "Restart"),
+            ("PPRHD_UI_LevelEndScreen", "survivalButtonsRoot/skillTreeButton", "PPRHD_UI_LevelEndScreen", "OpenSkillTree"),
+            ("PPRHD_UI_LevelEndScreen", "survivalButtonsRoot/survivalMenuButton", "PPRHD_UI_LevelEndScreen", "SurvivalMenu"),
+        };
+
+        // The windows' sliders' ranges as the scenes set them (the code sets the others' when it opens): the window, the
+        // slider's path there, its range and whether it takes whole numbers (the volumes are percentages).
+        private static readonly (string Window, string Slider, float Min, float Max, bool Whole)[] Sliders =
+        {
+            ("Options.UI.OptionsPopup", "masterVolume", 0, 100, true), ("Options.UI.OptionsPopup", "musicVolume", 0, 100, true),
+            ("Options.UI.OptionsPopup", "sfxVolume", 0, 100, true), ("Options.UI.OptionsPopup", "cinematicsVolume", 0, 100, true),
+            ("Options.UI.OptionsPopup", "uiVolume", 0, 100, true), ("Options.UI.OptionsPopup", "maxFps", 30, 240, true),
         };
 
         // The level requirements prefab PPRHD_info_player_start spawns (its req_setup2): object path, components. The UI
@@ -636,7 +687,7 @@ namespace Start
             }
 
             Complete(canvas);
-            MenuButtonsWired(canvas);
+            WindowsWired(canvas);
             GameObject context = Context();
             Component installer = Wire.Add(context, "Installers.MainMenuInstaller");
             Wire.Set(installer, "canvas", canvas);
@@ -647,23 +698,59 @@ namespace Start
             Activate(context, canvas, SceneStates(MenuStates), events);
         }
 
-        private static void MenuButtonsWired(GameObject canvas)
+        // The buttons and sliders of the windows under the root (a scene's canvas, a prefab), as Buttons and Sliders give them.
+        private static void WindowsWired(GameObject root)
         {
-            Component menu = canvas.GetComponentInChildren(Wire.T("PPRHD_MainMenu") ?? typeof(Canvas), true);
-            foreach ((string name, string typeName, string method) in MenuButtons)
+            foreach ((string windowName, string path, string typeName, string method) in Buttons)
             {
-                Type type = Wire.T(typeName);
-                Component target = type == null ? null : canvas.GetComponentInChildren(type, true);
-                MethodInfo m = target?.GetType().GetMethod(method, Type.EmptyTypes);
-                if (m == null || menu == null)
+                Component window = Under(root, windowName);
+                Component target = Under(root, typeName);
+                if (window == null || target == null)
                 {
                     continue;
                 }
 
-                GameObject go = menu.transform.Find(name)?.gameObject ?? Wire.Obj(name, menu.transform);
-                var button = go.GetComponent<UnityEngine.UI.Button>() ?? go.AddComponent<UnityEngine.UI.Button>();
-                button.onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), target, m));
+                GameObject go = PathUnder(window.transform, path);
+                if (go.GetComponent<UnityEngine.UI.Selectable>() == null)
+                {
+                    go.AddComponent<UnityEngine.UI.Button>();
+                }
+
+                var call = go.AddComponent<PersistentCall>();
+                call.Target = target;
+                call.Method = method.Split('(')[0];
+                call.Argument = method.Contains('(') ? method.Split('(', ')')[1] : "";
+                call.Listen();
             }
+
+            foreach ((string windowName, string path, float min, float max, bool whole) in Sliders)
+            {
+                Component window = Under(root, windowName);
+                var slider = window == null ? null : PathUnder(window.transform, path).GetComponent<UnityEngine.UI.Slider>();
+                if (slider != null)
+                {
+                    slider.minValue = min;
+                    slider.maxValue = max;
+                    slider.wholeNumbers = whole;
+                }
+            }
+        }
+
+        private static Component Under(GameObject root, string typeName)
+        {
+            Type type = Wire.T(typeName);
+            return type == null ? null : root.GetComponentInChildren(type, true);
+        }
+
+        // The object at the path under the parent, made where missing.
+        private static GameObject PathUnder(Transform parent, string path)
+        {
+            foreach (string part in path.Split('/'))
+            {
+                parent = parent.Find(part) ?? Wire.Obj(part, parent).transform;
+            }
+
+            return parent.gameObject;
         }
 
         // Whatever the components under the root inject from the scene (a game MonoBehaviour type) gets an object
@@ -781,6 +868,8 @@ namespace Start
                 // The level start holds the level's LevelStates (its LevelInstaller binds it), not the requirements.
                 Complete(requirements, Wire.T("Gameplay.LevelStates"));
                 RequirementsValues(requirements);
+                WindowsWired(requirements);
+                DebugActions(requirements);
                 foreach (MonoBehaviour mode in requirements.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().FullName == "Survival.SurvivalMode"))
                 {
                     mode.enabled = survival;
@@ -830,6 +919,29 @@ namespace Start
                 Wire.Set(volume, "PsycoModeImages", new[] { Sprite.Create(image, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f)) });
                 Wire.Set(volume, "PsycoModeColors", new[] { Color.red, Color.green, Color.blue });
             }
+        }
+
+        // The debug actions window's list: an asset of each debug action class, in name order; the kill action takes the
+        // enemies' layer.
+        private static void DebugActions(GameObject requirements)
+        {
+            Type action = Wire.T("DALDELOR.Scripts.ToolsEngine.ImguiWindows.DebugActions.DebugAction");
+            Component menu = Under(requirements, "DALDELOR.Scripts.ToolsEngine.ImguiWindows.DebugActionsImguiMenu");
+            if (action == null || menu == null)
+            {
+                return;
+            }
+
+            var actions = Wire.GameTypes().Where(t => action.IsAssignableFrom(t) && t != action && !t.IsAbstract).OrderBy(t => t.FullName, StringComparer.Ordinal)
+                .Select(t =>
+                {
+                    ScriptableObject asset = ScriptableObject.CreateInstance(t);
+                    asset.name = t.Name;
+                    Wire.Fill(asset);
+                    return asset;
+                }).ToList();
+            Wire.Set(actions.FirstOrDefault(a => a.GetType().Name == "KillEnemiesDebugAction"), "enemiesLayerMask", (LayerMask)LayerMask.GetMask("PPRHD_AI"));
+            Wire.Set(menu, "debugActions", actions);
         }
 
         // A level's own content (its geometry is not in the repository): a button, a door and a trigger, the level's
