@@ -38,6 +38,10 @@ namespace Start
             ["PPRHD_VisualEffectsData"] = "PPRHD/PPRHD_VisualEffectsData",
         };
 
+        // References the scenes leave unassigned ("Type.field"), which Fill leaves null as the deserializer does: the level
+        // start's StartingPoint (the player stays where the level start, or a loaded save, puts him).
+        private static readonly HashSet<string> s_Unassigned = new HashSet<string> { "PPRHD_info_player_start.StartingPoint" };
+
         // A game type by full or short name (else a stand-in type by full name); null, reported once, while its file is
         // left out of the build.
         public static Type T(string name)
@@ -342,6 +346,11 @@ namespace Start
                         FillList(list, f, target, depth);
                     }
 
+                    continue;
+                }
+
+                if (s_Unassigned.Contains(f.DeclaringType.Name + "." + f.Name))
+                {
                     continue;
                 }
 
