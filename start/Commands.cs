@@ -18,7 +18,7 @@ namespace Start
     {
         public const string Help =
             "press|hold|release <KeyCode or input action>, type <text>, axis <action> <value>, call <object> <method> [args], " +
-            "click <object or label>, tree <object> [depth], config <type>, wait <seconds> | wait <frames>f, until <state, window or text> [seconds], show, quit";
+            "click <object or label>, enter <object>, tree <object> [depth], config <type>, wait <seconds> | wait <frames>f, until <state, window or text> [seconds], show, quit";
 
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         private static string s_State = "";
@@ -142,7 +142,11 @@ namespace Start
                         break;
                     case "config":
                         Type type = Wire.T(a[1]);
-                        if (type != null)
+                        if (type != null && !typeof(ScriptableObject).IsAssignableFrom(type))
+                        {
+                            Console.WriteLine("[start] " + a[1] + " is not a config (a ScriptableObject)");
+                        }
+                        else if (type != null)
                         {
                             Console.WriteLine("[config] " + JsonUtility.ToJson(Wire.Config(type)));
                         }
@@ -153,6 +157,10 @@ namespace Start
                         break;
                     case "click":
                         Click(a[1]);
+                        Engine.Step();
+                        break;
+                    case "enter":
+                        Enter(a[1]);
                         Engine.Step();
                         break;
                     default:
@@ -258,10 +266,10 @@ namespace Start
 
         // As a wired button does: the public method of a component on the named object, with the given arguments.
         // A named object that is no scene object may be a service the ProjectContext binds (call GameGlobal LoadLevel
-        // level_1 0), as a debug menu would call it.
+        // level_1 0), as a debug menu would call it. A public field's name instead of a method prints its value.
         private static void Call(string objectName, string method, string[] args)
         {
-            GameObject go = Wire.Find(objectName);
+            GameObject go = Named(objectName);
             IEnumerable<object> targets = go != null ? go.GetComponents<Component>() : Service(objectName);
             if (targets == null)
             {
@@ -307,12 +315,33 @@ namespace Start
                 }
             }
 
+            FieldInfo field = args.Length > 0 ? null : targets.Select(c => c.GetType().GetField(method, BindingFlags.Instance | BindingFlags.Public))
+                .FirstOrDefault(f => f != null);
+            if (field != null)
+            {
+                Console.WriteLine("[call] " + (field.GetValue(targets.First(c => field.DeclaringType.IsInstanceOfType(c))) ?? "null"));
+                return;
+            }
+
             Console.WriteLine("[start] " + objectName + " has no public method " + method + " taking " + args.Length + " arguments");
+        }
+
+        // The object of that name a user means: one in an open window before others, one with components before a blank
+        // placeholder, an active one before an inactive one.
+        private static GameObject Named(string name)
+        {
+            Type window = Wire.T("UI.Base.BaseWindow");
+            return Wire.AllObjects().Where(go => go.name == name || go.name == "~" + name)
+                .OrderByDescending(go => window != null && go.activeInHierarchy && go.GetComponentInParent(window) != null)
+                .ThenByDescending(go => go.GetComponents<Component>().Length > 1 || go.transform.childCount > 0)
+                .ThenByDescending(go => go.activeInHierarchy)
+                .FirstOrDefault();
         }
 
         private static IEnumerable<object> Service(string name)
         {
-            Type type = Wire.T(name);
+            // Only a game type is looked up (Wire.T would report any other name as missing from the build).
+            Type type = Wire.GameTypes().Any(t => t.Name == name || t.FullName == name) ? Wire.T(name) : null;
             if (type == null || typeof(Object).IsAssignableFrom(type))
             {
                 return null;
@@ -390,27 +419,98 @@ namespace Start
             return Convert.ChangeType(text, type, Inv);
         }
 
-        // The Button on the named object, else the active button whose label reads so (click Hardcore).
+        // As a user clicks: a Button or Toggle that is active and interactable and takes the pointer (no canvas group above
+        // it blocks raycasts), the one on the named object, else the one whose shown label reads so (click Hardcore).
         private static void Click(string objectName)
         {
-            GameObject go = Wire.Find(objectName);
-            var button = go != null ? go.GetComponent<Button>() : null;
-            button ??= Engine.AllRootObjects.SelectMany(r => r.GetComponentsInChildren<Button>(false))
-                .FirstOrDefault(b => b.GetComponentsInChildren<TMP_Text>(false).Any(t => t.text == objectName));
+            List<Selectable> found = Engine.AllRootObjects.SelectMany(r => r.GetComponentsInChildren<Selectable>(true))
+                .Where(b => b is Button || b is Toggle).ToList();
+            List<Selectable> named = found.Where(b => b.name == objectName || b.name == "~" + objectName)
+                .Concat(found.Where(b => b.GetComponentsInChildren<TMP_Text>(false).Any(t => t.enabled && t.text == objectName))).ToList();
+            Selectable button = named.FirstOrDefault(Pressable);
             if (button == null)
             {
-                Console.WriteLine("[start] no button " + objectName);
+                Console.WriteLine(named.Count > 0 ? "[start] button " + objectName + " can't be pressed now (hidden or not interactable)" : "[start] no button " + objectName);
                 return;
             }
 
             try
             {
-                button.onClick.Invoke();
+                ((UnityEngine.EventSystems.IPointerClickHandler)button).OnPointerClick(null);
             }
             catch (Exception e)
             {
                 Debug.LogException(e);
             }
+        }
+
+        private static bool Pressable(Selectable b)
+        {
+            if (!b.IsActive() || !b.IsInteractable())
+            {
+                return false;
+            }
+
+            for (Transform t = b.transform; t != null; t = t.parent)
+            {
+                foreach (CanvasGroup group in t.GetComponents<CanvasGroup>().Where(g => g.enabled))
+                {
+                    if (!group.blocksRaycasts)
+                    {
+                        return false;
+                    }
+
+                    if (group.ignoreParentGroups)
+                    {
+                        return true;
+                    }
+                }
+            }
+
+            return true;
+        }
+
+        // The engine's trigger event, which the plain physics never raises: the player's collider enters the named object,
+        // whose components (enabled or not, as the engine sends it) get OnTriggerEnter.
+        private static void Enter(string objectName)
+        {
+            GameObject go = Named(objectName);
+            Type playerType = Wire.T("PPRHD_player_locomotion_rb");
+            Component player = playerType == null ? null : Engine.AllRootObjects.SelectMany(r => r.GetComponentsInChildren(playerType, false)).FirstOrDefault();
+            Collider collider = player == null ? null : player.GetComponentInChildren<Collider>();
+            if (go == null || collider == null)
+            {
+                Console.WriteLine(go == null ? "[start] no object " + objectName : "[start] no player in the scene");
+                return;
+            }
+
+            int sent = 0;
+            foreach (MonoBehaviour c in go.GetComponents<MonoBehaviour>())
+            {
+                MethodInfo m = null;
+                for (Type t = c.GetType(); t != null && m == null; t = t.BaseType)
+                {
+                    m = t.GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
+                        null, new[] { typeof(Collider) }, null);
+                }
+
+                if (m == null)
+                {
+                    continue;
+                }
+
+                sent++;
+                try
+                {
+                    m.Invoke(c, new object[] { collider });
+                }
+                catch (TargetInvocationException e)
+                {
+                    Debug.LogException(e.InnerException ?? e);
+                }
+            }
+
+            Console.WriteLine("[start] " + (sent > 0 ? "the player entered " + objectName : objectName + " has no trigger handler"));
         }
 
         // The object's hierarchy with each object's components ("-" marks an inactive object).
