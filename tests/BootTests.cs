@@ -339,13 +339,14 @@ namespace Tests
             Assert.Equal(profile.Guid, profiles.Current.Guid);
         }
     
-        // Job 5: survival is locked (a dialog says so) until a level is finished; then the survival start popup opens.
+        // Job 5: survival is locked (a dialog says so) until a level is finished; then the survival start popup opens, and
+        // its random-map toggle sets the profile's choice.
         [Fact]
         public void SurvivalEntry_LockedUntilALevelIsFinished()
         {
             DiContainer container = BootToMainMenu();
             IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
-            Start.Commands.Execute("call PPRHD_MainMenu OnSurvivalModePressed");
+            Start.Commands.Execute("click survivalModeBtn");
             Assert.Equal(new[] { "PPRHD_MainMenu", "DialogPopup" }, Start.Commands.OpenWindows());
             Assert.Equal("You need to finish at least 1 level to open survival mode", Start.Wire.Find("message").GetComponent<TMPro.TMP_Text>().text);
             Start.Commands.Execute("click OK");
@@ -353,10 +354,13 @@ namespace Tests
             Assert.DoesNotContain("DialogPopup", Start.Commands.OpenWindows());
 
             profile.SetLevelStatsOnVictory(new LevelStats(container.Resolve<ILevelsConfig>().FirstLevel));
-            Start.Commands.Execute("call PPRHD_MainMenu OnSurvivalModePressed");
+            Start.Commands.Execute("click survivalModeBtn");
             Start.Commands.Execute("wait 1");
             Assert.Contains("SurvivalModeStartPopup", Start.Commands.OpenWindows());
             Assert.DoesNotContain("DialogPopup", Start.Commands.OpenWindows());
+            bool randomMap = profile.SurvivalRandomMap;
+            Start.Commands.Execute("click randomMapToggle");
+            Assert.Equal(!randomMap, profile.SurvivalRandomMap);
         }
     
         // Job 33: a survival run from the main menu (start popup, difficulty) plays in the survival scene: the fight clock
@@ -367,7 +371,7 @@ namespace Tests
             DiContainer container = BootToMainMenu();
             IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
             profile.SetLevelStatsOnVictory(new LevelStats(container.Resolve<ILevelsConfig>().FirstLevel));
-            foreach (string line in new[] { "call PPRHD_MainMenu OnSurvivalModePressed", "wait 1", "call SurvivalModeStartPopup OnPressedStart", "wait 1", "click selectButton" })
+            foreach (string line in new[] { "click survivalModeBtn", "wait 1", "click startRunButton", "wait 1", "click selectButton" })
                 Start.Commands.Execute(line);
             Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
             Assert.Equal("endless_survival_nexus", SceneManager.GetActiveScene().name);
@@ -424,8 +428,8 @@ namespace Tests
             Assert.Equal(upgrades, character.GetStat(shotgun).Level.Value);
         }
     
-        // Job 4: level select: a level the profile hasn't reached is refused (the notification, no popup); a level made
-        // available goes on to the difficulty and character choice.
+        // Job 4: level select, by the popup's next and play buttons: a level the profile hasn't reached is refused (the
+        // notification, no popup); a level made available goes on to the difficulty and character choice.
         [Fact]
         public void LevelSelect_RefusesLockedLevels()
         {
@@ -434,8 +438,8 @@ namespace Tests
             Start.Commands.Execute("call PPRHD_MainMenu OnLevelSelectPressed");
             Start.Commands.Execute("wait 1");
             Assert.Equal(new[] { "PPRHD_MainMenu", "LevelsPopup" }, Start.Commands.OpenWindows());
-            Start.Commands.Execute("call LevelsPopup SwitchLevelNext true");
-            Start.Commands.Execute("call LevelsPopup PlaySelectedLevel");
+            Start.Commands.Execute("click nextButton");
+            Start.Commands.Execute("click PlayButton");
             Start.Commands.Execute("wait 1");
             Assert.Equal(new[] { "PPRHD_MainMenu", "LevelsPopup" }, Start.Commands.OpenWindows());
             Assert.Contains("Log: Level locked. Play blocked.", Logged);
@@ -448,19 +452,24 @@ namespace Tests
             BootToMainMenu();
             Start.Commands.Execute("call PPRHD_MainMenu OnLevelSelectPressed");
             Start.Commands.Execute("wait 1");
-            Start.Commands.Execute("call LevelsPopup SwitchLevelNext true");
-            Start.Commands.Execute("call LevelsPopup PlaySelectedLevel");
+            Start.Commands.Execute("click nextButton");
+            Start.Commands.Execute("click PlayButton");
             Start.Commands.Execute("wait 1");
             Assert.Contains("CharacterSelectionPopup", Start.Commands.OpenWindows());
             Assert.Single(Logged, l => l == "Log: Level locked. Play blocked.");
         }
     
         // Job 7: option setters clamp their values and rewrite the GAME_OPTIONS preference at once, which the next start
-        // reads back; a reset puts the defaults back.
+        // reads back; a reset puts the defaults back. The volume sliders of the options window are percentages.
         [Fact]
         public void Options_AreClampedSavedAndReset()
         {
             var options = BootToMainMenu().Resolve<Options.IGameOptions>();
+            Start.Commands.Execute("click optionsBtn");
+            Start.Commands.Execute("wait 1");
+            Start.Commands.Execute("call masterVolume set_value 40");
+            Assert.Equal(40, options.MasterVolume);
+            Assert.Contains("\"_masterVolume\":40", PlayerPrefs.GetString("GAME_OPTIONS"));
             options.SetFOV(500);
             options.SetMouseSensitivity(-3f);
             Assert.Equal(Options.GameOptions.FOV_MAX, options.Fov.Value);

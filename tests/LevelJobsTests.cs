@@ -51,34 +51,34 @@ namespace Tests
             Assert.Equal((SaveType.LevelStart, "level_1"), (save.SaveType, save.CurrentLevel));
         }
 
-        // Job 28: Escape opens the pause window (PauseState); Continue goes back to play; going to the main menu asks,
-        // and Yes loads the main menu.
+        // Job 28: Escape opens the pause window (PauseState); its Continue button goes back to play; its main menu button
+        // asks, and Yes loads the main menu.
         [Fact]
         public void PauseMenu_ContinuesAndGoesToTheMainMenu()
         {
             PlayLevel1();
             Start.Commands.Execute("press Escape");
             Assert.Equal(("PauseState", true), (Start.Commands.CurrentState(), Open("PPRHD_UI_PauseGameWindow")));
-            Start.Commands.Execute("call PauseWindow Continue");
+            Start.Commands.Execute("click continueButton");
             Assert.Equal(("PlayState", false), (Start.Commands.CurrentState(), Open("PPRHD_UI_PauseGameWindow")));
 
             Start.Commands.Execute("press Escape");
-            Start.Commands.Execute("call PauseWindow GoToMainMenu");
+            Start.Commands.Execute("click mainMenuButton");
             Assert.True(Open("DialogPopup"));
             Start.Commands.Execute("click Yes");
             Assert.True(Start.Commands.RunUntil(() => InState("MainMenuState"), 60f));
             Assert.Equal("Main_Menu", SceneManager.GetActiveScene().name);
         }
 
-        // Job 23: a fatal hit puts the game in DeadState with the game-over screen; its restart (confirmed) loads the
-        // level again.
+        // Job 23: a fatal hit puts the game in DeadState with the game-over screen; its restart button (confirmed) loads
+        // the level again.
         [Fact]
         public void PlayerDeath_OpensGameOverAndRestarts()
         {
             PlayLevel1();
             Start.Commands.Execute("call Player Damage 1000");
             Assert.True(Start.Commands.RunUntil(() => InState("DeadState") && Open("PPRHD_UI_GameOverScreen"), 10f));
-            Start.Commands.Execute("call GameOverScreen RestartLevel");
+            Start.Commands.Execute("click restartButton");
             Start.Commands.Execute("click Yes");
             Assert.True(Start.Commands.RunUntil(() => InState("LoadingState"), 1f));
             Assert.True(Start.Commands.RunUntil(() => InState("ReadyToPlayState"), 60f));
@@ -87,7 +87,7 @@ namespace Tests
         }
 
         // Job 29: victory opens the level-end screen, writes the LevelEnd save and makes the next level available; its
-        // NextLevel loads it.
+        // next-level button, shown once the results are counted, loads it.
         [Fact]
         public void Victory_SavesUnlocksAndGoesToTheNextLevel()
         {
@@ -101,7 +101,9 @@ namespace Tests
             WaitForWrites();
             Assert.Contains("\"id\":" + save.Id, File.ReadAllText(Path.Combine(DataFolder, "Saves", "save1.json")));
 
-            Start.Commands.Execute("call LevelEndScreen NextLevel");
+            var next = Start.Wire.Find("nextLevelButton").GetComponent<UnityEngine.UI.Button>();
+            Assert.True(Start.Commands.RunUntil(() => next.IsActive() && next.IsInteractable(), 60f));
+            Start.Commands.Execute("click nextLevelButton");
             Assert.True(Start.Commands.RunUntil(() => InState("ReadyToPlayState"), 60f));
             Assert.Equal("level_2", SceneManager.GetActiveScene().name);
         }
@@ -175,6 +177,52 @@ namespace Tests
             Start.Commands.Execute("call PPRHD_info_player_start RunNextState");
             Assert.Equal(1, states.CurrentStateIndex.Value);
             Assert.Same(door.gameObject, Assert.Single(states.StateTargets).Object);
+        }
+
+        // The start's commands act as a user and the engine would: a hidden button isn't pressed, a missing object and a
+        // type that is no config are each reported in a line; a public field's value is printed; `enter` raises the
+        // player's trigger event on the level's trigger zone, which counts as triggered and its level target as reached.
+        [Fact]
+        public void Commands_PressOnlyWhatAUserCan_EnterTriggersAZone()
+        {
+            PlayLevel1(c =>
+            {
+                Assert.Equal("[start] button continueBtn can't be pressed now (hidden or not interactable)", Output("click continueBtn"));
+                Assert.Equal("[start] no object NoSuchThing", Output("call NoSuchThing Foo"));
+                Assert.Equal("[start] GameGlobal is not a config (a ScriptableObject)", Output("config GameGlobal"));
+                Assert.Equal("MainMenuState", Start.Commands.CurrentState());
+            });
+            Assert.Equal("[call] 1", Output("call PPRHD_info_player_start levelNumber"));
+            var trigger = Start.Wire.Find("Trigger").GetComponent<MELDEVO_Trigger>();
+            var states = Start.Wire.Find("PPRHD_info_player_start").GetComponent<Gameplay.LevelStates>();
+            Start.Commands.Execute("call PPRHD_info_player_start RunNextState");
+            Start.Commands.Execute("call PPRHD_info_player_start RunNextState");
+            Assert.True(Assert.Single(states.StateTargets).IsAvailable);
+            Assert.False(trigger.IsTriggeredOnce);
+
+            Start.Commands.Execute("enter Trigger");
+            Start.Commands.Execute("wait 2f");
+            Assert.True(trigger.IsTriggeredOnce);
+            Assert.False(Assert.Single(states.StateTargets).IsAvailable);
+            Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
+        }
+
+        // What a command prints.
+        private static string Output(string line)
+        {
+            TextWriter console = System.Console.Out;
+            var printed = new StringWriter();
+            System.Console.SetOut(printed);
+            try
+            {
+                Start.Commands.Execute(line);
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+
+            return printed.ToString().Trim();
         }
 
         // Job 24: the level's spawner spawns an enemy that runs a state; a fatal hit kills it, the spawner reports the

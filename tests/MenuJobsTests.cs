@@ -10,13 +10,14 @@ namespace Tests
 {
     public class MenuJobsTests : GameTest
     {
-        // Job 6: the statistics and credits buttons open their popups; after the game is finished the main menu opens
-        // the thanks-for-playing popup once, remembering in the profile that it was shown.
+        // Job 6: the statistics (whose button shows once a game is started) and credits popups open from the menu; after
+        // the game is finished the main menu opens the thanks-for-playing popup once, remembering in the profile that it
+        // was shown.
         [Fact]
         public void InfoPopups_OpenFromTheMenu_ThanksOnceAfterTheFinish()
         {
             IGameProfile profile = BootToMainMenu().Resolve<IGameProfilesService>().Current;
-            Start.Commands.Execute("click statisticsBtn");
+            Start.Commands.Execute("call PPRHD_MainMenu OnStatisticsPressed");
             Start.Commands.Execute("wait 1");
             Assert.Contains("StatisticsPopup", Start.Commands.OpenWindows());
             Start.Commands.Execute("click creditsBtn");

@@ -15,8 +15,8 @@ namespace Tests
 {
     public class MoreJobsTests : GameTest
     {
-        // Job 15: a quick save in a level, then a hit; quick load brings the saved health back. Restart goes back to the
-        // level-start save (full health).
+        // Job 15: a quick save in a level, then a hit and a move; quick load brings the saved health and position back.
+        // Restart goes back to the level-start save (full health).
         [Fact]
         public void QuickLoad_BringsTheQuickSaveBack_RestartTheLevelStart()
         {
@@ -26,15 +26,20 @@ namespace Tests
             var health = Object.FindObjectOfType<PPRHD_Player_Health>();
             health.Damage(new PPRHD_Damage(30f) { IgnoreInvFrames = true });
             float saved = health.HealthAmount;
+            Start.Commands.Execute("call Player set_position 3,0,7");
             Start.Commands.Execute("call GameGlobal QuickSave");
             WaitForWrites();
             health.Damage(new PPRHD_Damage(20f) { IgnoreInvFrames = true });
             Assert.Equal(saved - 20f, health.HealthAmount);
+            Start.Commands.Execute("call Player set_position 40,0,-12");
 
             Start.Commands.Execute("call GameGlobal QuickLoad");
             PlayAfterLoading();
             health = Object.FindObjectOfType<PPRHD_Player_Health>();
             Assert.Equal(saved, health.HealthAmount);
+            // The player's spawn has run (a frame into play).
+            Start.Commands.Execute("wait 1");
+            Assert.Equal(new Vector3(3, 0, 7), PPRHD_player_locomotion_rb.Instance.transform.position);
 
             Start.Commands.Execute("call GameGlobal RestartLevel");
             PlayAfterLoading();
