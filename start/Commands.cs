@@ -155,6 +155,9 @@ namespace Start
                         Click(a[1]);
                         Engine.Step();
                         break;
+                    case "gui":
+                        Gui(string.Join(" ", a.Skip(1)));
+                        break;
                     default:
                         Console.WriteLine("[start] unknown command; commands: " + Help);
                         break;
@@ -413,6 +416,17 @@ namespace Start
             }
         }
 
+        // A click on the IMGUI button with that label: the next OnGUI pass gives it to the first button drawn so.
+        private static void Gui(string label)
+        {
+            GUI.Press(label);
+            Engine.Step();
+            if (!GUI.PressTaken)
+            {
+                Console.WriteLine("[start] no GUI button " + label);
+            }
+        }
+
         // The object's hierarchy with each object's components ("-" marks an inactive object).
         private static void Tree(Transform t, string indent, int depth)
         {
@@ -507,6 +521,11 @@ namespace Start
             foreach (ShownText t in VisibleTexts())
             {
                 Console.WriteLine("[show] text " + t.Path + ": " + t.Text.Replace("\n", " "));
+            }
+
+            if (GUI.Drawn.Count > 0)
+            {
+                Console.WriteLine("[show] gui: " + string.Join(", ", GUI.Drawn.Select(d => d.Replace("\n", " "))));
             }
         }
     }

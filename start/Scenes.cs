@@ -801,7 +801,7 @@ namespace Start
             return requirements;
         }
 
-        // Values the requirements prefab's components hold in the editor: the pencil bar's dots, the player's armor, the map's compute shader, the psycho mode's volume profile (film grain
+        // Values the requirements prefab's components hold in the editor: the pencil bar's dots, the player's armor, the main camera's tag, the map's compute shader, the psycho mode's volume profile (film grain
         // and colour filter), its images and colours.
         private static void RequirementsValues(GameObject requirements)
         {
@@ -815,6 +815,13 @@ namespace Start
             // The player starts without armor (armor pickups give it).
             Component armor = requirements.transform.Find("Player")?.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().FullName == "Gameplay.Armor");
             Wire.Set(armor, "_startAmount", 0f);
+
+            // The player's camera is the main camera (its tag).
+            Transform camera = requirements.transform.Find("Player/Camera");
+            if (camera != null)
+            {
+                camera.gameObject.tag = "MainCamera";
+            }
 
             Component map = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "MapManager");
             Wire.Set(map, "mapComputeShader", new ComputeShader { name = "MapCompute" });

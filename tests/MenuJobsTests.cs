@@ -155,24 +155,35 @@ namespace Tests
         }
 
         // Job 37: F1 does nothing until the pause window switches debug mode on; then it opens the cheats window (the
-        // IMGUI manager frees the cursor and stops the camera) and its all-weapons cheat gives the weapons.
+        // IMGUI manager frees the cursor and stops the camera), whose buttons give all weapons and god mode (a hit
+        // leaves the health as it was). The level selector's button (F7) loads its level.
         [Fact]
-        public void DebugMode_F1OpensTheCheats_WhichGiveAllWeapons()
+        public void DebugMode_F1OpensTheCheats_WhoseButtonsWork_LevelSelectorLoads()
         {
             DiContainer container = NewGameToPlay();
             Start.Commands.Execute("wait 1");
             var input = container.Resolve<IInput>();
             Start.Commands.Execute("press F1");
             Assert.True(input.CameraEnabled);
+            Assert.Empty(GUI.Drawn);
 
             Start.Commands.Execute("call PauseWindow SwitchDebug true");
             Start.Commands.Execute("press F1");
             Assert.False(input.CameraEnabled);
             Assert.False(PPRHD_player_weapon_manager.Instance.HasWeapon(PPRHD_weapon_type.RocketLauncher));
-            Start.Commands.Execute("call Cheats GiveAllWeapons");
+            Start.Commands.Execute("gui ALL WEAPONS");
             Assert.True(PPRHD_player_weapon_manager.Instance.HasWeapon(PPRHD_weapon_type.RocketLauncher));
+            var health = Object.FindObjectOfType<PPRHD_Player_Health>();
+            Start.Commands.Execute("gui GOD MODE");
+            health.Damage(new PPRHD_Damage(30f) { IgnoreInvFrames = true });
+            Assert.Equal(health.HealthAmountMax, health.HealthAmount);
             Start.Commands.Execute("press F1");
             Assert.True(input.CameraEnabled);
+
+            Start.Commands.Execute("press F7");
+            Start.Commands.Execute("gui level_2");
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
+            Assert.Equal("level_2", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         }
 
         // Job 38: in a level the autosplit data reports play in level 1; a double Backspace opens the developer options

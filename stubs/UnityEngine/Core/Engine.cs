@@ -7,9 +7,10 @@
 //   4. Fixed steps while fixedTime + fixedDeltaTime <= time: FixedUpdate, OnFixedUpdate, WaitForFixedUpdate coroutines.
 //   5. Start again (scripts made in FixedUpdate), Update, due Invokes, coroutines (null, WaitForSeconds,
 //      realtime/custom instructions, nested ones, objects with isDone such as AsyncOperation), OnUpdate.
-//   6. LateUpdate, OnLateUpdate.
-//   7. WaitForEndOfFrame coroutines, OnEndOfFrame, then objects given to Destroy go (OnDisable, OnDestroy).
-// Messages (Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy, OnApplicationQuit) are
+//   6. Start again (scripts made in Update), LateUpdate, OnLateUpdate.
+//   7. OnGUI, one pass (see GUI in ImmediateGui.cs).
+//   8. WaitForEndOfFrame coroutines, OnEndOfFrame, then objects given to Destroy go (OnDisable, OnDestroy).
+// Messages (Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnGUI, OnDisable, OnDestroy, OnApplicationQuit) are
 // found by reflection, any visibility, inherited, cached per type. Exceptions are logged with Debug.LogException.
 //
 // [RuntimeInitializeOnLoadMethod]: RunRuntimeInitializers(assemblies) runs the static methods of the load types
@@ -171,8 +172,12 @@ namespace UnityEngine
             RunInvokes();
             ResumeCoroutines(WaitFrame);
             Raise(OnUpdate);
+            RunStarts();
             CallAll("LateUpdate");
             Raise(OnLateUpdate);
+            GUI.BeginPass();
+            CallAll("OnGUI");
+            GUI.EndPass();
             ResumeCoroutines(WaitEndOfFrame);
             Raise(OnEndOfFrame);
             RunDestroys();
@@ -246,6 +251,8 @@ namespace UnityEngine
             }
 
             SceneManager.ResetState();
+            GUI.BeginPass();
+            GUI.EndPass();
             OnFixedUpdate = null;
             OnUpdate = null;
             OnLateUpdate = null;

@@ -1,4 +1,6 @@
-// Stand-in for UnityEngine's immediate-mode drawing (GUI, GUIStyle, GUIContent, GUIUtility, Gizmos, GL, Graphics) (Unity engine): nothing is drawn and no GUI control is ever clicked; set values are kept.
+// Stand-in for UnityEngine's immediate-mode drawing (GUI, GUIStyle, GUIContent, GUIUtility, Gizmos, GL, Graphics) (Unity engine): nothing is drawn; GUI keeps what each OnGUI pass drew and gives a typed press to a button; set values are kept.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public class GUIContent
@@ -26,17 +28,56 @@ namespace UnityEngine
         public Vector2 CalcSize(GUIContent content) => Vector2.zero;
     }
 
+    // The engine stand-in runs one OnGUI pass a frame, between BeginPass and EndPass. Stand-in members (not Unity API)
+    // for the start: Drawn, the labels and texts of the controls the last pass drew, in order; Press(label), a click
+    // that the next pass gives to the first button drawn with that label (PressTaken tells whether one took it).
     public static class GUI
     {
-        // Nothing is shown, so no button is ever pressed.
-        public static bool Button(Rect position, string text) => false;
+        private static List<string> s_Drawing = new List<string>();
+        private static string s_Press;
+
+        public static IReadOnlyList<string> Drawn { get; private set; } = new List<string>();
+
+        public static bool PressTaken { get; private set; }
+
+        public static void Press(string label)
+        {
+            s_Press = label;
+            PressTaken = false;
+        }
+
+        internal static void BeginPass()
+        {
+            s_Drawing = new List<string>();
+        }
+
+        internal static void EndPass()
+        {
+            Drawn = s_Drawing;
+            s_Press = null;
+        }
+
+        public static bool Button(Rect position, string text)
+        {
+            s_Drawing.Add(text);
+            if (s_Press == null || s_Press != text)
+            {
+                return false;
+            }
+
+            s_Press = null;
+            PressTaken = true;
+            return true;
+        }
 
         public static void Label(Rect position, string text)
         {
+            s_Drawing.Add(text);
         }
 
         public static void Label(Rect position, string text, GUIStyle style)
         {
+            s_Drawing.Add(text);
         }
     }
 
