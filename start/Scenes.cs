@@ -211,6 +211,9 @@ namespace Start
             },
         };
 
+        // The clips the start makes (blank placeholders of the game's videos) last a few seconds.
+        public const float ClipLength = 5f;
+
         private static Component s_LoadingScreen;
         private static readonly Dictionary<bool, GameObject> s_Requirements = new Dictionary<bool, GameObject>();
 
@@ -801,7 +804,7 @@ namespace Start
             return requirements;
         }
 
-        // Values the requirements prefab's components hold in the editor: the pencil bar's dots, the player's armor, the main camera's tag, the map's compute shader, the psycho mode's volume profile (film grain
+        // Values the requirements prefab's components hold in the editor: the pencil bar's dots, the player's armor, the main camera's tag, the credits' video, the map's compute shader, the psycho mode's volume profile (film grain
         // and colour filter), its images and colours.
         private static void RequirementsValues(GameObject requirements)
         {
@@ -821,6 +824,13 @@ namespace Start
             if (camera != null)
             {
                 camera.gameObject.tag = "MainCamera";
+            }
+
+            // The credits' video player holds the credits video: a blank clip that lasts ClipLength seconds.
+            Component credits = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "CreditsPopup");
+            if (Wire.Get(credits, "_videoPlayer") is UnityEngine.Video.VideoPlayer video)
+            {
+                video.clip = new UnityEngine.Video.VideoClip { name = "PPRHD_Release_Credits", length = ClipLength };
             }
 
             Component map = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "MapManager");

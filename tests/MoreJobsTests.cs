@@ -8,6 +8,7 @@ using Survival;
 using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.Video;
 using Xunit;
 using Zenject;
 
@@ -43,13 +44,15 @@ namespace Tests
         }
 
         // Job 33: after a finished level, survival Waves from the start popup plays in a survival scene: Prepare, then the
-        // break or the fight; the finish-wave cheat moves to the next wave.
+        // break or the fight; a first wave of three, few enough to be marked as it spawns, is marked without an error
+        // (the markers read enemies whose Start has run); the finish-wave cheat moves to the next wave.
         [Fact]
         public void WavesSurvival_PreparesThenFights_FinishWaveAdvances()
         {
             DiContainer container = BootToMainMenu();
             IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
             profile.SetLevelStatsOnVictory(new LevelStats(container.Resolve<ILevelsConfig>().FirstLevel));
+            container.Resolve<SurvivalModeConfig>().Waves.Waves[0].Enemies[0].Amount = 3;
             foreach (string line in new[] { "call PPRHD_MainMenu OnSurvivalModePressed", "wait 1", "call SurvivalModeStartPopup SelectMode Waves", "call SurvivalModeStartPopup OnPressedStart", "wait 1", "click selectButton" })
                 Start.Commands.Execute(line);
             PlayAfterLoading();
@@ -61,6 +64,8 @@ namespace Tests
             Assert.True(Start.Commands.RunUntil(() => mode.State.Value == SurvivalModeState.Fight, 60f));
             Assert.True(mode.IsEnabled);
             Assert.InRange(states.IndexOf(SurvivalModeState.Prepare), 0, states.IndexOf(SurvivalModeState.Fight) - 1);
+            Start.Commands.Execute("wait 1");
+            Assert.DoesNotContain(Logged, l => l.StartsWith("Exception"));
             int wave = mode.CurrentWave.Value;
             ((SurvivalMode)mode).CheatFinishWave();
             Assert.True(Start.Commands.RunUntil(() => mode.CurrentWave.Value == wave + 1, 60f));
@@ -125,6 +130,34 @@ namespace Tests
             Start.Commands.Execute("hold Return");
             Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 10f));
             Start.Commands.Execute("release Return");
+        }
+
+        // Job 30: a cinematic whose clip plays to its end closes by itself, and play resumes.
+        [Fact]
+        public void Cinematic_EndsByItselfAtTheClipsEnd()
+        {
+            NewGameToPlay();
+            Start.Commands.Execute("wait 1");
+            PPRHD_Game.Instance.PlayCinematic(new VideoClip { name = "clip", length = 2d });
+            Start.Commands.Execute("wait 1");
+            Assert.Equal("CinematicState", Start.Commands.CurrentState());
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 2f));
+        }
+
+        // Jobs 6 and 29: the last level's victory opens the credits with their video; once it has played to its end, the
+        // profile holds credits_watched.
+        [Fact]
+        public void FinalVictory_CreditsEndByThemselves()
+        {
+            IGameProfile profile = BootToMainMenu().Resolve<IGameProfilesService>().Current;
+            Start.Commands.Execute("wait 2");
+            Start.Commands.Execute("call GameGlobal LoadLevel level_3");
+            PlayAfterLoading();
+            Start.Commands.Execute("call Game Victory");
+            Start.Commands.Execute("wait 1");
+            Assert.Contains("CreditsPopup", Start.Commands.OpenWindows());
+            Assert.False(profile.Flags.Has(CreditsPopup.CREDITS_WATCHED_FLAG));
+            Assert.True(Start.Commands.RunUntil(() => profile.Flags.Has(CreditsPopup.CREDITS_WATCHED_FLAG), Start.Scenes.ClipLength));
         }
 
         // Job 32: the TalriRia story message node in a GarleRix graph fires Done after its seconds of game time; a state

@@ -1,4 +1,6 @@
-// Stand-in for UnityEngine.Video (Unity engine): the player keeps its clip and settings but plays nothing, so it is never playing and never reaches its loop point.
+// Stand-in for UnityEngine.Video (Unity engine): nothing is decoded or shown, but a player plays its clip in time: from
+// the frame after Play, `time` advances by the frame loop's unscaled time until the clip's length has passed, then
+// playback stops and loopPointReached is raised (the next frame for a clip of length 0). Without a clip it doesn't play.
 using System.Collections.Generic;
 
 namespace UnityEngine.Video
@@ -13,7 +15,8 @@ namespace UnityEngine.Video
 
     public sealed class VideoClip : Object
     {
-        public double length => 0d;
+        // Stand-in setter (not Unity API): the start gives the clips it makes a length, as an imported clip has.
+        public double length { get; set; }
     }
 
     public sealed class VideoPlayer : Behaviour
@@ -31,19 +34,62 @@ namespace UnityEngine.Video
         public double time { get; set; }
         public long frame => 0;
         public double length => clip != null ? clip.length : 0d;
-        public bool isPlaying => false;
+        public bool isPlaying { get; private set; }
         public bool isPrepared => false;
 
-        // Nothing is decoded or shown here.
+        private int _playFrame;
+
         public void Play()
         {
+            if (isPlaying || clip == null)
+            {
+                return;
+            }
+
+            isPlaying = true;
+            _playFrame = Time.frameCount;
+            Engine.OnUpdate += Advance;
         }
 
-        public void Pause()
+        public void Pause() => Halt();
+
+        public void Stop()
         {
+            Halt();
+            time = 0d;
         }
 
-        public void Stop() => time = 0d;
+        private void Halt()
+        {
+            if (isPlaying)
+            {
+                isPlaying = false;
+                Engine.OnUpdate -= Advance;
+            }
+        }
+
+        private void Advance()
+        {
+            if (m_Destroyed)
+            {
+                Halt();
+                return;
+            }
+
+            if (Time.frameCount == _playFrame)
+            {
+                return;
+            }
+
+            time += Time.unscaledDeltaTime;
+            if (time < length)
+            {
+                return;
+            }
+
+            Halt();
+            loopPointReached?.Invoke(this);
+        }
 
         public void Prepare()
         {
