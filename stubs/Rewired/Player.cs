@@ -170,6 +170,9 @@ namespace Rewired
                     }
                 }
             }
+            // Keys and sticks are absolute axes, whose sum Rewired clamps; a value given directly is taken as it comes
+            // (a mouse delta, which Rewired doesn't clamp).
+            sum = Mathf.Clamp(sum, -1f, 1f);
             var keyboard = controllers.Keyboard;
             if (ReInput.Simulate.ActionValues.TryGetValue(action.name, out var direct) && keyboard.enabled
                 && controllers.maps.AllMaps.Any(m => m.enabled && m.controller == keyboard && m.categoryId == action.categoryId))
@@ -177,7 +180,7 @@ namespace Rewired
                 sum += direct;
                 sources?.Add(new InputActionSourceData(keyboard, null));
             }
-            return Mathf.Clamp(sum, -1f, 1f);
+            return sum;
         }
 
         public sealed class ControllerHelper

@@ -5,7 +5,8 @@
 //   ReInput.Simulate.SetKey(KeyCode key, bool down)       - a keyboard key, reaching the actions it is
 //                                                           bound to in enabled keyboard maps;
 //   ReInput.Simulate.SetButton(string action, bool down)  - an action pressed directly;
-//   ReInput.Simulate.SetAxis(string action, float value)  - an action's axis value directly;
+//   ReInput.Simulate.SetAxis(string action, float value)  - an action's axis value directly, as it comes (not
+//                                                           clamped: a mouse gives deltas);
 //   ReInput.Simulate.ReleaseAll().
 // Direct action input counts as keyboard input and reaches the action only while the player has an
 // enabled keyboard map in the action's category. Values hold until changed; button down/up edges
@@ -294,7 +295,7 @@ namespace Rewired
                 }
                 else
                 {
-                    ActionValues[action] = Mathf.Clamp(value, -1f, 1f);
+                    ActionValues[action] = value;
                 }
             }
 
