@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Screen and Resolution (Unity engine): keeps the values it is given; a 1920x1080 display at 60 Hz.
+// Stand-in for UnityEngine.Screen and Resolution (Unity engine): keeps the values it is given; a 1920x1080 display at 60 Hz
+// that lists a few common modes (smallest first, as Unity lists them) and keeps the one set.
 namespace UnityEngine
 {
     public enum FullScreenMode
@@ -34,7 +35,7 @@ namespace UnityEngine
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
 
-        public static Resolution[] resolutions => new[] { Display };
+        public static Resolution[] resolutions => new[] { Mode(1280, 720), Mode(1366, 768), Mode(1600, 900), Mode(1920, 1080) };
 
         public static bool fullScreen
         {
@@ -55,10 +56,10 @@ namespace UnityEngine
             fullScreen = fullscreen;
         }
 
-        private static Resolution Display => new Resolution
+        private static Resolution Mode(int width, int height) => new Resolution
         {
-            width = 1920,
-            height = 1080,
+            width = width,
+            height = height,
             refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 }
         };
     }
