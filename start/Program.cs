@@ -78,6 +78,7 @@ namespace Start
             Application.SetDataFolder(dataFolder);
             Console.WriteLine("[start] data folder " + Application.persistentDataPath + ", resources " + Resources.Root);
             RegisterInputManager();
+            RegisterLayers();
             Engine.RunRuntimeInitializers(Wire.Game);
             Scenes.Register();
             if (Wire.BlankConfigs.Count > 0)
@@ -89,6 +90,28 @@ namespace Start
             SceneManager.LoadScene(0);
             Engine.Step();
             Engine.RunAfterSceneLoadInitializers(Wire.Game);
+        }
+
+        // The project's layers (its tag manager's list, a project setting): the layer names the game's code names, on
+        // Unity's user layers 3 and 6-31. There are 27 of those for 28 names: "doors" (named once, in RangeAttackState,
+        // beside PPRHD_Doors) is left out, so its mask stays 0.
+        private static readonly string[] Layers =
+        {
+            "PPRHD_Player", "PPRHD_AI", "PPRHD_Dynamic", "PPRHD_Static", "PPRHD_Doors", "PPRHD_Explosives", "PPRHD_Projectiles",
+            "PPRHD_Corpses", "PPRHD_Debris", "PPRHD_Kickable", "PPRHD_SharpObjs", "PPRHD_Pickups", "PPRHD_Camera", "PPRHD_Domains",
+            "PPRHD_MapHider", "PPRHD_DynamicNoRaycast", "PPRHD_InteractionChecker", "PPRHD_PlayerConstrain", "PPRHD_PlayerMeleeCol",
+            "MELDEVO_Player", "MELDEVO_AI", "MELDEVO_Dynamic", "MELDEVO_Door", "MELDEVO_Doors", "MELDEVO_Explosives",
+            "MovingPlatform", "leg_collider",
+        };
+
+        private static void RegisterLayers()
+        {
+            int layer = 3;
+            foreach (string name in Layers)
+            {
+                LayerMask.SetLayerName(layer, name);
+                layer = layer == 3 ? 6 : layer + 1;
+            }
         }
 
         [Serializable]
