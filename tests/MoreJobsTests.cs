@@ -73,7 +73,7 @@ namespace Tests
         }
 
         // Job 20: holding forward gives the player a forward velocity; after AllowDoubleJump a jump in the air goes up (no
-        // physics solver here, so only the velocity is set).
+        // physics solver here, so only the velocity is set). Mouse look turns by the mouse's deltas, which are not clamped.
         [Fact]
         public void Movement_ForwardAndDoubleJump_SetTheVelocity()
         {
@@ -92,6 +92,13 @@ namespace Tests
             Start.Commands.Execute("press Space");
             Assert.Equal(new[] { true }, jumps);
             Assert.True(player.rb.linearVelocity.y > 0f);
+
+            var camera = Object.FindObjectOfType<PPRHD_player_camera>();
+            Vector3 forward = camera.transform.forward;
+            Start.Commands.Execute("axis CameraHorizontal 20");
+            Start.Commands.Execute("wait 10f");
+            Start.Commands.Execute("axis CameraHorizontal 0");
+            Assert.True(Vector3.Angle(forward, camera.transform.forward) > 20f);
         }
 
         // Job 22: F switches the flashlight on and off again; with blood, H heals the player after a hit.
