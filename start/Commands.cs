@@ -18,7 +18,7 @@ namespace Start
     {
         public const string Help =
             "press|hold|release <KeyCode or input action>, type <text>, axis <action> <value>, call <object> <method> [args], " +
-            "click <object or label>, enter <object>, tree <object> [depth], config <type>, wait <seconds> | wait <frames>f, until <state, window or text> [seconds], show, quit";
+            "click <object or label>, enter <object>, gui <label>, tree <object> [depth], config <type>, wait <seconds> | wait <frames>f, until <state, window or text> [seconds], show, quit";
 
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         private static string s_State = "";
@@ -162,6 +162,9 @@ namespace Start
                     case "enter":
                         Enter(a[1]);
                         Engine.Step();
+                        break;
+                    case "gui":
+                        Gui(string.Join(" ", a.Skip(1)));
                         break;
                     default:
                         Console.WriteLine("[start] unknown command; commands: " + Help);
@@ -513,6 +516,17 @@ namespace Start
             Console.WriteLine("[start] " + (sent > 0 ? "the player entered " + objectName : objectName + " has no trigger handler"));
         }
 
+        // A click on the IMGUI button with that label: the next OnGUI pass gives it to the first button drawn so.
+        private static void Gui(string label)
+        {
+            GUI.Press(label);
+            Engine.Step();
+            if (!GUI.PressTaken)
+            {
+                Console.WriteLine("[start] no GUI button " + label);
+            }
+        }
+
         // The object's hierarchy with each object's components ("-" marks an inactive object).
         private static void Tree(Transform t, string indent, int depth)
         {
@@ -607,6 +621,11 @@ namespace Start
             foreach (ShownText t in VisibleTexts())
             {
                 Console.WriteLine("[show] text " + t.Path + ": " + t.Text.Replace("\n", " "));
+            }
+
+            if (GUI.Drawn.Count > 0)
+            {
+                Console.WriteLine("[show] gui: " + string.Join(", ", GUI.Drawn.Select(d => d.Replace("\n", " "))));
             }
         }
     }

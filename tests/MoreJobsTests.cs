@@ -9,6 +9,7 @@ using Survival;
 using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.Video;
 using Xunit;
 using Zenject;
 
@@ -49,13 +50,15 @@ namespace Tests
         }
 
         // Job 33: after a finished level, survival Waves from the start popup plays in a survival scene: Prepare, then the
-        // break or the fight of generated waves; the finish-wave cheat moves to the next wave.
+        // break or the fight of generated waves; a first wave of three at most, few enough to be marked as it spawns, is
+        // marked without an error (the markers read enemies whose Start has run); the finish-wave cheat moves to the next wave.
         [Fact]
         public void WavesSurvival_PreparesThenFights_FinishWaveAdvances()
         {
             DiContainer container = BootToMainMenu();
             IGameProfile profile = container.Resolve<IGameProfilesService>().Current;
             profile.SetLevelStatsOnVictory(new LevelStats(container.Resolve<ILevelsConfig>().FirstLevel));
+            container.Resolve<SurvivalModeConfig>().Waves.RandomConfig.Enemies[0].Max = 3;
             foreach (string line in new[] { "call PPRHD_MainMenu OnSurvivalModePressed", "wait 1", "call SurvivalModeStartPopup SelectMode Waves", "call SurvivalModeStartPopup OnPressedStart", "wait 1", "click selectButton" })
                 Start.Commands.Execute(line);
             PlayAfterLoading();
@@ -74,6 +77,8 @@ namespace Tests
             List<SurvivalSquadEntry> first = SurvivalWaveGenerator.Generate(waves.RandomConfig, 1, SurvivalWaveGenerator.RampLength(waves.RandomConfig, waves, waves.WaveCount),
                 container.Resolve<PPRHD_GameData>(), new System.Random(seed), false);
             Assert.Equal(first.Sum(e => e.Amount), mode.WaveEnemiesLeft);
+            Start.Commands.Execute("wait 1");
+            Assert.DoesNotContain(Logged, l => l.StartsWith("Exception"));
             int wave = mode.CurrentWave.Value;
             ((SurvivalMode)mode).CheatFinishWave();
             Assert.True(Start.Commands.RunUntil(() => mode.CurrentWave.Value == wave + 1, 60f));
@@ -81,7 +86,7 @@ namespace Tests
         }
 
         // Job 20: holding forward gives the player a forward velocity; after AllowDoubleJump a jump in the air goes up (no
-        // physics solver here, so only the velocity is set).
+        // physics solver here, so only the velocity is set). Mouse look turns by the mouse's deltas, which are not clamped.
         [Fact]
         public void Movement_ForwardAndDoubleJump_SetTheVelocity()
         {
@@ -100,6 +105,13 @@ namespace Tests
             Start.Commands.Execute("press Space");
             Assert.Equal(new[] { true }, jumps);
             Assert.True(player.rb.linearVelocity.y > 0f);
+
+            var camera = Object.FindObjectOfType<PPRHD_player_camera>();
+            Vector3 forward = camera.transform.forward;
+            Start.Commands.Execute("axis CameraHorizontal 20");
+            Start.Commands.Execute("wait 10f");
+            Start.Commands.Execute("axis CameraHorizontal 0");
+            Assert.True(Vector3.Angle(forward, camera.transform.forward) > 20f);
         }
 
         // Job 22: F switches the flashlight on and off again; with blood, H heals the player after a hit.
@@ -138,6 +150,34 @@ namespace Tests
             Start.Commands.Execute("hold Return");
             Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 10f));
             Start.Commands.Execute("release Return");
+        }
+
+        // Job 30: a cinematic whose clip plays to its end closes by itself, and play resumes.
+        [Fact]
+        public void Cinematic_EndsByItselfAtTheClipsEnd()
+        {
+            NewGameToPlay();
+            Start.Commands.Execute("wait 1");
+            PPRHD_Game.Instance.PlayCinematic(new VideoClip { name = "clip", length = 2d });
+            Start.Commands.Execute("wait 1");
+            Assert.Equal("CinematicState", Start.Commands.CurrentState());
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 2f));
+        }
+
+        // Jobs 6 and 29: the last level's victory opens the credits with their video; once it has played to its end, the
+        // profile holds credits_watched.
+        [Fact]
+        public void FinalVictory_CreditsEndByThemselves()
+        {
+            IGameProfile profile = BootToMainMenu().Resolve<IGameProfilesService>().Current;
+            Start.Commands.Execute("wait 2");
+            Start.Commands.Execute("call GameGlobal LoadLevel level_3");
+            PlayAfterLoading();
+            Start.Commands.Execute("call Game Victory");
+            Start.Commands.Execute("wait 1");
+            Assert.Contains("CreditsPopup", Start.Commands.OpenWindows());
+            Assert.False(profile.Flags.Has(CreditsPopup.CREDITS_WATCHED_FLAG));
+            Assert.True(Start.Commands.RunUntil(() => profile.Flags.Has(CreditsPopup.CREDITS_WATCHED_FLAG), Start.Scenes.ClipLength));
         }
 
         // Job 32: the TalriRia story message node in a GarleRix graph fires Done after its seconds of game time; a state
