@@ -55,6 +55,7 @@ public class AutosplitDataUpdater : IDisposable
 		{
 			"IPlayState" when _gameUI.CurrentWindow.Value is PPRHD_UI_LevelEndScreen => "VictoryState",
 			"LevelInitializationState" or "ShadersPrewarmState" => "LoadingState",
+			"DeadState" => "DeathState",
 			_ => currentGameState
 		};
 		

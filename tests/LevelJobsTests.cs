@@ -70,14 +70,16 @@ namespace Tests
             Assert.Equal("Main_Menu", SceneManager.GetActiveScene().name);
         }
 
-        // Job 23: a fatal hit puts the game in DeadState with the game-over screen; its restart (confirmed) loads the
-        // level again.
+        // Job 23: a fatal hit puts the game in DeadState with the game-over screen (autosplit reports death); its
+        // restart (confirmed) loads the level again.
         [Fact]
         public void PlayerDeath_OpensGameOverAndRestarts()
         {
             PlayLevel1();
             Start.Commands.Execute("call Player Damage 1000");
             Assert.True(Start.Commands.RunUntil(() => InState("DeadState") && Open("PPRHD_UI_GameOverScreen"), 10f));
+            Start.Commands.Execute("wait 1f");
+            Assert.Equal(AutosplitData.State.Death, AutosplitData.state);
             Start.Commands.Execute("call GameOverScreen RestartLevel");
             Start.Commands.Execute("click Yes");
             Assert.True(Start.Commands.RunUntil(() => InState("LoadingState"), 1f));
