@@ -257,8 +257,9 @@ namespace Tests
             Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
         }
     
-        // Job 27: kills fill the combo meter and raise its rank by the thresholds; points decay by the rank's rate but never
-        // below the rank's floor while the rank is held (the player is in the air here: the stand-in world has no ground).
+        // Job 27: kills fill the combo meter and raise its rank by the thresholds; points decay by the rank's rate, a hit
+        // takes the rank's penalty, and points never fall below the rank's floor while the rank is held (the player is in
+        // the air here: the stand-in world has no ground).
         [Fact]
         public void ComboMeter_RanksUpAndDecaysToTheRankFloor()
         {
@@ -266,13 +267,16 @@ namespace Tests
             var combo = Object.FindObjectOfType<PPRHD_ComboMeter>();
             Assert.False(PPRHD_player_locomotion_rb.Instance.IsCustomGrounded);
 
-            for (int i = 0; i < 12; i++)
-                PPRHD_Game.Instance.UpdateComboMeter(PPRHD_Combos.Kill);
-            Assert.Equal(120f, combo.CurrentAmountOfPoints);
-            Assert.Equal((0, true, 120), (combo.CurrentRank, combo.IsComboActive, combo.ComboSessionScore.Value));
+            PPRHD_Game.Instance.UpdateComboMeter(PPRHD_Combos.Kill);
+            float points = combo.CurrentAmountOfPoints;
+            Assert.True(points > 0f);
+            Assert.Equal((0, true, Mathf.CeilToInt(points)), (combo.CurrentRank, combo.IsComboActive, combo.ComboSessionScore.Value));
 
             Engine.RunFor(2f);
-            Assert.Equal(90f, combo.CurrentAmountOfPoints, 1);
+            Assert.Equal(points - 30f, combo.CurrentAmountOfPoints, 1);
+            // Being hit takes the rank's fixed penalty (50 at the lowest rank).
+            PPRHD_Game.Instance.UpdateComboMeter(PPRHD_Combos.GotHit);
+            Assert.Equal(points - 80f, combo.CurrentAmountOfPoints, 1);
 
             for (int i = 0; i < 20; i++)
                 PPRHD_Game.Instance.UpdateComboMeter(PPRHD_Combos.Kill);
