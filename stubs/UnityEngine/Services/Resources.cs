@@ -139,7 +139,9 @@ namespace UnityEngine
             instance.name = Path.GetFileName(key);
             try
             {
-                JsonUtility.FromJsonOverwrite(File.ReadAllText(jsonFile), instance);
+                string json = File.ReadAllText(jsonFile);
+                JsonUtility.FromJsonOverwrite(json, instance);
+                (instance as Sirenix.OdinInspector.SerializedScriptableObject)?.ReadOdinFields(json);
             }
             catch (ArgumentException e)
             {
