@@ -550,6 +550,29 @@ namespace Start
 
                 f.SetValue(effects, new List<GameObject> { prefab });
             }
+
+            // The damage outcomes' default gibs and each body part's gore pack (what a kill spawns) hold a prefab each:
+            // meat gibs, as the gore manager counts them.
+            object outcomes = Wire.T("MELDEVO_DamageTypeOutcomes") is Type outcomesType ? Wire.Config(outcomesType) : null;
+            var gore = new List<(string Name, System.Collections.IList List)> { ("Gibs", Wire.Get(outcomes, "DefaultGibs") as System.Collections.IList) };
+            foreach (object outcome in Wire.Get(outcomes, "DamageTypeOutcomes") as System.Collections.IList ?? new List<object>())
+            {
+                foreach (object part in Wire.Get(outcome, "BodyPartOutcomesList") as System.Collections.IList ?? new List<object>())
+                {
+                    gore.Add(("GorePack", Wire.Get(part, "OutcomesToSpawn") as System.Collections.IList));
+                }
+            }
+
+            foreach ((string name, System.Collections.IList list) in gore.Where(g => g.List != null && g.List.Count == 0))
+            {
+                GameObject prefab = Engine.CreatePrefab(name, typeof(RectTransform));
+                Engine.CreatingAssets = true;
+                Component gibs = Wire.Add(prefab, "PPRHD_Gibs");
+                Wire.Set(gibs, "GoreObjectType", Enum.Parse(Wire.T("PPRHD_GoreType"), "GIBS_Meat"));
+                Wire.Fill(gibs);
+                Engine.CreatingAssets = false;
+                list.Add(prefab);
+            }
         }
 
         // A filled prefab of each concrete game class deriving from the named one, in name order.

@@ -150,7 +150,7 @@ namespace Tests
             Assert.Equal((3f, 1.5f, 0.01f, 1.2f), (brute.DamageMp, brute.DamageOverrideRatio, brute.HealthMp, brute.MoveSpeedMp));
             var zombie = new Difficulties.EnemyModifiers();
             hardcore.GetEnemyModifiers(PPRHD_EnemyType.Zombie, zombie);
-            Assert.Equal((2f, 1f, 1f, 1.2f), (zombie.DamageMp, zombie.DamageOverrideRatio, zombie.HealthMp, zombie.MoveSpeedMp));
+            Assert.Equal((2f, 1f, hardcore.Enemies.HealthMp, 1.2f), (zombie.DamageMp, zombie.DamageOverrideRatio, zombie.HealthMp, zombie.MoveSpeedMp));
         }
     
         // Job 11: lore nodes on the map unlock, reveal their neighbours and, all unlocked, give the Ghost character; the

@@ -179,8 +179,8 @@ namespace Tests
             Assert.Same(door.gameObject, Assert.Single(states.StateTargets).Object);
         }
 
-        // Job 24: the level's spawner spawns an enemy that runs a state; a fatal hit kills it, the spawner reports the
-        // death and the kill fills the combo meter.
+        // Job 24: the level's spawner spawns an enemy that runs a state; a fatal hit kills it into gibs, the spawner
+        // reports the death and the kill fills the combo meter.
         [Fact]
         public void Enemies_SpawnRunAStateAndDie()
         {
@@ -197,10 +197,12 @@ namespace Tests
             Assert.NotNull(state);
             Assert.False(enemy.Health.IsDead);
             Assert.Equal(0f, combo.CurrentAmountOfPoints);
+            Assert.Null(Object.FindObjectOfType<PPRHD_Gibs>());
 
             enemy.Health.Damage(new PPRHD_Damage(100000f));
             Start.Commands.Execute("wait 1");
             Assert.True(enemy.Health.IsDead);
+            Assert.NotNull(Object.FindObjectOfType<PPRHD_Gibs>());
             Assert.True(spawner.AllDead);
             Assert.Equal(new[] { enemy }, died);
             Assert.True(combo.CurrentAmountOfPoints > 0f);
