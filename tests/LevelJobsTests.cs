@@ -70,14 +70,16 @@ namespace Tests
             Assert.Equal("Main_Menu", SceneManager.GetActiveScene().name);
         }
 
-        // Job 23: a fatal hit puts the game in DeadState with the game-over screen; its restart button (confirmed) loads
-        // the level again.
+        // Job 23: a fatal hit puts the game in DeadState with the game-over screen (autosplit reports death); its restart
+        // button (confirmed) loads the level again.
         [Fact]
         public void PlayerDeath_OpensGameOverAndRestarts()
         {
             PlayLevel1();
             Start.Commands.Execute("call Player Damage 1000");
             Assert.True(Start.Commands.RunUntil(() => InState("DeadState") && Open("PPRHD_UI_GameOverScreen"), 10f));
+            Start.Commands.Execute("wait 1f");
+            Assert.Equal(AutosplitData.State.Death, AutosplitData.state);
             Start.Commands.Execute("click restartButton");
             Start.Commands.Execute("click Yes");
             Assert.True(Start.Commands.RunUntil(() => InState("LoadingState"), 1f));
@@ -225,8 +227,8 @@ namespace Tests
             return printed.ToString().Trim();
         }
 
-        // Job 24: the level's spawner spawns an enemy that runs a state; a fatal hit kills it, the spawner reports the
-        // death and the kill fills the combo meter.
+        // Job 24: the level's spawner spawns an enemy that runs a state; a fatal hit kills it into gibs, the spawner
+        // reports the death and the kill fills the combo meter.
         [Fact]
         public void Enemies_SpawnRunAStateAndDie()
         {
@@ -243,10 +245,12 @@ namespace Tests
             Assert.NotNull(state);
             Assert.False(enemy.Health.IsDead);
             Assert.Equal(0f, combo.CurrentAmountOfPoints);
+            Assert.Null(Object.FindObjectOfType<PPRHD_Gibs>());
 
             enemy.Health.Damage(new PPRHD_Damage(100000f));
             Start.Commands.Execute("wait 1");
             Assert.True(enemy.Health.IsDead);
+            Assert.NotNull(Object.FindObjectOfType<PPRHD_Gibs>());
             Assert.True(spawner.AllDead);
             Assert.Equal(new[] { enemy }, died);
             Assert.True(combo.CurrentAmountOfPoints > 0f);
