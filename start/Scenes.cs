@@ -134,6 +134,12 @@ namespace Start
                 ("StoryTriggerText", new[] { "Controls.UI.GlyphHelper" }),
                 ("ComboUiPanel", new[] { "UnityEngine.CanvasGroup" }),
                 ("DevOptionsPopup", new[] { "Options.UI.DevOptionsPopup" }),
+                // The HUD's health and armor numbers and a key card icon per key colour, shown while the player holds that key.
+                ("HealthIndicator", new[] { "TMPro.TextMeshProUGUI", "Gameplay.UI.PlayerHealthIndicator(_targetGraphics=.)" }),
+                ("ArmorIndicator", new[] { "TMPro.TextMeshProUGUI", "Gameplay.UI.PlayerArmorIndicator" }),
+                ("Keys/BlueKey", new[] { "UnityEngine.UI.Image", "Gameplay.UI.PlayerKeyIndicator(_keyType=key_blue,_icon=.)" }),
+                ("Keys/RedKey", new[] { "UnityEngine.UI.Image", "Gameplay.UI.PlayerKeyIndicator(_keyType=key_red,_icon=.)" }),
+                ("Keys/YellowKey", new[] { "UnityEngine.UI.Image", "Gameplay.UI.PlayerKeyIndicator(_keyType=key_yellow,_icon=.)" }),
             },
             ["MELDEVO_UI_MessageText_Story"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI", "Controls.UI.GlyphHelper" }) },
             ["MELDEVO_UI_Flash"] = new[] { (".", new[] { "UnityEngine.CanvasGroup", "UnityEngine.UI.Image" }) },
@@ -197,6 +203,8 @@ namespace Start
             // The game's audio source (cinematics, tapes); the level's debug windows (IMGUI, each toggled by its key in debug mode during play:
             // F1-F4, F6, F7 here; F5/F9 are quick save/load, F8 the PerfStand window).
             ["PPRDH_ability_scissors._projectile"] = new[] { (".", new[] { "BoomerangProjectile" }) },
+            // The pencil bomb: a body the throw pushes, its collider and the explosive that blows up.
+            ["PPRHD_ability_Pencil_Bombs._grenadePrefab"] = new[] { (".", new[] { "UnityEngine.Rigidbody", "UnityEngine.SphereCollider", "PPRHD_Destructibe_Explosive" }) },
             ["PPRHD_Game"] = new[]
             {
                 ("Music", new[] { "PPRHD_Music" }),
@@ -233,6 +241,41 @@ namespace Start
             ProjectContext.Builder = BuildProjectContext;
             GameDataPickups();
             GameDataEnemies();
+            GameDataEffects();
+        }
+
+        // The game data's effect prefabs, which its JSON can't hold: the pooled explosion with its particles, a fire with its
+        // particles, and the death wave's ring (its mesh and its collider of cubes).
+        private static void GameDataEffects()
+        {
+            Type data = Wire.T("PPRHD_GameData");
+            Object config = data == null ? null : Wire.Config(data);
+            Engine.CreatingAssets = true;
+            try
+            {
+                GameObject explosion = Engine.CreatePrefab("Explosion");
+                Component blast = Wire.Add(explosion, "PPRHD_Explosion");
+                Wire.Set(blast, "VFX", Wire.Obj("VFX", explosion.transform).AddComponent<ParticleSystem>());
+                Wire.Set(config, "ExplosionPrefab", explosion);
+
+                GameObject fire = Engine.CreatePrefab("Fire");
+                Component flames = Wire.Add(fire, "prop_fire");
+                Wire.Set(flames, "particles", Wire.Obj("Particles", fire.transform).AddComponent<ParticleSystem>());
+                Wire.Set(config, "FirePrefab", fire);
+
+                GameObject wave = Engine.CreatePrefab("DeathWave");
+                GameObject ring = Wire.Obj("Donut", wave.transform);
+                ring.AddComponent<MeshFilter>();
+                ring.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("HDRP/Lit")) { name = "DeathWave" };
+                Component deathWave = Wire.Add(wave, "DALDELOR.Scripts.PPRHD_DeathWave");
+                Wire.Set(deathWave, "DonutGenerator", Wire.Add(ring, "DonutGenerator"));
+                Wire.Set(deathWave, "DonutCollider", Wire.Add(ring, "DonutCollider"));
+                Wire.Set(config, "DeathWave", wave);
+            }
+            finally
+            {
+                Engine.CreatingAssets = false;
+            }
         }
 
         // The game data's pickup table, an Odin-serialized dictionary its JSON can't hold: a prefab per pickup type
@@ -262,6 +305,8 @@ namespace Start
                         // Its trigger and body (the pickup reads its rigidbody every fixed step).
                         prefab.AddComponent<SphereCollider>().isTrigger = true;
                         prefab.AddComponent<Rigidbody>();
+                        // The trail it shows while it flies (EnableRB switches it).
+                        prefab.AddComponent<TrailRenderer>();
                         table[value] = prefab;
                     }
                 }
@@ -395,11 +440,15 @@ namespace Start
                         Wire.Set(ability, "inputKey", Enum.Parse(Wire.T("Controls.GameKey"), key));
                     }
 
+                    AbilityValues(ability);
                     if (ability.GetType().Name == "PPRHD_ability_flashlight")
                     {
-                        // The flashlight's light levels: a light object each, the ability turns one on at a time.
+                        // The flashlight's light levels: a light object for each level its upgrade reaches (0 to the
+                        // upgrade's top level), the ability turns one on at a time.
+                        Type stat = Wire.T("Configs.StatConfig");
+                        int top = stat == null ? 0 : Wire.ConfigList(stat).Select(c => Wire.Get(c, "Type")?.ToString() == "FlashlightLevel_Upgrade" ? (int)Wire.Get(c, "MaxLevel") : 0).DefaultIfEmpty(0).Max();
                         Engine.CreatingAssets = true;
-                        Wire.Set(ability, "_lightLevels", Enumerable.Range(1, 3).Select(i =>
+                        Wire.Set(ability, "_lightLevels", Enumerable.Range(0, top + 1).Select(i =>
                         {
                             GameObject level = Wire.Obj("LightLevel" + i, ability.transform);
                             level.AddComponent<Light>();
@@ -432,7 +481,32 @@ namespace Start
             ("PPRHD_leg_kick_ability", "Kick"),
             ("PPRHD_ability_map", "Map"),
             ("PPRHD_ability_Pencil_Erase", "Erase"),
+            ("PPRDH_ability_scissors", "Scissors"),
+            ("PPRHD_ability_Pencil_Bombs", "Bombs"),
         };
+
+        // What the abilities' prefabs hold besides their key: the flashlight, leg kick and map come unlocked; the
+        // flashlight runs beside other abilities (heal and kick work while it is on); the map stays open until its key
+        // closes it.
+        private static void AbilityValues(Component ability)
+        {
+            string name = ability.GetType().Name;
+            if (name == "PPRHD_ability_flashlight" || name == "PPRHD_leg_kick_ability" || name == "PPRHD_ability_map")
+            {
+                Wire.Set(ability, "_isUnlockedByDefault", true);
+            }
+
+            if (name == "PPRHD_ability_flashlight")
+            {
+                Wire.Set(ability, "asyncAbility", true);
+            }
+
+            if (name == "PPRHD_ability_map")
+            {
+                Wire.Set(ability, "abilityUseTime", 0f);
+                Wire.Set(ability, "abilityCanBeStoppedByInput", true);
+            }
+        }
 
         // The weapon prefabs: class, weapon type (its key), slot (keys 1-7 in order), ammo resource and damage type.
         private static readonly (string Class, string Type, int Slot, string Ammo, string Damage)[] Weapons =
@@ -841,15 +915,21 @@ namespace Start
             var targets = new List<object>();
             Type target = Wire.T("Gameplay.LevelStateTarget");
             int state = 0;
-            foreach ((string name, string type) in new[] { ("Button", "MELDEVO_button"), ("Door", "PPRHD_Door"), ("Trigger", "MELDEVO_Trigger") })
+            foreach ((string name, string type, string hint) in new[] { ("Button", "MELDEVO_button", "Press the button"), ("Door", "PPRHD_Door", "Open the door"),
+                         ("Trigger", "MELDEVO_Trigger", "Go through the exit") })
             {
                 GameObject go = Wire.Obj(name, content.transform);
                 go.transform.position = new Vector3(0, 0, 5 * (state + 1));
                 go.AddComponent<BoxCollider>().isTrigger = type == "MELDEVO_Trigger";
+                Saved(go, name);
                 Wire.Fill(Wire.Add(go, type));
                 if (target != null)
                 {
-                    targets.Add(Activator.CreateInstance(target, state, go, false, false));
+                    // Its hint line, and done (used, opened, passed) it moves the level on to the next state.
+                    object t = Activator.CreateInstance(target, state, go, false, false);
+                    Wire.Set(t, "_hint", hint);
+                    Wire.Set(t, "_allowAutoSwitchToNextState", true);
+                    targets.Add(t);
                 }
 
                 state++;
@@ -860,6 +940,7 @@ namespace Start
             // An enemy spawner that waits to be told (no spawn on start).
             GameObject spawner = Wire.Obj("Spawner", content.transform);
             spawner.transform.position = new Vector3(0, 0, 20);
+            Saved(spawner, "Spawner");
             Component spawn = Wire.Add(spawner, "PPRHD_AI_Spawner");
             Wire.Set(spawn, "EnemyToSpawn", Enum.Parse(Wire.T("PPRHD_EnemyType"), "Zombie"));
             Wire.Set(spawn, "SpawnOnStart", false);
@@ -890,6 +971,14 @@ namespace Start
                 Wire.Set(encounter, "waves", waves);
                 Wire.Fill(encounter);
             }
+        }
+
+        // A level object's ToBeSaved with its fixed id (its state is saved and loaded under it).
+        private static void Saved(GameObject go, string guid)
+        {
+            Component saved = Wire.Add(go, "Saves.ToBeSaved");
+            Wire.Set(saved, "guid", guid);
+            Wire.Fill(saved);
         }
 
         // A level: the level start (PPRHD_info_player_start with its LevelStates) holding the SceneContext and the
