@@ -203,6 +203,8 @@ namespace Start
             // The game's audio source (cinematics, tapes); the level's debug windows (IMGUI, each toggled by its key in debug mode during play:
             // F1-F4, F6, F7 here; F5/F9 are quick save/load, F8 the PerfStand window).
             ["PPRDH_ability_scissors._projectile"] = new[] { (".", new[] { "BoomerangProjectile" }) },
+            // The grenade's explosion effect: the particles the explosion plays.
+            ["PPRHD_VisualEffectsData.GrenadeExplosion"] = new[] { (".", new[] { "UnityEngine.ParticleSystem" }) },
             // The pencil bomb: a body the throw pushes, its collider and the explosive that blows up.
             ["PPRHD_ability_Pencil_Bombs._grenadePrefab"] = new[] { (".", new[] { "UnityEngine.Rigidbody", "UnityEngine.SphereCollider", "PPRHD_Destructibe_Explosive" }) },
             ["PPRHD_Game"] = new[]
@@ -242,6 +244,37 @@ namespace Start
             GameDataPickups();
             GameDataEnemies();
             GameDataEffects();
+            SavedPrefabs();
+        }
+
+        // The saved-objects container's prefabs (its data file holds the ids; the prefabs are built here): the prefab the
+        // game spawns under each id, a pickup under its type's number, an enemy under 1 000 000 000 plus its type's number
+        // (the Zombie's 0 is no id, and enemy numbers repeat pickup numbers). A spawned one is recreated on load.
+        private static void SavedPrefabs()
+        {
+            Type container = Wire.T("Saves.ToBeSavedContainer");
+            Type data = Wire.T("PPRHD_GameData");
+            if (container == null || data == null)
+            {
+                return;
+            }
+
+            Object config = Wire.Config(data);
+            var prefabs = new Dictionary<int, GameObject>();
+            foreach (System.Collections.DictionaryEntry pickup in (System.Collections.IDictionary)Wire.Get(config, "PickUpArchetypes"))
+            {
+                prefabs[(int)pickup.Key] = (GameObject)pickup.Value;
+            }
+
+            foreach (object enemy in (System.Collections.IList)Wire.Get(config, "EnemyArchetypesList"))
+            {
+                prefabs[1_000_000_000 + (int)Wire.Get(enemy, "EnemyType")] = (GameObject)Wire.Get(enemy, "EnemyPrefab");
+            }
+
+            foreach (object info in (System.Collections.IList)Wire.Get(Wire.Config(container), "objectsInfo"))
+            {
+                Wire.Set(info, "Obj", prefabs.TryGetValue((int)Wire.Get(info, "Id"), out GameObject prefab) ? prefab.GetComponent(Wire.T("Saves.ToBeSaved")) : null);
+            }
         }
 
         // The game data's effect prefabs, which its JSON can't hold: the pooled explosion with its particles, a fire with its
@@ -279,7 +312,7 @@ namespace Start
         }
 
         // The game data's pickup table, an Odin-serialized dictionary its JSON can't hold: a prefab per pickup type
-        // holding the pickup (an amount of 1) with its trigger collider and rigidbody, as the asset points at.
+        // holding the pickup (with its kind's amount) with its trigger collider and rigidbody, as the asset points at.
         private static void GameDataPickups()
         {
             Type data = Wire.T("PPRHD_GameData");
@@ -300,7 +333,7 @@ namespace Start
                         GameObject prefab = Engine.CreatePrefab(value.ToString());
                         Component c = prefab.AddComponent(pickup);
                         Wire.Set(c, "PprhdPickupType", value);
-                        Wire.Set(c, "amount", 1f);
+                        Wire.Set(c, "amount", PickupAmounts.TryGetValue(value.ToString(), out float amount) ? amount : 1f);
                         Wire.Fill(c);
                         // Its trigger and body (the pickup reads its rigidbody every fixed step).
                         prefab.AddComponent<SphereCollider>().isTrigger = true;
@@ -317,8 +350,20 @@ namespace Start
             }
         }
 
+        // What a pickup gives, for the kinds whose pickup reads its amount (the others give 1 or a fixed amount): health
+        // and armor a quarter of their 100, a shard 5, ammo about a tenth to a quarter of its stock's maximum, blood the 10 a
+        // first blood pickup gives.
+        private static readonly Dictionary<string, float> PickupAmounts = new Dictionary<string, float>
+        {
+            ["health"] = 25, ["health_shard"] = 5, ["armorDefault"] = 25, ["pistol_ammo"] = 10, ["shotgun_ammo"] = 5,
+            ["ammo_machinegun_mid"] = 50, ["wpn_railgun"] = 5, ["ammo_railgun_mid"] = 5, ["ammo_grenades_small"] = 2,
+            ["ammo_rocketlauncher_small"] = 5, ["blood"] = 10,
+        };
+
         // The game data's enemy list (the fallback type, Zombie, when it has none): a prefab with the agent, its health,
-        // sensor, token bank user, navmesh agent, body and collider, an animator on its model, and its states.
+        // sensor, token bank user, loot dropper (a coin per kill: the clips survival counts as experience), saved state,
+        // navmesh agent, body and collider, an animator on its model with what relays its events, and its states: a chase
+        // that ends in the zombie's attack.
         private static void GameDataEnemies()
         {
             Type data = Wire.T("PPRHD_GameData");
@@ -338,20 +383,31 @@ namespace Start
                 prefab.AddComponent<Rigidbody>();
                 prefab.AddComponent<CapsuleCollider>();
                 prefab.AddComponent<UnityEngine.AI.NavMeshAgent>();
-                foreach (string part in new[] { "PPRHD_AI_Health", "MELDEVO_AI_Sensor", "PPRHD_TokenBankUser" })
+                foreach (string part in new[] { "PPRHD_AI_Health", "MELDEVO_AI_Sensor", "PPRHD_TokenBankUser", "Saves.ToBeSaved" })
                 {
                     Wire.Fill(Wire.Add(prefab, part));
                 }
 
-                Wire.Obj("Model", prefab.transform).AddComponent<Animator>();
+                Component loot = Wire.Add(prefab, "PPRHD_LootDropper_AI");
+                Wire.Set(loot, "spawnCoinOnDeath", true);
+                Wire.Fill(loot);
+                GameObject model = Wire.Obj("Model", prefab.transform);
+                model.AddComponent<Animator>();
+                // What relays the model's animation events (the attack's strike) to the agent's attack states.
+                Wire.Add(model, "PPRHD_AI_AnimatorMethodsReplicator");
                 Component c = prefab.AddComponent(agent);
                 var states = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(wrapper));
-                foreach (string state in new[] { "IdleState", "ChaseStateZombie", "AttackState", "PainStateZombie", "FallState", "WanderAroundState" })
+                foreach (string state in new[] { "AI.States.IdleState", "AI.States.ChaseStateZombie", "AttackStateZombie", "AI.States.PainStateZombie", "AI.States.FallState", "AI.States.WanderAroundState" })
                 {
-                    Type t = Wire.T("AI.States." + state);
+                    Type t = Wire.T(state);
                     if (t != null)
                     {
                         object instance = Activator.CreateInstance(t);
+                        if (t.Name == "ChaseStateZombie")
+                        {
+                            Wire.Set(instance, "NextStateIfChaseFinished", Enum.Parse(Wire.T("PPRHD_AI_State"), "Attack1"));
+                        }
+
                         Wire.Fill(instance);
                         states.Add(Activator.CreateInstance(wrapper, instance));
                     }
