@@ -89,20 +89,30 @@ namespace Tests
             Assert.True(player.rb.linearVelocity.y > 0f);
         }
 
-        // Job 22: F switches the flashlight on and off again; with blood, H heals the player after a hit.
+        // Job 22: in a new game V kicks, M opens the map until M closes it, F switches the flashlight on and off again;
+        // with blood, H heals the player after a hit while the flashlight is on.
         [Fact]
-        public void Abilities_FlashlightTogglesAndHealRaisesHealth()
+        public void Abilities_KickMapFlashlightAndHealWithTheLightOn()
         {
             NewGameToPlay();
             Start.Commands.Execute("wait 1");
             var abilities = Object.FindObjectOfType<PPRHD_player_ability_manager>();
-            abilities.Unlock(AbilityType.Flashlight);
             abilities.Unlock(AbilityType.Heal);
+            Start.Commands.Execute("press V");
+            Assert.True(abilities.Get(AbilityType.LegKick).IsAbilityRunning);
+            Start.Commands.Execute("wait 2");
+            Start.Commands.Execute("press M");
+            Start.Commands.Execute("wait 2");
+            Assert.True(MapManager.Instance.IsMapOpened.Value);
+            Start.Commands.Execute("press M");
+            Start.Commands.Execute("wait 1");
+            Assert.False(MapManager.Instance.IsMapOpened.Value);
             PPRHD_ability_base flashlight = abilities.Get(AbilityType.Flashlight);
             Start.Commands.Execute("press F");
             Assert.True(flashlight.IsAbilityRunning);
             Start.Commands.Execute("press F");
             Assert.False(flashlight.IsAbilityRunning);
+            Start.Commands.Execute("press F");
 
             var health = Object.FindObjectOfType<PPRHD_Player_Health>();
             health.Damage(new PPRHD_Damage(50f) { IgnoreInvFrames = true });
@@ -111,6 +121,7 @@ namespace Tests
             Start.Commands.Execute("press H");
             Start.Commands.Execute("wait 1");
             Assert.True(health.HealthAmount > hurt);
+            Assert.True(flashlight.IsAbilityRunning);
         }
 
         // Job 30: a cinematic switches play to CinematicState; holding the continue key skips it back to play.
