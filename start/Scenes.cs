@@ -452,6 +452,7 @@ namespace Start
             try
             {
                 GameObject prefab = Engine.CreatePrefab("Zombie");
+                prefab.layer = LayerMask.NameToLayer("PPRHD_AI");
                 prefab.AddComponent<Rigidbody>();
                 prefab.AddComponent<CapsuleCollider>();
                 prefab.AddComponent<UnityEngine.AI.NavMeshAgent>();
@@ -1079,11 +1080,12 @@ namespace Start
             Component armor = requirements.transform.Find("Player")?.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().FullName == "Gameplay.Armor");
             Wire.Set(armor, "_startAmount", 0f);
 
-            // The player's camera is the main camera (its tag).
+            // The player's camera is the main camera (its tag); the player is on the player's layer (ladders test it).
             Transform camera = requirements.transform.Find("Player/Camera");
             if (camera != null)
             {
                 camera.gameObject.tag = "MainCamera";
+                camera.parent.gameObject.layer = LayerMask.NameToLayer("PPRHD_Player");
             }
 
             // The credits' video player holds the credits video: a blank clip that lasts ClipLength seconds.

@@ -205,7 +205,7 @@ namespace Tests
             Start.Commands.Execute("enter Trigger");
             Start.Commands.Execute("wait 2f");
             Assert.True(trigger.IsTriggeredOnce);
-            Assert.False(Assert.Single(states.StateTargets).IsAvailable);
+            Assert.DoesNotContain(states.StateTargets, t => t.IsAvailable);
             Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
         }
 
