@@ -87,6 +87,7 @@ namespace Tests
 
         // Job 20: holding forward gives the player a forward velocity; after AllowDoubleJump a jump in the air goes up (no
         // physics solver here, so only the velocity is set). Mouse look turns by the mouse's deltas, which are not clamped.
+        // A ladder and a jump pad take the player as it enters them.
         [Fact]
         public void Movement_ForwardAndDoubleJump_SetTheVelocity()
         {
@@ -112,6 +113,13 @@ namespace Tests
             Start.Commands.Execute("wait 10f");
             Start.Commands.Execute("axis CameraHorizontal 0");
             Assert.True(Vector3.Angle(forward, camera.transform.forward) > 20f);
+
+            // Entering the ladder (the player is on the layer it tests) puts the player on it; the jump pad throws up.
+            Start.Commands.Execute("enter Ladder");
+            Assert.True(player.IsOnLadder);
+            player.rb.linearVelocity = Vector3.zero;
+            Start.Commands.Execute("enter JumpField");
+            Assert.True(player.rb.linearVelocity.y > 1f);
         }
 
         // Job 22: in a new game V kicks, M opens the map until M closes it, F switches the flashlight on and off again;
