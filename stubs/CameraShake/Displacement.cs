@@ -16,25 +16,15 @@ namespace CameraShake
             this.eulerAngles = eulerAngles;
         }
 
-        public Displacement(Vector3 position)
-        {
-            this.position = position;
-            eulerAngles = Vector3.zero;
-        }
-
         public static Displacement Zero => new Displacement(Vector3.zero, Vector3.zero);
 
         public Displacement Normalized => new Displacement(position.normalized, eulerAngles.normalized);
 
         public static Displacement operator +(Displacement a, Displacement b) => new Displacement(a.position + b.position, a.eulerAngles + b.eulerAngles);
 
-        public static Displacement operator -(Displacement a, Displacement b) => new Displacement(a.position - b.position, a.eulerAngles - b.eulerAngles);
-
         public static Displacement operator -(Displacement a) => new Displacement(-a.position, -a.eulerAngles);
 
         public static Displacement operator *(Displacement a, float k) => new Displacement(a.position * k, a.eulerAngles * k);
-
-        public static Displacement operator *(float k, Displacement a) => a * k;
 
         public static Displacement Scale(Displacement a, Displacement b) => new Displacement(Vector3.Scale(a.position, b.position), Vector3.Scale(a.eulerAngles, b.eulerAngles));
 

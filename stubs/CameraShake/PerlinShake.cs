@@ -58,8 +58,6 @@ namespace CameraShake
             _envelope = new Envelope(_params.envelope, duration, manualStrengthControl ? Envelope.AmplitudeControl.Manual : Envelope.AmplitudeControl.Automatic);
         }
 
-        public IAmplitudeController AmplitudeController => _envelope;
-
         public Displacement CurrentDisplacement { get; private set; }
 
         public bool IsFinished { get; private set; }

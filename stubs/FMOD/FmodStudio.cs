@@ -156,11 +156,6 @@ namespace FMOD.Studio
             return RESULT.OK;
         }
 
-        public RESULT getParameterByName(string name, out float value)
-        {
-            return getParameterByName(name, out value, out _);
-        }
-
         // A global parameter the game never set is unknown here (there are no banks to define it).
         public RESULT getParameterByName(string name, out float value, out float finalvalue)
         {

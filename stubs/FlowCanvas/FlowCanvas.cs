@@ -30,8 +30,6 @@ namespace FlowCanvas
         public string name { get; internal set; }
 
         public string ID { get; internal set; }
-
-        public abstract bool isConnected { get; }
     }
 
     public class FlowInput : Port
@@ -39,8 +37,6 @@ namespace FlowCanvas
         internal FlowHandler pointer;
 
         internal int connections;
-
-        public override bool isConnected => connections > 0;
 
         public void Invoke(Flow f)
         {
@@ -51,8 +47,6 @@ namespace FlowCanvas
     public class FlowOutput : Port
     {
         internal FlowInput target;
-
-        public override bool isConnected => target != null;
 
         public void Call(Flow f)
         {
@@ -66,8 +60,6 @@ namespace FlowCanvas
     public abstract class ValueOutput : Port
     {
         internal int connections;
-
-        public override bool isConnected => connections > 0;
 
         public abstract object GetObjectValue();
     }
@@ -84,8 +76,6 @@ namespace FlowCanvas
     public abstract class ValueInput : Port
     {
         internal ValueOutput source;
-
-        public override bool isConnected => source != null;
 
         public abstract object objectValue { get; }
     }
@@ -167,11 +157,6 @@ namespace FlowCanvas
         public FlowInput AddFlowInput(string name, FlowHandler pointer, string ID = "")
         {
             return Add(_inputPorts, new FlowInput { pointer = pointer }, name, ID);
-        }
-
-        public FlowInput AddFlowInput(string name, string ID, FlowHandler pointer)
-        {
-            return AddFlowInput(name, pointer, ID);
         }
 
         public FlowOutput AddFlowOutput(string name, string ID = "")

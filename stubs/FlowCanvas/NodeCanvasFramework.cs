@@ -105,8 +105,6 @@ namespace NodeCanvas.Framework
 
         public abstract Graph graph { get; set; }
 
-        public bool isRunning => graph != null && graph.isRunning;
-
         public void StartBehaviour()
         {
             if (graph != null)

@@ -49,16 +49,7 @@ namespace Rewired
 
     public class ControllerStatusChangedEventArgs : EventArgs
     {
-        public ControllerStatusChangedEventArgs(string name, int controllerId, ControllerType controllerType)
-        {
-            this.name = name;
-            this.controllerId = controllerId;
-            this.controllerType = controllerType;
-        }
-
         public string name { get; }
-
-        public int controllerId { get; }
 
         public ControllerType controllerType { get; }
     }
@@ -75,8 +66,6 @@ namespace Rewired
         }
 
         public Controller controller { get; }
-
-        public ControllerType controllerType => controller.type;
 
         public ControllerElementType elementType { get; }
 

@@ -17,8 +17,6 @@ namespace Rewired
         }
 
         public ActionElementMap elementMap { get; }
-
-        public int actionId => elementMap.actionId;
     }
 
     public class InputMapper
@@ -116,8 +114,6 @@ namespace Rewired
         private bool _awaitingResponse;
 
         public Options options { get; } = new Options();
-
-        public bool isRunning => _context != null;
 
         public event Action<InputMappedEventData> InputMappedEvent;
 

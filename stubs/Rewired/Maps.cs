@@ -100,11 +100,6 @@ namespace Rewired
                 return string.IsNullOrEmpty(action.descriptiveName) ? action.name : action.descriptiveName;
             }
         }
-
-        internal ElementAssignment ToAssignment()
-        {
-            return new ElementAssignment(controllerMap.controllerType, elementType, elementIdentifierId, axisRange, keyCode, modifierKeyFlags, actionId, axisContribution, invert);
-        }
     }
 
     public class ControllerMap

@@ -42,8 +42,6 @@ namespace Rewired
 
         public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
 
-        internal static InputManager Manager => _manager;
-
         internal static IEnumerable<InputAction> Actions => _actionsById.Values;
 
         internal static void Initialize(InputManager manager)

@@ -14,11 +14,6 @@ namespace Sigtrap.Relays
         private readonly List<TDelegate> _onceListeners = new List<TDelegate>();
         private TDelegate[] _snapshot;
 
-        public uint listenerCount => (uint)_listeners.Count;
-        public uint oneTimeListenersCount => (uint)_onceListeners.Count;
-
-        public bool Contains(TDelegate listener) => _listeners.Contains(listener);
-
         public bool AddListener(TDelegate listener, bool allowDuplicates = false)
         {
             if (listener == null || (!allowDuplicates && _listeners.Contains(listener)))
@@ -42,11 +37,6 @@ namespace Sigtrap.Relays
                 return false;
             _snapshot = null;
             return true;
-        }
-
-        public bool RemoveOnce(TDelegate listener)
-        {
-            return _onceListeners.Remove(listener);
         }
 
         public void RemoveAll(bool removePersistentListeners = true, bool removeOneTimeListeners = true)

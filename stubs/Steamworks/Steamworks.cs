@@ -12,8 +12,6 @@ namespace Steamworks
     {
         public ulong Value;
 
-        public static implicit operator SteamId(ulong value) => new SteamId { Value = value };
-
         public static implicit operator ulong(SteamId value) => value.Value;
 
         public override string ToString() => Value.ToString();
@@ -25,21 +23,12 @@ namespace Steamworks
 
         public static implicit operator AppId(uint value) => new AppId { Value = value };
 
-        public static implicit operator AppId(int value) => new AppId { Value = (uint)value };
-
-        public static implicit operator uint(AppId value) => value.Value;
-
         public override string ToString() => Value.ToString();
     }
 
     public struct Friend
     {
         public SteamId Id;
-
-        public Friend(SteamId steamid)
-        {
-            Id = steamid;
-        }
 
         public string Name => "[unknown]";
     }
@@ -156,17 +145,12 @@ namespace Steamworks.Data
     public struct LeaderboardEntry
     {
         public Friend User;
-        public int GlobalRank;
         public int Score;
-        public int[] Details;
     }
 
     public struct LeaderboardUpdate
     {
         public int Score;
-        public bool Changed;
-        public int NewGlobalRank;
-        public int OldGlobalRank;
     }
 
     // Only reachable through a found leaderboard, which the stand-in never returns; its calls answer

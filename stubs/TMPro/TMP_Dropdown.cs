@@ -48,16 +48,6 @@ namespace TMPro
 
         public bool IsExpanded => _expanded;
 
-        public TMP_Text captionText
-        {
-            get => m_CaptionText;
-            set
-            {
-                m_CaptionText = value;
-                RefreshShownValue();
-            }
-        }
-
         public List<OptionData> options
         {
             get => m_Options;

@@ -151,8 +151,6 @@ namespace TMPro
 
         public virtual float preferredWidth => GetPreferredValues(m_text, 0f, 0f).x;
 
-        public virtual float preferredHeight => GetPreferredValues(m_text, 0f, 0f).y;
-
         public Bounds textBounds
         {
             get

@@ -9,16 +9,6 @@ namespace UniRx
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext)
             => source.Subscribe(new AnonymousObserver<T>(onNext, null, null));
 
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError)
-            => source.Subscribe(new AnonymousObserver<T>(onNext, onError, null));
-
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action onCompleted)
-            => source.Subscribe(new AnonymousObserver<T>(onNext, null, onCompleted));
-
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError,
-            Action onCompleted)
-            => source.Subscribe(new AnonymousObserver<T>(onNext, onError, onCompleted));
-
         public static IDisposable SubscribeWithState<T, TState>(this IObservable<T> source, TState state,
             Action<T, TState> onNext)
             => source.Subscribe(new AnonymousObserver<T>(x => onNext(x, state), null, null));

@@ -49,18 +49,14 @@ namespace UniRx
     public interface IReadOnlyReactiveCollection<T> : IEnumerable<T>
     {
         int Count { get; }
-        T this[int index] { get; }
         IObservable<CollectionAddEvent<T>> ObserveAdd();
         IObservable<int> ObserveCountChanged(bool notifyCurrentCount = false);
         IObservable<CollectionRemoveEvent<T>> ObserveRemove();
-        IObservable<CollectionReplaceEvent<T>> ObserveReplace();
-        IObservable<Unit> ObserveReset();
     }
 
     public interface IReactiveCollection<T> : IList<T>, IReadOnlyReactiveCollection<T>
     {
         new int Count { get; }
-        new T this[int index] { get; set; }
     }
 
     [Serializable]
@@ -110,8 +106,6 @@ namespace UniRx
 
         public IObservable<CollectionAddEvent<T>> ObserveAdd() => Observe(ref _add);
         public IObservable<CollectionRemoveEvent<T>> ObserveRemove() => Observe(ref _remove);
-        public IObservable<CollectionReplaceEvent<T>> ObserveReplace() => Observe(ref _replace);
-        public IObservable<Unit> ObserveReset() => Observe(ref _reset);
 
         /// <summary>With notifyCurrentCount the current count is pushed first on each subscription.</summary>
         public IObservable<int> ObserveCountChanged(bool notifyCurrentCount = false)

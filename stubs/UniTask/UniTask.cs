@@ -24,8 +24,6 @@ namespace Cysharp.Threading.Tasks
             Promise = promise;
         }
 
-        internal UniTaskStatus Status => Promise?.Status ?? UniTaskStatus.Succeeded;
-
         public Awaiter GetAwaiter() => new Awaiter(this);
 
         public readonly struct Awaiter : ICriticalNotifyCompletion
@@ -70,8 +68,6 @@ namespace Cysharp.Threading.Tasks
             Promise = null;
             _result = result;
         }
-
-        internal UniTaskStatus Status => Promise?.Status ?? UniTaskStatus.Succeeded;
 
         public Awaiter GetAwaiter() => new Awaiter(this);
 

@@ -14,8 +14,6 @@ namespace Cysharp.Threading.Tasks
 
         public bool TrySetCanceled(CancellationToken cancellationToken = default)
             => _promise.TrySetCanceled(cancellationToken);
-
-        public bool TrySetException(Exception exception) => _promise.TrySetException(exception);
     }
 
     public class UniTaskCompletionSource<T>
@@ -25,10 +23,5 @@ namespace Cysharp.Threading.Tasks
         public UniTask<T> Task => new UniTask<T>(_promise);
 
         public bool TrySetResult(T result) => _promise.TrySetResult(result);
-
-        public bool TrySetCanceled(CancellationToken cancellationToken = default)
-            => _promise.TrySetCanceled(cancellationToken);
-
-        public bool TrySetException(Exception exception) => _promise.TrySetException(exception);
     }
 }

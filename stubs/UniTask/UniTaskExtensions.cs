@@ -17,15 +17,6 @@ namespace Cysharp.Threading.Tasks
                 awaiter.OnCompleted(() => Observe(awaiter));
         }
 
-        public static void Forget<T>(this UniTask<T> task)
-        {
-            var awaiter = task.GetAwaiter();
-            if (awaiter.IsCompleted)
-                Observe(awaiter);
-            else
-                awaiter.OnCompleted(() => Observe(awaiter));
-        }
-
         /// <summary>Completes with true instead of throwing when the task is canceled.</summary>
         public static async UniTask<bool> SuppressCancellationThrow(this UniTask task)
         {
@@ -84,18 +75,6 @@ namespace Cysharp.Threading.Tasks
         }
 
         private static void Observe(UniTask.Awaiter awaiter)
-        {
-            try
-            {
-                awaiter.GetResult();
-            }
-            catch (Exception e)
-            {
-                UniTaskScheduler.PublishUnobservedTaskException(e);
-            }
-        }
-
-        private static void Observe<T>(UniTask<T>.Awaiter awaiter)
         {
             try
             {

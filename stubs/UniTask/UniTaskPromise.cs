@@ -16,8 +16,6 @@ namespace Cysharp.Threading.Tasks
         private List<Action> _continuations;
         private ExceptionDispatchInfo _error;
         private volatile UniTaskStatus _status;
-
-        public UniTaskStatus Status => _status;
         public bool IsCompleted => _status != UniTaskStatus.Pending;
 
         public bool TrySetResult() => TryComplete(UniTaskStatus.Succeeded, null);

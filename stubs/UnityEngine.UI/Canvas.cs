@@ -98,11 +98,6 @@ namespace UnityEngine
         {
             _alpha = alpha;
         }
-
-        public float GetAlpha()
-        {
-            return _alpha;
-        }
     }
 
     public enum TextAnchor
@@ -123,14 +118,6 @@ namespace UnityEngine
     {
         public RectOffset()
         {
-        }
-
-        public RectOffset(int left, int right, int top, int bottom)
-        {
-            this.left = left;
-            this.right = right;
-            this.top = top;
-            this.bottom = bottom;
         }
 
         [SerializeField]

@@ -72,8 +72,6 @@ namespace UnityTimer
             return GetWorldTime() - _startTime;
         }
 
-        public float GetTimeRemaining() => duration - GetTimeElapsed();
-
         public float GetRatioComplete() => duration > 0f ? GetTimeElapsed() / duration : 1f;
 
         private float GetWorldTime() => _usesRealTime ? Time.realtimeSinceStartup : Time.time;

@@ -20,10 +20,6 @@ namespace Zenject
         public ZenjectException(string message) : base(message)
         {
         }
-
-        public ZenjectException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
     }
 
     // Called once per bound instance after the container's NonLazy instances are made.

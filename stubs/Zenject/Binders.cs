@@ -139,13 +139,6 @@ namespace Zenject
         internal ConcreteIdBinderNonGeneric(Binding binding) : base(binding)
         {
         }
-
-        // A binding with an id is only found by requests for that id.
-        public FromBinderNonGeneric WithId(object identifier)
-        {
-            Binding.Id = identifier;
-            return this;
-        }
     }
 
     public class FromBinderGeneric<TContract> : FromBinderNonGeneric

@@ -23,8 +23,6 @@ namespace UniRx.Triggers
         [NonSerialized] private CompositeDisposable _disposablesOnDestroy;
         [NonSerialized] private bool _calledOnDestroy;
 
-        public bool IsCalledOnDestroy => _calledOnDestroy;
-
         public void AddDisposableOnDestroy(IDisposable disposable)
         {
             if (_calledOnDestroy || this == null)

@@ -70,11 +70,6 @@ namespace UnityEngine
             return m_GameObject.GetComponents(type);
         }
 
-        public void GetComponents<T>(List<T> results)
-        {
-            m_GameObject.GetComponents(results);
-        }
-
         public T GetComponentInChildren<T>()
         {
             return m_GameObject.GetComponentInChildren<T>();
@@ -83,16 +78,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             return m_GameObject.GetComponentInChildren<T>(includeInactive);
-        }
-
-        public Component GetComponentInChildren(Type t)
-        {
-            return m_GameObject.GetComponentInChildren(t);
-        }
-
-        public Component GetComponentInChildren(Type t, bool includeInactive)
-        {
-            return m_GameObject.GetComponentInChildren(t, includeInactive);
         }
 
         public T[] GetComponentsInChildren<T>()
@@ -115,11 +100,6 @@ namespace UnityEngine
             m_GameObject.GetComponentsInChildren(includeInactive, result);
         }
 
-        public Component[] GetComponentsInChildren(Type t)
-        {
-            return m_GameObject.GetComponentsInChildren(t);
-        }
-
         public Component[] GetComponentsInChildren(Type t, bool includeInactive)
         {
             return m_GameObject.GetComponentsInChildren(t, includeInactive);
@@ -133,26 +113,6 @@ namespace UnityEngine
         public T GetComponentInParent<T>(bool includeInactive)
         {
             return m_GameObject.GetComponentInParent<T>(includeInactive);
-        }
-
-        public Component GetComponentInParent(Type t)
-        {
-            return m_GameObject.GetComponentInParent(t);
-        }
-
-        public Component GetComponentInParent(Type t, bool includeInactive)
-        {
-            return m_GameObject.GetComponentInParent(t, includeInactive);
-        }
-
-        public T[] GetComponentsInParent<T>()
-        {
-            return m_GameObject.GetComponentsInParent<T>();
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            return m_GameObject.GetComponentsInParent<T>(includeInactive);
         }
     }
 

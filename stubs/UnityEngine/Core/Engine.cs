@@ -1358,28 +1358,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in s_Coroutines.ToArray())
-            {
-                if (co.m_Owner == owner && co.m_Routine == routine)
-                {
-                    Stop(co);
-                }
-            }
-        }
-
-        internal static void StopCoroutine(MonoBehaviour owner, string methodName)
-        {
-            foreach (Coroutine co in s_Coroutines.ToArray())
-            {
-                if (co.m_Owner == owner && co.m_MethodName == methodName)
-                {
-                    Stop(co);
-                }
-            }
-        }
-
         internal static void StopAllCoroutines(MonoBehaviour owner)
         {
             if (s_Coroutines.Count == 0)

@@ -241,11 +241,6 @@ namespace UnityEngine
             return (T)(object)FindInChildren(typeof(T), includeInactive);
         }
 
-        public Component GetComponentInChildren(Type type)
-        {
-            return FindInChildren(type, false);
-        }
-
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             return FindInChildren(type, includeInactive);
@@ -279,11 +274,6 @@ namespace UnityEngine
             }
         }
 
-        public Component[] GetComponentsInChildren(Type type)
-        {
-            return GetComponentsInChildren(type, false);
-        }
-
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
         {
             var list = new List<Component>();
@@ -304,39 +294,6 @@ namespace UnityEngine
         public Component GetComponentInParent(Type type)
         {
             return FindInParent(type, false);
-        }
-
-        public Component GetComponentInParent(Type type, bool includeInactive)
-        {
-            return FindInParent(type, includeInactive);
-        }
-
-        public T[] GetComponentsInParent<T>()
-        {
-            return GetComponentsInParent<T>(false);
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                GameObject go = t.m_GameObject;
-                if (!includeInactive && !go.activeInHierarchy)
-                {
-                    continue;
-                }
-
-                foreach (Component c in go.m_Components)
-                {
-                    if (!c.m_Destroyed && c is T tc)
-                    {
-                        list.Add(tc);
-                    }
-                }
-            }
-
-            return list.ToArray();
         }
 
         internal Component FindComponent(Type type)

@@ -34,16 +34,6 @@ namespace UnityEngine
             Engine.StopCoroutine(this, routine);
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            Engine.StopCoroutine(this, routine);
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            Engine.StopCoroutine(this, methodName);
-        }
-
         public void StopAllCoroutines()
         {
             Engine.StopAllCoroutines(this);
@@ -52,11 +42,6 @@ namespace UnityEngine
         public void Invoke(string methodName, float time)
         {
             Engine.AddInvoke(this, methodName, time);
-        }
-
-        public void CancelInvoke()
-        {
-            Engine.CancelInvoke(this, null);
         }
 
         public void CancelInvoke(string methodName)

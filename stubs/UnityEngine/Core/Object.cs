@@ -50,8 +50,6 @@ namespace UnityEngine
             return new EntityId(m_InstanceID);
         }
 
-        internal bool IsAlive => !m_Destroyed;
-
         public override string ToString()
         {
             return m_Destroyed ? "null" : name + " (" + GetType().FullName + ")";
@@ -92,33 +90,6 @@ namespace UnityEngine
         public static implicit operator bool(Object exists)
         {
             return !ReferenceEquals(exists, null) && !exists.m_Destroyed;
-        }
-
-        // Instantiate
-
-        public static Object Instantiate(Object original)
-        {
-            return Cloner.Instantiate(original, null, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return Cloner.Instantiate(original, parent, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return Cloner.Instantiate(original, parent, instantiateInWorldSpace, null, null);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return Cloner.Instantiate(original, null, true, position, rotation);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return Cloner.Instantiate(original, parent, true, position, rotation);
         }
 
         public static T Instantiate<T>(T original) where T : Object
@@ -163,11 +134,6 @@ namespace UnityEngine
             Engine.DestroyNow(obj);
         }
 
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-        {
-            Engine.DestroyNow(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject;
@@ -189,21 +155,6 @@ namespace UnityEngine
             return (T)Engine.FindFirst(typeof(T), false);
         }
 
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object
-        {
-            return (T)Engine.FindFirst(typeof(T), includeInactive);
-        }
-
-        public static Object FindObjectOfType(Type type)
-        {
-            return Engine.FindFirst(type, false);
-        }
-
-        public static Object FindObjectOfType(Type type, bool includeInactive)
-        {
-            return Engine.FindFirst(type, includeInactive);
-        }
-
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             return ToArray<T>(Engine.FindAll(typeof(T), false));
@@ -212,16 +163,6 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
         {
             return ToArray<T>(Engine.FindAll(typeof(T), includeInactive));
-        }
-
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            return Engine.FindAll(type, false).ToArray();
-        }
-
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive)
-        {
-            return Engine.FindAll(type, includeInactive).ToArray();
         }
 
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
@@ -239,54 +180,14 @@ namespace UnityEngine
             return ToArray<T>(Sorted(Engine.FindAll(typeof(T), findObjectsInactive == FindObjectsInactive.Include), sortMode));
         }
 
-        public static Object[] FindObjectsByType(Type type, FindObjectsSortMode sortMode)
-        {
-            return Sorted(Engine.FindAll(type, false), sortMode).ToArray();
-        }
-
-        public static Object[] FindObjectsByType(Type type, FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode)
-        {
-            return Sorted(Engine.FindAll(type, findObjectsInactive == FindObjectsInactive.Include), sortMode).ToArray();
-        }
-
         public static T FindAnyObjectByType<T>() where T : Object
         {
             return (T)Engine.FindFirst(typeof(T), false);
         }
 
-        public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
-        {
-            return (T)Engine.FindFirst(typeof(T), findObjectsInactive == FindObjectsInactive.Include);
-        }
-
-        public static Object FindAnyObjectByType(Type type)
-        {
-            return Engine.FindFirst(type, false);
-        }
-
-        public static Object FindAnyObjectByType(Type type, FindObjectsInactive findObjectsInactive)
-        {
-            return Engine.FindFirst(type, findObjectsInactive == FindObjectsInactive.Include);
-        }
-
         public static T FindFirstObjectByType<T>() where T : Object
         {
             return (T)Engine.FindFirst(typeof(T), false);
-        }
-
-        public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
-        {
-            return (T)Engine.FindFirst(typeof(T), findObjectsInactive == FindObjectsInactive.Include);
-        }
-
-        public static Object FindFirstObjectByType(Type type)
-        {
-            return Engine.FindFirst(type, false);
-        }
-
-        public static Object FindFirstObjectByType(Type type, FindObjectsInactive findObjectsInactive)
-        {
-            return Engine.FindFirst(type, findObjectsInactive == FindObjectsInactive.Include);
         }
 
         private static List<Object> Sorted(List<Object> list, FindObjectsSortMode sortMode)
@@ -334,16 +235,6 @@ namespace UnityEngine
         public override int GetHashCode()
         {
             return m_Id;
-        }
-
-        public static bool operator ==(EntityId a, EntityId b)
-        {
-            return a.m_Id == b.m_Id;
-        }
-
-        public static bool operator !=(EntityId a, EntityId b)
-        {
-            return a.m_Id != b.m_Id;
         }
 
         public override string ToString()

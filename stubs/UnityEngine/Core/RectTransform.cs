@@ -58,60 +58,12 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 anchoredPosition3D
-        {
-            get
-            {
-                Vector2 a = anchoredPosition;
-                return new Vector3(a.x, a.y, m_LocalPosition.z);
-            }
-            set
-            {
-                anchoredPosition = new Vector2(value.x, value.y);
-                localPosition = new Vector3(m_LocalPosition.x, m_LocalPosition.y, value.z);
-            }
-        }
-
         public Rect rect
         {
             get
             {
                 Vector2 size = Size();
                 return new Rect(-m_Pivot.x * size.x, -m_Pivot.y * size.y, size.x, size.y);
-            }
-        }
-
-        public Vector2 offsetMin
-        {
-            get
-            {
-                Vector2 a = anchoredPosition;
-                return new Vector2(a.x - m_SizeDelta.x * m_Pivot.x, a.y - m_SizeDelta.y * m_Pivot.y);
-            }
-            set
-            {
-                Vector2 current = offsetMin;
-                Vector2 offset = new Vector2(value.x - current.x, value.y - current.y);
-                Vector2 a = anchoredPosition;
-                sizeDelta = new Vector2(m_SizeDelta.x - offset.x, m_SizeDelta.y - offset.y);
-                anchoredPosition = new Vector2(a.x + offset.x * (1f - m_Pivot.x), a.y + offset.y * (1f - m_Pivot.y));
-            }
-        }
-
-        public Vector2 offsetMax
-        {
-            get
-            {
-                Vector2 a = anchoredPosition;
-                return new Vector2(a.x + m_SizeDelta.x * (1f - m_Pivot.x), a.y + m_SizeDelta.y * (1f - m_Pivot.y));
-            }
-            set
-            {
-                Vector2 current = offsetMax;
-                Vector2 offset = new Vector2(value.x - current.x, value.y - current.y);
-                Vector2 a = anchoredPosition;
-                sizeDelta = new Vector2(m_SizeDelta.x + offset.x, m_SizeDelta.y + offset.y);
-                anchoredPosition = new Vector2(a.x + offset.x * m_Pivot.x, a.y + offset.y * m_Pivot.y);
             }
         }
 

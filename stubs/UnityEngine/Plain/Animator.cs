@@ -50,12 +50,6 @@ namespace UnityEngine
         public float speed => 1f;
         public float speedMultiplier => 1f;
         public bool loop => false;
-
-        public bool IsName(string name)
-        {
-            var hash = Animator.StringToHash(name);
-            return hash != 0 && (hash == FullPath || hash == ShortName);
-        }
     }
 
     public struct AnimatorClipInfo
@@ -90,14 +84,6 @@ namespace UnityEngine
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
         }
-
-        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
-        {
-        }
-
-        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
-        {
-        }
     }
 
     public class Animator : Behaviour
@@ -125,40 +111,19 @@ namespace UnityEngine
 
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
         public void SetTrigger(int id) => _bools[id] = true;
-        public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
-        public void ResetTrigger(int id) => _bools[id] = false;
 
         public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
         public void SetBool(int id, bool value) => _bools[id] = value;
-        public bool GetBool(string name) => GetBool(StringToHash(name));
-        public bool GetBool(int id) => _bools.TryGetValue(id, out var value) && value;
 
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetFloat(int id, float value) => _floats[id] = value;
-        public float GetFloat(string name) => GetFloat(StringToHash(name));
         public float GetFloat(int id) => _floats.TryGetValue(id, out var value) ? value : 0f;
-
-        public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
-        public void SetInteger(int id, int value) => _ints[id] = value;
-        public int GetInteger(string name) => GetInteger(StringToHash(name));
-        public int GetInteger(int id) => _ints.TryGetValue(id, out var value) ? value : 0;
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) =>
             Record(stateName, layer, normalizedTime);
 
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) =>
             Record(stateNameHash, stateNameHash, layer, normalizedTime);
-
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1,
-            float normalizedTimeOffset = float.NegativeInfinity) =>
-            Record(stateName, layer, normalizedTimeOffset);
-
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1,
-            float normalizedTimeOffset = float.NegativeInfinity) =>
-            Record(stateHashName, stateHashName, layer, normalizedTimeOffset);
-
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1,
-            float fixedTimeOffset = 0f) => Record(stateName, layer, 0f);
 
         public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1,
             float fixedTimeOffset = 0f) => Record(stateHashName, stateHashName, layer, 0f);
@@ -226,7 +191,6 @@ namespace UnityEngine
     public sealed class Animation : Behaviour
     {
         public AnimationClip clip { get; set; }
-        public bool isPlaying => false;
 
         public bool Play() => false;
 

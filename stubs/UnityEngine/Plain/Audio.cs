@@ -17,7 +17,6 @@ namespace UnityEngine
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
 
         public float time
@@ -45,10 +44,6 @@ namespace UnityEngine
         {
             _playing = clip != null;
             time = 0f;
-        }
-
-        public void PlayOneShot(AudioClip clip)
-        {
         }
 
         public void Pause()

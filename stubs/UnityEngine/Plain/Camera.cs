@@ -23,7 +23,6 @@ namespace UnityEngine
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture { get; set; }
-        public float depth { get; set; }
 
         // The first enabled camera tagged "MainCamera".
         public static Camera main
@@ -89,9 +88,6 @@ namespace UnityEngine
             var local = new Vector3((position.x - 0.5f) * 2f * half.x, (position.y - 0.5f) * 2f * half.y, position.z);
             return transform.position + transform.rotation * local;
         }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position) =>
-            ViewportToWorldPoint(ScreenToViewport(position));
 
         public Ray ViewportPointToRay(Vector3 position)
         {

@@ -69,7 +69,6 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public float contactOffset { get; set; } = 0.01f;
         public PhysicsMaterial sharedMaterial { get; set; }
 
         public PhysicsMaterial material

@@ -36,7 +36,6 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
         public LightShadows shadows { get; set; }
         public LightBakingOutput bakingOutput { get; set; } =
             new LightBakingOutput { isBaked = false, lightmapBakeType = LightmapBakeType.Realtime };

@@ -35,10 +35,6 @@ namespace UnityEngine
             }
             return shader;
         }
-
-        public static void WarmupAllShaders()
-        {
-        }
     }
 
     // Values by property id, shared by Material and MaterialPropertyBlock.
@@ -49,9 +45,6 @@ namespace UnityEngine
         public readonly Dictionary<int, Vector4> Vectors = new Dictionary<int, Vector4>();
         public readonly Dictionary<int, Color> Colors = new Dictionary<int, Color>();
         public readonly Dictionary<int, Texture> Textures = new Dictionary<int, Texture>();
-
-        public bool IsEmpty => Floats.Count == 0 && Ints.Count == 0 && Vectors.Count == 0 && Colors.Count == 0 &&
-                               Textures.Count == 0;
 
         public bool Has(int id) => Floats.ContainsKey(id) || Ints.ContainsKey(id) || Vectors.ContainsKey(id) ||
                                    Colors.ContainsKey(id) || Textures.ContainsKey(id);
@@ -77,9 +70,6 @@ namespace UnityEngine
 
         public float GetFloat(int id) =>
             Floats.TryGetValue(id, out var value) ? value : Ints.TryGetValue(id, out var i) ? i : 0f;
-
-        public int GetInt(int id) =>
-            Ints.TryGetValue(id, out var value) ? value : Floats.TryGetValue(id, out var f) ? (int)f : 0;
 
         public Color GetColor(int id)
         {
@@ -147,27 +137,13 @@ namespace UnityEngine
         public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
         public float GetFloat(int nameID) => Values.GetFloat(nameID);
 
-        public void SetInt(string name, int value) => SetInt(Shader.PropertyToID(name), value);
-        public void SetInt(int nameID, int value) => Values.Ints[nameID] = value;
-
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => Values.Colors[nameID] = value;
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public Color GetColor(int nameID) => Values.GetColor(nameID);
-
-        public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
-        public void SetVector(int nameID, Vector4 value) => Values.Vectors[nameID] = value;
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
         public Vector4 GetVector(int nameID) => Values.GetVector(nameID);
-
-        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => Values.Textures[nameID] = value;
-        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
         public Texture GetTexture(int nameID) => Values.GetTexture(nameID);
-
-        public void EnableKeyword(string keyword) => _keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
     }
 
     public sealed class MaterialPropertyBlock

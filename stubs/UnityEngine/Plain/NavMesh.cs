@@ -173,19 +173,13 @@ namespace UnityEngine.AI
         private Vector3 _destination;
 
         public float speed { get; set; } = 3.5f;
-        public float acceleration { get; set; } = 8f;
-        public float angularSpeed { get; set; } = 120f;
-        public float stoppingDistance { get; set; }
-        public float baseOffset { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
         public int areaMask { get; set; } = NavMesh.AllAreas;
         public int avoidancePriority { get; set; } = 50;
-        public bool autoBraking { get; set; } = true;
         public bool autoTraverseOffMeshLink { get; set; } = true;
         public bool updatePosition { get; set; } = true;
         public bool updateRotation { get; set; } = true;
-        public bool isStopped { get; set; }
         public Vector3 velocity { get; set; }
 
         // Never placed on a navmesh: there is none.
@@ -194,8 +188,6 @@ namespace UnityEngine.AI
         public OffMeshLinkData currentOffMeshLinkData => default;
         public bool hasPath => false;
         public bool pathPending => false;
-        public float remainingDistance => float.PositiveInfinity;
-        public NavMeshPath path { get; set; } = new NavMeshPath();
 
         public Vector3 nextPosition
         {

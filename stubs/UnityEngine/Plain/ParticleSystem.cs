@@ -392,7 +392,6 @@ namespace UnityEngine
         public bool isPlaying => Running && !_paused;
         public bool isEmitting => _emitting && isPlaying &&
                                   (_settings.Loop || Elapsed < _settings.Duration + _settings.StartDelay.constantMax);
-        public bool isStopped => !Running && !_paused;
         public int particleCount => 0;
 
         public float time
@@ -456,17 +455,6 @@ namespace UnityEngine
 
         public void Clear(bool withChildren = true)
         {
-        }
-
-        public void Simulate(float t, bool withChildren = true, bool restart = true)
-        {
-            foreach (var system in Systems(withChildren))
-            {
-                system._paused = true;
-                system._playing = true;
-                system._pausedAt = Time.time;
-                system._startTime = restart ? Time.time - t : system._startTime - t;
-            }
         }
 
         // No particles are simulated here: emitting makes none.

@@ -15,7 +15,6 @@ namespace UnityEngine
         public bool isVisible => false;
         public bool forceRenderingOff { get; set; }
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
         public int sortingLayerID { get; set; }
         public int sortingOrder { get; set; }
         public int rendererPriority { get; set; }
@@ -160,7 +159,6 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
 
         public override Bounds localBounds => sprite != null ? sprite.bounds : default;
     }
@@ -168,37 +166,20 @@ namespace UnityEngine
     public sealed class LineRenderer : Renderer
     {
         private Vector3[] _positions = Array.Empty<Vector3>();
-
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public Gradient colorGradient { get; set; } = new Gradient();
-
-        public int positionCount
-        {
-            get => _positions.Length;
-            set => Array.Resize(ref _positions, Math.Max(0, value));
-        }
 
         public void SetPosition(int index, Vector3 position)
         {
             if (index >= 0 && index < _positions.Length)
                 _positions[index] = position;
         }
-
-        public void SetPositions(Vector3[] positions)
-        {
-            if (positions == null)
-                return;
-            Array.Copy(positions, _positions, Math.Min(positions.Length, _positions.Length));
-        }
     }
 
     public sealed class TrailRenderer : Renderer
     {
         public float time { get; set; } = 5f;
-        public bool emitting { get; set; } = true;
 
         // No trail points are kept, so there is nothing to clear.
         public void Clear()

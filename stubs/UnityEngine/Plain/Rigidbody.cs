@@ -79,7 +79,6 @@ namespace UnityEngine
         public float maxAngularVelocity { get; set; } = 50f;
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
-        public bool detectCollisions { get; set; } = true;
         public RigidbodyConstraints constraints { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
@@ -122,9 +121,6 @@ namespace UnityEngine
 
         public bool IsSleeping() => _sleeping;
 
-        public Vector3 GetPointVelocity(Vector3 worldPoint) =>
-            _linearVelocity + Vector3.Cross(_angularVelocity, worldPoint - worldCenterOfMass);
-
         // Velocity change of one physics step for the force mode.
         private Vector3 Change(Vector3 force, ForceMode mode) => mode switch
         {
@@ -144,9 +140,6 @@ namespace UnityEngine
             if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) change.z = 0f;
             linearVelocity = _linearVelocity + change;
         }
-
-        public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) =>
-            AddForce(new Vector3(x, y, z), mode);
 
         public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) =>
             AddForce(transform.TransformDirection(force), mode);

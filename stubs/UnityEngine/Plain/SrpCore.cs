@@ -196,9 +196,7 @@ namespace UnityEngine.Rendering
 
     public class Volume : MonoBehaviour
     {
-        public bool isGlobal = true;
         public float weight = 1f;
-        public float priority;
         public VolumeProfile profile { get; set; }
     }
 }

@@ -125,30 +125,6 @@ namespace UnityEngine
             _pixels = new Color[base.width * base.height];
         }
 
-        public bool Reinitialize(int width, int height)
-        {
-            Allocate(width, height);
-            return true;
-        }
-
-        public bool Resize(int width, int height) => Reinitialize(width, height);
-
-        public Color GetPixel(int x, int y)
-        {
-            if (width == 0 || height == 0)
-                return default;
-            x = Wrap(x, width);
-            y = Wrap(y, height);
-            return _pixels[y * width + x];
-        }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x < 0 || y < 0 || x >= width || y >= height)
-                return;
-            _pixels[y * width + x] = Quantize(color);
-        }
-
         public Color[] GetPixels() => (Color[])_pixels.Clone();
 
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
@@ -191,11 +167,6 @@ namespace UnityEngine
         }
 
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false)
-        {
-        }
-
-        // No GPU here: nothing is read and the pixels stay as they were.
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
         {
         }
 
@@ -265,13 +236,6 @@ namespace UnityEngine
             Color32 c = color;
             return c;
         }
-
-        private int Wrap(int value, int size)
-        {
-            if (wrapMode == TextureWrapMode.Repeat)
-                return ((value % size) + size) % size;
-            return Math.Clamp(value, 0, size - 1);
-        }
     }
 
     public class RenderTexture : Texture
@@ -313,15 +277,5 @@ namespace UnityEngine
         public bool IsCreated() => _created;
 
         public void Release() => _created = false;
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0,
-            RenderTextureFormat format = RenderTextureFormat.Default,
-            RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default) =>
-            new RenderTexture(width, height, depthBuffer, format, readWrite);
-
-        public static void ReleaseTemporary(RenderTexture temp)
-        {
-            temp?.Release();
-        }
     }
 }

@@ -27,7 +27,6 @@ namespace UnityEngine.Video
         private readonly Dictionary<ushort, float> _directVolumes = new Dictionary<ushort, float>();
 
         public event EventHandler loopPointReached;
-        public event EventHandler prepareCompleted;
 
         public VideoClip clip { get; set; }
         public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.Direct;
@@ -35,7 +34,6 @@ namespace UnityEngine.Video
         public long frame => 0;
         public double length => clip != null ? clip.length : 0d;
         public bool isPlaying { get; private set; }
-        public bool isPrepared => false;
 
         private int _playFrame;
 
@@ -89,10 +87,6 @@ namespace UnityEngine.Video
 
             Halt();
             loopPointReached?.Invoke(this);
-        }
-
-        public void Prepare()
-        {
         }
 
         public void SetTargetAudioSource(ushort trackIndex, AudioSource source) => _targets[trackIndex] = source;

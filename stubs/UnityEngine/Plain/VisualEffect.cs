@@ -13,14 +13,7 @@ namespace UnityEngine.VFX
         public bool GetBool(string name) => Get<bool>(name);
         public float GetFloat(string name) => Get<float>(name);
         public Vector2 GetVector2(string name) => Get<Vector2>(name);
-        public Vector3 GetVector3(string name) => Get<Vector3>(name);
-
-        public bool HasBool(string name) => Has<bool>(name);
-        public bool HasFloat(string name) => Has<float>(name);
         public bool HasVector2(string name) => Has<Vector2>(name);
-        public bool HasVector3(string name) => Has<Vector3>(name);
-
-        public void SetBool(string name, bool b) => _values[name] = b;
         public void SetFloat(string name, float f) => _values[name] = f;
         public void SetVector2(string name, Vector2 v) => _values[name] = v;
         public void SetVector3(string name, Vector3 v) => _values[name] = v;

@@ -17,21 +17,6 @@ namespace UnityEngine
 
         public bool allowSceneActivation { get; set; } = true;
 
-        // A handler added after the operation has finished is called at once, as in Unity.
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone)
-                {
-                    value?.Invoke(this);
-                    return;
-                }
-                _completed += value;
-            }
-            remove => _completed -= value;
-        }
-
         internal void Finish()
         {
             if (isDone)

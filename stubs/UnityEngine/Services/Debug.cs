@@ -43,8 +43,6 @@ namespace UnityEngine
             Write(LogType.Exception, LogOption.None, exception.GetType().Name + ": " + exception.Message, exception);
         }
 
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, LogOption.None, string.Format(format, args), null);
-
         public static void LogFormat(LogType logType, LogOption logOptions, Object context, string format, params object[] args)
         {
             Write(logType, logOptions, string.Format(format, args), null);

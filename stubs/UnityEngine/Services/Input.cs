@@ -80,15 +80,6 @@ namespace UnityEngine
             }
         }
 
-        // Stand-in: sets the value that GetAxis and GetAxisRaw report for an axis.
-        public static void SetAxis(string axisName, float value)
-        {
-            lock (_lock)
-            {
-                _axes[axisName] = value;
-            }
-        }
-
         public static Vector3 mousePosition => Vector3.zero;
 
         public static bool anyKey

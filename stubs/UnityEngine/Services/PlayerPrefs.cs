@@ -48,26 +48,6 @@ namespace UnityEngine
             }
         }
 
-        public static void DeleteKey(string key)
-        {
-            lock (_lock)
-            {
-                if (Values.Remove(key))
-                {
-                    Write();
-                }
-            }
-        }
-
-        public static void DeleteAll()
-        {
-            lock (_lock)
-            {
-                Values.Clear();
-                Write();
-            }
-        }
-
         public static void Save()
         {
             lock (_lock)

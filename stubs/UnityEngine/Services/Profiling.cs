@@ -12,10 +12,6 @@ namespace Unity.Profiling
         {
         }
 
-        public void Begin()
-        {
-        }
-
         public void End()
         {
         }

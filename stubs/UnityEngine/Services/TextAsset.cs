@@ -7,11 +7,6 @@ namespace UnityEngine
     {
         private readonly byte[] _bytes;
 
-        public TextAsset(string text)
-        {
-            _bytes = Encoding.UTF8.GetBytes(text ?? "");
-        }
-
         internal TextAsset(byte[] bytes)
         {
             _bytes = bytes ?? new byte[0];
@@ -25,8 +20,6 @@ namespace UnityEngine
                 return bom ? Encoding.UTF8.GetString(_bytes, 3, _bytes.Length - 3) : Encoding.UTF8.GetString(_bytes);
             }
         }
-
-        public byte[] bytes => (byte[])_bytes.Clone();
 
         public override string ToString() => text;
     }

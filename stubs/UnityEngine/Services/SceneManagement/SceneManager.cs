@@ -65,15 +65,6 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            int index = IndexOf(sceneName);
-            if (CheckIndex(index, sceneName))
-            {
-                Engine.Post(() => Load(index, mode));
-            }
-        }
-
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
         {
             return CheckIndex(sceneBuildIndex, sceneBuildIndex.ToString()) ? Enqueue(new Pending { BuildIndex = sceneBuildIndex, Mode = mode }) : null;
