@@ -1,15 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// The light FPS_UseLight puts on the main camera: a point light that goes where the camera goes.
+/// The main camera's custom light that FPS_UseLight adds (a blank placeholder: nothing is rendered here).
 /// </summary>
 public class FPS_CustomLight : MonoBehaviour
 {
-    private void Awake()
-    {
-        var lightObject = new GameObject("FPS_CustomLight");
-        lightObject.transform.SetParent(transform, false);
-        Light customLight = lightObject.AddComponent<Light>();
-        customLight.type = LightType.Point;
-    }
 }

@@ -71,7 +71,6 @@ namespace Controls
         /// <summary>
         /// New keys go after SwapShoulder so that existing members keep their numbers.
         /// </summary>
-        SwapShoulder,
-        Count
+        SwapShoulder
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using UniRx;
@@ -144,7 +143,7 @@ namespace AI.Agents
         }
 
         /// <summary>
-        /// Makes sure the agent has the state a spawner starts it in, and returns that state.
+        /// The agent's state a spawner starts it in.
         /// </summary>
         public AIState CheckSpawnState(PPRHD_AI_Spawner.PPRHD_AI_SpawnState spawnState)
         {
@@ -159,32 +158,11 @@ namespace AI.Agents
         }
 
         /// <summary>
-        /// The agent's state of that type; one is added first when the agent lacks it.
+        /// The agent's state of that type; null when it lacks one.
         /// </summary>
         public AIState CheckSpawnState(PPRHD_AI_State type)
         {
-            AIState state = GetState(type);
-            if (state != null)
-            {
-                return state;
-            }
-
-            foreach (Type stateType in AIState.AvailableTypes)
-            {
-                if (stateType.IsAbstract || stateType.GetConstructor(Type.EmptyTypes) == null)
-                {
-                    continue;
-                }
-
-                var candidate = (AIState)Activator.CreateInstance(stateType);
-                if (candidate.Type == type)
-                {
-                    AddState(candidate);
-                    return candidate;
-                }
-            }
-
-            return null;
+            return GetState(type);
         }
     }
 }

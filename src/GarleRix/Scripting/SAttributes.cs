@@ -19,7 +19,6 @@ namespace GarleRix.Scripting
         public string Tooltip { get; set; }
         public bool Setter { get; set; }
         public bool Pure { get; set; }
-        public int Hotkey { get; set; }
     }
 
     /// <summary>

@@ -137,27 +137,6 @@ namespace GarleRix.Scripting
     }
 
     /// <summary>
-    /// Reads a bound property of the target on Value.
-    /// </summary>
-    [Serializable]
-    public sealed class SGetNode : SBindingNode
-    {
-        public SGetNode(string binding, Object target = null) : base(binding, target)
-        {
-        }
-
-        protected override void Define(SPortBuilder b)
-        {
-            b.Out("Value", Binding?.ValueType);
-        }
-
-        public override SValue Evaluate(SRuntime rt, int port)
-        {
-            return TryGetTarget(rt, out SBinding binding, out object target) ? binding.Invoke(target, new SValue[0]) : default;
-        }
-    }
-
-    /// <summary>
     /// Listens to a bound event of the target while the script is bound, and fires Out each time
     /// it is raised, with the event's arguments on the outputs after Out.
     /// </summary>

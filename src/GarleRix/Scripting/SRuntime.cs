@@ -70,8 +70,6 @@ namespace GarleRix.Scripting
             }
         }
 
-        internal IEnumerable<SNode> Nodes => _graph.Nodes;
-
         public void Fire(SNode node, int port)
         {
             if (port < 0 || !_execLinks.TryGetValue((node, port), out List<(SNode, int)> targets))
