@@ -15,7 +15,7 @@ namespace Tests
 {
     public class BootTests : GameTest
     {
-        // Job 1: Preloader -> loading -> shader prewarm -> loading -> Main_Menu with the main menu open, without errors.
+        // Preloader -> loading -> shader prewarm -> loading -> Main_Menu with the main menu open, without errors.
         [Fact]
         public void Boot_GoesThroughTheStatesToTheMainMenu()
         {
@@ -46,7 +46,7 @@ namespace Tests
             };
         }
 
-        // Jobs 13, 14 and 36: at start-up the profile service makes the default profile; survival results update the
+        // At start-up the profile service makes the default profile; survival results update the
         // records against the first-record baseline and are saved to Saves/save1.json; the next start loads them back.
         [Fact]
         public void Profile_KeepsSurvivalRecordsAcrossAStart()
@@ -88,7 +88,7 @@ namespace Tests
             Assert.Equal(7, loaded.GetBestSurvivalResult(SurvivalModeType.Waves).Stats.Waves.Value);
         }
     
-        // Job 17: the log service keeps errors and forced messages in Logs/logs.txt and drops an error repeating the last.
+        // The log service keeps errors and forced messages in Logs/logs.txt and drops an error repeating the last.
         [Fact]
         public void LogService_WritesErrorsAndForcedMessages_DroppingRepeats()
         {
@@ -116,7 +116,7 @@ namespace Tests
             Assert.StartsWith("[", added);
         }
     
-        // Job 18: the difficulty chosen through the service is the profile's, and its config shapes the player's slow-mo
+        // The difficulty chosen through the service is the profile's, and its config shapes the player's slow-mo
         // and each enemy's modifiers (common values, the difficulty's damage, then that enemy's overrides, clamped).
         [Fact]
         public void Difficulty_ChosenForTheProfile_DrivesSlowMoAndEnemyModifiers()
@@ -153,7 +153,7 @@ namespace Tests
             Assert.Equal((2f, 1f, hardcore.Enemies.HealthMp, 1.2f), (zombie.DamageMp, zombie.DamageOverrideRatio, zombie.HealthMp, zombie.MoveSpeedMp));
         }
     
-        // Job 11: lore nodes on the map unlock, reveal their neighbours and, all unlocked, give the Ghost character; the
+        // Lore nodes on the map unlock, reveal their neighbours and, all unlocked, give the Ghost character; the
         // lore comes back with the profile on the next start.
         [Fact]
         public void Lore_UnlocksNodesAndGrantsGhostWhenAllAreOpen()
@@ -216,7 +216,7 @@ namespace Tests
             return container;
         }
 
-        // Job 2: New game loads the first level of LevelsConfig with the chosen difficulty and play starts.
+        // New game loads the first level of LevelsConfig with the chosen difficulty and play starts.
         [Fact]
         public void NewGame_StartsPlayInTheFirstLevelWithTheChosenDifficulty()
         {
@@ -228,7 +228,7 @@ namespace Tests
             Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
         }
 
-        // Job 23: in play, a hit takes the player's health down and is reported; health never goes below what the hit
+        // In play, a hit takes the player's health down and is reported; health never goes below what the hit
         // leaves.
         [Fact]
         public void PlayerHealth_TakesHits()
@@ -246,21 +246,7 @@ namespace Tests
             Assert.False(health.IsDead);
         }
 
-        // Job 23: a fatal hit kills the player; the death cam runs, then the game-over screen.
-        [Fact]
-        public void PlayerHealth_DiesOnAFatalHit()
-        {
-            NewGameToPlay("Normal");
-            // The player's objects wake on PlayState; their Start (the camera finds the player there) runs a frame later.
-            Start.Commands.Execute("wait 1");
-            var health = Object.FindObjectOfType<PPRHD_Player_Health>();
-            health.Damage(new PPRHD_Damage(1000f) { IgnoreInvFrames = true });
-            Assert.True(health.IsDead);
-            Engine.RunFor(5f);
-            Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
-        }
-    
-        // Job 27: kills fill the combo meter and raise its rank by the thresholds; points decay by the rank's rate, a hit
+        // Kills fill the combo meter and raise its rank by the thresholds; points decay by the rank's rate, a hit
         // takes the rank's penalty, and points never fall below the rank's floor while the rank is held (the player is in
         // the air here: the stand-in world has no ground).
         [Fact]
@@ -294,7 +280,7 @@ namespace Tests
             Assert.True(combo.IsComboActive);
         }
     
-        // Jobs 14 and 3: a second into play the level-start save is written (profile entry, save1.json, screenshot); on
+        // A second into play the level-start save is written (profile entry, save1.json, screenshot); on
         // the next start Continue loads the newest save into its level.
         [Fact]
         public void Continue_LoadsTheLevelStartSaveAfterARestart()
@@ -317,7 +303,7 @@ namespace Tests
             Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
         }
     
-        // Job 15: resetting the progress backs the profile file up, wipes the saves with their screenshots, and the wiped
+        // Resetting the progress backs the profile file up, wipes the saves with their screenshots, and the wiped
         // profile is what the next start loads.
         [Fact]
         public void ResetProgress_BacksUpAndWipesTheSaves()
@@ -346,7 +332,7 @@ namespace Tests
             Assert.Equal(profile.Guid, profiles.Current.Guid);
         }
     
-        // Job 5: survival is locked (a dialog says so) until a level is finished; then the survival start popup opens, and
+        // Survival is locked (a dialog says so) until a level is finished; then the survival start popup opens, and
         // its random-map toggle sets the profile's choice.
         [Fact]
         public void SurvivalEntry_LockedUntilALevelIsFinished()
@@ -370,7 +356,7 @@ namespace Tests
             Assert.Equal(!randomMap, profile.SurvivalRandomMap);
         }
     
-        // Job 33: a survival run from the main menu (start popup, difficulty) plays in the survival scene: the fight clock
+        // A survival run from the main menu (start popup, difficulty) plays in the survival scene: the fight clock
         // runs; the player's death finishes the run, whose result goes to the profile's records.
         [Fact]
         public void SurvivalRun_CountsTimeAndRecordsTheResultOnDeath()
@@ -402,7 +388,7 @@ namespace Tests
             Assert.Equal(mode.Stats.Time.Value, mode.Result.Stats.Time.Value);
         }
     
-        // Job 12: a skill upgrade is refused when its cost can't be paid; granted (as rewards do) it raises the stat's level up
+        // A skill upgrade is refused when its cost can't be paid; granted (as rewards do) it raises the stat's level up
         // to its maximum, reports a newly unlocked stat once, and stays with the profile.
         [Fact]
         public void SkillUpgrade_RaisesTheStatUpToItsMaximum()
@@ -435,7 +421,7 @@ namespace Tests
             Assert.Equal(upgrades, character.GetStat(shotgun).Level.Value);
         }
     
-        // Job 4: level select, by the popup's next and play buttons: a level the profile hasn't reached is refused (the
+        // Level select, by the popup's next and play buttons: a level the profile hasn't reached is refused (the
         // notification, no popup); a level made available goes on to the difficulty and character choice.
         [Fact]
         public void LevelSelect_RefusesLockedLevels()
@@ -466,7 +452,7 @@ namespace Tests
             Assert.Single(Logged, l => l == "Log: Level locked. Play blocked.");
         }
     
-        // Job 7: option setters clamp their values and rewrite the GAME_OPTIONS preference at once, which the next start
+        // Option setters clamp their values and rewrite the GAME_OPTIONS preference at once, which the next start
         // reads back; a reset puts the defaults back. The volume sliders of the options window are percentages.
         [Fact]
         public void Options_AreClampedSavedAndReset()

@@ -1,4 +1,4 @@
-// Job 18: feature flags (Features/FeaturesAvailabilityService over its FeatureAvailabilityConfig asset).
+// Feature flags (Features/FeaturesAvailabilityService over its FeatureAvailabilityConfig asset).
 using System.Collections.Generic;
 using Features;
 using UniRx;

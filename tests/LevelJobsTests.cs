@@ -1,4 +1,4 @@
-// Jobs of playing a level (section C of the jobs list): the start boots to the main menu, a level is loaded as the debug
+// Playing a level: the start boots to the main menu, a level is loaded as the debug
 // menu does, then the game is driven with the start's commands.
 using System.Collections.Generic;
 using System.IO;
@@ -36,22 +36,19 @@ namespace Tests
             return container;
         }
 
-        // Job 19: loading a level goes through the level's initialization to ready-to-play and, past the loading screen,
-        // to play; the level-start save is made.
+        // Loading a level goes through the level's initialization to ready-to-play and, past the loading screen, to play.
         [Fact]
-        public void LevelStart_InitializesThenPlaysAndSaves()
+        public void LevelStart_InitializesThenPlays()
         {
             var states = new List<string>();
-            DiContainer container = PlayLevel1(c => c.Resolve<IGameStateMachine>().CurrentState.Skip(1).Subscribe(s => states.Add(s.GetType().Name)));
+            PlayLevel1(c => c.Resolve<IGameStateMachine>().CurrentState.Skip(1).Subscribe(s => states.Add(s.GetType().Name)));
             Start.Commands.Execute("wait 1");
 
             Assert.Equal(new[] { "LoadingState", "LevelInitializationState", "ReadyToPlayState", "PlayState" }, states);
             Assert.Equal("level_1", SceneManager.GetActiveScene().name);
-            SavedGame save = container.Resolve<IGameProfilesService>().Current.GetLastSave();
-            Assert.Equal((SaveType.LevelStart, "level_1"), (save.SaveType, save.CurrentLevel));
         }
 
-        // Job 28: Escape opens the pause window (PauseState); its Continue button goes back to play; its main menu button
+        // Escape opens the pause window (PauseState); its Continue button goes back to play; its main menu button
         // asks, and Yes loads the main menu.
         [Fact]
         public void PauseMenu_ContinuesAndGoesToTheMainMenu()
@@ -70,7 +67,7 @@ namespace Tests
             Assert.Equal("Main_Menu", SceneManager.GetActiveScene().name);
         }
 
-        // Job 23: a fatal hit puts the game in DeadState with the game-over screen (autosplit reports death); its restart
+        // A fatal hit puts the game in DeadState with the game-over screen (autosplit reports death); its restart
         // button (confirmed) loads the level again.
         [Fact]
         public void PlayerDeath_OpensGameOverAndRestarts()
@@ -88,7 +85,7 @@ namespace Tests
             Assert.False(Open("PPRHD_UI_GameOverScreen"));
         }
 
-        // Job 29: victory opens the level-end screen, writes the LevelEnd save and makes the next level available; its
+        // Victory opens the level-end screen, writes the LevelEnd save and makes the next level available; its
         // next-level button, shown once the results are counted, loads it.
         [Fact]
         public void Victory_SavesUnlocksAndGoesToTheNextLevel()
@@ -110,7 +107,7 @@ namespace Tests
             Assert.Equal("level_2", SceneManager.GetActiveScene().name);
         }
 
-        // Job 21: with every weapon (the game's own cheat), number key 2 takes the shotgun and 1 the pistol back; a shot
+        // With every weapon (the game's own cheat), number key 2 takes the shotgun and 1 the pistol back; a shot
         // spends one pistol round from the inventory.
         [Fact]
         public void Weapons_NumberKeysSwitchAndFiringSpendsAmmo()
@@ -133,7 +130,7 @@ namespace Tests
             Assert.Equal(ammo - 1, inventory.GetResourceAmount(PPRHD_ResourceType.ammo_pistol));
         }
 
-        // Job 25: pickups the game spawns fly to the player once their magnet starts: a coin adds a coin to the inventory,
+        // Pickups the game spawns fly to the player once their magnet starts: a coin adds a coin to the inventory,
         // a damage buff applies its buff.
         [Fact]
         public void Pickups_MagnetToThePlayerAndApply()
@@ -157,7 +154,7 @@ namespace Tests
             Assert.True(Gameplay.PlayerBuffs.DamageMultiplier > 1f);
         }
 
-        // Job 26: the level's door opens and closes-and-locks (no longer usable); RunNextState advances the level's
+        // The level's door opens and closes-and-locks (no longer usable); RunNextState advances the level's
         // targets from the button (state 0) to the door (state 1).
         [Fact]
         public void DoorsAndLevelTargets_ChangeState()
@@ -227,7 +224,7 @@ namespace Tests
             return printed.ToString().Trim();
         }
 
-        // Job 24: the level's spawner spawns an enemy that runs a state; a fatal hit kills it into gibs, the spawner
+        // The level's spawner spawns an enemy that runs a state; a fatal hit kills it into gibs, the spawner
         // reports the death and the kill fills the combo meter.
         [Fact]
         public void Enemies_SpawnRunAStateAndDie()

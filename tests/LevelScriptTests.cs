@@ -1,4 +1,4 @@
-// Job 32: level scripts on the GarleRix.Scripting runtime (SLevelScript, SRuntime, the binding nodes).
+// Level scripts on the GarleRix.Scripting runtime (SLevelScript, SRuntime, the binding nodes).
 using System.Linq;
 using GarleRix.Scripting;
 using UnityEngine;

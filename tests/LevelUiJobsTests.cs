@@ -33,7 +33,7 @@ namespace Tests
             Start.Commands.Execute("release Return");
         }
 
-        // Job 12: the skill tree's shop perk, bought with gold coins (its node tinted as it can be paid), puts the gold clip
+        // The skill tree's shop perk, bought with gold coins (its node tinted as it can be paid), puts the gold clip
         // among the shop's items; the clip bought raises the clip's price stat.
         [Fact]
         public void ShopPerk_PutsTheGoldClipInTheShop()
@@ -55,7 +55,7 @@ namespace Tests
             Assert.DoesNotContain(Logged, l => l.StartsWith("Warning: Tint"));
         }
 
-        // Job 31: the explored map saved with a quick save is put on the level's map as the quick save loads.
+        // The explored map saved with a quick save is put on the level's map as the quick save loads.
         [Fact]
         public void QuickLoad_AppliesTheSavedExploredMap()
         {
@@ -67,7 +67,7 @@ namespace Tests
             Assert.Contains("Log: [MapManager] Exploration mask applied to exploredRT", Logged);
         }
 
-        // Job 28: the character picked in the pause window's character change is the one the restarted level plays.
+        // The character picked in the pause window's character change is the one the restarted level plays.
         [Fact]
         public void PauseCharacterChange_RestartsWithThePickedCharacter()
         {

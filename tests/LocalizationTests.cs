@@ -1,4 +1,4 @@
-// Job 8: language and localization (LocalizationService over a LocalizationContainer, GameOptions' language).
+// Language and localization (LocalizationService over a LocalizationContainer, GameOptions' language).
 using System.Collections.Generic;
 using Extensions;
 using Localization;

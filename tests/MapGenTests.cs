@@ -1,4 +1,4 @@
-// Job 34: the procedural survival map (MapGen/MapGenerator).
+// The procedural survival map (MapGen/MapGenerator).
 using System.Collections.Generic;
 using System.Linq;
 using Survival.MapGen;
@@ -195,7 +195,7 @@ namespace Tests
             return string.Join(";", builder.MapRoot.GetComponentsInChildren<SurvivalPiece>().Select(p => $"{p.name}@{p.transform.position}/{p.transform.rotation.eulerAngles}"));
         }
 
-        // Job 34 as the survival level runs it: the builder reads its piece prefabs, generates the layout for the seed and
+        // The map as the survival level runs it: the builder reads its piece prefabs, generates the layout for the seed and
         // spawns it; the same seed gives the same map.
         [Fact]
         public void Builder_SpawnsTheSameMapForTheSameSeed()

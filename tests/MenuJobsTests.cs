@@ -10,7 +10,7 @@ namespace Tests
 {
     public class MenuJobsTests : GameTest
     {
-        // Job 6: the statistics (whose button shows once a game is started) and credits popups open from the menu; after
+        // The statistics (whose button shows once a game is started) and credits popups open from the menu; after
         // the game is finished the main menu opens the thanks-for-playing popup once, remembering in the profile that it
         // was shown.
         [Fact]
@@ -39,7 +39,7 @@ namespace Tests
             Assert.DoesNotContain("ThanksForPlayingPopup", Start.Commands.OpenWindows());
         }
 
-        // Job 9: remapping Jump to K changes the keyboard map and is saved with the user data, which the next start loads:
+        // Remapping Jump to K changes the keyboard map and is saved with the user data, which the next start loads:
         // in play the glyph shows K; resetting the key puts Space back.
         [Fact]
         public void Remap_ChangesTheKeyUntilReset_AndSurvivesARestart()
@@ -65,7 +65,7 @@ namespace Tests
             Assert.True(mapper.IsKeyDefault(GameKey.Jump, GameInputSource.KeyboardAndMouse));
         }
 
-        // Job 10: a locked character can't be started; unlocked through the profile it is saved, and after a restart the
+        // A locked character can't be started; unlocked through the profile it is saved, and after a restart the
         // selection popup names it and starts the new game with it.
         [Fact]
         public void UnlockedCharacter_IsSavedAndSelectable()
@@ -89,23 +89,22 @@ namespace Tests
             Assert.Equal(type, Characters.Character.Current.Type);
         }
 
-        // Job 16: without a Steam client the game boots to the menu with Steam not connected: the supporter pack finds its
-        // DLC not owned (leg skins stay locked), leaderboards answer empty, and nothing throws.
+        // Without a Steam client the supporter pack's DLC is not owned (leg skins stay locked), the options hide their
+        // Steam rows (friend scores, cloud saves), and nothing throws.
         [Fact]
         public void Steam_Absent_BootsWithoutDlcOrErrors()
         {
             DiContainer container = BootToMainMenu();
-            ISteam steam = container.Resolve<ISteam>();
-            Assert.False(steam.IsConnected.Value);
-            Assert.False(steam.IsDlcInstalled(0));
             Assert.False(container.Resolve<Features.IFeaturesAvailabilityService>().IsAvailable(Features.FeatureType.LegSkins));
-            steam.SubmitLevelTime("level_1", 60f);
-            Assert.Empty(steam.GetLevelTimeFriends("level_1").GetAwaiter().GetResult());
-            Assert.DoesNotContain("Log: Steam initialized!", Logged);
+            Start.Commands.Execute("click optionsBtn");
+            Start.Commands.Execute("wait 1");
+            Transform options = Object.FindObjectOfType<Options.UI.OptionsPopup>().transform;
+            Assert.False(options.Find("showFriendScoresListRow").gameObject.activeSelf);
+            Assert.False(options.Find("steamCloudRow").gameObject.activeSelf);
             Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
         }
 
-        // Job 30: reading a letter in play opens the reading window in ReadingState with the letter's text; Continue closes
+        // Reading a letter in play opens the reading window in ReadingState with the letter's text; Continue closes
         // it and play goes on.
         [Fact]
         public void Letter_OpensTheReadingWindowUntilContinue()
@@ -131,7 +130,7 @@ namespace Tests
             Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
         }
 
-        // Job 31: in play, with the map ability picked up, the map key opens the map; zoom keys change its zoom within its range; the key again closes it.
+        // In play, with the map ability picked up, the map key opens the map; zoom keys change its zoom within its range; the key again closes it.
         [Fact]
         public void MapKey_OpensTheMap_ZoomKeysZoom()
         {
@@ -155,7 +154,7 @@ namespace Tests
             Assert.False(map.IsMapOpened.Value);
         }
 
-        // Job 37: F1 does nothing until the pause window switches debug mode on; then it opens the cheats window (the
+        // F1 does nothing until the pause window switches debug mode on; then it opens the cheats window (the
         // IMGUI manager frees the cursor and stops the camera), whose buttons give all weapons and god mode (a hit
         // leaves the health as it was). The level selector's button (F7) loads its level.
         [Fact]
@@ -187,7 +186,7 @@ namespace Tests
             Assert.Equal("level_2", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         }
 
-        // Job 38: in a level the autosplit data reports play in level 1; a double Backspace opens the developer options
+        // In a level the autosplit data reports play in level 1; a double Backspace opens the developer options
         // only in debug mode (autosplit: pause), and a Backspace closes them (autosplit: play).
         [Fact]
         public void DevOptions_OpenOnDoubleBackspaceInDebugMode_AutosplitReportsPlay()

@@ -17,7 +17,7 @@ namespace Tests
 {
     public class MoreJobsTests : GameTest
     {
-        // Job 15: a quick save in a level, then a hit and a move; quick load brings the saved health and position back.
+        // A quick save in a level, then a hit and a move; quick load brings the saved health and position back.
         // Restart goes back to the level-start save (full health).
         [Fact]
         public void QuickLoad_BringsTheQuickSaveBack_RestartTheLevelStart()
@@ -49,7 +49,7 @@ namespace Tests
             Assert.Equal(health.HealthAmountMax, health.HealthAmount);
         }
 
-        // Job 33: after a finished level, survival Waves from the start popup plays in a survival scene: Prepare, then the
+        // After a finished level, survival Waves from the start popup plays in a survival scene: Prepare, then the
         // break or the fight of generated waves; a first wave of three at most, few enough to be marked as it spawns, is
         // marked without an error (the markers read enemies whose Start has run); the finish-wave cheat moves to the next wave.
         [Fact]
@@ -85,7 +85,7 @@ namespace Tests
             Assert.Equal(SurvivalModeState.Fight, mode.State.Value);
         }
 
-        // Job 20: holding forward gives the player a forward velocity; after AllowDoubleJump a jump in the air goes up (no
+        // Holding forward gives the player a forward velocity; after AllowDoubleJump a jump in the air goes up (no
         // physics solver here, so only the velocity is set). Mouse look turns by the mouse's deltas, which are not clamped.
         [Fact]
         public void Movement_ForwardAndDoubleJump_SetTheVelocity()
@@ -114,7 +114,7 @@ namespace Tests
             Assert.True(Vector3.Angle(forward, camera.transform.forward) > 20f);
         }
 
-        // Job 22: F switches the flashlight on and off again; with blood, H heals the player after a hit.
+        // F switches the flashlight on and off again; with blood, H heals the player after a hit.
         [Fact]
         public void Abilities_FlashlightTogglesAndHealRaisesHealth()
         {
@@ -138,7 +138,7 @@ namespace Tests
             Assert.True(health.HealthAmount > hurt);
         }
 
-        // Job 30: a cinematic switches play to CinematicState; holding the continue key skips it back to play.
+        // A cinematic switches play to CinematicState; holding the continue key skips it back to play.
         [Fact]
         public void Cinematic_PlaysUntilSkipped()
         {
@@ -152,7 +152,7 @@ namespace Tests
             Start.Commands.Execute("release Return");
         }
 
-        // Job 30: a cinematic whose clip plays to its end closes by itself, and play resumes.
+        // A cinematic whose clip plays to its end closes by itself, and play resumes.
         [Fact]
         public void Cinematic_EndsByItselfAtTheClipsEnd()
         {
@@ -164,7 +164,7 @@ namespace Tests
             Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 2f));
         }
 
-        // Jobs 6 and 29: the last level's victory opens the credits with their video; once it has played to its end, the
+        // The last level's victory opens the credits with their video; once it has played to its end, the
         // profile holds credits_watched.
         [Fact]
         public void FinalVictory_CreditsEndByThemselves()
@@ -180,7 +180,7 @@ namespace Tests
             Assert.True(Start.Commands.RunUntil(() => profile.Flags.Has(CreditsPopup.CREDITS_WATCHED_FLAG), Start.Scenes.ClipLength));
         }
 
-        // Job 32: the TalriRia story message node in a GarleRix graph fires Done after its seconds of game time; a state
+        // The TalriRia story message node in a GarleRix graph fires Done after its seconds of game time; a state
         // captured with the timer pending and restored into a new script keeps the timer.
         [Fact]
         public void StoryMessageNode_FiresDoneAfterItsSeconds_TimerKeptThroughASave()

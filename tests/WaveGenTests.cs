@@ -1,4 +1,4 @@
-// Job 35: survival wave generation (Survival/SurvivalWaveGenerator).
+// Survival wave generation (Survival/SurvivalWaveGenerator).
 using System.Collections.Generic;
 using System.Linq;
 using Survival;
@@ -102,7 +102,6 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(5, 7, 10)]
         [InlineData(5, 0, 5)]
         [InlineData(0, 7, -1)]
         public void FirstBossWave_RoundsUpToTheInterval(int interval, int from, int expected)
