@@ -9,7 +9,6 @@ using Survival;
 using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.Video;
 using Xunit;
 using Zenject;
 
@@ -171,16 +170,16 @@ namespace Tests
             Start.Commands.Execute("release Return");
         }
 
-        // A cinematic whose clip plays to its end closes by itself, and play resumes.
+        // A trigger zone's cinematic plays; once its clip has played to its end it closes by itself, and play resumes.
         [Fact]
         public void Cinematic_EndsByItselfAtTheClipsEnd()
         {
             NewGameToPlay();
             Start.Commands.Execute("wait 1");
-            PPRHD_Game.Instance.PlayCinematic(new VideoClip { name = "clip", length = 2d });
+            Start.Commands.Execute("enter CinematicTrigger");
             Start.Commands.Execute("wait 1");
             Assert.Equal("CinematicState", Start.Commands.CurrentState());
-            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 2f));
+            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", Start.Scenes.ClipLength));
         }
 
         // The last level's victory opens the credits with their video; once it has played to its end, the
