@@ -591,7 +591,6 @@ namespace Start
                 Wire.Set(configsInstaller, "_weapons", WeaponPrefabs());
                 Wire.Fill(configsInstaller);
                 EffectPrefabs();
-                EnemyPrefabs();
                 // The buff HUD the game loads from Resources (UI/PlayerBuffsHUD).
                 Component hud = Wire.Prefab("Gameplay.PlayerBuffsHUD");
                 if (hud != null)
@@ -700,33 +699,6 @@ namespace Start
             }
 
             return prefabs;
-        }
-
-        // The game data's enemy list: a zombie (the type every missing one falls back to), an aggressive agent with its
-        // health, sensor, token bank user, navigation agent, body, collider and animator.
-        private static void EnemyPrefabs()
-        {
-            Type data = Wire.T("PPRHD_GameData");
-            Type reference = Wire.T("EnemyTypeReference");
-            if (data == null || reference == null || !(Wire.Get(Wire.Config(data), "EnemyArchetypesList") is System.Collections.IList list) || list.Count > 0)
-            {
-                return;
-            }
-
-            GameObject prefab = Engine.CreatePrefab("Zombie", typeof(RectTransform));
-            Engine.CreatingAssets = true;
-            prefab.AddComponent<Rigidbody>();
-            prefab.AddComponent<CapsuleCollider>();
-            prefab.AddComponent<UnityEngine.AI.NavMeshAgent>();
-            prefab.AddComponent<Animator>();
-            var made = new[] { "Saves.ToBeSaved", "PPRHD_AI_Health", "MELDEVO_AI_Sensor", "PPRHD_TokenBankUser", "AI.Behaviours.AggroEnemy" }
-                .Select(t => Wire.Add(prefab, t)).Where(c => c != null).ToList();
-            made.ForEach(c => Wire.Fill(c));
-            Engine.CreatingAssets = false;
-            object zombie = Activator.CreateInstance(reference);
-            Wire.Set(zombie, "EnemyType", Enum.Parse(Wire.T("PPRHD_EnemyType"), "Zombie"));
-            Wire.Set(zombie, "EnemyPrefab", prefab);
-            list.Add(zombie);
         }
 
         // The visual effects data's prefab lists (blood puddles, decals, blood on screen ...) hold a prefab each, with
