@@ -9,31 +9,13 @@ namespace Tests
 {
     public class LevelContentTests : GameTest
     {
-        private void PlayLevel1()
-        {
-            BootToMainMenu();
-            Start.Commands.Execute("wait 2");
-            Start.Commands.Execute("call GameGlobal LoadLevel level_1");
-            PlayAfterLoading();
-        }
-
-        private static void PlayAfterLoading()
-        {
-            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
-            Start.Commands.Execute("wait 1");
-            Start.Commands.Execute("hold Return");
-            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 10f));
-            Start.Commands.Execute("release Return");
-            Start.Commands.Execute("wait 1");
-        }
-
         private bool NoErrors() => !Logged.Any(l => l.StartsWith("Error") || l.StartsWith("Exception"));
 
         // A thrown grenade that goes off and a thrown pencil bomb that is blown up each set off an explosion, without error.
         [Fact]
         public void GrenadeAndPencilBomb_Explode()
         {
-            PlayLevel1();
+            PlayLevel("level_1");
             foreach (string line in new[] { "call Player PickUp Grenades", "call Player AddResourceAmount ammo_grenades 5", "press 5", "wait 1", "press FirePrimary" })
                 Start.Commands.Execute(line);
             var grenade = Object.FindObjectOfType<GrenadeProjectile>();
@@ -56,7 +38,7 @@ namespace Tests
         [Fact]
         public void Zombie_AttacksThePlayerItReaches_DropsLootWhenKilled()
         {
-            PlayLevel1();
+            PlayLevel("level_1");
             Start.Commands.Execute("call Spawner SpawnEnemies Zombie 1 false Chase");
             var zombie = Object.FindObjectOfType<AI.Behaviours.Zombie>();
             Start.Commands.Execute("wait 5f");
@@ -75,7 +57,7 @@ namespace Tests
         [Fact]
         public void Pickups_HealTheirAmount_AKeyShowsOnTheHud()
         {
-            PlayLevel1();
+            PlayLevel("level_1");
             var health = Object.FindObjectOfType<PPRHD_Player_Health>();
             health.Damage(new PPRHD_Damage(50f) { IgnoreInvFrames = true });
             var redKey = Start.Wire.Find("RedKey").GetComponent<UnityEngine.UI.Image>();
@@ -96,7 +78,7 @@ namespace Tests
         [Fact]
         public void UsingTheButton_AdvancesTheLevelAndShowsTheNextHint()
         {
-            PlayLevel1();
+            PlayLevel("level_1");
             var states = Start.Wire.Find("PPRHD_info_player_start").GetComponent<LevelStates>();
             string Hints() => string.Join("|", Object.FindObjectsOfType<Gameplay.UI.LevelTargetHint>()
                 .Select(h => h.GetComponentInChildren<TMPro.TMP_Text>().text));
@@ -111,7 +93,7 @@ namespace Tests
         [Fact]
         public void QuickLoad_KeepsTheOpenedDoorAndTheSpawnedCoin()
         {
-            PlayLevel1();
+            PlayLevel("level_1");
             foreach (string line in new[] { "call Door DoorOpen", "wait 2", "call Game SpawnPickup coin 0,0,8", "wait 1", "press F5" })
                 Start.Commands.Execute(line);
             WaitForWrites();
@@ -122,6 +104,7 @@ namespace Tests
 
             Start.Commands.Execute("press F9");
             PlayAfterLoading();
+            Start.Commands.Execute("wait 1");
             Assert.True(Start.Wire.Find("Door").GetComponent<PPRHD_Door>().IsOpened);
             Assert.NotNull(Start.Wire.Find("coin(Clone)"));
         }

@@ -27,11 +27,7 @@ namespace Tests
             // The start also waits 2 s here (the loading screen's fade); a load called at once stays in LoadingState.
             Start.Commands.Execute("wait 2");
             Start.Commands.Execute("call GameGlobal LoadLevel level_1");
-            Assert.True(Start.Commands.RunUntil(() => InState("ReadyToPlayState"), 60f));
-            Start.Commands.Execute("wait 1");
-            Start.Commands.Execute("hold Return");
-            Assert.True(Start.Commands.RunUntil(() => InState("PlayState"), 10f));
-            Start.Commands.Execute("release Return");
+            PlayAfterLoading();
             Start.Commands.Execute("wait 1");
             return container;
         }

@@ -13,32 +13,12 @@ namespace Tests
 {
     public class LevelUiJobsTests : GameTest
     {
-        // Loads level_1 from the main menu and plays past the loading screen.
-        private DiContainer PlayLevel1()
-        {
-            DiContainer container = BootToMainMenu();
-            Start.Commands.Execute("wait 2");
-            Start.Commands.Execute("call GameGlobal LoadLevel level_1");
-            PlayAfterLoading();
-            Start.Commands.Execute("wait 1");
-            return container;
-        }
-
-        private static void PlayAfterLoading()
-        {
-            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
-            Start.Commands.Execute("wait 1");
-            Start.Commands.Execute("hold Return");
-            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 10f));
-            Start.Commands.Execute("release Return");
-        }
-
         // The skill tree's shop perk, bought with gold coins (its node tinted as it can be paid), puts the gold clip
         // among the shop's items; the clip bought raises the clip's price stat.
         [Fact]
         public void ShopPerk_PutsTheGoldClipInTheShop()
         {
-            PlayLevel1();
+            PlayLevel("level_1");
             Start.Commands.Execute("call Shop OpenSkillTree");
             Start.Commands.Execute("call NormalClips_SkillPointsInShop_Perk Select");
             Start.Commands.Execute("click addCoinsButton");
@@ -59,7 +39,7 @@ namespace Tests
         [Fact]
         public void QuickLoad_AppliesTheSavedExploredMap()
         {
-            PlayLevel1();
+            PlayLevel("level_1");
             Start.Commands.Execute("press F5");
             WaitForWrites();
             Start.Commands.Execute("press F9");
@@ -71,7 +51,7 @@ namespace Tests
         [Fact]
         public void PauseCharacterChange_RestartsWithThePickedCharacter()
         {
-            PlayLevel1().Resolve<Progress.IGameProfilesService>().Current.UnlockCharacter(CharacterType.Speedrunner);
+            PlayLevel("level_1").Resolve<Progress.IGameProfilesService>().Current.UnlockCharacter(CharacterType.Speedrunner);
             Start.Commands.Execute("press Escape");
             Start.Commands.Execute("call PauseWindow ChangeCharacter");
             Start.Commands.Execute("click Yes");

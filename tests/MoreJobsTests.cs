@@ -234,16 +234,6 @@ namespace Tests
             Assert.True(image.activeSelf);
         }
 
-        // Loading to ReadyToPlayState, then the loading screen's "hold to continue" to PlayState.
-        private static void PlayAfterLoading()
-        {
-            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
-            Start.Commands.Execute("wait 1");
-            Start.Commands.Execute("hold Return");
-            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 10f));
-            Start.Commands.Execute("release Return");
-        }
-
         // New game on Normal with the first character, through the menu, to PlayState (as BootTests does).
         private DiContainer NewGameToPlay()
         {

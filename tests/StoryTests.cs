@@ -12,25 +12,6 @@ namespace Tests
     public class StoryTests : GameTest
     {
         // Loads the level from the main menu and plays past the loading screen.
-        private DiContainer PlayLevel(string level)
-        {
-            DiContainer container = BootToMainMenu();
-            Start.Commands.Execute("wait 2");
-            Start.Commands.Execute("call GameGlobal LoadLevel " + level);
-            PlayAfterLoading();
-            Start.Commands.Execute("wait 1");
-            return container;
-        }
-
-        private static void PlayAfterLoading()
-        {
-            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
-            Start.Commands.Execute("wait 1");
-            Start.Commands.Execute("hold Return");
-            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 10f));
-            Start.Commands.Execute("release Return");
-        }
-
         private static string StoryMessage() => Start.Wire.Find("MessengerStory").GetComponent<TMP_Text>().text;
 
         // Using level_1's letter opens the reading window (ReadingState) with the letter's text; Return closes it.

@@ -82,11 +82,7 @@ namespace Tests
 
         private static ISurvivalMode PlayToFight()
         {
-            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
-            Start.Commands.Execute("wait 1");
-            Start.Commands.Execute("hold Return");
-            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 10f));
-            Start.Commands.Execute("release Return");
+            PlayAfterLoading();
             ISurvivalMode mode = SurvivalMode.Instance;
             Assert.True(Start.Commands.RunUntil(() => mode.State.Value == SurvivalModeState.Fight, 60f));
             return mode;
