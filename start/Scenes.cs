@@ -134,9 +134,10 @@ namespace Start
                 "PPRHD_Player_Health", "MELDEVO_StatusEffectManager", "Gameplay.Armor", "PPRHD_player_inventory", "PPRHD_player_feedback",
                 "PPRHD_PlayerStaminaController", "PPRHD_PlayerMana", "PPRHD_GrabIt", "PPRHD_PlayerProxy",
                 "PPRHD_player_weapon_manager", "PPRHD_player_ability_manager" }),
-            ("Player/Camera", new[] { "PPRHD_player_camera", "UnityEngine.Camera", "MELDEVO_Camera", "PPRHD_UseCollider",
-                "CameraShake.CameraShaker" }),
+            ("Player/Camera", new[] { "PPRHD_player_camera", "UnityEngine.Camera", "MELDEVO_Camera", "CameraShake.CameraShaker" }),
             ("Player/Camera/Weapons", new[] { "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
+            // The use collider keeps itself in front of the camera, on an object of its own.
+            ("Player/UseCollider", new[] { "PPRHD_UseCollider" }),
         };
 
         // What a prefab or scene object holds besides its serialized fields, found by the game's GetComponent* calls:
@@ -1108,15 +1109,16 @@ namespace Start
 
         // A level's own content (its geometry is not in the repository): a button, a door and a trigger, the level's
         // targets in that order (state 0 the button, 1 the door, 2 the trigger). It lies under the level start, so it is
-        // active when the scene's context injects it (Construct methods look up their children).
-        private static void LevelContent(GameObject levelStart)
+        // active when the scene's context injects it (Construct methods look up their children). A survival scene holds
+        // only the spawners (its fight has no targets).
+        private static void LevelContent(GameObject levelStart, bool campaign)
         {
             GameObject content = Wire.Obj("LevelContent", levelStart.transform);
             var targets = new List<object>();
             Type target = Wire.T("Gameplay.LevelStateTarget");
             int state = 0;
             foreach ((string name, string type, string hint) in new[] { ("Button", "MELDEVO_button", "Press the button"), ("Door", "PPRHD_Door", "Open the door"),
-                         ("Trigger", "MELDEVO_Trigger", "Go through the exit") })
+                         ("Trigger", "MELDEVO_Trigger", "Go through the exit") }.Where(_ => campaign))
             {
                 GameObject go = Wire.Obj(name, content.transform);
                 go.transform.position = new Vector3(0, 0, 5 * (state + 1));
@@ -1209,7 +1211,7 @@ namespace Start
                 Hook(installer, context);
             }
 
-            LevelContent(root);
+            LevelContent(root, !SurvivalScenes.Contains(scene.name));
             GameObject states = SceneStates(LevelStates);
             // The map builder is a scene object that is there when the level initializes (before the context runs).
             GameObject map = scene.name == SurvivalScenes[0] ? SurvivalMap() : null;
