@@ -1131,8 +1131,8 @@ namespace Start
             var targets = new List<object>();
             Type target = Wire.T("Gameplay.LevelStateTarget");
             int state = 0;
-            foreach ((string name, string type, string hint) in new[] { ("Button", "MELDEVO_button", "Press the button"), ("Door", "PPRHD_Door", "Open the door"),
-                         ("Trigger", "MELDEVO_Trigger", "Go through the exit") }.Where(_ => campaign))
+            foreach ((string name, string type, string hint) in new[] { ("Button", "MELDEVO_button", "level_hint_button"), ("Door", "PPRHD_Door", "level_hint_door"),
+                         ("Trigger", "MELDEVO_Trigger", "level_hint_exit") }.Where(_ => campaign))
             {
                 GameObject go = Wire.Obj(name, content.transform);
                 go.transform.position = new Vector3(0, 0, 5 * (state + 1));

@@ -29,7 +29,7 @@ namespace Start
         private static void Level1(GameObject content)
         {
             var letter = Placed("Letter", content, new Vector3(2, 0, 3), false).AddComponent<PPRHD_Letter>();
-            letter.FastText = "If you read this, the door still works. Press the button and give it a few seconds.";
+            letter.FastText = "level_1_letter";
             letter.MarkerType = MapManager.MarkerType.Letter;
             Wire.Fill(letter);
 
@@ -62,7 +62,7 @@ namespace Start
             SGraph graph = LevelScript(content);
             SStartNode start = Node(graph, "start", new SStartNode());
             MELDEVO_SStoryMessageNode intro = Node(graph, "intro", new MELDEVO_SStoryMessageNode());
-            graph.Set(intro, "Text", SValue.Str("Find the button that opens the door."));
+            graph.Set(intro, "Text", SValue.Str("level_1_story_intro"));
             MELDEVO_SSaveCheckpointNode save = Node(graph, "save", new MELDEVO_SSaveCheckpointNode());
             graph.Set(save, "Tag", SValue.Str("level_1_script"));
             graph.Connect(start, "Start", intro, "In");
@@ -70,7 +70,7 @@ namespace Start
 
             SEventNode used = Node(graph, "button used", new SEventNode("PPRHD_button.on_used_unity_event", button));
             MELDEVO_SStoryMessageNode wait = Node(graph, "door timer", new MELDEVO_SStoryMessageNode());
-            graph.Set(wait, "Text", SValue.Str("The door opens in 3 seconds."));
+            graph.Set(wait, "Text", SValue.Str("level_1_story_door_timer"));
             graph.Set(wait, "Seconds", SValue.Float(3f));
             SCallNode open = Node(graph, "door open", new SCallNode("PPRHD_Door.DoorOpen", door));
             graph.Connect(used, "Out", wait, "In");
@@ -90,7 +90,7 @@ namespace Start
             var message = flow.AddNode<PPRHD_Node_PlayerFeedback>();
             ((ValueInput<string>)log.GetInputPort("Text")).serializedValue = "[level_1 flow] game loaded";
             trigger.MELDEVO_Trigger.serializedValue = content.transform.Find("Trigger").GetComponent<MELDEVO_Trigger>();
-            ((ValueInput<string>)message.GetInputPort("MessageText")).serializedValue = "Something moves behind the walls.";
+            ((ValueInput<string>)message.GetInputPort("MessageText")).serializedValue = "level_1_story_walls";
             flow.ConnectPorts(loaded.GetOutputPort("Game loaded"), log.GetInputPort("In"));
             flow.ConnectPorts(log.GetOutputPort("Out"), trigger.GetInputPort("Register Trigger"));
             flow.ConnectPorts(trigger.GetOutputPort("OnTriggerEnter"), shake.GetInputPort("ShakeSmall"));

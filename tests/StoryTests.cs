@@ -19,11 +19,10 @@ namespace Tests
         public void Letter_OpensTheReadingWindowWithItsText()
         {
             PlayLevel("level_1");
-            var letter = Start.Wire.Find("Letter").GetComponent<PPRHD_Letter>();
             Start.Commands.Execute("call Letter ButtonAction");
             Assert.Equal("ReadingState", Start.Commands.CurrentState());
             Assert.Contains("PPRHD_UI_Reading", Start.Commands.OpenWindows());
-            Assert.Equal(letter.FastText, Object.FindObjectOfType<PPRHD_UI_Reading>().transform.Find("text").GetComponent<TMP_Text>().text);
+            Assert.Equal("If you read this, the door still works. Press the button and give it a few seconds.", Object.FindObjectOfType<PPRHD_UI_Reading>().transform.Find("text").GetComponent<TMP_Text>().text);
 
             Start.Commands.Execute("press Return");
             Assert.Equal("PlayState", Start.Commands.CurrentState());
