@@ -104,8 +104,10 @@ namespace Start
 
                         break;
                     case "until":
-                        string what = a[1];
-                        float limit = a.Length > 2 ? float.Parse(a[2], Inv) : 60f;
+                        // The rest of the line is what to wait for; a last word that is a number is the time limit.
+                        bool timed = a.Length > 2 && float.TryParse(a[a.Length - 1], NumberStyles.Float, Inv, out _);
+                        string what = string.Join(" ", a.Skip(1).Take(a.Length - (timed ? 2 : 1)));
+                        float limit = timed ? float.Parse(a[a.Length - 1], Inv) : 60f;
                         if (!RunUntil(() => Matches(what), limit))
                         {
                             Console.WriteLine("[start] not reached in " + limit + " s: " + what);
@@ -156,7 +158,7 @@ namespace Start
                         Tree(Wire.Find(a[1])?.transform, "", a.Length > 2 ? int.Parse(a[2], Inv) : 3);
                         break;
                     case "click":
-                        Click(a[1]);
+                        Click(string.Join(" ", a.Skip(1)));
                         Engine.Step();
                         break;
                     case "enter":

@@ -67,6 +67,7 @@ namespace Start
             ("Characters.UI.CharacterSelectionPopup", "closeButton", "Characters.UI.CharacterSelectionPopup", "Close"),
             ("CreditsPopup", "closeButton", "CreditsPopup", "CloseCredits"),
             ("UI.ThanksForPlayingPopup", "wishlistButton", "UI.ThanksForPlayingPopup", "OnPressedWishlist"),
+            ("Lore.UI.LoreMap", "nextNewButton", "Lore.UI.LoreMap", "NextNewNode"),
             ("Options.UI.OptionsPopup", "resetProgressButton", "Options.UI.OptionsPopup", "ResetProgress"),
             ("Options.UI.OptionsPopup", "openCustomLanguageButton", "Options.UI.OptionsPopup", "OpenCustomLanguageFolder"),
             ("Options.UI.OptionsPopup", "resetGameplayButton", "Options.UI.OptionsPopup", "ResetGameplay"),
@@ -127,6 +128,7 @@ namespace Start
             ("UI/Reading", new[] { "PPRHD_UI_Reading" }),
             ("UI/Cinematic", new[] { "UI.CinematicUI" }),
             ("UI/ShopPopup", new[] { "Shop.UI.ShopPopup" }),
+            ("UI/OptionsPopup", new[] { "Options.UI.OptionsPopup" }),
             ("Shop", new[] { "Shop.ShopLevelObject" }),
             ("UI/SavingIndicator", new[] { "Saves.UI.SavingIndicator", "UnityEngine.CanvasGroup" }),
             ("UI/SavingIndicator/Text", new[] { "TMPro.TextMeshProUGUI" }),
@@ -233,6 +235,8 @@ namespace Start
             ["PPRHD_Door"] = new[] { (".", new[] { "UnityEngine.AI.NavMeshObstacle" }) },
             ["MELDEVO_Trigger"] = new[] { (".", new[] { "UnityEngine.MeshRenderer" }) },
             ["PPRHD_LightFlicker"] = new[] { (".", new[] { "UnityEngine.Light" }) },
+            // The subtitles' own line of text.
+            ["Subtitles"] = new[] { ("Text", new[] { "TMPro.TextMeshProUGUI" }) },
             ["CinematicUI"] = new[]
             {
                 (".", new[] { "UnityEngine.Video.VideoPlayer", "UnityEngine.AudioSource" }),
@@ -1052,7 +1056,7 @@ namespace Start
             return requirements;
         }
 
-        // Values the requirements prefab's components hold in the editor: the pencil bar's dots, the player's armor, the main camera's tag, the credits' video, the map's compute shader, the psycho mode's volume profile (film grain
+        // Values the requirements prefab's components hold in the editor: the pencil bar's dots, the player's armor, the main camera's tag, the credits' video, the level end's character unlock roots, the map's compute shader, the psycho mode's volume profile (film grain
         // and colour filter), its images and colours.
         private static void RequirementsValues(GameObject requirements)
         {
@@ -1080,6 +1084,24 @@ namespace Start
             if (Wire.Get(credits, "_videoPlayer") is UnityEngine.Video.VideoPlayer video)
             {
                 video.clip = new UnityEngine.Video.VideoClip { name = "PPRHD_Release_Credits", length = ClipLength };
+            }
+
+            // The level end's character unlock roots: one per character of CharactersConfigs, its name on it.
+            Component end = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "PPRHD_UI_LevelEndScreen");
+            Type unlock = end?.GetType().GetNestedType("CharacterUnlockRoot");
+            if (unlock != null && Wire.Get(Wire.Config(Wire.T("Characters.CharactersConfigs")), "_configs") is System.Collections.IEnumerable characters)
+            {
+                foreach (object type in characters.Cast<object>().Select(c => Wire.Get(c, "_type")))
+                {
+                    GameObject root = Wire.Obj("CharacterUnlock" + type, end.transform);
+                    root.AddComponent<TextMeshProUGUI>();
+                    Wire.Set(Wire.Add(root, "Localization.UI.LocalizedText"), "_token", "charactertype_" + type.ToString().ToLowerInvariant());
+                    root.SetActive(false);
+                    object entry = Activator.CreateInstance(unlock);
+                    Wire.Set(entry, "type", type);
+                    Wire.Set(entry, "root", root);
+                    ((System.Collections.IList)Wire.Get(end, "_characterUnlockRoots")).Add(entry);
+                }
             }
 
             Component map = requirements.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == "MapManager");

@@ -49,9 +49,9 @@ namespace Start
             jumpPad.jumpTarget.localPosition = new Vector3(0, 0, 10);
             Wire.Fill(jumpPad);
 
-            // A trigger zone that plays a cinematic (a blank clip of Scenes.ClipLength seconds).
+            // A trigger zone that plays the intro cinematic (a blank clip of Scenes.ClipLength seconds; its subtitles in Resources).
             var cinematic = Placed("CinematicTrigger", content, new Vector3(0, 0, 12)).AddComponent<MELDEVO_Trigger>();
-            cinematic.PlayCinematic = new UnityEngine.Video.VideoClip { name = "Cinematic", length = Scenes.ClipLength };
+            cinematic.PlayCinematic = new UnityEngine.Video.VideoClip { name = "PPRHD_Cinem_Intro", length = Scenes.ClipLength };
             Wire.Fill(cinematic);
 
             var button = content.transform.Find("Button").GetComponent<MELDEVO_button>();

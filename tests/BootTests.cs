@@ -154,7 +154,8 @@ namespace Tests
         }
     
         // Lore nodes on the map unlock, reveal their neighbours and, all unlocked, give the Ghost character; the
-        // lore comes back with the profile on the next start.
+        // lore comes back with the profile on the next start. The lore map opens on the newest node, and its next-new
+        // button goes to the other new one.
         [Fact]
         public void Lore_UnlocksNodesAndGrantsGhostWhenAllAreOpen()
         {
@@ -184,6 +185,10 @@ namespace Tests
             // game does (the large intro node too).
             Assert.False(lore.IsAllUnlocked);
             Assert.False(profile.IsCharacterUnlocked(Characters.CharacterType.Ghost));
+            foreach (string line in new[] { "call LoreMap UnlockNode lore_node_shop", "call LoreMap UnlockNode lore_node_pistol", "call LoreMap TryOpen", "wait 1",
+                         "click nextNewButton", "press Return" })
+                Start.Commands.Execute(line);
+            Assert.Equal("The shop", Object.FindObjectOfType<Lore.UI.LoreNodeInfo>().transform.Find("title").GetComponent<TMPro.TMP_Text>().text);
             foreach (Lore.UI.LoreNode node in Object.FindObjectsOfType<Lore.UI.LoreNode>(true))
                 Start.Commands.Execute("call LoreMap UnlockNode " + node.Id);
             Assert.True(lore.IsUnlocked("lore_node_intro"));
@@ -453,13 +458,16 @@ namespace Tests
         }
     
         // Option setters clamp their values and rewrite the GAME_OPTIONS preference at once, which the next start
-        // reads back; a reset puts the defaults back. The volume sliders of the options window are percentages.
+        // reads back; a reset puts the defaults back. In a level the options key opens the options window (no reset of
+        // the progress there), whose volume sliders are percentages.
         [Fact]
         public void Options_AreClampedSavedAndReset()
         {
-            var options = BootToMainMenu().Resolve<Options.IGameOptions>();
-            Start.Commands.Execute("click optionsBtn");
+            var options = PlayLevel("level_1").Resolve<Options.IGameOptions>();
+            Start.Commands.Execute("press O");
             Start.Commands.Execute("wait 1");
+            Assert.Contains("OptionsPopup", Start.Commands.OpenWindows());
+            Assert.False(Start.Wire.Find("resetProgressButton").activeInHierarchy);
             Start.Commands.Execute("call masterVolume set_value 40");
             Assert.Equal(40, options.MasterVolume);
             Assert.Contains("\"_masterVolume\":40", PlayerPrefs.GetString("GAME_OPTIONS"));

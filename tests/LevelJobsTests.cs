@@ -81,13 +81,15 @@ namespace Tests
             Assert.False(Open("PPRHD_UI_GameOverScreen"));
         }
 
-        // Victory opens the level-end screen, writes the LevelEnd save and makes the next level available; its
-        // next-level button, shown once the results are counted, loads it.
+        // Victory opens the level-end screen, writes the LevelEnd save and makes the next level available; a character
+        // unlocked in the level shows its unlock root until continued; the next-level button, shown once the results
+        // are counted, loads the next level.
         [Fact]
         public void Victory_SavesUnlocksAndGoesToTheNextLevel()
         {
             IGameProfile profile = PlayLevel1().Resolve<IGameProfilesService>().Current;
             Assert.DoesNotContain("level_2", profile.AvailableLevels);
+            profile.UnlockCharacter(Characters.CharacterType.Ghost);
             Start.Commands.Execute("call Game Victory");
             Assert.True(Start.Commands.RunUntil(() => InState("VictoryState") && Open("PPRHD_UI_LevelEndScreen"), 10f));
             SavedGame save = profile.GetLastSave();
@@ -96,6 +98,12 @@ namespace Tests
             WaitForWrites();
             Assert.Contains("\"id\":" + save.Id, File.ReadAllText(Path.Combine(DataFolder, "Saves", "save1.json")));
 
+            GameObject ghost = Start.Wire.Find("CharacterUnlockGhost");
+            Assert.True(Start.Commands.RunUntil(() => ghost.activeInHierarchy, 60f));
+            Assert.Equal("Ghost", ghost.GetComponent<TMPro.TMP_Text>().text);
+            Assert.True(Start.Commands.RunUntil(() => Start.Wire.Find("perfectContinueButton").activeInHierarchy, 10f));
+            Start.Commands.Execute("wait 1");
+            Start.Commands.Execute("click perfectContinueButton");
             var next = Start.Wire.Find("nextLevelButton").GetComponent<UnityEngine.UI.Button>();
             Assert.True(Start.Commands.RunUntil(() => next.IsActive() && next.IsInteractable(), 60f));
             Start.Commands.Execute("click nextLevelButton");

@@ -170,16 +170,22 @@ namespace Tests
             Start.Commands.Execute("release Return");
         }
 
-        // A trigger zone's cinematic plays; once its clip has played to its end it closes by itself, and play resumes.
+        // A trigger zone's intro cinematic plays with its subtitles, cue by cue; once its clip has played to its end it
+        // closes by itself, play resumes and the cinematic's lore node is unlocked.
         [Fact]
         public void Cinematic_EndsByItselfAtTheClipsEnd()
         {
-            NewGameToPlay();
+            DiContainer container = NewGameToPlay();
             Start.Commands.Execute("wait 1");
             Start.Commands.Execute("enter CinematicTrigger");
             Start.Commands.Execute("wait 1");
             Assert.Equal("CinematicState", Start.Commands.CurrentState());
+            var text = Object.FindObjectOfType<Video.Subtitles>().transform.Find("Text").GetComponent<TMPro.TMP_Text>();
+            Assert.Equal("The page was empty until the pencil moved.", text.text);
+            Start.Commands.Execute("until Every line it drew came to life. 3");
+            Assert.Equal("Every line it drew came to life.", text.text);
             Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", Start.Scenes.ClipLength));
+            Assert.True(container.Resolve<Lore.ILoreService>().IsUnlocked("lore_node_cinematic_PPRHD_Cinem_Intro"));
         }
 
         // The last level's victory opens the credits with their video; once it has played to its end, the

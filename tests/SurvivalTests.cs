@@ -57,12 +57,14 @@ namespace Tests
             Assert.Equal("PauseState", Start.Commands.CurrentState());
             var popup = Object.FindObjectOfType<SurvivalModeLevelUpPopup>();
             Assert.True(popup.IsOpened);
-            RewardView card = popup.GetComponentsInChildren<RewardView>().First();
-            card.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            // A card by its title, of more words (Max health, Heal 25).
+            RewardView card = popup.GetComponentsInChildren<RewardView>().First(c => c.GetComponentInChildren<TMPro.TMP_Text>().text.Contains(' '));
+            string title = card.GetComponentInChildren<TMPro.TMP_Text>().text;
+            Start.Commands.Execute("click " + title);
             Assert.True(popup.IsOpened);
 
             Start.Commands.Execute("wait 1");
-            card.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Start.Commands.Execute("click " + title);
             Assert.False(popup.IsOpened);
             Assert.Contains(card.Reward.ItemType, Character.Current.AppliedItems);
             Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState" && mode.State.Value == SurvivalModeState.Fight, 5f));
