@@ -34,7 +34,7 @@ public class MELDEVO_StatusEffectManager : MonoBehaviour
 
     bool _carrierDeathHandled;//забрали огонь на смерти — больше НЕ жечь (нельзя перезажечь)
 
-    //fallback без MELDEVO_Health_Base (неодушевлённые пропы): коллайдеры/центр кэшируем на Start
+    //fallback без PPRHD_Health_Base (неодушевлённые пропы): коллайдеры/центр кэшируем на Start
     System.Collections.Generic.List<Collider> _collidersFallback;
     Transform _centerFallback;
 

@@ -361,6 +361,20 @@ namespace Start
             }
         }
 
+        // "x,y,z" as a vector, or the object of that name (a position or rotation argument).
+        private static GameObject Place(string text, out Vector3 xyz)
+        {
+            string[] parts = text.Split(',');
+            xyz = parts.Length == 3 ? new Vector3(float.Parse(parts[0], Inv), float.Parse(parts[1], Inv), float.Parse(parts[2], Inv)) : Vector3.zero;
+            GameObject at = parts.Length == 3 ? null : Wire.Find(text);
+            if (parts.Length != 3 && at == null)
+            {
+                throw new FormatException("no object or x,y,z " + text);
+            }
+
+            return at;
+        }
+
         private static object Value(string text, Type type)
         {
             if (type == typeof(string))
@@ -376,29 +390,15 @@ namespace Start
             if (type == typeof(Vector3))
             {
                 // "x,y,z", or an object's name for its position (SpawnPickup coin Player).
-                string[] xyz = text.Split(',');
-                GameObject at = xyz.Length == 3 ? null : Wire.Find(text);
-                if (xyz.Length != 3 && at == null)
-                {
-                    throw new FormatException("no position " + text);
-                }
-
-                return at != null ? at.transform.position
-                    : new Vector3(float.Parse(xyz[0], Inv), float.Parse(xyz[1], Inv), float.Parse(xyz[2], Inv));
+                GameObject at = Place(text, out Vector3 xyz);
+                return at != null ? at.transform.position : xyz;
             }
 
             if (type == typeof(Quaternion))
             {
                 // Euler angles "x,y,z", or an object's name for its rotation.
-                string[] xyz = text.Split(',');
-                GameObject at = xyz.Length == 3 ? null : Wire.Find(text);
-                if (xyz.Length != 3 && at == null)
-                {
-                    throw new FormatException("no rotation " + text);
-                }
-
-                return at != null ? at.transform.rotation
-                    : Quaternion.Euler(float.Parse(xyz[0], Inv), float.Parse(xyz[1], Inv), float.Parse(xyz[2], Inv));
+                GameObject at = Place(text, out Vector3 xyz);
+                return at != null ? at.transform.rotation : Quaternion.Euler(xyz);
             }
 
             if (typeof(Object).IsAssignableFrom(type))

@@ -56,7 +56,7 @@ namespace Gameplay
 			_health = GetComponent<PPRHD_Health_Base>();
 			if (IsEnemy)
 			{
-				// Enemy armor requires the health to be a MELDEVO_Entity_Health, or this cast
+				// Enemy armor requires the health to be a PPRHD_Entity_Health, or this cast
 				// throws. The entity's hit material is swapped for the armor's, and the original
 				// is kept to be restored on break.
 				_entityHealth = (PPRHD_Entity_Health)_health;

@@ -38,7 +38,7 @@ namespace Gameplay
     }
 
     /// <summary>
-    /// Бафы игрока на время от пикапов MELDEVO_ItemPickupType.buff_*. Компонент на игроке.
+    /// Бафы игрока на время от пикапов PPRHD_ItemPickupType.buff_*. Компонент на игроке.
     /// Подбор: звук + цветная вспышка экрана + баф на Duration секунд из PlayerBuffsConfig.
     /// Повторный подбор, пока баф действует, снова ставит полное время. Конец — звук EndSound.
     /// Эффекты читаются через DamageMultiplier, FireRateMultiplier, AkimboAll и Invulnerable;

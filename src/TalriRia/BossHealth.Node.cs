@@ -109,7 +109,7 @@ namespace TalriRia {
             if (port == _hpOut)
                 return SValue.Float(Percent());
             // any port other than HP is Boss, which is only the first entry and is null when that
-            // entry is not a MELDEVO_AI_Health
+            // entry is not a PPRHD_AI_Health
             return SValue.Obj(_bosses != null && _bosses.Count > 0 ? _bosses[0] as PPRHD_AI_Health : null);
         }
 
