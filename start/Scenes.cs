@@ -112,7 +112,7 @@ namespace Start
         private static readonly (string Path, string[] Types)[] Requirements =
         {
             ("Game", new[] { "PPRHD_Game", "PPRHD_ComboMeter", "PPRHD_GoreManager", "PPRHD_AudioMaster", "PPRHD_PowerSystemController",
-                "PPRHD_raycasting_tools", "PPRHD_VolumeController", "UnityEngine.Rendering.Volume", "PPRHD_combat_director" }),
+                "PPRHD_raycasting_tools", "PPRHD_VolumeController", "UnityEngine.Rendering.Volume" }),
             ("UI", new[] { "PPRHD_UI", "PPRHD_UI_manager" }),
             ("UI/Subtitles", new[] { "Subtitles" }),
             ("UI/WeaponInfo", new[] { "PPRHD_UI_WeaponInfo", "UnityEngine.CanvasGroup" }),
@@ -742,7 +742,7 @@ namespace Start
             }
 
             // The damage outcomes' default gibs and each body part's gore pack (what a kill spawns) hold a prefab each:
-            // meat gibs, as the gore manager counts them.
+            // meat gibs, as the gore manager counts them, with a PoolEntry (so it spawns them from the pool).
             object outcomes = Wire.T("MELDEVO_DamageTypeOutcomes") is Type outcomesType ? Wire.Config(outcomesType) : null;
             var gore = new List<(string Name, System.Collections.IList List)> { ("Gibs", Wire.Get(outcomes, "DefaultGibs") as System.Collections.IList) };
             foreach (object outcome in Wire.Get(outcomes, "DamageTypeOutcomes") as System.Collections.IList ?? new List<object>())
@@ -760,6 +760,7 @@ namespace Start
                 Component gibs = Wire.Add(prefab, "PPRHD_Gibs");
                 Wire.Set(gibs, "GoreObjectType", Enum.Parse(Wire.T("PPRHD_GoreType"), "GIBS_Meat"));
                 Wire.Fill(gibs);
+                Wire.Add(prefab, "PoolEntry");
                 Engine.CreatingAssets = false;
                 list.Add(prefab);
             }
@@ -1124,7 +1125,7 @@ namespace Start
         // A level's own content (its geometry is not in the repository): a button, a door and a trigger, the level's
         // targets in that order (state 0 the button, 1 the door, 2 the trigger). It lies under the level start, so it is
         // active when the scene's context injects it (Construct methods look up their children). A survival scene holds
-        // only the spawners (its fight has no targets).
+        // only the spawners and the combat director (its fight has no targets).
         private static void LevelContent(GameObject levelStart, bool campaign)
         {
             GameObject content = Wire.Obj("LevelContent", levelStart.transform);
@@ -1161,6 +1162,15 @@ namespace Start
             Wire.Set(spawn, "EnemyToSpawn", Enum.Parse(Wire.T("PPRHD_EnemyType"), "Zombie"));
             Wire.Set(spawn, "SpawnOnStart", false);
             Wire.Fill(spawn);
+
+            // The combat director on an object of its own, its children the points it spawns at.
+            Component director = Wire.Add(Wire.Obj("Director", content.transform), "PPRHD_combat_director");
+            for (int i = 0; director != null && i < 2; i++)
+            {
+                Wire.Obj("SpawnPoint" + (i + 1), director.transform).transform.position = new Vector3(i * 10 - 5, 0, 25);
+            }
+
+            Wire.Fill(director);
 
             // An encounter of two waves of two zombies each, spawned by a group holding that spawner.
             Type wave = Wire.T("EncounterManager.Wave");

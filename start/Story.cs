@@ -1,5 +1,5 @@
 // The levels' story content (their scenes are not in the repository), built under the level's content by
-// Scenes.LevelContent: in level_1 a letter, a tape player, a ladder, a jump pad, a cinematic's trigger, the level script (GarleRix.Scripting)
+// Scenes.LevelContent: in level_1 a letter, a tape player, a ladder, a jump pad, the debug teleport points, a cinematic's trigger, the level script (GarleRix.Scripting)
 // and a FlowCanvas graph; in the campaign's last level a boss, started by its level script.
 using System.Linq;
 using FlowCanvas;
@@ -48,6 +48,11 @@ namespace Start
             jumpPad.jumpTarget = Wire.Obj("JumpTarget", pad.transform).transform;
             jumpPad.jumpTarget.localPosition = new Vector3(0, 0, 10);
             Wire.Fill(jumpPad);
+
+            // The debug teleport window's points (F3): by the button and before the exit.
+            GameObject points = Wire.Obj("tp_points", content.transform);
+            Wire.Obj("AtButton", points.transform).transform.localPosition = new Vector3(0, 0, 3);
+            Wire.Obj("AtExit", points.transform).transform.localPosition = new Vector3(0, 0, 13);
 
             // A trigger zone that plays a cinematic (a blank clip of Scenes.ClipLength seconds).
             var cinematic = Placed("CinematicTrigger", content, new Vector3(0, 0, 12)).AddComponent<MELDEVO_Trigger>();

@@ -39,8 +39,9 @@ namespace Start
         };
 
         // References the scenes leave unassigned ("Type.field"), which Fill leaves null as the deserializer does: the level
-        // start's StartingPoint (the player stays where the level start, or a loaded save, puts him).
-        private static readonly HashSet<string> s_Unassigned = new HashSet<string> { "PPRHD_info_player_start.StartingPoint" };
+        // start's StartingPoint (the player stays where the level start, or a loaded save, puts him), the combat director's
+        // player (it takes the player on start).
+        private static readonly HashSet<string> s_Unassigned = new HashSet<string> { "PPRHD_info_player_start.StartingPoint", "PPRHD_combat_director.player" };
 
         // A game type by full or short name (else a stand-in type by full name); null, reported once, while its file is
         // left out of the build.

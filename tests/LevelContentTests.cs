@@ -34,12 +34,13 @@ namespace Tests
             Assert.True(NoErrors());
         }
 
-        // A chasing zombie put next to the player goes into its attack; killed, it drops a coin.
+        // A chasing zombie put next to the player goes into its attack; killed, it drops a coin. Six killed leave more
+        // gibs than the gore manager keeps, which go back to the pool.
         [Fact]
         public void Zombie_AttacksThePlayerItReaches_DropsLootWhenKilled()
         {
             PlayLevel("level_1");
-            Start.Commands.Execute("call Spawner SpawnEnemies Zombie 1 false Chase");
+            Start.Commands.Execute("call Spawner SpawnEnemies Zombie 6 false Chase");
             var zombie = Object.FindObjectOfType<AI.Behaviours.Zombie>();
             Start.Commands.Execute("wait 5f");
             Assert.Equal(PPRHD_AI_State.Chase, zombie.CurrentStateType);
@@ -47,7 +48,8 @@ namespace Tests
             Start.Commands.Execute("wait 5f");
             Assert.Equal(PPRHD_AI_State.Attack1, zombie.CurrentStateType);
 
-            zombie.Health.Damage(new PPRHD_Damage(100000f));
+            foreach (var z in Object.FindObjectsOfType<AI.Behaviours.Zombie>())
+                z.Health.Damage(new PPRHD_Damage(100000f));
             Start.Commands.Execute("wait 1");
             Assert.Contains(Object.FindObjectsOfType<PPRHD_ItemPickup>(), p => p.PprhdPickupType == PPRHD_ItemPickupType.coin);
             Assert.True(NoErrors());

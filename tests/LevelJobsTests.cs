@@ -221,7 +221,8 @@ namespace Tests
         }
 
         // The level's spawner spawns an enemy that runs a state; a fatal hit kills it into gibs, the spawner
-        // reports the death and the kill fills the combo meter.
+        // reports the death and the kill fills the combo meter. The combat director, once directing, spawns zombies at
+        // its spawn points.
         [Fact]
         public void Enemies_SpawnRunAStateAndDie()
         {
@@ -247,6 +248,12 @@ namespace Tests
             Assert.True(spawner.AllDead);
             Assert.Equal(new[] { enemy }, died);
             Assert.True(combo.CurrentAmountOfPoints > 0f);
+
+            var director = Start.Wire.Find("Director").GetComponent<PPRHD_combat_director>();
+            Start.Commands.Execute("call Director StartDirecting");
+            Assert.True(Start.Commands.RunUntil(() => director.directorEnemies.Count > 0, 30f));
+            Assert.All(director.directorEnemies, e => Assert.Contains(e.Position, director.spawn_points.Select(p => p.position)));
+            Assert.Equal(2, director.spawn_points.Count);
         }
     }
 }

@@ -156,9 +156,10 @@ namespace Tests
 
         // F1 does nothing until the pause window switches debug mode on; then it opens the cheats window (the
         // IMGUI manager frees the cursor and stops the camera), whose buttons give all weapons and god mode (a hit
-        // leaves the health as it was). The level selector's button (F7) loads its level.
+        // leaves the health as it was). The teleport window (F3) lists the level's points and moves the player to one.
+        // The level selector's button (F7) loads its level.
         [Fact]
-        public void DebugMode_F1OpensTheCheats_WhoseButtonsWork_LevelSelectorLoads()
+        public void DebugMode_F1OpensTheCheats_WhoseButtonsWork_F3Teleports_LevelSelectorLoads()
         {
             DiContainer container = NewGameToPlay();
             Start.Commands.Execute("wait 1");
@@ -179,6 +180,10 @@ namespace Tests
             Assert.Equal(health.HealthAmountMax, health.HealthAmount);
             Start.Commands.Execute("press F1");
             Assert.True(input.CameraEnabled);
+
+            Start.Commands.Execute("press F3");
+            Start.Commands.Execute("gui AtExit");
+            Assert.Equal(Start.Wire.Find("AtExit").transform.position, PPRHD_player_locomotion_rb.Instance.transform.position);
 
             Start.Commands.Execute("press F7");
             Start.Commands.Execute("gui level_2");
