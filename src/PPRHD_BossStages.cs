@@ -53,16 +53,16 @@ public class PPRHD_BossStages : MonoBehaviour
     /// </summary>
     void OnEnable()
     {
-        health.OnDamaged.AddListener(RecalcAndMaybeSwitch);
-        RecalcAndMaybeSwitch(null); 
+        health.OnDamagedUnityEvent.AddListener(RecalcAndMaybeSwitch);
+        RecalcAndMaybeSwitch(); 
     }
 
     void OnDisable()
     {
-        health.OnDamaged.RemoveListener(RecalcAndMaybeSwitch);
+        health.OnDamagedUnityEvent.RemoveListener(RecalcAndMaybeSwitch);
     }
 
-    private void RecalcAndMaybeSwitch(PPRHD_Damage pprhdDamage)
+    private void RecalcAndMaybeSwitch()
     {
         // if dead - do nothing
         if (health.HealthAmount <= 0f) return;

@@ -182,8 +182,8 @@ namespace Tests
             Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", Start.Scenes.ClipLength));
         }
 
-        // The last level's victory opens the credits with their video; once it has played to its end, the
-        // profile holds credits_watched.
+        // The last level's victory opens the credits with their video; closed early, the video stops (no
+        // credits_watched, no error); once it has played to its end, the profile holds credits_watched.
         [Fact]
         public void FinalVictory_CreditsEndByThemselves()
         {
@@ -191,10 +191,14 @@ namespace Tests
             Start.Commands.Execute("wait 2");
             Start.Commands.Execute("call GameGlobal LoadLevel level_3");
             PlayAfterLoading();
+            foreach (string line in new[] { "call Game Victory", "wait 1", "click closeButton", "wait " + (Start.Scenes.ClipLength + 1) })
+                Start.Commands.Execute(line);
+            Assert.False(profile.Flags.Has(CreditsPopup.CREDITS_WATCHED_FLAG));
+            Assert.DoesNotContain(Logged, l => l.StartsWith("Error"));
+
             Start.Commands.Execute("call Game Victory");
             Start.Commands.Execute("wait 1");
             Assert.Contains("CreditsPopup", Start.Commands.OpenWindows());
-            Assert.False(profile.Flags.Has(CreditsPopup.CREDITS_WATCHED_FLAG));
             Assert.True(Start.Commands.RunUntil(() => profile.Flags.Has(CreditsPopup.CREDITS_WATCHED_FLAG), Start.Scenes.ClipLength));
         }
 

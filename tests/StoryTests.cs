@@ -69,17 +69,20 @@ namespace Tests
         }
 
         // The last level's script shows the boss on the HUD's boss bar; the bar follows the boss's health and goes when it
-        // dies.
+        // dies. The boss's stage follows its health after the hit (40-70 % stage 1, below 40 % stage 2).
         [Fact]
         public void Boss_TheBossBarFollowsItsHealth()
         {
             PlayLevel("level_3");
             BossHealth bar = PPRHD_UI.Instance.bossHealth;
+            var stages = Start.Wire.Find("Boss").GetComponent<PPRHD_BossStages>();
             Assert.True(bar.gameObject.activeSelf);
-            Assert.Equal((100f, 100f), (bar.bar.value, bar.bar.maxValue));
+            Assert.Equal((100f, 100f, 0), (bar.bar.value, bar.bar.maxValue, stages.CurrentBossStage));
 
-            Start.Commands.Execute("call Boss Damage 30");
-            Assert.Equal(70f, bar.bar.value);
+            Start.Commands.Execute("call Boss Damage 40");
+            Assert.Equal((60f, 1), (bar.bar.value, stages.CurrentBossStage));
+            Start.Commands.Execute("call Boss Damage 35");
+            Assert.Equal(2, stages.CurrentBossStage);
             Start.Commands.Execute("call Boss Damage 1000");
             Assert.False(bar.gameObject.activeSelf);
         }

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Video (Unity engine): nothing is decoded or shown, but a player plays its clip in time: from
 // the frame after Play, `time` advances by the frame loop's unscaled time until the clip's length has passed, then
-// playback stops and loopPointReached is raised (the next frame for a clip of length 0). Without a clip it doesn't play.
+// playback stops and loopPointReached is raised (the next frame for a clip of length 0). Without a clip it doesn't play;
+// a player that isn't active and enabled (its object hidden) stops, as the engine's does.
 using System.Collections.Generic;
 
 namespace UnityEngine.Video
@@ -71,6 +72,12 @@ namespace UnityEngine.Video
             if (m_Destroyed)
             {
                 Halt();
+                return;
+            }
+
+            if (!isActiveAndEnabled)
+            {
+                Stop();
                 return;
             }
 
