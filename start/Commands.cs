@@ -18,7 +18,7 @@ namespace Start
     {
         public const string Help =
             "press|hold|release <KeyCode or input action>, type <text>, axis <action> <value>, call <object> <method> [args], " +
-            "click <object or label>, enter <object>, gui <label>, tree <object> [depth], config <type>, wait <seconds> | wait <frames>f, until <state, window or text> [seconds], show, quit";
+            "click <object or label>, enter|leave <object>, gui <label>, tree <object> [depth], config <type>, wait <seconds> | wait <frames>f, until <state, window or text> [seconds], show, quit";
 
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         private static string s_State = "";
@@ -29,7 +29,9 @@ namespace Start
         public static void Watch()
         {
             s_State = "";
+            s_Inside.Clear();
             Engine.OnUpdate += Poll;
+            Engine.OnFixedUpdate += Stay;
             if (s_Watching)
             {
                 return;
@@ -160,8 +162,10 @@ namespace Start
                         Engine.Step();
                         break;
                     case "enter":
-                        Enter(a[1]);
-                        Engine.Step();
+                    case "leave":
+                        // Until a physics step has passed (the first OnTriggerStay).
+                        Trigger(a[1], a[0].ToLowerInvariant() == "enter");
+                        Engine.RunFor(Time.fixedDeltaTime);
                         break;
                     case "gui":
                         Gui(string.Join(" ", a.Skip(1)));
@@ -473,47 +477,87 @@ namespace Start
             return true;
         }
 
-        // The engine's trigger event, which the plain physics never raises: the player's collider enters the named object,
-        // whose components (enabled or not, as the engine sends it) get OnTriggerEnter.
-        private static void Enter(string objectName)
+        // The engine's trigger events, which the plain physics never raises: from `enter` until `leave` the player is inside the
+        // named object. Both sides get them, enabled or not, as the engine sends them: the object's components with the
+        // player's collider, the components of the player's trigger colliders (the use collider) with the object's collider;
+        // OnTriggerEnter, then OnTriggerStay on every fixed step (Stay), OnTriggerExit on leave.
+        private static readonly List<GameObject> s_Inside = new List<GameObject>();
+
+        private static void Trigger(string objectName, bool enter)
         {
             GameObject go = Named(objectName);
-            Type playerType = Wire.T("PPRHD_player_locomotion_rb");
-            Component player = playerType == null ? null : Engine.AllRootObjects.SelectMany(r => r.GetComponentsInChildren(playerType, false)).FirstOrDefault();
-            Collider collider = player == null ? null : player.GetComponentInChildren<Collider>();
-            if (go == null || collider == null)
+            if (go == null || Player() == null)
             {
                 Console.WriteLine(go == null ? "[start] no object " + objectName : "[start] no player in the scene");
+            }
+            else if (s_Inside.Contains(go) == enter)
+            {
+                Console.WriteLine("[start] the player is " + (enter ? "already" : "not") + " inside " + objectName);
+            }
+            else
+            {
+                if (enter)
+                {
+                    s_Inside.Add(go);
+                }
+                else
+                {
+                    s_Inside.Remove(go);
+                }
+
+                Send(go, enter ? "OnTriggerEnter" : "OnTriggerExit");
+                Console.WriteLine("[start] the player " + (enter ? "entered " : "left ") + objectName);
+            }
+        }
+
+        // Each fixed step, as the physics engine does for what overlaps: OnTriggerStay (an object gone or inactive is left
+        // without an exit).
+        private static void Stay()
+        {
+            s_Inside.RemoveAll(go => go == null || !go.activeInHierarchy);
+            foreach (GameObject go in s_Inside.ToList())
+            {
+                Send(go, "OnTriggerStay");
+            }
+        }
+
+        private static Component Player()
+        {
+            Type playerType = Wire.T("PPRHD_player_locomotion_rb");
+            return playerType == null ? null : Engine.AllRootObjects.SelectMany(r => r.GetComponentsInChildren(playerType, false)).FirstOrDefault();
+        }
+
+        // The trigger message to the object's components and to the player's trigger colliders' components.
+        private static void Send(GameObject go, string message)
+        {
+            Component player = Player();
+            Collider own = go.GetComponent<Collider>();
+            if (player == null)
+            {
                 return;
             }
 
-            int sent = 0;
-            foreach (MonoBehaviour c in go.GetComponents<MonoBehaviour>())
+            var to = go.GetComponents<MonoBehaviour>().Select(c => (c, player.GetComponentInChildren<Collider>()))
+                .Concat(player.GetComponentsInChildren<Collider>(false).Where(t => t.isTrigger && t.enabled && own != null)
+                    .SelectMany(t => t.GetComponents<MonoBehaviour>()).Select(c => (c, own)));
+            foreach ((MonoBehaviour c, Collider other) in to.ToList())
             {
                 MethodInfo m = null;
                 for (Type t = c.GetType(); t != null && m == null; t = t.BaseType)
                 {
-                    m = t.GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
+                    m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
                         null, new[] { typeof(Collider) }, null);
                 }
 
-                if (m == null)
-                {
-                    continue;
-                }
-
-                sent++;
                 try
                 {
-                    m.Invoke(c, new object[] { collider });
+                    m?.Invoke(c, new object[] { other });
                 }
                 catch (TargetInvocationException e)
                 {
                     Debug.LogException(e.InnerException ?? e);
                 }
             }
-
-            Console.WriteLine("[start] " + (sent > 0 ? "the player entered " + objectName : objectName + " has no trigger handler"));
         }
 
         // A click on the IMGUI button with that label: the next OnGUI pass gives it to the first button drawn so.

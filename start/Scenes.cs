@@ -136,8 +136,8 @@ namespace Start
                 "PPRHD_player_weapon_manager", "PPRHD_player_ability_manager" }),
             ("Player/Camera", new[] { "PPRHD_player_camera", "UnityEngine.Camera", "MELDEVO_Camera", "CameraShake.CameraShaker" }),
             ("Player/Camera/Weapons", new[] { "WeaponHolder", "WeaponInputs", "AmmunitionContainer" }),
-            // The use collider keeps itself in front of the camera, on an object of its own.
-            ("Player/UseCollider", new[] { "PPRHD_UseCollider" }),
+            // The use collider keeps itself in front of the camera, on an object of its own, with its trigger.
+            ("Player/UseCollider", new[] { "PPRHD_UseCollider", "UnityEngine.SphereCollider" }),
         };
 
         // What a prefab or scene object holds besides its serialized fields, found by the game's GetComponent* calls:
@@ -1067,12 +1067,15 @@ namespace Start
             Component armor = requirements.transform.Find("Player")?.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().FullName == "Gameplay.Armor");
             Wire.Set(armor, "_startAmount", 0f);
 
-            // The player's camera is the main camera (its tag); the player is on the player's layer (ladders test it).
+            // The player's camera is the main camera (its tag); the player is on the player's layer (ladders test it) with the
+            // player's tag (hazards test it); the use collider is a trigger.
             Transform camera = requirements.transform.Find("Player/Camera");
             if (camera != null)
             {
                 camera.gameObject.tag = "MainCamera";
                 camera.parent.gameObject.layer = LayerMask.NameToLayer("PPRHD_Player");
+                camera.parent.gameObject.tag = "PPRHD_PlayerTag";
+                camera.parent.Find("UseCollider").GetComponent<Collider>().isTrigger = true;
             }
 
             // The credits' video player holds the credits video: a blank clip that lasts ClipLength seconds.
@@ -1138,7 +1141,14 @@ namespace Start
                 go.transform.position = new Vector3(0, 0, 5 * (state + 1));
                 go.AddComponent<BoxCollider>().isTrigger = type == "MELDEVO_Trigger";
                 Saved(go, name);
-                Wire.Fill(Wire.Add(go, type));
+                Component c = Wire.Add(go, type);
+                if (name == "Trigger")
+                {
+                    // The exit's trigger ends the level.
+                    Wire.Set(c, "LevelEnd", true);
+                }
+
+                Wire.Fill(c);
                 if (target != null)
                 {
                     // Its hint line, and done (used, opened, passed) it moves the level on to the next state.
@@ -1192,7 +1202,7 @@ namespace Start
         }
 
         // A level object's ToBeSaved with its fixed id (its state is saved and loaded under it).
-        private static void Saved(GameObject go, string guid)
+        internal static void Saved(GameObject go, string guid)
         {
             Component saved = Wire.Add(go, "Saves.ToBeSaved");
             Wire.Set(saved, "guid", guid);

@@ -1,6 +1,7 @@
 // The levels' story content (their scenes are not in the repository), built under the level's content by
-// Scenes.LevelContent: in level_1 a letter, a tape player, a ladder, a jump pad, a cinematic's trigger, the level script (GarleRix.Scripting)
-// and a FlowCanvas graph; in the campaign's last level a boss, started by its level script.
+// Scenes.LevelContent: in level_1 a letter (its lore node), a tape player, a ladder, a jump pad, a cinematic's trigger, a secret, a
+// blue key door and its keycard, a fire hazard, the level script (GarleRix.Scripting) and a FlowCanvas graph; in the campaign's last
+// level a boss, started by its level script.
 using System.Linq;
 using FlowCanvas;
 using GarleRix.Scripting;
@@ -31,6 +32,7 @@ namespace Start
             var letter = Placed("Letter", content, new Vector3(2, 0, 3), false).AddComponent<PPRHD_Letter>();
             letter.FastText = "level_1_letter";
             letter.MarkerType = MapManager.MarkerType.Letter;
+            letter.LoreNodeId = "lore_node_letter_1";
             Wire.Fill(letter);
 
             var tape = Wire.Obj("TapePlayer", content.transform).AddComponent<TapePlayer>();
@@ -53,6 +55,28 @@ namespace Start
             var cinematic = Placed("CinematicTrigger", content, new Vector3(0, 0, 12)).AddComponent<MELDEVO_Trigger>();
             cinematic.PlayCinematic = new UnityEngine.Video.VideoClip { name = "Cinematic", length = Scenes.ClipLength };
             Wire.Fill(cinematic);
+
+            // A secret: a trigger zone counted once as found, under its tag.
+            var secret = Placed("Secret", content, new Vector3(-6, 0, 4)).AddComponent<MELDEVO_Trigger>();
+            secret.IsSecret = true;
+            Wire.Set(secret, "_secretTag", "level_1_secret");
+            Scenes.Saved(secret.gameObject, "Secret");
+            Wire.Fill(secret);
+
+            // A door the blue keycard opens, and the keycard to pick up (the game data's pickup, placed).
+            var keyDoor = Placed("KeyDoor", content, new Vector3(6, 0, 10), false).AddComponent<PPRHD_Door>();
+            keyDoor.DoorAccess = PPRHD_Door.DoorAccessType.BlueKey;
+            Scenes.Saved(keyDoor.gameObject, "KeyDoor");
+            Wire.Fill(keyDoor);
+            var data = (PPRHD_GameData)Wire.Config(typeof(PPRHD_GameData));
+            GameObject keycard = Object.Instantiate(data.PickUpArchetypes[PPRHD_ItemPickupType.key_blue], content.transform);
+            keycard.name = "BlueKeycard";
+            keycard.transform.localPosition = new Vector3(-2, 0, 6);
+            Wire.Set(keycard.GetComponent<Saves.ToBeSaved>(), "guid", "BlueKeycard");
+
+            // A surface on fire: standing in it sets the player on fire (the fire preset's data).
+            var hazard = Placed("Hazard", content, new Vector3(2, 0, 12)).AddComponent<PPRHD_HazardSurface>();
+            hazard.EffectPreset = (StatusEffectPreset)Wire.ConfigList(typeof(StatusEffectPreset)).First(p => p.name == "MELDEVO_StatusEffectPreset_Fire");
 
             var button = content.transform.Find("Button").GetComponent<MELDEVO_button>();
             var door = content.transform.Find("Door").GetComponent<PPRHD_Door>();

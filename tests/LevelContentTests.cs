@@ -74,27 +74,36 @@ namespace Tests
             Assert.True(redKey.enabled);
         }
 
-        // Using the button (state 0's target) moves the level on to the door, whose hint line replaces the button's.
+        // Using the button (state 0's target: E, inside it) moves the level on to the door, whose hint line replaces the
+        // button's. The blue key door refuses E until the blue keycard is picked up.
         [Fact]
-        public void UsingTheButton_AdvancesTheLevelAndShowsTheNextHint()
+        public void UsingTheButton_AdvancesTheLevelAndShowsTheNextHint_TheKeyDoorWantsItsKey()
         {
             PlayLevel("level_1");
             var states = Start.Wire.Find("PPRHD_info_player_start").GetComponent<LevelStates>();
             string Hints() => string.Join("|", Object.FindObjectsOfType<Gameplay.UI.LevelTargetHint>()
                 .Select(h => h.GetComponentInChildren<TMPro.TMP_Text>().text));
             Assert.Equal((0, "Press the button"), (states.CurrentStateIndex.Value, Hints()));
-            Start.Commands.Execute("call Button ButtonAction");
-            Start.Commands.Execute("wait 3");
+            foreach (string line in new[] { "enter Button", "press E", "leave Button", "wait 2" })
+                Start.Commands.Execute(line);
             Assert.Equal((1, "Open the door"), (states.CurrentStateIndex.Value, Hints()));
+
+            var door = Start.Wire.Find("KeyDoor").GetComponent<PPRHD_Door>();
+            Start.Commands.Execute("enter KeyDoor");
+            Start.Commands.Execute("press E");
+            Assert.Equal((false, "You need the blue keycard"), (door.IsOpened, Start.Wire.Find("Messenger").GetComponent<TMPro.TMP_Text>().text));
+            Start.Commands.Execute("enter BlueKeycard");
+            Start.Commands.Execute("press E");
+            Assert.True(door.IsOpened);
         }
 
-        // A door opened and a coin spawned before a quick save are open and back after the quick load, though the door
-        // was closed and the coin taken in between.
+        // A door opened, a coin spawned and a secret found before a quick save are open, back and counted after the quick
+        // load, though the door was closed and the coin taken in between.
         [Fact]
         public void QuickLoad_KeepsTheOpenedDoorAndTheSpawnedCoin()
         {
             PlayLevel("level_1");
-            foreach (string line in new[] { "call Door DoorOpen", "wait 2", "call Game SpawnPickup coin 0,0,8", "wait 1", "press F5" })
+            foreach (string line in new[] { "call Door DoorOpen", "wait 2", "call Game SpawnPickup coin 0,0,8", "wait 1", "enter Secret", "press F5" })
                 Start.Commands.Execute(line);
             WaitForWrites();
             foreach (string line in new[] { "call Door DoorClose", "wait 2", "call coin(Clone) start_magnet", "wait 2" })
@@ -107,6 +116,7 @@ namespace Tests
             Start.Commands.Execute("wait 1");
             Assert.True(Start.Wire.Find("Door").GetComponent<PPRHD_Door>().IsOpened);
             Assert.NotNull(Start.Wire.Find("coin(Clone)"));
+            Assert.True(PPRHD_Game.Instance.IsSecretCounted("level_1_secret"));
         }
     }
 }

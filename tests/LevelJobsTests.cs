@@ -63,12 +63,23 @@ namespace Tests
             Assert.Equal("Main_Menu", SceneManager.GetActiveScene().name);
         }
 
-        // A fatal hit puts the game in DeadState with the game-over screen (autosplit reports death); its restart
+        // Standing in the fire hazard sets the player on fire, which burns on after he leaves it (out of the fire) until its
+        // time is up. A fatal hit puts the game in DeadState with the game-over screen (autosplit reports death); its restart
         // button (confirmed) loads the level again.
         [Fact]
         public void PlayerDeath_OpensGameOverAndRestarts()
         {
             PlayLevel1();
+            var health = Object.FindObjectOfType<PPRHD_Player_Health>();
+            var effects = health.GetComponent<MELDEVO_StatusEffectManager>();
+            Start.Commands.Execute("enter Hazard");
+            Start.Commands.Execute("wait 3");
+            Assert.True(health.HealthAmount < 100f && effects.IsStatusEffectRunning("fire") && PPRHD_HazardSurface.IsPlayerInFire);
+            Start.Commands.Execute("leave Hazard");
+            Start.Commands.Execute("wait 5");
+            Assert.True(effects.IsStatusEffectRunning("fire") && !PPRHD_HazardSurface.IsPlayerInFire);
+            Start.Commands.Execute("wait 10");
+            Assert.False(effects.IsStatusEffectRunning("fire"));
             Start.Commands.Execute("call Player Damage 1000");
             Assert.True(Start.Commands.RunUntil(() => InState("DeadState") && Open("PPRHD_UI_GameOverScreen"), 10f));
             Start.Commands.Execute("wait 1f");
@@ -81,14 +92,16 @@ namespace Tests
             Assert.False(Open("PPRHD_UI_GameOverScreen"));
         }
 
-        // Victory opens the level-end screen, writes the LevelEnd save and makes the next level available; its
-        // next-level button, shown once the results are counted, loads it.
+        // The exit's trigger ends the level: victory opens the level-end screen, writes the LevelEnd save and makes the
+        // next level available; the screen counts the secret found of the level's one and its lore (none found of one);
+        // its next-level button, shown once the results are counted, loads the next level.
         [Fact]
         public void Victory_SavesUnlocksAndGoesToTheNextLevel()
         {
             IGameProfile profile = PlayLevel1().Resolve<IGameProfilesService>().Current;
             Assert.DoesNotContain("level_2", profile.AvailableLevels);
-            Start.Commands.Execute("call Game Victory");
+            Start.Commands.Execute("enter Secret");
+            Start.Commands.Execute("enter Trigger");
             Assert.True(Start.Commands.RunUntil(() => InState("VictoryState") && Open("PPRHD_UI_LevelEndScreen"), 10f));
             SavedGame save = profile.GetLastSave();
             Assert.Equal((SaveType.LevelEnd, "level_1"), (save.SaveType, save.CurrentLevel));
@@ -98,6 +111,9 @@ namespace Tests
 
             var next = Start.Wire.Find("nextLevelButton").GetComponent<UnityEngine.UI.Button>();
             Assert.True(Start.Commands.RunUntil(() => next.IsActive() && next.IsInteractable(), 60f));
+            string Counter(string label) => Object.FindObjectsOfType<PPRHD_YouWin_ScoreEntry>().Select(e => e.transform)
+                .Single(e => e.Find("label").GetComponent<TMPro.TMP_Text>().text == label).Find("counter").GetComponent<TMPro.TMP_Text>().text;
+            Assert.Equal(("1 / 1", "0 / 1"), (Counter("Secrets"), Counter("Lore")));
             Start.Commands.Execute("click nextLevelButton");
             Assert.True(Start.Commands.RunUntil(() => InState("ReadyToPlayState"), 60f));
             Assert.Equal("level_2", SceneManager.GetActiveScene().name);

@@ -14,18 +14,22 @@ namespace Tests
         // Loads the level from the main menu and plays past the loading screen.
         private static string StoryMessage() => Start.Wire.Find("MessengerStory").GetComponent<TMP_Text>().text;
 
-        // Using level_1's letter opens the reading window (ReadingState) with the letter's text; Return closes it.
+        // Using level_1's letter (E, at it) opens the reading window (ReadingState) with the letter's text; Return closes
+        // it. The letter's lore node, the level's one, is found: the lore map counts it.
         [Fact]
         public void Letter_OpensTheReadingWindowWithItsText()
         {
             PlayLevel("level_1");
-            Start.Commands.Execute("call Letter ButtonAction");
+            Start.Commands.Execute("enter Letter");
+            Start.Commands.Execute("press E");
             Assert.Equal("ReadingState", Start.Commands.CurrentState());
             Assert.Contains("PPRHD_UI_Reading", Start.Commands.OpenWindows());
             Assert.Equal("If you read this, the door still works. Press the button and give it a few seconds.", Object.FindObjectOfType<PPRHD_UI_Reading>().transform.Find("text").GetComponent<TMP_Text>().text);
 
             Start.Commands.Execute("press Return");
             Assert.Equal("PlayState", Start.Commands.CurrentState());
+            Start.Commands.Execute("call LoreMap TryOpen");
+            Assert.StartsWith("1/1 ", Start.Wire.Find("nodesCounter").GetComponent<TMP_Text>().text);
         }
 
         // level_1's script shows its message on start and then saves; the button starts a 3 s timer that opens the door.
