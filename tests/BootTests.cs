@@ -204,23 +204,6 @@ namespace Tests
             Assert.True(container.Resolve<IGameProfilesService>().Current.IsCharacterUnlocked(Characters.CharacterType.Ghost));
         }
 
-        // New game from the main menu (difficulty popup, character selection) until play starts in the first level.
-        private DiContainer NewGameToPlay(string difficulty)
-        {
-            DiContainer container = BootToMainMenu();
-            foreach (string line in new[] { "call PPRHD_MainMenu OnNewGamePressed", "wait 1", "click " + difficulty, "click selectButton", "wait 1" })
-                Start.Commands.Execute(line);
-            Assert.Contains("CharacterSelectionPopup", Start.Commands.OpenWindows());
-            Start.Commands.Execute("click startButton");
-            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
-            // The loading screen's "hold to continue".
-            Start.Commands.Execute("wait 1");
-            Start.Commands.Execute("hold Return");
-            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 10f));
-            Start.Commands.Execute("release Return");
-            return container;
-        }
-
         // New game loads the first level of LevelsConfig with the chosen difficulty and play starts.
         [Fact]
         public void NewGame_StartsPlayInTheFirstLevelWithTheChosenDifficulty()

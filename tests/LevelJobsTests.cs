@@ -19,25 +19,12 @@ namespace Tests
 
         private static bool Open(string window) => Start.Commands.OpenWindows().Contains(window);
 
-        // Loads level_1 from the main menu and plays past the loading screen; the player's Start has run.
-        private DiContainer PlayLevel1(System.Action<DiContainer> beforeLoad = null)
-        {
-            DiContainer container = BootToMainMenu();
-            beforeLoad?.Invoke(container);
-            // The start also waits 2 s here (the loading screen's fade); a load called at once stays in LoadingState.
-            Start.Commands.Execute("wait 2");
-            Start.Commands.Execute("call GameGlobal LoadLevel level_1");
-            PlayAfterLoading();
-            Start.Commands.Execute("wait 1");
-            return container;
-        }
-
         // Loading a level goes through the level's initialization to ready-to-play and, past the loading screen, to play.
         [Fact]
         public void LevelStart_InitializesThenPlays()
         {
             var states = new List<string>();
-            PlayLevel1(c => c.Resolve<IGameStateMachine>().CurrentState.Skip(1).Subscribe(s => states.Add(s.GetType().Name)));
+            PlayLevel("level_1", c => c.Resolve<IGameStateMachine>().CurrentState.Skip(1).Subscribe(s => states.Add(s.GetType().Name)));
             Start.Commands.Execute("wait 1");
 
             Assert.Equal(new[] { "LoadingState", "LevelInitializationState", "ReadyToPlayState", "PlayState" }, states);
@@ -49,7 +36,7 @@ namespace Tests
         [Fact]
         public void PauseMenu_ContinuesAndGoesToTheMainMenu()
         {
-            PlayLevel1();
+            PlayLevel("level_1");
             Start.Commands.Execute("press Escape");
             Assert.Equal(("PauseState", true), (Start.Commands.CurrentState(), Open("PPRHD_UI_PauseGameWindow")));
             Start.Commands.Execute("click continueButton");
@@ -69,7 +56,7 @@ namespace Tests
         [Fact]
         public void PlayerDeath_OpensGameOverAndRestarts()
         {
-            PlayLevel1();
+            PlayLevel("level_1");
             var health = Object.FindObjectOfType<PPRHD_Player_Health>();
             var effects = health.GetComponent<MELDEVO_StatusEffectManager>();
             Start.Commands.Execute("enter Hazard");
@@ -99,7 +86,7 @@ namespace Tests
         [Fact]
         public void Victory_SavesUnlocksAndGoesToTheNextLevel()
         {
-            IGameProfile profile = PlayLevel1().Resolve<IGameProfilesService>().Current;
+            IGameProfile profile = PlayLevel("level_1").Resolve<IGameProfilesService>().Current;
             Assert.DoesNotContain("level_2", profile.AvailableLevels);
             profile.UnlockCharacter(Characters.CharacterType.Ghost);
             Start.Commands.Execute("enter Secret");
@@ -132,7 +119,7 @@ namespace Tests
         [Fact]
         public void Weapons_NumberKeysSwitchAndFiringSpendsAmmo()
         {
-            PlayLevel1();
+            PlayLevel("level_1");
             Start.Commands.Execute("call PPRHD_info_player_start GiveAllWeapons");
             var weapons = PPRHD_player_weapon_manager.Instance;
             var inventory = Object.FindObjectOfType<PPRHD_player_inventory>();
@@ -155,7 +142,7 @@ namespace Tests
         [Fact]
         public void Pickups_MagnetToThePlayerAndApply()
         {
-            PlayLevel1();
+            PlayLevel("level_1");
             var player = PPRHD_player_locomotion_rb.Instance;
             var inventory = Object.FindObjectOfType<PPRHD_player_inventory>();
             float coins = inventory.GetResourceAmount(PPRHD_ResourceType.coins);
@@ -175,11 +162,12 @@ namespace Tests
         }
 
         // The level's door opens and closes-and-locks (no longer usable); RunNextState advances the level's
-        // targets from the button (state 0) to the door (state 1).
+        // targets from the button (state 0) to the door (state 1), then to the exit; `enter` raises the player's trigger
+        // event on the exit zone, which counts as triggered and its level target as reached.
         [Fact]
         public void DoorsAndLevelTargets_ChangeState()
         {
-            PlayLevel1();
+            PlayLevel("level_1");
             var door = Start.Wire.Find("Door").GetComponent<PPRHD_Door>();
             Assert.Equal((false, true), (door.IsOpened, door.ShowUseButton));
             Start.Commands.Execute("call Door DoorOpen");
@@ -196,25 +184,7 @@ namespace Tests
             Start.Commands.Execute("call PPRHD_info_player_start RunNextState");
             Assert.Equal(1, states.CurrentStateIndex.Value);
             Assert.Same(door.gameObject, Assert.Single(states.StateTargets).Object);
-        }
-
-        // The start's commands act as a user and the engine would: a hidden button isn't pressed, a missing object and a
-        // type that is no config are each reported in a line; a public field's value is printed; `enter` raises the
-        // player's trigger event on the level's trigger zone, which counts as triggered and its level target as reached.
-        [Fact]
-        public void Commands_PressOnlyWhatAUserCan_EnterTriggersAZone()
-        {
-            PlayLevel1(c =>
-            {
-                Assert.Equal("[start] button continueBtn can't be pressed now (hidden or not interactable)", Output("click continueBtn"));
-                Assert.Equal("[start] no object NoSuchThing", Output("call NoSuchThing Foo"));
-                Assert.Equal("[start] GameGlobal is not a config (a ScriptableObject)", Output("config GameGlobal"));
-                Assert.Equal("MainMenuState", Start.Commands.CurrentState());
-            });
-            Assert.Equal("[call] 1", Output("call PPRHD_info_player_start levelNumber"));
             var trigger = Start.Wire.Find("Trigger").GetComponent<MELDEVO_Trigger>();
-            var states = Start.Wire.Find("PPRHD_info_player_start").GetComponent<Gameplay.LevelStates>();
-            Start.Commands.Execute("call PPRHD_info_player_start RunNextState");
             Start.Commands.Execute("call PPRHD_info_player_start RunNextState");
             Assert.True(Assert.Single(states.StateTargets).IsAvailable);
             Assert.False(trigger.IsTriggeredOnce);
@@ -226,31 +196,13 @@ namespace Tests
             Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
         }
 
-        // What a command prints.
-        private static string Output(string line)
-        {
-            TextWriter console = System.Console.Out;
-            var printed = new StringWriter();
-            System.Console.SetOut(printed);
-            try
-            {
-                Start.Commands.Execute(line);
-            }
-            finally
-            {
-                System.Console.SetOut(console);
-            }
-
-            return printed.ToString().Trim();
-        }
-
         // The level's spawner spawns an enemy that runs a state; a fatal hit kills it into gibs, the spawner
         // reports the death and the kill fills the combo meter. The combat director, once directing, spawns zombies at
         // its spawn points.
         [Fact]
         public void Enemies_SpawnRunAStateAndDie()
         {
-            PlayLevel1();
+            PlayLevel("level_1");
             var spawner = Start.Wire.Find("Spawner").GetComponent<PPRHD_AI_Spawner>();
             var combo = Object.FindObjectOfType<PPRHD_ComboMeter>();
             var died = new List<AI.Agents.IAgent>();

@@ -104,33 +104,7 @@ namespace Tests
             Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
         }
 
-        // Reading a letter in play opens the reading window in ReadingState with the letter's text; Continue closes
-        // it and play goes on.
-        [Fact]
-        public void Letter_OpensTheReadingWindowUntilContinue()
-        {
-            NewGameToPlay();
-            Start.Commands.Execute("wait 1");
-            // A letter placed in the level: a filled prefab made by the level's container, as the scene's objects are.
-            var prefab = (PPRHD_Letter)Start.Wire.Prefab("PPRHD_Letter");
-            prefab.FastText = "A note from the author.";
-            prefab.PressableObject = null;
-            var letter = Object.FindObjectOfType<SceneContext>().Container.InstantiatePrefabForComponent<PPRHD_Letter>(prefab);
-            Start.Commands.Execute("wait 2f");
-            letter.ButtonAction();
-            Start.Commands.Execute("wait 2f");
-            Assert.Equal("ReadingState", Start.Commands.CurrentState());
-            Assert.Contains("PPRHD_UI_Reading", Start.Commands.OpenWindows());
-            Assert.Equal("A note from the author.", Object.FindObjectOfType<PPRHD_UI_Reading>().GetComponentInChildren<TMPro.TMP_Text>().text);
-
-            Start.Commands.Execute("press Return");
-            Start.Commands.Execute("wait 2f");
-            Assert.Equal("PlayState", Start.Commands.CurrentState());
-            Assert.DoesNotContain("PPRHD_UI_Reading", Start.Commands.OpenWindows());
-            Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
-        }
-
-        // In play, with the map ability picked up, the map key opens the map; zoom keys change its zoom within its range; the key again closes it.
+        // In play the map key opens the map; zoom keys change its zoom within its range; the key again closes it.
         [Fact]
         public void MapKey_OpensTheMap_ZoomKeysZoom()
         {
@@ -138,8 +112,6 @@ namespace Tests
             Start.Commands.Execute("wait 1");
             var map = Object.FindObjectOfType<MapManager>();
             Assert.False(map.IsMapOpened.Value);
-            // The map is an ability the player picks up.
-            Object.FindObjectOfType<PPRHD_player_ability_manager>().Get(AbilityType.Map).UnlockLockAbility(true);
             Start.Commands.Execute("press M");
             Start.Commands.Execute("wait 2f");
             Assert.True(map.IsMapOpened.Value);
@@ -224,20 +196,6 @@ namespace Tests
                 Start.Commands.Execute(line);
             Assert.Contains("CharacterSelectionPopup", Start.Commands.OpenWindows());
             return Object.FindObjectsOfType<Characters.UI.CharacterGridView>();
-        }
-
-        // New game on Normal with the first character, through the menu, to PlayState (as BootTests does).
-        private DiContainer NewGameToPlay()
-        {
-            DiContainer container = BootToMainMenu();
-            foreach (string line in new[] { "call PPRHD_MainMenu OnNewGamePressed", "wait 1", "click Normal", "click selectButton", "wait 1", "click startButton" })
-                Start.Commands.Execute(line);
-            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
-            Start.Commands.Execute("wait 1");
-            Start.Commands.Execute("hold Return");
-            Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState", 10f));
-            Start.Commands.Execute("release Return");
-            return container;
         }
     }
 }

@@ -121,10 +121,10 @@ namespace Tests
             Assert.True(player.rb.linearVelocity.y > 1f);
         }
 
-        // In a new game V kicks, M opens the map until M closes it, F switches the flashlight on and off again;
-        // with blood, H heals the player after a hit while the flashlight is on.
+        // In a new game V kicks, F switches the flashlight on and off again; with blood, H heals the player after a hit
+        // while the flashlight is on.
         [Fact]
-        public void Abilities_KickMapFlashlightAndHealWithTheLightOn()
+        public void Abilities_KickFlashlightAndHealWithTheLightOn()
         {
             NewGameToPlay();
             Start.Commands.Execute("wait 1");
@@ -133,12 +133,6 @@ namespace Tests
             Start.Commands.Execute("press V");
             Assert.True(abilities.Get(AbilityType.LegKick).IsAbilityRunning);
             Start.Commands.Execute("wait 2");
-            Start.Commands.Execute("press M");
-            Start.Commands.Execute("wait 2");
-            Assert.True(MapManager.Instance.IsMapOpened.Value);
-            Start.Commands.Execute("press M");
-            Start.Commands.Execute("wait 1");
-            Assert.False(MapManager.Instance.IsMapOpened.Value);
             PPRHD_ability_base flashlight = abilities.Get(AbilityType.Flashlight);
             Start.Commands.Execute("press F");
             Assert.True(flashlight.IsAbilityRunning);
@@ -156,13 +150,13 @@ namespace Tests
             Assert.True(flashlight.IsAbilityRunning);
         }
 
-        // A cinematic switches play to CinematicState; holding the continue key skips it back to play.
+        // The trigger zone's cinematic switches play to CinematicState; holding the continue key skips it back to play.
         [Fact]
         public void Cinematic_PlaysUntilSkipped()
         {
             NewGameToPlay();
             Start.Commands.Execute("wait 1");
-            Start.Commands.Execute("call Game PlayCinematic x");
+            Start.Commands.Execute("enter CinematicTrigger");
             Start.Commands.Execute("wait 2f");
             Assert.Equal("CinematicState", Start.Commands.CurrentState());
             Start.Commands.Execute("hold Return");
@@ -242,16 +236,6 @@ namespace Tests
             Assert.False(image.activeSelf);
             Engine.RunFor(1f);
             Assert.True(image.activeSelf);
-        }
-
-        // New game on Normal with the first character, through the menu, to PlayState (as BootTests does).
-        private DiContainer NewGameToPlay()
-        {
-            DiContainer container = BootToMainMenu();
-            foreach (string line in new[] { "call PPRHD_MainMenu OnNewGamePressed", "wait 1", "click Normal", "click selectButton", "wait 1", "click startButton" })
-                Start.Commands.Execute(line);
-            PlayAfterLoading();
-            return container;
         }
     }
 }

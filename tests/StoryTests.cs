@@ -11,7 +11,7 @@ namespace Tests
 {
     public class StoryTests : GameTest
     {
-        // Loads the level from the main menu and plays past the loading screen.
+        // The text of the level's story messenger.
         private static string StoryMessage() => Start.Wire.Find("MessengerStory").GetComponent<TMP_Text>().text;
 
         // Using level_1's letter (E, at it) opens the reading window (ReadingState) with the letter's text; Return closes
