@@ -269,12 +269,14 @@ namespace Tests
         }
     
         // A second into play the level-start save is written (profile entry, save1.json, screenshot); on
-        // the next start Continue loads the newest save into its level.
+        // the next start, on a profile whose character holds ammo, Continue loads the newest save into its level.
         [Fact]
         public void Continue_LoadsTheLevelStartSaveAfterARestart()
         {
             DiContainer container = NewGameToPlay("Normal");
             string level = SceneManager.GetActiveScene().name;
+            Start.Commands.Execute("call Game SpawnPickup pistol_ammo 0,0,3");
+            Start.Commands.Execute("enter pistol_ammo(Clone)");
             Engine.RunFor(2f);
             SavedGame save = container.Resolve<IGameProfilesService>().Current.GetLastSave();
             Assert.Equal((SaveType.LevelStart, "start", level), (save.SaveType, save.SaveTag, save.CurrentLevel));
@@ -288,6 +290,7 @@ namespace Tests
             Start.Commands.Execute("call PPRHD_MainMenu OnContinuePressed");
             Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "ReadyToPlayState", 60f));
             Assert.Equal(level, SceneManager.GetActiveScene().name);
+            Assert.Equal(10, PPRHD_player_inventory.Instance.GetResourceAmount(PPRHD_ResourceType.ammo_pistol));
             Assert.DoesNotContain(Logged, l => l.StartsWith("Error") || l.StartsWith("Exception"));
         }
     
