@@ -14,6 +14,7 @@ namespace AI.States
     {
         public PPRHD_AI_State nextState = PPRHD_AI_State.Chase;
         public float dashDistance = 10f;
+        private Tween dashTween;
         public override PPRHD_AI_State Type => PPRHD_AI_State.DashMove;
         public AggroEnemy Agent => base.Agent as AggroEnemy;
 
@@ -39,8 +40,9 @@ namespace AI.States
             PathController.Enabled = false;
             Agent.Transform.forward = dir;
             Animator.SetTrigger("Dash");
-            Agent.transform.DOMove(pointOnNavMesh, 0.25f).SetLink(Agent.gameObject).OnComplete(() =>
+            dashTween = Agent.transform.DOMove(pointOnNavMesh, 0.25f).SetLink(Agent.gameObject).OnComplete(() =>
             {
+                dashTween = null;
                 RunState(nextState);
             });
         }
@@ -52,6 +54,8 @@ namespace AI.States
         public override void OnExit()
         {
             base.OnExit();
+            dashTween?.Kill();
+            dashTween = null;
             PathController.Enabled = true;
         }
 
