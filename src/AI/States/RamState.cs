@@ -69,7 +69,7 @@ namespace AI.States
         private void OnCollision(Transform collision)
         {
             // Only one hit per charge, whether on the player or a mob.
-            if (_targetDamaged)
+            if (_targetDamaged || Agent.CurrentState.Value != this)
                 return;
 
             var playerHealth = collision.GetComponentInParent<PPRHD_Player_Health>();
@@ -153,6 +153,7 @@ namespace AI.States
                     }
 
                     RunState(PPRHD_AI_State.Rest);
+                    return;
                 }
 
             }
