@@ -40,6 +40,7 @@ namespace AI.States
 
         public override void OnEnter(params object[] args)
         {
+            timer = 0f;
             _airStuck.Reset(Position);
             SetFlag(AgentFlag.IsStunned);
             Animator.SetTrigger("Pain");
