@@ -72,9 +72,9 @@ namespace AI.States
                 _wanderManualTimer.Update();
                 if (_wanderManualTimer.IsFinished.Value)
                 {
-                    // There is no return here, so the rest of this update still runs after the
-                    // state switch.
+                    // The rest of this update is skipped after the state switch.
                     RunState(nextStateAfterWanderEnded);
+                    return;
                 }
             }
             
