@@ -63,7 +63,6 @@ namespace AI
                     out teleportPosition
                 ))
             {
-                RunState(nextState);
                 Agent.Position = teleportPosition;
                 PPRHD_VFX_tools.SpawnParticles(
                     PPRHD_VFX_tools.Data.Spawn, 
