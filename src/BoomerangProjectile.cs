@@ -171,6 +171,7 @@ public class BoomerangProjectile : MonoBehaviour
 
 	public void Die()
 	{
+		canDie = false;
 		Singleton<PPRHD_Game>.Instance.SpawnExplosion(AutoDetonate: true, base.transform.position, _player.gameObject, PPRHD_Explosion.PPRHD_ExplosionScale.medium, 10f, 50f, 50f);
 		Object.Destroy(base.gameObject);
 	}
