@@ -169,6 +169,7 @@ namespace Controls
             ReInput.ControllerConnectedEvent += OnControllerConnected;
             // Sets the initial source before the first update tick.
             UpdateInputSource();
+            _isInitialized.Value = true;
         }
 
         private void OnUpdate()
