@@ -261,6 +261,8 @@ namespace Controls
 			// A source of None resolves to the type of the last active controller.
 			if (source == GameInputSource.None)
 			{
+				if (controller == null)
+					yield break;
 				source = controller.type.ToInputSource();
 			}
 			
