@@ -66,7 +66,8 @@ namespace Controls.UI
                 return;
             }
             
-            if (spriteAsset)
+            if (spriteAsset && tmpText.spriteAsset != spriteAsset &&
+                !tmpText.spriteAsset.fallbackSpriteAssets.Contains(spriteAsset))
             {
                 tmpText.spriteAsset.fallbackSpriteAssets.Add(spriteAsset);
             }
