@@ -191,10 +191,10 @@ namespace DALDELOR.Scripts.Projectiles
             int shotProjectilesAmount = 0;
             // This spreads the shots evenly from -half to +half of the angle. With 3 shots and 10
             // degrees, the step is 5 and the yaws are -5, 0 and 5.
-            float stepAngle = SpreadingAngle / (projectilesAmount - 1);
+            float stepAngle = projectilesAmount > 1 ? SpreadingAngle / (projectilesAmount - 1) : 0f;
             while (shotProjectilesAmount < projectilesAmount)
             {
-                Vector3 rotation = new Vector3(0f, -(SpreadingAngle / 2) + shotProjectilesAmount * stepAngle, 0);
+                Vector3 rotation = new Vector3(0f, projectilesAmount > 1 ? -(SpreadingAngle / 2) + shotProjectilesAmount * stepAngle : 0f, 0);
                 shotProjectilesAmount++;
                 ShootProjectile(rotation);
                 yield return new WaitForSeconds(delayBetweenShots);
@@ -209,10 +209,10 @@ namespace DALDELOR.Scripts.Projectiles
         private IEnumerator ShootingCoroutineAtOnce()
         {
             int shotProjectilesAmount = 0;
-            float stepAngle = SpreadingAngle / (projectilesAmount - 1);
+            float stepAngle = projectilesAmount > 1 ? SpreadingAngle / (projectilesAmount - 1) : 0f;
             while (shotProjectilesAmount < projectilesAmount)
             {
-                Vector3 rotation = new Vector3(0f, -(SpreadingAngle / 2) + shotProjectilesAmount * stepAngle, 0);
+                Vector3 rotation = new Vector3(0f, projectilesAmount > 1 ? -(SpreadingAngle / 2) + shotProjectilesAmount * stepAngle : 0f, 0);
                 shotProjectilesAmount++;
                 ShootProjectile(rotation);
             }
