@@ -30,7 +30,8 @@ namespace DALDELOR.Scripts.ToolsEngine
         private void OnDestroy()
         {
             // Cleared on destroy so a later instance can register.
-            Instance = null;
+            if (Instance == this)
+                Instance = null;
         }
     }
 
