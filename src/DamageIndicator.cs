@@ -39,7 +39,7 @@ public class DamageIndicator : MonoBehaviour
     {
         if (punchTween != null && punchTween.IsActive())
         {
-            punchTween.Kill();
+            punchTween.Kill(true);
         }
 
         if (fadeTween != null && fadeTween.IsActive())
