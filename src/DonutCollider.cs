@@ -159,7 +159,7 @@ public class DonutCollider : MonoBehaviour
         cube.transform.localPosition = position;
         Vector3 tangent = new Vector3(-Mathf.Sin(angle), 0f, Mathf.Cos(angle));
         // The box's local X axis is turned onto the ring tangent, so boxWidth runs along the ring.
-        cube.transform.rotation = Quaternion.FromToRotation(Vector3.right, tangent);
+        cube.transform.localRotation = Quaternion.FromToRotation(Vector3.right, tangent);
 
         BoxCollider boxCol = cube.AddComponent<BoxCollider>();
         boxCol.size = new Vector3(boxWidth, cubeDimensionY, cubeDimensionZ);
@@ -202,7 +202,7 @@ public class DonutCollider : MonoBehaviour
             Vector3 position = new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * donutRadius;
             cube.localPosition = position;
             Vector3 tangent = new Vector3(-Mathf.Sin(angle), 0f, Mathf.Cos(angle));
-            cube.rotation = Quaternion.FromToRotation(Vector3.right, tangent);
+            cube.localRotation = Quaternion.FromToRotation(Vector3.right, tangent);
             BoxCollider boxCol = cube.GetComponent<BoxCollider>();
             // Children without a BoxCollider are moved but not resized.
             if (boxCol != null)
