@@ -59,6 +59,9 @@ namespace EncounterManager
         
         [SerializeField] private bool _useVFX = true;
 
+        // Set once the current wave group's completion has been dispatched; cleared by StartWave.
+        private bool _waveGroupCompletionDispatched;
+
         /// <summary>
         /// Fractional spawn credit carried between frames. It is reset to 0 whenever the queue is
         /// empty, so no burst builds up while idle.
@@ -164,7 +167,7 @@ namespace EncounterManager
 
             // Wait until every wave at this index is completed. With no wave at the index both
             // counts are 0, and the encounter ends below.
-            if (waveCount > waveCompletedCount)
+            if (waveCount > waveCompletedCount || _waveGroupCompletionDispatched)
             {
                 return;
             }
@@ -177,6 +180,7 @@ namespace EncounterManager
                 OnWaveCompleted.Invoke(currentWave.Index);
                 OnWaveCompletedByTag.Invoke(currentWave.Tag);
                 OnWaveCompletedEvent.Dispatch(currentWave);
+                _waveGroupCompletionDispatched = true;
             }
 
             // With StartNext off, the index stays here until StartWave is called from outside.
@@ -229,6 +233,7 @@ namespace EncounterManager
         public void StartWave(int index)
         {
             _currentWaveIndex = index;
+            _waveGroupCompletionDispatched = false;
 
             Wave[] wavesToStart = waves.Where(w => w.Index == index).ToArray();
 
@@ -270,7 +275,7 @@ namespace EncounterManager
             // wave's healths.
             CurrentWaveSpawnedEnemiesHealths = new List<PPRHD_AI_Health>();
 
-            if (wave.EachEnemySpawnDelay > 0f)
+            if (wave.EachEnemySpawnDelay > 0f && isActiveAndEnabled)
             {
                 StartCoroutine(SpawnEnemiesWithDelay(wave));
             }
