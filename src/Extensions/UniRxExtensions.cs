@@ -36,8 +36,8 @@ namespace Extensions
         /// Pairwise emits only from the second value on, so the first value of the source never
         /// reaches the callback.
         /// </summary>
-        public static IObservable<T> SubscribeWithChange<T>(this IObservable<T> source, Action<T, T> callback)
-            => (IObservable<T>)(object)source.Pairwise().Subscribe(pair => callback(pair.Previous, pair.Current));
+        public static IDisposable SubscribeWithChange<T>(this IObservable<T> source, Action<T, T> callback)
+            => source.Pairwise().Subscribe(pair => callback(pair.Previous, pair.Current));
 
         #endregion
     }
