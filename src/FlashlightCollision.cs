@@ -72,9 +72,9 @@ public class FlashlightCollision : MonoBehaviour
             // Distance from camera to wall along the view direction
             float distToWall = hit.distance;
 
-            // We want the item to appear "behind" the wall:
-            // item is in local space of the camera, so +Z goes "back" toward the wall.
-            float desiredZ = -distToWall - wallGap;
+            // We want the item to sit just before the wall:
+            // item is in local space of the camera, so +Z goes forward toward the wall.
+            float desiredZ = distToWall - wallGap;
 
             // Only adjust if the wall is closer than our normal distance
             if (desiredZ < defaultZ)
