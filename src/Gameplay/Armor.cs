@@ -105,7 +105,7 @@ namespace Gameplay
 
 			// Example: 40 damage at 75% absorb takes 30 off the armor, and the player still takes
 			// 10.
-			float absorbedDamageAmount = damage.DamageAmount * (_absorbPercent / 100f);
+			float absorbedDamageAmount = Mathf.Min(_amount.Value, damage.DamageAmount * (_absorbPercent / 100f));
 			Decrease(absorbedDamageAmount);
 
 			if (IsEnemy)
