@@ -294,10 +294,13 @@ namespace Gameplay
 			// Distance is in steps of 3 world units, rounded: 10 units gives 3.
 			_distanceToPlayer.Value = Mathf.RoundToInt(Vector3.Distance(player.Position, Position) / 3f);
 			
+			// The ray aims inside the target's own collider, so that collider is not an obstacle.
+			if (_collider == null && Transform != null)
+				Transform.TryGetComponentInChildren(out _collider);
 			var ignoredColliders = _collider == null
 				? new Collider[]{}
 				: new[] {_collider};
-			_isVisible.Value = PPRHD_player_camera.HasObstaclesBetween(player.Position, Position, null, ignoredColliders);
+			_isVisible.Value = !PPRHD_player_camera.HasObstaclesBetween(player.Position, Position, null, ignoredColliders);
 
 			ShowPath(player);
 		}
