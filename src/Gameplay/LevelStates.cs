@@ -201,6 +201,7 @@ namespace Gameplay
             // Drops the sub-target subscriptions of the previous state.
             _disposables?.Dispose();
             _disposables = new();
+            var disposables = _disposables;
             _currentState.Value = state;
 
             foreach (var markerInfo in _stateTargets)
@@ -212,6 +213,11 @@ namespace Gameplay
 
             // The index is already updated but the list stays empty until the end of the frame.
             await UniTask.WaitForEndOfFrame(this);
+            if (disposables != _disposables)
+            {
+                return;
+            }
+
             foreach (var target in _targets.Where(o => o.StateId == state))
             {
                 TryAddTarget(target);
