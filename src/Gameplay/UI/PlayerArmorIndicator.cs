@@ -31,6 +31,7 @@ namespace Gameplay.UI
         private bool _lastAnimWasDamage;
         private Tweener _scaleTween;
         private Tweener _shakeTween;
+        private Vector2? _restAnchoredPos;
 
         [Inject]
         private void Construct(IPlayer player)
@@ -79,13 +80,14 @@ namespace Gameplay.UI
             float normalized = max > 0f ? _currentAnimAbsDelta / max : 0.1f;
             float targetScale = 1f + normalized * _scaleMultiplier;
 
+            _restAnchoredPos ??= Graphics.anchoredPosition;
             _scaleTween?.Kill();
             _shakeTween?.Kill();
 
             // Resets first, so a killed tween's partial scale or offset does not carry into the
             // new one.
             Graphics.localScale = Vector3.one;
-            Graphics.localPosition = Vector3.zero;
+            Graphics.anchoredPosition = _restAnchoredPos.Value;
 
             // 40% of the duration grows the graphic and the remaining 60% returns it to normal
             // size.
