@@ -38,7 +38,7 @@ namespace Gameplay.UI
         /// <summary>
         /// Falls back to the text itself when no target graphic is assigned.
         /// </summary>
-        private UnityEngine.UI.Graphic Graphics => _targetGraphics ??= Text;
+        private UnityEngine.UI.Graphic Graphics => _targetGraphics != null ? _targetGraphics : (_targetGraphics = Text);
 
         private float _previousHealth = -1f;
         private float _currentAnimAbsDelta;
@@ -110,11 +110,11 @@ namespace Gameplay.UI
             float targetScale = 1f + normalized * _scaleMultiplier;
 
             _scaleTween?.Kill();
-            _shakeTween?.Kill();
+            // Completing the shake returns the graphic to where the shake started.
+            _shakeTween?.Kill(true);
 
-            // Resets before tweening, so a killed tween's leftover scale or offset is not kept.
+            // Resets before tweening, so a killed tween's leftover scale is not kept.
             rt.localScale = Vector3.one;
-            rt.localPosition = Vector3.zero;
 
             _scaleTween = rt
                 .DOScale(Vector3.one * targetScale, _animDuration * 0.4f)
