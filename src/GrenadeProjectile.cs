@@ -98,7 +98,10 @@ public class GrenadeProjectile : MonoBehaviour
 			UnityEngine.Object.Instantiate(OnHitVFX, base.transform.position, Quaternion.identity).transform.forward = Vector3.up;
 		}
 		Singleton<PPRHD_player_feedback>.Instance.ShakeSmall(base.transform.position);
-		OnGrenadeDetonated?.Dispatch();
+		if (!Explosion)
+		{
+			OnGrenadeDetonated?.Dispatch();
+		}
 		UnityEngine.Object.Destroy(base.gameObject);
 	}
 
