@@ -60,7 +60,7 @@ namespace Items
 
             var rewards = new List<RewardConfig>();
 
-            // Each pick draws from the full filtered pool.
+            // PeekRandomItem removes each pick from the filtered pool, so no reward repeats.
             while (rewards.Count < minCount)
             {
                 rewards.Add(actualRewards.PeekRandomItem());
@@ -325,8 +325,8 @@ namespace Items
                 }
                 case ItemType.Bonus_heal_25:
                 {
-                    // Heals by the full max health amount.
-                    playerRb.Health.Heal(playerRb.Health.HealthAmountMax, false, true, true);
+                    // Heals by a quarter of the max health amount.
+                    playerRb.Health.Heal(playerRb.Health.HealthAmountMax * .25f, false, true, true);
                     break;
                 }
                 case ItemType.Bonus_ammo_restore:
