@@ -93,9 +93,8 @@ namespace Lore
 
             RevealNodes(unlocks);
 
-            // Each id here must already have a node.
-            foreach (var unlockId in autoUnlocks)
-                GetNode(unlockId).State.Value = LoreNodeState.NewlyUnlocked;
+            foreach (var unlockId in autoUnlocks ?? Enumerable.Empty<string>())
+                GetOrCreateNode(unlockId).State.Value = LoreNodeState.NewlyUnlocked;
 
             _onNodeUnlocked.OnNext(info);
             _onNotificationRequested.OnNext(delayNotification);
@@ -128,9 +127,9 @@ namespace Lore
         /// </summary>
         private void RevealNodes(IEnumerable<string> ids)
         {
-            foreach (var id in ids)
+            foreach (var id in ids ?? Enumerable.Empty<string>())
             {
-                var node = GetNode(id);
+                var node = GetOrCreateNode(id);
                 if (node.State.Value == LoreNodeState.Hidden)
                     node.State.Value = LoreNodeState.Locked;
             }
