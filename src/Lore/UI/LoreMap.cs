@@ -351,6 +351,7 @@ namespace Lore.UI
             NodesToDemonstrate.Clear();
 
             IgnoreInput = false;
+            onComplete?.Invoke();
         }
 
         internal static async UniTask Delay(float delay = 0.1f)
