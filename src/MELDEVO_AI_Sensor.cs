@@ -337,8 +337,8 @@ public class MELDEVO_AI_Sensor : MonoBehaviour
 
     public void NotifyMe(Vector3 position = default, Vector3 normal = default)
     {
-        // Returns until _agent has been cached by an earlier Agent access.
-        if (_agent == null || Agent == null)
+        // Returns when this object has no AIAgent.
+        if (Agent == null)
         {
             return;
         }
@@ -427,7 +427,7 @@ public class MELDEVO_AI_Sensor : MonoBehaviour
             return false;
         }
 
-        if (Singleton<PPRHD_player_locomotion_rb>.Instance == null || _agent == null)
+        if (Singleton<PPRHD_player_locomotion_rb>.Instance == null || Agent == null)
         {
             return false;
         }
