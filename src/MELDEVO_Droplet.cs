@@ -86,7 +86,7 @@ public class MELDEVO_Droplet: MonoBehaviour, PPRHD_GoreObject
 
 				WallFalling = DOTween.Sequence().SetLink(gameObject);
 				WallFalling.AppendInterval(3);
-				WallFalling.Append(transform.DOMove(_endPos, speed).SetSpeedBased().SetEase(Ease.InCirc).OnComplete(delegate
+				WallFalling.Append(transform.DOMove(_endPos, Vector3.Distance(transform.position, _endPos) / speed).SetEase(Ease.InCirc).OnComplete(delegate
 				{
 					Pool.Instance.Spawn(PPRHD_VFX_tools.Data.ParticlesBloodSmallDrop, endPos, Quaternion.identity);
 					
