@@ -213,6 +213,12 @@ public class MELDEVO_Rigidbody : MonoBehaviour, ISavable
 
     #endregion
 
+    private void OnEnable()
+    {
+        OnKicked.AddListener(OnBeingKicked);
+        OnPickedUp.AddListener(OnBeingPickedUp);
+    }
+
     private void OnDisable()
     {
         OnKicked.RemoveAll(true, true);
