@@ -126,6 +126,7 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
 
 
     [SerializeField] private State state = default;
+    private bool _loaded;
 
     public bool IsTriggeredOnce => state.TriggeredOnce;
 
@@ -160,8 +161,8 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
             GetComponent<MeshRenderer>().enabled = false;
 
         // UnlockLock(false) sets Locked, so the trigger ignores the player until something calls
-        // UnlockLock(true).
-        if (LockedOnStart)
+        // UnlockLock(true). A state restored by Load is kept.
+        if (LockedOnStart && !_loaded)
             UnlockLock(false);
     }
 
@@ -454,13 +455,14 @@ public class MELDEVO_Trigger : MELDEVO_ScriptingEntity_base, ISavable
     /// Untouched triggers (not locked, never entered) are left out of the save. Triggers with
     /// LockedOnStart are always saved.
     /// </summary>
-    public bool DontSave => state.NotTriggered;
+    public bool DontSave => state.NotTriggered && !LockedOnStart;
 
     public object Save() => state;
 
     public void Load(object data)
     {
         state = (State)data;
+        _loaded = true;
          
         // Secret markers come only from state, so they are rebuilt here for secrets already seen.
         if (state.Explored && IsSecret)
