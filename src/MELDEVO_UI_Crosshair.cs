@@ -52,8 +52,8 @@ public class MELDEVO_UI_Crosshair : DALDELOR.Scripts.ToolsEngine.Singleton<MELDE
     {
         up.localPosition = new Vector3(0f, (float)distance, 0f);
         down.localPosition = new Vector3(0f, (float)(-distance), 0f);
-        left.localPosition = new Vector3((float)distance, 0f, 0f);
-        right.localPosition = new Vector3((float)(-distance), 0f, 0f);
+        left.localPosition = new Vector3((float)(-distance), 0f, 0f);
+        right.localPosition = new Vector3((float)distance, 0f, 0f);
     }
 
     // Белый - патроны есть, красный - патронов нет.
