@@ -147,6 +147,8 @@ public sealed class MapNavMeshFloors : System.IDisposable
 
         // The colours belong to the old bits, so the next Compose has to recolour.
         ShownFloor = int.MinValue;
+        // Old pixels may lie outside the new filled rectangle, so the next Compose wipes first.
+        _isCleared = false;
     }
 
     /// <summary>
