@@ -50,7 +50,7 @@ public class MaterialCycler : MonoBehaviour
         {
             // Example: with 4 materials, Progress reads 0.25 after the first frame and 0.5 after
             // the second.
-            _progress = (float)currentMaterialIndex / materialRepository.materials.Count;
+            _progress = _cycleCompleted ? 1f : (float)currentMaterialIndex / materialRepository.materials.Count;
         }
         else
         {
