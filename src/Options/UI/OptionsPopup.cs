@@ -260,7 +260,8 @@ namespace Options.UI
                     InitGraphics(false);
                     InitDifficulties();
                     InitLegSkins();
-                });
+                })
+                .AddTo(this);
             InitGraphics(true);
             InitAudio();
             
