@@ -195,6 +195,8 @@ public class PPRHD_Door : MELDEVO_ScriptingEntity_base, PPRHD_Usable, ISavable
         [SerializeField]
         private Saved state;
 
+        private bool _loaded;
+
         protected override void Start()
         {
             _openingTime = OpeningTime;
@@ -247,10 +249,10 @@ public class PPRHD_Door : MELDEVO_ScriptingEntity_base, PPRHD_Usable, ISavable
                 }
             });
 
-            if (OpenOnStart)
+            if (OpenOnStart && !_loaded)
             {
-                // Force bypasses the already-open guard, because Load may already have marked the
-                // state as open. It also skips the marker refresh.
+                // Skipped when Load has already restored a saved state. Force bypasses the
+                // already-open guard. It also skips the marker refresh.
                 DoorOpen(open: true, useSound: false, instant: true, force: true);
             }
             
@@ -679,6 +681,7 @@ public class PPRHD_Door : MELDEVO_ScriptingEntity_base, PPRHD_Usable, ISavable
     public void Load(object data)
     {
         state = (Saved) data;
+        _loaded = true;
         
         // Load can run before Construct, so the closed position may not be set yet. A door placed
         // exactly at the world origin is re-read here too.
