@@ -62,8 +62,8 @@ public class PPRHD_DrawableBox : PPRHD_DrawableObjectBase
         base.Start();
         _pprhdDestructibleHealth.OnDied.AddListener(OnDied);
         // A forced loot, which Load also fills from the saved loot name, starts the box drawn with
-        // _dropLoot left true.
-        if (ForceLootOnSpawn)
+        // _dropLoot left true, unless Load restored the box as erased.
+        if (ForceLootOnSpawn && (alreadyDrawn || !DrawnOrErasedOnce))
         {
             currentLoot = ForceLootOnSpawn;
             UpdateGraphics(true);
