@@ -109,8 +109,8 @@ public class PPRHD_DrawableObjectBase : MonoBehaviour, Saves.ISavable, ILevelTar
     }
 
     /// <summary>
-    /// No-op while locked or not drawn. There is no silent mode, so OnBeingErazed always fires when
-    /// the erase goes through.
+    /// No-op while locked or not drawn. There is no silent mode, so Load detaches OnBeingErazed
+    /// around the call to restore state without firing level events.
     /// </summary>
     public virtual void Eraze()
     {
@@ -175,9 +175,12 @@ public class PPRHD_DrawableObjectBase : MonoBehaviour, Saves.ISavable, ILevelTar
             else
             {
                 // Eraze returns early unless alreadyDrawn is true, so it is set first to force the
-                // erase path.
+                // erase path. The level event is detached so the restore stays silent.
                 alreadyDrawn = true;
+                var erazedEvent = OnBeingErazed;
+                OnBeingErazed = null;
                 Eraze();
+                OnBeingErazed = erazedEvent;
             }
         }
         this.IgnoreChanges = saved.IgnoreChanges;
