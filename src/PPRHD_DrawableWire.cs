@@ -27,7 +27,11 @@ public class PPRHD_DrawableWire : PPRHD_DrawableChangableObject
     /// </summary>
     public void DestributePower(PPRHD_DrawableWire parentNode, float power)
     {
-        isPowered = parentNode.isPowered && parentNode.IsOperational.Value;
+        // UpdatePowerStatus clears isPowered first, so a wire passes power on once per update and
+        // a loop of wires ends; an unpowered wire keeps the 0 its receivers were reset to.
+        if (isPowered || !(parentNode.isPowered && parentNode.IsOperational.Value))
+            return;
+        isPowered = true;
 
         foreach (var node in connectedNodes)
         {
