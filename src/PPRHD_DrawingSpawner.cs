@@ -49,7 +49,7 @@ public class PPRHD_DrawingSpawner : MonoBehaviour
     }
     IEnumerator RemoveAppear()
     {
-        while (drawnPercent > 0f)
+        while (drawnPercent > -1f)
         {
             drawnPercent -= 0.4f;
             _renderer.material.SetFloat("_AppearFactor", drawnPercent);
