@@ -18,6 +18,12 @@ public class PPRHD_EncounterWaveEvent : EventNode
 
     FlowCanvas.ValueOutput<List<PPRHD_AI_Health>> AiHealths;
 
+    EncounterManager.Encounter subscribedEncounter;
+    UnityAction<int> waveCompletedListener;
+    UnityAction<string> waveCompletedByTagListener;
+    UnityAction<int> waveStartedListener;
+    UnityAction<string> waveStartedByTagListener;
+
     protected override void RegisterPorts()
     {
         Encounter = AddValueInput<EncounterManager.Encounter>("Encounter", "Encounter");
@@ -48,7 +54,8 @@ public class PPRHD_EncounterWaveEvent : EventNode
         // listeners.
         if (Encounter.value != null)
         {
-            Encounter.value.OnWaveCompleted.AddListener((int waveNumber) =>
+            subscribedEncounter = Encounter.value;
+            Encounter.value.OnWaveCompleted.AddListener(waveCompletedListener = (int waveNumber) =>
             {
                 if (waveNumber == WaveNumber.value && WaveNumber.value != -1)
                 {
@@ -58,7 +65,7 @@ public class PPRHD_EncounterWaveEvent : EventNode
                 }
             });
 
-            Encounter.value.OnWaveCompletedByTag.AddListener((string waveTag) =>
+            Encounter.value.OnWaveCompletedByTag.AddListener(waveCompletedByTagListener = (string waveTag) =>
             {
                 if (waveTag == WaveTag.value && WaveTag.value != "")
                 {
@@ -66,7 +73,7 @@ public class PPRHD_EncounterWaveEvent : EventNode
                 }
             });
 
-            Encounter.value.OnWaveStarted.AddListener((int waveNumber) =>
+            Encounter.value.OnWaveStarted.AddListener(waveStartedListener = (int waveNumber) =>
             {
                 if (waveNumber == WaveNumber.value && WaveNumber.value != -1)
                 {
@@ -74,7 +81,7 @@ public class PPRHD_EncounterWaveEvent : EventNode
                 }
             });
 
-            Encounter.value.OnWaveStartedByTag.AddListener((string waveTag) =>
+            Encounter.value.OnWaveStartedByTag.AddListener(waveStartedByTagListener = (string waveTag) =>
             {
                 if (waveTag == WaveTag.value && WaveTag.value != "")
                 {
@@ -82,5 +89,19 @@ public class PPRHD_EncounterWaveEvent : EventNode
                 }
             });
         }
+    }
+
+    public override void OnGraphStoped()
+    {
+        if (subscribedEncounter != null)
+        {
+            subscribedEncounter.OnWaveCompleted.RemoveListener(waveCompletedListener);
+            subscribedEncounter.OnWaveCompletedByTag.RemoveListener(waveCompletedByTagListener);
+            subscribedEncounter.OnWaveStarted.RemoveListener(waveStartedListener);
+            subscribedEncounter.OnWaveStartedByTag.RemoveListener(waveStartedByTagListener);
+        }
+        subscribedEncounter = null;
+
+        base.OnGraphStoped();
     }
 }
