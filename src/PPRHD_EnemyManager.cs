@@ -56,6 +56,7 @@ public class PPRHD_EnemyManager : BaseBehaviour, IBindable
     public IAgent SpawnEnemy(PPRHD_EnemyType archetypeToSpawn, Vector3 posToSpawn, Quaternion rotation, bool attackPlayerImmediately)
     {
         var enemy = SpawnEnemy(archetypeToSpawn, posToSpawn, rotation);
+        if (enemy == null) return null;
         enemy.Sensor.IsPlayerDetected = attackPlayerImmediately;
         return enemy;
     }
