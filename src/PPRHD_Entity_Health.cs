@@ -77,15 +77,15 @@ public class PPRHD_Entity_Health : PPRHD_Health_Base
   }
 
   /// <summary>
-  /// Starts at the hit scale and eases toward unit scale. Each frame closes deltaTime * speed of
+  /// Starts at the hit scale and eases toward the original scale. Each frame closes deltaTime * speed of
   /// the gap, so speed 10 at 60 fps closes about 17% per frame.
   /// </summary>
   private IEnumerator ReturnScaleCoroutine(Vector3 scale)
   {
     Graphics.localScale = scale;
-    while (Graphics.localScale != Vector3.one)
+    while (Graphics.localScale != ogScale)
     {
-      Graphics.localScale = Vector3.Lerp(Graphics.localScale, Vector3.one, Time.deltaTime * ReturnScaleSpeed);
+      Graphics.localScale = Vector3.Lerp(Graphics.localScale, ogScale, Time.deltaTime * ReturnScaleSpeed);
       yield return null;
     }
 
