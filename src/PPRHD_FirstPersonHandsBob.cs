@@ -104,7 +104,7 @@ public class PPRHD_FirstPersonHandsBob : MonoBehaviour
             m_YMove = m_YMove < -dragThreshold ? -dragThreshold : m_YMove;
         }
 
-        Quaternion targetRotation = Quaternion.Euler(localRotation.x + m_YMove, localRotation.y + m_XMove, localRotation.z + m_HorizontalMove);
+        Quaternion targetRotation = Quaternion.Euler(localRotation.eulerAngles.x + m_YMove, localRotation.eulerAngles.y + m_XMove, localRotation.eulerAngles.z + m_HorizontalMove);
         // The factor is deltaTime × smooth, so smooth 5 at 60 fps moves about 8% of the way each
         // frame.
         transform.localRotation = Quaternion.Lerp(transform.localRotation, targetRotation, Time.deltaTime * smooth);
