@@ -245,7 +245,7 @@ public class PPRHD_GrabIt : Singleton<PPRHD_GrabIt>
         {
             _currentGrabbable.transform.rotation = PPRHD_player_locomotion_rb.Instance.PlayerCamera.transform.rotation;
         }
-        else
+        else if (m_hitPointObject)
         {
             m_hitPointObject.transform.LookAt(m_transform);
         }
