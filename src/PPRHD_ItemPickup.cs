@@ -393,7 +393,7 @@ public class PPRHD_ItemPickup : BaseBehaviour, ISavable, IPoolablePPRHD
             case PPRHD_ItemPickupType.coin:
                 // Outside survival mode the field itself is overwritten to 1, then scaled by the
                 // upgrade stat.
-                if (!Survival.SurvivalMode.Instance.IsEnabled)
+                if (Survival.SurvivalMode.Instance == null || !Survival.SurvivalMode.Instance.IsEnabled)
                     amount = 1;
                 _inventory.AddResourceAmount(PPRHD_ResourceType.coins, amount * Characters.Stats.StatType.NormalClips_Amount_Upgrade.Value());
                 GameSounds.Instance.PlayOneShot("event:/SFX/Player/PickupPaperclip", transform.position);
