@@ -44,7 +44,7 @@ public class PPRHD_LightFlicker : BaseBehaviour
     /// </summary>
     private void Start()
     {
-        if (flickerOnStart && LightFlickerPreset != null)
+        if (flickerOnStart && LightFlickerPreset != null && FlickerCorotutine == null)
             FlickerCorotutine = StartCoroutine(Flicker());
 
         // Renderer.materials returns this renderer's own material copies, so emission edits never
