@@ -151,8 +151,8 @@ public class PPRHD_LootDropper_AI : PPRHD_LootDropper_Entity
     /// cool-down window the accumulator does not advance and no drop can
     /// fire from this method.  The cool-down persists across wave boundaries.
     ///
-    /// This method runs alongside the normal (non-survival) loot pipeline; in survival mode
-    /// the normal pipeline is fully suppressed by the <see cref="_isSurvivalMode"/> guard.
+    /// This method runs alongside the normal loot pipeline, which also runs in survival (its
+    /// coins are the run's experience); <see cref="_isSurvivalMode"/> is never set.
     /// </summary>
     private void TrySpawnSurvivalGoldClipDrop()
     {
