@@ -21,6 +21,7 @@ public class PPRHD_MeatFace : MonoBehaviour
 
     //timer
     Timer changeTimer;
+    Timer hitTimer;
 
     public PPRHD_Meat myMeatObject;
 
@@ -40,7 +41,7 @@ public class PPRHD_MeatFace : MonoBehaviour
     {
         face_sprite.material = Sleepy;
         GameSounds.Instance.PlayOneShot("event:/SFX/Enemies/MeatBlob/FaceAppear", transform.position);
-        // Only one material change is pending at a time; cancelling here stops an older timer from
+        // Only one born change is pending at a time; cancelling here stops an older timer from
         // overwriting this one.
         changeTimer?.Cancel();
         changeTimer = Timer.Register(2.5f, delegate
@@ -74,13 +75,14 @@ public class PPRHD_MeatFace : MonoBehaviour
     {
         face_anim.Play("get_hit");
         face_sprite.material = Hit;
-        changeTimer?.Cancel();
-        changeTimer = Timer.Register(0.7f, delegate { face_sprite.material = normal; });
+        hitTimer?.Cancel();
+        hitTimer = Timer.Register(0.7f, delegate { face_sprite.material = normal; });
     }
     public void dead()
     {
         // Cancelled so a pending born or hit timer can't replace the Dead material.
         changeTimer?.Cancel();
+        hitTimer?.Cancel();
         face_anim.Play("dead");
         face_sprite.material = Dead;
     }
