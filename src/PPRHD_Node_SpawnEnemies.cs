@@ -106,6 +106,7 @@ public class PPRHD_Node_SpawnEnemies : FlowControlNode
     {
         amountOfAis = AmountOfAIs.value;
         EnemiesDeathCounter = 0;
+        alreadySpawnedAIs = 0;
         
 
         if (AIGroup.value)
