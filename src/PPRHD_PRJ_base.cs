@@ -246,7 +246,7 @@ public class PPRHD_PRJ_base : MonoBehaviour, ICollisionsReceiver
             {
                 // A stationary shot probes 2 units up, then down.
                 hit = CastAround(AimHelpRadius, Vector3.up, true);
-                if (!hit.transform) CastAround(AimHelpRadius, Vector3.down, true);
+                if (!hit.transform) hit = CastAround(AimHelpRadius, Vector3.down, true);
             }
         }
 
@@ -498,10 +498,7 @@ public class PPRHD_PRJ_base : MonoBehaviour, ICollisionsReceiver
                     main.loop = false;
                 }
 
-                UnityTimer.Timer.Register(10, () =>
-                {
-                    Destroy(TransformToDetachOnDeath.gameObject);
-                }, useRealTime: false, autoDestroyOwner: this);
+                Destroy(TransformToDetachOnDeath.gameObject, 10f);
             }
 
             Destroy(gameObject);
