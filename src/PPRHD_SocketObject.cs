@@ -100,8 +100,8 @@ public class PPRHD_SocketObject : BaseBehaviour, Saves.ISavable
     {
         var savedData = (Saved)data;
 
-        // Restores it 0.5 units above the saved position.
-        transform.position = savedData.Position + new Vector3(0, 0.5f, 0);
+        // Restores it at the saved position.
+        transform.position = savedData.Position;
         transform.eulerAngles = savedData.Rotation;
 
         if (savedData.IsReceived)
