@@ -81,6 +81,7 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
     private FMOD.Studio.EventInstance _psychoModeSoundInstance;
     private Coroutine _psychoModeCoroutine;
     private Coroutine _psychoModeEndCoroutine;
+    private bool _psychoEndPending;
     public RebindSaveLoad RebindSaveLoad;
 
     [Header("COMBO")]
@@ -673,10 +674,19 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
             (PPRHD_player_ability_manager.Instance?.Get(AbilityType.Heal) as PPRHD_heal_ability)
                 ?.StopForPsychoTakeover();
         }
-        // Only the start coroutine is replaced here, and a pending end coroutine keeps running.
+        // The start coroutine is replaced here, and a pending end coroutine is stopped.
         // Each start sprite lasts 0.25 s when fast and 0.5 s otherwise, so four normal sprites
         // take 2 s.
         TryStopCoroutine(_psychoModeCoroutine);
+        TryStopCoroutine(_psychoModeEndCoroutine);
+        // The stopped end run no longer hands movement and weapons back; a run that won't lock
+        // them (single or non-blocking) gets them back here.
+        if (_psychoEndPending && (single || !blockMovement))
+        {
+            _input.WASDEnabled = true;
+            Singleton<PPRHD_player_weapon_manager>.Instance.ShowWeaponAndUnlockWeaponUse(true);
+        }
+        _psychoEndPending = false;
 
         _isPsychoRun = true;
         _psychoModeCoroutine =
@@ -693,6 +703,7 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
         }
         _isPsychoRun = false;
         TryStopCoroutine(_psychoModeEndCoroutine);
+        _psychoEndPending = true;
         _psychoModeEndCoroutine = StartCoroutine(StopPsychoModeCoroutine(images, fast));
     }
 
@@ -790,6 +801,8 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
         if (timeBetweenStartEnd != -1)
         {
             yield return new WaitForSeconds(timeBetweenStartEnd);
+            // Stopped while waiting: StopPsychoMode already runs the end.
+            if (!_isPsychoRun) yield break;
             // The loop sound fades out here. StopPsychoModeCoroutine later stops it immediately
             // once the end sprites finish.
             _psychoModeSoundInstance.stop(STOP_MODE.ALLOWFADEOUT);
@@ -817,6 +830,7 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
         PsycoModeFlashAnimator.gameObject.SetActive(false);
         _input.WASDEnabled = true;
         Singleton<PPRHD_player_weapon_manager>.Instance.ShowWeaponAndUnlockWeaponUse(true);
+        _psychoEndPending = false;
         OnPsycoModeEndedRelay?.Dispatch();
     }
 
