@@ -56,6 +56,7 @@ public class PPRHD_UI_Button : MELDEVO_UI_ClickSfx, IPointerEnterHandler, IPoint
             // Until Start runs, _button is null, so SetLocked called earlier only records the
             // flag.
             _originalColors = _button.colors;
+            SetButtonLockedVisual(_isLocked);
         }
     }
 
