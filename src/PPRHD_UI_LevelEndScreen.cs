@@ -1291,7 +1291,8 @@ public class PPRHD_UI_LevelEndScreen : BaseWindow<PPRHD_UI_LevelEndScreen>
                     await PlayPerfectAsync(ct);
             }
 
-            GameSounds.Instance.PlayOneShot("event:/SFX/UI/SentenceAppear");
+            if (GameSounds.Instance != null)
+                GameSounds.Instance.PlayOneShot("event:/SFX/UI/SentenceAppear");
             
             await PlayButtonsAsync(ct);
             StartButtonsLoop();
