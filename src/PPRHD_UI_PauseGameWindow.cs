@@ -75,8 +75,8 @@ public class PPRHD_UI_PauseGameWindow : BaseWindow<PPRHD_UI_PauseGameWindow>
 
 		foreach (var go in _showInSurvivalMode) go.SetActive(_survivalMode.IsEnabled);
 
-		// Campaign-only objects are hidden here in every mode.
-		foreach (var go in _hideInСampaign) go.SetActive(false);
+		// Objects hidden in campaign are shown only in survival mode.
+		foreach (var go in _hideInСampaign) go.SetActive(_survivalMode.IsEnabled);
 
 		if (_survivalMode.IsEnabled)
 		{
