@@ -76,11 +76,6 @@ public class PPRHD_UI_PlayerResourceMonitor : BaseBehaviour
     [Inject]
     protected override void Construct()
     {
-        // Fires again whenever the current inventory is replaced, rebinding to that inventory's
-        // resource.
-        _playerInventory.Current.Subscribe(HandleCurrentInventory)
-            .AddTo(LifetimeDisposables);
-
         // Components on this object replace the serialized references.
         if (this.Cache(out TextMeshProUGUI localText))
         {
@@ -96,6 +91,11 @@ public class PPRHD_UI_PlayerResourceMonitor : BaseBehaviour
         {
             _defaultTextColor = counter_text.color;
         }
+
+        // Fires again whenever the current inventory is replaced, rebinding to that inventory's
+        // resource.
+        _playerInventory.Current.Subscribe(HandleCurrentInventory)
+            .AddTo(LifetimeDisposables);
     }
 
     private void HandleCurrentInventory(Inventory.IInventory inventory)
@@ -112,7 +112,10 @@ public class PPRHD_UI_PlayerResourceMonitor : BaseBehaviour
 
         _resourceSubscription = _resource.AmountRx.Subscribe(_ => Redraw());
         // Max is set once per bind. Later changes reach the slider only through trackMaxValue.
-        slider.maxValue = _resource.MaxAmount;
+        if (slider)
+        {
+            slider.maxValue = _resource.MaxAmount;
+        }
     }
 
     void OnEnable()
