@@ -31,7 +31,11 @@ public class PPRHD_UI_Reading : BaseWindow<PPRHD_UI_Reading>
             _readingUIContentObj = Instantiate(letter.Content.UI_Object, _container);
         }
 
-        TryGetArgument(out _readingUIContentObj, args);
+        TryGetArgument(out GameObject passedContentObj, args);
+        if (passedContentObj != null)
+        {
+            _readingUIContentObj = passedContentObj;
+        }
         if (letter.FastText != "")
         {
             if (letter.italic)
