@@ -94,10 +94,14 @@ public class PPRHD_VolumeController : Singleton<PPRHD_VolumeController>
     /// </summary>
     private void Update()
     {
+        if (filmGrainComp == null || colorAdjustmentsComp == null)
+        {
+            return;
+        }
         if (PsycoModeImageChangeTimer > 0)
         {
             PsycoModeImageChangeTimer -= Time.deltaTime;
-            colorAdjustmentsComp.colorFilter.value = Color.Lerp(oldPsycoColor, newPsycoColor, Time.deltaTime);
+            colorAdjustmentsComp.colorFilter.value = Color.Lerp(oldPsycoColor, newPsycoColor, 1f - PsycoModeImageChangeTimer / PsycoModeImageChangeTime);
         }
         else
         {
