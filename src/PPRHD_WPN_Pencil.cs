@@ -404,9 +404,10 @@ public class PPRHD_WPN_Pencil : PPRHD_WPN_Base
 			drawing_obj.transform.rotation = quaternion.LookRotation(drawing_obj.transform.forward, -directionToPlayer);
 			DrawingParticlesSpawn(_raycastHit);
 
-			UnityTimer.Timer.Register(currentDrawing.timeToSpawn, delegate
+			PPRHD_Pencil_Drawing bombDrawing = currentDrawing;
+			UnityTimer.Timer.Register(bombDrawing.timeToSpawn, delegate
 			{
-				var obj = currentDrawing.GetNextObjectToSpawn();
+				var obj = bombDrawing.GetNextObjectToSpawn();
 				if (this.Instantiate(obj, drawing_obj.transform.position + drawing_obj.transform.forward, Quaternion.identity).TryGetComponent(out PPRHD_DrawingAppear appear))
 				{
 					appear.Play();
