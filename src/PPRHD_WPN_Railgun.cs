@@ -174,6 +174,10 @@ public class PPRHD_WPN_Railgun : PPRHD_WPN_Shootable
 			if (hitGlow && hitInfo.collider.CompareTag("geo"))
 				PPRHD_VFX_tools.SpawnParticles(hitGlow, hitInfo, 1);
 		}
+		else
+		{
+			hitInfo.point = PPRHD_player_camera.Instance.transform.position + direction.normalized * beamLength;
+		}
 
 		//бьём по всем на пути и слоям что проходят
 
