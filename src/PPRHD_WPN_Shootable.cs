@@ -245,6 +245,7 @@ public class PPRHD_WPN_Shootable : PPRHD_WPN_Base
         // A positive ammoMaxInMagazine means magazine mode: shots spend the magazine and reloads
         // draw from the bag. Zero or less means each shot is taken straight from the bag near the
         // end of this method.
+        bool spendFromMagazine = false;
         if (ammoMaxInMagazine > 0)
         {
             // An empty magazine starts a reload, and the _isReloading check below then drops this
@@ -259,7 +260,7 @@ public class PPRHD_WPN_Shootable : PPRHD_WPN_Base
             }
             else
             {
-                _ammoCurrentInMagazine -= (int)fireAmmoConsumption;
+                spendFromMagazine = true;
             }
         }
 
@@ -374,6 +375,11 @@ public class PPRHD_WPN_Shootable : PPRHD_WPN_Base
         if (!infiniteAmmo && ammoMaxInMagazine <= 0)
         {
             PPRHD_player_inventory.Instance.AddResourceAmount(myAmmoType, -fireAmmoConsumption);
+        }
+
+        if (spendFromMagazine)
+        {
+            _ammoCurrentInMagazine -= (int)fireAmmoConsumption;
         }
 
         FireAShot();
@@ -663,7 +669,7 @@ public class PPRHD_WPN_Shootable : PPRHD_WPN_Base
         }
         else
         {
-            target = transform.forward * 100 - firePoint.transform.position;
+            target = CameraTransform.position + direction * 100 - firePoint.transform.position;
         }
 
         target += direction;
