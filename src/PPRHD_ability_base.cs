@@ -263,12 +263,14 @@ public abstract class PPRHD_ability_base : BaseBehaviour, IConfig
 	
 	protected virtual void ShowFirstPersonObjectOnAbilityStart()
 	{
-		firstPersonObject.gameObject.SetActive(true);
+		if (firstPersonObject != null)
+			firstPersonObject.gameObject.SetActive(true);
 	}
 	
 	protected virtual void HideFirstPersonObject()
 	{
-		firstPersonObject.gameObject.SetActive(false);
+		if (firstPersonObject != null)
+			firstPersonObject.gameObject.SetActive(false);
 	}
 	
 	/// <summary>
