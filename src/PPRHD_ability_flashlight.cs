@@ -94,7 +94,7 @@ public class PPRHD_ability_flashlight : PPRHD_ability_base
     { 
         if (IsAbilityRunning)
         {
-			if (_currentLightLevel + 1 <= _maxLightLevel)
+			if (_currentLightLevel + 1 <= _maxLightLevel && _currentLightLevel + 1 < _lightLevels.Count)
 			{
                 _currentLightLevel++;
             }
