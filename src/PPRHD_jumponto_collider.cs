@@ -164,7 +164,7 @@ public class PPRHD_jumponto_collider : MonoBehaviour
 
             // Predicts a kill from current health, before the damage is applied.
             bool isKillBySuperGoomba = wasEnemyOnFallState && 
-                                       objToDamage.HealthAmount - totalDamageMultiplier * _amountJumpDamage <= 0 && 
+                                       objToDamage.HealthAmount - totalDamageMultiplier * _amountJumpDamage * StatType.Player_HeadJump_Damage_Upgrade.Value() <= 0 && 
                                        player.IsDashingDown;
 
             if (isKillBySuperGoomba)
