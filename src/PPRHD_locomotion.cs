@@ -98,6 +98,7 @@ public class PPRHD_locomotion : MonoBehaviour
             {
                 CustomVelocity.y = jumpForce;
                 jumpAmount++;
+                _coyoteTime = 0f;
             }
             else
             {
