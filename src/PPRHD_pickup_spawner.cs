@@ -85,17 +85,15 @@ public class PPRHD_pickup_spawner : MELDEVO_ScriptingEntity_base, Saves.ISavable
 
     public void Refil()
     {
-        // Does nothing when at least ArrayElementsCount pickups remain. Otherwise the loop calls
-        // SpawnPickup once for each missing pickup.
+        // Does nothing when at least ArrayElementsCount pickups remain. Otherwise only the missing
+        // pickups are spawned, in the row's first slots.
         if (spawnedPickups.Count < ArrayElementsCount) {
 
-            for(int i=ArrayElementsCount - spawnedPickups.Count,l=0;l<i; l++) {
-                SpawnPickup(false);
-            }
+            SpawnPickup(false, ArrayElementsCount - spawnedPickups.Count);
         }
     }
 
-    public List<PPRHD_ItemPickup> SpawnPickup(bool tryLoad = false)
+    public List<PPRHD_ItemPickup> SpawnPickup(bool tryLoad = false, int count = -1)
     {
         var spawned = new List<PPRHD_ItemPickup>();
         // A load path that only applies once a saved state has marked the spawner as spawned.
@@ -122,7 +120,7 @@ public class PPRHD_pickup_spawner : MELDEVO_ScriptingEntity_base, Saves.ISavable
             return spawned;
         }
 
-        for (int i = 0;i<ArrayElementsCount; i++)
+        for (int i = 0;i<(count < 0 ? ArrayElementsCount : count); i++)
         {
             PPRHD_ItemPickup itemPickupSpawn;
 
@@ -195,7 +193,7 @@ public class PPRHD_pickup_spawner : MELDEVO_ScriptingEntity_base, Saves.ISavable
         {
             GameSounds.Instance.PlayOneShot(PickUpSound, transform.position);
         }
-        if (autoRespawn) {
+        if (autoRespawn && spawnedPickups.Count == 0) {
             // The timer is owned by this component, so it is dropped if the spawner is destroyed.
             // Respawned pickups are made pickable even when canBePickedUp is off.
             Timer.Register(autoRespawnTime, () => {
