@@ -29,7 +29,7 @@ public class PPRHD_player_ability_manager : Singleton<PPRHD_player_ability_manag
     private List<PPRHD_ability_base> _nonAsyncAbilities = new();
     
     public bool AnyAbilityIsRunning => _nonAsyncAbilities.Any(a => a.IsAbilityRunning);
-    public bool AnyAbilityHidingWeaponIsRuning => _allAbilities.Any(a => a.hideWeapon);
+    public bool AnyAbilityHidingWeaponIsRuning => _spawnedAbilities.Any(a => a.hideWeapon && a.IsAbilityRunning);
     public PPRHD_ability_base CurrentAbility => _nonAsyncAbilities.FirstOrDefault(a => a.IsAbilityRunning);
     public IEnumerable<PPRHD_ability_base> SpawnedAbilities => _spawnedAbilities;
 
