@@ -2500,7 +2500,7 @@ public class PPRHD_player_locomotion_rb : Singleton<PPRHD_player_locomotion_rb>,
         bunnyHopSpeed = Mathf.Min(bunnyHopSpeed + BunnyHopGainPerJump, BunnyHopMaxSpeed);
 
         // limit иначе бхоп будет перезаписывать лимит
-        float limit = (maxPlayerSpeed + bunnyHopSpeed) *
+        float limit = (maxPlayerSpeed + bunnyHopSpeed + TotalExtraSpeed) *
                       Characters.Stats.StatExtensions.Value(Characters.Stats.StatType.surv_player_speed);
         if (currentSpeed > 0.01f)
         {
