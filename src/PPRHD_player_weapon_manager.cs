@@ -653,6 +653,8 @@ public class PPRHD_player_weapon_manager : Singleton<PPRHD_player_weapon_manager
 			Singleton<PPRHD_raycasting_tools>.Instance.CheckOnlyStaticGeometry))
 			Singleton<PPRHD_raycasting_tools>.Instance.DrawRayCastGizmo(ray.origin, aimHit.point, Color.white,
 				5);
+		else
+			aimHit.point = ray.GetPoint(100);
 
 		Vector3 direction = aimHit.point - EquippedWeapon.transform.position;
 		direction = direction.normalized;
