@@ -78,22 +78,22 @@ public static class PPRHD_static_tools
 	{
 		List<RaycastHit> hits = new List<RaycastHit>();
 
-		RaycastHit down = EasyRaycastVisualizer3D.Raycast(position, Vector3.down, distanceOfRays, LayerMask.GetMask("Default"), QueryTriggerInteraction.UseGlobal, true);
+		RaycastHit down = EasyRaycastVisualizer3D.Raycast(position, Vector3.down, distanceOfRays, layerMask, QueryTriggerInteraction.UseGlobal, true);
 		hits.Add(down);
 
-		RaycastHit up = EasyRaycastVisualizer3D.Raycast(position, Vector3.up, distanceOfRays, LayerMask.GetMask("Default"), QueryTriggerInteraction.UseGlobal, true);
+		RaycastHit up = EasyRaycastVisualizer3D.Raycast(position, Vector3.up, distanceOfRays, layerMask, QueryTriggerInteraction.UseGlobal, true);
 		hits.Add(up);
 
-		RaycastHit left = EasyRaycastVisualizer3D.Raycast(position, Vector3.left, distanceOfRays, LayerMask.GetMask("Default"), QueryTriggerInteraction.UseGlobal, true);
+		RaycastHit left = EasyRaycastVisualizer3D.Raycast(position, Vector3.left, distanceOfRays, layerMask, QueryTriggerInteraction.UseGlobal, true);
 		hits.Add(left);
 
-		RaycastHit right = EasyRaycastVisualizer3D.Raycast(position, Vector3.right, distanceOfRays, LayerMask.GetMask("Default"), QueryTriggerInteraction.UseGlobal, true);
+		RaycastHit right = EasyRaycastVisualizer3D.Raycast(position, Vector3.right, distanceOfRays, layerMask, QueryTriggerInteraction.UseGlobal, true);
 		hits.Add(right);
 
-		RaycastHit forward = EasyRaycastVisualizer3D.Raycast(position, Vector3.forward, distanceOfRays, LayerMask.GetMask("Default"), QueryTriggerInteraction.UseGlobal, true);
+		RaycastHit forward = EasyRaycastVisualizer3D.Raycast(position, Vector3.forward, distanceOfRays, layerMask, QueryTriggerInteraction.UseGlobal, true);
 		hits.Add(forward);
 
-		RaycastHit backward = EasyRaycastVisualizer3D.Raycast(position, Vector3.back, distanceOfRays, LayerMask.GetMask("Default"), QueryTriggerInteraction.UseGlobal, true);
+		RaycastHit backward = EasyRaycastVisualizer3D.Raycast(position, Vector3.back, distanceOfRays, layerMask, QueryTriggerInteraction.UseGlobal, true);
 		hits.Add(backward);
 
 		return hits;
