@@ -74,6 +74,9 @@ public class PPRHD_wpn_melee_collider : MonoBehaviour
             if (enemyHealth.HealthAmount - damageAmount <= 0)
                 OnKilledAnything?.Dispatch(enemyHealth.gameObject);
 
+            if (!MakeEnemyFallOnContact)
+                enemyHealth.Damage(new PPRHD_Damage(damageAmount));
+
             if (enemyHealth is PPRHD_AI_Health)
             {
                 PPRHD_Damage tempDamage;
