@@ -27,6 +27,7 @@ public class ParticleDetacher : MonoBehaviour
     {
         foreach (var p in particlesToDetach)
         {
+            if (!p) { _snapshots.Add(default); continue; }
             var t = p.transform;
             _snapshots.Add(new Snapshot
             {
