@@ -48,7 +48,7 @@ public class RandomDirMove : AIState
 
     public override void OnUpdate(float deltaTime)
     {
-        if (Agent.Player.IsDashing)
+        if (StopWhenPlayerDashing && Agent.Player.IsDashing)
             Agent.Stop();
 
         // IsDirReached is true only on the frame the timer has finished.
