@@ -353,6 +353,8 @@ public class RangeAttackState : AI.States.AttackState {
         foreach (ParticleSystem particleSystem in _muzzleObjects)
             particleSystem?.Play();
         foreach (Transform locator in _firepointLocators) {
+            if (!locator)
+                continue;
             // The desired point is one unit along the locator's forward. It is pulled back from
             // any wall between the agent and that point.
             Vector3 firePoint = GetSafeFirePoint(locator.position, locator.position + locator.forward);
@@ -575,9 +577,9 @@ public class RangeAttackState : AI.States.AttackState {
         SpawnHitEffects(raycastHit);
 
         PPRHD_Health_Base h;
-        float hitForceReal = hitObject == Player.gameObject ? 0 : HitForce;
         if (raycastHit.collider.TryGetComponentInParent(out h)) {
             hitObject = h.gameObject;
+            float hitForceReal = hitObject == Player.gameObject ? 0 : HitForce;
             PPRHD_Damage damage =
                 new PPRHD_Damage(DamageAmount * Agent.Modifiers.DamageMp, raycastHit.point, Agent.transform.forward,
                     hitForceReal,
@@ -727,8 +729,11 @@ public class RangeAttackState : AI.States.AttackState {
                 return Sensor.CanHitPointCastDirect(Agent.TargetAimPosition, AttackDistance);
             case AIRangeAttackType.ProjectilePorabola:
                 // A parabola check needs at least one fire-point locator, because it casts from
-                // the first one.
-                return Sensor.CanHitObjectCastParabola(_firepointLocators[0].position, Agent.TargetTransform.position, ProjectileAngle, LayerMask.GetMask("Default", "PPRHD_Dynamic", "doors"));
+                // the first one that was found.
+                Transform firstLocator = _firepointLocators.Find(l => l);
+                if (!firstLocator)
+                    return false;
+                return Sensor.CanHitObjectCastParabola(firstLocator.position, Agent.TargetTransform.position, ProjectileAngle, LayerMask.GetMask("Default", "PPRHD_Dynamic", "doors"));
             case AIRangeAttackType.Custom:
                 return CustomCanHitTargetWithRangeAttack();
         }
