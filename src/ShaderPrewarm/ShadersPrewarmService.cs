@@ -168,7 +168,7 @@ namespace ShaderPrewarm
                     case PPRHD_AI_AnimatorMethodsReplicator:
                     case StudioEventEmitter:
                     case SoundEmitter:
-                        Object.Destroy(comp);
+                        Object.DestroyImmediate(comp);
                         break;
                     
                     case Animator anim:
