@@ -142,7 +142,7 @@ public class SimpleShaker : MonoBehaviour
         }
 
         // Shared sampling time for position/rotation smoothness.
-        float t = elapsedTime * shakeFrequency * multiplier;
+        float t = elapsedTime * shakeFrequency;
 
         // --- Position (axes weighted by directionMultiplier) ---
         Vector3 posNoise = SampleNoise(t, seedOffset, directionMultiplier);
