@@ -196,9 +196,9 @@ namespace StateMachine
 
 		public void RemoveState<T>(T state) where T : GameState
 		{
-			// Removal is by type, so the registered instance is removed even when a different
-			// instance is passed.
-			if (TryGetState(state.GetType(), out GameState stateToRemove) == false)
+			// Only the registered instance itself is removed; a different instance of the same type
+			// leaves the registration untouched.
+			if (TryGetState(state.GetType(), out GameState stateToRemove) == false || stateToRemove != state)
 			{
 				return;
 			}
