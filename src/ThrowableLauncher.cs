@@ -31,14 +31,14 @@ public class ThrowableLauncher : MonoBehaviour
         float time = Vector3.Distance(throwTransform.position, targetPos) / velocity.magnitude;
         Vector3 predictedPlayerPosition = PredictPlayerPosition(targetPos, time);
         velocity = CalculateParabolicTrajectory(throwTransform.position, predictedPlayerPosition, launchAngle);
-        if (velocity == Vector3.zero)
+        if (velocity == Vector3.zero || float.IsNaN(velocity.z))
         {
             velocity = transform.forward;
         }
         GameObject nade = Instantiate(grenage, throwTransform.position, Quaternion.identity);
-        // Facing the real target makes the local (0, vy, v) velocity point toward it once
+        // Facing the real target horizontally makes the local (0, vy, v) velocity point toward it once
         // transformed to world space.
-        throwTransform.LookAt(targetPos);
+        throwTransform.LookAt(new Vector3(targetPos.x, throwTransform.position.y, targetPos.z));
          nade.GetComponent<Rigidbody>().linearVelocity = throwTransform.TransformDirection(velocity);
 
     }
@@ -49,13 +49,13 @@ public class ThrowableLauncher : MonoBehaviour
     }
     private Vector3 CalculateParabolicTrajectory(Vector3 startPos, Vector3 targetPos, float angle)
     {
-        // Physics.gravity.y is negative, and the straight-line distance is used as the horizontal
+        // Physics.gravity.y is negative; ds carries the height, so only the flat distance is the
         // range.
         float G = Physics.gravity.y;
-        float distance = Vector3.Distance(startPos, targetPos);
+        float distance = Vector2.Distance(new Vector2(startPos.x, startPos.z), new Vector2(targetPos.x, targetPos.z));
         float angleRadians = angle * Mathf.Deg2Rad;
         float alpa = Mathf.Tan(angleRadians);
-        float ds = startPos.y - targetPos.y;
+        float ds = targetPos.y - startPos.y;
         float v = Mathf.Sqrt((G * distance * distance) / (2 * (ds - (distance * alpa))));
        // The vertical part follows the launch angle; at 30 degrees, vy is about 0.577 times v.
        float vy = alpa * v;
