@@ -98,6 +98,8 @@ namespace Video {
                 return;
             }
 
+            ReleaseVideo();
+            _fmodEvent = default;
             _audioSource = audioSource;
             OnShown(showBg);
         }
@@ -138,6 +140,8 @@ namespace Video {
 
         public void Show(EventInstance eventInstance) {
             if (TryGet(eventInstance, out _subtitles)) {
+                ReleaseVideo();
+                _audioSource = null;
                 _fmodEvent = eventInstance;
                 OnShown(false);
             } else {
@@ -211,6 +215,13 @@ namespace Video {
 
         private void OnLoopPointReached(VideoPlayer source) {
             Hide();
+        }
+
+        private void ReleaseVideo() {
+            if (_videoPlayer != null) {
+                _videoPlayer.loopPointReached -= OnLoopPointReached;
+                _videoPlayer = null;
+            }
         }
 
         private void UpdateSubtitle(double currentTime) {
