@@ -14,11 +14,11 @@ public class animation_state_random_animation : StateMachineBehaviour
 	/// </summary>
 	public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 	{
-		for( int i = 0; i < animator.runtimeAnimatorController.animationClips.Length -1; i++)
+		for( int i = 0; i < animator.runtimeAnimatorController.animationClips.Length; i++)
 		{
 			if(animator.runtimeAnimatorController.animationClips[i].name == state_name)
 			{
-				animator.runtimeAnimatorController.animationClips.SetValue(attack_animation[ Random.Range(0 , attack_animation.Count - 1)], i);
+				animator.runtimeAnimatorController.animationClips.SetValue(attack_animation[ Random.Range(0 , attack_animation.Count)], i);
 			}
 		}
 	}
