@@ -20,6 +20,7 @@ public class interaction_checker_logic : MonoBehaviour
     TextMeshProUGUI use_interaction_icon_text;
 
     prop_UI_interaction_syncer object_in_trigger;
+    interaction_type drawn_type = interaction_type.none;
     public List<prop_UI_interaction_syncer> objects_in_checker = new List<prop_UI_interaction_syncer>();
 
     void Awake()
@@ -71,12 +72,18 @@ public class interaction_checker_logic : MonoBehaviour
         if (object_in_trigger && object_in_trigger.gameObject.activeSelf && object_in_trigger.GetMyInteractionType() != interaction_type.none)
         {
 
+            if (object_in_trigger.GetMyInteractionType() != drawn_type)
+            {
+                hide_all_icons();
+                drawn_type = object_in_trigger.GetMyInteractionType();
+            }
             draw_icon(object_in_trigger);
         }
         else
         {
 
             hide_all_icons();
+            drawn_type = interaction_type.none;
 
         }
     }
