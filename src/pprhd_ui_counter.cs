@@ -61,9 +61,9 @@ public class pprhd_ui_counter : MonoBehaviour
         counterText.text =
             "<color=white>" + current_count + "</color><size=25%>out of</size><size=50%>" + max_count + "</size>";
 
-        // Completion needs exact equality. It runs once, because isReachedMax stops all later
+        // Completion needs the count to reach or pass max_count. It runs once, because isReachedMax stops all later
         // updates. With max_count 0 it completes on the first frame.
-        if (current_count == max_count)
+        if (current_count >= max_count)
         {
             GameSounds.Instance.PlayOneShotAttached("event:/SFX/Level/Pillars/Start", gameObject);
             isReachedMax = true;
