@@ -22,7 +22,7 @@ public class prop_fire : MonoBehaviour
         mainModule.duration = time_to_stop * 0.5f;
 
         shapeModule.radius = radius;
-        emissionModule.rateOverTime = 300f;
+        emissionModule.rateOverTime = rate_over_time;
 
         // Activated only after setup, because Unity rejects duration changes on a system that is
         // already playing.
