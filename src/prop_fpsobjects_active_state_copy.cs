@@ -9,4 +9,10 @@ public class prop_fpsobjects_active_state_copy : MonoBehaviour
         // Reapplied every frame, so it overrides whatever else sets the target's state.
         fps_object_to_copy.SetActive(isActiveAndEnabled);
     }
+
+    void OnDisable()
+    {
+        if (fps_object_to_copy != null)
+            fps_object_to_copy.SetActive(false);
+    }
 }
