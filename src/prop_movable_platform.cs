@@ -35,6 +35,11 @@ public class prop_movable_platform : MonoBehaviour
 
     private void play_loop_sound()
     {
+        if (loopSoundInstance.isValid())
+        {
+            loopSoundInstance.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
+            loopSoundInstance.release();
+        }
         loopSoundInstance = GameSounds.Instance.CreateInstanceAndAttachToObject(loop_sound, transform);
         loopSoundInstance.start();
     }
@@ -43,6 +48,7 @@ public class prop_movable_platform : MonoBehaviour
     {
         // ALLOWFADEOUT lets the loop fade out instead of cutting off.
         loopSoundInstance.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT); 
+        loopSoundInstance.release();
         if (end_sound != "") GameSounds.Instance.PlayOneShotAttached(end_sound, gameObject);
     }
 
