@@ -221,7 +221,7 @@ namespace UI
 		protected bool IgnoreEvent(PointerEventData eventData)
 			=> eventData.button != PointerEventData.InputButton.Left || IgnoreInput;
 
-		protected void RestoreZoom() => Zoom.Value = 0.65f;
+		protected void RestoreZoom() => SetZoom(0.65f);
 
 		/// <summary>
 		/// Setting both values skips the animation, so LateUpdate does not pull the zoom back. The
