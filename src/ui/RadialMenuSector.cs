@@ -37,6 +37,7 @@ namespace UI
         private CompositeDisposable _disposables = new CompositeDisposable();
 
         private bool _isPicked;
+        private Tween _scaleTween;
 
         public bool IsWeaponAvailable { get; private set; }
         public PPRHD_WPN_Base Weapon { get; private set; }
@@ -200,10 +201,10 @@ namespace UI
             }
             
             float scale = isCurrent ? _currentScale : 1;
-            transform.DOKill();
+            _scaleTween?.Kill();
             // SetUpdate(true) runs the tween on unscaled time, so it keeps normal speed during
             // slow motion.
-            transform.DOScale(new Vector3(scale, scale, scale), _scaleAnimDuration).SetUpdate(true).SetEase(Ease.InOutCubic);
+            _scaleTween = transform.DOScale(new Vector3(scale, scale, scale), _scaleAnimDuration).SetUpdate(true).SetEase(Ease.InOutCubic);
 
             _image.transform.DOKill();
             Vector3 rotation = isCurrent ? new Vector3(0, 0, -10) : Vector3.zero;
