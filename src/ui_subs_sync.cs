@@ -10,6 +10,7 @@ using UnityTimer;
 public class ui_subs_sync : MonoBehaviour
 {
     TMP_Text text_component;
+    Timer hide_timer;
 
     void Awake()
     {
@@ -39,10 +40,11 @@ public class ui_subs_sync : MonoBehaviour
             );
         }
 
-        Timer.Register(time_to_show, () =>
+        Timer.Cancel(hide_timer);
+        hide_timer = Timer.Register(time_to_show, () =>
         {
             text_component.DOFade(0f, 0.5f);
-        });
+        }, autoDestroyOwner: this);
     }
 
     public void hide_text()
