@@ -36,6 +36,7 @@ namespace AI.States
 
         public override void OnEnter(params object[] args)
         {
+            timer = 0f;
             _airStuck.Reset(Position);
             SetFlag(AgentFlag.InPain);
             Animator.SetTrigger("Pain");
@@ -75,7 +76,10 @@ namespace AI.States
 
                 // if agent dont have target to chase them instantly after pain
                 if (((AggroEnemy)Agent).TargetTransform == null && NextState == PPRHD_AI_State.Chase)
+                {
                     RunState(PPRHD_AI_State.Idle);
+                    return;
+                }
 
                 RunState(NextState);
             }
