@@ -48,7 +48,7 @@ public class LevelEndFinalImagePanel : MonoBehaviour
         {
             countdownText.text = i.ToString() + "...";
             //sound
-            GameSounds.Instance.PlayOneShot("event:/SFX/UI/RollingNumber");
+            GameSounds.Instance?.PlayOneShot("event:/SFX/UI/RollingNumber");
             yield return new WaitForSeconds(1);
         }
         countdownText.gameObject.SetActive(false);
@@ -61,18 +61,18 @@ public class LevelEndFinalImagePanel : MonoBehaviour
             Images[i].gameObject.SetActive(true);
             if (i < levelNumber - 1)
             {
-                GameSounds.Instance.PlayOneShot("event:/SFX/UI/LetterAppear");
+                GameSounds.Instance?.PlayOneShot("event:/SFX/UI/LetterAppear");
             }
             else if (PPRHD_info_player_start.Instance && !PPRHD_info_player_start.Instance.thisLevelIsFinal)
             {
-                GameSounds.Instance.PlayOneShot("event:/SFX/UI/LetterAppear");
+                GameSounds.Instance?.PlayOneShot("event:/SFX/UI/LetterAppear");
             }
                 
             yield return new WaitForSeconds(0.5f);
         }
         yield return new WaitForSeconds(1f);
         continueText.SetActive(true);
-        GameSounds.Instance.PlayOneShot("event:/SFX/UI/SentenceAppear");
+        GameSounds.Instance?.PlayOneShot("event:/SFX/UI/SentenceAppear");
     }
 
     void SetActiveImagesWithLevelInName(int levelNumber)
