@@ -11,6 +11,7 @@ public class ui_screen_story_logic : MonoBehaviour
 {
     TMP_Text text_component;
     CanvasGroup canvas_group;
+    Timer hide_timer;
 
     void Awake()
     {
@@ -76,10 +77,11 @@ public class ui_screen_story_logic : MonoBehaviour
 
         }
 
-        Timer.Register(time_to_show, () =>
+        Timer.Cancel(hide_timer);
+        hide_timer = Timer.Register(time_to_show, () =>
         {
             text_component.DOFade(0f, 0.5f);
-        });
+        }, autoDestroyOwner: this);
     }
 
     #endregion
