@@ -217,7 +217,7 @@ namespace Tests
         }
 
         // In play, a hit takes the player's health down and is reported; health never goes below what the hit
-        // leaves.
+        // leaves. Armor absorbs no more of a hit than it holds.
         [Fact]
         public void PlayerHealth_TakesHits()
         {
@@ -232,6 +232,11 @@ namespace Tests
             Assert.Equal(health.HealthAmountMax - 30f, health.HealthAmount);
             Assert.Equal(new[] { 30f }, hits);
             Assert.False(health.IsDead);
+
+            var armor = health.GetComponent<Gameplay.Armor>();
+            armor.SetAmount(5f);
+            health.Damage(new PPRHD_Damage(20f) { IgnoreInvFrames = true });
+            Assert.Equal((health.HealthAmountMax - 45f, 0f), (health.HealthAmount, armor.Amount.Value));
         }
 
         // Kills fill the combo meter and raise its rank by the thresholds; points decay by the rank's rate, a hit

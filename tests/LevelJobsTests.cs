@@ -231,5 +231,24 @@ namespace Tests
             Assert.All(director.directorEnemies, e => Assert.Contains(e.Position, director.spawn_points.Select(p => p.position)));
             Assert.Equal(2, director.spawn_points.Count);
         }
+
+        // The level's encounter spawns its first wave; once its zombies die the wave is completed, and a wave that
+        // doesn't start the next reports that once, not on every frame after.
+        [Fact]
+        public void Encounter_ReportsAFinishedWaveOnce()
+        {
+            PlayLevel("level_1");
+            var encounter = Start.Wire.Find("Encounter").GetComponent<EncounterManager.Encounter>();
+            encounter.waves[0].StartNext = false;
+            var completed = new List<int>();
+            encounter.OnWaveCompleted.AddListener(completed.Add);
+            Start.Commands.Execute("call Encounter StartEncounter");
+            Assert.True(Start.Commands.RunUntil(() => encounter.waves[0].SpawnedEnemies.Count == 2, 10f));
+
+            foreach (AI.Agents.IAgent zombie in encounter.waves[0].SpawnedEnemies.ToList())
+                zombie.Health.Damage(new PPRHD_Damage(100000f));
+            Start.Commands.Execute("wait 2");
+            Assert.Equal(new[] { 0 }, completed);
+        }
     }
 }

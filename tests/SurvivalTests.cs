@@ -43,7 +43,8 @@ namespace Tests
         }
 
         // A level gained in the fight opens the level-up popup with rewards (the mode in LevelUp, the game paused); a pick
-        // before the select delay is ignored, a pick after it is applied, the popup closes and the fight goes on.
+        // before the select delay is ignored, a pick after it is applied, the popup closes and the fight goes on. The
+        // heal reward heals a quarter of the max health.
         [Fact]
         public void LevelUp_OpensTheRewards_APickIsAppliedAndTheFightGoesOn()
         {
@@ -68,6 +69,13 @@ namespace Tests
             Assert.False(popup.IsOpened);
             Assert.Contains(card.Reward.ItemType, Character.Current.AppliedItems);
             Assert.True(Start.Commands.RunUntil(() => Start.Commands.CurrentState() == "PlayState" && mode.State.Value == SurvivalModeState.Fight, 5f));
+
+            var health = PPRHD_player_locomotion_rb.Instance.Health;
+            health.Damage(new PPRHD_Damage(health.HealthAmountMax * .6f) { IgnoreInvFrames = true });
+            var heal = Zenject.ProjectContext.Instance.Container.Resolve<System.Collections.Generic.List<Configs.RewardConfig>>().First(r => r.ItemType == ItemType.Bonus_heal_25);
+            float before = health.HealthAmount;
+            RewardsService.Instance.ApplyReward(heal);
+            Assert.Equal(before + health.HealthAmountMax * .25f, health.HealthAmount, 3);
         }
 
         // After a finished level, a survival run of that type from the popup (with the given extra command), to the fight.
