@@ -239,25 +239,25 @@ namespace DALDELOR.Scripts.Weapons
                 bool follow = layer.followEye && eye;
                 if (follow)
                     FollowEye(layer.system, eye);
-                var position2 = position;
+                var layerPosition = position;
                 // The shooter's velocity is split off here. In eye space it is dropped because the
                 // system already moves with the eye. In world space it is added back per particle.
-                var velocity2 = velocity - inherited;
-                var inherited2 = inherited;
+                var layerVelocity = velocity - inherited;
+                var layerInherited = inherited;
                 if (follow)
                 {
                     // The layer's system was just switched to the eye's space, so position and
                     // velocity must be given relative to the eye.
-                    position2 = eye.InverseTransformPoint(position);
-                    velocity2 = eye.InverseTransformDirection(velocity2);
-                    inherited2 = Vector3.zero;
+                    layerPosition = eye.InverseTransformPoint(position);
+                    layerVelocity = eye.InverseTransformDirection(layerVelocity);
+                    layerInherited = Vector3.zero;
                 }
 
                 bool cone = layer.coneAngle > 0f || layer.coneRadius > 0f;
-                float length = velocity2.magnitude;
+                float length = layerVelocity.magnitude;
                 // A near-zero velocity falls back to Vector3.forward to avoid dividing by zero.
                 // The length stays 0, so particles still get no base speed.
-                var axis = length > 0.0001f ? velocity2 / length : Vector3.forward;
+                var axis = length > 0.0001f ? layerVelocity / length : Vector3.forward;
                 float life = lifetime * layer.lifetimeScale;
                 float jitter = layer.velocityJitter + spread;
                 var sizeCurve = layer.system.main.startSize;
@@ -266,8 +266,8 @@ namespace DALDELOR.Scripts.Weapons
 
                 for (int k = 0; k < count; k++)
                 {
-                    var velocity3 = velocity2;
-                    var position3 = position2;
+                    var particleVelocity = layerVelocity;
+                    var particlePosition = layerPosition;
                     if (cone)
                     {
                         var across = RandomAcross(axis);
@@ -276,14 +276,14 @@ namespace DALDELOR.Scripts.Weapons
                         // rim fly along the cone edge.
                         float ratio = Mathf.Sqrt(UnityEngine.Random.value);
                         float angle = layer.coneAngle * Mathf.Deg2Rad * ratio;
-                        velocity3 = (axis * Mathf.Cos(angle) + across * Mathf.Sin(angle)) * length;
-                        position3 += across * (layer.coneRadius * ratio);
+                        particleVelocity = (axis * Mathf.Cos(angle) + across * Mathf.Sin(angle)) * length;
+                        particlePosition += across * (layer.coneRadius * ratio);
                     }
 
                     // Сдвиг по скорости на случайную долю кадра, чтобы выброс не шёл рывками.
-                    velocity3 += inherited2 + UnityEngine.Random.insideUnitSphere * jitter;
-                    burstParams.position = position3 + velocity3 * (UnityEngine.Random.value * deltaTime);
-                    burstParams.velocity = velocity3;
+                    particleVelocity += layerInherited + UnityEngine.Random.insideUnitSphere * jitter;
+                    burstParams.position = particlePosition + particleVelocity * (UnityEngine.Random.value * deltaTime);
+                    burstParams.velocity = particleVelocity;
                     // lifetimeJitter 0.1 gives between 0.9 and 1.1 of the layer lifetime.
                     burstParams.startLifetime = life * (1f + UnityEngine.Random.Range(
                         -layer.lifetimeJitter, layer.lifetimeJitter));
