@@ -751,10 +751,10 @@ namespace AI.Agents
                 _movementChangeDirTimer.Update();
                 var timerFinished = _movementChangeDirTimer.IsFinished.Value;
 
-                var position1 = transform.position;
-                var currToDestinationDir = _currentMovementPosition - position1;
+                var agentPosition = transform.position;
+                var currToDestinationDir = _currentMovementPosition - agentPosition;
                 var deltaAngle = Vector3.Angle(
-                    (position - position1).WithY(0),
+                    (position - agentPosition).WithY(0),
                     currToDestinationDir.WithY(0));
                 var isWillReachDestinationNextFrame = currToDestinationDir.magnitude <= speed * Time.deltaTime;
                 if (timerFinished || firstTimeMovingNonStraight || isWillReachDestinationNextFrame || deltaAngle > 45f)
@@ -977,11 +977,11 @@ namespace AI.Agents
         private void Jump(Vector3 targetPos)
         {
             float walkSpeed = 10f;
-            var Height = Mathf.Abs(targetPos.y - transform.position.y);
-            float num = Vector3.Distance(transform.position, targetPos) / walkSpeed;
+            var jumpHeight = Mathf.Abs(targetPos.y - transform.position.y);
+            float jumpDuration = Vector3.Distance(transform.position, targetPos) / walkSpeed;
             Flags.Set(AgentFlag.Jumping);
             _jumpingTween = transform
-                .DOJump(targetPos, Height, 1, num)
+                .DOJump(targetPos, jumpHeight, 1, jumpDuration)
                 .SetEase(Ease.Linear)
                 .SetLink(gameObject)
                 .OnComplete(() =>
