@@ -125,8 +125,8 @@ public class LoreNode : NodeBase<LoreNode, LoreNodeInfo>, IPointerClickHandler
         {
             if (State?.Value is not (LoreNodeState.Unlocked or LoreNodeState.NewlyUnlocked))
             {
-                LoreNodeState? value2 = State?.Value;
-                if (value2.HasValue && value2 == LoreNodeState.Hidden)
+                LoreNodeState? state = State?.Value;
+                if (state.HasValue && state == LoreNodeState.Hidden)
                 {
                     return AlwaysShown;
                 }
@@ -164,16 +164,16 @@ public class LoreNode : NodeBase<LoreNode, LoreNodeInfo>, IPointerClickHandler
         get
         {
             LoreNodeState? value = State?.Value;
-            bool flag;
+            bool isOpened;
             if (value == LoreNodeState.Unlocked || value == LoreNodeState.NewlyUnlocked)
             {
-                flag = true;
+                isOpened = true;
             }
             else
             {
-                flag = false;
+                isOpened = false;
             }
-            return flag;
+            return isOpened;
         }
     }
 
@@ -284,9 +284,9 @@ public class LoreNode : NodeBase<LoreNode, LoreNodeInfo>, IPointerClickHandler
         state = loreNodeState;
         // Non-large Hidden nodes deactivate the whole object and return early. Their child visuals
         // keep whatever state they had last.
-        bool flag = loreNodeState != LoreNodeState.Hidden || AlwaysShown;
-        base.gameObject.SetActive(flag);
-        if (!flag)
+        bool visible = loreNodeState != LoreNodeState.Hidden || AlwaysShown;
+        base.gameObject.SetActive(visible);
+        if (!visible)
         {
             return;
         }
@@ -391,10 +391,10 @@ public class LoreNode : NodeBase<LoreNode, LoreNodeInfo>, IPointerClickHandler
         // Set before Activate so the node never shows at full size for a frame. Nodes that were
         // already active start at 0.9, inactive ones at 0.
         base.transform.localScale = (base.gameObject.activeSelf ? (0.9f * Vector3.one) : Vector3.zero);
-        float num = _appearDuration * 3f;
-        TweenerCore<Vector3, Vector3, VectorOptions> tween = base.transform.Activate().DOScale(Vector3.one, num).SetEase(_appearEase)
+        float tweenDuration = _appearDuration * 3f;
+        TweenerCore<Vector3, Vector3, VectorOptions> tween = base.transform.Activate().DOScale(Vector3.one, tweenDuration).SetEase(_appearEase)
             .SetUpdate(isIndependentUpdate: true);
-        await UniTask.Delay(TimeSpan.FromSeconds(num / 3f), ignoreTimeScale: true);
+        await UniTask.Delay(TimeSpan.FromSeconds(tweenDuration / 3f), ignoreTimeScale: true);
         RedrawState();
         await tween.AwaitCompletion();
     }
