@@ -210,14 +210,14 @@ namespace AI.States
             var directions = new[] { isRight ? _playerCamera.Right : _playerCamera.Left, isRight ? _playerCamera.Left : _playerCamera.Right };
             var distance = DashDistance;
 
-            foreach (var vector3 in directions)
+            foreach (var sideDirection in directions)
             {
                 for (var i = 0; i < numRepeats; i++)
                 {
                     // Each try turns the side direction by up to 45 degrees either way and picks a
                     // distance between half and all of DashDistance. A DashDistance of 5 gives 2.5
                     // to 5 units.
-                    var dir = Quaternion.AngleAxis(Random.Range(-45f, 45f), Vector3.up) * vector3;
+                    var dir = Quaternion.AngleAxis(Random.Range(-45f, 45f), Vector3.up) * sideDirection;
                     dir.Normalize();
 
                     var randomDistance = Random.Range(distance * 0.5f, distance);
