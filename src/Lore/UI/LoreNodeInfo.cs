@@ -66,12 +66,12 @@ public class LoreNodeInfo : NodeInfo
         string key = node.Id + "_desc";
         _description.Localize(key);
         _title.text = node.Id.Localized();
-        _description.SetActive(!((TMP_Text)_description).text.IsNullOrEmpty());
+        _description.SetActive(!_description.text.IsNullOrEmpty());
         // When a node has a cinematic, the button takes the place of the icon and the description.
-        if ((bool)node._playCinematic)
+        if (node._playCinematic)
         {
-            ((Component)_icon).gameObject.SetActive(false);
-            ((Component)_description).gameObject.SetActive(false);
+            _icon.gameObject.SetActive(false);
+            _description.gameObject.SetActive(false);
             _cinematicButton.SetActive(true);
             _cinematicButton.onClick.AddListener(delegate
             {
@@ -85,7 +85,7 @@ public class LoreNodeInfo : NodeInfo
     {
         _icon.SetActive(false);
         _title.text = "????";
-        ((TMP_Text)_description).text = node.LevelHint ?? "????";
+        _description.text = node.LevelHint ?? "????";
         _description.SetActive(true);
         base.Show(node);
     }
@@ -93,7 +93,7 @@ public class LoreNodeInfo : NodeInfo
     private void Update()
     {
         // The gamepad left trigger plays the current node's cinematic while the panel is active.
-        if (_input.IsGamepad && _input.GetKeyDown(GameKey.LeftTrigger) && (bool)_currentNode && base.gameObject.activeSelf && (bool)_currentNode._playCinematic)
+        if (_input.IsGamepad && _input.GetKeyDown(GameKey.LeftTrigger) && _currentNode && base.gameObject.activeSelf && _currentNode._playCinematic)
         {
             PlayNodeCinematic(_currentNode._playCinematic);
         }
@@ -103,25 +103,25 @@ public class LoreNodeInfo : NodeInfo
     {
         // Remembers which windows were active. On close, only those are restored, and only if
         // IGameUI still lists them as opened.
-        bool loreMapWasActive = (bool)_loreMap && ((Component)_loreMap).gameObject.activeSelf;
-        bool pauseWindowWasActive = (bool)_pauseGameWindow && ((Component)_pauseGameWindow).gameObject.activeSelf;
+        bool loreMapWasActive = _loreMap && _loreMap.gameObject.activeSelf;
+        bool pauseWindowWasActive = _pauseGameWindow && _pauseGameWindow.gameObject.activeSelf;
         if (loreMapWasActive)
         {
-            ((Component)_loreMap).gameObject.SetActive(false);
+            _loreMap.gameObject.SetActive(false);
         }
         if (pauseWindowWasActive)
         {
-            ((Component)_pauseGameWindow).gameObject.SetActive(false);
+            _pauseGameWindow.gameObject.SetActive(false);
         }
         _cinematicUI.SetOnClosed(delegate
         {
             if (loreMapWasActive && IsStillOpened(_loreMap))
             {
-                ((Component)_loreMap).gameObject.SetActive(true);
+                _loreMap.gameObject.SetActive(true);
             }
             if (pauseWindowWasActive && IsStillOpened(_pauseGameWindow))
             {
-                ((Component)_pauseGameWindow).gameObject.SetActive(true);
+                _pauseGameWindow.gameObject.SetActive(true);
             }
         }, true);
         _cinematicUI.PlayCinematic(null, cinematic);
@@ -129,7 +129,7 @@ public class LoreNodeInfo : NodeInfo
 
     private bool IsStillOpened(BaseWindow window)
     {
-        if ((bool)window)
+        if (window)
         {
             return _gameUI.OpenedWindows.Contains(window);
         }
