@@ -90,7 +90,7 @@ namespace Extensions
         {
             var mul = Mathf.Pow(10, decimalPlaces);
             // Divides through Vector3, then drops z in the implicit conversion.
-            return (Vector3)new Vector3(source.x, source.y) / mul;
+            return new Vector3(source.x, source.y) / mul;
         }
         
         public static Vector2Int ToIntVector(this Vector2 source, int decimalPlaces = 0)
