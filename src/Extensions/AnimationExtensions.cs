@@ -72,8 +72,7 @@ namespace Extensions
         
         private static bool HasParameterUncached(Animator animator, string parameterName)
         {
-            var parameter = animator.parameters.Any(p => p.name == parameterName);
-            return parameter;
+            return animator.parameters.Any(p => p.name == parameterName);
         }
         
         public static async UniTask AwaitCompletion(this Tween tween)
