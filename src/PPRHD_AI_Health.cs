@@ -85,7 +85,7 @@ public class PPRHD_AI_Health : PPRHD_Entity_Health
 
     public IAgent Agent { get; private set; }
 
-    private void asg() =>
+    private void PlayGetHitSound() =>
         GameSounds.Instance.PlayOneShot(Agent.SoundPack.TryGetSound(PPRHD_Data_EnemySoundPack.SoundType.GetHit),
             transform.position);
 
@@ -119,10 +119,10 @@ public class PPRHD_AI_Health : PPRHD_Entity_Health
                 return;
             }
 
-            asg();
+            PlayGetHitSound();
         });
 
-        OnThrownInAir.AddListener(asg);
+        OnThrownInAir.AddListener(PlayGetHitSound);
 
         if (_pencilShield > 0)
         {
