@@ -87,7 +87,7 @@ public class PPRHD_GameStat : MonoBehaviour
                 {
                     // Survival time uses the inspector's formatting flags. Level time always
                     // passes true for both.
-                    SetText(btk(_survivalMode.Stats.Time.Value));
+                    SetText(FormatSurvivalTime(_survivalMode.Stats.Time.Value));
                 }
                 else
                 {
@@ -160,7 +160,7 @@ public class PPRHD_GameStat : MonoBehaviour
     /// <summary>
     /// Used only for survival time.
     /// </summary>
-    string btk(float time) => FormatTime(time, _timeNoSize, _timeNoMilliseconds);
+    string FormatSurvivalTime(float time) => FormatTime(time, _timeNoSize, _timeNoMilliseconds);
     /// <summary>
     /// _type is stored as the member's index. Add new members at the end so existing scenes keep
     /// their choice.
