@@ -441,12 +441,12 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
             HideGameplayUI();
         }
 
-        var p = !_input.IsGamepad && _input.GetKeyDown(GameKey.Back);
-        var gg = _input.IsGamepad && _input.GetKeyDown(GameKey.Pause);
+        var keyboardPause = !_input.IsGamepad && _input.GetKeyDown(GameKey.Back);
+        var gamepadPause = _input.IsGamepad && _input.GetKeyDown(GameKey.Pause);
 
         // The pause screen opens only in a play state with time running. Keyboard uses Back and
         // gamepad uses Pause.
-        var p1 = _gameStateMachine.CurrentState.Value is IPlayState && Time.timeScale > 0;
+        var canPause = _gameStateMachine.CurrentState.Value is IPlayState && Time.timeScale > 0;
 
         if (_input.GetKeyDown(GameKey.LoreMap))
         {
@@ -462,9 +462,9 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
             }
         }
 
-        if (p1)
+        if (canPause)
         {
-            if (!_pauseScreen.IsOpened && (gg || p))
+            if (!_pauseScreen.IsOpened && (gamepadPause || keyboardPause))
             {
                 PlaySfx();
                 _pauseScreen.Open();
@@ -474,7 +474,7 @@ public class PPRHD_UI : Singleton<PPRHD_UI>
         {
             // Outside play, only gamepad Pause closes the window, and only while the pause screen
             // is the top window, for example not while the lore map is over it.
-            if (_pauseScreen.IsCurrentWindow && gg)
+            if (_pauseScreen.IsCurrentWindow && gamepadPause)
             {
                 PlaySfx();
                 _pauseScreen.Close();
