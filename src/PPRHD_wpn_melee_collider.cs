@@ -83,12 +83,12 @@ public class PPRHD_wpn_melee_collider : MonoBehaviour
                 IAgent agent = ((Component)enemyHealth).GetComponent<AI.Agents.IAgent>();
                 if (enemyHealth is PPRHD_AI_Health)
                 {
-                    PPRHD_AI_Health x = (PPRHD_AI_Health)enemyHealth;
+                    PPRHD_AI_Health aiHealth = (PPRHD_AI_Health)enemyHealth;
                     // Enemies with slideOppositeDamage hurt the player back, ignoring
                     // invincibility frames, and alert sensors within 10 of the player.
-                    if (x.slideOppositeDamage > 0)
+                    if (aiHealth.slideOppositeDamage > 0)
                     {
-                        tempDamage = new PPRHD_Damage(x.slideOppositeDamage);
+                        tempDamage = new PPRHD_Damage(aiHealth.slideOppositeDamage);
                         tempDamage.IgnoreInvFrames = true;
                         player.Health.Damage(tempDamage);
                         MELDEVO_AI_Sensor.NotifyNearbySensors(player.transform.position, 10, Vector3.zero);
@@ -157,16 +157,16 @@ public class PPRHD_wpn_melee_collider : MonoBehaviour
                     // toss.
                     if (!((PPRHD_AI_Health)enemyHealth).trowableOnSlide)
                     {
-                        PPRHD_AI_Health x = (PPRHD_AI_Health)enemyHealth;
-                        if (x.slideOppositeForce > 0)
+                        PPRHD_AI_Health aiHealth = (PPRHD_AI_Health)enemyHealth;
+                        if (aiHealth.slideOppositeForce > 0)
                         {
                             player.CustomCrouch(false);
                             player.EnableDisableSlide(false);
                             // On flat ground this pushes the player backwards and upwards at 45°,
                             // scaled by slideOppositeForce.
                             player.AddForceToPlayerNoControl(
-                                (player.Orientation.forward * -1 + Vector3.up).normalized * x.slideOppositeForce,
-                                ForceMode.Impulse, x.slideOppositeForceTime
+                                (player.Orientation.forward * -1 + Vector3.up).normalized * aiHealth.slideOppositeForce,
+                                ForceMode.Impulse, aiHealth.slideOppositeForceTime
                             );
                             MELDEVO_AI_Sensor.NotifyNearbySensors(player.transform.position, 10);
                             _sounds.PlayOneShot(Sfx.PLAYER_JUMP_IMPACT);
