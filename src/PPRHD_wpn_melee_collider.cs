@@ -80,7 +80,7 @@ public class PPRHD_wpn_melee_collider : MonoBehaviour
             if (enemyHealth is PPRHD_AI_Health)
             {
                 PPRHD_Damage tempDamage;
-                IAgent agent = ((Component)enemyHealth).GetComponent<AI.Agents.IAgent>();
+                IAgent agent = enemyHealth.GetComponent<AI.Agents.IAgent>();
                 if (enemyHealth is PPRHD_AI_Health)
                 {
                     PPRHD_AI_Health aiHealth = (PPRHD_AI_Health)enemyHealth;
