@@ -234,7 +234,7 @@ public class PPRHD_GoreManager : Singleton<PPRHD_GoreManager>
     /// </summary>
     public GameObject PrintDecal(GameObject decal, Vector3 position, Vector3 normal, float scale, bool constantScale = false, bool doNotRotate = false)
     {
-        var go = (GameObject) Pool.Instance.Spawn(decal, position, Quaternion.LookRotation(normal));
+        var go = Pool.Instance.Spawn(decal, position, Quaternion.LookRotation(normal));
 
         var DecalComponent = go.transform.GetComponent<PPRHD_Decal>();
         CountGoreObject(DecalComponent);
