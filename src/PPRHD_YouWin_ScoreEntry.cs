@@ -65,7 +65,7 @@ public class PPRHD_YouWin_ScoreEntry : MonoBehaviour
         if (source == null || !source._starInitialPosCached) return;
         if (_star != null && _starRt == null)
         {
-            _starRt = _star.transform as RectTransform ?? (RectTransform)_star.transform;
+            _starRt = (RectTransform)_star.transform;
         }
         _starInitialAnchoredPos = source._starInitialAnchoredPos;
         _starInitialLocalEulerAngles = source._starInitialLocalEulerAngles;
@@ -984,7 +984,7 @@ public class PPRHD_YouWin_ScoreEntry : MonoBehaviour
         if (_rt == null) _rt = (RectTransform)transform;
         if (_star != null && _starRt == null)
         {
-            _starRt = _star.transform as RectTransform ?? (RectTransform)_star.transform;
+            _starRt = (RectTransform)_star.transform;
             // The pose is captured only once. CopyStarInitialFrom also sets _starRt, so calling it
             // before the first EnsureCached keeps the copied pose and this capture never runs.
             if (_starRt != null && !_starInitialPosCached)
