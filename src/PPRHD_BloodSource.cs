@@ -44,9 +44,9 @@ public class PPRHD_BloodSource : MonoBehaviour
 
 		if (timer >= logInterval)
 		{
-			float temp = 10f;
-			Singleton<PPRHD_player_inventory>.Instance.AddResourceAmount(PPRHD_ResourceType.blood, temp);
-			Singleton<PPRHD_player_feedback>.Instance.DrawMessageGameplay("Blood +" + temp.ToString(), false, false, false);
+			float bloodAmount = 10f;
+			Singleton<PPRHD_player_inventory>.Instance.AddResourceAmount(PPRHD_ResourceType.blood, bloodAmount);
+			Singleton<PPRHD_player_feedback>.Instance.DrawMessageGameplay("Blood +" + bloodAmount.ToString(), false, false, false);
 			Singleton<PPRHD_player_feedback>.Instance.flash_screen(Color.limeGreen, 0.2f, 0.25f);
 			GameSounds.Instance.PlayOneShot("event:/SFX/Player/PickupHealth", transform.position, false);
 			// Reset rather than reduced, so leftover frame time is lost. At 0.1 s frames a tick
