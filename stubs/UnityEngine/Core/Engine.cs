@@ -1202,7 +1202,7 @@ namespace UnityEngine
                         return;
                     case WaitForSeconds ws:
                         co.m_WaitKind = WaitSeconds;
-                        co.m_WaitUntil = (float)(Time.time + ws.m_Seconds);
+                        co.m_WaitUntil = Time.time + ws.m_Seconds;
                         return;
                     case WaitForFixedUpdate _:
                         co.m_WaitKind = WaitFixed;
