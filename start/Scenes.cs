@@ -288,13 +288,13 @@ namespace Start
             ["MELDEVO_UI_MessageText"] = new[] { (".", new[] { "TMPro.TextMeshProUGUI" }) },
             ["MapManager"] = new[] { ("mapCamera", new[] { "MinimapCamera" }) },
             ["CharacterConfig._preview"] = new[] { (".", new[] { "Characters.UI.CharacterUIView" }) },
-            // The game's audio source (cinematics, tapes); the level's debug windows (IMGUI, each toggled by its key in debug mode during play:
-            // F1-F4, F6, F7 here; F5/F9 are quick save/load, F8 the PerfStand window).
             ["PPRDH_ability_scissors._projectile"] = new[] { (".", new[] { "BoomerangProjectile" }) },
             // The grenade's explosion effect: the particles the explosion plays.
             ["PPRHD_VisualEffectsData.GrenadeExplosion"] = new[] { (".", new[] { "UnityEngine.ParticleSystem" }) },
             // The pencil bomb: a body the throw pushes, its collider and the explosive that blows up.
             ["PPRHD_ability_Pencil_Bombs._grenadePrefab"] = new[] { (".", new[] { "UnityEngine.Rigidbody", "UnityEngine.SphereCollider", "PPRHD_Destructibe_Explosive" }) },
+            // The game's audio source (cinematics, tapes); the level's debug windows (IMGUI, each toggled by its key in debug mode during play:
+            // F1-F4, F6, F7 here; F5/F9 are quick save/load, F8 the PerfStand window).
             ["PPRHD_Game"] = new[]
             {
                 ("Music", new[] { "PPRHD_Music" }),
