@@ -68,7 +68,8 @@ namespace AI.States
 
         private void OnCollision(Transform collision)
         {
-            // Only one hit per charge, whether on the player or a mob.
+            // Only one hit per charge, whether on the player or a mob, and none outside the ram:
+            // the subscription made in OnAgentStart delivers collisions in every state.
             if (_targetDamaged || Agent.CurrentState.Value != this)
                 return;
 
@@ -90,9 +91,7 @@ namespace AI.States
             }
 
             var mob = TargetMob;
-            // Mob hits also check the current state, because the subscription made in OnAgentStart
-            // delivers collisions outside the ram too.
-            if (mob == null || Agent.CurrentState.Value != this || !collision.IsChildOf(mob.transform))
+            if (mob == null || !collision.IsChildOf(mob.transform))
                 return;
 
             HitMob(mob);
