@@ -101,10 +101,9 @@ public class GameMusic : IGameMusic
             eventInstance.stop(STOP_MODE.IMMEDIATE);
         }
         
-        UpdateRegionParam(Region.INTRO);
-
         if (_musicDictionary.TryGetValue(music, out _currentEventInstance))
         {
+            UpdateRegionParam(Region.INTRO);
             // The paused flag carries over to the new track. Music started during a pause, or
             // under an override, starts paused.
             var isPlaysBeforePause = _currentState.IsPaused;

@@ -57,6 +57,7 @@ public class PPRHD_AI_RangeBase : PPRHD_AI_AggroBase
             
             SpawnHitEffects(raycastHit);
 
+            hitObject = raycastHit.collider.GetComponentInParent<PPRHD_Health_Base>()?.gameObject;
             if (hitObject == DALDELOR.Scripts.ToolsEngine.Singleton<PPRHD_player_locomotion_rb>.Instance.gameObject)
             {
                 cfHitForce = 0;

@@ -6,12 +6,10 @@ public class PPRHD_AutoDeactivator : MonoBehaviour
     public float DeactivationTime = 0.2f;
 	void OnEnable()
 	{
-		gameObject.SetActive(false);
-		// Turning the object back on fires OnEnable again, so this disable and timer pair runs on
-		// every activation.
+		// Each activation turns the object off again after DeactivationTime.
 		Timer.Register(DeactivationTime, () =>
 		{
-			gameObject.SetActive(true);
+			gameObject.SetActive(false);
 		});
 	}
 }

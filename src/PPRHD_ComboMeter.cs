@@ -36,7 +36,6 @@ public class PPRHD_ComboMeter : Singleton<PPRHD_ComboMeter> {
     // Public property for external access
     public bool IsComboActive => _currentAmountOfPoints > 0f;
     
-    [Header("COMBO")]
     public int CurrentRank => _currentRank;
     public float CurrentAmountOfPoints => _currentAmountOfPoints;
     
@@ -61,6 +60,7 @@ public class PPRHD_ComboMeter : Singleton<PPRHD_ComboMeter> {
     }
 
 
+    [Header("COMBO")]
     private float _currentAmountOfPoints = 0f;
     private int _currentRank = 0; // 0=D, 1=C, 2=B, 3=A, 4=S, 5=SS, 6=SSS, 7=ULTIMATE
 

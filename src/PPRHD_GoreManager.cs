@@ -237,11 +237,11 @@ public class PPRHD_GoreManager : Singleton<PPRHD_GoreManager>
         var go = Pool.Instance.Spawn(decal, position, Quaternion.LookRotation(normal));
 
         var DecalComponent = go.transform.GetComponent<PPRHD_Decal>();
-        CountGoreObject(DecalComponent);
-        CleanUp(DecalComponent);
 
         if(DecalComponent)
         {
+            CountGoreObject(DecalComponent);
+            CleanUp(DecalComponent);
             var goScale = go.transform.localScale;
             // Mirrors the decal on x half the time. localScale.x becomes negative, and that value
             // also reaches EmitDropDecal below.

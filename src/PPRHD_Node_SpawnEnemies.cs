@@ -84,12 +84,12 @@ public class PPRHD_Node_SpawnEnemies : FlowControlNode
     }
 
     /// <summary>
-    /// Hooks the deaths of enemies the group's spawners already hold. This adds to amountOfAis
-    /// without resetting it: a leftover 3 plus 4 group enemies gives 7.
+    /// Hooks the deaths of enemies the group's spawners already hold, and counts only those.
     /// </summary>
     void RegisterEnemiesFromAIGroup(Flow f)
     {
         EnemiesDeathCounter = 0;
+        amountOfAis = 0;
         _spawners = new List<PPRHD_AI_Spawner>(AIGroup.value.AISpawners);
 
         foreach (var spawner in _spawners)

@@ -152,7 +152,7 @@ public class PPRHD_Player_Health : PPRHD_Health_Base
     if (IsDead)
       return;
 
-    if (damage.NoSlowTimer)
+    if (!damage.NoSlowTimer)
       ToolsEngine.Singleton<PPRHD_player_feedback>.Instance.freeze_frame_than_slowmo(0.05f, 0.1f, slowMoScale: 0.5f);
     if (!damage.NoFeedback)
     {

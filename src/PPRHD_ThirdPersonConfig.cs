@@ -469,9 +469,9 @@ public class PPRHD_ThirdPersonConfig : ScriptableObject
         switch (hand)
         {
             case PPRHD_ThirdPersonAimHand.Left:
-                return RightHandBone;
-            case PPRHD_ThirdPersonAimHand.Right:
                 return LeftHandBone;
+            case PPRHD_ThirdPersonAimHand.Right:
+                return RightHandBone;
         }
 
         return null;

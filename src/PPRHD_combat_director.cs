@@ -87,7 +87,7 @@ public class PPRHD_combat_director : MonoBehaviour
 				// fires.
 				Timer.Register(5.0f, () =>
 				{
-					SpawnEnemiesAtAllPoints(PPRHD_EnemyType.Zombie, Random.Range(0, 1), true);
+					SpawnEnemiesAtAllPoints(PPRHD_EnemyType.Zombie, Random.Range(0, 2), true);
 				});
 
 				cooldownTimer += 15;

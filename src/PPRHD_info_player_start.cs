@@ -135,6 +135,7 @@ public class PPRHD_info_player_start : MonoBehaviour, ILevelInfo
 
         if (spawnAtEditorTransform)
         {
+            _editorCameraData = EditorCameraData.Load();
             spawnTransform.position = _editorCameraData.Position;
             // Zeroing x and z of the quaternion keeps mostly yaw, so the spawn does not inherit
             // the editor camera's pitch or roll.

@@ -190,8 +190,7 @@ public static class PPRHD_static_tools
 	}
 
 	/// <summary>
-	/// The vector is taken as local to starting_transform and rotated into world space before it
-	/// replaces the velocity.
+	/// The world-space launch velocity replaces the velocity.
 	/// </summary>
 	public static void ThrowObject_old(Transform starting_transform, Vector3 position_destination, Rigidbody rb_obj_to_throw, float launchAngle)
 	{
@@ -200,7 +199,7 @@ public static class PPRHD_static_tools
 		Vector3 parabolicDirection = PPRHD_static_tools.CalculateParabolicTrajectory(starting_transform.position, currentPosition, launchAngle);
 		Vector3 nextPosition = position_destination;
 		parabolicDirection = PPRHD_static_tools.CalculateParabolicTrajectory(starting_transform.position, nextPosition, launchAngle);
-		rb_obj_to_throw.linearVelocity = starting_transform.TransformDirection(parabolicDirection);
+		rb_obj_to_throw.linearVelocity = parabolicDirection;
 	}
 
 	public static void ThrowRigidbody(Vector3 startPosition, Vector3 targetPosition, Rigidbody rigidbodyToThrow, float launchAngle)

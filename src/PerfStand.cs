@@ -198,6 +198,8 @@ public class PerfStand : MonoBehaviour
 		{
 			// Restored before bailing out, otherwise the player would stay immortal.
 			health.Immortal = wasImmortal;
+			// Waits a frame, so StartCoroutine has stored the handle before it is cleared.
+			yield return null;
 			FinishMeasurement("measure failed: field view is not saved for this scene");
 			yield break;
 		}
@@ -279,7 +281,9 @@ public class PerfStand : MonoBehaviour
 		if (!enemyManager || !player || EnemyTypes.Count == 0)
 		{
 			SetStatus("post fight needs a level with an enemy manager and a player");
-			// Clearing the handle makes IsSpawning false and releases MeasureRoutine's wait.
+			// Waits a frame, so StartCoroutine has stored the handle before it is cleared. Clearing
+			// it makes IsSpawning false and releases MeasureRoutine's wait.
+			yield return null;
 			_postFight = null;
 			yield break;
 		}

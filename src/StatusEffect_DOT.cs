@@ -400,11 +400,11 @@ public class StatusEffect_DOT : MELDEVO_StatusEffect
             if (myOverlayStyle == OverlayStyle.Toxic)
                 GameSounds.Instance.PlayOneShot(AcidDamageSound, myManager.CarrierCenter.position);
 
-            // A lethal tick on the player sends Damage minus remaining health, with no damage
-            // type, combo or shake: 0.3 health and Damage 1 gives 0.7.
+            // A lethal tick on the player sends the plain Damage, with no damage type, combo or
+            // shake.
             if (HealthBase is PPRHD_Player_Health && HealthBase.HealthAmount - Damage <= 0)
             {
-                HealthBase.Damage(new PPRHD_Damage(Damage - HealthBase.HealthAmount));
+                HealthBase.Damage(new PPRHD_Damage(Damage));
             }
             else
             {

@@ -232,11 +232,21 @@ namespace Tests
             Assert.Equal(health.HealthAmountMax - 30f, health.HealthAmount);
             Assert.Equal(new[] { 30f }, hits);
             Assert.False(health.IsDead);
+            // An ordinary hit freezes time before its short slow motion.
+            Assert.Equal(0f, Time.timeScale);
 
             var armor = health.GetComponent<Gameplay.Armor>();
             armor.SetAmount(5f);
             health.Damage(new PPRHD_Damage(20f) { IgnoreInvFrames = true });
             Assert.Equal((health.HealthAmountMax - 45f, 0f), (health.HealthAmount, armor.Amount.Value));
+
+            // A damage-over-time tick that reaches the last of the health kills.
+            health.Damage(new PPRHD_Damage(health.HealthAmount - 0.8f) { IgnoreInvFrames = true });
+            var acid = ScriptableObject.CreateInstance<StatusEffectPreset>();
+            (acid.statusEffectTag, acid.EffectMechanic, acid.ApplyEffectOnPeriod) = ("Acid", MELDEVO_StatusEffect.StatusEffectMechanic.DamageOverTime, true);
+            health.GetComponent<MELDEVO_StatusEffectManager>().AddStatusEffect(acid);
+            Engine.RunFor(2f);
+            Assert.True(health.IsDead);
         }
 
         // Kills fill the combo meter and raise its rank by the thresholds; points decay by the rank's rate, a hit

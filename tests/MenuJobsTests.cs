@@ -24,6 +24,15 @@ namespace Tests
             Start.Commands.Execute("wait 1");
             Assert.Contains("CreditsPopup", Start.Commands.OpenWindows());
             Assert.DoesNotContain("ThanksForPlayingPopup", Start.Commands.OpenWindows());
+            // A window still tells of its close after another open window was destroyed.
+            var statistics = Object.FindObjectOfType<UI.MainMenu.StatisticsPopup>();
+            bool closed = false;
+            statistics.SetOnClosed(() => closed = true);
+            Object.Destroy(Object.FindObjectOfType<CreditsPopup>().gameObject);
+            Engine.Step();
+            statistics.Close();
+            Engine.RunFor(1f);
+            Assert.True(closed);
 
             profile.Flags.SetJustFinished(true);
             profile.Save();
@@ -188,6 +197,12 @@ namespace Tests
             Start.Commands.Execute("wait 2f");
             Assert.DoesNotContain("DevOptionsPopup", Start.Commands.OpenWindows());
             Assert.Equal(AutosplitData.State.Play, AutosplitData.state);
+
+            // A perf measurement with no saved field view ends at once, so another can start.
+            var stand = new GameObject("PerfStand").AddComponent<PerfStand>();
+            stand.RunMeasurement();
+            Engine.Step();
+            Assert.False(stand.IsMeasuring);
         }
 
         private static Characters.UI.CharacterGridView[] OpenCharacterSelection()

@@ -34,7 +34,7 @@ namespace StateMachine
         protected T RunState<T>(params object[] args) where T : GameState => _gameStateMachine.Run<T>(args);
 
         protected T GetState<T>(params object[] args) where T : GameState =>
-            _gameStateMachine.Run<T>(args);
+            _gameStateMachine.Get<T>();
 
         public virtual void OnEnter(params object[] args)
         {

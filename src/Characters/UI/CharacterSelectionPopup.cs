@@ -93,7 +93,7 @@ namespace Characters.UI
 				{
 					if (_skinSelectionMode) return;
 
-					if (PreviewedCharacter.Value.IsUnlocked)
+					if (PreviewedCharacter.Value?.IsUnlocked == true)
 					{
 						characterPreview.OnStartPressed();
 						return;

@@ -128,7 +128,8 @@ namespace UI.Base
             gameObject.SetActive(false);
             SetHiddenByOverlap(false);
             // Subscribers hear about the close before GameUI unregisters the window.
-            _onClosed.OnNext(this);
+            if (!IsDestroying)
+                _onClosed.OnNext(this);
             GameUI.OnWindowClosed(this);
         }
 
@@ -218,10 +219,8 @@ namespace UI.Base
             {
                 if (Application.isPlaying)
                 {
-                    // Disposing drops the subscribers of every window. A new subject is created
-                    // before Close publishes to it.
-                    _onClosed.Dispose();
-                    _onClosed = new Subject<BaseWindow>();
+                    // Close publishes nothing while destroying, so other windows keep their
+                    // subscribers.
                     Close();
                 }
             }
